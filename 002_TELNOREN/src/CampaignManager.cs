@@ -1,0 +1,313 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+public class CampaignManager
+{
+	public const string AvailableCampaignsUpdatedEvent = "AvailableCampaignsUpdated";
+
+	private RalveRen _app;
+
+	private List<CampaignPrototype> _orderedCampaigns;
+
+	public List<CampaignPrototype> AvailableCampaigns
+	{
+		get
+		{
+			// The list is built lazily from the index. It holds only visible campaigns, sorted by
+			// Order, and an update event is queued each time it is rebuilt. It stays null without
+			// an app.
+			if (_orderedCampaigns == null && _app != null)
+			{
+				ProtoDBManager protoDB = _app.GetProtoDB();
+				Json.Value allCampaignIDs = _app.GetCharacterAttributeIndex().GetAllCampaignIDs();
+				_orderedCampaigns = new List<CampaignPrototype>();
+				allCampaignIDs.ForeachArray(delegate(int i, Json.Value c)
+				{
+					string id = c.AsString;
+					if (!c.IsNull && !string.IsNullOrEmpty(id))
+					{
+						CampaignPrototype prototype2 = protoDB.GetPrototype<CampaignPrototype>(id);
+						if (prototype2 != null && prototype2.Visible)
+						{
+							_orderedCampaigns.Add(prototype2);
+						}
+					}
+				});
+				_orderedCampaigns.Sort(CampaignSort);
+				_app.GetEventManager().QueueEvent(new ObjectEvent(AvailableCampaignsUpdatedEvent, null));
+			}
+			return _orderedCampaigns;
+		}
+	}
+
+	public EventScheduleManager ScheduleManager
+	{
+		get;
+		private set;
+	}
+
+	public void Setup(RalveRen app)
+	{
+		_app = app;
+		ScheduleManager = new EventScheduleManager();
+		ScheduleManager.Setup(app);
+	}
+
+	public void Teardown()
+	{
+		_app = null;
+		if (_orderedCampaigns != null)
+		{
+			_orderedCampaigns.Clear();
+			_orderedCampaigns = null;
+		}
+		if (ScheduleManager != null)
+		{
+			ScheduleManager.Teardown();
+			ScheduleManager = null;
+		}
+	}
+
+	public void RefreshCampaigns()
+	{
+		// Dropping the cached list makes the next read of AvailableCampaigns rebuild it and raise
+		// the event again.
+		if (_orderedCampaigns != null)
+		{
+			_orderedCampaigns.Clear();
+			_orderedCampaigns = null;
+		}
+	}
+
+	public bool IsCampaignAvailable(CampaignPrototype campaign)
+	{
+		bool flag = true;
+		// Availability also requires the prerequisite campaign to be available and complete,
+		// checked recursively. A prerequisite missing from the available list is ignored.
+		if (!string.IsNullOrEmpty(campaign.RequiredCampaign))
+		{
+			CampaignPrototype campaign2 = GetCampaign(campaign.RequiredCampaign);
+			if (campaign2 != null)
+			{
+				flag &= IsCampaignAvailable(campaign2) && IsCampaignComplete(campaign2);
+			}
+		}
+		return flag && ScheduleManager.IsCampaignActive(campaign, ServerTime.Now);
+	}
+
+	public bool IsCampaignVisible(CampaignPrototype campaign)
+	{
+		return ScheduleManager.IsCampaignVisible(campaign, ServerTime.Now);
+	}
+
+	public bool IsCampaignMapVisible(CampaignPrototype campaign, int _mapIndex)
+	{
+		return IsCampaignVisible(campaign);
+	}
+
+	public bool IsCampaignComplete(int campaignIndex)
+	{
+		CampaignPrototype campaign = AvailableCampaigns[campaignIndex];
+		bool result = IsCampaignComplete(campaign);
+		return result;
+	}
+
+	public bool IsCampaignComplete(CampaignPrototype campaign)
+	{
+		bool result = false;
+		// A campaign counts as complete once its last normal map is done. A campaign with no maps
+		// is never complete.
+		int num = campaign.Maps.Length - 1;
+		if (num >= 0)
+		{
+			MapPrototype prototype = _app.GetProtoDB().GetPrototype<MapPrototype>("Map", campaign.Maps[num].NormalMapID);
+			result = _app.GetProfile().MapStateManager.IsMapComplete(prototype);
+		}
+		return result;
+	}
+
+	public bool IsMapAvailableInCampaign(CampaignPrototype campaign, int mapIndex, string mapId)
+	{
+		bool result = false;
+		bool flag = IsCampaignAvailable(campaign);
+		if (flag)
+		{
+			if (campaign.AllMapsUnlocked)
+			{
+				result = true;
+			}
+			else
+			{
+				result = mapIndex == 0;
+				if (mapIndex > 0)
+				{
+					// Unlocking past the first map uses isNormalMap only when mapId matches the
+					// normal map at this index. Any other id is treated as hard mode.
+					result = IsCampaignMapUnlocked(campaign, mapIndex, campaign.Maps[mapIndex].NormalMapID == mapId);
+				}
+			}
+		}
+		else
+		{
+			result = false;
+		}
+		return result;
+	}
+
+	public int GetCampaignIndexForMap(string mapId)
+	{
+		int result = AvailableCampaigns.FindIndex((CampaignPrototype x) => Array.FindIndex(x.Maps, (CampaignMap m) => m.NormalMapID == mapId || m.HardMapID == mapId) >= 0);
+		return result;
+	}
+
+	public CampaignPrototype GetCampaignForMap(string mapId)
+	{
+		for (int i = 0; i < AvailableCampaigns.Count; i++)
+		{
+			CampaignPrototype campaignPrototype = AvailableCampaigns[i];
+			CampaignMap[] array = campaignPrototype.Maps;
+			foreach (CampaignMap campaignMap in array)
+			{
+				if (campaignMap.NormalMapID == mapId || campaignMap.HardMapID == mapId)
+				{
+					return campaignPrototype;
+				}
+			}
+		}
+		return null;
+	}
+
+	public int GetCampaignMapIndex(CampaignPrototype campaignProto, string mapId)
+	{
+		int i = 0;
+		for (int num = campaignProto.Maps.Length; i < num; i++)
+		{
+			CampaignMap campaignMap = campaignProto.Maps[i];
+			if (campaignMap.NormalMapID == mapId || campaignMap.HardMapID == mapId)
+			{
+				return i;
+			}
+		}
+		return -1;
+	}
+
+	public int GetLastAvailableCampaignMapIndex(CampaignPrototype campaignProto, int mode)
+	{
+		int num = campaignProto.Maps.Length - 1;
+		for (; num >= 0; num--)
+		{
+			CampaignMap campaignMap = campaignProto.Maps[num];
+			string mapID = campaignMap.GetMapID(mode);
+			if (!string.IsNullOrEmpty(mapID))
+			{
+				// Walks back from the last map to the newest unlocked one. Mode 0 means normal.
+				// The walk stops early at a map with no id for this mode, and returns -1 if
+				// nothing qualifies.
+				if (IsCampaignMapUnlocked(campaignProto, num, mode == 0))
+				{
+					break;
+				}
+				continue;
+			}
+			break;
+		}
+		return num;
+	}
+
+	public CampaignPrototype GetPrototypeForMap(string mapId)
+	{
+		// This searches all campaign ids, not just the visible ones returned by
+		// AvailableCampaigns.
+		Json.Value allCampaignIDs = _app.GetCharacterAttributeIndex().GetAllCampaignIDs();
+		CampaignPrototype campaignProto = null;
+		allCampaignIDs.ForeachArray(delegate(int i, Json.Value v)
+		{
+			if (campaignProto == null)
+			{
+				CampaignPrototype prototype = _app.GetProtoDB().GetPrototype<CampaignPrototype>(v.AsString);
+				CampaignMap campaignMap = Array.Find(prototype.Maps, (CampaignMap x) => x.NormalMapID == mapId || x.HardMapID == mapId);
+				if (campaignMap != null)
+				{
+					campaignProto = prototype;
+				}
+			}
+		});
+		return campaignProto;
+	}
+
+	public CampaignPrototype GetCampaign(string campaignProtoId)
+	{
+		CampaignPrototype result = AvailableCampaigns.Find((CampaignPrototype x) => x.ProtoID == campaignProtoId);
+		return result;
+	}
+
+	public int GetCampaignIndex(string campaignProtoId)
+	{
+		int result = AvailableCampaigns.FindIndex((CampaignPrototype x) => x.ProtoID == campaignProtoId);
+		return result;
+	}
+
+	public int GetCampaignIndex(CampaignPrototype campaign)
+	{
+		int result = AvailableCampaigns.IndexOf(campaign);
+		return result;
+	}
+
+	private static int CampaignSort(CampaignPrototype a, CampaignPrototype b)
+	{
+		// Subtracting the two orders is fine while Order values stay small enough that the
+		// difference cannot overflow an int.
+		return a.Order - b.Order;
+	}
+
+	public bool IsCampaignMapUnlocked(CampaignPrototype campaign, int mapIndex, bool isNormalMap)
+	{
+		if (isNormalMap)
+		{
+			if (mapIndex == 0)
+			{
+				return true;
+			}
+			return IsMapCompleted(campaign, mapIndex - 1, true);
+		}
+		// A hard map unlocks when the normal map at the same index is completed.
+		return IsMapCompleted(campaign, mapIndex, true);
+	}
+
+	public bool IsMapCompleted(CampaignPrototype campaign, int mapIndex, bool isNormalMap)
+	{
+		if (mapIndex >= campaign.Maps.Length || mapIndex < 0)
+		{
+			return false;
+		}
+		CampaignMap campaignMap = campaign.Maps[mapIndex];
+		string mapId = (!isNormalMap) ? campaignMap.HardMapID : campaignMap.NormalMapID;
+		MapPrototype prototype = _app.GetProtoDB().GetPrototype<MapPrototype>("Map", mapId);
+		return _app.GetProfile().MapStateManager.IsMapComplete(prototype);
+	}
+
+	public CampaignPrototype GetCurrentlyActiveCampaign(CampaignType type)
+	{
+		List<CampaignPrototype> list = AvailableCampaigns.FindAll((CampaignPrototype x) => x.Type == type);
+		CampaignPrototype campaignPrototype = null;
+		int i = 0;
+		for (int count = list.Count; i < count; i++)
+		{
+			CampaignPrototype campaignPrototype2 = list[i];
+			if (!IsCampaignComplete(campaignPrototype2))
+			{
+				campaignPrototype = campaignPrototype2;
+				break;
+			}
+		}
+		if (campaignPrototype == null)
+		{
+			int num = list.Count - 1;
+			if (num >= 0 && num < list.Count)
+			{
+				campaignPrototype = list[list.Count - 1];
+			}
+		}
+		return campaignPrototype;
+	}
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Returns a bool to the caller that raised the event.
+/// </summary>
+public interface IAlvitiaEventHandler
+{
+	bool HandleAlvitiaEvent(AlvitiaEvent evt);
+}

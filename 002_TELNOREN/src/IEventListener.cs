@@ -1,0 +1,7 @@
+/// <summary>
+/// Returns a bool to the dispatcher after handling the event.
+/// </summary>
+public interface IEventListener
+{
+	bool HandleEvent(IEvent evt);
+}

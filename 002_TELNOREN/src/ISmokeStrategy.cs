@@ -1,0 +1,7 @@
+/// <summary>
+/// Programs the given SmokeTool.
+/// </summary>
+public interface ISmokeStrategy
+{
+	void ProgramTool(SmokeTool smokeTool);
+}

@@ -1,0 +1,13 @@
+namespace Xenon
+{
+    /// <summary>
+    /// Every member takes no arguments and returns nothing.
+    /// </summary>
+    public interface IPushNotificationsManager
+    {
+        void Register();
+        void UnRegister();
+        void CheckForNotifications();
+		void ClearAllNotifications();
+    }
+}
