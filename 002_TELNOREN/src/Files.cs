@@ -1,4 +1,3 @@
-using RALTARIOPublish;
 using UnityEngine;
 
 public class Files
@@ -226,4 +225,8 @@ public class Files
     public static readonly string englishStringsNonCompiledFile = "Strings_EN.txt";
 
     public static readonly string pointDeviceToLocalhostSettingFile = "DeviceBuildUseThisMachine.json";
+    public static readonly string backgroundMusicAssetWatchtower = "backgroundMusicAssetWatchtower";
+    public static readonly string storeCatalogFile = "StoreCatalog";
+    public static readonly string prefabDrawerEventFragment = "Prefabs/UI/DrawerEventFragment";
+    public static readonly string prefabDrawerDotFragment = "Prefabs/UI/DrawerDotFragment";
 }

@@ -70,7 +70,7 @@ public class GachaDropInfoHub : UIElement, IEventListener
 
     public static void Show(string productID)
     {
-        RALTARIOUrlHandler urlHandler = RalveRen.Instance.GetURLHandler();
+        URLHandler urlHandler = RalveRen.Instance.GetURLHandler();
 
         // ORDER MATTERS HERE! UIKey must be first or else router will consider productID the first arg.
         //                                                       ex) ui://show?productID=premium1&uikey=popupLookInOfferA

@@ -53,7 +53,7 @@ public class PhaseUserInit : Phase
 			req,
 			HandleUserInit,
 			HandleUserInitFailure,
-			bypassNDA: false);
+			blocking: false);
 		loadPrototypeDurationSec = Time.realtimeSinceStartup - loadPrototypeStartSec;
 		LoggingManager.Log("It took " + loadPrototypeDurationSec.ToString() + " to start UserInit");
 	}

@@ -119,7 +119,7 @@ public sealed class RalveRen : BaseApp, IEventListener
 	public URLHandler GetURLHandler() { return _urlHandler; }
 	
 	public DynamicAnimationLoader GetDynamicAnimationLoader() { return _dynamicAnimationLoader; }
-	public DCULocalNotificationDataManager GetLocalNofitDataManager() { return _localNotifsData; }
+	public RALTARIOLocalNotificationDataManager GetLocalNofitDataManager() { return _localNotifsData; }
 
 	public CombatAITuningDataManager GetCombatAITuningDataManager() {return _combatAiTuningDataManager;}
 
@@ -214,7 +214,7 @@ public sealed class RalveRen : BaseApp, IEventListener
 	private URLHandler.URLConfigHandle _focusOnHandler = null;
 	
 	private DynamicAnimationLoader _dynamicAnimationLoader = new DynamicAnimationLoader();
-	private DCULocalNotificationDataManager _localNotifsData = new DCULocalNotificationDataManager();
+	private RALTARIOLocalNotificationDataManager _localNotifsData = new RALTARIOLocalNotificationDataManager();
 	private CombatAITuningDataManager _combatAiTuningDataManager = new CombatAITuningDataManager();
 	private DCULocalNotificationQueue _localNotifQueue = new DCULocalNotificationQueue();
 	private DCUPushNotificationManager _pushNotifs = new DCUPushNotificationManager();
@@ -229,7 +229,7 @@ public sealed class RalveRen : BaseApp, IEventListener
 	private bool _listenForConnectivityLoss = true;
 	private long _currentBlockingConnections = 0;
 
-	private List<DCUGameState> _gameStates;
+	private List<RALTARIOGameState> _gameStates;
 	private string _cachedBuildNumber;
 	private string _cachedBuildId;
 	private float _applicationPausedAt;
@@ -469,7 +469,7 @@ public sealed class RalveRen : BaseApp, IEventListener
 
 		_analyticsManager = new Xenon.AnalyticsManager();
 		GetAnalyticsManager().OnApplicationResume(net.TransactionEngine.Identity.UUID, 
-			GetExperimentManager(), isStartup:true, restoredFromSuspendState:false);
+			GetExperimentManager(), true, false);
 
 		_userAcquisitionManager = new Xenon.UserAcquisitionManager(_globalConfig.adjustId, _globalConfig.facebookAppId, _globalConfig.adjustTestMode);
 		_userAcquisitionManager.OnApplicationPause(false);
@@ -572,7 +572,7 @@ public sealed class RalveRen : BaseApp, IEventListener
 		
 		// Keep this list in sync with any state keys passed to SwitchToState, such as StallState
 		// and RestartState. A state missing from the list cannot be switched to.
-		_gameStates = new List<DCUGameState>()
+		_gameStates = new List<RALTARIOGameState>()
 		{
 			new EmptyState(), 
 			new StallState(), 
@@ -1133,7 +1133,7 @@ public sealed class RalveRen : BaseApp, IEventListener
 			{
 				_analyticsManager.OnApplicationResume(
 					GetAlvitiaNet().TransactionEngine.Identity.UUID,
-						GetExperimentManager(), isStartup:true, restoredFromSuspendState:false);
+						GetExperimentManager(), true, false);
 			}
 			
 			// Set when a relaunch has been started, so the social-auth callback and push
@@ -1232,10 +1232,10 @@ public sealed class RalveRen : BaseApp, IEventListener
 	public void SwitchToDefaultState()
 	{
 		// The default state receives the default scene only when both are set and the state is a
-		// DCUGameState. SwitchToState runs with _defaultState in every case.
+		// RALTARIOGameState. SwitchToState runs with _defaultState in every case.
 		if(!string.IsNullOrEmpty(_defaultScene))
 		{
-			DCUGameState defaultSceneState = GetGameStateManager().GetState(_defaultState) as DCUGameState;
+			RALTARIOGameState defaultSceneState = GetGameStateManager().GetState(_defaultState) as RALTARIOGameState;
 			if(defaultSceneState != null)
 			{
 				defaultSceneState.SceneID = _defaultScene;

@@ -4,7 +4,7 @@ using UnityEngine;
 /// Intro step between loading and combat. It hands the same BattleInstance on to
 /// TurnBasedCombatState, either right away or after the text scroll ends.
 /// </summary>
-public class TurnBasedCombatCameraIntroState : DCUGameState
+public class TurnBasedCombatCameraIntroState : RALTARIOGameState
 {
     public static readonly string StateKey = "TurnBasedCombatCameraIntroState";
     public override string Name { get { return StateKey; } }

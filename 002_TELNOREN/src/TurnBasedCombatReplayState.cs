@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Waits for the loaded replay, stores it on the combat state, then goes through the camera intro.
 /// </summary>
-public class TurnBasedCombatReplayState : DCUGameState, IEventListener
+public class TurnBasedCombatReplayState : RALTARIOGameState, IEventListener
 {
     public static readonly string StateKey = "TurnBasedCombatReplayState";
     public override string Name { get { return StateKey; } }

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 /// Game state for the hub screen. It owns the hub rooms, the camera and the URL handle, and it
 /// queues the return popups into WATCHTOWER_POPUP_SEQUENCE_UI_GROUP so they show one after another.
 /// </summary>
-public class WatchtowerState : DCUGameState, IEventListener
+public class WatchtowerState : RALTARIOGameState, IEventListener
 {
 	public override string Name { get { return StateKey; } }
 	public static string StateKey = "WatchtowerState";
