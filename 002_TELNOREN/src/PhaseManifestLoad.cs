@@ -36,14 +36,14 @@ public class PhaseManifestLoad : Phase
 		AssetManager dataManager = app.GetDataManager();
 		if (!dataManager.IsSetup)
 		{
-			dataManager.Setup(dataManifest, app.CoroutineRunner, config.GetDataBundleURL(), true,
+			dataManager.Setup(dataManifest, app.CoroutineRunner, config.GetDataBundleURL(), !config.useLocalData,
 				config.maxAsyncAssetDownloaders, app.CheckFreeDiskSpace, app.AssetSystemPanic);
 		}
 
 		AssetManager assetManager = app.GetAssetManager();
 		if (!assetManager.IsSetup)
 		{
-			assetManager.Setup(assetManifest, app.CoroutineRunner, config.GetAssetBundleURL(playerType), true,
+			assetManager.Setup(assetManifest, app.CoroutineRunner, config.GetAssetBundleURL(playerType), !config.useLocalAssets,
 				config.maxAsyncAssetDownloaders, app.CheckFreeDiskSpace, app.AssetSystemPanic);
 			app.SetAssetManifest(assetManifest);
 		}
