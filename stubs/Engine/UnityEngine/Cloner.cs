@@ -83,7 +83,7 @@ namespace UnityEngine
 			for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (f.IsNotSerialized && !IsStandIn(t)) continue;
+					if (f.IsNotSerialized) continue;
 					if (typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
 					if (IsStandIn(t) || ((f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.IsInitOnly))
 						yield return f;
@@ -147,9 +147,10 @@ namespace UnityEngine
 		/// <summary>Gives a component on a blank object blank children for its empty serialized fields of object and component types.</summary>
 		internal static void FillFields(Component c, int depth)
 		{
-			if (depth > 3) return;
+			if (depth > 2) return;
 			foreach (FieldInfo f in Cloner.SerializedFields(c.GetType()))
 			{
+				if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
 				Type ft = f.FieldType;
 				bool isGo = ft == typeof(GameObject);
 				bool isComp = typeof(Component).IsAssignableFrom(ft) && (ft == typeof(Transform) || (!ft.IsAbstract && !ft.IsInterface));

@@ -13,8 +13,8 @@ namespace UnityEngine
 		public GameObject gameObject { get { return _gameObject; } }
 		public Transform transform { get { return _gameObject is null ? null : _gameObject.transform; } }
 		public string tag { get { return _gameObject.tag; } set { _gameObject.tag = value; } }
-		internal override string GetName() { return _gameObject is null ? base.GetName() : _gameObject.name; }
-		internal override void SetName(string value) { if (_gameObject is null) base.SetName(value); else _gameObject.name = value; }
+		internal override string ObjectNameGet() { return _gameObject is null ? base.ObjectNameGet() : _gameObject.name; }
+		internal override void ObjectNameSet(string value) { if (_gameObject is null) base.ObjectNameSet(value); else _gameObject.name = value; }
 		public bool CompareTag(string t) { return _gameObject.CompareTag(t); }
 
 		public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }

@@ -58,8 +58,8 @@ namespace UnityEngine
 				long start = sw.ElapsedMilliseconds;
 				Step();
 				if (QuitRequested) return;
-				long left = 16 - (sw.ElapsedMilliseconds - start);
-				if (left > 0 && sw.ElapsedMilliseconds + left < seconds * 1000f) Thread.Sleep((int)left);
+				long left = Math.Min(16 - (sw.ElapsedMilliseconds - start), (long)(seconds * 1000f) - sw.ElapsedMilliseconds);
+				if (left > 0) Thread.Sleep((int)left);
 			} while (sw.ElapsedMilliseconds < seconds * 1000f);
 		}
 

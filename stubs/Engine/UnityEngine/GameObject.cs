@@ -72,6 +72,9 @@ namespace UnityEngine
 			if (_destroyed) return null;
 			if (componentType == typeof(Transform)) return _transform;
 			if (componentType.IsAbstract || componentType.IsInterface) { Debug.LogError("Cannot add abstract component " + componentType.Name); return null; }
+			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+				foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+					if (t != null && t != componentType && !_components.Any(x => Matches(x, t))) AddComponent(t);
 			Component c = (Component)Activator.CreateInstance(componentType, true);
 			Attach(c);
 			if (_blank) Blanks.FillFields(c, 0);

@@ -13,9 +13,9 @@ namespace UnityEngine
 
 		public HideFlags hideFlags { get; set; }
 
-		public string name { get { return GetName(); } set { SetName(value); } }
-		internal virtual string GetName() { return _name; }
-		internal virtual void SetName(string value) { _name = value ?? ""; }
+		public string name { get { return ObjectNameGet(); } set { ObjectNameSet(value); } }
+		internal virtual string ObjectNameGet() { return _name; }
+		internal virtual void ObjectNameSet(string value) { _name = value ?? ""; }
 
 		public int GetInstanceID() { return _id; }
 		public override int GetHashCode() { return _id; }

@@ -10,7 +10,7 @@ namespace UnityEngine.UI
 		public TextAnchor alignment { get; set; }
 		public HorizontalWrapMode horizontalOverflow { get; set; }
 		public VerticalWrapMode verticalOverflow { get; set; }
-		public RectTransform rectTransform { get { return GetComponent<RectTransform>(); } }
+		public RectTransform rectTransform { get { return GetComponent<RectTransform>() ?? gameObject.AddComponent<RectTransform>(); } }
 	}
 }
 
