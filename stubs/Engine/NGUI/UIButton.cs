@@ -33,6 +33,13 @@ public class UIButton : UIButtonColor
 		}
 	}
 
+	/// <summary>Without a normal sprite set, the one the target shows at first is the normal one.</summary>
+	protected override void OnInit()
+	{
+		UISprite sprite = tweenTarget != null ? tweenTarget.GetComponent<UISprite>() : null;
+		if (string.IsNullOrEmpty(normalSprite) && sprite != null) normalSprite = sprite.spriteName;
+	}
+
 	protected override void OnEnable()
 	{
 		base.OnEnable();

@@ -50,7 +50,11 @@ public class UIButtonColor : UIWidgetContainer
 		if (tweenTarget == null) tweenTarget = gameObject;
 		UIWidget w = tweenTarget != null ? tweenTarget.GetComponent<UIWidget>() : null;
 		if (w != null) mDefaultColor = w.color;
+		OnInit();
 	}
+
+	/// <summary>Called once, when the control first looks at its target.</summary>
+	protected virtual void OnInit() { }
 
 	protected virtual void OnEnable()
 	{

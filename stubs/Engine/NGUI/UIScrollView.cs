@@ -65,11 +65,13 @@ public class UIScrollView : MonoBehaviour
 		return new Vector2(c[2].x - c[0].x, c[2].y - c[0].y);
 	}
 
+	/// <summary>The view in the content's first (unmoved) space: the panel's base clip region, or the screen.</summary>
 	Vector3[] ViewCorners()
 	{
-		if (panel != null) return panel.localCorners;
-		Vector2 s = NGUITools.screenSize * 0.5f;
-		return new Vector3[] { new Vector3(-s.x, -s.y), new Vector3(-s.x, s.y), new Vector3(s.x, s.y), new Vector3(s.x, -s.y) };
+		Vector4 r = panel != null ? panel.baseClipRegion : new Vector4(0f, 0f, NGUITools.screenSize.x, NGUITools.screenSize.y);
+		float x0 = r.x - r.z * 0.5f, x1 = x0 + r.z;
+		float y0 = r.y - r.w * 0.5f, y1 = y0 + r.w;
+		return new Vector3[] { new Vector3(x0, y0, 0f), new Vector3(x0, y1, 0f), new Vector3(x1, y1, 0f), new Vector3(x1, y0, 0f) };
 	}
 
 	/// <summary>How far the content is moved from where it was laid out (the object's first position).</summary>
@@ -84,6 +86,7 @@ public class UIScrollView : MonoBehaviour
 		{
 			if (!mHasOrigin) { mHasOrigin = true; mOrigin = transform.localPosition; }
 			transform.localPosition = mOrigin + value;
+			if (panel != null) panel.clipOffset = new Vector2(-value.x, -value.y);
 		}
 	}
 
