@@ -185,7 +185,7 @@ public abstract class UITweener : MonoBehaviour
 
 	/// <summary>
 	/// The tween of type T on the object (added if missing), set to run once forward from its start over the
-	/// duration. A duration of zero or less puts the value at the end at once.
+	/// duration.
 	/// </summary>
 	public static T Begin<T>(GameObject go, float duration) where T : UITweener
 	{
@@ -201,11 +201,13 @@ public abstract class UITweener : MonoBehaviour
 		return comp;
 	}
 
-	/// <summary>Used by the Begin of each tween after from/to are set: a zero duration ends the tween at once.</summary>
+	/// <summary>
+	/// Used by the Begin of each tween after from/to are set: with a zero duration (and no delay) the value is put at the end at
+	/// once, and the tween finishes (running onFinished) on its next frame.
+	/// </summary>
 	protected static void EndIfInstant(UITweener comp)
 	{
-		if (comp.duration > 0f) return;
-		comp.Sample(1f, true);
-		comp.enabled = false;
+		if (comp.duration > 0f || comp.delay > 0f) return;
+		comp.Sample(1f, false);
 	}
 }
