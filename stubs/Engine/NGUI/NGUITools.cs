@@ -14,6 +14,17 @@ public static class NGUITools
 		return comp;
 	}
 
+	/// <summary>
+	/// The component of type T the object already has, or null. The stand-in looks with this so that its own
+	/// looking never adds a component to a blank placeholder object (as the engine's GetComponent does there).
+	/// </summary>
+	internal static T Peek<T>(GameObject go) where T : class
+	{
+		if (go == null) return null;
+		T[] found = go.GetComponents<T>();
+		return found.Length > 0 ? found[0] : null;
+	}
+
 	/// <summary>Widgets find their panel again after a move in the hierarchy; the stand-in keeps no such link.</summary>
 	public static void MarkParentAsChanged(GameObject go) { }
 

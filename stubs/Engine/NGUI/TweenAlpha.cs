@@ -12,7 +12,7 @@ public class TweenAlpha : UITweener
 	{
 		get
 		{
-			if (mRect == null) mRect = GetComponent<UIRect>();
+			if (mRect == null) mRect = NGUITools.Peek<UIRect>(gameObject);
 			return mRect;
 		}
 	}

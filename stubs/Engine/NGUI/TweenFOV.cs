@@ -12,7 +12,7 @@ public class TweenFOV : UITweener
 	{
 		get
 		{
-			if (mCam == null) mCam = GetComponent<Camera>();
+			if (mCam == null) mCam = NGUITools.Peek<Camera>(gameObject);
 			return mCam;
 		}
 	}

@@ -36,7 +36,7 @@ public class UIButton : UIButtonColor
 	/// <summary>Without a normal sprite set, the one the target shows at first is the normal one.</summary>
 	protected override void OnInit()
 	{
-		UISprite sprite = tweenTarget != null ? tweenTarget.GetComponent<UISprite>() : null;
+		UISprite sprite = NGUITools.Peek<UISprite>(tweenTarget);
 		if (string.IsNullOrEmpty(normalSprite) && sprite != null) normalSprite = sprite.spriteName;
 	}
 
@@ -89,7 +89,7 @@ public class UIButton : UIButtonColor
 	void ShowSprite(string spriteName)
 	{
 		Init();
-		UISprite sprite = tweenTarget != null ? tweenTarget.GetComponent<UISprite>() : null;
+		UISprite sprite = NGUITools.Peek<UISprite>(tweenTarget);
 		if (sprite != null) sprite.spriteName = spriteName;
 	}
 }

@@ -48,7 +48,7 @@ public class UIButtonColor : UIWidgetContainer
 		if (mInitDone) return;
 		mInitDone = true;
 		if (tweenTarget == null) tweenTarget = gameObject;
-		UIWidget w = tweenTarget != null ? tweenTarget.GetComponent<UIWidget>() : null;
+		UIWidget w = NGUITools.Peek<UIWidget>(tweenTarget);
 		if (w != null) mDefaultColor = w.color;
 		OnInit();
 	}
@@ -82,8 +82,7 @@ public class UIButtonColor : UIWidgetContainer
 	/// <summary>Puts the colour of the current state on the target widget (at once: there is no colour fade).</summary>
 	public void UpdateColor(bool instant)
 	{
-		if (tweenTarget == null) return;
-		UIWidget w = tweenTarget.GetComponent<UIWidget>();
+		UIWidget w = NGUITools.Peek<UIWidget>(tweenTarget);
 		if (w == null) return;
 		switch (mState)
 		{

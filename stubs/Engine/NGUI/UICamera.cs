@@ -38,7 +38,7 @@ public class UICamera : MonoBehaviour
 		get
 		{
 			UICamera ui = FindObjectOfType<UICamera>();
-			Camera cam = ui != null ? ui.GetComponent<Camera>() : null;
+			Camera cam = ui != null ? NGUITools.Peek<Camera>(ui.gameObject) : null;
 			return cam != null ? cam : Camera.main;
 		}
 	}

@@ -121,7 +121,7 @@ public class UIWidget : UIRect
 		mHeight = h;
 		if (autoResizeBoxCollider)
 		{
-			BoxCollider box = GetComponent<BoxCollider>();
+			BoxCollider box = NGUITools.Peek<BoxCollider>(gameObject);
 			if (box != null) box.size = new Vector3(w, h, box.size.z);
 		}
 		if (onChange != null) onChange();
