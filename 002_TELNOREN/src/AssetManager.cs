@@ -232,7 +232,7 @@ public class AssetManager
 		_panicCallback = null;
 	}
 	
-	public void DownloadAsset(string bundleName, System.Action<string, object> callback, object param)
+	public void DownloadAsset(string bundleName, System.Action<string, object> callback, object param = null)
 	{
 		int version = 0;
 		uint crc = 0;

@@ -425,7 +425,7 @@ public abstract class BaseApp
 	/// Runs the action after the given seconds, again every interval when repeating. Returns an id
 	/// for CancelTask.
 	/// </summary>
-	public int AddTask(Action action, float secs, bool repeat)
+	public int AddTask(Action action, float secs, bool repeat = false)
 	{
 		ScheduledTask task = new ScheduledTask();
 		task.id = _nextTaskId++;

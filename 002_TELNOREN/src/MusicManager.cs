@@ -5,8 +5,8 @@ using System.Collections.Generic;
 /// <summary>
 /// Plays the background music on one audio source of the app object. Named tracks come from the
 /// "music" object of the audio config data file ({ "backgroundMusicAssetLoading": { "AssetName": ...,
-/// "VolumePercent": ... }, ... }), requested once the data manager is set up. A new track fades the
-/// old one out and itself in over the fade time.
+/// "VolumePercent": ... }, ... }), requested once the data manager is set up. A new track replaces the
+/// old one and fades in over the time asked.
 /// </summary>
 public class MusicManager
 {
@@ -55,11 +55,8 @@ public class MusicManager
 
 	private MusicTrack _currentTrack;
 	private AssetHandle<AudioClip> _currentHandle;
-	private MusicTrack _pendingTrack;
-	private bool _pendingLoop;
 	private float _fadeTime;
 	private float _fadeElapsed;
-	private bool _fadingOut;
 	private bool _musicEnabled = true;
 
 	#endregion
@@ -123,7 +120,6 @@ public class MusicManager
 		}
 		ReleaseCurrent();
 		_currentTrack = null;
-		_pendingTrack = null;
 		_tracks.Clear();
 		_app = null;
 	}
@@ -142,23 +138,10 @@ public class MusicManager
 
 		_fadeElapsed += Time.unscaledDeltaTime;
 		float t = Mathf.Clamp01(_fadeElapsed / _fadeTime);
-		if (_fadingOut)
+		_source.volume = Mathf.Lerp(0f, TargetVolume(_currentTrack), t);
+		if (t >= 1f)
 		{
-			_source.volume = Mathf.Lerp(TargetVolume(_currentTrack), 0f, t);
-			if (t >= 1f)
-			{
-				_fadingOut = false;
-				_fadeElapsed = 0f;
-				StartTrack(_pendingTrack, _pendingLoop);
-			}
-		}
-		else
-		{
-			_source.volume = Mathf.Lerp(0f, TargetVolume(_currentTrack), t);
-			if (t >= 1f)
-			{
-				_fadeTime = 0f;
-			}
+			_fadeTime = 0f;
 		}
 	}
 
@@ -179,34 +162,23 @@ public class MusicManager
 	}
 
 	/// <summary>
-	/// Plays the track, fading over fadeTime seconds. With fadeOutCurrent the playing track fades
-	/// out first; otherwise it is cut. The same track already playing is left alone.
+	/// Plays the track, its volume rising from silence over fadeIn seconds. The track already playing
+	/// is left alone unless overrideExisting asks to start it again.
 	/// </summary>
-	public void PlayMusic(MusicTrack track, bool loop = true, float fadeTime = 0f, bool fadeOutCurrent = false)
+	public void PlayMusic(MusicTrack track, bool loop = true, float fadeIn = 0f, bool overrideExisting = false)
 	{
 		if (track == null || string.IsNullOrEmpty(track.AssetName) || _source == null)
 		{
 			return;
 		}
-		if (_currentTrack != null && _currentTrack.AssetName == track.AssetName && _source.isPlaying)
+		if (!overrideExisting && _currentTrack != null && _currentTrack.AssetName == track.AssetName && _source.isPlaying)
 		{
 			return;
 		}
 
-		_fadeTime = Mathf.Max(0f, fadeTime);
+		_fadeTime = Mathf.Max(0f, fadeIn);
 		_fadeElapsed = 0f;
-		_pendingLoop = loop;
-
-		if (fadeOutCurrent && _fadeTime > 0f && _source.isPlaying)
-		{
-			_pendingTrack = track;
-			_fadingOut = true;
-		}
-		else
-		{
-			_fadingOut = false;
-			StartTrack(track, loop);
-		}
+		StartTrack(track, loop);
 	}
 
 	#endregion
@@ -215,7 +187,6 @@ public class MusicManager
 
 	private void StartTrack(MusicTrack track, bool loop)
 	{
-		_pendingTrack = null;
 		_source.Stop();
 		ReleaseCurrent();
 		_currentTrack = track;
