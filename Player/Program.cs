@@ -54,6 +54,11 @@ internal static class Program
 				goOn = true;
 			}
 			Console.Out.Flush();
+			if (FrameLoop.QuitRequested)
+			{
+				Console.WriteLine("(the application quit)");
+				break;
+			}
 			if (!goOn)
 			{
 				break;
