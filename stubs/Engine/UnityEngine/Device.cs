@@ -25,14 +25,19 @@ namespace UnityEngine
 	{
 		public static string deviceModel { get { return "Stand-in Android Device"; } }
 		public static string deviceName { get { return Environment.MachineName; } }
-		/// <summary>A stable id of this machine's run folder.</summary>
+		/// <summary>A stable id of the run folder, kept in a file there.</summary>
 		public static string deviceUniqueIdentifier
 		{
 			get
 			{
-				string key = "SystemInfo.deviceUniqueIdentifier";
-				if (!PlayerPrefs.HasKey(key)) PlayerPrefs.SetString(key, Guid.NewGuid().ToString("N"));
-				return PlayerPrefs.GetString(key);
+				lock (typeof(SystemInfo))
+				{
+					string dir = System.IO.Path.Combine(Application.persistentDataPath, "device");
+					string file = System.IO.Path.Combine(dir, "device-id.txt");
+					System.IO.Directory.CreateDirectory(dir);
+					if (!System.IO.File.Exists(file)) System.IO.File.WriteAllText(file, Guid.NewGuid().ToString("N"));
+					return System.IO.File.ReadAllText(file).Trim();
+				}
 			}
 		}
 		public static string operatingSystem { get { return "Android OS 7.0 / API-24"; } }

@@ -70,6 +70,7 @@ namespace UnityEngine
 	public static class Resources
 	{
 		static readonly Dictionary<string, Object> _loaded = new Dictionary<string, Object>();
+		static readonly Dictionary<string, GameObject> _prefabs = new Dictionary<string, GameObject>();
 		static string Root { get { return Path.Combine(Application.dataPath, "Resources"); } }
 		static readonly string[] TextExtensions = { ".txt", ".json", ".bytes", ".xml", ".csv", ".html", ".htm", ".yaml", ".fnt" };
 
@@ -102,6 +103,13 @@ namespace UnityEngine
 			string textFile = FindTextFile(path);
 			if (textFile != null && type.IsAssignableFrom(typeof(TextAsset))) return new TextAsset(NameOf(path), File.ReadAllBytes(textFile));
 			if (type == typeof(TextAsset)) return null;
+			if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+			{
+				// one blank prefab per path, whatever part of it is asked for
+				GameObject prefab;
+				if (!_prefabs.TryGetValue(path, out prefab) || !Object.IsAlive(prefab)) _prefabs[path] = prefab = Blanks.Prefab(NameOf(path));
+				return type == typeof(Object) || type == typeof(GameObject) ? (Object)prefab : prefab.GetComponent(type);
+			}
 			return Blank(NameOf(path), type);
 		}
 
@@ -135,6 +143,7 @@ namespace UnityEngine
 		public static void UnloadAsset(Object assetToUnload)
 		{
 			foreach (string k in _loaded.Where(kv => ReferenceEquals(kv.Value, assetToUnload)).Select(kv => kv.Key).ToList()) _loaded.Remove(k);
+			foreach (string k in _prefabs.Where(kv => ReferenceEquals(kv.Value, assetToUnload)).Select(kv => kv.Key).ToList()) _prefabs.Remove(k);
 		}
 		public static AsyncOperation UnloadUnusedAssets() { AsyncOperation op = new AsyncOperation(); op.Complete(); return op; }
 	}
