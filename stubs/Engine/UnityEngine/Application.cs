@@ -21,10 +21,16 @@ namespace UnityEngine
 
 		/// <summary>Raised for every Debug message.</summary>
 		public static event LogCallback logMessageReceived;
+		[ThreadStatic] static bool _inLogCallback;
+		/// <summary>A message logged by a log handler itself is not handed to the handlers again.</summary>
 		internal static void RaiseLog(string condition, string stackTrace, LogType type)
 		{
 			LogCallback cb = logMessageReceived;
-			if (cb != null) cb(condition, stackTrace, type);
+			if (cb == null || _inLogCallback) return;
+			_inLogCallback = true;
+			try { cb(condition, stackTrace, type); }
+			catch (Exception e) { Console.Error.WriteLine("EXCEPTION in log handler: " + e); }
+			finally { _inLogCallback = false; }
 		}
 
 		static string _dataPath, _persistentPath;

@@ -9,12 +9,12 @@ namespace UnityEngine
 {
 	internal static class Messages
 	{
-		static readonly Dictionary<string, MethodInfo[]> _cache = new Dictionary<string, MethodInfo[]>();
+		static readonly Dictionary<(Type, string), MethodInfo[]> _cache = new Dictionary<(Type, string), MethodInfo[]>();
 
 		/// <summary>Instance methods of the name on the type and its bases, nearest first.</summary>
 		static MethodInfo[] Find(Type type, string name)
 		{
-			string key = type.AssemblyQualifiedName + ":" + name;
+			(Type, string) key = (type, name);
 			MethodInfo[] found;
 			lock (_cache)
 			{
