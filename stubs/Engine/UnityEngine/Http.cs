@@ -33,6 +33,7 @@ namespace UnityEngine
 				try
 				{
 					if (url != null && url.StartsWith("file://", StringComparison.OrdinalIgnoreCase)) ReadFile(url, r);
+					else if (url != null && !url.Contains("://") && Path.IsPathRooted(url)) ReadFile("file://" + url, r);	// a plain path: this device reads it as a file
 					else await Fetch(url, method, body, headers, cts.Token, r);
 				}
 				catch (OperationCanceledException) { r.NetworkError = cts.IsCancellationRequested ? "Request timeout" : "Request aborted"; }
