@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine.SceneManagement): scene files are not in the tree, so a loaded scene is an empty root object named after it.
+// Stand-in for the Unity engine (UnityEngine.SceneManagement): scene files are not in the tree, so a loaded scene is a blank one:
+// a root object named after it holding only what a new engine scene has, a camera tagged MainCamera.
 using System;
 using System.Linq;
 using UnityEngine.Events;
@@ -76,7 +77,10 @@ namespace UnityEngine.SceneManagement
 				if (unloaded != null) unloaded(old);
 			}
 			Scene scene = new Scene { _name = sceneName, _handle = _nextHandle++ };
-			new GameObject(sceneName);
+			GameObject sceneRoot = new GameObject(sceneName);
+			GameObject cam = new GameObject("Main Camera") { tag = "MainCamera" };
+			cam.AddComponent<Camera>();
+			cam.transform.SetParent(sceneRoot.transform, false);
 			if (mode == LoadSceneMode.Single)
 			{
 				_active = scene;
