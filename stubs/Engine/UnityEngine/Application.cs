@@ -76,7 +76,7 @@ namespace UnityEngine
 		public static int targetFrameRate { get; set; } = 30;
 		public static bool runInBackground { get; set; }
 		public static string version { get; set; } = "1.0.0";
-		public static string unityVersion { get { return "5.6.0f3"; } }
+		public static string unityVersion { get { return "5.3.4f1"; } }
 		public static string identifier { get; set; } = "com.example.game";
 		public static string bundleIdentifier { get { return identifier; } }
 
