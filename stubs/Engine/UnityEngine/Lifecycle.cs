@@ -32,17 +32,20 @@ namespace UnityEngine
 
 		internal static bool Has(Type type, string name) { return Find(type, name).Length > 0; }
 
+		/// <summary>A method taking the value, else one taking nothing, else one whose parameter can be left null or default.</summary>
 		static MethodInfo Pick(Type type, string name, object arg, bool hasArg)
 		{
-			MethodInfo zero = null;
+			MethodInfo zero = null, loose = null;
 			foreach (MethodInfo m in Find(type, name))
 			{
 				ParameterInfo[] ps = m.GetParameters();
-				if (ps.Length == 1 && hasArg && (arg == null ? !ps[0].ParameterType.IsValueType : ps[0].ParameterType.IsInstanceOfType(arg))) return m;
-				if (ps.Length == 1 && !hasArg && ps[0].HasDefaultValue) return m;
-				if (ps.Length == 0 && zero == null) zero = m;
+				if (ps.Length == 0) { if (zero == null) zero = m; continue; }
+				Type pt = ps[0].ParameterType;
+				if (arg != null && pt.IsInstanceOfType(arg)) return m;
+				if (loose == null && arg == null && (ps[0].HasDefaultValue || !pt.IsValueType)) loose = m;
 			}
-			return zero;
+			if (hasArg && arg == null && loose != null) return loose;
+			return zero ?? loose;
 		}
 
 		/// <summary>Calls the method; exceptions are logged as the engine does. Returns what the method returned.</summary>
@@ -66,7 +69,7 @@ namespace UnityEngine
 		/// <summary>Calls a life-cycle message; an IEnumerator result (Start) runs as a coroutine.</summary>
 		internal static bool Call(MonoBehaviour b, string name)
 		{
-			MethodInfo m = Pick(b.GetType(), name, null, false);
+			MethodInfo m = Find(b.GetType(), name).FirstOrDefault(x => x.GetParameters().Length == 0);	// the engine's messages take nothing
 			if (m == null) return false;
 			object r = Invoke(b, m, null);
 			IEnumerator e = r as IEnumerator;
