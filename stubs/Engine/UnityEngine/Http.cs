@@ -21,7 +21,7 @@ namespace UnityEngine
 
 	internal static class Http
 	{
-		static readonly HttpClient _client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true }) { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
+		static readonly HttpClient _client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true, UseProxy = false }) { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
 
 		/// <summary>Starts the request; onDone runs at the start of a frame once the answer is in.</summary>
 		internal static CancellationTokenSource Send(string url, string method, byte[] body, IDictionary<string, string> headers, int timeoutSeconds, Action<HttpResult> onDone)
