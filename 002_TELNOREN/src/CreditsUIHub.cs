@@ -1,4 +1,4 @@
-using Json = Utils.Json;
+using Json;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,4 @@
-using Json = Ixlalio.Json;
+using Json;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

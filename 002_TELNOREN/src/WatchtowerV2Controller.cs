@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Json = Scripts.Json;
+using Json;
 
 public class WatchtowerV2Controller : IEventListener
 {

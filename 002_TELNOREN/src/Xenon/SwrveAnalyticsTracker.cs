@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Json = Json;
+using Json;
 using Xenon;
 #if UNITY_ANDROID
 using Fabric.Crashlytics;
