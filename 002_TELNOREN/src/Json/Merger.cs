@@ -29,6 +29,10 @@ namespace Json
 					Value t = target;
 					options.ForeachObject((key, v) =>
 					{
+						if (v.IsNull)
+						{
+							return;
+						}
 						Value member = t[key];
 						Merge(ref member, v);
 						t[key] = member;
@@ -44,6 +48,10 @@ namespace Json
 					Value t = target;
 					options.ForeachArray((i, v) =>
 					{
+						if (v.IsNull)
+						{
+							return;
+						}
 						Value element = t[i];
 						Merge(ref element, v);
 						t[i] = element;
