@@ -50,6 +50,31 @@ public class JsonTests
 	}
 
 	[Fact]
+	public void CompiledManifestLoadsThroughAssetManifest()
+	{
+		Value manifest = Parser.Parse(
+			"{\"revision\":7," +
+			"\"assets\":{\"hero_a\":{\"v\":3,\"c\":4000000000,\"b\":\"heroes\",\"p\":\"Assets/Heroes\",\"l\":false}}," +
+			"\"bundles\":{\"heroes\":{\"hash\":\"ab12\",\"bytes\":5000000000,\"crc\":4000000001,\"mainAsset\":\"hero_a\",\"dependencies\":[\"shared\"]}}}");
+		MemoryStream stream = new MemoryStream();
+		Compiler.Compile(manifest, stream, 0, 0);
+
+		AssetManifest loaded = new AssetManifest();
+		Assert.True(loaded.LoadFromStream(stream));
+
+		int version;
+		uint crc;
+		bool forcedLocal;
+		Assert.Equal(7, loaded.Revision);
+		Assert.Equal("heroes", loaded.GetResourceLocation("hero_a", true, out version, out crc, out forcedLocal));
+		Assert.Equal(3, version);
+		Assert.Equal(4000000001u, crc);
+		Assert.Equal("ab12", loaded.GetHashByBundleName("heroes"));
+		Assert.Equal(new[] { "shared" }, loaded.GetBundleDependenciesForBundle("heroes"));
+		Assert.False(loaded.AssetExists("missing"));
+	}
+
+	[Fact]
 	public void FnvHash32StringIsFnv1a()
 	{
 		Assert.Equal(0x811C9DC5u, Compiler.FnvHash32String(""));
