@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Json;
-using AssetBundles;
 
 /// <summary>
 /// Contributor entries and their reward lists, replaced wholesale by Init.

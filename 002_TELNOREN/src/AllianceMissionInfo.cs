@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Json;
-using AssetBundles;
 
 /// <summary>
 /// Holds the current mission, its collective and individual goals, the upcoming mission, and which

@@ -5,7 +5,6 @@ using System.Text;
 using System.Security.Cryptography;
 
 using UnityEngine;
-using UnityEditor;
 
 /// <summary>
 /// Builds the manifest from the bundles Unity actually built, reading each bundle's .manifest file

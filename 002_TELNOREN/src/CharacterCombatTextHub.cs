@@ -3,8 +3,6 @@ using System;
 
 
 using Combat.Data;
-using Combat.Ability;
-using Events;
 
 /// <summary>
 /// Per-combatant floating combat text. Events queue text entries, and Update releases them one at a

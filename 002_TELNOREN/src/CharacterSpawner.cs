@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Game.Entities;
 /// <summary>
 /// Keeps one entry per spawn node, keyed by NodeId, and swaps that node's content between a loading
 /// spinner and a loaded character.

@@ -1,5 +1,4 @@
 using System;
-using JaldaVio;
 
 // Binds an object to a controller and provides data to the controller.
 // Think of this as the Data interface and the controller as the Views.

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DataObjects;
-using BelbeVex.Foundation.JSON;
-using BelbeVex.TimeCrisis.ProtoNetwork;
 using UnityEngine;
 
 /// <summary>

@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using BelbeVex.TimeCrisis.ProtoNetwork;
 using System;
-using DataObjects;
-using BelbeVex.Foundation.JSON;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using RALTARIOEncounterLayouts;
 using System.Collections.Generic;
 using System.Linq;
 

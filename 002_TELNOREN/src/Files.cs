@@ -1,4 +1,3 @@
-using RALTARIOPublish;
 using UnityEngine;
 
 public class Files

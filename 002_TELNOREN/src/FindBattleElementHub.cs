@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Cloud.Assets;
-using Cloud.Asserts;
 
 /// <summary>
 /// Find card for a battle: cost button, drop-rate label, arena screenshot and, for live-event

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Cloud.Assets;
 
 /// <summary>
 /// Card shell shared by battle, store and mission finds; exactly one of the three sub-hubs is

@@ -1,4 +1,3 @@
-using Fabric;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

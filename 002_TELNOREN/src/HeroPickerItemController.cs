@@ -1,4 +1,3 @@
-using Cloud.Unity;
 using System;
 using System.Collections;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System.Collections;
-using Cloud.Unity;
 using UnityEngine;
 
 public class HeroPopupUIController : MonoBehaviour

@@ -1,4 +1,3 @@
-using TF;
 using UnityEngine;
 using UnityEngine.Serialization;
 

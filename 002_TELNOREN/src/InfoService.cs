@@ -3,7 +3,6 @@ using UnityEngine.Experimental.Networking;
 using System.Collections;
 using System.Text;
 using System.Collections.Generic;
-using Fabric.Internal.ThirdParty.MiniJSON;
 using System;
 
 /// <summary>
@@ -65,7 +64,7 @@ public class InfoService
         {
             // Assigned before parsing so the catch block can report the raw response text.
             gameserverEnvData = Encoding.UTF8.GetString(request.downloadHandler.data);
-            environmentConfiguration = Json.Deserialize(gameserverEnvData) as Dictionary<string, object>;
+            environmentConfiguration = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(gameserverEnvData);
             
             // Throws if the body is not a JSON object or has no "name" key; the catch reports it
             // instead of the coroutine failing.

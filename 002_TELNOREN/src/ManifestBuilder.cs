@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 
 using UnityEngine;
-using UnityEditor;
 
 /// <summary>
 /// Base for manifest builders. Subclasses supply the manifest JSON and the version string, and this

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using com.tinylabproductions.TLPLib.Concurrent;
 
 public class MapNodeItem : MonoBehaviour 
 {

@@ -5,7 +5,7 @@ using System.IO;
 using UnityEngine;
 using Json;
 using ICSharpCode.SharpZipLib;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using ICSharpCode.SharpZipLib.GZip;
 
 /// <summary>

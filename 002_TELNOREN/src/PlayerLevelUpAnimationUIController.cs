@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using BrariLor.UI;
 
 public class PlayerLevelUpAnimationUIController : PopupBehaviour
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using JaldaVio;
 
 /// <summary>
 /// Full-screen celebration shown after the player levels up; plays two VFX, reveals text in a timed

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Newtonsoft.Json;
-using DynamicSpriteFont;
 
 /// <summary>
 /// Turns profile PvP data into plain view models for the PvP screens and routes battle start and

@@ -7,7 +7,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 
-using Prime31;
 
 public sealed class RalveRen : BaseApp, IEventListener
 {

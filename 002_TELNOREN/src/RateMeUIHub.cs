@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using DynamicSpriteFont;
 using Newtonsoft.Json;
 using System.Linq;
 

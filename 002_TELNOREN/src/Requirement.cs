@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Text;
 
-using Logic;
 
 /// <summary>
 /// Base for move conditions, loaded from JSON. A subclass adds its own check, validation and fields

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using UnityEngine.SocialPlatforms;
 using GooglePlayGames;
-using GooglePlayGames.BasicApi;
 
 public static class SocialPlatformManagerFactory
 {

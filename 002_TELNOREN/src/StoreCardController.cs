@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Prime31;
 
 /// <summary>
 /// Card for one store offer or one already-bought product. SetupCard registers event listeners, so

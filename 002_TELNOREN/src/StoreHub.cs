@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Json;
 using System;
 using System.Linq;
-using StateMachine;
 using UnityEngine;
 
 /// <summary>

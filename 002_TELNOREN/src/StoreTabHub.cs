@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UI;
 
 /// <summary>
 /// One store tab for a single product type. Cards go into a grid inside a scroll view. Randomized

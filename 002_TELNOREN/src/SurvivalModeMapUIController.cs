@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BasicResourceData;
-using FENSALIX.Bootstrap.URL;
 using UISystem;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DALVERO;
 using Json;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DALVERO;
 using Json;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Zenmetor.Localization;
 
 /// <summary>
 /// Shows a TextScroll's paragraphs as labels in a table and scrolls them upward. The last paragraph

@@ -922,7 +922,7 @@ public class TrackingManager
         Track(n, st1, st2, st3, 0, l, data);
     }
 
-    public void TrackKTEvent(string eventName, string st1, string st2, string st3)
+    public void TrackKTEvent(string eventName, string st1, string st2 = null, string st3 = null)
     {
         Track(eventName, st1, st2, st3, 0, GetPlayerLevel(), DefaultExtraData());
     }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DCL;
 using UnityEngine;
 
 public class UI3DObject : UIWidget

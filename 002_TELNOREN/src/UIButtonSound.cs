@@ -1,5 +1,4 @@
 using UnityEngine;
-using RALTARIOGame;
 
 /// <summary>
 /// Only stores the chosen sound for this button; nothing in this class plays it.

@@ -1,4 +1,3 @@
-using RALTARIOGame;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using RALTARIOGame;
 using UnityEngine;
 
 public class UINavigationCue : MonoBehaviour {

@@ -1,4 +1,3 @@
-using RALTARIOGame;
 using UnityEngine;
 using System.Collections.Generic;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 
 using UnityEngine;
-using UnityEditor;
 
 /// <summary>
 /// Writes data files listed in the versioned-files config, each with a version file and an optional

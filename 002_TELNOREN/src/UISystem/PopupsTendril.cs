@@ -1,9 +1,7 @@
-using DataKeys;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Metagame;
 
 namespace UISystem
 {

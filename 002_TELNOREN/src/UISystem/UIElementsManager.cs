@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Metagame;
 
 namespace UISystem
 {

@@ -1,7 +1,5 @@
-using DataKeys;
 using System;
 using UnityEngine;
-using Metagame;
 
 namespace UISystem
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Workbench.AssetPipeline.Loading;
 using Json;
 namespace Xenon
 {

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Json = Json;
 using Xenon;
-#if UNITY_ANDROID
-using Fabric.Crashlytics;
-#endif
 
 namespace Xenon
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEditor;
 
 namespace mset {
   public enum Quality { ultra, high, medium, low, custom, }
