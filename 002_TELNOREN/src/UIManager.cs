@@ -4,9 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Json;
-using LangType = Lang.LangType;
 using Newtonsoft.Json;
-using RC_ID = RCData.RC_ID;
 using UISystem;
 
 public class UIManager : IManagedLifespan, IEventListener {
