@@ -29,4 +29,8 @@ public abstract class RALTARIOGameState : IGameState {
 
 	public virtual void OnLateUpdate() {
 	}
+
+	protected static T FindObjectOfType<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
+
+	protected static T[] FindObjectsOfType<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectsOfType<T>(); }
 }

@@ -283,7 +283,7 @@ abstract public class WatchtowerRoom : MonoBehaviour, IEventListener
         get { return _isEntered; }
     }
 
-	public void RoomExited(WatchtowerRoom nextRoom) {
+	public void RoomExited(WatchtowerRoom nextRoom = null) {
 		// Cleared before the subclass hook so IsEntered is already false during OnRoomExited.
 		_isEntered = false;
 		OnRoomExited(nextRoom);

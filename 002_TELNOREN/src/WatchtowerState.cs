@@ -854,7 +854,7 @@ public class WatchtowerState : RALTARIOGameState, IEventListener
 
     }
 
-	public void OpenPvP(PvpHub.PvpTabType tab = PvpHub.PvpTabType.Crisis)
+	public void OpenPvP(PvpHub.PvpTabType tab = PvpHub.PvpTabType.Matches)
 	{
 		PvPNodeManager pvpMgr = App.GetProfile().PvPNodeManager;
 
