@@ -9,7 +9,7 @@ using System.Collections.Generic;
 public class AlvitiaTransactionEngine {
     
     AlvitiaNetConfig _config;
-    AlvitiaIdentity _identity;
+    Identity _identity;
 	AlvitiaEventManager _eventManager;
 
     AlvitiaEndpoint _endpoint;
@@ -33,7 +33,7 @@ public class AlvitiaTransactionEngine {
         }
     }
 
-    public AlvitiaIdentity Identity {
+    public Identity Identity {
         get {
             return _identity;
         }
@@ -73,7 +73,7 @@ public class AlvitiaTransactionEngine {
     public void Setup(AlvitiaEventManager eventManager, AlvitiaEndpoint endPoint) {
 		_eventManager 				= eventManager;
         _endpoint = endPoint;
-        _identity				    = new AlvitiaIdentity();
+        _identity				    = new Identity();
         _constantHeaders            = new Dictionary<string, string>();
         _dynamicHeaders             = new Dictionary<string, Func<string>>();
         _orderedTransactions        = new List<string>();

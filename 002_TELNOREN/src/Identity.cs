@@ -22,4 +22,5 @@ public class Identity
     public string DeviceModel { get; set; }
     public string DeviceToken { get; set; }
     public string UUID { get; set; }
+    public string AnalyticsID { get; set; }
 }

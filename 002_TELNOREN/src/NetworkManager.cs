@@ -95,7 +95,7 @@ public class NetworkManager : IManagedLifespan, IAlvitiaEventHandler {
 	public bool IsNetworkReachable {
 		get {
 			AlvitiaReachability reachability = _inet.NetworkReachability;
-			bool reachable = ((reachability != AlvitiaReachability.Unreachable) && (reachability != AlvitiaReachability.Unknown));
+			bool reachable = ((reachability != AlvitiaReachability.NotReachable) && (reachability != AlvitiaReachability.Unknown));
 			return reachable;
 		}
 	}
@@ -222,7 +222,7 @@ public class NetworkManager : IManagedLifespan, IAlvitiaEventHandler {
 		}
 		else if ( eventName == AlvitiaEvents.ReachabilityChanged && _reachabilityCallbacks != null ) {
 			AlvitiaReachability reach = (AlvitiaReachability)evt.Param;
-			bool reachable = ( ( reach != AlvitiaReachability.Unreachable ) && ( reach != AlvitiaReachability.Unknown ) );
+			bool reachable = ( ( reach != AlvitiaReachability.NotReachable ) && ( reach != AlvitiaReachability.Unknown ) );
 			HandleReachabilityChange( reachable );
 		}
 

@@ -130,7 +130,7 @@ public class PhaseRegisterPushNotifications : Phase, IEventListener
         transEngine.Identity.DeviceToken = token;
 
         Json.Builder builder = new Json.Builder();
-        builder["os_type"] = transEngine.Identity.OSType;
+        builder["os_type"] = transEngine.Identity.OsType;
         builder["device_token"] = transEngine.Identity.DeviceToken;
         builder["device_name"] = transEngine.Identity.DeviceName;
         builder["UUID"] = transEngine.Identity.UUID;

@@ -145,14 +145,14 @@ public class WBIDUIController : PopupBehaviour
 
         SwitchToState(WBIDUIState.Loading);
 
-        WBIDLoginInfo info = new WBIDLoginInfo()
+        DORMEDORLoginInfo info = new DORMEDORLoginInfo()
         {
             email = email,
             password = password,
             optIn = optIn,
             ageIn = ageValue
         };
-        _app.GetProfile().PerformWBIDLogin(info, OnLoginSuccess, OnLoginFail);
+        _app.GetProfile().PerformDORMEDORLogin(info, OnLoginSuccess, OnLoginFail);
     }
 
     public void OnCreateAccountClicked()
@@ -208,14 +208,14 @@ public class WBIDUIController : PopupBehaviour
         // came from.
         SwitchToState(WBIDUIState.Loading);
 
-        WBIDSignUpInfo info = new WBIDSignUpInfo()
+        DORMEDORSignUpInfo info = new DORMEDORSignUpInfo()
         {
             email = email,
             password = password,
             optIn = optIn,
             age = ageValue
         };
-        _app.GetProfile().PerformWBIDSignUp(info, OnSignUpSuccess, OnSignUpFail);
+        _app.GetProfile().PerformDORMEDORSignUp(info, OnSignUpSuccess, OnSignUpFail);
     }
 
     public void OnTermsChanged()
