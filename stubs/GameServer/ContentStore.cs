@@ -1,0 +1,273 @@
+// Stand-in for the game's content host (CDN): the manifests, data bundles and versioned files,
+// built at start from the JSON sources in 002_TELNOREN/Data with the game's own Json.Compiler.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+
+namespace GameServer
+{
+	/// <summary>
+	/// What the content host serves, by file name (the folders in the client's URLs, such as the
+	/// asset version and platform, are not looked at):
+	/// - Data.manifest.{DataVersion}.{platform}.bin and Assets.manifest.{AssetVersion}.{playerType}.bin:
+	///   compiled {assets: {name: {v, c, b, p, l}}, bundles: {name: {hash, bytes, crc, mainAsset,
+	///   dependencies}}, revision};
+	/// - one bundle per data asset: a zip archive holding the asset as "{name}.bytes" (compiled
+	///   JSON: Data/GameData/*.json and the ProtoDB) or "{name}.txt" (text: Data/GameData/*.txt);
+	/// - the versioned files that Resources/Data/VersionedFiles lists: the data file (JSON text),
+	///   its version file ([FNV-1a hash of that text]) and the compiled file.
+	/// The ProtoDB is {category: {protoId: prototype}} from Data/ProtoDB/{category}.json.
+	/// Versions are hashes of what is served, so they change exactly when the sources do.
+	/// </summary>
+	public sealed class ContentStore
+	{
+		private static readonly Regex DataManifestName = new Regex(@"^Data\.manifest\.(.+?)\.[^.]+\.bin$");
+		private static readonly Regex AssetManifestName = new Regex(@"^Assets\.manifest\.(.+?)\.[^.]+\.bin$");
+
+		private readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>(StringComparer.Ordinal);
+		private byte[] _dataManifest;
+		private byte[] _assetManifest;
+
+		public string DataVersion { get; private set; }
+		public string AssetVersion { get; private set; }
+
+		/// <summary>The data assets by name, as the client will load them (for tests and logs).</summary>
+		public IReadOnlyCollection<string> DataAssetNames { get { return _dataAssets.Keys; } }
+
+		private readonly SortedDictionary<string, byte[]> _dataAssets = new SortedDictionary<string, byte[]>(StringComparer.Ordinal);
+		private readonly Dictionary<string, string> _dataAssetFileNames = new Dictionary<string, string>(StringComparer.Ordinal);
+
+		public ContentStore(string gameFolder)
+		{
+			string data = Path.Combine(gameFolder, "Data");
+			LoadGameData(Path.Combine(data, "GameData"));
+			LoadProtoDB(Path.Combine(data, "ProtoDB"));
+			LoadVersionedFiles(Path.Combine(data, "VersionedFiles"), Path.Combine(gameFolder, "Resources"));
+			BuildDataManifest();
+			BuildAssetManifest();
+		}
+
+		/// <summary>
+		/// The file whose name ends the path, if served. Manifests are served only for the current
+		/// version.
+		/// </summary>
+		public bool TryGet(string path, out byte[] bytes)
+		{
+			string name = path.Substring(path.LastIndexOf('/') + 1);
+
+			Match m = DataManifestName.Match(name);
+			if (m.Success)
+			{
+				bytes = m.Groups[1].Value == DataVersion ? _dataManifest : null;
+				return bytes != null;
+			}
+			m = AssetManifestName.Match(name);
+			if (m.Success)
+			{
+				bytes = m.Groups[1].Value == AssetVersion ? _assetManifest : null;
+				return bytes != null;
+			}
+			return _files.TryGetValue(name, out bytes);
+		}
+
+		#region Sources
+		private void LoadGameData(string folder)
+		{
+			if (!Directory.Exists(folder))
+			{
+				return;
+			}
+			foreach (string file in Directory.GetFiles(folder).OrderBy(f => f, StringComparer.Ordinal))
+			{
+				string name = Path.GetFileNameWithoutExtension(file);
+				switch (Path.GetExtension(file))
+				{
+					case ".json":
+						AddDataAsset(name, name + ".bytes", Compile(File.ReadAllText(file)));
+						break;
+					case ".txt":
+						AddDataAsset(name, name + ".txt", Encoding.UTF8.GetBytes(File.ReadAllText(file)));
+						break;
+				}
+			}
+		}
+
+		private void LoadProtoDB(string folder)
+		{
+			if (!Directory.Exists(folder))
+			{
+				return;
+			}
+			var db = new JsonObject();
+			foreach (string file in Directory.GetFiles(folder, "*.json").OrderBy(f => f, StringComparer.Ordinal))
+			{
+				var category = (JsonObject)JsonNode.Parse(File.ReadAllText(file));
+				var lowered = new JsonObject();
+				foreach (var proto in category)
+				{
+					// The client looks prototypes up by lowercased id.
+					lowered[proto.Key.ToLowerInvariant()] = proto.Value.DeepClone();
+				}
+				db[Path.GetFileNameWithoutExtension(file)] = lowered;
+			}
+			AddDataAsset("ProtoDB", "ProtoDB.bytes", Compile(db.ToJsonString()));
+		}
+
+		/// <summary>
+		/// Each task of the client's versioned files config is served from
+		/// Data/VersionedFiles/{taskName}.json.
+		/// </summary>
+		private void LoadVersionedFiles(string folder, string resourcesFolder)
+		{
+			string config = FindResource(Path.Combine(resourcesFolder, "Data"), "VersionedFiles");
+			if (config == null)
+			{
+				return;
+			}
+			var tasks = (JsonArray)JsonNode.Parse(File.ReadAllText(config));
+			foreach (JsonObject task in tasks)
+			{
+				string taskName = (string)task["taskName"];
+				string source = Path.Combine(folder, taskName + ".json");
+				if (!File.Exists(source))
+				{
+					Console.Error.WriteLine("GameServer: no source for versioned file task " + taskName + " (" + source + ")");
+					continue;
+				}
+
+				// Written and versioned the way the game's own PhaseDownloadVersionedFiles.WriteTask
+				// writes them.
+				global::Json.Value contents = global::Json.Parser.Parse(File.ReadAllText(source));
+				string serialized = global::Json.Writer.Write(contents, false, "    ");
+				uint version = global::Json.Compiler.FnvHash32String(serialized);
+
+				_files[(string)task["dataFile"]] = Encoding.UTF8.GetBytes(serialized);
+				_files[(string)task["versionFile"]] = Encoding.UTF8.GetBytes("[" + version + "]");
+				string compiledFile = (string)task["compiledFile"];
+				if (!string.IsNullOrEmpty(compiledFile))
+				{
+					_files[compiledFile] = Compile(serialized);
+				}
+			}
+		}
+
+		private static string FindResource(string folder, string name)
+		{
+			foreach (string ext in new[] { ".json", ".txt", ".bytes" })
+			{
+				string path = Path.Combine(folder, name + ext);
+				if (File.Exists(path))
+				{
+					return path;
+				}
+			}
+			return null;
+		}
+		#endregion
+
+		#region Building
+		private void AddDataAsset(string name, string fileName, byte[] contents)
+		{
+			_dataAssets[name] = contents;
+			_dataAssetFileNames[name] = fileName;
+		}
+
+		private void BuildDataManifest()
+		{
+			var assets = new JsonObject();
+			var bundles = new JsonObject();
+			uint revision = 2166136261;
+
+			foreach (var asset in _dataAssets)
+			{
+				string bundleName = asset.Key.ToLowerInvariant();
+				byte[] bundle = Zip(_dataAssetFileNames[asset.Key], asset.Value);
+				uint crc = Crc32(bundle);
+				string hash = TransactionService.Fnv32(Convert.ToBase64String(bundle)).ToString("x8");
+
+				assets[asset.Key] = new JsonObject
+				{
+					["v"] = (int)(crc & 0x7fffffff),
+					["c"] = crc,
+					["b"] = bundleName,
+					["p"] = "GameData/" + _dataAssetFileNames[asset.Key],
+					["l"] = false
+				};
+				bundles[bundleName] = new JsonObject
+				{
+					["hash"] = hash,
+					["bytes"] = bundle.Length,
+					["crc"] = crc,
+					["mainAsset"] = asset.Key,
+					["dependencies"] = new JsonArray()
+				};
+				_files[bundleName] = bundle;
+				_files[hash] = bundle;
+				revision = (revision ^ crc) * 16777619;
+			}
+
+			var manifest = new JsonObject { ["assets"] = assets, ["bundles"] = bundles, ["revision"] = (int)(revision & 0x7fffffff) };
+			_dataManifest = Compile(manifest.ToJsonString());
+			DataVersion = Crc32(_dataManifest).ToString();
+		}
+
+		/// <summary>
+		/// The game's art is not part of this checkout, so the asset manifest lists no bundles; the
+		/// client then takes its prefabs and textures from Resources.
+		/// </summary>
+		private void BuildAssetManifest()
+		{
+			var manifest = new JsonObject { ["assets"] = new JsonObject(), ["bundles"] = new JsonObject(), ["revision"] = 0 };
+			_assetManifest = Compile(manifest.ToJsonString());
+			AssetVersion = Crc32(_assetManifest).ToString();
+		}
+
+		private static byte[] Compile(string jsonText)
+		{
+			global::Json.Value value = global::Json.Parser.Parse(jsonText);
+			using (var stream = new MemoryStream())
+			{
+				global::Json.Compiler.Compile(value, stream);
+				return stream.ToArray();
+			}
+		}
+
+		private static byte[] Zip(string entryName, byte[] contents)
+		{
+			using (var stream = new MemoryStream())
+			{
+				using (var zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
+				{
+					ZipArchiveEntry entry = zip.CreateEntry(entryName);
+					// A fixed time, so the same sources give the same bundle bytes and versions.
+					entry.LastWriteTime = new DateTimeOffset(2000, 1, 1, 0, 0, 0, TimeSpan.Zero);
+					using (Stream s = entry.Open())
+					{
+						s.Write(contents, 0, contents.Length);
+					}
+				}
+				return stream.ToArray();
+			}
+		}
+
+		private static uint Crc32(byte[] bytes)
+		{
+			uint crc = 0xffffffff;
+			foreach (byte b in bytes)
+			{
+				crc ^= b;
+				for (int k = 0; k < 8; k++)
+				{
+					crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xedb88320 : crc >> 1;
+				}
+			}
+			return ~crc;
+		}
+		#endregion
+	}
+}

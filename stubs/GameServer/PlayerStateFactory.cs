@@ -1,0 +1,53 @@
+// Stand-in for the game's server: a new player's starting state, from the game's data.
+using System.IO;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+	/// <summary>
+	/// Builds a new player's state from 002_TELNOREN/Data/Server/NewPlayer.json (the starting
+	/// currencies, rooms and sections that Profile.Load reads) and fills in what belongs to this
+	/// player: id, name, and the time each currency and harvest starts counting from.
+	/// </summary>
+	public sealed class PlayerStateFactory
+	{
+		private readonly JsonObject _newPlayer;
+		private readonly JsonArray _storeOffers;
+
+		public PlayerStateFactory(string gameFolder)
+		{
+			string serverData = Path.Combine(gameFolder, "Data", "Server");
+			_newPlayer = (JsonObject)JsonNode.Parse(File.ReadAllText(Path.Combine(serverData, "NewPlayer.json")));
+			_storeOffers = (JsonArray)JsonNode.Parse(File.ReadAllText(Path.Combine(serverData, "StoreOffers.json")));
+		}
+
+		public JsonArray StoreOffers { get { return _storeOffers; } }
+
+		public JsonObject CreateNewPlayer(string accountId, string name, long serverNow)
+		{
+			JsonObject user = (JsonObject)_newPlayer.DeepClone();
+			user["id"] = accountId;
+
+			JsonObject profile = (JsonObject)user["ProfileData"];
+			profile["Name"] = name;
+			profile["CreatedAt"] = serverNow;
+
+			var lastUpdate = new JsonObject();
+			foreach (var currency in (JsonObject)profile["Currencies"])
+			{
+				lastUpdate[currency.Key] = serverNow;
+			}
+			profile["CurrenciesLastUpdate"] = lastUpdate;
+
+			if (user["HarvestData"] is JsonObject harvest)
+			{
+				harvest["LastHarvestAt"] = serverNow;
+			}
+			if (user["Meta"] == null)
+			{
+				user["Meta"] = new JsonObject();
+			}
+			return user;
+		}
+	}
+}

@@ -1,0 +1,282 @@
+// Stand-in for the game's server: the transaction service (controller/action requests).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+	/// <summary>
+	/// Answers POST /transaction bodies {"controller", "action", ...} from the account's state.
+	/// Replies {"code", "serverNow", "result", "user"?, "extra"}; "user" is sent whenever the
+	/// action changed the player's state, and the client reloads its profile from it.
+	/// </summary>
+	public sealed class TransactionService
+	{
+		private delegate JsonObject Handler(Account account, JsonObject body, long serverNow);
+
+		private readonly AccountStore _accounts;
+		private readonly ContentStore _content;
+		private readonly PlayerStateFactory _players;
+		private readonly Dictionary<string, Handler> _handlers = new Dictionary<string, Handler>();
+		private readonly HashSet<string> _withoutAuth = new HashSet<string>();
+		private readonly List<JsonObject> _anonymousErrors = new List<JsonObject>();
+
+		public TransactionService(AccountStore accounts, ContentStore content, PlayerStateFactory players)
+		{
+			_accounts = accounts;
+			_content = content;
+			_players = players;
+
+			Add("UserController/GetTransactionBuildVersion", GetTransactionBuildVersion, false);
+			Add("UnhandledExceptionController/OnError", OnError, false);
+			Add("UserController/UserInit", UserInit, true);
+			Add("StoreController/GetOffers", GetOffers, true);
+			Add("AchievementController/GetAchievements", GetAchievements, true);
+			Add("WatchtowerController/UnlockRoom", UnlockRoom, true);
+			Add("WatchtowerController/GetWatchtowerBadgingInfo", GetWatchtowerBadgingInfo, true);
+		}
+
+		/// <summary>
+		/// A hash of the served action names: it changes whenever the set of transactions does.
+		/// </summary>
+		public string TransactionVersion
+		{
+			get
+			{
+				string names = string.Join(",", _handlers.Keys.OrderBy(k => k, StringComparer.Ordinal));
+				return Fnv32(names).ToString();
+			}
+		}
+
+		public IReadOnlyList<JsonObject> AnonymousErrors { get { return _anonymousErrors; } }
+
+		/// <summary>
+		/// Runs one transaction. Unknown actions answer 404; actions that need a session answer 401
+		/// unless the auth-user-key and auth-token headers name an account and its current token.
+		/// </summary>
+		public JsonObject Handle(JsonObject body, string accountId, string token, long serverNow)
+		{
+			string controller = (string)body["controller"];
+			string action = (string)body["action"];
+			string key = controller + "/" + action;
+
+			Handler handler;
+			if (!_handlers.TryGetValue(key, out handler))
+			{
+				return Protocol.Error(404, "no such transaction: " + key, serverNow);
+			}
+
+			Account account = _accounts.Authenticate(accountId, token);
+			if (account == null && !_withoutAuth.Contains(key))
+			{
+				return Protocol.Error(401, "not signed in, or signed in elsewhere", serverNow);
+			}
+
+			int versionBefore = account == null ? 0 : account.Version;
+			JsonObject reply = handler(account, body, serverNow);
+
+			if (account != null && account.User != null && (account.Version != versionBefore || key == "UserController/UserInit"))
+			{
+				reply["user"] = account.User.DeepClone();
+			}
+			if (reply["extra"] == null)
+			{
+				reply["extra"] = new JsonObject();
+			}
+			return reply;
+		}
+
+		#region Actions
+		private JsonObject GetTransactionBuildVersion(Account account, JsonObject body, long serverNow)
+		{
+			// The platform version is the client build that asked; the client only needs it to be
+			// set and keeps it with the others.
+			string platformVersion = body["GateVersion"] != null ? body["GateVersion"].ToString() : "0";
+			JsonObject reply = Protocol.Ok(serverNow);
+			reply["result"] = new JsonObject
+			{
+				["AssetVersion"] = _content.AssetVersion,
+				["DataVersion"] = _content.DataVersion,
+				["TransactionVersion"] = TransactionVersion,
+				["PlatformVersion"] = platformVersion,
+				["AssetProtocol"] = "http",
+				["DataProtocol"] = "http"
+			};
+			return reply;
+		}
+
+		/// <summary>
+		/// Keeps the report with the account that sent it (or with the anonymous ones before login).
+		/// </summary>
+		private JsonObject OnError(Account account, JsonObject body, long serverNow)
+		{
+			JsonObject report = (JsonObject)body.DeepClone();
+			report["receivedAt"] = serverNow;
+			if (account != null)
+			{
+				account.ReportedErrors.Add(report);
+			}
+			else
+			{
+				_anonymousErrors.Add(report);
+			}
+			JsonObject reply = Protocol.Ok(serverNow);
+			reply["result"] = new JsonObject { ["logged"] = true };
+			return reply;
+		}
+
+		/// <summary>
+		/// A new account gets a new player's state, named after the profileName sent (the social
+		/// user name) or after its id; later UserInits return the state as it now is.
+		/// </summary>
+		private JsonObject UserInit(Account account, JsonObject body, long serverNow)
+		{
+			if (account.User == null)
+			{
+				string name = (string)body["profileName"];
+				if (string.IsNullOrEmpty(name))
+				{
+					name = "Player " + account.Id;
+				}
+				account.User = _players.CreateNewPlayer(account.Id, name, serverNow);
+				account.Version = 1;
+			}
+			account.User["Meta"]["Version"] = account.Version;
+
+			JsonObject reply = Protocol.Ok(serverNow);
+			reply["result"] = new JsonObject();
+			return reply;
+		}
+
+		/// <summary>
+		/// The store offers that the player has not bought to its limit; with none configured the
+		/// list is empty and the client skips billing.
+		/// </summary>
+		private JsonObject GetOffers(Account account, JsonObject body, long serverNow)
+		{
+			var offers = new JsonArray();
+			JsonObject purchased = account.User != null ? account.User["ProfileData"]["OffersPurchased"] as JsonObject : null;
+			foreach (JsonObject offer in _players.StoreOffers)
+			{
+				string id = (string)offer["id"];
+				int limit = offer["limit"] != null ? (int)offer["limit"] : int.MaxValue;
+				int bought = purchased != null && purchased[id] != null ? (int)purchased[id] : 0;
+				if (bought < limit)
+				{
+					offers.Add(offer.DeepClone());
+				}
+			}
+			JsonObject reply = Protocol.Ok(serverNow);
+			reply["result"] = offers;
+			return reply;
+		}
+
+		/// <summary>
+		/// The achievements the player has completed so far (none for a new player).
+		/// </summary>
+		private JsonObject GetAchievements(Account account, JsonObject body, long serverNow)
+		{
+			JsonNode done = account.User != null ? account.User["ProfileData"]["Achievements"] : null;
+			JsonObject reply = Protocol.Ok(serverNow);
+			reply["result"] = new JsonObject { ["achievements"] = done != null ? done.DeepClone() : new JsonArray() };
+			return reply;
+		}
+
+		/// <summary>
+		/// Body {"RoomName", "Cost": {currency: amount}}. Takes the cost from the player's
+		/// currencies and adds the room to the unlocked rooms; a room already unlocked, or a cost
+		/// the player cannot pay, answers result.error and changes nothing.
+		/// </summary>
+		private JsonObject UnlockRoom(Account account, JsonObject body, long serverNow)
+		{
+			JsonObject reply = Protocol.Ok(serverNow);
+			if (account.User == null)
+			{
+				reply["result"] = new JsonObject { ["error"] = "no_profile" };
+				return reply;
+			}
+
+			string room = (string)body["RoomName"];
+			JsonObject profile = (JsonObject)account.User["ProfileData"];
+			JsonArray rooms = profile["UnlockedRooms"] as JsonArray;
+			if (rooms == null)
+			{
+				rooms = new JsonArray();
+				profile["UnlockedRooms"] = rooms;
+			}
+			if (string.IsNullOrEmpty(room) || rooms.Any(r => (string)r == room))
+			{
+				reply["result"] = new JsonObject { ["error"] = "room_already_unlocked" };
+				return reply;
+			}
+
+			JsonObject currencies = (JsonObject)profile["Currencies"];
+			JsonObject cost = body["Cost"] as JsonObject ?? new JsonObject();
+			foreach (KeyValuePair<string, JsonNode> c in cost)
+			{
+				long have = currencies[c.Key] != null ? (long)currencies[c.Key] : 0L;
+				if (have < (long)c.Value)
+				{
+					reply["result"] = new JsonObject { ["error"] = "insufficient_" + c.Key };
+					return reply;
+				}
+			}
+			foreach (KeyValuePair<string, JsonNode> c in cost)
+			{
+				currencies[c.Key] = (long)currencies[c.Key] - (long)c.Value;
+			}
+			rooms.Add(room);
+			Changed(account);
+
+			reply["result"] = new JsonObject { ["RoomName"] = room };
+			return reply;
+		}
+
+		/// <summary>
+		/// The hub's badges: the player's pending alliance requests (none without an alliance).
+		/// </summary>
+		private JsonObject GetWatchtowerBadgingInfo(Account account, JsonObject body, long serverNow)
+		{
+			JsonArray requests = account.User != null ? account.User["ProfileData"]["AllianceRequests"] as JsonArray : null;
+			JsonObject reply = Protocol.Ok(serverNow);
+			reply["result"] = new JsonObject
+			{
+				["success"] = true,
+				["numRequests"] = requests != null ? requests.Count : 0
+			};
+			return reply;
+		}
+		#endregion
+
+		#region Helpers
+		private void Add(string key, Handler handler, bool needsSession)
+		{
+			_handlers[key] = handler;
+			if (!needsSession)
+			{
+				_withoutAuth.Add(key);
+			}
+		}
+
+		private static void Changed(Account account)
+		{
+			account.Version++;
+			account.User["Meta"]["Version"] = account.Version;
+		}
+
+		/// <summary>FNV-1a, 32 bits, over the UTF-8 bytes.</summary>
+		public static uint Fnv32(string text)
+		{
+			uint hash = 2166136261;
+			foreach (byte b in Encoding.UTF8.GetBytes(text))
+			{
+				hash ^= b;
+				hash *= 16777619;
+			}
+			return hash;
+		}
+		#endregion
+	}
+}
