@@ -17,11 +17,13 @@ namespace GameServer
 	/// - Data.manifest.{DataVersion}.{platform}.bin and Assets.manifest.{AssetVersion}.{playerType}.bin:
 	///   compiled {assets: {name: {v, c, b, p, l}}, bundles: {name: {hash, bytes, crc, mainAsset,
 	///   dependencies}}, revision};
-	/// - one bundle per data asset: a zip archive holding the asset as "{name}.bytes" (compiled
-	///   JSON: Data/GameData/*.json and the ProtoDB) or "{name}.txt" (text: Data/GameData/*.txt);
+	/// - one bundle per data asset: a zip archive holding the asset as "{name}.txt" (JSON text:
+	///   Data/GameData/*.json) or "{name}.bytes" (compiled JSON: Data/GameData/Compiled/*.json,
+	///   the ProtoDB and the CharacterIndex);
 	/// - the versioned files that Resources/Data/VersionedFiles lists: the data file (JSON text),
 	///   its version file ([FNV-1a hash of that text]) and the compiled file.
-	/// The ProtoDB is {category: {protoId: prototype}} from Data/ProtoDB/{category}.json.
+	/// The ProtoDB is {category: {protoId: prototype}} from Data/ProtoDB/{category}.json, and the
+	/// CharacterIndex is worked out from it.
 	/// Versions are hashes of what is served, so they change exactly when the sources do.
 	/// </summary>
 	public sealed class ContentStore
@@ -76,35 +78,38 @@ namespace GameServer
 		}
 
 		#region Sources
+		/// <summary>
+		/// Data/GameData/*.json are text assets (their managers parse the text);
+		/// Data/GameData/Compiled/*.json are compiled, for the managers that read the bytes with
+		/// Json.Compiler.Parse.
+		/// </summary>
 		private void LoadGameData(string folder)
 		{
-			if (!Directory.Exists(folder))
-			{
-				return;
-			}
-			foreach (string file in Directory.GetFiles(folder).OrderBy(f => f, StringComparer.Ordinal))
+			foreach (string file in JsonFiles(folder))
 			{
 				string name = Path.GetFileNameWithoutExtension(file);
-				switch (Path.GetExtension(file))
-				{
-					case ".json":
-						AddDataAsset(name, name + ".bytes", Compile(File.ReadAllText(file)));
-						break;
-					case ".txt":
-						AddDataAsset(name, name + ".txt", Encoding.UTF8.GetBytes(File.ReadAllText(file)));
-						break;
-				}
+				// Parsed and written back, so a source that is not JSON fails here and not in the client.
+				string text = global::Json.Writer.Write(global::Json.Parser.Parse(File.ReadAllText(file)), false, "    ");
+				AddDataAsset(name, name + ".txt", Encoding.UTF8.GetBytes(text));
 			}
+			foreach (string file in JsonFiles(Path.Combine(folder, "Compiled")))
+			{
+				string name = Path.GetFileNameWithoutExtension(file);
+				AddDataAsset(name, name + ".bytes", Compile(File.ReadAllText(file)));
+			}
+		}
+
+		private static IEnumerable<string> JsonFiles(string folder)
+		{
+			return Directory.Exists(folder)
+				? Directory.GetFiles(folder, "*.json").OrderBy(f => f, StringComparer.Ordinal)
+				: Enumerable.Empty<string>();
 		}
 
 		private void LoadProtoDB(string folder)
 		{
-			if (!Directory.Exists(folder))
-			{
-				return;
-			}
 			var db = new JsonObject();
-			foreach (string file in Directory.GetFiles(folder, "*.json").OrderBy(f => f, StringComparer.Ordinal))
+			foreach (string file in JsonFiles(folder))
 			{
 				var category = (JsonObject)JsonNode.Parse(File.ReadAllText(file));
 				var lowered = new JsonObject();
@@ -116,6 +121,55 @@ namespace GameServer
 				db[Path.GetFileNameWithoutExtension(file)] = lowered;
 			}
 			AddDataAsset("ProtoDB", "ProtoDB.bytes", Compile(db.ToJsonString()));
+			AddDataAsset("CharacterIndex", "CharacterIndex.bytes", Compile(BuildCharacterIndex(db).ToJsonString()));
+		}
+
+		/// <summary>
+		/// The index the client keeps beside the ProtoDB (CharacterAttributeIndex): the prototype ids
+		/// of the categories it lists without reading the whole database, and the currency
+		/// prototype of each currency type. Characters are ownable unless they say "ownable": false.
+		/// </summary>
+		private static JsonObject BuildCharacterIndex(JsonObject db)
+		{
+			var currencyByType = new JsonObject();
+			foreach (var proto in Category(db, "Currency"))
+			{
+				currencyByType[(string)proto.Value["type"]] = proto.Key;
+			}
+			var ownable = new JsonArray();
+			foreach (var proto in Category(db, "Character"))
+			{
+				if (proto.Value["ownable"] == null || (bool)proto.Value["ownable"])
+				{
+					ownable.Add(proto.Key);
+				}
+			}
+			return new JsonObject
+			{
+				["CurrencyProtoIDByType"] = currencyByType,
+				["AllCharacters"] = Ids(db, "Character"),
+				["OwnableCharacters"] = ownable,
+				["CampaignIDs"] = Ids(db, "Campaign"),
+				["MapIDs"] = Ids(db, "Map"),
+				["ScheduleIDs"] = Ids(db, "EventSchedule"),
+				["AllSynergies"] = Ids(db, "Synergy"),
+				["XPItemIDs"] = Ids(db, "XPItem")
+			};
+		}
+
+		private static JsonObject Category(JsonObject db, string name)
+		{
+			return db[name] as JsonObject ?? new JsonObject();
+		}
+
+		private static JsonArray Ids(JsonObject db, string category)
+		{
+			var ids = new JsonArray();
+			foreach (var proto in Category(db, category))
+			{
+				ids.Add(proto.Key);
+			}
+			return ids;
 		}
 
 		/// <summary>
