@@ -15,6 +15,9 @@ namespace GameServer
 		public string Token;
 		public string Uuid;
 		public string SocialId;
+		public string Email;
+		public string PasswordSalt;
+		public string PasswordHash;
 		public JsonObject User;
 		public int Version;
 		public readonly List<JsonObject> Devices = new List<JsonObject>();

@@ -15,6 +15,7 @@ namespace GameServer
 		private readonly Dictionary<string, Account> _byId = new Dictionary<string, Account>();
 		private readonly Dictionary<string, Account> _byUuid = new Dictionary<string, Account>();
 		private readonly Dictionary<string, Account> _bySocialId = new Dictionary<string, Account>();
+		private readonly Dictionary<string, Account> _byEmail = new Dictionary<string, Account>();
 		private int _nextId = 1;
 
 		public int Count { get { return _byId.Count; } }
@@ -81,6 +82,48 @@ namespace GameServer
 		{
 			Account account;
 			return accountId != null && _byId.TryGetValue(accountId, out account) ? account : null;
+		}
+
+		/// <summary>
+		/// Ties the e-mail and a salted hash of the password to the account; false when another
+		/// account has the e-mail.
+		/// </summary>
+		public bool RegisterEmail(Account account, string email, string password)
+		{
+			Account owner;
+			if (_byEmail.TryGetValue(email, out owner) && owner != account)
+			{
+				return false;
+			}
+			account.Email = email;
+			account.PasswordSalt = NewToken();
+			account.PasswordHash = Hash(account.PasswordSalt, password);
+			_byEmail[email] = account;
+			return true;
+		}
+
+		/// <summary>
+		/// The account that has this e-mail login, if the password matches. When it is another
+		/// account than the one signed in, this device's UUID moves to it, so the next auth on the
+		/// device signs in to that account.
+		/// </summary>
+		public Account LoginEmail(Account current, string email, string password)
+		{
+			Account owner;
+			if (!_byEmail.TryGetValue(email, out owner) || owner.PasswordHash != Hash(owner.PasswordSalt, password))
+			{
+				return null;
+			}
+			if (owner != current && current.Uuid != null)
+			{
+				_byUuid[current.Uuid] = owner;
+			}
+			return owner;
+		}
+
+		private static string Hash(string salt, string password)
+		{
+			return Convert.ToHexString(SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(salt + ":" + password)));
 		}
 
 		private static string NewToken()

@@ -36,6 +36,12 @@ namespace GameServer
 			Add("AchievementController/GetAchievements", GetAchievements, true);
 			Add("WatchtowerController/UnlockRoom", UnlockRoom, true);
 			Add("WatchtowerController/GetWatchtowerBadgingInfo", GetWatchtowerBadgingInfo, true);
+			Add("UserController/MarkAsSeen", MarkAsSeen, true);
+			Add("UserController/SetName", SetName, true);
+			Add("UserController/SetRateMe", SetRateMe, true);
+			Add("UserController/InspectProfile", InspectProfile, true);
+			Add("UserController/DORMEDORSignUp", AccountSignUp, true);
+			Add("UserController/DORMEDORLogin", AccountLogin, true);
 		}
 
 		/// <summary>
@@ -248,9 +254,146 @@ namespace GameServer
 			};
 			return reply;
 		}
+		/// <summary>
+		/// Body {"Flag"}: adds the flag to the player's seen flags (once).
+		/// </summary>
+		private JsonObject MarkAsSeen(Account account, JsonObject body, long serverNow)
+		{
+			JsonObject reply = Protocol.Ok(serverNow);
+			string flag = (string)body["Flag"];
+			JsonArray seen = Profile(account)["SeenFlags"] as JsonArray;
+			if (string.IsNullOrEmpty(flag))
+			{
+				reply["result"] = new JsonObject { ["error"] = "flag_missing" };
+				return reply;
+			}
+			if (!seen.Any(f => (string)f == flag))
+			{
+				seen.Add(flag);
+				Changed(account);
+			}
+			reply["result"] = new JsonObject { ["Flag"] = flag };
+			return reply;
+		}
+
+		/// <summary>
+		/// Body {"Name"}: renames the player; an empty name is refused.
+		/// </summary>
+		private JsonObject SetName(Account account, JsonObject body, long serverNow)
+		{
+			JsonObject reply = Protocol.Ok(serverNow);
+			string name = (string)body["Name"];
+			if (string.IsNullOrWhiteSpace(name))
+			{
+				reply["result"] = new JsonObject { ["error"] = "name_empty" };
+				return reply;
+			}
+			Profile(account)["Name"] = name.Trim();
+			Changed(account);
+			reply["result"] = new JsonObject { ["Name"] = name.Trim() };
+			return reply;
+		}
+
+		/// <summary>
+		/// Body {"RateMeSeen", "NoMoreRateMe"}: keeps the rate-me popup state.
+		/// </summary>
+		private JsonObject SetRateMe(Account account, JsonObject body, long serverNow)
+		{
+			JsonObject profile = Profile(account);
+			profile["RateMeSeen"] = body["RateMeSeen"] != null ? (int)body["RateMeSeen"] : 0;
+			profile["NoMoreRateMe"] = body["NoMoreRateMe"] != null && (bool)body["NoMoreRateMe"];
+			Changed(account);
+			JsonObject reply = Protocol.Ok(serverNow);
+			reply["result"] = new JsonObject();
+			return reply;
+		}
+
+		/// <summary>
+		/// Body {"OtherUserID"}: what another player shows of themselves (id, name and level, heroes,
+		/// teams, items); result.error when there is no such player.
+		/// </summary>
+		private JsonObject InspectProfile(Account account, JsonObject body, long serverNow)
+		{
+			JsonObject reply = Protocol.Ok(serverNow);
+			Account other = _accounts.Find((string)body["OtherUserID"]);
+			if (other == null || other.User == null)
+			{
+				reply["result"] = new JsonObject { ["error"] = "no_such_player" };
+				return reply;
+			}
+			JsonObject profile = (JsonObject)other.User["ProfileData"];
+			reply["result"] = new JsonObject
+			{
+				["id"] = other.Id,
+				["ProfileData"] = new JsonObject { ["Name"] = profile["Name"]?.DeepClone(), ["Level"] = profile["Level"]?.DeepClone(), ["XP"] = profile["XP"]?.DeepClone() },
+				["CharacterData"] = other.User["CharacterData"]?.DeepClone(),
+				["SuperteamData"] = other.User["SuperteamData"]?.DeepClone(),
+				["InventoryData"] = other.User["InventoryData"]?.DeepClone()
+			};
+			return reply;
+		}
+
+		/// <summary>
+		/// Body {"email", "password", "optIn", "age"}: ties an e-mail login to this account. The
+		/// e-mail must be free, the password at least 6 characters and the age at least 13.
+		/// </summary>
+		private JsonObject AccountSignUp(Account account, JsonObject body, long serverNow)
+		{
+			JsonObject reply = Protocol.Ok(serverNow);
+			string email = ((string)body["email"] ?? string.Empty).Trim().ToLowerInvariant();
+			string password = (string)body["password"] ?? string.Empty;
+			int age = body["age"] != null ? (int)body["age"] : 0;
+
+			string error = null;
+			if (email.Length == 0 || !email.Contains("@")) error = "invalid_email";
+			else if (password.Length < 6) error = "invalid_password";
+			else if (age < 13) error = "invalid_age";
+			else if (!_accounts.RegisterEmail(account, email, password)) error = "email_taken";
+
+			if (error != null)
+			{
+				reply["result"] = new JsonObject { ["error"] = error };
+				return reply;
+			}
+			JsonObject profile = Profile(account);
+			profile["IsWBIDLoggedIn"] = true;
+			profile["WBIDEmail"] = email;
+			profile["EmailOptIn"] = body["optIn"] != null && (bool)body["optIn"];
+			Changed(account);
+			reply["result"] = new JsonObject { ["email"] = email };
+			return reply;
+		}
+
+		/// <summary>
+		/// Body {"email", "password", ...}: signs in with an e-mail login. If it belongs to another
+		/// account, this device is moved to that account (it takes effect at the next auth).
+		/// </summary>
+		private JsonObject AccountLogin(Account account, JsonObject body, long serverNow)
+		{
+			JsonObject reply = Protocol.Ok(serverNow);
+			string email = ((string)body["email"] ?? string.Empty).Trim().ToLowerInvariant();
+			Account owner = _accounts.LoginEmail(account, email, (string)body["password"] ?? string.Empty);
+			if (owner == null)
+			{
+				reply["result"] = new JsonObject { ["error"] = "wrong_email_or_password" };
+				return reply;
+			}
+			reply["result"] = new JsonObject { ["email"] = email, ["account_id"] = owner.Id };
+			return reply;
+		}
 		#endregion
 
 		#region Helpers
+		/// <summary>The player's ProfileData; actions after UserInit only.</summary>
+		private static JsonObject Profile(Account account)
+		{
+			if (account.User == null)
+			{
+				throw new InvalidOperationException("UserInit has not run for " + account.Id);
+			}
+			return (JsonObject)account.User["ProfileData"];
+		}
+
 		private void Add(string key, Handler handler, bool needsSession)
 		{
 			_handlers[key] = handler;
