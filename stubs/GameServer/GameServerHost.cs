@@ -149,7 +149,7 @@ namespace GameServer
 					break;
 
 				case "/transaction":
-					JsonObject reply = _transactions.Handle(body, accountId, token, now);
+					JsonObject reply = _transactions.Handle(body, accountId, token, context.Request.Headers["device-id"], now);
 					Account account = _accounts.Authenticate(accountId, token);
 					if (account != null)
 					{

@@ -42,6 +42,7 @@ namespace GameServer
 			Add("UserController/InspectProfile", InspectProfile, true);
 			Add("UserController/DORMEDORSignUp", AccountSignUp, true);
 			Add("UserController/DORMEDORLogin", AccountLogin, true);
+			Add("AuthController/GetConflictInfo", GetConflictInfo, true);
 		}
 
 		/// <summary>
@@ -62,7 +63,7 @@ namespace GameServer
 		/// Runs one transaction. Unknown actions answer 404; actions that need a session answer 401
 		/// unless the auth-user-key and auth-token headers name an account and its current token.
 		/// </summary>
-		public JsonObject Handle(JsonObject body, string accountId, string token, long serverNow)
+		public JsonObject Handle(JsonObject body, string accountId, string token, string deviceUuid, long serverNow)
 		{
 			string controller = (string)body["controller"];
 			string action = (string)body["action"];
@@ -78,6 +79,11 @@ namespace GameServer
 			if (account == null && !_withoutAuth.Contains(key))
 			{
 				return Protocol.Error(401, "not signed in, or signed in elsewhere", serverNow);
+			}
+
+			if (account != null && key == "UserController/UserInit")
+			{
+				_accounts.Resolve(deviceUuid, account);
 			}
 
 			int versionBefore = account == null ? 0 : account.Version;
@@ -254,6 +260,23 @@ namespace GameServer
 			};
 			return reply;
 		}
+		/// <summary>
+		/// Sent, as the social account, with the conflict reply as body: result is [that account,
+		/// the device's account], each {userKey, token, profileData.cachedData}.
+		/// </summary>
+		private JsonObject GetConflictInfo(Account account, JsonObject body, long serverNow)
+		{
+			JsonNode data = body["error"]?["data"] ?? body["message"]?["data"];
+			JsonArray info = _accounts.ConflictInfo(account, data != null ? (string)data["account_A_id"] : null);
+			if (info == null)
+			{
+				return Protocol.Error(404, "no account conflict", serverNow);
+			}
+			JsonObject reply = Protocol.Ok(serverNow);
+			reply["result"] = info;
+			return reply;
+		}
+
 		/// <summary>
 		/// Body {"Flag"}: adds the flag to the player's seen flags (once).
 		/// </summary>
