@@ -1,5 +1,4 @@
 using System;
-using Workbench.AssetPipeline.Loading;
 
 /// <summary>
 /// A thin request wrapper. Each call sends one request to the Chat service and passes only the

@@ -24,6 +24,7 @@ namespace GameServer
 		private AccountStore _accounts;
 		private ContentStore _content;
 		private TransactionService _transactions;
+		private ChatService _chat;
 
 		public GameServerHost(ServerOptions options)
 		{
@@ -45,6 +46,7 @@ namespace GameServer
 			_accounts = new AccountStore();
 			_content = new ContentStore(_options.GameFolder);
 			_transactions = new TransactionService(_accounts, _content, new PlayerStateFactory(_options.GameFolder));
+			_chat = new ChatService();
 
 			GamePort = Listen(_options.GamePort, HandleGame);
 			InfoPort = Listen(_options.InfoPort, HandleInfo);
@@ -119,7 +121,8 @@ namespace GameServer
 
 		#region Services
 		/// <summary>
-		/// POST / (auth), /transaction, /registerDevice (account). Bodies are JSON.
+		/// POST / (auth), /transaction, /registerDevice (account), and the chat commands. Bodies are
+		/// JSON.
 		/// </summary>
 		private void HandleGame(HttpListenerContext context)
 		{
@@ -163,7 +166,14 @@ namespace GameServer
 					break;
 
 				default:
-					Reply(context, 404, Protocol.Error(404, "no service at " + path, now));
+					if (ChatService.Serves(path.Substring(1)))
+					{
+						Reply(context, 200, _chat.Handle(path.Substring(1), _accounts.Authenticate(accountId, token), body, now));
+					}
+					else
+					{
+						Reply(context, 404, Protocol.Error(404, "no service at " + path, now));
+					}
 					break;
 			}
 		}
@@ -279,7 +289,7 @@ namespace GameServer
 			return null;
 		}
 
-		private static void Reply(HttpListenerContext context, int status, JsonObject body)
+		private static void Reply(HttpListenerContext context, int status, JsonNode body)
 		{
 			byte[] bytes = Encoding.UTF8.GetBytes(body.ToJsonString());
 			context.Response.StatusCode = status;

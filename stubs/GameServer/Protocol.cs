@@ -15,6 +15,20 @@ namespace GameServer
 			return DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 		}
 
+		/// <summary>
+		/// A number from a request or from the state, whichever way it was stored; 0 when missing.
+		/// </summary>
+		public static long AsLong(JsonNode node)
+		{
+			JsonValue value = node as JsonValue;
+			if (value == null) return 0L;
+			long l; int i; double d;
+			if (value.TryGetValue(out l)) return l;
+			if (value.TryGetValue(out i)) return i;
+			if (value.TryGetValue(out d)) return (long)d;
+			return 0L;
+		}
+
 		public static JsonObject Ok(long serverNow)
 		{
 			return new JsonObject { ["code"] = 200, ["serverNow"] = serverNow };

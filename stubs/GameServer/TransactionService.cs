@@ -173,8 +173,8 @@ namespace GameServer
 			foreach (JsonObject offer in _players.StoreOffers)
 			{
 				string id = (string)offer["id"];
-				int limit = offer["limit"] != null ? (int)offer["limit"] : int.MaxValue;
-				int bought = purchased != null && purchased[id] != null ? (int)purchased[id] : 0;
+				long limit = offer["limit"] != null ? Protocol.AsLong(offer["limit"]) : long.MaxValue;
+				long bought = purchased != null ? Protocol.AsLong(purchased[id]) : 0L;
 				if (bought < limit)
 				{
 					offers.Add(offer.DeepClone());
@@ -228,8 +228,8 @@ namespace GameServer
 			JsonObject cost = body["Cost"] as JsonObject ?? new JsonObject();
 			foreach (KeyValuePair<string, JsonNode> c in cost)
 			{
-				long have = currencies[c.Key] != null ? (long)currencies[c.Key] : 0L;
-				if (have < (long)c.Value)
+				long have = Protocol.AsLong(currencies[c.Key]);
+				if (have < Protocol.AsLong(c.Value))
 				{
 					reply["result"] = new JsonObject { ["error"] = "insufficient_" + c.Key };
 					return reply;
@@ -237,7 +237,7 @@ namespace GameServer
 			}
 			foreach (KeyValuePair<string, JsonNode> c in cost)
 			{
-				currencies[c.Key] = (long)currencies[c.Key] - (long)c.Value;
+				currencies[c.Key] = Protocol.AsLong(currencies[c.Key]) - Protocol.AsLong(c.Value);
 			}
 			rooms.Add(room);
 			Changed(account);
@@ -323,7 +323,7 @@ namespace GameServer
 		private JsonObject SetRateMe(Account account, JsonObject body, long serverNow)
 		{
 			JsonObject profile = Profile(account);
-			profile["RateMeSeen"] = body["RateMeSeen"] != null ? (int)body["RateMeSeen"] : 0;
+			profile["RateMeSeen"] = Protocol.AsLong(body["RateMeSeen"]);
 			profile["NoMoreRateMe"] = body["NoMoreRateMe"] != null && (bool)body["NoMoreRateMe"];
 			Changed(account);
 			JsonObject reply = Protocol.Ok(serverNow);
@@ -365,7 +365,7 @@ namespace GameServer
 			JsonObject reply = Protocol.Ok(serverNow);
 			string email = ((string)body["email"] ?? string.Empty).Trim().ToLowerInvariant();
 			string password = (string)body["password"] ?? string.Empty;
-			int age = body["age"] != null ? (int)body["age"] : 0;
+			long age = Protocol.AsLong(body["age"]);
 
 			string error = null;
 			if (email.Length == 0 || !email.Contains("@")) error = "invalid_email";
