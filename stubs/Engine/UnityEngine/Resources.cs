@@ -146,7 +146,11 @@ namespace UnityEngine
 		public Object[] allAssets { get; internal set; }
 	}
 
-	/// <summary>A downloaded bundle: its bytes are kept; its assets are blank placeholders by name.</summary>
+	/// <summary>
+	/// A downloaded bundle: its bytes are kept. A bundle that is a zip archive (as the server
+	/// stand-in serves its data) holds text assets, one entry each, named after the asset with any
+	/// extension; every other asset is a blank placeholder by name.
+	/// </summary>
 	public class AssetBundle : Object
 	{
 		internal byte[] _bytes = new byte[0];
@@ -161,8 +165,23 @@ namespace UnityEngine
 		{
 			Object o;
 			string key = assetName + "|" + type.FullName;
-			if (!_assets.TryGetValue(key, out o)) _assets[key] = o = Resources.Blank(assetName, type);
+			if (!_assets.TryGetValue(key, out o)) _assets[key] = o = ReadTextAsset(assetName, type) ?? Resources.Blank(assetName, type);
 			return o;
+		}
+		TextAsset ReadTextAsset(string assetName, Type type)
+		{
+			if (!type.IsAssignableFrom(typeof(TextAsset)) || _bytes.Length < 4 || _bytes[0] != 'P' || _bytes[1] != 'K') return null;
+			using (var zip = new System.IO.Compression.ZipArchive(new MemoryStream(_bytes), System.IO.Compression.ZipArchiveMode.Read))
+			{
+				var entry = zip.Entries.FirstOrDefault(e => string.Equals(Path.GetFileNameWithoutExtension(e.Name), assetName, StringComparison.OrdinalIgnoreCase));
+				if (entry == null) return null;
+				using (var stream = entry.Open())
+				using (var copy = new MemoryStream())
+				{
+					stream.CopyTo(copy);
+					return new TextAsset(assetName, copy.ToArray());
+				}
+			}
 		}
 		public AssetBundleRequest LoadAssetAsync(string assetName) { return LoadAssetAsync(assetName, typeof(Object)); }
 		public AssetBundleRequest LoadAssetAsync(string assetName, Type type)
