@@ -145,7 +145,7 @@ public sealed class AlvitiaSocket
 		// then get invalid arguments.
 		SocketType st = unchecked((SocketType)(-1));
 		ProtocolType pt = unchecked((ProtocolType)(-1));
-		AddressFamily af = (addressType == AlvitiaSocketAddressType.ipv4) ? AddressFamily.InterNetwork : AddressFamily.InterNetworkV6;
+		AddressFamily af = (addressType == AlvitiaSocketAddressType.IPv4) ? AddressFamily.InterNetwork : AddressFamily.InterNetworkV6;
 
 		switch (protocolType)
 		{
