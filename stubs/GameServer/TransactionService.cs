@@ -34,6 +34,7 @@ namespace GameServer
 			Add("UserController/UserInit", UserInit, true);
 			Add("StoreController/GetOffers", GetOffers, true);
 			Add("AchievementController/GetAchievements", GetAchievements, true);
+			Add("AchievementController/UnlockAchievement", UnlockAchievement, true);
 			Add("WatchtowerController/UnlockRoom", UnlockRoom, true);
 			Add("WatchtowerController/GetWatchtowerBadgingInfo", GetWatchtowerBadgingInfo, true);
 			Add("UserController/MarkAsSeen", MarkAsSeen, true);
@@ -186,13 +187,41 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The achievements the player has completed so far (none for a new player).
+		/// The ids of the achievements the player has earned so far (none for a new player).
 		/// </summary>
 		private JsonObject GetAchievements(Account account, JsonObject body, long serverNow)
 		{
-			JsonNode done = account.User != null ? account.User["ProfileData"]["Achievements"] : null;
+			JsonNode earned = account.User != null ? account.User["ProfileData"]["Achievements"] : null;
 			JsonObject reply = Protocol.Ok(serverNow);
-			reply["result"] = new JsonObject { ["achievements"] = done != null ? done.DeepClone() : new JsonArray() };
+			reply["result"] = earned != null ? earned.DeepClone() : new JsonArray();
+			return reply;
+		}
+
+		/// <summary>
+		/// Body {"achievementId"}: records the achievement as earned (once).
+		/// </summary>
+		private JsonObject UnlockAchievement(Account account, JsonObject body, long serverNow)
+		{
+			JsonObject reply = Protocol.Ok(serverNow);
+			string id = (string)body["achievementId"];
+			if (string.IsNullOrEmpty(id))
+			{
+				reply["result"] = new JsonObject { ["error"] = "achievementId_missing" };
+				return reply;
+			}
+			JsonObject profile = Profile(account);
+			JsonArray earned = profile["Achievements"] as JsonArray;
+			if (earned == null)
+			{
+				earned = new JsonArray();
+				profile["Achievements"] = earned;
+			}
+			if (!earned.Any(a => (string)a == id))
+			{
+				earned.Add(id);
+				Changed(account);
+			}
+			reply["result"] = new JsonObject { ["achievementId"] = id };
 			return reply;
 		}
 
