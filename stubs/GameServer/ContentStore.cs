@@ -32,6 +32,8 @@ namespace GameServer
 		private static readonly Regex AssetManifestName = new Regex(@"^Assets\.manifest\.(.+?)\.[^.]+\.bin$");
 
 		private readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>(StringComparer.Ordinal);
+		private readonly Dictionary<string, JsonNode> _gameDataSources = new Dictionary<string, JsonNode>(StringComparer.Ordinal);
+		private readonly Dictionary<string, string> _currencyTypeByProtoId = new Dictionary<string, string>(StringComparer.Ordinal);
 		private byte[] _dataManifest;
 		private byte[] _assetManifest;
 
@@ -52,6 +54,26 @@ namespace GameServer
 			LoadVersionedFiles(Path.Combine(data, "VersionedFiles"), Path.Combine(gameFolder, "Resources"));
 			BuildDataManifest();
 			BuildAssetManifest();
+		}
+
+		/// <summary>
+		/// A data table as the client gets it (Data/GameData/{name}.json), for the server's own rules
+		/// (the login calendar, ...); null when there is none.
+		/// </summary>
+		public JsonNode GameData(string name)
+		{
+			JsonNode node;
+			return _gameDataSources.TryGetValue(name, out node) ? node : null;
+		}
+
+		/// <summary>
+		/// The currency type ("Matter", ...) of a currency prototype id, from the ProtoDB; null if
+		/// the id is not a currency.
+		/// </summary>
+		public string CurrencyType(string protoId)
+		{
+			string type;
+			return protoId != null && _currencyTypeByProtoId.TryGetValue(protoId.ToLowerInvariant(), out type) ? type : null;
 		}
 
 		/// <summary>
@@ -91,6 +113,7 @@ namespace GameServer
 				// Parsed and written back, so a source that is not JSON fails here and not in the client.
 				string text = global::Json.Writer.Write(global::Json.Parser.Parse(File.ReadAllText(file)), false, "    ");
 				AddDataAsset(name, name + ".txt", Encoding.UTF8.GetBytes(text));
+				_gameDataSources[name] = JsonNode.Parse(text);
 			}
 			foreach (string file in JsonFiles(Path.Combine(folder, "Compiled")))
 			{
@@ -122,6 +145,10 @@ namespace GameServer
 			}
 			AddDataAsset("ProtoDB", "ProtoDB.bytes", Compile(db.ToJsonString()));
 			AddDataAsset("CharacterIndex", "CharacterIndex.bytes", Compile(BuildCharacterIndex(db).ToJsonString()));
+			foreach (var proto in Category(db, "Currency"))
+			{
+				_currencyTypeByProtoId[proto.Key] = (string)proto.Value["type"];
+			}
 		}
 
 		/// <summary>

@@ -44,6 +44,8 @@ namespace GameServer
 			Add("UserController/DORMEDORSignUp", AccountSignUp, true);
 			Add("UserController/DORMEDORLogin", AccountLogin, true);
 			Add("AuthController/GetConflictInfo", GetConflictInfo, true);
+			Add("LoginRewardController/UpdateUser", LoginRewardUpdateUser, true);
+			Add("LoginRewardController/CollectDailyLoginBonus", CollectDailyLoginBonus, true);
 		}
 
 		/// <summary>
@@ -433,9 +435,133 @@ namespace GameServer
 			reply["result"] = new JsonObject { ["email"] = email, ["account_id"] = owner.Id };
 			return reply;
 		}
+		/// <summary>
+		/// The player's daily login bonus state for this month (the count starts again each UTC
+		/// month): {TimesCollectedThisMonth, LastTimeCollected, LastTimeUpdated}.
+		/// </summary>
+		private JsonObject LoginRewardUpdateUser(Account account, JsonObject body, long serverNow)
+		{
+			JsonObject reply = Protocol.Ok(serverNow);
+			reply["result"] = LoginRewardState(account, serverNow);
+			return reply;
+		}
+
+		/// <summary>
+		/// Collects today's login bonus: the next day of this month in the login calendar
+		/// (Data/GameData/LoginRewards.json, {year: [12 months of [days]]}). Once a UTC day, and no
+		/// more than the month has days.
+		/// </summary>
+		private JsonObject CollectDailyLoginBonus(Account account, JsonObject body, long serverNow)
+		{
+			JsonObject reply = Protocol.Ok(serverNow);
+			JsonObject state = LoginRewardState(account, serverNow);
+			long times = Protocol.AsLong(state["TimesCollectedThisMonth"]);
+			DateTime now = DateTimeOffset.FromUnixTimeSeconds(serverNow).UtcDateTime;
+			DateTime last = DateTimeOffset.FromUnixTimeSeconds(Protocol.AsLong(state["LastTimeCollected"])).UtcDateTime;
+
+			JsonArray month = _content.GameData("LoginRewards")?[now.Year.ToString()]?[now.Month - 1] as JsonArray;
+			string error = null;
+			if (last.Date == now.Date && Protocol.AsLong(state["LastTimeCollected"]) > 0) error = "already_collected_today";
+			else if (month == null || times >= month.Count) error = "no_reward_left_this_month";
+			if (error != null)
+			{
+				reply["result"] = new JsonObject { ["error"] = error };
+				return reply;
+			}
+
+			JsonNode day = month[(int)times];
+			var reward = new JsonObject
+			{
+				["Type"] = (string)day["Type"],
+				["ID"] = (string)day["Reward"],
+				["Amount"] = Protocol.AsLong(day["Amount"]),
+				["Rank"] = Protocol.AsLong(day["Rank"])
+			};
+			GrantReward(account, reward);
+
+			JsonObject kept = (JsonObject)Profile(account)["LoginReward"];
+			kept["TimesCollectedThisMonth"] = times + 1;
+			kept["LastTimeCollected"] = serverNow;
+			Changed(account);
+
+			JsonObject result = LoginRewardState(account, serverNow);
+			result["Reward"] = reward;
+			reply["result"] = result;
+			return reply;
+		}
+
+		private static JsonObject LoginRewardState(Account account, long serverNow)
+		{
+			JsonObject profile = Profile(account);
+			JsonObject kept = profile["LoginReward"] as JsonObject;
+			string month = DateTimeOffset.FromUnixTimeSeconds(serverNow).UtcDateTime.ToString("yyyy-MM");
+			if (kept == null || (string)kept["Month"] != month)
+			{
+				kept = new JsonObject
+				{
+					["Month"] = month,
+					["TimesCollectedThisMonth"] = 0L,
+					["LastTimeCollected"] = kept != null ? Protocol.AsLong(kept["LastTimeCollected"]) : 0L
+				};
+				profile["LoginReward"] = kept;
+			}
+			return new JsonObject
+			{
+				["TimesCollectedThisMonth"] = Protocol.AsLong(kept["TimesCollectedThisMonth"]),
+				["LastTimeCollected"] = Protocol.AsLong(kept["LastTimeCollected"]),
+				["LastTimeUpdated"] = serverNow
+			};
+		}
 		#endregion
 
 		#region Helpers
+		/// <summary>
+		/// Gives a reward {Type, ID, Amount, Rank}: a currency is added to the player's currencies,
+		/// shards and XP items to their counts in the inventory, materials to the ranked materials.
+		/// </summary>
+		private void GrantReward(Account account, JsonObject reward)
+		{
+			string type = (string)reward["Type"];
+			string id = (string)reward["ID"];
+			long amount = Protocol.AsLong(reward["Amount"]);
+			JsonObject inventory = account.User["InventoryData"] as JsonObject;
+
+			switch (type)
+			{
+				case "Currency":
+				{
+					string currency = _content.CurrencyType(id) ?? id;
+					JsonObject currencies = (JsonObject)Profile(account)["Currencies"];
+					currencies[currency] = Protocol.AsLong(currencies[currency]) + amount;
+					break;
+				}
+				case "Shard":
+				case "XPItem":
+				{
+					JsonObject counts = (JsonObject)inventory[type == "Shard" ? "Shards" : "XPItems"];
+					counts[id] = Protocol.AsLong(counts[id]) + amount;
+					break;
+				}
+				case "Material":
+				{
+					JsonArray materials = (JsonArray)inventory["GearMaterials"];
+					long rank = Protocol.AsLong(reward["Rank"]);
+					JsonObject held = materials.OfType<JsonObject>().FirstOrDefault(m => (string)m["ID"] == id && Protocol.AsLong(m["RK"]) == rank);
+					if (held == null)
+					{
+						materials.Add(new JsonObject { ["ID"] = id, ["RK"] = rank, ["NUM"] = amount });
+					}
+					else
+					{
+						held["NUM"] = Protocol.AsLong(held["NUM"]) + amount;
+					}
+					break;
+				}
+				default:
+					throw new InvalidOperationException("reward type not handled: " + type);
+			}
+		}
+
 		/// <summary>The player's ProfileData; actions after UserInit only.</summary>
 		private static JsonObject Profile(Account account)
 		{
