@@ -45,6 +45,8 @@ namespace GameServer
 			Add("UserController/DORMEDORLogin", AccountLogin, true);
 			Add("AuthController/GetConflictInfo", GetConflictInfo, true);
 			Add("LoginRewardController/UpdateUser", LoginRewardUpdateUser, true);
+			Add("SuperteamsController/UpdateSuperteams", UpdateSuperteams, true);
+			Add("SuperteamsController/RenameSuperteam", RenameSuperteam, true);
 			Add("LoginRewardController/CollectDailyLoginBonus", CollectDailyLoginBonus, true);
 		}
 
@@ -435,6 +437,70 @@ namespace GameServer
 			reply["result"] = new JsonObject { ["email"] = email, ["account_id"] = owner.Id };
 			return reply;
 		}
+		/// <summary>
+		/// Body {"SuperTeam": [[{characterId, teamIndex, teamPosition, teamName}, ...], ...]}: the
+		/// player's teams as a whole. Every hero named must be one the player owns, and a hero
+		/// stands in one slot of a team at most; otherwise nothing changes.
+		/// </summary>
+		private JsonObject UpdateSuperteams(Account account, JsonObject body, long serverNow)
+		{
+			JsonObject reply = Protocol.Ok(serverNow);
+			JsonArray teams = body["SuperTeam"] as JsonArray;
+			if (teams == null)
+			{
+				reply["result"] = new JsonObject { ["error"] = "SuperTeam_missing" };
+				return reply;
+			}
+
+			var owned = new HashSet<string>(((account.User["CharacterData"]["OwnedCharacters"] as JsonArray) ?? new JsonArray())
+				.OfType<JsonObject>().Select(c => (string)c["ID"]));
+			for (int t = 0; t < teams.Count; t++)
+			{
+				var inTeam = new HashSet<string>();
+				foreach (JsonObject slot in ((teams[t] as JsonArray) ?? new JsonArray()).OfType<JsonObject>())
+				{
+					string hero = (string)slot["characterId"];
+					if (string.IsNullOrEmpty(hero))
+					{
+						continue;
+					}
+					if (!owned.Contains(hero) || !inTeam.Add(hero))
+					{
+						reply["result"] = new JsonObject { ["error"] = "invalid_team_member_" + hero };
+						return reply;
+					}
+				}
+			}
+
+			account.User["SuperteamData"]["Teams"] = teams.DeepClone();
+			Changed(account);
+			reply["result"] = new JsonObject();
+			return reply;
+		}
+
+		/// <summary>
+		/// Body {"teamIndex", "name"}: renames one of the player's teams.
+		/// </summary>
+		private JsonObject RenameSuperteam(Account account, JsonObject body, long serverNow)
+		{
+			JsonObject reply = Protocol.Ok(serverNow);
+			JsonArray teams = account.User["SuperteamData"]["Teams"] as JsonArray;
+			long index = Protocol.AsLong(body["teamIndex"]);
+			string name = (string)body["name"];
+			if (teams == null || index < 0 || index >= teams.Count || string.IsNullOrWhiteSpace(name))
+			{
+				reply["result"] = new JsonObject { ["error"] = "invalid_team" };
+				return reply;
+			}
+			foreach (JsonObject slot in ((teams[(int)index] as JsonArray) ?? new JsonArray()).OfType<JsonObject>())
+			{
+				slot["teamName"] = name.Trim();
+			}
+			Changed(account);
+			reply["result"] = new JsonObject();
+			return reply;
+		}
+
 		/// <summary>
 		/// The player's daily login bonus state for this month (the count starts again each UTC
 		/// month): {TimesCollectedThisMonth, LastTimeCollected, LastTimeUpdated}.
