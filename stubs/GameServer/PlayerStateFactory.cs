@@ -7,7 +7,8 @@ namespace GameServer
 	/// <summary>
 	/// Builds a new player's state from 002_TELNOREN/Data/Server/NewPlayer.json (the starting
 	/// currencies, rooms and sections that Profile.Load reads) and fills in what belongs to this
-	/// player: id, name, and the time each currency and harvest starts counting from.
+	/// player: id, name, the time each currency and harvest starts counting from, and the time
+	/// the starting inbox messages arrive.
 	/// </summary>
 	public sealed class PlayerStateFactory
 	{
@@ -42,6 +43,14 @@ namespace GameServer
 			if (user["HarvestData"] is JsonObject harvest)
 			{
 				harvest["LastHarvestAt"] = serverNow;
+			}
+			if (user["Inbox"] is JsonObject inbox)
+			{
+				// The starting messages arrive when the player does.
+				foreach (var message in inbox)
+				{
+					message.Value["timestamp"] = serverNow;
+				}
 			}
 			if (user["Meta"] == null)
 			{

@@ -46,6 +46,9 @@ namespace GameServer
 			Add("AuthController/GetConflictInfo", GetConflictInfo, true);
 			Add("LoginRewardController/UpdateUser", LoginRewardUpdateUser, true);
 			Add("SuperteamsController/UpdateSuperteams", UpdateSuperteams, true);
+			Add("InboxController/GetMessages", GetMessages, true);
+			Add("InboxController/ClaimMessage", ClaimMessage, true);
+			Add("InboxController/SetMessageSeenStates", SetMessageSeenStates, true);
 			Add("SuperteamsController/RenameSuperteam", RenameSuperteam, true);
 			Add("LoginRewardController/CollectDailyLoginBonus", CollectDailyLoginBonus, true);
 		}
@@ -437,6 +440,86 @@ namespace GameServer
 			reply["result"] = new JsonObject { ["email"] = email, ["account_id"] = owner.Id };
 			return reply;
 		}
+		/// <summary>
+		/// Body {"limit"}: the player's inbox messages that have not expired, newest first, as
+		/// {"messages": {id: message}}. Messages live in the player's state ("Inbox").
+		/// </summary>
+		private JsonObject GetMessages(Account account, JsonObject body, long serverNow)
+		{
+			long limit = body["limit"] != null ? Protocol.AsLong(body["limit"]) : long.MaxValue;
+			var messages = new JsonObject();
+			foreach (var m in Inbox(account)
+				.Select(kv => (JsonObject)kv.Value)
+				.Where(m => Protocol.AsLong(m["expirationDate"]) == 0 || Protocol.AsLong(m["expirationDate"]) > serverNow)
+				.OrderByDescending(m => Protocol.AsLong(m["timestamp"]))
+				.Take((int)Math.Min(limit, int.MaxValue)))
+			{
+				messages[(string)m["id"]] = m.DeepClone();
+			}
+			JsonObject reply = Protocol.Ok(serverNow);
+			reply["result"] = new JsonObject { ["messages"] = messages };
+			return reply;
+		}
+
+		/// <summary>
+		/// Body {"messageId"}: gives the message's rewards and removes it. {"success", "errorCode"}
+		/// with the client's codes: 1 unknown message, 2 expired, 3 no rewards.
+		/// </summary>
+		private JsonObject ClaimMessage(Account account, JsonObject body, long serverNow)
+		{
+			JsonObject inbox = Inbox(account);
+			string id = (string)body["messageId"];
+			JsonObject message = id != null ? inbox[id] as JsonObject : null;
+			int code = -1;
+			if (message == null) code = 1;
+			else if (Protocol.AsLong(message["expirationDate"]) != 0 && Protocol.AsLong(message["expirationDate"]) <= serverNow) code = 2;
+			else if (!(message["rewards"] is JsonArray rewards) || rewards.Count == 0) code = 3;
+
+			if (code == -1)
+			{
+				foreach (JsonObject reward in ((JsonArray)message["rewards"]).OfType<JsonObject>())
+				{
+					GrantReward(account, reward);
+				}
+				inbox.Remove(id);
+				Changed(account);
+			}
+			JsonObject reply = Protocol.Ok(serverNow);
+			reply["result"] = new JsonObject { ["success"] = code == -1, ["errorCode"] = code };
+			return reply;
+		}
+
+		/// <summary>
+		/// Body {"messageStates": {id: seen}}: keeps which messages the player has seen.
+		/// </summary>
+		private JsonObject SetMessageSeenStates(Account account, JsonObject body, long serverNow)
+		{
+			JsonObject inbox = Inbox(account);
+			int updated = 0;
+			foreach (var state in (body["messageStates"] as JsonObject) ?? new JsonObject())
+			{
+				if (inbox[state.Key] is JsonObject message)
+				{
+					message["seen"] = state.Value != null && (bool)state.Value;
+					updated++;
+				}
+			}
+			JsonObject reply = Protocol.Ok(serverNow);
+			reply["result"] = new JsonObject { ["updated"] = updated };
+			return reply;
+		}
+
+		private static JsonObject Inbox(Account account)
+		{
+			JsonObject inbox = account.User["Inbox"] as JsonObject;
+			if (inbox == null)
+			{
+				inbox = new JsonObject();
+				account.User["Inbox"] = inbox;
+			}
+			return inbox;
+		}
+
 		/// <summary>
 		/// Body {"SuperTeam": [[{characterId, teamIndex, teamPosition, teamName}, ...], ...]}: the
 		/// player's teams as a whole. Every hero named must be one the player owns, and a hero
