@@ -14,15 +14,23 @@ namespace GameServer
 	{
 		private readonly JsonObject _newPlayer;
 		private readonly JsonArray _storeOffers;
+		private readonly JsonObject _dailySpin;
 
 		public PlayerStateFactory(string gameFolder)
 		{
 			string serverData = Path.Combine(gameFolder, "Data", "Server");
 			_newPlayer = (JsonObject)JsonNode.Parse(File.ReadAllText(Path.Combine(serverData, "NewPlayer.json")));
 			_storeOffers = (JsonArray)JsonNode.Parse(File.ReadAllText(Path.Combine(serverData, "StoreOffers.json")));
+			_dailySpin = (JsonObject)JsonNode.Parse(File.ReadAllText(Path.Combine(serverData, "DailySpin.json")));
 		}
 
 		public JsonArray StoreOffers { get { return _storeOffers; } }
+
+		/// <summary>
+		/// The daily spin wheel (Data/Server/DailySpin.json): its sectors' rewards, and the cost of
+		/// the first, second, ... spin of a UTC day (the last one holds for later spins).
+		/// </summary>
+		public JsonObject DailySpin { get { return _dailySpin; } }
 
 		public JsonObject CreateNewPlayer(string accountId, string name, long serverNow)
 		{

@@ -22,12 +22,14 @@ namespace GameServer
 		private readonly Dictionary<string, Handler> _handlers = new Dictionary<string, Handler>();
 		private readonly HashSet<string> _withoutAuth = new HashSet<string>();
 		private readonly List<JsonObject> _anonymousErrors = new List<JsonObject>();
+		private readonly Random _random;
 
 		public TransactionService(AccountStore accounts, ContentStore content, PlayerStateFactory players)
 		{
 			_accounts = accounts;
 			_content = content;
 			_players = players;
+			_random = new Random();
 
 			Add("UserController/GetTransactionBuildVersion", GetTransactionBuildVersion, false);
 			Add("UnhandledExceptionController/OnError", OnError, false);
@@ -47,6 +49,8 @@ namespace GameServer
 			Add("LoginRewardController/UpdateUser", LoginRewardUpdateUser, true);
 			Add("SuperteamsController/UpdateSuperteams", UpdateSuperteams, true);
 			Add("InboxController/GetMessages", GetMessages, true);
+			Add("DailySpinController/GetDailySpinInfo", GetDailySpinInfo, true);
+			Add("DailySpinController/SpinRewards", SpinRewards, true);
 			Add("InboxController/ClaimMessage", ClaimMessage, true);
 			Add("InboxController/SetMessageSeenStates", SetMessageSeenStates, true);
 			Add("SuperteamsController/RenameSuperteam", RenameSuperteam, true);
@@ -440,6 +444,89 @@ namespace GameServer
 			reply["result"] = new JsonObject { ["email"] = email, ["account_id"] = owner.Id };
 			return reply;
 		}
+		/// <summary>
+		/// The wheel: {"rewards": [reward per sector], "cost": cost of the player's next spin today,
+		/// "nextRollover": when the day's count starts again (next UTC midnight)}.
+		/// </summary>
+		private JsonObject GetDailySpinInfo(Account account, JsonObject body, long serverNow)
+		{
+			JsonObject reply = Protocol.Ok(serverNow);
+			reply["result"] = new JsonObject
+			{
+				["rewards"] = _players.DailySpin["sectors"].DeepClone(),
+				["cost"] = NextSpinCost(account, serverNow).DeepClone(),
+				["nextRollover"] = NextUtcMidnight(serverNow)
+			};
+			return reply;
+		}
+
+		/// <summary>
+		/// Body {"Cost": {currency: amount}}: the cost the client showed must be the player's next
+		/// spin cost and affordable; it is taken, a sector is drawn at random and its reward given.
+		/// Replies {"reward", "sector"}.
+		/// </summary>
+		private JsonObject SpinRewards(Account account, JsonObject body, long serverNow)
+		{
+			JsonObject reply = Protocol.Ok(serverNow);
+			JsonObject cost = NextSpinCost(account, serverNow);
+			JsonObject asked = body["Cost"] as JsonObject ?? new JsonObject();
+			bool same = cost.Count == asked.Count && cost.All(c => Protocol.AsLong(asked[c.Key]) == Protocol.AsLong(c.Value));
+			JsonObject currencies = (JsonObject)Profile(account)["Currencies"];
+			if (!same)
+			{
+				reply["result"] = new JsonObject { ["error"] = "cost_changed" };
+				return reply;
+			}
+			if (cost.Any(c => Protocol.AsLong(currencies[c.Key]) < Protocol.AsLong(c.Value)))
+			{
+				reply["result"] = new JsonObject { ["error"] = "insufficient_currency" };
+				return reply;
+			}
+
+			foreach (var c in cost)
+			{
+				currencies[c.Key] = Protocol.AsLong(currencies[c.Key]) - Protocol.AsLong(c.Value);
+			}
+			JsonArray sectors = (JsonArray)_players.DailySpin["sectors"];
+			int sector = _random.Next(sectors.Count);
+			JsonObject reward = (JsonObject)sectors[sector].DeepClone();
+			GrantReward(account, reward);
+
+			JsonObject spins = DailySpinState(account, serverNow);
+			spins["SpinsToday"] = Protocol.AsLong(spins["SpinsToday"]) + 1;
+			Changed(account);
+
+			reply["result"] = new JsonObject { ["reward"] = reward, ["sector"] = sector };
+			return reply;
+		}
+
+		private JsonObject NextSpinCost(Account account, long serverNow)
+		{
+			JsonArray costs = (JsonArray)_players.DailySpin["costsBySpinOfTheDay"];
+			long spins = Protocol.AsLong(DailySpinState(account, serverNow)["SpinsToday"]);
+			return (JsonObject)costs[(int)Math.Min(spins, costs.Count - 1)];
+		}
+
+		/// <summary>The player's spins of the current UTC day, kept in ProfileData.DailySpin.</summary>
+		private static JsonObject DailySpinState(Account account, long serverNow)
+		{
+			JsonObject profile = Profile(account);
+			string day = DateTimeOffset.FromUnixTimeSeconds(serverNow).UtcDateTime.ToString("yyyy-MM-dd");
+			JsonObject state = profile["DailySpin"] as JsonObject;
+			if (state == null || (string)state["Day"] != day)
+			{
+				state = new JsonObject { ["Day"] = day, ["SpinsToday"] = 0L };
+				profile["DailySpin"] = state;
+			}
+			return state;
+		}
+
+		private static long NextUtcMidnight(long serverNow)
+		{
+			DateTime day = DateTimeOffset.FromUnixTimeSeconds(serverNow).UtcDateTime.Date;
+			return new DateTimeOffset(day.AddDays(1), TimeSpan.Zero).ToUnixTimeSeconds();
+		}
+
 		/// <summary>
 		/// Body {"limit"}: the player's inbox messages that have not expired, newest first, as
 		/// {"messages": {id: message}}. Messages live in the player's state ("Inbox").
