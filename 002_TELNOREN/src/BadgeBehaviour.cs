@@ -1,6 +1,5 @@
 using UnityEngine;
 using Json;
-using Badge;
 
 /// <summary>
 /// Behavior for a UI representation of a badge.  Wrapper around status updates from the BadgeManager.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Behaviours;
 
 /// <summary>
 /// Shows 1 when an owned hero can level up gear, else 0.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Behaviours;
 
 /// <summary>
 /// Shows 1 when an owned hero below max level has enough XP to level, else 0.

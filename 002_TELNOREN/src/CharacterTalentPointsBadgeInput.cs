@@ -1,5 +1,4 @@
 using UnityEngine;
-using Behaviours;
 
 /// <summary>
 /// Counts affordable move upgrades for one hero, primary and secondary each adding one.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Behaviours;
 
 /// <summary>
 /// Shows 1 when an unlocked hero can rank up per the rank-up controller, else 0.

@@ -586,7 +586,7 @@ public class InboxManager
 			if (null != eventRoom)
 			{
 				// A room adds notices only if the player is eligible and the room is activated.
-				if (EligibilityState.Eligible == eventRoom.PlayerMeetsRoomRequirements() && eventRoom.IsActivated())
+				if (WatchtowerRoom.RequirementState.Met == eventRoom.PlayerMeetsRoomRequirements() && eventRoom.IsActivated())
 				{
 					AddEventInbox(app, now, settings, loc, items, CampaignSubType.None);
 				}
@@ -597,7 +597,7 @@ public class InboxManager
 
 			if (null != charEventRoom)
 			{
-				if (EligibilityState.Eligible == charEventRoom.PlayerMeetsRoomRequirements() && charEventRoom.IsActivated())
+				if (WatchtowerRoom.RequirementState.Met == charEventRoom.PlayerMeetsRoomRequirements() && charEventRoom.IsActivated())
 				{
 					AddEventInbox(app, now, settings, loc, items, CampaignSubType.CharacterEvent);
 				}
@@ -608,7 +608,7 @@ public class InboxManager
 
 			if (null != legendaryEventRoom)
 			{
-				if (EligibilityState.Eligible == legendaryEventRoom.PlayerMeetsRoomRequirements() && legendaryEventRoom.IsActivated())
+				if (WatchtowerRoom.RequirementState.Met == legendaryEventRoom.PlayerMeetsRoomRequirements() && legendaryEventRoom.IsActivated())
 				{
 					AddEventInbox(app, now, settings, loc, items, CampaignSubType.LegendaryEvent);
 				}

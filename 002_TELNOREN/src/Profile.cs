@@ -9,7 +9,7 @@ using UnityEngine;
 /// them, derives recharging currency amounts from server time, and wraps the server calls that
 /// change the profile.
 /// </summary>
-public class Profile : IProfile
+public class Profile : IProfile, IProfileController
 {
 	private int _version;
 	private string _id;
@@ -1608,7 +1608,7 @@ public class Profile : IProfile
 			else
 			{
 				GearPrototype gear = _app.GetProtoDB().GetPrototype<GearPrototype>(gearProtoId);
-				GearRankingData.GearRankData rankData = gear.GetGearRankData(nextGearLevel);
+				GearRankData rankData = gear.GetGearRankData(nextGearLevel);
 				int cost = rankData.UpgradeCost;
 
 				costs.Add(new Currency(Currency.HeroPoints, cost));
@@ -1836,7 +1836,7 @@ public class Profile : IProfile
 	/// Only a string "error" counts as failure. A new RemoteProfile is built per call, and only
 	/// when someone will receive it.
 	/// </summary>
-	public void PerformInspectProfile(string otherUserId, Action<IProfile> onSuccess, Action<Json.Value> onError)
+	public void PerformInspectProfile(string otherUserId, Action<IProfile> onSuccess, Action<Json.Value> onError = null)
 	{
 		Json.Builder data = new Json.Builder();
 		data["OtherUserID"] = otherUserId;
