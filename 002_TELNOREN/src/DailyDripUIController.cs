@@ -192,7 +192,7 @@ public class DailyDripUIController : MonoBehaviour, IEventListener
             label.text = lm.T("tf_dailydrip_cooldown_text");
             
         }
-        else if (_dripState == DailyDripState.CanCollect)
+        else if (_dripState == DailyDripState.Active)
         {
             icon.spriteName = activeSprite;
             icon.color = new Color(1, 1, 1, 1);
