@@ -59,6 +59,10 @@ public class CampaignMap
 
 	public int MaximumResets { get { return _maximumResets; } }
 
+	public int OpenDuration { get { return _data["OpenDuration"].AsInt; } }
+	public int RelativeStartTimeOfDay { get { return _data["RelativeStartTimeOfDay"].AsInt; } }
+	public int LockedInterval { get { return _data["LockedInterval"].AsInt; } }
+
 	public static CampaignMap FromJson(Json.Value data)
 	{
 		return new CampaignMap
