@@ -191,7 +191,7 @@ public class ValidationJsonInitializer : Attribute
 	/// Constructor for initializer attribute.
 	/// </summary>
 	/// <param name="functionName">Function name.</param>
-	public ValidationJsonInitializer (string functionName, bool expectId)
+	public ValidationJsonInitializer (string functionName, bool expectId = false)
 	{
 		_functionName = functionName;
 		_expectId = expectId;

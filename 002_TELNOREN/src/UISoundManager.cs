@@ -11,7 +11,7 @@ using UnityEngine;
 /// we should release that cached bundle.
 /// </summary>
 [ValidateAssetManifestElement("AssetName", followKeyMethod: false)]
-[DataSource("UISounds", dataPath: "Data/UISounds.txt", dataGroupManagerKey: "*")]
+[DataSource("UISounds", "Data/UISounds.txt", "*")]
 public class UISoundManager : IEventListener
 {
     // Keep a cached asset bundle handle to all of the audio clips.

@@ -10,7 +10,7 @@ using System.Collections.Generic;
 /// Base attribute for validating the values found at an element path
 /// of a data record.
 /// </summary>
-[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = true)]
+[AttributeUsage(AttributeTargets.Field | AttributeTargets.Class, Inherited = true, AllowMultiple = true)]
 public abstract class ValidateElement : Attribute
 {
     private bool _nullable;
