@@ -80,8 +80,8 @@ public class CampaignPrototype : Prototype
 	protected override void OnSetup()
 	{
 		_maps = AsObjectArray<CampaignMap>(_data["Maps"], CampaignMap.FromJson);
-		_type = Converter.AsEnum<CampaignType>(_data["Type"]);
-		_subType = _data["SubType"].IsNull ? CampaignSubType.None : Converter.AsEnum<CampaignSubType>(_data["SubType"]);
+		_type = Json.Converter.AsEnum<CampaignType>(_data["Type"]);
+		_subType = _data["SubType"].IsNull ? CampaignSubType.None : Json.Converter.AsEnum<CampaignSubType>(_data["SubType"]);
 		_order = _data["Order"].AsInt;
 		_requiredCampaign = FrameworkHelpers.GetNullableLowercasedString(_data["RequiredCampaign"].AsString);
 		_name = _data["Name"].AsString;
