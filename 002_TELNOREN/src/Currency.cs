@@ -59,12 +59,16 @@ public class Currency
 	#endregion Currency prototype ids
 
 	private string _type;
-	private long _value;
+	private int _value;
 
+	/// <summary>
+	/// Amounts are ints; a value outside the int range is a data error and throws an
+	/// OverflowException.
+	/// </summary>
 	public Currency(string type, long value)
 	{
 		_type = type;
-		_value = value;
+		_value = checked((int)value);
 	}
 
 	#region Properties
@@ -74,7 +78,7 @@ public class Currency
 	/// </summary>
 	public string Type { get { return _type; } }
 
-	public long Value { get { return _value; } }
+	public int Value { get { return _value; } }
 
 	#endregion Properties
 
