@@ -92,6 +92,17 @@ public class ItemRewardIconHub : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Hides the count, whatever the decorator mask says.
+	/// </summary>
+	public void HideItemCount()
+	{
+		if (countLabel != null)
+		{
+			countLabel.gameObject.SetActive(false);
+		}
+	}
+
+	/// <summary>
 	/// Shows the decorations the mask names and hides the others.
 	/// </summary>
 	public void SetDecoratorMask(DecoratorDisplayMask mask)
