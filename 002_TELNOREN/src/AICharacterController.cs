@@ -108,7 +108,7 @@ public class AICharacterController : AbstractCharacterController
                 // Assumes the first ability really is an ApplyMoveCombatAbility; the applied move
                 // is looked up by id and its own first ability decides damage or heal targeting,
                 // while AoE and self flags still come from the outer move.
-                ApplyMoveCombatAbility applyMove = move.Abilities[0].CombatAbility as ApplyMoveCombatAbility;
+                ApplyMoveCombatAbility applyMove = move.Abilities[0] as ApplyMoveCombatAbility;
                 string moveId = applyMove.MoveId;
                 MoveInstance appliedMove = combatant.LoadMoveFromCache(moveId);
                 if (appliedMove.FirstAbilityType == "DamageCombatAbility")
@@ -143,7 +143,7 @@ public class AICharacterController : AbstractCharacterController
             //          check these here, and assume that a StatModifier is StatModifier only.
             case "ApplyModifierAbility":
                 {
-                    ApplyModifierAbility applyMod = move.Abilities[0].CombatAbility as ApplyModifierAbility;
+                    ApplyModifierAbility applyMod = move.Abilities[0] as ApplyModifierAbility;
                     if (applyMod != null)
                     {
                         bool isStatMod = applyMod.Modifier is StatModifier;
@@ -166,7 +166,7 @@ public class AICharacterController : AbstractCharacterController
                 break;
             case "RemoveByTagAbility":
                 {
-                    RemoveByTagAbility removeByTagAbility = move.Abilities[0].CombatAbility as RemoveByTagAbility;
+                    RemoveByTagAbility removeByTagAbility = move.Abilities[0] as RemoveByTagAbility;
                     if (removeByTagAbility != null)
                     {
                         // AoE is forced on here so every candidate is collected, letting a
@@ -189,7 +189,7 @@ public class AICharacterController : AbstractCharacterController
                 break;
             case "QueueMoveCombatAbility":
                 {
-                    QueueMoveCombatAbility queueMoveCombatAbility = move.Abilities[0].CombatAbility as QueueMoveCombatAbility;
+                    QueueMoveCombatAbility queueMoveCombatAbility = move.Abilities[0] as QueueMoveCombatAbility;
                     if (queueMoveCombatAbility != null)
                     {
                         FindPotentialTargets(targetSelf, move.TargetsFriendly, includeSelfFriendly, move.TargetsAoE, combatant, potentialTargets, foundTargets);
@@ -201,7 +201,7 @@ public class AICharacterController : AbstractCharacterController
                             {
                                 // Uses the battle's own random generator, unlike
                                 // FindPotentialTargets which uses UnityEngine.Random.
-                                target = foundTargets[BattleRandomNumberGenerator.Range(0, foundTargets.Count)];
+                                target = foundTargets[CombatUtils.BattleRandomNumberGenerator.Range(0, foundTargets.Count)];
                                 foundTargets.Clear();
                                 foundTargets.Add(target);
                             }
@@ -211,7 +211,7 @@ public class AICharacterController : AbstractCharacterController
                 break;
             case "StealModifierAbility":
                 {
-                    StealModifierAbility stealModMove = move.Abilities[0].CombatAbility as StealModifierAbility;
+                    StealModifierAbility stealModMove = move.Abilities[0] as StealModifierAbility;
                     if (stealModMove != null)
                     {
                         // Same collect-all-then-pick-best pattern as RemoveByTagAbility, keyed on

@@ -1,12 +1,8 @@
-using Modifiers;
-using BattleManager;
+using static BattleManager;
 using System.Collections.Generic;
-using CombatAbility;
-using Factory;
-using Helpers;
+using static CombatAbility;
 using Json;
 
-using D20;
 
 /// <summary>
 /// Chooses which move types the computer opponent should drop this turn; a true result from any

@@ -12,6 +12,6 @@ public abstract class AIMoveConditionBase
     {
         // Range(0, 100) gives 0 to 99, so a trigger percent of 99 or more always evaluates and a
         // negative one never does; profiles not listed are always ignored.
-        return BattleRandomNumberGenerator.Range(0, 100) > _triggerPercent || !_profileIDs.Contains(combatant.GetAIProfileID());
+        return CombatUtils.BattleRandomNumberGenerator.Range(0, 100) > _triggerPercent || !_profileIDs.Contains(combatant.GetAIProfileID());
     }
 }

@@ -171,7 +171,7 @@ public class AIProfileData : IStaticData
 				if( unusedRoll <= 0)
 				{
 					// Relies on Custom1 through Custom8 being consecutive enum values.
-					result.moveType = (CombatAbility.AbilityMoveType)((int)(CombatAbility.AbilityMoveType.Custom1) + i);
+					result.moveType = (CombatAbility.AbilityMoveType)((int)(CombatAbility.AbilityMoveType.Special1) + i);
 					break;
 				}
 			}

@@ -1,12 +1,11 @@
 using System.Collections.Generic;
 using System.Text;
-using CombatAbility;
+using static CombatAbility;
 using Json;
 
-using D20;
 
 [CombatAbilityToolFriendlyName("Add Shield Ability")]
-public class AddShieldAbility : CombatAbility.CombatAbility
+public class AddShieldAbility : CombatAbility
 {
 	public const string TypeID = "AddShieldAbility";
 

@@ -1,15 +1,11 @@
 using System.Collections.Generic;
 using System.Text;
-using CombatAbility;
-using Factory;
-using Helpers;
+using static CombatAbility;
 using Json;
-using Modifiers;
 
-using D20;
 
 [CombatAbilityToolFriendlyName("Adjust Cooldown Ability")]
-public class AdjustCooldownAbility : CombatAbility.CombatAbility
+public class AdjustCooldownAbility : CombatAbility
 {
 	public const string TypeID = "AdjustCooldownAbility";
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using CombatAbility;
+using static CombatAbility;
 using Json;
 /// <summary>
 /// Keeps only the available targets that were the target of an execution whose ability carried

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using CombatAbility;
+using static CombatAbility;
 using Json;
 /// <summary>
 /// Keeps the available targets that acted in an earlier move of the given execution type, where

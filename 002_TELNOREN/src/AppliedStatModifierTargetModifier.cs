@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using CombatAbility;
+using static CombatAbility;
 using Json;
 /// <summary>
 /// Same filter as AppliedModifierTargetModifier, except a move matches when it applied a

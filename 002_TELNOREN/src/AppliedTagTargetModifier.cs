@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using CombatAbility;
+using static CombatAbility;
 using Json;
 /// <summary>
 /// Keeps available targets tied to an earlier matching move that applied AppliedTag to a member of

@@ -1,17 +1,15 @@
 using System.Collections.Generic;
 using System.Text;
-using Factory;
 using Json;
-using BattleManager;
-using CombatAbility;
+using static BattleManager;
+using static CombatAbility;
 
-using D20;
 
 /// <summary>
 /// Apply modifier on targets. Apply modifier into some lifecycle.
 /// </summary>
 [CombatAbilityToolFriendlyName("Apply Modifier Ability")]
-public class ApplyModifierAbility : CombatAbility.CombatAbility
+public class ApplyModifierAbility : CombatAbility
 {
     public const string TypeID = "ApplyModifierAbility";
 

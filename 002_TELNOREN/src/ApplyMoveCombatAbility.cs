@@ -1,13 +1,12 @@
 using System.Text;
 using System.Collections.Generic;
 using Json;
-using CombatAbility;
-using BattleManager;
+using static CombatAbility;
+using static BattleManager;
 
-using D20;
 
 [CombatAbilityToolFriendlyName("Apply Move Ability")]
-public class ApplyMoveCombatAbility : CombatAbility.CombatAbility
+public class ApplyMoveCombatAbility : CombatAbility
 {
     public const string TypeID = "ApplyMoveCombatAbility";
 

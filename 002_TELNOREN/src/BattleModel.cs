@@ -547,7 +547,7 @@ public class BattleModel
 
         // Auto-play is always switched off when the model is set up.
         _optionsManager.SetBool(OptionsManager.AutoPlayKey, false);
-        _random = RandomNumberGeneratorFactory.CreateRandomNumberGenerator(RandomNumberGeneratorType.UnityRandomNumberGenerator);
+        _random = RandomNumberGeneratorFactory.CreateRandomNumberGenerator(RandomNumberGeneratorType.Unity);
 
         // Check to see if we should use a fixed random seed
         int fixedRandomSeed = (int)(app.GetGlobalConfig().battleRandomSeed);
@@ -768,7 +768,7 @@ public class BattleModel
     /// combatant is seen by later ones in the following pass. Reordering the passes changes which
     /// effects are live when moves resolve.
     /// </summary>
-    public void CallMoveUpdate(MoveExecutionType moveEvent, CombatantInstance instigator)
+    public void CallMoveUpdate(MoveExecutionType moveEvent, CombatantInstance instigator = null)
     {
         LastInstigator = instigator;
 
@@ -912,7 +912,7 @@ public class BattleModel
                 {
                     ExecutionHistory executionHistory = abilityHistory.executionList[j];
 
-                    if (executionHistory.executionResult == MoveEntryResult.Hit)
+                    if (executionHistory.executionResult == AbilityExecutionResultType.Hit)
                     {
                         // This can re-enter CallMoveUpdate many times, once per hit, each time
                         // queueing more results.

@@ -388,7 +388,7 @@ public class BondManager
 	private BondInfo GenerateBondInfo(string bondId, int count)
 	{
 		BondData.BondLevel bondLevel = GetBondLevel(bondId, count);
-		Move move = _moveData.LoadMove(bondLevel.MoveID);
+		MoveInstance move = _moveData.LoadMove(bondLevel.MoveID);
 		BondInfo result = new BondInfo();
 		result.BondId = bondId;
 		result.Move = move;

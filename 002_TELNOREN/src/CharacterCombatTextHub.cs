@@ -2,9 +2,6 @@ using System.Collections.Generic;
 using System;
 
 
-using Combat.Data;
-using Combat.Ability;
-using Events;
 
 /// <summary>
 /// Per-combatant floating combat text. Events queue text entries, and Update releases them one at a
@@ -215,7 +212,7 @@ public class CharacterCombatTextHub : UnityEngine.MonoBehaviour, IEventListener,
         if (delta != 0)
         {
             String text = UnityEngine.Mathf.Abs(delta).ToString(Files.StandardNumberFormat, LocalizationManager.currentCulture);
-            CombatTextPlayer.CombatTextBehavior behavior = (delta > 0) ? CombatTextPlayer.CombatTextBehavior.Heal : CombatTextPlayer.CombatTextBehavior.Damage;
+            CombatTextPlayer.CombatTextBehavior behavior = (delta > 0) ? CombatTextPlayer.CombatTextBehavior.FloatUp : CombatTextPlayer.CombatTextBehavior.FloatDown;
             string colorConfigName = "HitNormal";
 
             string additionalText = null;
@@ -263,7 +260,7 @@ public class CharacterCombatTextHub : UnityEngine.MonoBehaviour, IEventListener,
         {
             String text = UnityEngine.Mathf.Abs(delta).ToString(Files.StandardNumberFormat, LocalizationManager.currentCulture);
             String colorConfigName = (delta > 0) ? "ShieldsUp" : "ShieldsDown";
-            CombatTextPlayer.CombatTextBehavior behavior = (delta > 0) ? CombatTextPlayer.CombatTextBehavior.Heal : CombatTextPlayer.CombatTextBehavior.Damage;
+            CombatTextPlayer.CombatTextBehavior behavior = (delta > 0) ? CombatTextPlayer.CombatTextBehavior.FloatUp : CombatTextPlayer.CombatTextBehavior.FloatDown;
 
             QueueTextEffect(text, colorConfigName, behavior, 1.0f, null, offset: 0.0f, scale: 1.1f);
         }
@@ -305,7 +302,7 @@ public class CharacterCombatTextHub : UnityEngine.MonoBehaviour, IEventListener,
     {
         bool isDamage = snapshot.AbilityType == "DamageCombatAbility";
 
-        CombatTextPlayer.CombatTextBehavior behavior = (isDamage) ? CombatTextPlayer.CombatTextBehavior.Damage : CombatTextPlayer.CombatTextBehavior.Heal;
+        CombatTextPlayer.CombatTextBehavior behavior = (isDamage) ? CombatTextPlayer.CombatTextBehavior.FloatDown : CombatTextPlayer.CombatTextBehavior.FloatUp;
         String colorConfigName = (isDamage) ? "Miss" : "Heal";
 
         QueueTextEffect("tf_critical_hit", colorConfigName, behavior, 1.0f, null, offset: 40.0f, scale: 0.75f, goWithPrevious: true);

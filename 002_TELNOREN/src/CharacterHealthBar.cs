@@ -160,7 +160,7 @@ public class CharacterHealthBar : MonoBehaviour, IEventListener, BattleUIControl
 		}
 	}
 
-	public void AttachToCombatant(GlobalConfigManager globalConfig, EventManager eventManager, Combat.Data.CombatantInstance combatant, Transform model3D, ColorManager colormgr, float segmentsAverage)
+	public void AttachToCombatant(GlobalConfigManager globalConfig, EventManager eventManager, CombatantInstance combatant, Transform model3D, ColorManager colormgr, float segmentsAverage)
 	{
 
 		_eventManager = eventManager;

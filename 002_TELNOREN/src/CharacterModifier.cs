@@ -1,5 +1,5 @@
 using System;
-using CombatAbility;
+using static CombatAbility;
 using Json;
 using UnityEngine;
 /// <summary>

@@ -141,7 +141,7 @@ public class CharacterShieldBar : MonoBehaviour, IEventListener, BattleUIControl
 
     int _floaterID = -1;
 
-    public void AttachToCombatant(GlobalConfigManager globalConfig, EventManager eventManager, Combat.Data.CombatantInstance combatant, Transform model3D, ColorManager colormgr, float segmentsAverage)
+    public void AttachToCombatant(GlobalConfigManager globalConfig, EventManager eventManager, CombatantInstance combatant, Transform model3D, ColorManager colormgr, float segmentsAverage)
     {
         _eventManager = eventManager;
         _eventManager.AddListener(this, ChoreographyNodeApplyDamage.UpdateShieldEvent);

@@ -1,4 +1,4 @@
-using CombatAbility;
+using static CombatAbility;
 using Json;
 
 /// <summary>

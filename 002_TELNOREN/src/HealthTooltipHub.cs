@@ -103,7 +103,7 @@ public class HealthTooltipHub : TooltipHub
             {
                 continue;
             }
-            if (move.AbilityType == CombatAbility.AbilityMoveType.Signature
+            if (move.AbilityType == CombatAbility.AbilityMoveType.Basic
                 || move.AbilityType == CombatAbility.AbilityMoveType.Heavy
                 || move.AbilityType == CombatAbility.AbilityMoveType.Super
                 || move.AbilityType == CombatAbility.AbilityMoveType.Epic)

@@ -260,7 +260,7 @@ public class MoveModel
     {
         get
         {
-            return AbilityType == CombatAbility.AbilityMoveType.Main ||
+            return AbilityType == CombatAbility.AbilityMoveType.Basic ||
                    AbilityType == CombatAbility.AbilityMoveType.Heavy ||
                    AbilityType == CombatAbility.AbilityMoveType.Super;
         }
@@ -325,7 +325,7 @@ public class MoveModel
 
         json["Modifiers"].ForeachArray((i, v) =>
         {
-            Modifier modifier = ModifierFactory.LoadModifier(v);
+            Modifier modifier = ModifierFactory.LoadModifier(v, null);
             _modifiers.Add(modifier);
         });
 

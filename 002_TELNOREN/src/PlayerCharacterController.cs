@@ -134,8 +134,8 @@ public class PlayerCharacterController : AbstractCharacterController
             List<CombatantInstance> potentialEnemyTargets = CombatUtils.GetCombatantList();
             TargetUtils.FindEnemySingleTargets(combatant, potentialTargets, potentialEnemyTargets);
             CombatAbility.TargetStatusType targetStatusType = (decision.Move.TargetsDead) 
-                                                                ? CombatAbility.TargetStatusType.DeadOnly 
-                                                                : CombatAbility.TargetStatusType.AliveOnly;
+                                                                ? CombatAbility.TargetStatusType.Dead 
+                                                                : CombatAbility.TargetStatusType.Alive;
             TargetUtils.FilterTargetsByAliveStatus(targetStatusType, potentialEnemyTargets);
 
             isValidSelection = potentialEnemyTargets.Contains(decision.PriorityTarget);

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DCURT;
 
 public class Ring : MonoBehaviour
 {

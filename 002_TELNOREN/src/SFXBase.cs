@@ -1,5 +1,4 @@
 using UnityEngine;
-using DCURT;
 
 /// <summary>
 /// Plays a clip alongside an effect, either when this component starts or when the effect
