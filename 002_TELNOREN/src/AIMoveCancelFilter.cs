@@ -238,7 +238,7 @@ public class AIMoveCancelFilter
 		{
 			// Special action types are assumed to follow SpecialActionOne in order; for example,
 			// with i of 2 the type is SpecialActionOne + 2.
-			var type = (AbilityMoveType)(AbilityMoveType.SpecialActionOne + i);
+			var type = (AbilityMoveType)(AbilityMoveType.Special1 + i);
 
 			combatants.Clear();
 

@@ -209,7 +209,7 @@ public class AffectedByAbilityRequirement : Requirement
             // A wanted result of All also matches critical hits, besides executions whose stored
             // result is itself All.
             bool checkResult = result == _abilityResult ||
-                               (_abilityResult == AbilityExecutionResultType.All &&
+                               (_abilityResult == AbilityExecutionResultType.Hit &&
                                 result == AbilityExecutionResultType.CriticalHit);
             if (checkResult && execHistory.targetId.Equals(combatant.Id))
             {

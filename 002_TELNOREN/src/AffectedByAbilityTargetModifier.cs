@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Json;
-using CodeStage.AntiCheat.ObscuredTypes;
 
 /// <summary>
 /// Filters target related to moves that match a given AbilityType.

@@ -382,7 +382,7 @@ public class ArenaManager : IEventListener, IBattleSim {
     }
 
     public void SetAutoController(bool auto) {
-        CharacterControllerType control = auto ? CharacterControllerType.PriorityTarget : CharacterControllerType.Player;
+        CharacterControllerType control = auto ? CharacterControllerType.PlayerAICharacterController : CharacterControllerType.PlayerCharacterController;
         _battleModel.CachedTrackingAIState = auto;
         _battleModel.Attackers.SetController(control);
         Update();
@@ -390,7 +390,7 @@ public class ArenaManager : IEventListener, IBattleSim {
 
     private void OnAbilitySelected(string attackerID, string priorityTargetID, string abilityProtoID) {
         // stop any AI thinking going on (animation showing damage of intended moves etc)
-        _battleModel.EventManager.TriggerEvent(new ObjectEvent(BattleManager.ClearSelectedTargetEvent));
+        _battleModel.EventManager.TriggerEvent(new ObjectEvent(BattleManager.ClearSelectedTargetEvent, null));
         this.PassDecisionToController(abilityProtoID, priorityTargetID);
         LoggingManager.Log("RPGBattleManager: Ability selection made: " + attackerID + " " + abilityProtoID);
     }

@@ -144,7 +144,7 @@ public abstract class CombatAbility
         All
     }
 
-    [Json.Parsable("Type"), CombatAbilityToolTypeField(typeof(CombatAbility), ignorePrefix: true, searchSubTypes: true), CombatAbilityToolEditableField("Type", "")]
+    [Json.Parsable("Type"), CombatAbilityToolTypeField(typeof(CombatAbility), true, true), CombatAbilityToolEditableField("Type", "")]
     protected string type;
     [Json.Parsable("Abilities")]
     protected List<CombatAbility> _abilities;

@@ -229,7 +229,7 @@ public class QueueMoveCombatAbility : CombatAbility
             case TargetOverrideType.RandomEnemy:
                 // Picks the target type from whether the queuing target shares the actor's
                 // faction.
-                CombatAbility.AbilityTargetType enemyTargetType = targetIsFriendly ? CombatAbility.AbilityTargetType.Random2 : CombatAbility.AbilityTargetType.Random5;
+                CombatAbility.AbilityTargetType enemyTargetType = targetIsFriendly ? CombatAbility.AbilityTargetType.EnemyRandom : CombatAbility.AbilityTargetType.FriendlyRandom;
 
                 List<CombatantInstance> potentialRandomEnemyTargets = CombatUtils.GetCombatantList();
                 CombatSimHelpers.GetTargetsFromExecInfo(execInfo, enemyTargetType, potentialRandomEnemyTargets);

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Text;
 
-using Logic;
 
 /// <summary>
 /// Base for move conditions, loaded from JSON. A subclass adds its own check, validation and fields
@@ -114,7 +113,7 @@ public abstract class Requirement
 
         json["Modifiers"].ForeachArray((i, v) =>
         {
-            Modifier modifier = ModifierFactory.LoadModifier(v);
+            Modifier modifier = ModifierFactory.LoadModifier(v, null);
             _modifiers.Add(modifier);
         });
 

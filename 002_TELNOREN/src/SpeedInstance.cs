@@ -130,7 +130,7 @@ public class SpeedInstance
         int numCombatants = _characters.Count;
         for (int i = 0; i < numCombatants; ++i)
         {
-          EventDataModel eventModel_new = new ObjectEvent(CharacterSpeedbar.CharacterSpeedbarEvent,
+          ObjectEvent eventModel_new = new ObjectEvent(CharacterSpeedbar.CharacterSpeedbarEvent,
             new CharacterSpeedbar.CharacterSpeedbarEventData() { CombatantID = _characters[i].Id, Speed = GetSpeedOfCurrentMode(_characters[i]) }
           );
           _battleModel.EventManager.TriggerEvent(eventModel_new);
@@ -192,7 +192,7 @@ public class SpeedInstance
         int numCombatants = _characters.Count;
         for (int i = 0; i < numCombatants; ++i)
         {
-          EventDataModel eventModel_new = new ObjectEvent(CharacterSpeedbar.CharacterSpeedbarEvent,
+          ObjectEvent eventModel_new = new ObjectEvent(CharacterSpeedbar.CharacterSpeedbarEvent,
             new CharacterSpeedbar.CharacterSpeedbarEventData() { CombatantID = _characters[i].Id, Speed = GetSpeedOfCurrentMode(_characters[i]) }
           );
           _battleModel.EventManager.TriggerEvent(eventModel_new);
