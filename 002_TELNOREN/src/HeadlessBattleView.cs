@@ -45,7 +45,7 @@ public class HeadlessBattleView : IEventListener, IBattleView
         {
             // Tell everyone in the cinematics that it's victory time!
             _battleModel.EventManager.QueueEvent(
-            new ObjectEvent(TurnBasedCombatState.AllCombatPerformanceEndedEventName, TurnBasedCombatState.SummaryVictoryMusicTrack));
+            new ObjectEvent(TurnBasedCombatState.AllCombatPerformanceEndedEventName, ((SimArenaFinishData)evt.GetData()).IsConquered));
         }
         // Returning false leaves the finish event unconsumed for other listeners.
         return false;
