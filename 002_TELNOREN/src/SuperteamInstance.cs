@@ -92,9 +92,9 @@ public class SuperteamInstance
 		});
 	}
 
-	public Json.Value Save()
+	public Json.Builder Save()
 	{
-		Json.Value slots = Json.Factory.CreateArray();
+		Json.Builder slots = new Json.Builder(Json.Factory.CreateArray());
 		for (int i = 0; i < _heroes.Count; ++i)
 		{
 			Json.Builder builder = new Json.Builder();
