@@ -21,10 +21,16 @@ namespace UnityEngine
 
 		/// <summary>Raised for every Debug message.</summary>
 		public static event LogCallback logMessageReceived;
+		[ThreadStatic] static bool _inLogCallback;
+		/// <summary>A message logged by a log handler itself is not handed to the handlers again.</summary>
 		internal static void RaiseLog(string condition, string stackTrace, LogType type)
 		{
 			LogCallback cb = logMessageReceived;
-			if (cb != null) cb(condition, stackTrace, type);
+			if (cb == null || _inLogCallback) return;
+			_inLogCallback = true;
+			try { cb(condition, stackTrace, type); }
+			catch (Exception e) { Console.Error.WriteLine("EXCEPTION in log handler: " + e); }
+			finally { _inLogCallback = false; }
 		}
 
 		static string _dataPath, _persistentPath;
@@ -70,7 +76,7 @@ namespace UnityEngine
 		public static int targetFrameRate { get; set; } = 30;
 		public static bool runInBackground { get; set; }
 		public static string version { get; set; } = "1.0.0";
-		public static string unityVersion { get { return "5.6.0f3"; } }
+		public static string unityVersion { get { return "5.3.4f1"; } }
 		public static string identifier { get; set; } = "com.example.game";
 		public static string bundleIdentifier { get { return identifier; } }
 
