@@ -10,6 +10,12 @@ public class MoveExecutionInfo
 {
 	#region Fields
 
+	/// <summary>
+	/// Stands in for a missing history; nothing adds to execInfo.history, so one list serves every
+	/// execution without allocating on each stat look-up.
+	/// </summary>
+	private static readonly List<MoveHistory> _noHistory = new List<MoveHistory>();
+
 	public CombatantInstance actor;
 	public List<CombatantInstance> targetList;
 	public CombatantInstance priorityTarget;
@@ -39,7 +45,7 @@ public class MoveExecutionInfo
 		this.targetList = targetList;
 		this.priorityTarget = priorityTarget;
 		// Requirements read the history in loops, so a missing history reads as an empty one.
-		this.history = history ?? new List<MoveHistory>();
+		this.history = history ?? _noHistory;
 		this.instigator = instigator;
 		this.owner = owner;
 		this.executionType = executionType;
