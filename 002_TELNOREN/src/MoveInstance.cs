@@ -280,11 +280,13 @@ public class MoveInstance : IStatusEffect
 	}
 
 	/// <summary>
-	/// Adds to the current cooldown; it never drops below 0.
+	/// Moves the running cooldown on by the given number of turns: a positive value shortens it
+	/// (ArenaManager gives the first actor one turn this way), a negative one lengthens it. It never
+	/// drops below 0.
 	/// </summary>
-	public void AdjustCooldown(int adjustment)
+	public void AdjustCooldown(int turns)
 	{
-		_currentCooldown = Mathf.Max(_currentCooldown + adjustment, 0);
+		_currentCooldown = Mathf.Max(_currentCooldown - turns, 0);
 	}
 
 	/// <summary>
