@@ -280,13 +280,12 @@ public class MoveInstance : IStatusEffect
 	}
 
 	/// <summary>
-	/// Moves the running cooldown on by the given number of turns: a positive value shortens it
-	/// (ArenaManager gives the first actor one turn this way), a negative one lengthens it. It never
-	/// drops below 0.
+	/// Adds the signed number of turns to the running cooldown, as AdjustCooldownAbility's
+	/// Addition (+) and Subtraction (-) actions ask; it never drops below 0.
 	/// </summary>
-	public void AdjustCooldown(int turns)
+	public void AdjustCooldown(int adjustment)
 	{
-		_currentCooldown = Mathf.Max(_currentCooldown - turns, 0);
+		_currentCooldown = Mathf.Max(_currentCooldown + adjustment, 0);
 	}
 
 	/// <summary>
