@@ -113,7 +113,7 @@ public abstract class Requirement
 
         json["Modifiers"].ForeachArray((i, v) =>
         {
-            Modifier modifier = ModifierFactory.LoadModifier(v);
+            Modifier modifier = ModifierFactory.LoadModifier(v, null);
             _modifiers.Add(modifier);
         });
 
