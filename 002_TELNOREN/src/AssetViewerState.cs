@@ -14,9 +14,9 @@ public class AssetViewerState : RALTARIOGameState
 	public override void OnStateEntered( System.Object param )
 	{
 		UIManager uiManager = App.GetUIManager();
-		uiManager.DismissAllFromLayer( (int)UIManager.Layers.Popup );
-		uiManager.DismissAllFromLayer( (int)UIManager.Layers.System );
-		uiManager.QueueReplaceLayer( (int)UIManager.Layers.DesktopPopups, AssetViewerController.UIKey, null );
+		uiManager.DismissAllFromLayer( (int)UILayerEnums.DefaultPopupLayer );
+		uiManager.DismissAllFromLayer( (int)UILayerEnums.ServerMessageLayer );
+		uiManager.QueueReplaceLayer( (int)UILayerEnums.DebugLayer, AssetViewerController.UIKey, null );
 	}
 
 	/// <summary>
@@ -25,6 +25,6 @@ public class AssetViewerState : RALTARIOGameState
 	public override void OnStateExited()
 	{
 		UIManager uiManager = App.GetUIManager();
-		uiManager.DismissAllFromLayer( (int)UIManager.Layers.DesktopPopups );
+		uiManager.DismissAllFromLayer( (int)UILayerEnums.DebugLayer );
 	}
 }

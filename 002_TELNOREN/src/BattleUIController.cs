@@ -283,7 +283,7 @@ public class BattleUIController : IEventListener
                 _battleControlStates[(int)BattleControl.Auto] = _model.CachedTrackingAIState;
                 _battleControlStates[(int)BattleControl.FastForward] = _model.GetPlayerPrefsAnimationSpeed() == _globalConfig.combatAnimationSpeedFast;
                 // show it on the combat state now - otherwise it will appear only after the first turn completes
-                _uiManager.Show(BattleControlsHub.UIKey, this, UIGroupStack.ShowFlag.Overlay | UIGroupStack.ShowFlag.NewGroup, (int)UILayer.FirstBattleShowLayer);
+                _uiManager.Show(BattleControlsHub.UIKey, this, UIGroupStack.ShowFlag.Overlay | UIGroupStack.ShowFlag.NewGroup, (int)UILayerEnums.FirstBattleShowLayer);
             }
         }
         else if(name == EnemyClickEventName)
@@ -691,7 +691,7 @@ public class BattleUIController : IEventListener
 
             // Dismissing the pause popup toggles Pause back off through the normal path. That call
             // sees a non-empty _pausePopupID and tries to cancel the same popup.
-            _pausePopupID = _popupManager.QueuePopup(BattlePauseHub.UIKey, pauseParams, (int)UILayer.LastBattleHideLayer, 0, () =>
+            _pausePopupID = _popupManager.QueuePopup(BattlePauseHub.UIKey, pauseParams, (int)UILayerEnums.LastBattleHideLayer, 0, () =>
             {
                 // cancel the pause!
                 BattleControlToggle(BattleControl.Pause);

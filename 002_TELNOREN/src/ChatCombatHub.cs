@@ -20,7 +20,7 @@ public class ChatCombatHub : UIElement {
         var app = RalveRen.Instance;
         // Shown as an overlay on the first battle layer with no navigation, so it sits above
         // combat without taking a navigation step.
-        app.GetUIManager().Show(UIKey, null, UIGroupStack.ShowFlag.Overlay, (int)UILayer.FirstBattleShowLayer, null,
+        app.GetUIManager().Show(UIKey, null, UIGroupStack.ShowFlag.Overlay, (int)UILayerEnums.FirstBattleShowLayer, null,
                                 null, null, true, UISystem.TendrilFlag.NoNavigation);
     }
 

@@ -93,7 +93,7 @@ public static class FrameworkHelpers {
     /// <param name="list">List.</param>
     /// <param name="comparison">Comparison.</param>
     /// <typeparam name="T">The 1st type parameter.</typeparam>
-	public static void StableInsertionSort<T>(IList<T> list, Comparison<T> comparison)
+	public static void StableInsertionSort<T>(this IList<T> list, Comparison<T> comparison)
 	{
 		for (var i = 1; i < list.Count; i++)
 		{

@@ -59,7 +59,7 @@ public class HeroStatsVH : UIElement
     public void Teardown()
     {
         uiController = null;
-        RalveRen.Instance.GetUIManager().RemoveFromLayer(DCUUILayerEnums.Overlay, gameObject);
+        RalveRen.Instance.GetUIManager().RemoveFromLayer((int)UILayerEnums.DefaultPopoverLayer, gameObject);
     }
 
     private void UpdateView()

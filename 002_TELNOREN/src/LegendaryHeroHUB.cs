@@ -29,7 +29,7 @@ public class LegendaryHeroHUB : PopupBehaviour
         LegendaryHeroData data = new LegendaryHeroData(characterProtoID, callback);
         string legendDescription = rankUpController.GetLegendaryDescription(characterProtoID, heroLibraryController.CurrentProfileInspecting);
         data.AddData(legendDescription, rankUpController.GetAscendedCharacterPortrait(characterProtoID));   
-        RalveRen.Instance.GetPopupManager().QueuePopup(UIKey, data, DCUUILayerEnums.Popup, 0, null, false, null, false);
+        RalveRen.Instance.GetPopupManager().QueuePopup(UIKey, data, (int)UILayerEnums.DefaultPopupLayer, 0, null, false, null, false);
     }
 
     protected override void Setup(IPopupData data, bool permanent)

@@ -42,6 +42,6 @@ public class MapPanelPopupRetreatConfirmUIController : UIElement {
 	/// </summary>
 	public override void Close() {
 		base.Close();
-		RalveRen.Instance.GetUIManager().DismissAllFromLayer(UILAYER.FULLSCREEN_POPUP, false);
+		RalveRen.Instance.GetUIManager().DismissAllFromLayer((int)UILayerEnums.DefaultPopupLayer, false);
 	}
 }

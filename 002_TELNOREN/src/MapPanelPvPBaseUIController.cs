@@ -86,7 +86,7 @@ public class MapPanelPvPBaseUIController : UIElement, IEventListener {
 	/// </summary>
 	public void OnRetreat() {  
 		_app.GetTrackingManager().PvpAbandon(trackingId);
-		_app.GetUIManager().QueueAppendToLayer(UILAYER.FULLSCREEN_POPUP, MapPanelPopupRetreatConfirmUIController.UIKey, this);
+		_app.GetUIManager().QueueAppendToLayer((int)UILayerEnums.DefaultPopupLayer, MapPanelPopupRetreatConfirmUIController.UIKey, this);
 	}
 
 	/// <summary>

@@ -37,7 +37,7 @@ public class MapTerminalWatchtowerRoom : WatchtowerRoom
 	protected override void OnRoomExited(WatchtowerRoom nextRoom)
 	{
 		// close all pvp panels
-		_app.GetUIManager().DismissAllFromLayer(UIManager.Layer.Special, false);
+		_app.GetUIManager().DismissAllFromLayer((int)UILayerEnums.DefaultPopupLayer, false);
 	}
 		
 	public override void DoClick()

@@ -26,7 +26,7 @@ public class MissionAlertUIController : PopupBehaviour {
 		if (!IsShowingAlerts) {
 			MissionAlertData data = BuildMissionAlertDataFromAlerts(alerts);
 			if (!string.IsNullOrEmpty(data.title)) {
-				RalveRen.Instance.GetPopupManager().QueuePopup(UIKey, data, UILAYER.TUTORIAL, 0, onClosed);
+				RalveRen.Instance.GetPopupManager().QueuePopup(UIKey, data, (int)UILayerEnums.Highlight, 0, onClosed);
 			}
 		}
 	}

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 public class MissionsDailiesExplanationHub : PopupBehaviour, IEventListener {
-	private const int uiLayer = UILAYER.FULLSCREEN_POPUP;
+	private const int uiLayer = (int)UILayerEnums.DefaultPopupLayer;
 
 	public static readonly string UIKey = "watchtower.missions.dailiesExplanation";
 

@@ -8,7 +8,7 @@ public class ObjectEvent : IEvent {
     private object _object;
 
     // Constructors
-    public ObjectEvent(string n, object o)
+    public ObjectEvent(string n, object o = null)
     {
         _name = n;
         _object = o;

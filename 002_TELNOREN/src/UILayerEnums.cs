@@ -37,6 +37,8 @@ public enum UILayerEnums
 	StorePopupLayer = 130,
 	PurchaseLayer = 135,
 	SettingsLayer = 138,
+	/// <summary>The top bar (currencies, back button) above screens and their popovers.</summary>
+	TopBarLayer = 140,
 	/// <summary>The battle pause popup: the highest layer a battle hides under.</summary>
 	LastBattleHideLayer = 145,
 	ConfirmationLayer = 160,

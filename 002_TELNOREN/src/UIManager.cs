@@ -197,7 +197,7 @@ public class UIManager : IManagedLifespan, IEventListener {
 
   public bool IsTransitioning { get; private set; }
 
-  public void Show(string panelId, object param, UIGroupStack.ShowFlag legacyShowFlags, int layerIndex, UITransition transition = null, System.Action onComplete = null, string groupIdentifier = null, bool allowWhileQueueIsBusy=false, TendrilFlag tendrilFlags = TendrilFlag.None, Action onClosed = null) {
+  public void Show(string panelId, object param = null, UIGroupStack.ShowFlag legacyShowFlags = UIGroupStack.ShowFlag.None, int layerIndex = (int)UILayerEnums.DefaultScreenLayer, UITransition transition = null, System.Action onComplete = null, string groupIdentifier = null, bool allowWhileQueueIsBusy=false, TendrilFlag tendrilFlags = TendrilFlag.None, Action onClosed = null) {
     // When the queue is busy the request is dropped and only logged, unless allowWhileQueueIsBusy
     // is set, in which case it is queued behind the current work.
     if (!QueueIsBusy || allowWhileQueueIsBusy)

@@ -48,7 +48,7 @@ public class UITopBarHub : UIElement
 	public static UITopBarHub Show(UITopBarParams topBarParams)
 	{
 		UIManager manager = RalveRen.Instance.GetUIManager();
-		GameObject go = manager.ReplaceLayer(UIManager.LAYER.Layer140, UITopBarHub.UIKey, topBarParams, null);
+		GameObject go = manager.ReplaceLayer((int)UILayerEnums.TopBarLayer, UITopBarHub.UIKey, topBarParams, null);
 		UITopBarHub topBarHub = null;
 		if( go != null )
 		{
@@ -62,7 +62,7 @@ public class UITopBarHub : UIElement
 	{
 		if( RalveRen.Instance != null )
 		{
-			RalveRen.Instance.GetUIManager().RemoveFromLayer(UIManager.LAYER.Layer140, this.gameObject);
+			RalveRen.Instance.GetUIManager().RemoveFromLayer((int)UILayerEnums.TopBarLayer, this.gameObject);
 		}
 	}
 
