@@ -734,16 +734,15 @@ public class CutsceneUIController : UIElement, IEventListener, UISystem.IInputRe
                 localizationManager.T("tf_android_skip_ok_button"),
                 PopupManager.ClosePopup,
                 localizationManager.T("tf_android_skip_cancel_button"),
-                isExclusive: false,
+                xButtonEnabled: false,
                 UILayerEnums.AndroidDialogLayer,
-                isBackable: true,
-                priority: 10,
-                onPopupClosed: () =>
+                cancelButtonEnabled: true,
+                importance: 10,
+                onClosed: () =>
                 {
                     // Clearing the id lets the next back open a new popup.
                     _confirmSkipPopupGuid = null;
-                },
-                centerDialog: true);
+                });
         }
         else
         {

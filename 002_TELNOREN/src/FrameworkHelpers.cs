@@ -70,7 +70,7 @@ public static class FrameworkHelpers {
     /// <param name="list">List.</param>
     /// <param name="comparer">Comparer.</param>
     /// <typeparam name="T">The 1st type parameter.</typeparam>
-	public static void StableInsertionSort<T>(IList<T> list, IComparer<T> comparer)
+	public static void StableInsertionSort<T>(this IList<T> list, IComparer<T> comparer)
     {
 		for (var i = 1; i < list.Count; i++)
         {

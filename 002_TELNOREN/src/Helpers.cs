@@ -594,17 +594,18 @@ public static class Helpers
 	/// <summary>
 	/// The icon of a reward, under the parent for its kind: currencies under currencyParent,
 	/// everything else (heroes, shards, materials, XP items) under cardParent. With
-	/// addItemIconHubInspect a tap on the icon shows what the item is; showCount shows the amount.
+	/// addItemIconHubInspect a tap on the icon shows what the item is; styleAsNew marks the icon as newly gained.
 	/// </summary>
-	public static ItemRewardIconHub CreateItemUIElementForReward(RalveRen app, Reward reward, UnityEngine.Object currencyParent, UnityEngine.Object cardParent, ElementFragmentSize size = ElementFragmentSize._95, bool includeSpecialGlow = false, bool addItemIconHubInspect = true, ItemRewardIconHub.DecoratorDisplayMask displayMask = ItemRewardIconHub.DecoratorDisplayMask.ALL, bool showCount = true)
+	public static ItemRewardIconHub CreateItemUIElementForReward(RalveRen app, Reward reward, UnityEngine.Object currencyParent, UnityEngine.Object cardParent, ElementFragmentSize size = ElementFragmentSize._95, bool includeSpecialGlow = false, bool addItemIconHubInspect = true, ItemRewardIconHub.DecoratorDisplayMask displayMask = ItemRewardIconHub.DecoratorDisplayMask.ALL, bool styleAsNew = false)
 	{
 		UnityEngine.Object parent = reward.Type == "Currency" ? currencyParent : cardParent;
-		ItemRewardIconHub icon = AddItemUItoComponent(app.GetProtoDB(), parent, reward.Type, reward.ID, size, showCount, reward.Amount, reward.Rank);
+		ItemRewardIconHub icon = AddItemUItoComponent(app.GetProtoDB(), parent, reward.Type, reward.ID, size, true, reward.Amount, reward.Rank);
 		if (icon == null)
 		{
 			return null;
 		}
 		icon.SetDecoratorMask(displayMask);
+		icon.SelectItem(styleAsNew);
 		if (includeSpecialGlow)
 		{
 			icon.TriggerFlashAnimation("ItemGlow", icon.gameObject);
@@ -697,7 +698,7 @@ public static class Helpers
 	/// <summary>The icon of a character's piece of gear at a level.</summary>
 	public static ItemRewardIconHub CreateGearItemUIElement(RalveRen app, UnityEngine.Object parent, GearPrototype gear, string characterProtoId, long count, int gearLevel, ElementFragmentSize size, bool addInspect = false, Action<UIWidget> onWidget = null, ItemRewardIconHub.DecoratorDisplayMask displayMask = ItemRewardIconHub.DecoratorDisplayMask.ALL)
 	{
-		ItemRewardIconHub icon = CreateIcon(parent, size == ElementFragmentSize._200 ? Files.gearPrefab_200 : Files.gearPrefab_95, gear.ProtoID, gear.Icon, count, gearLevel);
+		ItemRewardIconHub icon = CreateIcon(parent, size == ElementFragmentSize._200 ? Files.gearPrefab_200 : Files.gearPrefab_95, gear.ProtoID, gear.ProtoID, count, gearLevel);
 		return FinishIcon(app, icon, "Gear", addInspect, onWidget, displayMask);
 	}
 
@@ -783,7 +784,7 @@ public static class Helpers
 		{
 			return null;
 		}
-		CharacterInstance.SimpleCharacterInstance character = characters == null ? null : characters.Find(c => c != null && c.ProtoID == protoId);
+		CharacterInstance.SimpleCharacterInstance character = characters == null ? null : characters.Find(c => c != null && c.ProtoId == protoId);
 		if (character != null)
 		{
 			picker.Setup((GameObject)null, character, false);
@@ -886,7 +887,7 @@ public static class Helpers
 	}
 
 	/// <summary>The camera on t or on the nearest object above it, or null.</summary>
-	public static Camera GetCameraInHierarchy(Transform t)
+	public static Camera GetCameraInHierarchy(this Transform t)
 	{
 		for (Transform current = t; current != null; current = current.parent)
 		{

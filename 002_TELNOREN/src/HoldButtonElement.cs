@@ -30,7 +30,7 @@ public class HoldButtonElement : MonoBehaviour
         _param = null;
     }
 
-    public void RegisterHoldCallback(float holdDuration, object param, HoldCallback pressedCb, HoldCallback releasedCb, HoldCallback releasedInPlaceCb)
+    public void RegisterHoldCallback(float holdDuration, object param, HoldCallback pressedCb, HoldCallback releasedCb, HoldCallback releasedInPlaceCb = null)
     {
         _holdDuration = holdDuration;
         _pressedCB = pressedCb;

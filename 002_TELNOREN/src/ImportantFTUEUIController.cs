@@ -22,7 +22,7 @@ public class ImportantFTUEUIController : UIElement, IEventListener
     {
         // ReplaceLayer clears whatever else is on that layer. The layer is saved so that Hide
         // removes the popup from the same layer.
-        var uiCtrlGo = RalveRen.Instance.GetUIManager().ReplaceLayer((int)layer, UIKey, message: message);
+        var uiCtrlGo = RalveRen.Instance.GetUIManager().ReplaceLayer((int)layer, UIKey, message);
         ImportantFTUEUIController ctrl = uiCtrlGo.GetComponent<ImportantFTUEUIController>();
         ctrl._layer = layer;
 

@@ -88,14 +88,14 @@ public class LoadingScreenUC {
 		};
 
         _app.GetUIManager().Show(
-            name: LoadingScreenHub.UIKey, 
+            panelId: LoadingScreenHub.UIKey, 
             param: loadingParams, 
-            showFlags: UIGroupStack.ShowFlag.None, 
-            layerOffset: 160, 
-            flowName: null,
-            flowParams: null, 
-            warmup: null, 
-            onScreenBack: false, 
+            legacyShowFlags: UIGroupStack.ShowFlag.None, 
+            layerIndex: 160, 
+            transition: null,
+            onComplete: null, 
+            groupIdentifier: null, 
+            allowWhileQueueIsBusy: false, 
             tendrilFlags: UISystem.TendrilFlag.NoNavigation
         );
 		// The download window is started after the UI is shown, and tracking is enabled last, so

@@ -16,7 +16,7 @@ public class MapManager : MonoBehaviour
 {
     private const float kEpsilon = (float)0.0001;
     private const int kTapsForGlitch = 5;
-    private const UILayerEnums _mapFrameLayer = UILayerEnums.MapFrameUI;
+    private const int _mapFrameLayer = (int)UILayerEnums.MapFrameUI;
 
     public static readonly string ViewMapEventName = "ViewMap";
     public static readonly string PreviousCampaignKey = "PreviousCampaign";

@@ -71,7 +71,7 @@ public class OptionsUIController : PopupBehaviour
 		}
 	}
 
-	public static void Show(List<KeyValuePair<string, string>> args, int importance = 100, Action onClosed = null)
+	public static void Show(List<KeyValuePair<string, string>> args = null, int importance = 100, Action onClosed = null)
 	{
 		RalveRen.Instance.GetPopupManager().QueuePopup(UIKey, new OptionsUIData(args, importance), 150, importance, onClosed, false, "watchtowerPopupSequence", false);
 	}

@@ -61,7 +61,7 @@ public class PlayerLevelUpAnimationUIController : PopupBehaviour
         isOn = true;
     }
 
-    public override void OnExit(int direction)
+    protected override void OnExit(int direction)
     {
         base.OnExit(direction);
 

@@ -102,7 +102,7 @@ public class PopupManager : IEventListener, UISystem.IInputReceiver
 		return _app.GetUIManager().TendrilManager.Current.GetTendril<UISystem.PopupsTendril>(DefaultTendrilId).QueuePrecreated(popupGuid);
 	}
 
-	public string QueuePopup(string prefabKey, IPopupData data, int layer, int importance, Action onClosed = null, bool _permanent = false, string uiGroupIdentifier = null, bool queueGlobally = false)
+	public string QueuePopup(string prefabKey, IPopupData data, int layer = (int)UILayerEnums.DefaultPopupLayer, int importance = 0, Action onClosed = null, bool _permanent = false, string uiGroupIdentifier = null, bool queueGlobally = false)
 	{
 		var tendrilManager = _app.GetUIManager().TendrilManager;
 

@@ -94,7 +94,7 @@ public class RewardsPopupHub : PopupBehaviour
         };
 
         // The onClose action goes both into the flow data and to the popup manager.
-        RalveRen.Instance.GetPopupManager().QueuePopup(RewardsPopupHub.UIKey, data, 150, 50, onClose, groupIdentifier: groupIdentifier);
+        RalveRen.Instance.GetPopupManager().QueuePopup(RewardsPopupHub.UIKey, data, 150, 50, onClose, uiGroupIdentifier: groupIdentifier);
     }
 
     /// <summary>

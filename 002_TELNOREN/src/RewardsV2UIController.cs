@@ -38,7 +38,7 @@ public abstract class RewardsV2UIController : UIElement, IEventListener
     RalveRen.Instance.GetUIManager().Show(uiKey, new RewardsFlowData { uiKey = uiKey, rewards = results.Rewards, type = RewardsFlowType.Battle, battleResults = results });
   }
 
-  public static void ShowFromRewards(List<Reward> rewards, RewardsFlowType flowType, string titleLocKey, string headerLocKey, System.Action onClose, string buttonLocText = null)
+  public static void ShowFromRewards(List<Reward> rewards, RewardsFlowType flowType, string titleLocKey, string headerLocKey, System.Action onClose = null, string buttonLocText = null)
   {
     RewardsPopupHub.ShowFromRewards(rewards, flowType, titleLocKey, headerLocKey, onClose, null, buttonLocText);
   }

@@ -45,7 +45,7 @@ public class StatusEffectPopupController : UIElement
 	/// The param must be a StatusEffectPopupData; any other value makes data null, and the next
 	/// line then throws.
 	/// </summary>
-	public override void OnEnter(int direction, object param)
+	protected override void OnEnter(int direction, object param)
 	{
 		StatusEffectPopupData data = param as StatusEffectPopupData;
 		this.title.text = data.CharacterName;
@@ -82,7 +82,7 @@ public class StatusEffectPopupController : UIElement
 		return isBuff;
 	}
 	
-	public override void OnExit(int direction)
+	protected override void OnExit(int direction)
 	{
 		// buffList is created in OnEnter, so OnExit assumes OnEnter has already run.
 		for (int i = 0; i < buffList.Count; i++) {

@@ -28,7 +28,7 @@ public class TextScrollUIController : UIElement
 	protected override void OnEnter( int direction, object param )
 	{
 		_app = RalveRen.Instance;
-		if( _app )
+		if( _app != null )
 		{			
 			LocalizationManager localizationManager = _app.GetLocalizationManager();
 			

@@ -23,10 +23,15 @@ public class TweenQueue
 		_groups.Add(group);
 	}
 
-	/// <summary>Runs the groups in order on owner's coroutines; the coroutine can be stopped to cut the rest.</summary>
-	public Coroutine Run(MonoBehaviour owner)
+	/// <summary>
+	/// Runs the groups in order as a coroutine of owner; the returned routine can be passed to
+	/// owner.StopCoroutine to cut the rest.
+	/// </summary>
+	public IEnumerator Run(MonoBehaviour owner)
 	{
-		return owner.StartCoroutine(RunGroups());
+		IEnumerator routine = RunGroups();
+		owner.StartCoroutine(routine);
+		return routine;
 	}
 
 	private IEnumerator RunGroups()

@@ -63,6 +63,9 @@ public class UIElement : MonoBehaviour
 		}
 	}
 
+	/// <summary>The group of tendrils the element was opened in, or null when no tendril opened it.</summary>
+	protected TendrilCollection TendrilCollection { get { return _tendril == null ? null : _tendril.TendrilCollection; } }
+
 	/// <summary>The layer index the element was entered on (-1 before it was).</summary>
 	public int LayerIndex { get { return _layerIndex; } }
 

@@ -16,7 +16,7 @@ public class UIHeroProfileHub : BaseRoomUIController,IEventListener
 	/// Opens the screen by URL. Only a just-unlocked hero fades through black; next and previous
 	/// hero navigation passes false and switches with no transition.
 	/// </summary>
-	public static void Show(string characterId,  bool justUnlocked, bool superTeamView )
+	public static void Show(string characterId,  bool justUnlocked = false, bool superTeamView = false)
 	{
 		RalveRen.Instance.GetURLHandler().HandleURL(string.Format("ui://show?uikey={0}&uirollback=safe&uitransition={1}&uilayer={2}&characterID={3}&justUnlocked={4}&superTeamView={5}", 
 		                                                        UIKey,

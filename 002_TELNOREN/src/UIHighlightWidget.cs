@@ -253,7 +253,7 @@ public class UIHighlightWidget : UIWidget
         // widget colour, then stays solid out to outerRadius. For a 200x100 widget with padding 10
         // the rings are 110, 130 and 1610.
         float[] radiuses = new[] { innerRadius, innerRadius + highlightThickness, outerRadius };
-        Color32[] colors = new[] { _invisible, color, color };
+        Color32[] colors = new Color32[] { _invisible, color, color };
 
         BetterList<Vector3> tempVerts = new BetterList<Vector3>();
         // One point per ring per slice, including a closing slice that repeats the start angle: 3
@@ -318,7 +318,7 @@ public class UIHighlightWidget : UIWidget
         int SLICES = 32;
 
         Vector2[] radiuses = new[] { innerRadius, innerRadius + Vector2.one * highlightThickness, outerRadius };
-        Color32[] colors = new[] { _invisible, color, color };
+        Color32[] colors = new Color32[] { _invisible, color, color };
 
         BetterList<Vector3> tempVerts = new BetterList<Vector3>();
         System.Array.Resize(ref tempVerts.buffer, (RINGS + 1) * (SLICES + 1));

@@ -49,7 +49,7 @@ public class UILayer
 		return outValues.ToArray();
 	}
 
-	public void AddElement(GameObject obj, int direction, int layerIndex, object param)
+	public void AddElement(GameObject obj, int direction = 0, int layerIndex = 0, object param = null)
 	{
 		DebugUtils.Assert(obj != null, "trying to add null element to UI!");
 
@@ -72,19 +72,19 @@ public class UILayer
 		}
 	}
 
-	public static void OffsetDepth(GameObject obj, int minDepth, int maxDepth) 
+	public static void OffsetDepth(GameObject gameObject, int lowerThreshold, int upperThreshold) 
 	{
-        UIPanel[] panels = obj.GetComponentsInChildren<UIPanel>(true);
+        UIPanel[] panels = gameObject.GetComponentsInChildren<UIPanel>(true);
         for (int i = 0; i < panels.Length ; i++)
         {
             UIPanel panel = panels[i];
             // Shifts each panel into this layer's band, kept below maxDepth. With band 100–200,
             // depth 5 becomes 105, 150 becomes 199 and -10 becomes 100.
-            panel.depth = Mathf.Clamp(panel.depth + minDepth, minDepth, maxDepth - 1);
+            panel.depth = Mathf.Clamp(panel.depth + lowerThreshold, lowerThreshold, upperThreshold - 1);
         }
 	}
 
-	public bool DismissElement(GameObject obj, int direction, bool terminating = false) 
+	public bool DismissElement(GameObject obj, int direction = 0, bool terminating = false) 
 	{
 		bool result = false;
 		if( obj != null )

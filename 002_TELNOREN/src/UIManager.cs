@@ -299,7 +299,7 @@ public class UIManager : IManagedLifespan, IEventListener {
     }
   }
 
-  public void GoBackToUIWithNewDataOrCreate(string panelId, object newParam, UIGroupStack.ShowFlag legacyShowFlagsIfCreated, int layerIndexIfCreated, bool doNothingIfUIDoesNotExist=false, UITransition transition=null, System.Action onComplete = null, string groupIdentifierIfCreated=null, bool allowWhileQueueIsBusy=false, TendrilFlag tendrilFlagsIfCreated=TendrilFlag.None) {
+  public void GoBackToUIWithNewDataOrCreate(string panelId, object newParam, UIGroupStack.ShowFlag legacyShowFlagsIfCreated = UIGroupStack.ShowFlag.None, int layerIndexIfCreated = (int)UILayerEnums.DefaultScreenLayer, bool doNothingIfUIDoesNotExist=false, UITransition transition=null, System.Action onComplete = null, string groupIdentifierIfCreated=null, bool allowWhileQueueIsBusy=false, TendrilFlag tendrilFlagsIfCreated=TendrilFlag.None) {
     if (!QueueIsBusy || allowWhileQueueIsBusy)
     {
       TransitionUI(transition, onSwitchComplete => {
@@ -311,7 +311,7 @@ public class UIManager : IManagedLifespan, IEventListener {
           // panel is shown with newParam, and the transition completes on that panel's first
           // lifecycle report.
           TendrilManager.GoBackTo(panelId, 0, dataWasReplaced ? false : doNothingIfUIDoesNotExist,
-                                  onReturned: new SingleUseCallback<bool>(returnedToPanel => {
+                                  onComplete: new SingleUseCallback<bool>(returnedToPanel => {
                                     if (returnedToPanel)
                                     {
                                       SingleUseCallback.Invoke(onSwitchComplete);

@@ -812,7 +812,7 @@ public class VersusUIHub : UIElement, IEventListener
 			_app.GetEventManager().TriggerEvent(new ObjectEvent(ImportantFTUEUIController.CloseImportantFTUEPopup, null));
 		}
 		
-		this._app.GetUIManager().MakeHighlightCurrent(UILayerEnums.OverlayLayers, UIHighlightController.UIKey, param);
+		this._app.GetUIManager().MakeHighlightCurrent((int)UILayerEnums.OverlayLayers, UIHighlightController.UIKey, param);
 	}
 	
 	public List<HeroPickerItemController> _heroPickerList = new List<HeroPickerItemController>();
@@ -910,7 +910,7 @@ public class VersusUIHub : UIElement, IEventListener
 						
 							profileData.TryMarkAsTempSeen("FTUE_AddHeroAfterSwap", _app.GetTrackingManager());
 						
-							this._app.GetUIManager().MakeHighlightCurrent(UILayerEnums.OverlayLayers, UIHighlightController.UIKey, param);
+							this._app.GetUIManager().MakeHighlightCurrent((int)UILayerEnums.OverlayLayers, UIHighlightController.UIKey, param);
 						}
 					}
 					else if (enableFTUE && !this._app.GetProfile().ProfileData.HasSeen(FTUESeenFlags.Campaign) && GetNumCharactersInCurrentSuperteam() <= _maxAssignedCharactersForFTUE)
@@ -1218,7 +1218,7 @@ public class VersusUIHub : UIElement, IEventListener
 
 								profileData.TryMarkAsTempSeen("FTUE_DeselectHeroForSwap", this._app.GetTrackingManager());
 
-								this._app.GetUIManager().MakeHighlightCurrent(UILayerEnums.OverlayLayers, UIHighlightController.UIKey, param);
+								this._app.GetUIManager().MakeHighlightCurrent((int)UILayerEnums.OverlayLayers, UIHighlightController.UIKey, param);
 							}
 						}
 					}

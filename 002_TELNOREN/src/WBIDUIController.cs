@@ -65,7 +65,7 @@ public class WBIDUIController : PopupBehaviour
         _data = data as Data;
     }
 
-    public override void OnEnter(int direction, object param)
+    protected override void OnEnter(int direction, object param)
     {
         base.OnEnter(direction, param);
 
@@ -93,7 +93,7 @@ public class WBIDUIController : PopupBehaviour
         SwitchToState(WBIDUIState.Login, true);
     }
 
-    public override void OnExit(int direction)
+    protected override void OnExit(int direction)
     {
         base.OnExit(direction);
         _app = null;

@@ -217,11 +217,11 @@ public class WatchtowerState : DCUGameState, IEventListener
 		// The device may sleep while on the hub, and exiting this state turns that off again.
 		App.SetDeviceCanSleep(true);
 
-        App.GetUIManager().ReplaceLayer(UILayerEnums.RoomFloaterLayer, "floaters");
+        App.GetUIManager().ReplaceLayer((int)UILayerEnums.RoomFloaterLayer, "floaters");
         _floatersUI = FindObjectOfType<FloatersUIController>();
         if (_floatersUI != null)
         {
-            _floatersUI.EnableLayer(FloatersUIController.UILayerID.FloatersDefaultLayer);
+            _floatersUI.EnableLayer((int)FloatersUIController.FloaterType.Other);
         }
 
         WatchtowerStateParams watchParams = param as WatchtowerStateParams;
@@ -295,7 +295,7 @@ public class WatchtowerState : DCUGameState, IEventListener
         {
             yield break;
         }
-        App.GetUIManager().DismissAllFromLayer(UILayerEnums.MinigameHubLayer);
+        App.GetUIManager().DismissAllFromLayer((int)UILayerEnums.MinigameHubLayer);
                 
         WatchtowerRoom initialRoom = _activeRoom;
 
@@ -378,7 +378,7 @@ public class WatchtowerState : DCUGameState, IEventListener
             // tracking call below is skipped on this return.
             if (App.GetFTUEManager().TriggerEvent(FTUETrigger.EnterWatchtowerTrigger))
             {
-                App.GetUIManager().DismissAllFromLayer(UILayerEnums.MinigameHubLayer);
+                App.GetUIManager().DismissAllFromLayer((int)UILayerEnums.MinigameHubLayer);
             }
             else
             {
@@ -495,7 +495,7 @@ public class WatchtowerState : DCUGameState, IEventListener
         App.GetEventManager().DetachListener(this, WatchtowerUIController.WatchtowerUICreatedEvent);
         App.GetEventManager().DetachListener(this, WatchtowerUIController.WatchtowerUIRemovedEvent);
 
-        App.GetUIManager().DismissAllFromLayer(UILayerEnums.RoomFloaterLayer);
+        App.GetUIManager().DismissAllFromLayer((int)UILayerEnums.RoomFloaterLayer);
 		
 		if (_activeRoom != null)
 		{
@@ -767,7 +767,7 @@ public class WatchtowerState : DCUGameState, IEventListener
 
     public void OpenSpecialOffers()
     {
-        SpecialOfferUIController.Show(uiLayer: UILayerEnums.ConfirmationLayer, uiGroup: WATCHTOWER_POPUP_SEQUENCE_UI_GROUP);
+        SpecialOfferUIController.Show(uiGroupIdentifier: WATCHTOWER_POPUP_SEQUENCE_UI_GROUP);
     }
 
     public void OpenAlliance()
@@ -933,11 +933,11 @@ public class WatchtowerState : DCUGameState, IEventListener
         {
             // Rollback reuses an earlier instance of this UI in history if there is one. Otherwise
             // a new UI is shown on the minigame hub layer.
-            RalveRen.Instance.GetUIManager().GoBackToUIWithNewDataOrCreate(UIKey, uiParam, UIGroupStack.ShowFlag.None, UILayerEnums.MinigameHubLayer, true, UITransitionManager.FadeOutInViaBlack, onComplete, null, allowWhileQueueIsBusy);
+            RalveRen.Instance.GetUIManager().GoBackToUIWithNewDataOrCreate(UIKey, uiParam, UIGroupStack.ShowFlag.None, (int)UILayerEnums.MinigameHubLayer, true, UITransitionManager.FadeOutInViaBlack, onComplete, null, allowWhileQueueIsBusy);
         }
         else
         {
-            RalveRen.Instance.GetUIManager().Show(UIKey, uiParam, UIGroupStack.ShowFlag.None, UILayerEnums.MinigameHubLayer, UITransitionManager.FadeOutInViaBlack, onComplete, null, allowWhileQueueIsBusy);
+            RalveRen.Instance.GetUIManager().Show(UIKey, uiParam, UIGroupStack.ShowFlag.None, (int)UILayerEnums.MinigameHubLayer, UITransitionManager.FadeOutInViaBlack, onComplete, null, allowWhileQueueIsBusy);
         }
     }
 

@@ -831,7 +831,7 @@ public class WatchtowerUIController : UIElement, IEventListener
 			// onClose clears the id, which is what lets a later back press show the dialog again;
 			// forceTopmost and the Android dialog layer keep it above other popups.
 			_quitDialogPopupGuid =
-				GenericConfirmController.ShowPopup(title, desc, PopupBehaviour => Application.Quit(), buttonLeft, PopupManager.ClosePopup, buttonRight, forceTopmost: true, layer: UILayerEnums.AndroidDialogLayer, onClose: () => _quitDialogPopupGuid = null);
+				GenericConfirmController.ShowPopup(title, desc, PopupBehaviour => Application.Quit(), buttonLeft, PopupManager.ClosePopup, buttonRight, layer: UILayerEnums.AndroidDialogLayer, onClosed: () => _quitDialogPopupGuid = null);
 		}
 	}
 
