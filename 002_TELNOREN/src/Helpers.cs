@@ -596,7 +596,7 @@ public static class Helpers
 	/// everything else (heroes, shards, materials, XP items) under cardParent. With
 	/// addItemIconHubInspect a tap on the icon shows what the item is; styleAsNew marks the icon as newly gained.
 	/// </summary>
-	public static ItemRewardIconHub CreateItemUIElementForReward(RalveRen app, Reward reward, UnityEngine.Object currencyParent, UnityEngine.Object cardParent, ElementFragmentSize size = ElementFragmentSize._95, bool includeSpecialGlow = false, bool addItemIconHubInspect = true, ItemRewardIconHub.DecoratorDisplayMask displayMask = ItemRewardIconHub.DecoratorDisplayMask.ALL, bool styleAsNew = false)
+	public static ItemRewardIconHub CreateItemUIElementForReward(RalveRen app, Reward reward, UnityEngine.Object currencyParent, UnityEngine.Object cardParent, ElementFragmentSize size = ElementFragmentSize._95, bool includeSpecialGlow = false, bool addItemIconHubInspect = true, ItemRewardIconHub.DecoratorDisplayMask overrideDecorator = ItemRewardIconHub.DecoratorDisplayMask.ALL, bool styleAsNew = false)
 	{
 		UnityEngine.Object parent = reward.Type == "Currency" ? currencyParent : cardParent;
 		ItemRewardIconHub icon = AddItemUItoComponent(app.GetProtoDB(), parent, reward.Type, reward.ID, size, true, reward.Amount, reward.Rank);
@@ -604,7 +604,7 @@ public static class Helpers
 		{
 			return null;
 		}
-		icon.SetDecoratorMask(displayMask);
+		icon.SetDecoratorMask(overrideDecorator);
 		icon.SelectItem(styleAsNew);
 		if (includeSpecialGlow)
 		{

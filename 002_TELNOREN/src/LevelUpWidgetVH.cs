@@ -150,7 +150,7 @@ public class LevelUpWidgetVH : MonoBehaviour, IEventListener
 
 	public void UpdateLegendaryBackGround()
 	{
-		HeroRankUpUC heroRankUpUc = RalveRen.Instance.GetHeroRankUpController();
+		HeroRankUpController heroRankUpUc = RalveRen.Instance.GetHeroRankUpController();
 		bool a = heroRankUpUc.IsALegend(_characterProtoId, _profile);
 		int index = (a) ? _indexLegendBackGroundSprite : _indexHeroBackGroundSprite;
 

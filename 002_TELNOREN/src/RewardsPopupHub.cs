@@ -132,7 +132,7 @@ public class RewardsPopupHub : PopupBehaviour
             if (reward.Type != "Currency" && reward.Type != "XP")
                 numberOfNonCurrencyRewards++;
 
-            ItemRewardIconHub item = Helpers.CreateItemUIElementForReward(app, reward, currencyGrid, CardPositionGrid, Helpers.ElementFragmentSize._95,styleAsNew: false, fullScale: true, overrideDecorator: ItemRewardIconHub.DecoratorDisplayMask.ALL,showLabels : true);
+            ItemRewardIconHub item = Helpers.CreateItemUIElementForReward(app, reward, currencyGrid, CardPositionGrid, Helpers.ElementFragmentSize._95,styleAsNew: false, overrideDecorator: ItemRewardIconHub.DecoratorDisplayMask.ALL);
             
             // The item is used below even when it is null, so GetComponent would throw for a null
             // item.
