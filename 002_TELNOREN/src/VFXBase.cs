@@ -106,7 +106,7 @@ public class VFXBase : MonoBehaviour, IEventListener
 		BroadcastMessage("OnEffectDestroyed", SendMessageOptions.DontRequireReceiver);
 	}
 
-	public void SetAttactmentPoints(Transform start, Transform end)
+	public void SetAttactmentPoints(Transform start = null, Transform end = null)
 	{
 		_startAttatchment = start;
 		_endAttatchment = end;
@@ -126,7 +126,7 @@ public class VFXBase : MonoBehaviour, IEventListener
 		return false;
 	}
 
-	public void StartEffect(Vector3 startPos, Vector3 endPos)
+	public void StartEffect(Vector3 startPos = default(Vector3), Vector3 endPos = default(Vector3))
 	{
 		// Guarded so a second StartEffect cannot register the listener twice or move the effect
 		// again.
