@@ -106,7 +106,7 @@ public class CurrencyButton : MonoBehaviour
 	/// Sets the button up for a list of costs. Only the first entry is drawn, but every entry is
 	/// checked when deciding if the button is enabled and clickable.
 	/// </summary>
-	public void UpdateCurrency(List<Currency> currency, string displayText, string analyticsSt1, string analyticsSt2, int overrideAmountToUse = -1, bool showInvalidClickMessage = true, List<Currency> oldCurrency = null, bool currencyPrompt = false, Action currencyCallback = null, bool allowFreeText = true, Action preOnClick = null)
+	public void UpdateCurrency(List<Currency> currency, string displayText = null, string analyticsSt1 = null, string analyticsSt2 = null, int overrideAmountToUse = -1, bool showInvalidClickMessage = true, List<Currency> oldCurrency = null, bool currencyPrompt = false, Action currencyCallback = null, bool allowFreeText = true, Action preOnClick = null)
 	{
 		if (this.button != null && this._buttonSound != null)
 		{

@@ -39,7 +39,10 @@ public class UIButtonSound : MonoBehaviour
         Teleporter,
         RoomUnlock,
 		CharacterUnlock,
-		RankUp
+		RankUp,
+		Decline,
+		Insufficient,
+		OutOfCoins
     };
     
     public Sound ClickSound;
