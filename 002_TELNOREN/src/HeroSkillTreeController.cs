@@ -321,7 +321,7 @@ public class HeroSkillTreeController
 		return list;
 	}
 
-	public int GetMoveCurrentUpgradeLevel(string characterProtoID, MoveModel move, bool isAscension)
+	public int GetMoveCurrentUpgradeLevel(string characterProtoID, MoveModel move, bool isAscension = false)
 	{
 		CharacterInstance characterInstance = GetCharacterInstance(characterProtoID);
 		CharacterInstance.MoveUpgradeInfo moveUpgradeInfo = characterInstance.MoveUpgrades.Find((CharacterInstance.MoveUpgradeInfo upgrade) => upgrade.MoveId == move.Id);
@@ -485,7 +485,7 @@ public class HeroSkillTreeController
 		// Only the main move shows its base name. The other sections show the name of the upgrade
 		// at the current level index, and fall back to the base name when that index is past the
 		// list, for example at max level.
-		if (section == SkillTreeElementHub.SkillTreeElementSectionSelected.MainMove)
+		if (section == SkillTreeElementHub.SkillTreeElementSectionSelected.Icon)
 		{
 			stringBuilder.Append(loc.T(moveModel.Name));
 		}

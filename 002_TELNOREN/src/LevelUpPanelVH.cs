@@ -264,7 +264,7 @@ public class LevelUpPanelVH : MonoBehaviour, IEventListener
 		// A 0.14 s slide from the current position. Callbacks from an earlier open or close are
 		// cleared first, so an interrupted close cannot deactivate a reopened panel.
 		TweenPosition tween = TweenPosition.Begin(this.gameObject, 0.14f, 
-			open ? OpenPosition : ClosePosition, transform.localPosition);
+			open ? OpenPosition : ClosePosition);
 		tween.onFinished.Clear();
 		if (!open)
 		{

@@ -101,7 +101,7 @@ public class SkillTreeElementHub : MonoBehaviour, IEventListener {
             LegendarySection.gameObject.SetActive(false);
 
             // Show required rank in red
-            int requiredRank = _controller.GetRankRequiredOnMove(_loc, _characterProtoId, skill.Id);
+            string requiredRank = _controller.GetRankRequiredOnMove(_loc, _characterProtoId, skill.Id);
 
             // The colour code prefix shows the required rank in red.
             SkillLevel.text = "[FF0000]" + requiredRank;

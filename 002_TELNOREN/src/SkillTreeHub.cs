@@ -407,7 +407,7 @@ public class SkillTreeHub : BaseRoomUIController, IEventListener
 			// Opening another screen from the cost button first saves this screen's state, so
 			// coming back reopens the same skill and section.
 			UpgradeButton.UpdateCurrency(costs, _loc.T("tf_upgrade"), string.Empty, string.Empty,
-				-1, false, null, adjustForShadowSpacing: true, onFromClickAction: () => { UpdateLastUIToComeBack(skillId, section); });
+				-1, false, null, preOnClick: () => { UpdateLastUIToComeBack(skillId, section); });
 		}
 
 		if (!_controller.CanPerformMoveUpgrade(_characterProtoId, skill, isLegendary))
@@ -599,7 +599,7 @@ public class SkillTreeHub : BaseRoomUIController, IEventListener
 		SkillTreeSelectElementEventData data = new SkillTreeSelectElementEventData()
 		{
 			skillId = skillId, 
-			section = isLegendary == true ? SkillTreeElementHub.SkillTreeElementSectionSelected.LegendaryButton : SkillTreeElementHub.SkillTreeElementSectionSelected.LevelButton
+			section = isLegendary == true ? SkillTreeElementHub.SkillTreeElementSectionSelected.LegendaryButton : SkillTreeElementHub.SkillTreeElementSectionSelected.LevelupButton
 		};
 
 		_app.GetProfile().PerformCharacterMoveUpgrade(_characterId, skillId, _controller.GetNextSkillLevel(_characterProtoId, skillId, isLegendary), isLegendary, delegate(Json.Value json)
