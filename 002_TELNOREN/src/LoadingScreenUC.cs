@@ -66,7 +66,7 @@ public class LoadingScreenUC {
         MusicManager musicManager = _app.GetMusicManager();
         if (musicManager.HasMusicTrack(targetMusic)) {
             MusicManager.MusicTrack musicTrack = musicManager.GetMusicTrack("backgroundMusicAssetLoading");
-            musicManager.PlayMusic(musicTrack, loop: true, fadeTime: 3f, fadeOutCurrent: true);
+            musicManager.PlayMusic(musicTrack, loop: true, fadeIn: 3f, overrideExisting: true);
         }
 
 		string contextKey = "battle.loadingscreen";
