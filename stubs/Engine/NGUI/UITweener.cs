@@ -80,7 +80,7 @@ public abstract class UITweener : MonoBehaviour
 			else if (mFactor < 0f) { mFactor = -mFactor; mDirection = -mDirection; }
 			mFactor = Mathf.Clamp01(mFactor);
 		}
-		else if (mFactor >= 1f || mFactor <= 0f)
+		else if ((mDirection > 0f && mFactor >= 1f) || (mDirection < 0f && mFactor <= 0f))
 		{
 			mFactor = Mathf.Clamp01(mFactor);
 			finished = true;
