@@ -476,7 +476,7 @@ public class MapManager : MonoBehaviour
     /// Null or re-selecting the current node does nothing, so DeselectNode never actually clears a
     /// selection.
     /// </summary>
-    public void SelectNode(MapNodeItem item, MapPanelPvEUIController.DifficultyLevel difficultyLevel, bool forceCameraSnap)
+    public void SelectNode(MapNodeItem item, MapPanelPvEUIController.DifficultyLevel difficultyLevel = MapPanelPvEUIController.DifficultyLevel.Easy, bool forceCameraSnap = false)
     {
         if(item == null || item == _selectedNode)
         {
