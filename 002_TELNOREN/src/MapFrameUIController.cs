@@ -37,7 +37,7 @@ public class MapFrameUIController : UIElement, IEventListener
 		SlideOut(-1f);
 	}
 
-	public static void Show(bool zoom, CampaignPrototype campaign, string mapId, string nodeId = null, MapPanelPvEUIController.DifficultyLevel difficultyLevel = MapPanelPvEUIController.DifficultyLevel.Normal)
+	public static void Show(bool zoom, CampaignPrototype campaign, string mapId, string nodeId = null, MapPanelPvEUIController.DifficultyLevel difficultyLevel = MapPanelPvEUIController.DifficultyLevel.Easy)
 	{
         WatchtowerState state = BaseRoomUIController.GetWatchtowerState();
         
