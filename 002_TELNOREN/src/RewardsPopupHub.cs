@@ -94,7 +94,7 @@ public class RewardsPopupHub : PopupBehaviour
         };
 
         // The onClose action goes both into the flow data and to the popup manager.
-        RalveRen.Instance.GetPopupManager().QueuePopup(RewardsPopupHub.UIKey, data, 150, 50, onClose, groupIdentifier: groupIdentifier);
+        RalveRen.Instance.GetPopupManager().QueuePopup(RewardsPopupHub.UIKey, data, 150, 50, onClose, uiGroupIdentifier: groupIdentifier);
     }
 
     /// <summary>
@@ -132,7 +132,7 @@ public class RewardsPopupHub : PopupBehaviour
             if (reward.Type != "Currency" && reward.Type != "XP")
                 numberOfNonCurrencyRewards++;
 
-            ItemRewardIconHub item = Helpers.CreateItemUIElementForReward(app, reward, currencyGrid, CardPositionGrid, Helpers.ElementFragmentSize._95,styleAsNew: false, fullScale: true, overrideDecorator: ItemRewardIconHub.DecoratorDisplayMask.ALL,showLabels : true);
+            ItemRewardIconHub item = Helpers.CreateItemUIElementForReward(app, reward, currencyGrid, CardPositionGrid, Helpers.ElementFragmentSize._95,styleAsNew: false, overrideDecorator: ItemRewardIconHub.DecoratorDisplayMask.ALL);
             
             // The item is used below even when it is null, so GetComponent would throw for a null
             // item.
