@@ -195,7 +195,7 @@ public class UIManager : IManagedLifespan, IEventListener {
 
   public bool IsTransitioning { get; private set; }
 
-  public void Show(string panelId, object param, UIGroupStack.ShowFlag legacyShowFlags, int layerIndex, UITransition transition = null, System.Action onComplete = null, string groupIdentifier = null, bool allowWhileQueueIsBusy=false, TendrilFlag tendrilFlags = TendrilFlag.None, Action onClosed = null) {
+  public void Show(string panelId, object param = null, UIGroupStack.ShowFlag legacyShowFlags = UIGroupStack.ShowFlag.None, int layerIndex = (int)UILayerEnums.DefaultScreenLayer, UITransition transition = null, System.Action onComplete = null, string groupIdentifier = null, bool allowWhileQueueIsBusy=false, TendrilFlag tendrilFlags = TendrilFlag.None, Action onClosed = null) {
     // When the queue is busy the request is dropped and only logged, unless allowWhileQueueIsBusy
     // is set, in which case it is queued behind the current work.
     if (!QueueIsBusy || allowWhileQueueIsBusy)
@@ -297,7 +297,7 @@ public class UIManager : IManagedLifespan, IEventListener {
     }
   }
 
-  public void GoBackToUIWithNewDataOrCreate(string panelId, object newParam, UIGroupStack.ShowFlag legacyShowFlagsIfCreated, int layerIndexIfCreated, bool doNothingIfUIDoesNotExist=false, UITransition transition=null, System.Action onComplete = null, string groupIdentifierIfCreated=null, bool allowWhileQueueIsBusy=false, TendrilFlag tendrilFlagsIfCreated=TendrilFlag.None) {
+  public void GoBackToUIWithNewDataOrCreate(string panelId, object newParam, UIGroupStack.ShowFlag legacyShowFlagsIfCreated = UIGroupStack.ShowFlag.None, int layerIndexIfCreated = (int)UILayerEnums.DefaultScreenLayer, bool doNothingIfUIDoesNotExist=false, UITransition transition=null, System.Action onComplete = null, string groupIdentifierIfCreated=null, bool allowWhileQueueIsBusy=false, TendrilFlag tendrilFlagsIfCreated=TendrilFlag.None) {
     if (!QueueIsBusy || allowWhileQueueIsBusy)
     {
       TransitionUI(transition, onSwitchComplete => {
@@ -309,7 +309,7 @@ public class UIManager : IManagedLifespan, IEventListener {
           // panel is shown with newParam, and the transition completes on that panel's first
           // lifecycle report.
           TendrilManager.GoBackTo(panelId, 0, dataWasReplaced ? false : doNothingIfUIDoesNotExist,
-                                  onReturned: new SingleUseCallback<bool>(returnedToPanel => {
+                                  onComplete: new SingleUseCallback<bool>(returnedToPanel => {
                                     if (returnedToPanel)
                                     {
                                       SingleUseCallback.Invoke(onSwitchComplete);
