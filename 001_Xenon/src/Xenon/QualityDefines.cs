@@ -21,7 +21,8 @@ namespace Xenon
             /// Never a key of QualityStringToEnumDictionary, so a stored "NotFound" string is not
             /// read back as a tier.
             /// </summary>
-            NotFound     
+            NotFound,
+            Count
         }
 
         /// <summary>
