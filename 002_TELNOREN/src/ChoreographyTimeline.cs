@@ -329,7 +329,7 @@ public static class ChoreographyTimelineHelpers
                 // the position earlier nodes produced.
                 Vector3 moveStartPoint = performer.CurrentOriginPoint;
                 var moveEndPoint = node.CalculateEndPoint(layout, configs, facingID, moveStartPoint, targetPoint);
-                if (flooredFrameTime >= node.StartFrame + node.Frames || node.Motion == CombatActionMotion.MoveImmediately)
+                if (flooredFrameTime >= node.StartFrame + node.Frames || node.Motion == CombatActionMotion.Instant)
                 {
                     currentWorldPosition = moveEndPoint;
                 }
@@ -374,7 +374,7 @@ public static class ChoreographyTimelineHelpers
                 // When origin and target match, this node leaves the facing unchanged.
                 if (moveStartPoint != targetPoint)
                 {
-                    if (flooredFrameTime >= node.StartFrame + node.Frames || node.Motion == CombatActionMotion.MoveImmediately)
+                    if (flooredFrameTime >= node.StartFrame + node.Frames || node.Motion == CombatActionMotion.Instant)
                     {
                         currentWorldFacing = facingEndPoint;
                     }

@@ -638,9 +638,9 @@ public class HeroLevelUpUC : IEventListener
 				else {
 					if (y.DamageType == characterDamageType){ return 1;}
 					else {
-						if (x.DamageType == BattleManager.DamageType.Chaos){ return -1;}
+						if (x.DamageType == BattleManager.DamageType.DamageTypeD){ return -1;}
 						else {
-							if (y.DamageType == BattleManager.DamageType.Chaos){ return 1;}
+							if (y.DamageType == BattleManager.DamageType.DamageTypeD){ return 1;}
 							else {
 								return tempXPValueAtIndexSelf.CompareTo(tempXPValueAtIndexOther) * -1;
 
