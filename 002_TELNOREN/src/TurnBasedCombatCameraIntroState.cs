@@ -25,11 +25,11 @@ public class TurnBasedCombatCameraIntroState : RALTARIOGameState
         // combat takes over.
         app.GetMusicManager().PlayMusic(arenaTrack, true, 3f, true);
 
-        EncounterNodes encounterNodes = FindObjectOfType<EncounterNodes>();
+        EncounterNodes encounterNodes = UnityEngine.Object.FindObjectOfType<EncounterNodes>();
         // Setup must run before SelectedLayout is read below for the intro camera pose.
         encounterNodes.Setup(battle, app.GetGlobalConfig());
 
-        CombatCamera cameraController = FindObjectOfType<CombatCamera>();
+        CombatCamera cameraController = UnityEngine.Object.FindObjectOfType<CombatCamera>();
         if (cameraController != null)
         {
             cameraController.SwitchMode(CombatCameraStrategyKey.Tactical, null);

@@ -121,6 +121,7 @@ namespace UnityEngine
 		public void SetFloat(string name, float v) { _params[StringToHash(name)] = v; }
 		public void SetFloat(int id, float v) { _params[id] = v; }
 		public void SetFloat(string name, float v, float dampTime, float deltaTime) { SetFloat(name, v); }
+		public void SetFloat(int id, float v, float dampTime, float deltaTime) { SetFloat(id, v); }
 		public float GetFloat(string name) { return Get(StringToHash(name), 0f); }
 		public float GetFloat(int id) { return Get(id, 0f); }
 		public void SetInteger(string name, int v) { _params[StringToHash(name)] = v; }
