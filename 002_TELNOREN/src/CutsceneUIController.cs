@@ -885,6 +885,6 @@ public class CutsceneUIController : UIElement, IEventListener, UISystem.IInputRe
     {
         MaterialOverrideLink materialOverride = targetObject.GetComponent<MaterialOverrideLink>();
         // Assumes the model carries a MaterialOverrideLink component.
-        materialOverride.SetupMaterialOverrides(_assetManager, isUsingCutsceneOutline: true);
+        materialOverride.SetupMaterialOverrides(_assetManager, AlsoLoadVFX: true);
     }
 }
