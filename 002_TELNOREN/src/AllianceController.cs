@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Role = AllianceMemberData.Role;
 
 /// <summary>
 /// Client-side front end for the alliance server endpoints. Call Setup before any request and

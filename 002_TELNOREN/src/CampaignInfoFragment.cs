@@ -200,7 +200,7 @@ public class CampaignInfoFragment : MonoBehaviour
 	{
 		bool isCampaignLocked = false;
 
-		if( _campaign.Type == CampaignType.PVE )
+		if( _campaign.Type == CampaignType.Normal )
 		{
 			_state = CampaignInfoState.Normal;
 			isCampaignLocked = !app.GetCampaignManager().IsCampaignAvailable( _campaign );
@@ -212,7 +212,7 @@ public class CampaignInfoFragment : MonoBehaviour
 			long timeLeft = 0;
 			// Force unlock makes the event count as open even outside its window, so the timer
 			// then counts down to the real close time.
-			if( CampaignPrototype.IsCampaignOpen( _campaign, ServerTime.Now ) || app.GetCampaignManager().LiveEventForceUnlockAll )
+			if( CampaignPrototype.IsCampaignOpen( _campaign, ServerTime.Now ) || app.GetCampaignManager().ScheduleManager.ForceUnlockAll )
 			{
 				_state = CampaignInfoState.LiveEventOpen;
 				_liveEventTimer = CampaignPrototype.GetTimeUntilCampaignCloses( _campaign, ServerTime.Now );

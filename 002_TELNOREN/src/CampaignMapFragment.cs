@@ -136,7 +136,7 @@ public class CampaignMapFragment : MonoBehaviour
 
 		if( campaignMap.Type == CampaignType.LiveEvent )
 		{
-			if( CampaignPrototype.IsCampaignMapOpen( _campaign, _mapIndex, ServerTime.Now ) || _campaignManager.LiveEventForceUnlockAll )
+			if( CampaignPrototype.IsCampaignMapOpen( _campaign, _mapIndex, ServerTime.Now ) || _campaignManager.ScheduleManager.ForceUnlockAll )
 			{
 				_type = CampaignMapFragmentType.LiveEventOpen;
 			}

@@ -204,7 +204,7 @@ public class ChatController : IEventListener
 
     // Async JoinChatGroup takes a chatGroup and uses groupId; if that exists it closes the old channel.
     // Always will replace with the new chatGroup and open its channelId.
-    public void JoinChatGroup(ChatGroup chatGroup, IChatChannelListener listener, Action<Json.Value> onSuccess, Action<Json.Value> onError)
+    public void JoinChatGroup(ChatGroup chatGroup, IChatChannelListener listener, Action<Json.Value> onSuccess, Action<Json.Value> onError = null)
     {
         string groupId = chatGroup.groupId;
         ChatGroup cachedChatGroup;

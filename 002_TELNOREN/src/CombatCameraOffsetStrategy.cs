@@ -69,7 +69,7 @@ public class CombatCameraOffsetStrategy : CombatCameraStrategy
         return off;
     }
 
-    public void OffsetCamera(Vector2 offset, float duration, OnDoneDelegate done)
+    public void OffsetCamera(Vector2 offset, float duration, OnDoneDelegate done = null)
     {
         _doneDelegate = done;
         _startOffset = GetCameraOffset();
@@ -83,7 +83,7 @@ public class CombatCameraOffsetStrategy : CombatCameraStrategy
     /// <summary>
     /// Cancels any running transition and its pending callback, then applies the offset at once.
     /// </summary>
-    public void SnapOffsetCamera(Vector2 offset, OnDoneDelegate done)
+    public void SnapOffsetCamera(Vector2 offset, OnDoneDelegate done = null)
     {
         _doneDelegate = null;
         _isUpdating = false;

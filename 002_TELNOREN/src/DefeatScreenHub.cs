@@ -180,7 +180,7 @@ public class DefeatScreenHub : RewardsV2UIController
         BattleResultData br = battleManager.BattleModel.BattleResults;
 
         MapWatchtowerRoomParams mapParam = new MapWatchtowerRoomParams();
-        mapParam.comingBackToMap = br.IsPVP ? ReturningToMapType.Defeat_PVP : ReturningToMapType.Defeat;
+        mapParam.comingBackToMap = br.IsPVP ? ReturningToMapType.FromPvPBattle : ReturningToMapType.FromBattle;
 
         EncounterTreatmentManager treatment = battleManager.BattleModel.EncounterTreatment;
         // The return cutscene plays only if the battle's Conquered flag is set and the treatment

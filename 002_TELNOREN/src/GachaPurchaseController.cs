@@ -22,7 +22,7 @@ public class GachaPurchaseController : IEventListener
 	/// <summary>
 	/// True from a purchase until the store has answered.
 	/// </summary>
-	public bool waitingOnTransaction { get; private set; }
+	public bool waitingOnTransaction { get; set; }
 
 	/// <summary>
 	/// What the last purchase gave; null before any.

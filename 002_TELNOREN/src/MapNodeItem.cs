@@ -574,7 +574,7 @@ public class MapNodeItem : MonoBehaviour
     /// The order matters: the node states and the transform must be set before LoadAssets, because
     /// LoadAssets runs Init straight away and that reads them.
     /// </summary>
-    public void Setup(Transform mapRoot, MapPrototype map, string nodeId, RalveRen app, MapManager manager, Action loadComplete)
+    public void Setup(Transform mapRoot, MapPrototype map, string nodeId, RalveRen app, MapManager manager, Action loadComplete = null)
     {
         enabled = true;
 
@@ -1165,7 +1165,7 @@ public class MapNodeItem : MonoBehaviour
         if (state != oldState)
         {
             // we can only go forward in states
-            if (oldState == MapNodeState.Locked && state == MapNodeState.Empty)
+            if (oldState == MapNodeState.Locked && state == MapNodeState.Available)
             {
                 animationPlayed = true;
 
@@ -1173,7 +1173,7 @@ public class MapNodeItem : MonoBehaviour
                 CampaignPrototype campaignData = Helpers.GetCampaignForMapId(_app.GetProtoDB(), _app.GetCampaignManager(), _map.ProtoID);
                 ftueMgr.TriggerEvent("NodeActivated", new FTUENodeActivationParam() { mapManager = _manager, CampaignId = campaignData.ProtoID, NodeId = _nodeId, MapId = _map.ProtoID });
             }
-            else if (oldState == MapNodeState.Empty && (state == MapNodeState.Complete || state == MapNodeState.FullyComplete))
+            else if (oldState == MapNodeState.Available && (state == MapNodeState.Complete || state == MapNodeState.FullyComplete))
             {
                 int rating = manager.GetRatingForFirstBattleOnNode(_map, _nodeId);
 

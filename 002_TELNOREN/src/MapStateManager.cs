@@ -1195,7 +1195,7 @@ public class MapStateManager
     
     ProtoDBManager dbManager = app.GetProtoDB();
     
-    if (campaign.Type == CampaignType.Story)
+    if (campaign.Type == CampaignType.Normal)
     {
       if (mapIndex < campaign.Maps.Length)
       {
@@ -1228,7 +1228,7 @@ public class MapStateManager
 
     ProtoDBManager dbManager = app.GetProtoDB();
 
-    if (campaign.Type == CampaignType.Story)
+    if (campaign.Type == CampaignType.Normal)
     {
       if (mapIndex < campaign.Maps.Length)
       {

@@ -85,7 +85,7 @@ public class MessageManager
 
         Builder data = new Builder();
         data["timestamp"] = _lastCheckedTime;
-        _profile.SendProfileTransaction(ServerMessageController, ServerMarkSeenByTime, data);
+        _profile.SendProfileTransaction(ServerMessageController, ServerMarkSeenByTime, data, null);
         _lastCheckedTime = ServerTime.Now;
     }
 
@@ -100,7 +100,7 @@ public class MessageManager
         {
             Builder data = new Builder();
             data["id"] = id;
-            _profile.SendProfileTransaction(ServerMessageController, ServerDeleteMessage, data);
+            _profile.SendProfileTransaction(ServerMessageController, ServerDeleteMessage, data, null);
         }
     }
 

@@ -358,6 +358,6 @@ public class PvPNodeManager
 	public ArenaState GetArenaDisplayState()
 	{
 		bool arenaUnlocked = _profile.ProfileData.IsRoomUnlocked(MapTerminalWatchtowerRoom.RoomName);
-		return arenaUnlocked ? ArenaState.Available : ArenaState.Lock;
+		return arenaUnlocked ? ArenaState.Active : ArenaState.Locked;
 	}
 }

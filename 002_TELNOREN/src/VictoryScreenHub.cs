@@ -582,7 +582,7 @@ public class VictoryScreenHub : RewardsV2UIController, IEventListener
         MapWatchtowerRoomParams mapParams = new MapWatchtowerRoomParams();
         // PvP returns use their own return type so the map can treat them differently from
         // campaign battles.
-        mapParams.comingBackToMap = battleResults.IsPVP ? ReturningToMapType.FromPVPBattleLossOrWin : ReturningToMapType.FromBattle;
+        mapParams.comingBackToMap = battleResults.IsPVP ? ReturningToMapType.FromPvPBattle : ReturningToMapType.FromBattle;
 
         EncounterTreatmentManager battleEncounterTreatment = battleManager.BattleModel.EncounterTreatment;
         if (battleResults.Conquered && battleEncounterTreatment != null && !String.IsNullOrEmpty(battleEncounterTreatment.ReturnToMapCutscene))
