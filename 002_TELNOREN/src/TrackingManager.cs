@@ -470,6 +470,28 @@ public class TrackingManager
     }
 
     /// <summary>
+    /// Tracks a purchase from the older store (StoreManager) by the same rules, through a store offer
+    /// carrying the fields the tracking reads: id, store package, featured flag and costs.
+    /// </summary>
+    public void TrackPurchase(List<Reward> rewards, StoreManager.StoreProductOffer offer, SpendMethod method, string methodDescription)
+    {
+        Json.Builder data = new Json.Builder();
+        data["id"] = offer.id;
+        data["IAPPackageId"] = offer.iapPackageId;
+        data["IsFeatured"] = offer.featured;
+        if (offer.cost != null)
+        {
+            foreach (Currency c in offer.cost.AsList())
+            {
+                data["costs"][c.Type] = c.Value;
+            }
+        }
+        StoreManagerV2.StoreOffer storeOffer = new StoreManagerV2.StoreOffer();
+        storeOffer.Init(data);
+        TrackPurchase(rewards, storeOffer, method, methodDescription);
+    }
+
+    /// <summary>
     /// This tracks a store purchase. Soft-currency offers emit one "sink" event per cost currency.
     /// IAP offers emit one "IAP" event plus a purchase report to user acquisition, and send nothing
     /// if the product is unknown to the purchase manager.
