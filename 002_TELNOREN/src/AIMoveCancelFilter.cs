@@ -1,12 +1,8 @@
-using Modifiers;
-using BattleManager;
+using static BattleManager;
 using System.Collections.Generic;
-using CombatAbility;
-using Factory;
-using Helpers;
+using static CombatAbility;
 using Json;
 
-using D20;
 
 /// <summary>
 /// Chooses which move types the computer opponent should drop this turn; a true result from any
@@ -242,7 +238,7 @@ public class AIMoveCancelFilter
 		{
 			// Special action types are assumed to follow SpecialActionOne in order; for example,
 			// with i of 2 the type is SpecialActionOne + 2.
-			var type = (AbilityMoveType)(AbilityMoveType.SpecialActionOne + i);
+			var type = (AbilityMoveType)(AbilityMoveType.Special1 + i);
 
 			combatants.Clear();
 

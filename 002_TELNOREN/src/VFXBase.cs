@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using DCURT;
 
 public enum VFXType
 {
@@ -106,7 +105,7 @@ public class VFXBase : MonoBehaviour, IEventListener
 		BroadcastMessage("OnEffectDestroyed", SendMessageOptions.DontRequireReceiver);
 	}
 
-	public void SetAttactmentPoints(Transform start, Transform end)
+	public void SetAttactmentPoints(Transform start = null, Transform end = null)
 	{
 		_startAttatchment = start;
 		_endAttatchment = end;
@@ -126,7 +125,7 @@ public class VFXBase : MonoBehaviour, IEventListener
 		return false;
 	}
 
-	public void StartEffect(Vector3 startPos, Vector3 endPos)
+	public void StartEffect(Vector3 startPos = default(Vector3), Vector3 endPos = default(Vector3))
 	{
 		// Guarded so a second StartEffect cannot register the listener twice or move the effect
 		// again.
