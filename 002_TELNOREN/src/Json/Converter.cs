@@ -164,6 +164,12 @@ namespace Json
 			return AsObjectArray<string>(v, e => e.AsString);
 		}
 
+		/// <summary>The elements of an array as strings; the fallback when the value is not an array.</summary>
+		public static string[] AsStringArray(Value v, string[] fallback)
+		{
+			return AsStringArray(v) ?? fallback;
+		}
+
 		public static List<string> AsStringList(Value v)
 		{
 			return AsStringList(v, null);

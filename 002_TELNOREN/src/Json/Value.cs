@@ -99,6 +99,7 @@ namespace Json
 		public List<T> AsObjectList<T>(Converter<Value, T> converter) { return Converter.AsObjectList<T>(this, converter); }
 		public Dictionary<string, T> AsObjectDictionary<T>(Converter<Value, T> converter) { return Converter.AsObjectDictionary<T>(this, converter); }
 		public string[] AsStringArray() { return Converter.AsStringArray(this); }
+		public string[] AsStringArray(string[] fallback) { return Converter.AsStringArray(this, fallback); }
 		public List<string> AsStringList() { return Converter.AsStringList(this); }
 		public List<string> AsStringList(List<string> fallback) { return Converter.AsStringList(this, fallback); }
 
