@@ -207,7 +207,7 @@ public class SmokeTool : MonoBehaviour  {
 				ISmokeToolState.TransitionStatus status;
 				// A Waiting command is polled again every SMOKE_DELAY seconds with no limit, so
 				// one that never settles stalls the run.
-				while( (status = cmd.Run()) == ISmokeToolState.TransitionStatus.Waiting) {
+				while( (status = cmd.Run()) == ISmokeToolState.TransitionStatus.InProgress) {
 					yield return TimeCache.WaitForSeconds(SMOKE_DELAY);
 				}
 

@@ -5,6 +5,10 @@ using Json;
 
 ///A collection of ProfilerData classes and their formatting methods.
 namespace SmokeToolProfiling {
+	/// One profiled data point; each converter asks it for its CSV row or its JSON object.
+	public interface ProfilerData : ICSVConvertible, IJsonConvertible {
+	}
+
 	/// Character profile abstraction
 	public class CharacterSmokeProfilerData : ICSVConvertible, IJsonConvertible, ProfilerData {
 		///Serialize an instance of this class as a .csv

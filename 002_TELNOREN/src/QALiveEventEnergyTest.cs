@@ -1,0 +1,21 @@
+/// <summary>
+/// Grants currency, then fights one battle of the scheduled Energy live event. Nothing is run when no
+/// such event is scheduled.
+/// </summary>
+public class QALiveEventEnergyTest : ISmokeStrategy
+{
+	public void ProgramTool(SmokeTool smokeTool)
+	{
+		string cardName = SmokeStrategySteps.LiveEventCardName("Energy");
+		if (cardName == null)
+		{
+			return;
+		}
+
+		smokeTool.BeginCommanding(SmokeTool.ExecutionType.SingleShot);
+		smokeTool.WaitForWatchtowerLoad();
+		smokeTool.DebugGrantCurrency();
+		SmokeStrategySteps.PlayLiveEventBattle(smokeTool, cardName);
+		smokeTool.EndAndExecute();
+	}
+}

@@ -1,0 +1,21 @@
+/// <summary>
+/// Grants currency, then fights one battle of the scheduled Fearsome live event. Nothing is run when no
+/// such event is scheduled.
+/// </summary>
+public class QALiveEventFearsomeTest : ISmokeStrategy
+{
+	public void ProgramTool(SmokeTool smokeTool)
+	{
+		string cardName = SmokeStrategySteps.LiveEventCardName("Fearsome");
+		if (cardName == null)
+		{
+			return;
+		}
+
+		smokeTool.BeginCommanding(SmokeTool.ExecutionType.SingleShot);
+		smokeTool.WaitForWatchtowerLoad();
+		smokeTool.DebugGrantCurrency();
+		SmokeStrategySteps.PlayLiveEventBattle(smokeTool, cardName);
+		smokeTool.EndAndExecute();
+	}
+}
