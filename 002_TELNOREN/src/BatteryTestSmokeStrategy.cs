@@ -12,7 +12,7 @@ public class BatteryTestSmokeStrategy : ISmokeStrategy
 		smokeTool.WaitForWatchtowerLoad();
 		smokeTool.ProfileHardware();
 		SmokeStrategySteps.PlayCampaignBattle(smokeTool);
-		smokeTool.WaitForWatchtowerLoad();
+		smokeTool.WaitForSeconds(SmokeStrategySteps.SETTLE_SECS);
 		smokeTool.ProfileHardware();
 		smokeTool.EndAndExecute();
 	}
