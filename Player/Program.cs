@@ -73,12 +73,14 @@ internal static class Program
 
 	/// <summary>
 	/// The boot scene holds one object with the app proxy (its default state set to the hub) and
-	/// the SDK components the code finds on it; the KTPlay prefab it names is missing art.
+	/// the components the code finds on it or looks up in the scene (Swrve, the analytics
+	/// uploader); the KTPlay prefab it names is missing art.
 	/// </summary>
 	private static void CreateBootScene()
 	{
 		GameObject boot = new GameObject("AppProxy");
 		boot.AddComponent<SwrveComponent>();
+		boot.AddComponent<selvavia.AvroWrapper>();
 		boot.AddComponent<FancyFontMapper>();
 		AppProxy proxy = boot.AddComponent<AppProxy>();
 		proxy.defaultState = DefaultState;
