@@ -61,4 +61,20 @@ public class RewardRulesTests
 			Assert.Equal(id.ToLowerInvariant(), id);
 		}
 	}
+
+	[Fact]
+	public void CostsOfTheSameCurrencyAddUpAndPrototypeIdsMapBackToTheirCurrency()
+	{
+		List<Currency> total = new List<Currency> { new Currency(Currency.Matter, 10), new Currency(Currency.Tempus, 2) };
+		CostManager.MergeCurrencies(new List<Currency> { new Currency(Currency.Matter, 5), new Currency(Currency.Energy, 1) }, total);
+
+		Assert.Equal(3, total.Count);
+		Assert.Equal(15, total[0].Value);
+		Assert.Equal(Currency.Energy, total[2].Type);
+		foreach (string currency in Currency.AllCurrencies)
+		{
+			Assert.Equal(currency, CostManager.GetCurrencyFromCurrencyProto(CostManager.GetCurrencyProtoFromCurrency(currency)));
+		}
+		Assert.Throws<System.OverflowException>(() => new Currency(Currency.Matter, 5000000000L));
+	}
 }
