@@ -30,6 +30,7 @@ public class PhaseStaticDataLoad : Phase
 		app.GetSuggestionsManager().ReloadData();
 		app.GetWatchtowerRoomManager().ReloadData();
 		app.GetLocalNofitDataManager().ReloadData();
+		app.GetDailyDripStaticDataManager().ReloadData();
 	}
 
 	public override void Teardown(BaseApp hostApp)
