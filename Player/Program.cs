@@ -80,6 +80,7 @@ internal static class Program
 		GameObject boot = new GameObject("AppProxy");
 		boot.AddComponent<SwrveComponent>();
 		boot.AddComponent<FancyFontMapper>();
+		boot.AddComponent<selvavia.AvroWrapper>();
 		AppProxy proxy = boot.AddComponent<AppProxy>();
 		proxy.defaultState = DefaultState;
 		proxy._ktPlayObjectPrefab = Resources.Load("Prefabs/KTPlay") as GameObject;
