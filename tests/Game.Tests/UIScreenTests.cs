@@ -1,0 +1,91 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Runs on its own: the booted app and the other tests share the engine stand-in's one frame loop.
+/// </summary>
+[CollectionDefinition("Booted app", DisableParallelization = true)]
+public class BootedAppCollection
+{
+}
+
+/// <summary>
+/// The UI framework (job: every screen): a screen shown through the game's UIManager, its button
+/// tapped as the touch screen would, and the screen closed again by its handler.
+/// </summary>
+[Collection("Booted app")]
+public class UIScreenTests
+{
+	[Fact]
+	public void ShownScreenRunsItsButtonHandlerAndClosesFromIt()
+	{
+		UIManager ui = BootUntilUIManager();
+
+		// The basic popup's prefab holds the screen script on its root (prefabs are blank in the
+		// stand-in, so the script is put on the blank one the UI manager will load).
+		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
+		GameObject prefab = Resources.Load<GameObject>(FileUtils.MakeFilePath("Prefabs/UI", "Prefabs/UI/popup.ui.basic" + aspect));
+		prefab.GetComponent<BasicPopupHub>();
+
+		int clicks = 0;
+		BasicPopupData data = new BasicPopupData
+		{
+			title = "title",
+			content = "content",
+			buttonLabel = "OK",
+			onClickButton = popup =>
+			{
+				clicks++;
+				popup.Close();
+			},
+		};
+		// Put straight on its layer (the booting app may still hold the queue of screen changes).
+		int layer = (int)UILayerEnums.ConfirmationLayer;
+		GameObject shown = ui.AppendToLayer(layer, BasicPopupHub.UIKey, new PopupBehaviour.Param { popupData = data, guid = "screen-test" });
+		BasicPopupHub hub = shown.GetComponent<BasicPopupHub>();
+		Assert.NotNull(hub);
+		Assert.True(hub.IsEntered);
+		Assert.False(ui.IsLayerEmpty(layer));
+		Assert.Equal("title", hub.transform.Find("title").GetComponent<UILabel>().text);
+		GameObject button = hub.transform.Find("buttonRoot").gameObject;
+		Assert.True(button.activeInHierarchy);
+		// The prefab wires its button to the screen's handler.
+		EventDelegate.Add(button.AddComponent<UIButton>().onClick, hub.OnClickButton);
+
+		UICamera.Tap(button);
+		FrameLoop.Run(5);
+
+		Assert.Equal(1, clicks);
+		Assert.False(hub.IsEntered);
+		Assert.True(ui.IsLayerEmpty(layer));
+		Assert.Null(UnityEngine.Object.FindObjectOfType<BasicPopupHub>());
+	}
+
+	/// <summary>
+	/// Makes the boot scene's app object as the player does and runs frames until the app has set
+	/// up its UI manager.
+	/// </summary>
+	private static UIManager BootUntilUIManager()
+	{
+		if (RalveRen.Instance == null)
+		{
+			GameObject boot = new GameObject("AppProxy");
+			boot.AddComponent<SwrveComponent>();
+			boot.AddComponent<selvavia.AvroWrapper>();
+			boot.AddComponent<FancyFontMapper>();
+			AppProxy proxy = boot.AddComponent<AppProxy>();
+			proxy.defaultState = "WatchtowerState";
+			proxy._ktPlayObjectPrefab = Resources.Load("Prefabs/KTPlay") as GameObject;
+		}
+		// The app reads its streaming assets before it sets up, so the wait is in real time.
+		DateTime giveUp = DateTime.UtcNow.AddSeconds(20);
+		while ((RalveRen.Instance == null || RalveRen.Instance.GetUIManager() == null) && DateTime.UtcNow < giveUp)
+		{
+			FrameLoop.Step();
+		}
+		Assert.NotNull(RalveRen.Instance);
+		Assert.NotNull(RalveRen.Instance.GetUIManager());
+		return RalveRen.Instance.GetUIManager();
+	}
+}
