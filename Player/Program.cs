@@ -76,19 +76,18 @@ internal static class Program
 	/// the components the code finds on it or looks up in the scene (Swrve, the analytics
 	/// uploader); the KTPlay prefab it names is missing art.
 	/// </summary>
-	private static void CreateBootScene()
+	internal static void CreateBootScene()
 	{
 		GameObject boot = new GameObject("AppProxy");
 		boot.AddComponent<SwrveComponent>();
 		boot.AddComponent<selvavia.AvroWrapper>();
 		boot.AddComponent<FancyFontMapper>();
-		boot.AddComponent<selvavia.AvroWrapper>();
 		AppProxy proxy = boot.AddComponent<AppProxy>();
 		proxy.defaultState = DefaultState;
 		proxy._ktPlayObjectPrefab = Resources.Load("Prefabs/KTPlay") as GameObject;
 	}
 
-	private static bool Execute(List<string> words)
+	internal static bool Execute(List<string> words)
 	{
 		string command = words[0].ToLowerInvariant();
 		switch (command)
@@ -232,7 +231,7 @@ internal static class Program
 	/// The first active object, in screen order, whose name is NAME, or whose own name and parents'
 	/// names end with the path A/B/C; objects under the UI root come first.
 	/// </summary>
-	private static GameObject Find(string nameOrPath)
+	internal static GameObject Find(string nameOrPath)
 	{
 		string[] path = nameOrPath.Split('/');
 
@@ -302,7 +301,7 @@ internal static class Program
 	/// <summary>
 	/// Splits on spaces; double quotes keep a name with spaces together.
 	/// </summary>
-	private static List<string> Tokenize(string line)
+	internal static List<string> Tokenize(string line)
 	{
 		List<string> words = new List<string>();
 		StringBuilder word = new StringBuilder();

@@ -1,0 +1,126 @@
+extern alias server;
+
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// One booted game per test run, as the Player starts it: the server stand-in in this process on the
+/// ports the client's settings name (127.0.0.1), then the boot scene's AppProxy on the frame loop until
+/// the hub state is entered. Tests of the jobs use it with [Collection("Game")] and drive it with the
+/// Player's own commands (tap, call, screen, frames, wait).
+/// </summary>
+public sealed class GameSession : IDisposable
+{
+	private readonly server::GameServer.GameServerHost _server;
+
+	public GameSession()
+	{
+		Environment.SetEnvironmentVariable("GAME_PERSISTENT_PATH", Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N")));
+		var options = new server::GameServer.ServerOptions
+		{
+			GameFolder = server::GameServer.ServerOptions.FindGameFolder(AppContext.BaseDirectory)
+		};
+		_server = new server::GameServer.GameServerHost(options);
+		_server.Start();
+
+		Program.CreateBootScene();
+		BootLog = Run("wait 0");
+		BootLog += Capture(() => RunUntil(InHub, 120f));
+	}
+
+	/// <summary>The server stand-in that the game talks to.</summary>
+	public server::GameServer.GameServerHost Server { get { return _server; } }
+
+	/// <summary>What the boot printed.</summary>
+	public string BootLog { get; private set; }
+
+	public RalveRen App { get { return RalveRen.Instance; } }
+
+	public bool InHub()
+	{
+		return RalveRen.Instance != null && RalveRen.Instance.GetGameStateManager() != null
+			&& RalveRen.Instance.GetGameStateManager().GetCurrentState() is WatchtowerState;
+	}
+
+	/// <summary>Runs one Player command line and returns what it printed.</summary>
+	public string Run(string commandLine)
+	{
+		return Capture(() => Program.Execute(Program.Tokenize(commandLine)));
+	}
+
+	/// <summary>The object named so (or found by the path A/B/C), active or not; null if none.</summary>
+	public GameObject Find(string nameOrPath)
+	{
+		return Program.Find(nameOrPath);
+	}
+
+	/// <summary>Runs frames until the condition holds or the seconds run out; true if it held.</summary>
+	public bool RunUntil(Func<bool> condition, float seconds)
+	{
+		Stopwatch clock = Stopwatch.StartNew();
+		while (!condition())
+		{
+			if (clock.Elapsed.TotalSeconds > seconds)
+			{
+				return false;
+			}
+			FrameLoop.Step();
+		}
+		return true;
+	}
+
+	private static string Capture(Action action)
+	{
+		TextWriter previous = Console.Out;
+		var output = new StringWriter();
+		Console.SetOut(output);
+		try
+		{
+			action();
+		}
+		finally
+		{
+			Console.SetOut(previous);
+		}
+		return output.ToString();
+	}
+
+	private static string Capture(Func<bool> action)
+	{
+		bool ignored = false;
+		return Capture(() => { ignored = action(); });
+	}
+
+	public void Dispose()
+	{
+		_server.Dispose();
+	}
+}
+
+[CollectionDefinition("Game")]
+public class GameCollection : ICollectionFixture<GameSession>
+{
+}
+
+/// <summary>Job 1: the start boots, logs in anonymously and reaches the hub.</summary>
+[Collection("Game")]
+public class BootJobTests
+{
+	private readonly GameSession _game;
+
+	public BootJobTests(GameSession game)
+	{
+		_game = game;
+	}
+
+	[Fact]
+	public void BootLogsInAndEntersTheHub()
+	{
+		Assert.True(_game.InHub(), _game.BootLog.Length > 4000 ? _game.BootLog.Substring(_game.BootLog.Length - 4000) : _game.BootLog);
+		Assert.False(string.IsNullOrEmpty(_game.App.GetAlvitiaNet().TransactionEngine.Identity.AccountId));
+	}
+}
