@@ -203,6 +203,14 @@ internal static class Program
 			return;
 		}
 
+		// A touch reaches the UI only through an enabled UI camera; while input is blocked they are off.
+		UICamera[] cameras = Object.FindObjectsOfType<UICamera>();
+		if (cameras.Length > 0 && !Array.Exists(cameras, c => c.enabled))
+		{
+			Console.WriteLine("! input is blocked; the tap on " + PathOf(target.transform) + " went nowhere");
+			return;
+		}
+
 		UICamera.Tap(target);
 		Console.WriteLine("tapped " + PathOf(target.transform));
 	}
