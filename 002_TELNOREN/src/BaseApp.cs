@@ -81,8 +81,6 @@ public abstract class BaseApp
 	/// </summary>
 	public bool AppNeedsRestart { get { return _relaunchPending; } }
 
-	public bool DeviceCanSleep { get { return _deviceCanSleep; } }
-
 	#endregion
 
 	protected BaseApp()
@@ -538,6 +536,9 @@ public abstract class BaseApp
 		}
 	}
 
+	/// <summary>
+	/// Whether the screen may dim and the device sleep while the app runs (allowed on the hub).
+	/// </summary>
 	public void SetDeviceCanSleep(bool canSleep)
 	{
 		_deviceCanSleep = canSleep;
