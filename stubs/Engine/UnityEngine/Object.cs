@@ -80,7 +80,14 @@ namespace UnityEngine
 			return found.ToArray();
 		}
 		public static T[] FindObjectsOfType<T>() where T : Object { return Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o); }
-		public static Object FindObjectOfType(Type type) { Object[] all = FindObjectsOfType(type); return all.Length > 0 ? all[0] : null; }
+		public static Object FindObjectOfType(Type type)
+		{
+			Object[] all = FindObjectsOfType(type);
+			if (all.Length > 0) return all[0];
+			// A loaded scene is blank art: asked for a component it does not hold, it grows one, as a blank prefab does.
+			GameObject root = SceneManagement.SceneManager._activeRoot;
+			return IsAlive(root) && typeof(Component).IsAssignableFrom(type) ? root.GetComponent(type) : null;
+		}
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 		#endregion
 	}

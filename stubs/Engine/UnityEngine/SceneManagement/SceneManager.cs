@@ -30,6 +30,8 @@ namespace UnityEngine.SceneManagement
 	{
 		static Scene _active = new Scene { _name = "Boot", _handle = 1 };
 		static int _nextHandle = 2;
+		/// <summary>The root of the active loaded scene: blank art, like a missing prefab.</summary>
+		internal static GameObject _activeRoot;
 
 		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 		public static event UnityAction<Scene> sceneUnloaded;
@@ -78,12 +80,14 @@ namespace UnityEngine.SceneManagement
 			}
 			Scene scene = new Scene { _name = sceneName, _handle = _nextHandle++ };
 			GameObject sceneRoot = new GameObject(sceneName);
+			sceneRoot._blank = true;
 			GameObject cam = new GameObject("Main Camera") { tag = "MainCamera" };
 			cam.AddComponent<Camera>();
 			cam.transform.SetParent(sceneRoot.transform, false);
 			if (mode == LoadSceneMode.Single)
 			{
 				_active = scene;
+				_activeRoot = sceneRoot;
 				Time.LevelLoaded();
 				UnityAction<Scene, Scene> changed = activeSceneChanged;
 				if (changed != null) changed(old, scene);
