@@ -34,6 +34,7 @@ namespace GameServer
 		private readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>(StringComparer.Ordinal);
 		private readonly Dictionary<string, JsonNode> _gameDataSources = new Dictionary<string, JsonNode>(StringComparer.Ordinal);
 		private readonly Dictionary<string, string> _currencyTypeByProtoId = new Dictionary<string, string>(StringComparer.Ordinal);
+		private JsonObject _protoDB = new JsonObject();
 		private byte[] _dataManifest;
 		private byte[] _assetManifest;
 
@@ -64,6 +65,21 @@ namespace GameServer
 		{
 			JsonNode node;
 			return _gameDataSources.TryGetValue(name, out node) ? node : null;
+		}
+
+		/// <summary>
+		/// A prototype as the client gets it in the ProtoDB (Data/ProtoDB/{category}.json, looked up
+		/// by lowercased id), for the server's own rules; null when there is none.
+		/// </summary>
+		public JsonObject Proto(string category, string id)
+		{
+			return id == null ? null : Category(_protoDB, category)[id.ToLowerInvariant()] as JsonObject;
+		}
+
+		/// <summary>All prototypes of a category, by lowercased id.</summary>
+		public JsonObject Protos(string category)
+		{
+			return Category(_protoDB, category);
 		}
 
 		/// <summary>
@@ -143,6 +159,7 @@ namespace GameServer
 				}
 				db[Path.GetFileNameWithoutExtension(file)] = lowered;
 			}
+			_protoDB = db;
 			AddDataAsset("ProtoDB", "ProtoDB.bytes", Compile(db.ToJsonString()));
 			AddDataAsset("CharacterIndex", "CharacterIndex.bytes", Compile(BuildCharacterIndex(db).ToJsonString()));
 			foreach (var proto in Category(db, "Currency"))
