@@ -1,0 +1,146 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Rules the jobs rest on, through the booted game: a project component on the frame loop, the
+/// session NetworkManager keeps with the server, currency refill and caps on the player's profile,
+/// rewards read from a server reply, and served prototypes.
+/// </summary>
+[Collection("Game")]
+public class CoreRulesTests
+{
+	private readonly GameSession _game;
+
+	public CoreRulesTests(GameSession game)
+	{
+		_game = game;
+	}
+
+	[Fact]
+	public void CurrencyCounterRunsStartUpdateAndItsCountCoroutineOnTheFrameLoop()
+	{
+		string shown = 1250.ToString(Files.StandardNumberFormat, LocalizationManager.currentCulture);
+		GameObject go = new GameObject("CoreRulesCounter");
+		go.SetActive(false);
+		CurrencyAnimationController counter = go.AddComponent<CurrencyAnimationController>();
+		counter.Text = go.AddComponent<UILabel>();
+		counter.Text.text = shown;
+
+		go.SetActive(true); // Awake hides the label
+		Assert.Equal(0f, counter.Text.alpha);
+		FrameLoop.Step(); // Start shows it again
+		Assert.Equal(1f, counter.Text.alpha);
+
+		counter.test = true;
+		FrameLoop.Step(); // Update replays the show: hidden, counting from 1
+		Assert.False(counter.test);
+		Assert.Equal(0f, counter.Text.alpha);
+		Assert.Equal("1", counter.Text.text);
+
+		FrameLoop.RunFor(1f); // the coroutine fades in and counts up to the value
+		Assert.Equal(1f, counter.Text.alpha);
+		Assert.Equal(shown, counter.Text.text);
+		Object.Destroy(go);
+	}
+
+	[Fact]
+	public void NetworkManagerIsLoggedInToTheAccountTheServerKeepsAndReportsErrorsToIt()
+	{
+		NetworkManager net = _game.App.GetNetworkManager();
+		Assert.True(net.IsLoggedIn);
+		var account = _game.Server.Accounts.Find(net.AccountID);
+		Assert.Equal(account.Id, _game.App.GetProfile().GetID());
+		Assert.Equal((string)account.User["ProfileData"]["Name"], _game.App.GetProfile().ProfileData.Name);
+
+		int reported = account.ReportedErrors.Count;
+		Debug.LogError("core rules: reported error");
+		Assert.True(_game.RunUntil(() => account.ReportedErrors.Count > reported, 10f));
+		Assert.Contains("core", (string)account.ReportedErrors[reported]["message"]);
+	}
+
+	[Fact]
+	public void EnergyRefillsOverTimeUpToTheSoftMaxAndAddsStopAtTheHardMax()
+	{
+		Profile profile = _game.App.GetProfile();
+		var account = _game.Server.Accounts.Find(profile.GetID());
+		JsonObject user = (JsonObject)account.User.DeepClone();
+		user["ProfileData"]["Currencies"]["Energy"] = 50;
+		user["ProfileData"]["CurrenciesLastUpdate"]["Energy"] = ServerTime.Now - 900;
+		profile.Load(Json.Parser.Parse(user.ToJsonString()));
+		try
+		{
+			// Level 1: soft max 60, hard max 200; one Energy every 360 s.
+			Assert.Equal(52, profile.GetCurrency(Currency.Energy));
+			Assert.Equal(180, profile.GetCurrencyRechargeSeconds(Currency.Energy));
+
+			profile.ProfileData.CurrenciesLastUpdate[Currency.Energy] = ServerTime.Now - 100000;
+			Assert.Equal(60, profile.GetCurrency(Currency.Energy));
+
+			long value;
+			Assert.False(profile.TryAddCurrency(Currency.Energy, 150, out value, "test", "test", null));
+			Assert.Equal(60, profile.GetCurrency(Currency.Energy));
+			Assert.True(profile.TryAddCurrency(Currency.Energy, 150, out value, "test", "test", null, true));
+			Assert.Equal(200, profile.GetCurrency(Currency.Energy));
+			Assert.False(profile.TryDeductCurrency(Currency.Energy, 201, out value));
+			Assert.True(profile.HasEnoughCurrency(Currency.Energy, 200));
+		}
+		finally
+		{
+			profile.Load(Json.Parser.Parse(account.User.ToJsonString()));
+		}
+	}
+
+	[Fact]
+	public void InboxRewardsAreReadFromTheServersMessage()
+	{
+		var account = _game.Server.Accounts.Find(_game.App.GetProfile().GetID());
+		JsonObject inbox = (JsonObject)account.User["Inbox"];
+		inbox["core_rules_gift"] = JsonNode.Parse("{\"id\":\"core_rules_gift\",\"priority\":1,\"type\":\"ClaimableMessage\"," +
+			"\"timestamp\":" + ServerTime.Now + ",\"expirationDate\":" + (ServerTime.Now + 3600) + ",\"rewards\":[" +
+			"{\"Type\":\"Currency\",\"ID\":\"proto_currency_tempus\",\"Amount\":5}," +
+			"{\"Type\":\"Material\",\"ID\":\"mat_steel\",\"Amount\":2,\"Rank\":3}]}");
+		try
+		{
+			List<InboxMessage> messages = null;
+			_game.App.GetInboxManager().GetMessages(true, ServerTime.Now, m => messages = m, InboxManager.Sorting.None, InboxMessage.MessageType.ClaimableMessage);
+			Assert.True(_game.RunUntil(() => messages != null, 10f));
+
+			InboxMessage gift = messages.Find(m => m.ID == "core_rules_gift");
+			Assert.Equal(2, gift.Rewards.Count);
+			Assert.Equal(Currency.TempusProto, gift.Rewards[0].ID);
+			Assert.Equal(5, gift.Rewards[0].Amount);
+			Assert.Equal("Material", gift.Rewards[1].Type);
+			Assert.Equal(3, gift.Rewards[1].Rank);
+			Assert.True(gift.IsClaimableType);
+			Assert.InRange(gift.GetTimeRemaining(ServerTime.Now), 3500, 3600);
+		}
+		finally
+		{
+			inbox.Remove("core_rules_gift");
+			_game.App.GetInboxManager().MarkDirty();
+		}
+	}
+
+	[Fact]
+	public void ServedCurrencyPrototypesLoadIntoCurrencyPrototype()
+	{
+		ProtoDBManager protoDB = _game.App.GetProtoDB();
+		Assert.True(protoDB.IsLoaded);
+		Json.Value source = Json.Parser.Parse(File.ReadAllText(Path.Combine(Application.dataPath, "Data", "ProtoDB", "Currency.json")));
+		int count = 0;
+		source.ForeachObject((id, record) =>
+		{
+			CurrencyPrototype proto = CurrencyPrototype.GetCurrency(_game.App.GetCharacterAttributeIndex(), protoDB, record["type"].AsString);
+			Assert.Equal(id, proto.ProtoID);
+			Assert.Equal(record["spriteName"].AsString, proto.SpriteName);
+			Assert.Equal(record["alwaysShowInBattlePreview"].AsBoolean, proto.AlwaysShowInBattlePreview);
+			Assert.Same(proto, protoDB.GetPrototype<CurrencyPrototype>("Currency", id.ToUpperInvariant()));
+			count++;
+		});
+		Assert.True(count > 0);
+		Assert.Null(protoDB.GetPrototype<CurrencyPrototype>("Currency", "proto_currency_none"));
+	}
+}
