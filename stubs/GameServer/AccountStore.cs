@@ -22,6 +22,9 @@ namespace GameServer
 
 		public int Count { get { return _byId.Count; } }
 
+		/// <summary>Every account, in the order they were made (PvP opponents and leaderboards).</summary>
+		public IEnumerable<Account> All { get { return _byId.Values; } }
+
 		/// <summary>
 		/// Body {"UUID", "type": "anonymous"|"googlePlay"|"gameCenter", "socialId"?}. A Google Play
 		/// sign-in finds the account of its social id; an unknown social id is attached to the

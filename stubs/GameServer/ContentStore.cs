@@ -34,6 +34,7 @@ namespace GameServer
 		private readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>(StringComparer.Ordinal);
 		private readonly Dictionary<string, JsonNode> _gameDataSources = new Dictionary<string, JsonNode>(StringComparer.Ordinal);
 		private readonly Dictionary<string, string> _currencyTypeByProtoId = new Dictionary<string, string>(StringComparer.Ordinal);
+		private JsonObject _protoDB = new JsonObject();
 		private byte[] _dataManifest;
 		private byte[] _assetManifest;
 
@@ -74,6 +75,15 @@ namespace GameServer
 		{
 			string type;
 			return protoId != null && _currencyTypeByProtoId.TryGetValue(protoId.ToLowerInvariant(), out type) ? type : null;
+		}
+
+		/// <summary>
+		/// A prototype as served in the ProtoDB (Data/ProtoDB/{category}.json), by id in any case;
+		/// null when there is none.
+		/// </summary>
+		public JsonObject Prototype(string category, string protoId)
+		{
+			return protoId == null ? null : (_protoDB[category] as JsonObject)?[protoId.ToLowerInvariant()] as JsonObject;
 		}
 
 		/// <summary>
@@ -143,6 +153,7 @@ namespace GameServer
 				}
 				db[Path.GetFileNameWithoutExtension(file)] = lowered;
 			}
+			_protoDB = db;
 			AddDataAsset("ProtoDB", "ProtoDB.bytes", Compile(db.ToJsonString()));
 			AddDataAsset("CharacterIndex", "CharacterIndex.bytes", Compile(BuildCharacterIndex(db).ToJsonString()));
 			foreach (var proto in Category(db, "Currency"))
