@@ -129,6 +129,7 @@ namespace GameServer
 			{
 				string name = Path.GetFileNameWithoutExtension(file);
 				AddDataAsset(name, name + ".bytes", Compile(File.ReadAllText(file)));
+				_gameDataSources[name] = JsonNode.Parse(File.ReadAllText(file));
 			}
 		}
 

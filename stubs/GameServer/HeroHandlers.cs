@@ -147,7 +147,8 @@ namespace GameServer
 
 		/// <summary>
 		/// Body {"CharacterId", "MoveId", "UpgradeLevel", "IsAscensionUpgrade", "Cost"}: one step up a
-		/// move's common (or ascension) track; the level must be the next one and the cost is paid.
+		/// move's common (or ascension) track: the level must be the next one of the move's upgrades in the
+		/// Moves table, the hero must meet its requirements, and its currency and material costs are paid.
 		/// </summary>
 		private JsonObject UpgradeMove(Account account, JsonObject body, long serverNow)
 		{
@@ -167,13 +168,36 @@ namespace GameServer
 			JsonObject move = upgrades.OfType<JsonObject>().FirstOrDefault(m => (string)m["MoveId"] == moveId);
 			string track = ascension ? "AscensionLevel" : "CommonLevel";
 			long current = move == null ? 0 : Protocol.AsLong(move[track]);
-			if (level != current + 1)
+			JsonObject moveData = (_content.GameData("Moves") as JsonArray ?? new JsonArray()).OfType<JsonObject>().FirstOrDefault(m => (string)m["Id"] == moveId);
+			JsonArray steps = moveData?[ascension ? "AscensionUpgrades" : "CommonUpgrades"] as JsonArray ?? new JsonArray();
+			if (level != current + 1 || level > steps.Count)
 			{
 				return Failed(serverNow, "not_next_level");
 			}
-			if (!Pay(account, body["Cost"] as JsonObject))
+			JsonObject step = (JsonObject)steps[(int)level - 1];
+			JsonArray materials = (JsonArray)account.User["InventoryData"]["GearMaterials"];
+			JsonArray materialCosts = step["MaterialCosts"] as JsonArray ?? new JsonArray();
+			if (Protocol.AsLong(hero["Level"]) < Protocol.AsLong(step["LevelReq"]) || Protocol.AsLong(hero["GearLevel"]) < Protocol.AsLong(step["GearReq"])
+				|| Protocol.AsLong(hero["Rank"]) < Protocol.AsLong(step["RankReq"]) || Protocol.AsLong(hero["AscendedTalentPoints"]) < Protocol.AsLong(step["AscendedPointsCost"]))
+			{
+				return Failed(serverNow, "requirements_not_met");
+			}
+			if (materialCosts.OfType<JsonObject>().Any(c => MaterialCount(materials, (string)c["Id"], 0) < Protocol.AsLong(c["Amount"])))
+			{
+				return Failed(serverNow, "not_enough_materials");
+			}
+			var cost = new JsonObject();
+			foreach (JsonObject c in (step["CurrencyCosts"] as JsonArray ?? new JsonArray()).OfType<JsonObject>())
+			{
+				cost[(string)c["Id"]] = Protocol.AsLong(cost[(string)c["Id"]]) + Protocol.AsLong(c["Amount"]);
+			}
+			if (!Pay(account, cost))
 			{
 				return Failed(serverNow, "cannot_afford");
+			}
+			foreach (JsonObject c in materialCosts.OfType<JsonObject>())
+			{
+				TakeMaterial(materials, (string)c["Id"], 0, Protocol.AsLong(c["Amount"]));
 			}
 			if (move == null)
 			{
