@@ -93,6 +93,15 @@ namespace GameServer
 		}
 
 		/// <summary>
+		/// A prototype as served in the ProtoDB (Data/ProtoDB/{category}.json), by id in any case;
+		/// null when there is none.
+		/// </summary>
+		public JsonObject Prototype(string category, string protoId)
+		{
+			return protoId == null ? null : (_protoDB[category] as JsonObject)?[protoId.ToLowerInvariant()] as JsonObject;
+		}
+
+		/// <summary>
 		/// The file whose name ends the path, if served. Manifests are served only for the current
 		/// version.
 		/// </summary>
@@ -135,6 +144,7 @@ namespace GameServer
 			{
 				string name = Path.GetFileNameWithoutExtension(file);
 				AddDataAsset(name, name + ".bytes", Compile(File.ReadAllText(file)));
+				_gameDataSources[name] = JsonNode.Parse(File.ReadAllText(file));
 			}
 		}
 

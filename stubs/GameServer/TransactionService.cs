@@ -56,6 +56,7 @@ namespace GameServer
 			Add("SuperteamsController/RenameSuperteam", RenameSuperteam, true);
 			Add("LoginRewardController/CollectDailyLoginBonus", CollectDailyLoginBonus, true);
 			AddBattleHandlers();
+			AddHeroAndPvPHandlers();
 		}
 
 		/// <summary>
