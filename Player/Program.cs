@@ -82,7 +82,6 @@ internal static class Program
 		boot.AddComponent<SwrveComponent>();
 		boot.AddComponent<selvavia.AvroWrapper>();
 		boot.AddComponent<FancyFontMapper>();
-		boot.AddComponent<selvavia.AvroWrapper>();
 		AppProxy proxy = boot.AddComponent<AppProxy>();
 		proxy.defaultState = DefaultState;
 		proxy._ktPlayObjectPrefab = Resources.Load("Prefabs/KTPlay") as GameObject;

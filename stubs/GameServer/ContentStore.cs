@@ -34,6 +34,7 @@ namespace GameServer
 		private readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>(StringComparer.Ordinal);
 		private readonly Dictionary<string, JsonNode> _gameDataSources = new Dictionary<string, JsonNode>(StringComparer.Ordinal);
 		private readonly Dictionary<string, string> _currencyTypeByProtoId = new Dictionary<string, string>(StringComparer.Ordinal);
+		private JsonObject _protoDB;
 		private byte[] _dataManifest;
 		private byte[] _assetManifest;
 
@@ -64,6 +65,15 @@ namespace GameServer
 		{
 			JsonNode node;
 			return _gameDataSources.TryGetValue(name, out node) ? node : null;
+		}
+
+		/// <summary>
+		/// A prototype as served (Data/ProtoDB/{category}.json, looked up by lowercased id); null
+		/// when there is none.
+		/// </summary>
+		public JsonObject Prototype(string category, string protoId)
+		{
+			return protoId == null ? null : _protoDB?[category]?[protoId.ToLowerInvariant()] as JsonObject;
 		}
 
 		/// <summary>
@@ -143,6 +153,7 @@ namespace GameServer
 				}
 				db[Path.GetFileNameWithoutExtension(file)] = lowered;
 			}
+			_protoDB = db;
 			AddDataAsset("ProtoDB", "ProtoDB.bytes", Compile(db.ToJsonString()));
 			AddDataAsset("CharacterIndex", "CharacterIndex.bytes", Compile(BuildCharacterIndex(db).ToJsonString()));
 			foreach (var proto in Category(db, "Currency"))

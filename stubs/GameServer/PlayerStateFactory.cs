@@ -60,6 +60,14 @@ namespace GameServer
 					message.Value["timestamp"] = serverNow;
 				}
 			}
+			if (user["MissionData"] is JsonObject missions)
+			{
+				// The starting missions begin (and their time limits run) when the player arrives.
+				foreach (var mission in missions)
+				{
+					mission.Value["stateChangeTimestamp"] = serverNow;
+				}
+			}
 			if (user["Meta"] == null)
 			{
 				user["Meta"] = new JsonObject();

@@ -12,7 +12,7 @@ namespace GameServer
 	/// Replies {"code", "serverNow", "result", "user"?, "extra"}; "user" is sent whenever the
 	/// action changed the player's state, and the client reloads its profile from it.
 	/// </summary>
-	public sealed class TransactionService
+	public sealed partial class TransactionService
 	{
 		private delegate JsonObject Handler(Account account, JsonObject body, long serverNow);
 
@@ -55,6 +55,7 @@ namespace GameServer
 			Add("InboxController/SetMessageSeenStates", SetMessageSeenStates, true);
 			Add("SuperteamsController/RenameSuperteam", RenameSuperteam, true);
 			Add("LoginRewardController/CollectDailyLoginBonus", CollectDailyLoginBonus, true);
+			AddStoreAndRewardsHandlers();
 		}
 
 		/// <summary>
@@ -185,7 +186,7 @@ namespace GameServer
 			foreach (JsonObject offer in _players.StoreOffers)
 			{
 				string id = (string)offer["id"];
-				long limit = offer["limit"] != null ? Protocol.AsLong(offer["limit"]) : long.MaxValue;
+				long limit = Protocol.AsLong(offer["PurchaseLimit"]) > 0 ? Protocol.AsLong(offer["PurchaseLimit"]) : long.MaxValue;
 				long bought = purchased != null ? Protocol.AsLong(purchased[id]) : 0L;
 				if (bought < limit)
 				{
