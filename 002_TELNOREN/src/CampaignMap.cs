@@ -39,6 +39,8 @@ public class CampaignMap
 
 	public string ScriptedBattleRewardsID { get { return _data["ScriptedBattleRewardsID"].AsString; } }
 
+	public string ScriptedBattleID { get { return _data["ScriptedBattleID"].AsString; } }
+
 	public string CurrencyID { get { return _data["CurrencyID"].AsString; } }
 
 	public int CurrencyValue { get { return _data["CurrencyValue"].AsInt; } }

@@ -340,6 +340,8 @@ public class GlobalConfigManager
 
 		public int eventLimitTotal = -1;
 		public int eventLimitPerSchedule = -1;
+		public int eventLimitPerMap = -1;
+		public int eventLimitPerDay = -1;
 
 		public static EventSettings Parse(Value v)
 		{
@@ -348,6 +350,8 @@ public class GlobalConfigManager
 				subsequentDaysToView = Converter.AsInt(v["subsequentDaysToView"], 0),
 				eventLimitTotal = Converter.AsInt(v["eventLimitTotal"], -1),
 				eventLimitPerSchedule = Converter.AsInt(v["eventLimitPerSchedule"], -1),
+				eventLimitPerMap = Converter.AsInt(v["eventLimitPerMap"], -1),
+				eventLimitPerDay = Converter.AsInt(v["eventLimitPerDay"], -1),
 			};
 		}
 	}
