@@ -25,6 +25,7 @@ namespace GameServer
 		private ContentStore _content;
 		private TransactionService _transactions;
 		private ChatService _chat;
+		private AnalyticsService _analytics;
 
 		public GameServerHost(ServerOptions options)
 		{
@@ -36,6 +37,7 @@ namespace GameServer
 		public int ContentPort { get; private set; }
 		public AccountStore Accounts { get { return _accounts; } }
 		public ContentStore Content { get { return _content; } }
+		public AnalyticsService Analytics { get { return _analytics; } }
 
 		/// <summary>
 		/// Builds the content from the data sources, then starts listening. A port of 0 takes a free
@@ -47,6 +49,7 @@ namespace GameServer
 			_content = new ContentStore(_options.GameFolder);
 			_transactions = new TransactionService(_accounts, _content, new PlayerStateFactory(_options.GameFolder));
 			_chat = new ChatService();
+			_analytics = new AnalyticsService();
 
 			GamePort = Listen(_options.GamePort, HandleGame);
 			InfoPort = Listen(_options.InfoPort, HandleInfo);
@@ -131,6 +134,14 @@ namespace GameServer
 			if (context.Request.HttpMethod != "POST")
 			{
 				Reply(context, 405, Protocol.Error(405, "POST only", now));
+				return;
+			}
+
+			if (AnalyticsService.Serves(path))
+			{
+				var upload = new MemoryStream();
+				context.Request.InputStream.CopyTo(upload);
+				Reply(context, 200, _analytics.Receive(context.Request.QueryString["uid"], context.Request.ContentType, upload.ToArray()));
 				return;
 			}
 
