@@ -1,0 +1,158 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Jobs 18-23, 29 and 30 from the hub of the booted game (GameSession): the store, the daily
+/// wheel, the daily drip, the login bonuses, the inbox, missions, notifications and analytics. Each
+/// goes through the game's own screens and managers and checks what the server now keeps for the
+/// player, or what the device was given.
+/// </summary>
+[Collection("Game")]
+public class StoreAndRewardsJobsTests
+{
+	private readonly GameSession _game;
+
+	public StoreAndRewardsJobsTests(GameSession game)
+	{
+		_game = game;
+		Assert.True(_game.InHub(), "the game did not reach the hub");
+	}
+
+	/// <summary>The player's state as the server keeps it.</summary>
+	private JsonObject User
+	{
+		get { return _game.Server.Accounts.Find(_game.App.GetAlvitiaNet().TransactionEngine.Identity.AccountId).User; }
+	}
+
+	private long Currency(string type)
+	{
+		return (long)User["ProfileData"]["Currencies"][type];
+	}
+
+	private void Wait(float seconds)
+	{
+		_game.Run("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
+	}
+
+	/// <summary>Job 18: the store opens from the hub; a soft-currency offer is bought, a real-money one is not paid.</summary>
+	[Fact]
+	public void StoreSellsASoftCurrencyOfferAndLeavesTheRealMoneyOneUnpaid()
+	{
+		((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).OpenStore(StoreProductType.Currency);
+		StoreManagerV2 store = _game.App.GetStoreManagerV2();
+		Assert.True(_game.RunUntil(() => Object.FindObjectOfType<StoreHub>() != null && store.GetProduct("offer_matter_small") != null, 20f));
+
+		long matter = Currency("Matter"), antimatter = Currency("Antimatter");
+		Assert.True(store.PurchaseOffer(store.GetProduct("offer_matter_small")));
+		Assert.True(_game.RunUntil(() => Currency("Matter") == matter + 1000, 20f));
+		Assert.Equal(antimatter - 20, Currency("Antimatter"));
+		Assert.Equal(1L, (long)User["ProfileData"]["OffersPurchased"]["offer_matter_small"]);
+
+		store.PurchaseOffer(store.GetProduct("offer_antimatter_iap"));
+		Wait(2f);
+		Assert.Equal(antimatter - 20, Currency("Antimatter"));
+	}
+
+	/// <summary>Job 19: the wheel's free spin gives the reward of the sector the server drew.</summary>
+	[Fact]
+	public void DailyWheelFreeSpinGivesTheDrawnSector()
+	{
+		DailySpinUIHub.Show();
+		DailySpinUIController wheel = _game.App.GetDailySpinUIController();
+		Assert.True(_game.RunUntil(() => Object.FindObjectOfType<DailySpinUIHub>() != null && wheel.GetSectorRewards() != null && wheel.GetSectorRewards().Count > 0, 20f));
+		Assert.True(wheel.FreeSpinAvailable());
+
+		_game.Run("call " + Object.FindObjectOfType<DailySpinUIHub>().gameObject.name + " FreeSpinButtonPress");
+		Assert.True(_game.RunUntil(() => wheel.GetCollectedReward() != null, 20f));
+
+		Assert.Equal(1L, (long)User["ProfileData"]["DailySpin"]["SpinsToday"]);
+		Assert.False(wheel.FreeSpinAvailable());
+	}
+
+	/// <summary>Job 20: tapping the daily drip room collects the full drip, which then rests.</summary>
+	[Fact]
+	public void DailyDripRoomCollectsTheFullDrip()
+	{
+		DailyDripManager drip = _game.App.GetProfile().DailyDripManager;
+		Assert.Equal(DailyDripState.Full, drip.GetDisplayState());
+		long heroPoints = Currency("HeroPoints");
+
+		DailyDripWatchtowerRoom room = new GameObject("DailyDripRoom").AddComponent<DailyDripWatchtowerRoom>();
+		room.DoClick();
+		Assert.True(_game.RunUntil(() => Currency("HeroPoints") == heroPoints + drip.GetMaxCurrencyAmount(), 20f));
+		Assert.True(_game.RunUntil(() => drip.GetDisplayState() == DailyDripState.InCooldown, 20f));
+	}
+
+	/// <summary>Job 21: today's login bonus is collected once.</summary>
+	[Fact]
+	public void LoginBonusOfTheDayIsCollectedOnce()
+	{
+		LoginBonuses.Show();
+		LoginRewardManager bonuses = _game.App.GetLoginRewardManager();
+		Assert.True(_game.RunUntil(() => bonuses.CanCollectDailyLoginReward, 20f));
+		int before = bonuses.TimesCollectedThisMonth;
+
+		bool? collected = null;
+		bonuses.CollectReward(ok => collected = ok);
+		Assert.True(_game.RunUntil(() => collected != null, 20f));
+
+		Assert.True(collected.Value);
+		Assert.Equal(before + 1L, (long)User["ProfileData"]["LoginReward"]["TimesCollectedThisMonth"]);
+		Assert.False(bonuses.CanCollectDailyLoginReward);
+	}
+
+	/// <summary>Job 22: the welcome mail is claimed from the inbox and its reward given.</summary>
+	[Fact]
+	public void InboxWelcomeMailIsClaimed()
+	{
+		InboxUIHub.Show(InboxTab.Mail);
+		InboxManager inbox = _game.App.GetInboxManager();
+		List<InboxMessage> messages = null;
+		inbox.GetMessages(true, ServerTime.Now, list => messages = list, InboxManager.Sorting.Descending, InboxMessage.MessageType.ClaimableMessage);
+		Assert.True(_game.RunUntil(() => messages != null, 20f));
+		InboxMessage welcome = messages.Single(m => m.ID == "welcome");
+
+		long matter = Currency("Matter");
+		bool? claimed = null;
+		inbox.ClaimMessage(welcome, (ok, code) => claimed = ok);
+		Assert.True(_game.RunUntil(() => claimed != null, 20f));
+
+		Assert.True(claimed.Value);
+		Assert.Equal(matter + 250, Currency("Matter"));
+		Assert.Null(User["Inbox"]["welcome"]);
+	}
+
+	/// <summary>Job 23: the missions screen collects a finished mission.</summary>
+	[Fact]
+	public void MissionsScreenCollectsAFinishedMission()
+	{
+		_game.App.GetEventManager().TriggerEvent(new ObjectEvent(MissionsUC.ShowMissionsEventName));
+		long antimatter = Currency("Antimatter");
+
+		_game.App.GetEventManager().TriggerEvent(new ObjectEvent(MissionsUC.MissionCollectEventName, "mission_story_welcome"));
+		Assert.True(_game.RunUntil(() => _game.App.GetProfile().MissionManager.IsMissionCompleted("mission_story_welcome"), 20f));
+
+		Assert.Equal(antimatter + 20, Currency("Antimatter"));
+		Assert.Contains("mission_story_welcome", ((JsonArray)User["MissionDataFinished"]).Select(n => (string)n));
+	}
+
+	/// <summary>Job 29: the launch scheduled the come-back notifications and registered for push.</summary>
+	[Fact]
+	public void LaunchSchedulesLocalNotificationsAndRegistersForPush()
+	{
+		Assert.Contains(AndroidDevice.ScheduledNotifications, n => n.Contains("|comeback_2d|"));
+		Assert.Equal("registered", AndroidDevice.PushRegistration);
+		Assert.True(_game.RunUntil(() => _game.Server.Accounts.Find(_game.App.GetAlvitiaNet().TransactionEngine.Identity.AccountId).Devices.Count > 0, 10f));
+	}
+
+	/// <summary>Job 30: the launch event reaches the analytics collector.</summary>
+	[Fact]
+	public void LaunchEventReachesTheAnalyticsCollector()
+	{
+		long appLaunch = 5667099283280606673;
+		Assert.True(_game.RunUntil(() => _game.Server.Analytics.Events.Any(e => e.Fingerprint == appLaunch), 30f));
+	}
+}
