@@ -93,15 +93,6 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// A prototype as served in the ProtoDB (Data/ProtoDB/{category}.json), by id in any case;
-		/// null when there is none.
-		/// </summary>
-		public JsonObject Prototype(string category, string protoId)
-		{
-			return protoId == null ? null : (_protoDB[category] as JsonObject)?[protoId.ToLowerInvariant()] as JsonObject;
-		}
-
-		/// <summary>
 		/// The file whose name ends the path, if served. Manifests are served only for the current
 		/// version.
 		/// </summary>

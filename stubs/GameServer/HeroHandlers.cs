@@ -35,12 +35,12 @@ namespace GameServer
 			{
 				return Failed(serverNow, "not_owned");
 			}
-			JsonObject heroProto = _content.Prototype("Character", (string)hero["ProtoID"]);
+			JsonObject heroProto = _content.Proto("Character", (string)hero["ProtoID"]);
 			long xp = 0;
 			foreach (var item in items)
 			{
 				long count = Protocol.AsLong(item.Value);
-				JsonObject proto = _content.Prototype("XPItem", item.Key);
+				JsonObject proto = _content.Proto("XPItem", item.Key);
 				if (proto == null || count <= 0 || Protocol.AsLong(held[item.Key]) < count)
 				{
 					return Failed(serverNow, "not_enough_items");
@@ -111,7 +111,7 @@ namespace GameServer
 				return Failed(serverNow, "not_owned");
 			}
 			JsonObject gear = Gear(account, hero);
-			JsonObject proto = _content.Prototype("Gear", pieceId);
+			JsonObject proto = _content.Proto("Gear", pieceId);
 			if (proto == null || !gear.ContainsKey(pieceId))
 			{
 				return Failed(serverNow, "no_such_gear");
@@ -359,13 +359,6 @@ namespace GameServer
 		{
 			JsonObject held = materials.OfType<JsonObject>().First(m => (string)m["ID"] == id && Protocol.AsLong(m["RK"]) == rank);
 			held["NUM"] = Protocol.AsLong(held["NUM"]) - amount;
-		}
-
-		private static JsonObject Failed(long serverNow, string error)
-		{
-			JsonObject reply = Protocol.Ok(serverNow);
-			reply["result"] = new JsonObject { ["error"] = error };
-			return reply;
 		}
 
 		private static JsonObject Done(long serverNow, JsonObject result)
