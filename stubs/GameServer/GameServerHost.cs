@@ -47,6 +47,7 @@ namespace GameServer
 			_content = new ContentStore(_options.GameFolder);
 			_transactions = new TransactionService(_accounts, _content, new PlayerStateFactory(_options.GameFolder));
 			_chat = new ChatService();
+			_transactions.Chat = _chat;
 
 			GamePort = Listen(_options.GamePort, HandleGame);
 			InfoPort = Listen(_options.InfoPort, HandleInfo);

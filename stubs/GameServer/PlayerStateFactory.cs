@@ -18,11 +18,15 @@ namespace GameServer
 
 		public PlayerStateFactory(string gameFolder)
 		{
+			GameFolder = gameFolder;
 			string serverData = Path.Combine(gameFolder, "Data", "Server");
 			_newPlayer = (JsonObject)JsonNode.Parse(File.ReadAllText(Path.Combine(serverData, "NewPlayer.json")));
 			_storeOffers = (JsonArray)JsonNode.Parse(File.ReadAllText(Path.Combine(serverData, "StoreOffers.json")));
 			_dailySpin = (JsonObject)JsonNode.Parse(File.ReadAllText(Path.Combine(serverData, "DailySpin.json")));
 		}
+
+		/// <summary>The game's folder (002_TELNOREN), where Data/Server holds the server's own tables.</summary>
+		public string GameFolder { get; private set; }
 
 		public JsonArray StoreOffers { get { return _storeOffers; } }
 

@@ -12,7 +12,7 @@ namespace GameServer
 	/// Replies {"code", "serverNow", "result", "user"?, "extra"}; "user" is sent whenever the
 	/// action changed the player's state, and the client reloads its profile from it.
 	/// </summary>
-	public sealed class TransactionService
+	public sealed partial class TransactionService
 	{
 		private delegate JsonObject Handler(Account account, JsonObject body, long serverNow);
 
@@ -55,6 +55,8 @@ namespace GameServer
 			Add("InboxController/SetMessageSeenStates", SetMessageSeenStates, true);
 			Add("SuperteamsController/RenameSuperteam", RenameSuperteam, true);
 			Add("LoginRewardController/CollectDailyLoginBonus", CollectDailyLoginBonus, true);
+			AddAllianceHandlers();
+			AddChatAndOptionsHandlers();
 		}
 
 		/// <summary>
