@@ -702,7 +702,8 @@ namespace GameServer
 				Account a = _accounts.Find(member.Key);
 				if (a != null && a.User != null)
 				{
-					list.Add(new JsonObject { ["Rank"] = (string)member.Value, ["UserId"] = member.Key, ["UserData"] = AllianceUserJson(a) });
+					// The member screens read Rank/UserId/UserData, the chat's rank colours id/rank.
+					list.Add(new JsonObject { ["Rank"] = (string)member.Value, ["UserId"] = member.Key, ["UserData"] = AllianceUserJson(a), ["id"] = member.Key, ["rank"] = (string)member.Value });
 				}
 			}
 			return list;
