@@ -58,6 +58,8 @@ namespace GameServer
 			AddBattleHandlers();
 			AddHeroAndPvPHandlers();
 			AddStoreAndRewardsHandlers();
+			AddAllianceHandlers();
+			AddChatAndOptionsHandlers();
 		}
 
 		/// <summary>
