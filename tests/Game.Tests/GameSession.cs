@@ -7,6 +7,9 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
+// The engine stand-in's frame loop and objects are one per process: tests take turns.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>
 /// One booted game per test run, as the Player starts it: the server stand-in in this process on the
 /// ports the client's settings name (127.0.0.1), then the boot scene's AppProxy on the frame loop until
