@@ -456,7 +456,8 @@ public static class Helpers
 			return false;
 		}
 
-		List<CampaignPrototype> campaigns = protoDB.GetAllPrototypesForCategory<CampaignPrototype>();
+		// Full category lists are off while the game runs; the campaign manager lists the campaigns.
+		List<CampaignPrototype> campaigns = campaignManager != null ? campaignManager.AvailableCampaigns : protoDB.GetAllPrototypesForCategory<CampaignPrototype>();
 		for (int c = 0; campaigns != null && c < campaigns.Count; c++)
 		{
 			CampaignMap[] maps = campaigns[c].Maps;

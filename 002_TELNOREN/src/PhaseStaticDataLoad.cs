@@ -5,6 +5,7 @@
 public class PhaseStaticDataLoad : Phase
 {
 	private ProgressionDataManager _progression = null;
+	private CharacterAttributeIndex _index = null;
 
 	public PhaseStaticDataLoad()
 		: base()
@@ -31,15 +32,19 @@ public class PhaseStaticDataLoad : Phase
 		app.GetWatchtowerRoomManager().ReloadData();
 		app.GetLocalNofitDataManager().ReloadData();
 		app.GetDailyDripStaticDataManager().ReloadData();
+		app.GetCombatAITuningDataManager().Setup(app);
+		_index = app.GetCharacterAttributeIndex();
+		_index.Setup(app.GetDataManager());
 	}
 
 	public override void Teardown(BaseApp hostApp)
 	{
 		_progression = null;
+		_index = null;
 	}
 
 	public override Phase.PhaseResponse Update(BaseApp hostApp)
 	{
-		return (_progression == null || _progression.IsLoaded) ? Phase.PhaseResponse.Finished : Phase.PhaseResponse.Normal;
+		return (_progression == null || (_progression.IsLoaded && _index.IsLoaded)) ? Phase.PhaseResponse.Finished : Phase.PhaseResponse.Normal;
 	}
 }
