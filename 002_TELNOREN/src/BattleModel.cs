@@ -654,6 +654,8 @@ public class BattleModel
 
         if (_encounterNodes != null)
         {
+            // A headless battle skips the camera intro, where the layout is otherwise chosen.
+            if (_encounterNodes.SelectedLayout == null) _encounterNodes.Setup(battleInstance, RalveRen.Instance.GetGlobalConfig());
             _arenaPerformer = _encounterNodes.SelectedLayout.gameObject.AddComponent<ArenaPerformer>();
             DebugUtils.Assert(_arenaPerformer != null, "OnStartBattle: ArenaPerformer was null");
             if (_arenaPerformer != null)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
@@ -35,7 +36,6 @@ public class BattleJobsTests
 			_hubRoomsInScenes = true;
 			UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
 			{
-				Console.WriteLine("scene loaded: " + scene.name);
 				if (!string.IsNullOrEmpty(scene.name) && !scene.name.Contains("Watchtower"))
 				{
 					return;
@@ -73,35 +73,168 @@ public class BattleJobsTests
 		return log;
 	}
 
-	[Fact]
-	public void Explore()
+	/// <summary>
+	/// The battle scene's encounter layout, as an arena scene holds it (scene files are not in the
+	/// tree): three places a side, each with its performer spawner.
+	/// </summary>
+	private static void BattleSceneLayout()
 	{
-		Assert.True(_game.InHub());
-		_out.WriteLine("ids " + Json.Writer.Write(_game.App.GetCharacterAttributeIndex().GetAllCampaignIDs(), false, ""));
-		try { var c = _game.App.GetProtoDB().GetPrototype<CampaignPrototype>("campaign_main"); _out.WriteLine("proto " + (c == null ? "null" : c.Type + " " + c.Maps.Length)); } catch (Exception e) { _out.WriteLine(e.ToString()); }
-		try { var c = _game.App.GetProtoDB().GetPrototype<CharacterPrototype>("proto_hero_vanguard"); _out.WriteLine("char " + (c == null ? "null" : c.characterClass.ToString())); } catch (Exception e) { _out.WriteLine(e.ToString()); }
-		_out.WriteLine("avail " + _game.App.GetCampaignManager().AvailableCampaigns.Count);
-		_out.WriteLine("owned " + _game.App.GetProfile().CharacterManager.OwnedCharacters.Count);
-		EnsureHubRooms();
-		_out.WriteLine("hub " + _game.InHub() + " " + ((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetRoom(MapWatchtowerRoom.RoomName));
-		_out.WriteLine(TapCampaignRoom());
-		_out.WriteLine(_game.Run("wait 5"));
-		_out.WriteLine(_game.Run("screen"));
+		GameObject nodes = new GameObject("EncounterNodes");
+		GameObject layoutObject = new GameObject("Layout");
+		layoutObject.transform.SetParent(nodes.transform, false);
+		TacticalEncounterLayout layout = layoutObject.AddComponent<TacticalEncounterLayout>();
+		layout.tacticalCameraNodes = new TacticalEncounterLayout.TacticalEncounterCameraNode[0];
+		layout.ExclusiveProps = new GameObject[0];
+		layout.DisabledProps = new GameObject[0];
+		layout.tacticalNodes = new TacticalEncounterLayout.TacticalEncounterNode[6];
+		for (int i = 0; i < 6; i++)
+		{
+			GameObject place = new GameObject("Node" + i);
+			place.transform.SetParent(layoutObject.transform, false);
+			place.transform.position = new Vector3(i % 3 * 2f, 0f, i < 3 ? -5f : 5f);
+			layout.tacticalNodes[i] = new TacticalEncounterLayout.TacticalEncounterNode
+			{
+				teamIndex = i < 3 ? 0 : 1,
+				transform = place.transform,
+				spawner = place.AddComponent<TacticalPerformerSpawner>(),
+				spawnerUI = place.AddComponent<TacticalPerformerUI>()
+			};
+		}
+		nodes.AddComponent<EncounterNodes>();
 	}
 
-	[Fact]
-	public void ExploreBattle()
+	private long Currency(string type)
 	{
-		Assert.True(_game.InHub());
+		return _game.App.GetProfile().ProfileData.GetCurrencyRaw(type);
+	}
+
+	/// <summary>
+	/// Starts a campaign battle as the versus screen's Fight button does (the screen refreshes the
+	/// teams it shows, then asks the outpost manager to start); both sides are run by the AI.
+	/// </summary>
+	private void StartCampaignBattle(string scriptedBattleId)
+	{
 		PlayerPrefs.SetInt(BattleModel.HeadlessBattleTogglePrefsKey, 1);
-		long before = _game.App.GetProfile().ProfileData.GetCurrencyRaw("Matter");
 		_game.App.GetProfile().SuperteamManager.UpdateLocalCopy();
-		_out.WriteLine("started " + _game.App.GetProfile().OutpostManager.StartPvEFight("sb_c1_n1", 0));
-		_game.RunUntil(() => !_game.InHub(), 20f);
-		_out.WriteLine("state " + _game.App.GetGameStateManager().GetCurrentState());
-		_game.RunUntil(() => _game.InHub(), 60f);
-		_out.WriteLine("state " + _game.App.GetGameStateManager().GetCurrentState());
-		_out.WriteLine("matter " + before + " -> " + _game.App.GetProfile().ProfileData.GetCurrencyRaw("Matter"));
+		BattleSceneLayout();
+		_game.Run("frames 2");
+		Assert.True(_game.App.GetProfile().OutpostManager.StartPvEFight(scriptedBattleId, 0));
+		Assert.True(_game.RunUntil(() => _game.App.GetGameStateManager().GetCurrentState() is TurnBasedCombatState, 20f));
 		PlayerPrefs.SetInt(BattleModel.HeadlessBattleTogglePrefsKey, 0);
+	}
+
+	private void BackToHub()
+	{
+		if (!_game.InHub())
+		{
+			_game.App.SwitchToState(WatchtowerState.StateKey);
+			_game.RunUntil(_game.InHub, 30f);
+		}
+	}
+
+	/// <summary>
+	/// Job 6: tapping the hub's campaign room opens the campaign's map room; a fight there costs the
+	/// battle's energy on the server and takes the game into the battle.
+	/// </summary>
+	[Fact]
+	public void CampaignRoomLeadsToABattleThatTheServerCharges()
+	{
+		BackToHub();
+		EnsureHubRooms();
+		TapCampaignRoom();
+		Assert.True(_game.RunUntil(() => _game.Find("room.ui_16_9(Clone)") != null, 10f), _game.Run("screen"));
+
+		long energy = Currency("Energy");
+		StartCampaignBattle("sb_c1_n1");
+
+		Assert.Equal(energy - 6, Currency("Energy"));
+		BattleInstance battle = _game.App.GetProfile().OutpostManager.CurrentBattleInstance;
+		Assert.NotNull(battle);
+		Assert.Equal("sb_c1_n1", battle.ScriptedBattle);
+		Assert.Equal(3, battle.AttackerCharacters.Count);
+		Assert.Equal(2, battle.DefenderCharacterData.Count);
+		BackToHub();
+	}
+
+	/// <summary>
+	/// Job 10: the result of a won battle goes to the server, which grants the battle's rewards and
+	/// XP; the game records the battle on its map and hands the rewards to the result screens.
+	/// </summary>
+	[Fact]
+	public void AWonBattleIsRewardedAndRecordedOnItsMap()
+	{
+		BackToHub();
+		StartCampaignBattle("sb_c1_n2");
+		long matter = Currency("Matter");
+		long xp = _game.App.GetProfile().ProfileData.XP + _game.App.GetProfile().ProfileData.Level * 100000L;
+		BattleResultData finished = null;
+		var listener = new BattleFinishedListener(r => finished = r);
+		_game.App.GetEventManager().AddListener(listener, OutpostManager.BattleFinishedEventName);
+
+		BattleModel model = _game.App.GetBattleManager().BattleModel;
+		model.BattleResults.Conquered = true;
+		Assert.True(_game.App.GetProfile().OutpostManager.FinishBattle(model));
+		Assert.True(_game.RunUntil(() => finished != null, 20f));
+		_game.App.GetEventManager().DetachListener(listener, OutpostManager.BattleFinishedEventName);
+
+		Assert.True(finished.Conquered);
+		Assert.Equal("sb_c1_n2", finished.ScriptedBattleID);
+		Assert.Equal(2, finished.Rewards.Count);
+		Assert.Equal(matter + 150, Currency("Matter"));
+		Assert.True(_game.App.GetProfile().ProfileData.XP + _game.App.GetProfile().ProfileData.Level * 100000L > xp);
+		Assert.True(_game.App.GetProfile().MapStateManager.IsBattleComplete("sb_c1_n2"));
+		BackToHub();
+	}
+
+	/// <summary>
+	/// Job 7: the live event is scheduled now, and resetting its map's fight count costs its reset
+	/// price on the server.
+	/// </summary>
+	[Fact]
+	public void ALiveEventIsOpenAndItsMapCanBeReset()
+	{
+		BackToHub();
+		List<ScheduledEvent> events = _game.App.GetCampaignManager().ScheduleManager.GetScheduledEvents(ServerTime.Now, CampaignSubType.None);
+		CampaignPrototype live = _game.App.GetProtoDB().GetPrototype<CampaignPrototype>("campaign_event1");
+		Assert.True(events.Exists(e => e.Campaign.ProtoID == "campaign_event1"), "now " + ServerTime.Now + " " + live.Type + " " + live.SubType + " " + live.InitialStartTime + " " + live.OpenDuration + " " + _game.App.GetCampaignManager().AvailableCampaigns.Count);
+
+		long antimatter = Currency("Antimatter");
+		_game.App.GetProfile().OutpostManager.ResetMapBattleCount("map_event1", new Currency("Antimatter", 20));
+		Assert.True(_game.RunUntil(() => Currency("Antimatter") == antimatter - 20, 10f));
+	}
+
+	/// <summary>Job 8: a stunned combatant cannot act until the stun is gone.</summary>
+	[Fact]
+	public void AStunnedCombatantCannotAct()
+	{
+		CombatantInstance combatant = new CombatantInstance();
+		combatant.Setup(_game.App.GetProfile().CharacterManager.OwnedCharacters[0], 0, CharacterControllerType.AICharacterControllerV2, SuperteamInstance.SuperteamMemberRole.Any, 0f);
+		Assert.False(combatant.IsStunned);
+		Modifier stun = ModifierFactory.LoadModifier(Json.Parser.Parse("{\"Type\":\"StunModifier\",\"Tag\":\"Debuff\"}"), null);
+		CharacterModifier applied = combatant.AddModifier(stun, new Lifecycle(), null);
+		Assert.True(combatant.IsStunned);
+		Assert.False(combatant.CanAct(new List<CombatantInstance>()));
+		combatant.RemoveModifier(applied);
+		Assert.False(combatant.IsStunned);
+	}
+
+	private sealed class BattleFinishedListener : IEventListener
+	{
+		private readonly Action<BattleResultData> _onFinished;
+
+		public BattleFinishedListener(Action<BattleResultData> onFinished)
+		{
+			_onFinished = onFinished;
+		}
+
+		public bool HandleEvent(IEvent evt)
+		{
+			ObjectEvent objectEvent = evt as ObjectEvent;
+			if (objectEvent != null)
+			{
+				_onFinished(objectEvent.GetData() as BattleResultData);
+			}
+			return false;
+		}
 	}
 }
