@@ -35,6 +35,10 @@ namespace GameServer
 			Add("BattleController/GetMapCooldownData", GetMapCooldownData, true);
 			Add("BattleController/RefreshMap", RefreshMap, true);
 			Add("BattleController/ResetMapBattleCount", ResetMapBattleCount, true);
+			Add("SurvivalModeController/GetSurvivalModeInfo", GetSurvivalModeInfo, true);
+			Add("SurvivalModeController/UpdateTeam", UpdateSurvivalTeam, true);
+			Add("SurvivalModeController/StartBattle", StartSurvivalBattle, true);
+			Add("SurvivalModeController/ConsumeAbandonedBattles", ConsumeAbandonedBattles, true);
 		}
 
 		#region Actions
@@ -58,46 +62,8 @@ namespace GameServer
 				return Failed(serverNow, error);
 			}
 
-			var attackers = new JsonArray();
-			var owned = (JsonArray)account.User["CharacterData"]["OwnedCharacters"];
-			foreach (JsonObject slot in team.OfType<JsonObject>())
-			{
-				JsonNode hero = owned.OfType<JsonObject>().FirstOrDefault(c => (string)c["ID"] == (string)slot["characterId"]);
-				if (hero != null)
-				{
-					attackers.Add(hero.DeepClone());
-				}
-			}
-			var encounters = new JsonArray();
-			foreach (JsonObject encounter in ((JsonArray)battle["Encounters"]).OfType<JsonObject>())
-			{
-				encounters.Add(new JsonObject { ["DefenderStatusEffects"] = encounter["DefenderStatusEffects"]?.DeepClone() ?? new JsonArray(), ["Defenders"] = encounter["Defenders"].DeepClone() });
-			}
-			var defenderTeam = new JsonArray();
-			foreach (JsonNode id in (JsonArray)battle["DefendingSuperteam"]["Heroes"])
-			{
-				defenderTeam.Add(new JsonObject { ["characterId"] = (string)id, ["teamPosition"] = defenderTeam.Count });
-			}
-
 			string instanceId = "pve_" + account.Id + "_" + serverNow + "_" + (++_battleSerial);
-			var instance = new JsonObject
-			{
-				["ID"] = instanceId,
-				["ScriptedBattle"] = battleId,
-				["CampaignId"] = place.CampaignId,
-				["MapId"] = place.MapId,
-				["NodeId"] = place.NodeId,
-				["DefenderCharacterData"] = battle["EncounterCharacters"].DeepClone(),
-				["DefenderSuperteam"] = defenderTeam,
-				["DefenderUserName"] = (string)battle["Name"],
-				["AttackerCharacters"] = attackers,
-				["AttackerSuperteam"] = team.DeepClone(),
-				["IsNPC"] = true,
-				["IsPVP"] = false,
-				["IsSurvivalMode"] = false,
-				["Encounters"] = encounters,
-				["StartedAt"] = serverNow
-			};
+			JsonObject instance = NewBattleInstance(account, instanceId, battleId, battle, team, place, serverNow);
 			account.User["BattleInstances"] = new JsonArray(instance);
 			Profile(account)["PvEBattleID"] = instanceId;
 			CountBattle(account, battleId, place, serverNow, 1);
@@ -128,6 +94,11 @@ namespace GameServer
 			string battleId = (string)instance["ScriptedBattle"];
 			var heroes = ((JsonArray)instance["AttackerCharacters"]).OfType<JsonObject>().Select(c => (string)c["ID"]).ToList();
 			JsonArray rewards = conquered ? WinBattle(account, battleId, heroes, 1) : new JsonArray();
+			bool survival = instance["IsSurvivalMode"] != null && (bool)instance["IsSurvivalMode"];
+			if (survival)
+			{
+				FinishSurvivalBattle(account, instance, conquered, serverNow);
+			}
 
 			instances.Remove(instance);
 			Profile(account)["PvEBattleID"] = string.Empty;
@@ -138,6 +109,12 @@ namespace GameServer
 			reply["result"]["battleID"] = instanceId;
 			reply["result"]["AttackerPowerScore"] = results["AttackerPowerScore"]?.DeepClone();
 			reply["result"]["DefenderPowerScore"] = results["DefenderPowerScore"]?.DeepClone();
+			if (survival)
+			{
+				reply["result"]["IsSurvivalMode"] = true;
+				reply["result"]["attackCharacterStatus"] = results["attackCharacterStatus"]?.DeepClone() ?? new JsonObject();
+				reply["result"]["defendCharacterStatus"] = results["defendCharacterStatus"]?.DeepClone() ?? new JsonObject();
+			}
 			return reply;
 		}
 
@@ -294,6 +271,53 @@ namespace GameServer
 			public string MapSetId;
 			public string MapId;
 			public string NodeId;
+		}
+
+		/// <summary>
+		/// A battle instance as the client loads it: the team's heroes (their owned records) against
+		/// the scripted battle's characters and encounters.
+		/// </summary>
+		private static JsonObject NewBattleInstance(Account account, string instanceId, string battleId, JsonObject battle, JsonArray team, BattlePlace place, long serverNow)
+		{
+			var attackers = new JsonArray();
+			var owned = (JsonArray)account.User["CharacterData"]["OwnedCharacters"];
+			foreach (JsonObject slot in team.OfType<JsonObject>())
+			{
+				JsonNode hero = owned.OfType<JsonObject>().FirstOrDefault(c => (string)c["ID"] == (string)slot["characterId"]);
+				if (hero != null)
+				{
+					attackers.Add(hero.DeepClone());
+				}
+			}
+			var encounters = new JsonArray();
+			foreach (JsonObject encounter in ((JsonArray)battle["Encounters"]).OfType<JsonObject>())
+			{
+				encounters.Add(new JsonObject { ["DefenderStatusEffects"] = encounter["DefenderStatusEffects"]?.DeepClone() ?? new JsonArray(), ["Defenders"] = encounter["Defenders"].DeepClone() });
+			}
+			var defenderTeam = new JsonArray();
+			foreach (JsonNode id in (JsonArray)battle["DefendingSuperteam"]["Heroes"])
+			{
+				defenderTeam.Add(new JsonObject { ["characterId"] = (string)id, ["teamPosition"] = defenderTeam.Count });
+			}
+
+			return new JsonObject
+			{
+				["ID"] = instanceId,
+				["ScriptedBattle"] = battleId,
+				["CampaignId"] = place == null ? null : place.CampaignId,
+				["MapId"] = place == null ? null : place.MapId,
+				["NodeId"] = place == null ? null : place.NodeId,
+				["DefenderCharacterData"] = battle["EncounterCharacters"].DeepClone(),
+				["DefenderSuperteam"] = defenderTeam,
+				["DefenderUserName"] = (string)battle["Name"],
+				["AttackerCharacters"] = attackers,
+				["AttackerSuperteam"] = team.DeepClone(),
+				["IsNPC"] = true,
+				["IsPVP"] = false,
+				["IsSurvivalMode"] = false,
+				["Encounters"] = encounters,
+				["StartedAt"] = serverNow
+			};
 		}
 
 		private BattlePlace FindBattlePlace(string battleId)

@@ -218,6 +218,46 @@ public class BattleJobsTests
 		Assert.False(combatant.IsStunned);
 	}
 
+	/// <summary>
+	/// Job 34: with the headless toggle on, the battle starts without the arena scene or its camera
+	/// intro, and the AI runs both sides.
+	/// </summary>
+	[Fact]
+	public void AHeadlessBattleHasTheAIOnBothSides()
+	{
+		BackToHub();
+		StartCampaignBattle("sb_c1_n3");
+		BattleInstance battle = _game.App.GetProfile().OutpostManager.CurrentBattleInstance;
+		Assert.Equal(CharacterControllerType.AICharacterControllerV2, battle.AttackerController);
+		Assert.Equal(CharacterControllerType.AICharacterControllerV2, battle.DefenderController);
+		Assert.Equal(3, battle.DefenderCharacterData.Count);
+		BackToHub();
+	}
+
+	/// <summary>
+	/// Job 12: the survival map lists the day's threat nodes from the content, and a change to the
+	/// survival team is saved on the server.
+	/// </summary>
+	[Fact]
+	public void TheSurvivalMapListsTheDaysThreatsAndKeepsTheTeam()
+	{
+		BackToHub();
+		SurvivalModeManager survival = _game.App.GetSurvivalModeManager();
+		survival.RefetchData();
+		Assert.True(_game.RunUntil(() => survival.TotalNodes == 2, 10f));
+		Assert.Equal(0, survival.NumNodesCleared);
+		Assert.False(survival.SurvivalModeComplete);
+
+		Assert.True(survival.RemoveCharacterFromTeam("hero_mystic"));
+		bool? saved = null;
+		survival.FlushTeam(ok => saved = ok);
+		Assert.True(_game.RunUntil(() => saved.HasValue, 10f));
+		Assert.True(saved.Value);
+		survival.RefetchData();
+		Assert.True(_game.RunUntil(() => !survival.PlayerData.ServerTeam.Contains("hero_mystic"), 10f));
+		Assert.Contains("hero_vanguard", survival.PlayerData.ServerTeam);
+	}
+
 	private sealed class BattleFinishedListener : IEventListener
 	{
 		private readonly Action<BattleResultData> _onFinished;
