@@ -78,7 +78,7 @@ namespace GameServer
 					["DefenderUserName"] = opponent != null ? (string)Profile(opponent)["Name"] : "Sparring " + (i + 1),
 					["DefenderLevel"] = opponent != null ? Protocol.AsLong(Profile(opponent)["Level"]) : Protocol.AsLong(Profile(account)["Level"]),
 					["MatchmakingBand"] = (string)LeagueRow(opponentTrophies)?["LocTitle"] ?? string.Empty,
-					["ScriptedBattle"] = string.Empty,
+					["ScriptedBattle"] = (string)LeagueRow(opponentTrophies)?["ScriptedBattle"] ?? string.Empty,
 					["IsPVP"] = true
 				};
 				list.Add(new JsonObject
