@@ -68,6 +68,21 @@ namespace GameServer
 		}
 
 		/// <summary>
+		/// A prototype as the client gets it in the ProtoDB (Data/ProtoDB/{category}.json, looked up
+		/// by lowercased id), for the server's own rules; null when there is none.
+		/// </summary>
+		public JsonObject Proto(string category, string id)
+		{
+			return id == null ? null : Category(_protoDB, category)[id.ToLowerInvariant()] as JsonObject;
+		}
+
+		/// <summary>All prototypes of a category, by lowercased id.</summary>
+		public JsonObject Protos(string category)
+		{
+			return Category(_protoDB, category);
+		}
+
+		/// <summary>
 		/// The currency type ("Matter", ...) of a currency prototype id, from the ProtoDB; null if
 		/// the id is not a currency.
 		/// </summary>
@@ -75,15 +90,6 @@ namespace GameServer
 		{
 			string type;
 			return protoId != null && _currencyTypeByProtoId.TryGetValue(protoId.ToLowerInvariant(), out type) ? type : null;
-		}
-
-		/// <summary>
-		/// A prototype as served in the ProtoDB (Data/ProtoDB/{category}.json), by id in any case;
-		/// null when there is none.
-		/// </summary>
-		public JsonObject Prototype(string category, string protoId)
-		{
-			return protoId == null ? null : (_protoDB[category] as JsonObject)?[protoId.ToLowerInvariant()] as JsonObject;
 		}
 
 		/// <summary>

@@ -55,7 +55,11 @@ namespace GameServer
 			Add("InboxController/SetMessageSeenStates", SetMessageSeenStates, true);
 			Add("SuperteamsController/RenameSuperteam", RenameSuperteam, true);
 			Add("LoginRewardController/CollectDailyLoginBonus", CollectDailyLoginBonus, true);
+			AddBattleHandlers();
 			AddHeroAndPvPHandlers();
+			AddStoreAndRewardsHandlers();
+			AddAllianceHandlers();
+			AddChatAndOptionsHandlers();
 		}
 
 		/// <summary>
@@ -186,7 +190,7 @@ namespace GameServer
 			foreach (JsonObject offer in _players.StoreOffers)
 			{
 				string id = (string)offer["id"];
-				long limit = offer["limit"] != null ? Protocol.AsLong(offer["limit"]) : long.MaxValue;
+				long limit = Protocol.AsLong(offer["PurchaseLimit"]) > 0 ? Protocol.AsLong(offer["PurchaseLimit"]) : long.MaxValue;
 				long bought = purchased != null ? Protocol.AsLong(purchased[id]) : 0L;
 				if (bought < limit)
 				{
