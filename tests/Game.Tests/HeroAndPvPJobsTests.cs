@@ -72,7 +72,7 @@ public class HeroAndPvPJobsTests
 		IProfile inspected = null;
 		profile.PerformInspectProfile(_game.App.GetAlvitiaNet().TransactionEngine.Identity.AccountId, p => inspected = p);
 		Assert.True(_game.RunUntil(() => inspected != null, 20f));
-		Assert.Equal(3, inspected.CharacterManager.OwnedCharacters.Count);
+		Assert.Equal(((JsonArray)User["CharacterData"]["OwnedCharacters"]).Count, inspected.CharacterManager.OwnedCharacters.Count);
 	}
 
 	/// <summary>Job 14: XP items level a hero; a gear piece and a move's skill level go up.</summary>
