@@ -45,6 +45,9 @@ public class HeroAndPvPJobsTests
 	public void PvPArenaListsMatchesTopAndRewards()
 	{
 		Assert.True(_game.InHub());
+		WaitForUI();
+		PvpHub.Show(PvpHub.PvpTabType.Matches);
+		Assert.True(_game.RunUntil(() => ScreenShown(PvpHub.UIKey), 20f));
 		PvPMatchManager pvp = _game.App.GetProfile().PvPMatchManager;
 		long stamina = (long)User["ProfileData"]["Currencies"]["Stamina"];
 
@@ -129,6 +132,9 @@ public class HeroAndPvPJobsTests
 	[Fact]
 	public void SuperteamIsBuilt()
 	{
+		WaitForUI();
+		((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GoToUI(SuperteamUI2Controller.UIKey);
+		Assert.True(_game.RunUntil(() => ScreenShown(SuperteamUI2Controller.UIKey), 20f));
 		SuperteamManager teams = _game.App.GetProfile().SuperteamManager;
 		bool done = false;
 		teams.UpdateLocalCopy();
