@@ -28,6 +28,7 @@ public class PhaseStaticDataLoad : Phase
 		app.GetSoundManager().ReloadData();
 		app.GetUISoundManager().ReloadData();
 		app.GetSuggestionsManager().ReloadData();
+		app.GetLoadingScreenManager().Setup(app.GetOptionsManager(), app.GetDataManager(), app.GetAssetManager());
 		app.GetWatchtowerRoomManager().ReloadData();
 		app.GetLocalNofitDataManager().ReloadData();
 		app.GetDailyDripStaticDataManager().ReloadData();
