@@ -102,13 +102,36 @@ public class HubAllianceChatJobsTests
 	}
 
 	[Fact]
-	public void Job26_ChatLanguageIsKeptByTheServer()
+	public void Job26_ChatMessageSentInAChannelComesBackToItsListener()
 	{
 		_game.Run("call watchtower.ui_16_9(Clone) OnChatClick");
-		Json.Value reply = null;
-		_game.App.GetChatController().SetLanguage("French", r => reply = r, e => reply = e);
-		Await(() => reply);
+		ChatController chat = _game.App.GetChatController();
+		ChatGroup group = new ChatGroup { groupId = ChatConstants.GlobalChatGroup, locale = "English", roomNumber = 1 };
+		group.channelId = ChatGroup.GetChatChannelID(group);
+		var listener = new ChatListener();
+
+		Json.Value joined = null;
+		chat.JoinChatGroup(group, listener, r => joined = Json.Factory.CreateString("joined"), e => joined = e);
+		Await(() => joined);
+		Json.Value sent = null;
+		chat.SendMessage(group, "Anyone up for a raid?", "English", r => sent = r, e => sent = e);
+		Await(() => sent);
+		_game.RunUntil(() => listener.Received.Count > 0, 20f);
+
+		Assert.Equal("Anyone up for a raid?", sent["msg"].AsString);
+		Assert.Contains(listener.Received, m => m.message == "Anyone up for a raid?");
+
+		Json.Value language = null;
+		chat.SetLanguage("French", r => language = r, e => language = e);
+		Await(() => language);
 		Assert.Equal("French", (string)ServerUser["Chat"]["Language"]);
+	}
+
+	private sealed class ChatListener : IChatChannelListener
+	{
+		public readonly List<ChatMessage> Received = new List<ChatMessage>();
+		public bool ListenerExists() { return true; }
+		public void OnMessageReceived(List<ChatMessage> messages, int newMessageIndex, int newMessageCount) { Received.AddRange(messages); }
 	}
 
 	[Fact]
