@@ -289,17 +289,20 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The hub's badges: the player's pending alliance requests (none without an alliance).
+		/// The hub's badges: for an alliance member, the alliance's running mission and pending join
+		/// requests (as GetMissionInfo answers); for everyone the alliance id and the just-joined /
+		/// just-rejected flags.
 		/// </summary>
 		private JsonObject GetWatchtowerBadgingInfo(Account account, JsonObject body, long serverNow)
 		{
 			JsonArray requests = account.User != null ? account.User["ProfileData"]["AllianceRequests"] as JsonArray : null;
-			JsonObject reply = Protocol.Ok(serverNow);
-			reply["result"] = new JsonObject
-			{
-				["success"] = true,
-				["numRequests"] = requests != null ? requests.Count : 0
-			};
+			JsonObject reply = AllianceOf(account.Id) != null ? GetMissionInfo(account, body, serverNow) : Protocol.Ok(serverNow);
+			JsonObject result = reply["result"] as JsonObject ?? new JsonObject { ["success"] = true, ["numRequests"] = requests != null ? requests.Count : 0 };
+			result["AllianceId"] = AllianceIdOf(account) ?? string.Empty;
+			result["InAlliance"] = AllianceIdOf(account) != null;
+			result["JustJoinedAlliance"] = _justJoined.Contains(account.Id);
+			result["JustRejectedByAlliance"] = _justRejected.Contains(account.Id);
+			reply["result"] = result;
 			return reply;
 		}
 		/// <summary>
