@@ -102,13 +102,36 @@ public class HubAllianceChatJobsTests
 	}
 
 	[Fact]
-	public void Job26_ChatLanguageIsKeptByTheServer()
+	public void Job26_ChatMessageSentInAChannelComesBackToItsListener()
 	{
 		_game.Run("call watchtower.ui_16_9(Clone) OnChatClick");
-		Json.Value reply = null;
-		_game.App.GetChatController().SetLanguage("French", r => reply = r, e => reply = e);
-		Await(() => reply);
+		ChatController chat = _game.App.GetChatController();
+		ChatGroup group = new ChatGroup { groupId = ChatConstants.GlobalChatGroup, locale = "English", roomNumber = 1 };
+		group.channelId = ChatGroup.GetChatChannelID(group);
+		var listener = new ChatListener();
+
+		Json.Value joined = null;
+		chat.JoinChatGroup(group, listener, r => joined = Json.Factory.CreateString("joined"), e => joined = e);
+		Await(() => joined);
+		Json.Value sent = null;
+		chat.SendMessage(group, "Anyone up for a raid?", "English", r => sent = r, e => sent = e);
+		Await(() => sent);
+		_game.RunUntil(() => listener.Received.Count > 0, 20f);
+
+		Assert.Equal("Anyone up for a raid?", sent["msg"].AsString);
+		Assert.Contains(listener.Received, m => m.message == "Anyone up for a raid?");
+
+		Json.Value language = null;
+		chat.SetLanguage("French", r => language = r, e => language = e);
+		Await(() => language);
 		Assert.Equal("French", (string)ServerUser["Chat"]["Language"]);
+	}
+
+	private sealed class ChatListener : IChatChannelListener
+	{
+		public readonly List<ChatMessage> Received = new List<ChatMessage>();
+		public bool ListenerExists() { return true; }
+		public void OnMessageReceived(List<ChatMessage> messages, int newMessageIndex, int newMessageCount) { Received.AddRange(messages); }
 	}
 
 	[Fact]
@@ -144,5 +167,23 @@ public class HubAllianceChatJobsTests
 	public void Job33_FpsCounterOverlayIsShown()
 	{
 		Assert.Contains("fps.counter", _game.Run("screen"));
+	}
+
+	/// <summary>
+	/// The developer tool states leave the hub through a loading-screen transition that needs the
+	/// loading screen's art; the bundle build step's manifest reader runs on its own.
+	/// </summary>
+	[Fact]
+	public void Job35_BundleManifestOfAnAssetIsRead()
+	{
+		string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "v4-" + Guid.NewGuid().ToString("N") + ".manifest");
+		System.IO.File.WriteAllText(path, "ManifestFileVersion: 0\nCRC: 3596238524\nHashes:\n  AssetFileHash:\n    serializedVersion: 2\n    Hash: c08e285ab9ae248adabc48f097e37c6f\nAssets:\n- Assets/UI/watchtower.ui_16_9.prefab\nDependencies:\n- /build/Android/prefabs/reuseableart\n");
+		TerribleYamlParser.ParsedBundleInfo info = TerribleYamlParser.TerribleParseAssetManifest(path);
+		System.IO.File.Delete(path);
+
+		Assert.Equal(3596238524L, info.crc);
+		Assert.Equal("c08e285ab9ae248adabc48f097e37c6f", info.hash);
+		Assert.Equal(new[] { "Assets/UI/watchtower.ui_16_9.prefab" }, info.assets.ToArray());
+		Assert.Equal(new[] { "reuseableart" }, info.dependencies.ToArray());
 	}
 }
