@@ -67,6 +67,7 @@ public class CoreRulesTests
 		Profile profile = _game.App.GetProfile();
 		var account = _game.Server.Accounts.Find(profile.GetID());
 		JsonObject user = (JsonObject)account.User.DeepClone();
+		user["ProfileData"]["Level"] = 1;
 		user["ProfileData"]["Currencies"]["Energy"] = 50;
 		user["ProfileData"]["CurrenciesLastUpdate"]["Energy"] = ServerTime.Now - 900;
 		profile.Load(Json.Parser.Parse(user.ToJsonString()));

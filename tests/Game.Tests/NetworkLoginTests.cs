@@ -10,6 +10,7 @@ using Xunit;
 /// transaction engine, as NetworkManager.Login and Profile.SendProfileTransaction drive them),
 /// against the server stand-in on a free loopback port.
 /// </summary>
+[Collection("Game")] // steps the engine stand-in's frame loop, which the booted game shares
 public class NetworkLoginTests
 {
 	[Fact]

@@ -3,6 +3,7 @@ using Xunit;
 /// <summary>
 /// Time rules: when a live-event campaign and its maps are open, and how much the daily drip holds.
 /// </summary>
+[Collection("Game")] // sets the game's ServerTime, so not while the booted game runs frames
 public class ScheduleAndDripTests
 {
 	private const long Hour = 3600;
@@ -51,22 +52,29 @@ public class ScheduleAndDripTests
 		DailyDripStaticDataManager tuning = new DailyDripStaticDataManager();
 		tuning.Load(Json.Parser.Parse("{\"Currency\":\"HeroPoints\",\"FillRate\":100,\"MaxAmount\":500,\"CooldownSeconds\":7200}"));
 		DailyDripManager drip = new DailyDripManager(null, tuning, null);
+		long gameNow = ServerTime.Now;
+		try
+		{
+			ServerTime.Now = Start + 10 * Hour;
+			drip.Load(Json.Parser.Parse("{\"LastCollected\":" + Start + "}"));
 
-		ServerTime.Now = Start + 10 * Hour;
-		drip.Load(Json.Parser.Parse("{\"LastCollected\":" + Start + "}"));
+			ServerTime.Now = Start + Hour;
+			Assert.Equal(DailyDripState.InCooldown, drip.GetDisplayState());
+			Assert.Equal(Hour, drip.GetTimeLeftInCooldown());
+			Assert.Equal(0, drip.GetCollectableCurrencyAmount());
 
-		ServerTime.Now = Start + Hour;
-		Assert.Equal(DailyDripState.InCooldown, drip.GetDisplayState());
-		Assert.Equal(Hour, drip.GetTimeLeftInCooldown());
-		Assert.Equal(0, drip.GetCollectableCurrencyAmount());
+			ServerTime.Now = Start + 3 * Hour + Hour / 2;
+			Assert.Equal(DailyDripState.Active, drip.GetDisplayState());
+			Assert.Equal(-1, drip.GetTimeLeftInCooldown());
+			Assert.Equal(150, drip.GetCollectableCurrencyAmount());
 
-		ServerTime.Now = Start + 3 * Hour + Hour / 2;
-		Assert.Equal(DailyDripState.Active, drip.GetDisplayState());
-		Assert.Equal(-1, drip.GetTimeLeftInCooldown());
-		Assert.Equal(150, drip.GetCollectableCurrencyAmount());
-
-		ServerTime.Now = Start + 20 * Hour;
-		Assert.Equal(DailyDripState.Full, drip.GetDisplayState());
-		Assert.Equal(500, drip.GetCollectableCurrencyAmount());
+			ServerTime.Now = Start + 20 * Hour;
+			Assert.Equal(DailyDripState.Full, drip.GetDisplayState());
+			Assert.Equal(500, drip.GetCollectableCurrencyAmount());
+		}
+		finally
+		{
+			ServerTime.Now = gameNow;
+		}
 	}
 }
