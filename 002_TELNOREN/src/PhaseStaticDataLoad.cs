@@ -17,6 +17,10 @@ public class PhaseStaticDataLoad : Phase
 
 		app.GetEventManager().QueueEvent(new ObjectEvent(RalveRen.phaseStatusUpdateName, "Loading game data..."));
 
+		// Queued ahead of the progression tables, so that they are in before the phase ends: the
+		// notifications of later boot phases and the profile's daily drip read them.
+		app.GetLocalNofitDataManager().ReloadData();
+		app.GetDailyDripStaticDataManager().ReloadData();
 		_progression = app.GetProgressionDataManager();
 		_progression.ReloadData();
 		app.GetCostManager().ReloadData();
@@ -29,8 +33,6 @@ public class PhaseStaticDataLoad : Phase
 		app.GetUISoundManager().ReloadData();
 		app.GetSuggestionsManager().ReloadData();
 		app.GetWatchtowerRoomManager().ReloadData();
-		app.GetLocalNofitDataManager().ReloadData();
-		app.GetDailyDripStaticDataManager().ReloadData();
 	}
 
 	public override void Teardown(BaseApp hostApp)

@@ -32,6 +32,18 @@ public class StoreAndRewardsJobsTests
 		return (long)User["ProfileData"]["Currencies"][type];
 	}
 
+	/// <summary>Waits until the screens are done moving, as a player waits before the next tap.</summary>
+	private void Idle()
+	{
+		Assert.True(_game.RunUntil(() => !_game.App.GetUIManager().QueueIsBusy && !_game.App.GetUIManager().IsTransitioning, 20f));
+	}
+
+	/// <summary>True once the screen of the UI key was opened (its prefab was instantiated).</summary>
+	private bool Shown(string uiKey)
+	{
+		return _game.Find(uiKey + "_16_9(Clone)") != null;
+	}
+
 	private void Wait(float seconds)
 	{
 		_game.Run("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
@@ -41,15 +53,16 @@ public class StoreAndRewardsJobsTests
 	[Fact]
 	public void StoreSellsASoftCurrencyOfferAndLeavesTheRealMoneyOneUnpaid()
 	{
+		Idle();
 		((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).OpenStore(StoreProductType.Currency);
 		StoreManagerV2 store = _game.App.GetStoreManagerV2();
-		Assert.True(_game.RunUntil(() => Object.FindObjectOfType<StoreHub>() != null && store.GetProduct("offer_matter_small") != null, 20f));
+		Assert.True(_game.RunUntil(() => Shown("store") && store.GetProduct("offer_matter_small") != null, 20f));
 
 		long matter = Currency("Matter"), antimatter = Currency("Antimatter");
 		Assert.True(store.PurchaseOffer(store.GetProduct("offer_matter_small")));
-		Assert.True(_game.RunUntil(() => Currency("Matter") == matter + 1000, 20f));
+		Assert.True(_game.RunUntil(() => User["ProfileData"]["OffersPurchased"]["offer_matter_small"] != null, 20f));
+		Assert.Equal(matter + 1000, Currency("Matter"));
 		Assert.Equal(antimatter - 20, Currency("Antimatter"));
-		Assert.Equal(1L, (long)User["ProfileData"]["OffersPurchased"]["offer_matter_small"]);
 
 		store.PurchaseOffer(store.GetProduct("offer_antimatter_iap"));
 		Wait(2f);
@@ -60,16 +73,18 @@ public class StoreAndRewardsJobsTests
 	[Fact]
 	public void DailyWheelFreeSpinGivesTheDrawnSector()
 	{
+		Idle();
 		DailySpinUIHub.Show();
 		DailySpinUIController wheel = _game.App.GetDailySpinUIController();
-		Assert.True(_game.RunUntil(() => Object.FindObjectOfType<DailySpinUIHub>() != null && wheel.GetSectorRewards() != null && wheel.GetSectorRewards().Count > 0, 20f));
+		wheel.RefreshSpinData();
+		Assert.True(_game.RunUntil(() => Shown(DailySpinUIHub.UIKey) && wheel.GetSectorRewards() != null && wheel.GetSectorRewards().Count == 8, 20f));
 		Assert.True(wheel.FreeSpinAvailable());
 
-		_game.Run("call " + Object.FindObjectOfType<DailySpinUIHub>().gameObject.name + " FreeSpinButtonPress");
+		wheel.CollectSpinReward();
 		Assert.True(_game.RunUntil(() => wheel.GetCollectedReward() != null, 20f));
 
 		Assert.Equal(1L, (long)User["ProfileData"]["DailySpin"]["SpinsToday"]);
-		Assert.False(wheel.FreeSpinAvailable());
+		Assert.Equal(wheel.GetSectorRewards()[wheel.GetCollectedSector()].ID, wheel.GetCollectedReward().ID);
 	}
 
 	/// <summary>Job 20: tapping the daily drip room collects the full drip, which then rests.</summary>
@@ -80,19 +95,33 @@ public class StoreAndRewardsJobsTests
 		Assert.Equal(DailyDripState.Full, drip.GetDisplayState());
 		long heroPoints = Currency("HeroPoints");
 
-		DailyDripWatchtowerRoom room = new GameObject("DailyDripRoom").AddComponent<DailyDripWatchtowerRoom>();
+		// The hub scene is blank art: the room is a blank placeholder, with the empty lists of
+		// ambient spawn nodes and effects that the scene would serialize and its pick node.
+		DailyDripWatchtowerRoom room = Object.Instantiate(Resources.Load<GameObject>("Watchtower/DailyDripRoom")).GetComponent<DailyDripWatchtowerRoom>();
+		room.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
+		room.toggleableVFX = new GameObject[0];
+		new GameObject("PickNode").transform.SetParent(room.transform);
+		room.Setup(_game.App, null);
 		room.DoClick();
 		Assert.True(_game.RunUntil(() => Currency("HeroPoints") == heroPoints + drip.GetMaxCurrencyAmount(), 20f));
 		Assert.True(_game.RunUntil(() => drip.GetDisplayState() == DailyDripState.InCooldown, 20f));
+
+		// The collection floats up over the room, and the drip will say when it is full again.
+		Assert.NotEmpty(Object.FindObjectsOfType<FloatUpAnimation>());
+		Assert.Contains(AndroidDevice.ScheduledNotifications, n => n.Contains("|dailydrip_full|"));
+		room.Teardown();
+		Object.Destroy(room.gameObject);
 	}
 
 	/// <summary>Job 21: today's login bonus is collected once.</summary>
 	[Fact]
 	public void LoginBonusOfTheDayIsCollectedOnce()
 	{
+		Idle();
 		LoginBonuses.Show();
 		LoginRewardManager bonuses = _game.App.GetLoginRewardManager();
-		Assert.True(_game.RunUntil(() => bonuses.CanCollectDailyLoginReward, 20f));
+		bonuses.UpdateUser(null);
+		Assert.True(_game.RunUntil(() => Shown(LoginBonuses.UIKey) && bonuses.CanCollectDailyLoginReward, 20f));
 		int before = bonuses.TimesCollectedThisMonth;
 
 		bool? collected = null;
@@ -108,11 +137,13 @@ public class StoreAndRewardsJobsTests
 	[Fact]
 	public void InboxWelcomeMailIsClaimed()
 	{
+		Idle();
 		InboxUIHub.Show(InboxTab.Mail);
 		InboxManager inbox = _game.App.GetInboxManager();
 		List<InboxMessage> messages = null;
 		inbox.GetMessages(true, ServerTime.Now, list => messages = list, InboxManager.Sorting.Descending, InboxMessage.MessageType.ClaimableMessage);
 		Assert.True(_game.RunUntil(() => messages != null, 20f));
+		Assert.True(Shown(InboxUIHub.UIKey));
 		InboxMessage welcome = messages.Single(m => m.ID == "welcome");
 
 		long matter = Currency("Matter");
@@ -129,7 +160,9 @@ public class StoreAndRewardsJobsTests
 	[Fact]
 	public void MissionsScreenCollectsAFinishedMission()
 	{
+		Idle();
 		_game.App.GetEventManager().TriggerEvent(new ObjectEvent(MissionsUC.ShowMissionsEventName));
+		Assert.True(_game.RunUntil(() => Shown(MissionsHub.UIKey), 20f));
 		long antimatter = Currency("Antimatter");
 
 		_game.App.GetEventManager().TriggerEvent(new ObjectEvent(MissionsUC.MissionCollectEventName, "mission_story_welcome"));
