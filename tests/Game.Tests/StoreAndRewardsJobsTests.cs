@@ -143,7 +143,7 @@ public class StoreAndRewardsJobsTests
 		List<InboxMessage> messages = null;
 		inbox.GetMessages(true, ServerTime.Now, list => messages = list, InboxManager.Sorting.Descending, InboxMessage.MessageType.ClaimableMessage);
 		Assert.True(_game.RunUntil(() => messages != null, 20f));
-		Assert.True(Shown(InboxUIHub.UIKey));
+		Assert.True(_game.RunUntil(() => Shown(InboxUIHub.UIKey), 20f));
 		InboxMessage welcome = messages.Single(m => m.ID == "welcome");
 
 		long matter = Currency("Matter");
