@@ -34,7 +34,7 @@ namespace GameServer
 		private readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>(StringComparer.Ordinal);
 		private readonly Dictionary<string, JsonNode> _gameDataSources = new Dictionary<string, JsonNode>(StringComparer.Ordinal);
 		private readonly Dictionary<string, string> _currencyTypeByProtoId = new Dictionary<string, string>(StringComparer.Ordinal);
-		private JsonObject _protoDB;
+		private JsonObject _protoDB = new JsonObject();
 		private byte[] _dataManifest;
 		private byte[] _assetManifest;
 
@@ -68,12 +68,18 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// A prototype as served (Data/ProtoDB/{category}.json, looked up by lowercased id); null
-		/// when there is none.
+		/// A prototype as the client gets it in the ProtoDB (Data/ProtoDB/{category}.json, looked up
+		/// by lowercased id), for the server's own rules; null when there is none.
 		/// </summary>
-		public JsonObject Prototype(string category, string protoId)
+		public JsonObject Proto(string category, string id)
 		{
-			return protoId == null ? null : _protoDB?[category]?[protoId.ToLowerInvariant()] as JsonObject;
+			return id == null ? null : Category(_protoDB, category)[id.ToLowerInvariant()] as JsonObject;
+		}
+
+		/// <summary>All prototypes of a category, by lowercased id.</summary>
+		public JsonObject Protos(string category)
+		{
+			return Category(_protoDB, category);
 		}
 
 		/// <summary>
@@ -129,6 +135,7 @@ namespace GameServer
 			{
 				string name = Path.GetFileNameWithoutExtension(file);
 				AddDataAsset(name, name + ".bytes", Compile(File.ReadAllText(file)));
+				_gameDataSources[name] = JsonNode.Parse(File.ReadAllText(file));
 			}
 		}
 

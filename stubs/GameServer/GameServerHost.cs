@@ -50,6 +50,7 @@ namespace GameServer
 			_transactions = new TransactionService(_accounts, _content, new PlayerStateFactory(_options.GameFolder));
 			_chat = new ChatService();
 			_analytics = new AnalyticsService();
+			_transactions.Chat = _chat;
 
 			GamePort = Listen(_options.GamePort, HandleGame);
 			InfoPort = Listen(_options.InfoPort, HandleInfo);

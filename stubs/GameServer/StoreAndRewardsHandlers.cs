@@ -217,14 +217,14 @@ namespace GameServer
 			string id = (string)body["id"];
 			JsonObject missions = account.User["MissionData"] as JsonObject;
 			JsonObject mission = id != null ? missions?[id] as JsonObject : null;
-			JsonObject proto = _content.Prototype("Mission", id);
+			JsonObject proto = _content.Proto("Mission", id);
 			if (mission == null || proto == null || (string)mission["state"] != "Collectable")
 			{
 				return Protocol.Error(400, "mission_not_collectable", serverNow);
 			}
 
 			var given = new JsonArray();
-			JsonObject summary = _content.Prototype("ScriptedBattleRewards", (string)proto["rewardsSummaryProtoID"]);
+			JsonObject summary = _content.Proto("ScriptedBattleRewards", (string)proto["rewardsSummaryProtoID"]);
 			for (int i = 1; summary != null && summary["RewardType" + i] != null; i++)
 			{
 				var reward = new JsonObject

@@ -55,7 +55,11 @@ namespace GameServer
 			Add("InboxController/SetMessageSeenStates", SetMessageSeenStates, true);
 			Add("SuperteamsController/RenameSuperteam", RenameSuperteam, true);
 			Add("LoginRewardController/CollectDailyLoginBonus", CollectDailyLoginBonus, true);
+			AddBattleHandlers();
+			AddHeroAndPvPHandlers();
 			AddStoreAndRewardsHandlers();
+			AddAllianceHandlers();
+			AddChatAndOptionsHandlers();
 		}
 
 		/// <summary>
