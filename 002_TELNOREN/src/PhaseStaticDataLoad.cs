@@ -18,9 +18,12 @@ public class PhaseStaticDataLoad : Phase
 
 		app.GetEventManager().QueueEvent(new ObjectEvent(RalveRen.phaseStatusUpdateName, "Loading game data..."));
 
+		// Queued ahead of the progression tables, so that they are in before the phase ends: the
+		// notifications of later boot phases and the profile's daily drip read them.
+		app.GetLocalNofitDataManager().ReloadData();
+		app.GetDailyDripStaticDataManager().ReloadData();
 		_progression = app.GetProgressionDataManager();
 		_progression.ReloadData();
-		app.GetCharacterAttributeIndex().Setup(app.GetDataManager());
 		app.GetCostManager().ReloadData();
 		app.GetCurrencyRechargeManager().ReloadData();
 		app.GetFTUEManager().ReloadData();
@@ -32,8 +35,6 @@ public class PhaseStaticDataLoad : Phase
 		app.GetSuggestionsManager().ReloadData();
 		app.GetLoadingScreenManager().Setup(app.GetOptionsManager(), app.GetDataManager(), app.GetAssetManager());
 		app.GetWatchtowerRoomManager().ReloadData();
-		app.GetLocalNofitDataManager().ReloadData();
-		app.GetDailyDripStaticDataManager().ReloadData();
 		app.GetCombatAITuningDataManager().Setup(app);
 		_index = app.GetCharacterAttributeIndex();
 		_index.Setup(app.GetDataManager());
