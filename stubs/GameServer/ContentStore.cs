@@ -284,29 +284,7 @@ namespace GameServer
 
 			foreach (var asset in _dataAssets)
 			{
-				string bundleName = asset.Key.ToLowerInvariant();
-				byte[] bundle = Zip(_dataAssetFileNames[asset.Key], asset.Value);
-				uint crc = Crc32(bundle);
-				string hash = TransactionService.Fnv32(Convert.ToBase64String(bundle)).ToString("x8");
-
-				assets[asset.Key] = new JsonObject
-				{
-					["v"] = (int)(crc & 0x7fffffff),
-					["c"] = crc,
-					["b"] = bundleName,
-					["p"] = "GameData/" + _dataAssetFileNames[asset.Key],
-					["l"] = false
-				};
-				bundles[bundleName] = new JsonObject
-				{
-					["hash"] = hash,
-					["bytes"] = bundle.Length,
-					["crc"] = crc,
-					["mainAsset"] = asset.Key,
-					["dependencies"] = new JsonArray()
-				};
-				_files[bundleName] = bundle;
-				_files[hash] = bundle;
+				uint crc = AddBundle(assets, bundles, asset.Key, asset.Key.ToLowerInvariant(), "GameData/" + _dataAssetFileNames[asset.Key], Zip(_dataAssetFileNames[asset.Key], asset.Value));
 				revision = (revision ^ crc) * 16777619;
 			}
 
@@ -316,14 +294,74 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The game's art is not part of this checkout, so the asset manifest lists no bundles; the
-		/// client then takes its prefabs and textures from Resources.
+		/// The game's art is not part of this checkout: each art asset the content names (the value
+		/// of a member whose name ends in "Asset") is listed in a blank bundle of its own, which the
+		/// client loads as a blank placeholder.
 		/// </summary>
 		private void BuildAssetManifest()
 		{
-			var manifest = new JsonObject { ["assets"] = new JsonObject(), ["bundles"] = new JsonObject(), ["revision"] = 0 };
+			var assets = new JsonObject();
+			var bundles = new JsonObject();
+			var names = new SortedSet<string>(StringComparer.Ordinal);
+			foreach (JsonNode source in _gameDataSources.Values)
+			{
+				CollectArtNames(source, names);
+			}
+			foreach (string name in names)
+			{
+				AddBundle(assets, bundles, name, "art_" + name.ToLowerInvariant(), "Art/" + name, Zip(name + ".blank", new byte[0]));
+			}
+			var manifest = new JsonObject { ["assets"] = assets, ["bundles"] = bundles, ["revision"] = names.Count };
 			_assetManifest = Compile(manifest.ToJsonString());
 			AssetVersion = Crc32(_assetManifest).ToString();
+		}
+
+		private static void CollectArtNames(JsonNode node, SortedSet<string> names)
+		{
+			if (node is JsonObject obj)
+			{
+				foreach (var member in obj)
+				{
+					if (member.Key.EndsWith("Asset", StringComparison.Ordinal) && member.Value is JsonValue v && v.TryGetValue(out string name) && name.Length > 0)
+					{
+						names.Add(name);
+					}
+					CollectArtNames(member.Value, names);
+				}
+			}
+			else if (node is JsonArray array)
+			{
+				foreach (JsonNode item in array)
+				{
+					CollectArtNames(item, names);
+				}
+			}
+		}
+
+		/// <summary>Lists an asset in its own bundle and serves the bundle; returns the bundle's crc.</summary>
+		private uint AddBundle(JsonObject assets, JsonObject bundles, string assetName, string bundleName, string path, byte[] bundle)
+		{
+			uint crc = Crc32(bundle);
+			string hash = TransactionService.Fnv32(Convert.ToBase64String(bundle)).ToString("x8");
+			assets[assetName] = new JsonObject
+			{
+				["v"] = (int)(crc & 0x7fffffff),
+				["c"] = crc,
+				["b"] = bundleName,
+				["p"] = path,
+				["l"] = false
+			};
+			bundles[bundleName] = new JsonObject
+			{
+				["hash"] = hash,
+				["bytes"] = bundle.Length,
+				["crc"] = crc,
+				["mainAsset"] = assetName,
+				["dependencies"] = new JsonArray()
+			};
+			_files[bundleName] = bundle;
+			_files[hash] = bundle;
+			return crc;
 		}
 
 		private static byte[] Compile(string jsonText)
