@@ -3,24 +3,23 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Runs on its own: the booted app and the other tests share the engine stand-in's one frame loop.
-/// </summary>
-[CollectionDefinition("Booted app", DisableParallelization = true)]
-public class BootedAppCollection
-{
-}
-
-/// <summary>
 /// The UI framework (job: every screen): a screen shown through the game's UIManager, its button
 /// tapped as the touch screen would, and the screen closed again by its handler.
 /// </summary>
-[Collection("Booted app")]
+[Collection("Game")]
 public class UIScreenTests
 {
+	private readonly GameSession _game;
+
+	public UIScreenTests(GameSession game)
+	{
+		_game = game;
+	}
+
 	[Fact]
 	public void ShownScreenRunsItsButtonHandlerAndClosesFromIt()
 	{
-		UIManager ui = BootUntilUIManager();
+		UIManager ui = _game.App.GetUIManager();
 
 		// The basic popup's prefab holds the screen script on its root (prefabs are blank in the
 		// stand-in, so the script is put on the blank one the UI manager will load).
@@ -59,33 +58,6 @@ public class UIScreenTests
 		Assert.Equal(1, clicks);
 		Assert.False(hub.IsEntered);
 		Assert.True(ui.IsLayerEmpty(layer));
-		Assert.Null(UnityEngine.Object.FindObjectOfType<BasicPopupHub>());
-	}
-
-	/// <summary>
-	/// Makes the boot scene's app object as the player does and runs frames until the app has set
-	/// up its UI manager.
-	/// </summary>
-	private static UIManager BootUntilUIManager()
-	{
-		if (RalveRen.Instance == null)
-		{
-			GameObject boot = new GameObject("AppProxy");
-			boot.AddComponent<SwrveComponent>();
-			boot.AddComponent<selvavia.AvroWrapper>();
-			boot.AddComponent<FancyFontMapper>();
-			AppProxy proxy = boot.AddComponent<AppProxy>();
-			proxy.defaultState = "WatchtowerState";
-			proxy._ktPlayObjectPrefab = Resources.Load("Prefabs/KTPlay") as GameObject;
-		}
-		// The app reads its streaming assets before it sets up, so the wait is in real time.
-		DateTime giveUp = DateTime.UtcNow.AddSeconds(20);
-		while ((RalveRen.Instance == null || RalveRen.Instance.GetUIManager() == null) && DateTime.UtcNow < giveUp)
-		{
-			FrameLoop.Step();
-		}
-		Assert.NotNull(RalveRen.Instance);
-		Assert.NotNull(RalveRen.Instance.GetUIManager());
-		return RalveRen.Instance.GetUIManager();
+		Assert.Empty(UnityEngine.Object.FindObjectsOfType<BasicPopupHub>());
 	}
 }
