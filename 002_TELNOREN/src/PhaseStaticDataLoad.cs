@@ -19,7 +19,6 @@ public class PhaseStaticDataLoad : Phase
 
 		_progression = app.GetProgressionDataManager();
 		_progression.ReloadData();
-		app.GetCharacterAttributeIndex().Setup(app.GetDataManager());
 		app.GetCostManager().ReloadData();
 		app.GetCurrencyRechargeManager().ReloadData();
 		app.GetFTUEManager().ReloadData();
