@@ -1,0 +1,280 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+using Xunit.Abstractions;
+
+/// <summary>
+/// Jobs 6-10, 12 and 34 (slice v1): campaign and event battles, the combat rules engine, its
+/// presentation, results and rewards, survival mode and the headless simulation, through the booted
+/// game.
+/// </summary>
+[Collection("Game")]
+public class BattleJobsTests
+{
+	private readonly GameSession _game;
+	private readonly ITestOutputHelper _out;
+
+	public BattleJobsTests(GameSession game, ITestOutputHelper output)
+	{
+		_game = game;
+		_out = output;
+	}
+
+	private static bool _hubRoomsInScenes;
+
+	/// <summary>
+	/// The hub scene's campaign rooms, as the scene holds them (scene files are not in the tree): the
+	/// room the player taps (CampaignRoom) and the room the map screens show in (MapRoom). Every
+	/// loaded scene gets them, as the hub scene would have them; the hub finds its rooms when it is
+	/// entered, so it is left and entered again the first time.
+	/// </summary>
+	private void EnsureHubRooms()
+	{
+		if (!_hubRoomsInScenes)
+		{
+			_hubRoomsInScenes = true;
+			UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+			{
+				if (!string.IsNullOrEmpty(scene.name) && !scene.name.Contains("Watchtower"))
+				{
+					return;
+				}
+				GameObject camera = new GameObject("WatchtowerCamera");
+				camera.AddComponent<Camera>();
+				camera.AddComponent<CombatCameraDollyStrategy>();
+				camera.AddComponent<CombatCameraZoomStrategy>();
+				camera.AddComponent<CombatCamera>();
+				GameObject map = new GameObject("MapRoom");
+				MapWatchtowerRoom mapRoom = map.AddComponent<MapWatchtowerRoom>();
+				mapRoom.roomName = MapWatchtowerRoom.RoomName;
+				mapRoom.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
+				mapRoom.toggleableVFX = new GameObject[0];
+				mapRoom.cameraNode = new GameObject("MapRoomCameraNode").AddComponent<CombatCameraNode>();
+			};
+			_game.App.SwitchToState(EmptyState.StateKey);
+			_game.RunUntil(() => !_game.InHub(), 30f);
+			_game.App.SwitchToState(WatchtowerState.StateKey);
+		}
+		_game.RunUntil(() => _game.InHub() && ((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetRoom(MapWatchtowerRoom.RoomName) != null, 60f);
+	}
+
+	/// <summary>Taps the hub's campaign room (a tappable room the hub does not enter itself).</summary>
+	private string TapCampaignRoom()
+	{
+		GameObject go = new GameObject("CampaignRoom");
+		CampaignWatchtowerRoom room = go.AddComponent<CampaignWatchtowerRoom>();
+		room.roomName = MapWatchtowerRoom.RoomName;
+		room.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
+		room.toggleableVFX = new GameObject[0];
+		room.Setup(_game.App, null);
+		string log = _game.Run("tap CampaignRoom");
+		UnityEngine.Object.Destroy(go);
+		return log;
+	}
+
+	/// <summary>
+	/// The battle scene's encounter layout, as an arena scene holds it (scene files are not in the
+	/// tree): three places a side, each with its performer spawner.
+	/// </summary>
+	private static void BattleSceneLayout()
+	{
+		GameObject nodes = new GameObject("EncounterNodes");
+		GameObject layoutObject = new GameObject("Layout");
+		layoutObject.transform.SetParent(nodes.transform, false);
+		TacticalEncounterLayout layout = layoutObject.AddComponent<TacticalEncounterLayout>();
+		layout.tacticalCameraNodes = new TacticalEncounterLayout.TacticalEncounterCameraNode[0];
+		layout.ExclusiveProps = new GameObject[0];
+		layout.DisabledProps = new GameObject[0];
+		layout.tacticalNodes = new TacticalEncounterLayout.TacticalEncounterNode[6];
+		for (int i = 0; i < 6; i++)
+		{
+			GameObject place = new GameObject("Node" + i);
+			place.transform.SetParent(layoutObject.transform, false);
+			place.transform.position = new Vector3(i % 3 * 2f, 0f, i < 3 ? -5f : 5f);
+			layout.tacticalNodes[i] = new TacticalEncounterLayout.TacticalEncounterNode
+			{
+				teamIndex = i < 3 ? 0 : 1,
+				transform = place.transform,
+				spawner = place.AddComponent<TacticalPerformerSpawner>(),
+				spawnerUI = place.AddComponent<TacticalPerformerUI>()
+			};
+		}
+		nodes.AddComponent<EncounterNodes>();
+	}
+
+	private long Currency(string type)
+	{
+		return _game.App.GetProfile().ProfileData.GetCurrencyRaw(type);
+	}
+
+	/// <summary>
+	/// Starts a campaign battle as the versus screen's Fight button does (the screen refreshes the
+	/// teams it shows, then asks the outpost manager to start); both sides are run by the AI.
+	/// </summary>
+	private void StartCampaignBattle(string scriptedBattleId)
+	{
+		PlayerPrefs.SetInt(BattleModel.HeadlessBattleTogglePrefsKey, 1);
+		_game.App.GetProfile().SuperteamManager.UpdateLocalCopy();
+		BattleSceneLayout();
+		_game.Run("frames 2");
+		Assert.True(_game.App.GetProfile().OutpostManager.StartPvEFight(scriptedBattleId, 0));
+		Assert.True(_game.RunUntil(() => _game.App.GetGameStateManager().GetCurrentState() is TurnBasedCombatState, 20f));
+		PlayerPrefs.SetInt(BattleModel.HeadlessBattleTogglePrefsKey, 0);
+	}
+
+	private void BackToHub()
+	{
+		if (!_game.InHub())
+		{
+			_game.App.SwitchToState(WatchtowerState.StateKey);
+			_game.RunUntil(_game.InHub, 30f);
+		}
+	}
+
+	/// <summary>
+	/// Job 6: tapping the hub's campaign room opens the campaign's map room; a fight there costs the
+	/// battle's energy on the server and takes the game into the battle.
+	/// </summary>
+	[Fact]
+	public void CampaignRoomLeadsToABattleThatTheServerCharges()
+	{
+		BackToHub();
+		EnsureHubRooms();
+		TapCampaignRoom();
+		Assert.True(_game.RunUntil(() => _game.Find("room.ui_16_9(Clone)") != null, 10f), _game.Run("screen"));
+
+		long energy = Currency("Energy");
+		StartCampaignBattle("sb_c1_n1");
+
+		Assert.Equal(energy - 6, Currency("Energy"));
+		BattleInstance battle = _game.App.GetProfile().OutpostManager.CurrentBattleInstance;
+		Assert.NotNull(battle);
+		Assert.Equal("sb_c1_n1", battle.ScriptedBattle);
+		Assert.Equal(3, battle.AttackerCharacters.Count);
+		Assert.Equal(2, battle.DefenderCharacterData.Count);
+		BackToHub();
+	}
+
+	/// <summary>
+	/// Job 10: the result of a won battle goes to the server, which grants the battle's rewards and
+	/// XP; the game records the battle on its map and hands the rewards to the result screens.
+	/// </summary>
+	[Fact]
+	public void AWonBattleIsRewardedAndRecordedOnItsMap()
+	{
+		BackToHub();
+		StartCampaignBattle("sb_c1_n2");
+		long matter = Currency("Matter");
+		long xp = _game.App.GetProfile().ProfileData.XP + _game.App.GetProfile().ProfileData.Level * 100000L;
+		BattleResultData finished = null;
+		var listener = new BattleFinishedListener(r => finished = r);
+		_game.App.GetEventManager().AddListener(listener, OutpostManager.BattleFinishedEventName);
+
+		BattleModel model = _game.App.GetBattleManager().BattleModel;
+		model.BattleResults.Conquered = true;
+		Assert.True(_game.App.GetProfile().OutpostManager.FinishBattle(model));
+		Assert.True(_game.RunUntil(() => finished != null, 20f));
+		_game.App.GetEventManager().DetachListener(listener, OutpostManager.BattleFinishedEventName);
+
+		Assert.True(finished.Conquered);
+		Assert.Equal("sb_c1_n2", finished.ScriptedBattleID);
+		Assert.Equal(2, finished.Rewards.Count);
+		Assert.Equal(matter + 150, Currency("Matter"));
+		Assert.True(_game.App.GetProfile().ProfileData.XP + _game.App.GetProfile().ProfileData.Level * 100000L > xp);
+		Assert.True(_game.App.GetProfile().MapStateManager.IsBattleComplete("sb_c1_n2"));
+		BackToHub();
+	}
+
+	/// <summary>
+	/// Job 7: the live event is scheduled now, and resetting its map's fight count costs its reset
+	/// price on the server.
+	/// </summary>
+	[Fact]
+	public void ALiveEventIsOpenAndItsMapCanBeReset()
+	{
+		BackToHub();
+		List<ScheduledEvent> events = _game.App.GetCampaignManager().ScheduleManager.GetScheduledEvents(ServerTime.Now, CampaignSubType.None);
+		CampaignPrototype live = _game.App.GetProtoDB().GetPrototype<CampaignPrototype>("campaign_event1");
+		Assert.True(events.Exists(e => e.Campaign.ProtoID == "campaign_event1"), "now " + ServerTime.Now + " " + live.Type + " " + live.SubType + " " + live.InitialStartTime + " " + live.OpenDuration + " " + _game.App.GetCampaignManager().AvailableCampaigns.Count);
+
+		long antimatter = Currency("Antimatter");
+		_game.App.GetProfile().OutpostManager.ResetMapBattleCount("map_event1", new Currency("Antimatter", 20));
+		Assert.True(_game.RunUntil(() => Currency("Antimatter") == antimatter - 20, 10f));
+	}
+
+	/// <summary>Job 8: a stunned combatant cannot act until the stun is gone.</summary>
+	[Fact]
+	public void AStunnedCombatantCannotAct()
+	{
+		CombatantInstance combatant = new CombatantInstance();
+		combatant.Setup(_game.App.GetProfile().CharacterManager.OwnedCharacters[0], 0, CharacterControllerType.AICharacterControllerV2, SuperteamInstance.SuperteamMemberRole.Any, 0f);
+		Assert.False(combatant.IsStunned);
+		Modifier stun = ModifierFactory.LoadModifier(Json.Parser.Parse("{\"Type\":\"StunModifier\",\"Tag\":\"Debuff\"}"), null);
+		CharacterModifier applied = combatant.AddModifier(stun, new Lifecycle(), null);
+		Assert.True(combatant.IsStunned);
+		Assert.False(combatant.CanAct(new List<CombatantInstance>()));
+		combatant.RemoveModifier(applied);
+		Assert.False(combatant.IsStunned);
+	}
+
+	/// <summary>
+	/// Job 34: with the headless toggle on, the battle starts without the arena scene or its camera
+	/// intro, and the AI runs both sides.
+	/// </summary>
+	[Fact]
+	public void AHeadlessBattleHasTheAIOnBothSides()
+	{
+		BackToHub();
+		StartCampaignBattle("sb_c1_n3");
+		BattleInstance battle = _game.App.GetProfile().OutpostManager.CurrentBattleInstance;
+		Assert.Equal(CharacterControllerType.AICharacterControllerV2, battle.AttackerController);
+		Assert.Equal(CharacterControllerType.AICharacterControllerV2, battle.DefenderController);
+		Assert.Equal(3, battle.DefenderCharacterData.Count);
+		BackToHub();
+	}
+
+	/// <summary>
+	/// Job 12: the survival map lists the day's threat nodes from the content, and a change to the
+	/// survival team is saved on the server.
+	/// </summary>
+	[Fact]
+	public void TheSurvivalMapListsTheDaysThreatsAndKeepsTheTeam()
+	{
+		BackToHub();
+		SurvivalModeManager survival = _game.App.GetSurvivalModeManager();
+		survival.RefetchData();
+		Assert.True(_game.RunUntil(() => survival.TotalNodes == 2, 10f));
+		Assert.Equal(0, survival.NumNodesCleared);
+		Assert.False(survival.SurvivalModeComplete);
+
+		Assert.True(survival.RemoveCharacterFromTeam("hero_mystic"));
+		bool? saved = null;
+		survival.FlushTeam(ok => saved = ok);
+		Assert.True(_game.RunUntil(() => saved.HasValue, 10f));
+		Assert.True(saved.Value);
+		survival.RefetchData();
+		Assert.True(_game.RunUntil(() => !survival.PlayerData.ServerTeam.Contains("hero_mystic"), 10f));
+		Assert.Contains("hero_vanguard", survival.PlayerData.ServerTeam);
+	}
+
+	private sealed class BattleFinishedListener : IEventListener
+	{
+		private readonly Action<BattleResultData> _onFinished;
+
+		public BattleFinishedListener(Action<BattleResultData> onFinished)
+		{
+			_onFinished = onFinished;
+		}
+
+		public bool HandleEvent(IEvent evt)
+		{
+			ObjectEvent objectEvent = evt as ObjectEvent;
+			if (objectEvent != null)
+			{
+				_onFinished(objectEvent.GetData() as BattleResultData);
+			}
+			return false;
+		}
+	}
+}
