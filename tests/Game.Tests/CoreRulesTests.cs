@@ -134,8 +134,8 @@ public class CoreRulesTests
 		int count = 0;
 		source.ForeachObject((id, record) =>
 		{
-			CurrencyPrototype proto = protoDB.GetPrototype<CurrencyPrototype>(id);
-			Assert.Equal(record["type"].AsString, proto.TypeName);
+			CurrencyPrototype proto = CurrencyPrototype.GetCurrency(_game.App.GetCharacterAttributeIndex(), protoDB, record["type"].AsString);
+			Assert.Equal(id, proto.ProtoID);
 			Assert.Equal(record["spriteName"].AsString, proto.SpriteName);
 			Assert.Equal(record["alwaysShowInBattlePreview"].AsBoolean, proto.AlwaysShowInBattlePreview);
 			Assert.Same(proto, protoDB.GetPrototype<CurrencyPrototype>("Currency", id.ToUpperInvariant()));

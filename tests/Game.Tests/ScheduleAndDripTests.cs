@@ -3,6 +3,7 @@ using Xunit;
 /// <summary>
 /// Time rules: when a live-event campaign and its maps are open, and how much the daily drip holds.
 /// </summary>
+[Collection("Game")] // sets the game's ServerTime, so not while the booted game runs frames
 public class ScheduleAndDripTests
 {
 	private const long Hour = 3600;
