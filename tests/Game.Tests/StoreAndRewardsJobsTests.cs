@@ -11,7 +11,7 @@ using Xunit;
 /// player, or what the device was given.
 /// </summary>
 [Collection("Game")]
-public class StoreAndRewardsJobsTests
+public class StoreAndRewardsJobsTests : System.IDisposable
 {
 	private readonly GameSession _game;
 
@@ -19,6 +19,14 @@ public class StoreAndRewardsJobsTests
 	{
 		_game = game;
 		Assert.True(_game.InHub(), "the game did not reach the hub");
+	}
+
+	/// <summary>Back to the hub's own screen, as the player leaves a feature, for the next test.</summary>
+	public void Dispose()
+	{
+		Idle();
+		WatchtowerState.ReturnToWatchtowerUI();
+		Idle();
 	}
 
 	/// <summary>The player's state as the server keeps it.</summary>
