@@ -20,6 +20,7 @@ public class DCULocalNotificationQueue
 
 	private RalveRen _app;
 	private int _scheduledCount = 0;
+	private Dictionary<string, int> _scheduledById = new Dictionary<string, int>();
 
 	#endregion
 
@@ -33,6 +34,7 @@ public class DCULocalNotificationQueue
 	{
 		_app = app;
 		_scheduledCount = 0;
+		_scheduledById.Clear();
 	}
 
 	public void Teardown()
@@ -69,8 +71,14 @@ public class DCULocalNotificationQueue
 			string title = _app.GetLocalizationManager().T(config.title);
 			string body = _app.GetLocalizationManager().T(PickBody(config));
 
-			// A new schedule replaces the old one of the same notification.
+			// A new schedule replaces the old one of the same notification, and frees its places.
 			device.CancelPendingNotifications(config.ID);
+			int replaced;
+			if (_scheduledById.TryGetValue(config.ID, out replaced))
+			{
+				_scheduledCount -= replaced;
+				_scheduledById.Remove(config.ID);
+			}
 
 			int count = Math.Max(1, config.repeatInterval > 0 ? config.maximumSimultaneous : 1);
 			for (int i = 0; i < count; i++)
@@ -84,6 +92,7 @@ public class DCULocalNotificationQueue
 				double delay = IntoWindow(config, Math.Max(0L, offset));
 				device.ScheduleLocalNotification(delay, title, body, config.badgeNumber, string.Empty, config.ID, config.broadcastID);
 				_scheduledCount++;
+				_scheduledById[config.ID] = (_scheduledById.TryGetValue(config.ID, out replaced) ? replaced : 0) + 1;
 			}
 		}
 	}

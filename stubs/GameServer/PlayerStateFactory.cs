@@ -72,6 +72,14 @@ namespace GameServer
 					mission.Value["stateChangeTimestamp"] = serverNow;
 				}
 			}
+			if (user["SpecialOfferData"] is JsonObject specialOffers)
+			{
+				// A new player's special offers run for their duration from the player's arrival.
+				foreach (var offer in specialOffers)
+				{
+					offer.Value["expireTimestamp"] = serverNow + (long)offer.Value["durationSeconds"];
+				}
+			}
 			if (user["Meta"] == null)
 			{
 				user["Meta"] = new JsonObject();

@@ -25,7 +25,8 @@ namespace GameServer
 		/// must be the offer's, the player must afford them and be under its purchase limit. Offers
 		/// with an IAPPackageId are paid through the platform's billing and are refused here. A pack
 		/// (offer with "LookInRewards") gives one reward drawn from each of its panels; other offers
-		/// give their "Rewards". Replies the rewards given, as an array.
+		/// give their "Rewards"; an offer of a special offer is kept in that special offer's purchases.
+		/// Replies the rewards given, as an array.
 		/// </summary>
 		private JsonObject PurchaseProduct(Account account, JsonObject body, long serverNow)
 		{
@@ -68,6 +69,11 @@ namespace GameServer
 				GrantReward(account, reward);
 			}
 			purchased[id] = Protocol.AsLong(purchased[id]) + 1;
+			string specialOffer = (string)offer["SpecialOfferId"];
+			if (specialOffer != null && account.User["SpecialOfferData"]?[specialOffer]?["purchases"] is JsonArray specialPurchases)
+			{
+				specialPurchases.Add(id);
+			}
 			Changed(account);
 
 			reply["result"] = given;

@@ -66,6 +66,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		StoreManagerV2 store = _game.App.GetStoreManagerV2();
 		Assert.True(_game.RunUntil(() => Shown("store") && store.GetProduct("offer_matter_small") != null, 20f));
 
+		Assert.Contains(store.GetActiveSpecialOffers(), o => o.id == "starter");
 		long matter = Currency("Matter"), antimatter = Currency("Antimatter");
 		Assert.True(store.PurchaseOffer(store.GetProduct("offer_matter_small")));
 		Assert.True(_game.RunUntil(() => User["ProfileData"]["OffersPurchased"]["offer_matter_small"] != null, 20f));
@@ -180,11 +181,12 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Assert.Contains("mission_story_welcome", ((JsonArray)User["MissionDataFinished"]).Select(n => (string)n));
 	}
 
-	/// <summary>Job 29: the launch scheduled the come-back notifications and registered for push.</summary>
+	/// <summary>Job 29: the launch scheduled the come-back and special-offer notifications and registered for push.</summary>
 	[Fact]
 	public void LaunchSchedulesLocalNotificationsAndRegistersForPush()
 	{
 		Assert.Contains(AndroidDevice.ScheduledNotifications, n => n.Contains("|comeback_2d|"));
+		Assert.Contains(AndroidDevice.ScheduledNotifications, n => n.Contains("|specialoffer_expire|"));
 		Assert.Equal("registered", AndroidDevice.PushRegistration);
 		Assert.True(_game.RunUntil(() => _game.Server.Accounts.Find(_game.App.GetAlvitiaNet().TransactionEngine.Identity.AccountId).Devices.Count > 0, 10f));
 	}

@@ -142,7 +142,8 @@ namespace UnityEngine
 						return id;
 					}
 				case "LocalNotificationsPlugin.cancelNotification":
-					lock (_notifications) _notifications.RemoveAll(n => n.StartsWith(Arg(args, 0) + "|", StringComparison.Ordinal));
+					// by the id the plug-in returned, or by the tag the notification was scheduled with
+					lock (_notifications) _notifications.RemoveAll(n => n.StartsWith(Arg(args, 0) + "|", StringComparison.Ordinal) || n.Split('|')[5] == Arg(args, 0));
 					SaveNotifications();
 					return null;
 				case "LocalNotificationsPlugin.cancelAllNotifications":
