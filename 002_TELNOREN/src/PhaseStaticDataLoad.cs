@@ -5,6 +5,7 @@
 public class PhaseStaticDataLoad : Phase
 {
 	private ProgressionDataManager _progression = null;
+	private CharacterAttributeIndex _index = null;
 
 	public PhaseStaticDataLoad()
 		: base()
@@ -32,16 +33,21 @@ public class PhaseStaticDataLoad : Phase
 		app.GetSoundManager().ReloadData();
 		app.GetUISoundManager().ReloadData();
 		app.GetSuggestionsManager().ReloadData();
+		app.GetLoadingScreenManager().Setup(app.GetOptionsManager(), app.GetDataManager(), app.GetAssetManager());
 		app.GetWatchtowerRoomManager().ReloadData();
+		app.GetCombatAITuningDataManager().Setup(app);
+		_index = app.GetCharacterAttributeIndex();
+		_index.Setup(app.GetDataManager());
 	}
 
 	public override void Teardown(BaseApp hostApp)
 	{
 		_progression = null;
+		_index = null;
 	}
 
 	public override Phase.PhaseResponse Update(BaseApp hostApp)
 	{
-		return (_progression == null || _progression.IsLoaded) ? Phase.PhaseResponse.Finished : Phase.PhaseResponse.Normal;
+		return (_progression == null || (_progression.IsLoaded && _index.IsLoaded)) ? Phase.PhaseResponse.Finished : Phase.PhaseResponse.Normal;
 	}
 }
