@@ -162,7 +162,9 @@ namespace GameServer
 			}
 			_protoDB = db;
 			AddDataAsset("ProtoDB", "ProtoDB.bytes", Compile(db.ToJsonString()));
-			AddDataAsset("CharacterIndex", "CharacterIndex.bytes", Compile(BuildCharacterIndex(db).ToJsonString()));
+			JsonObject index = BuildCharacterIndex(db);
+			index["ShardIDToProtoID"] = ShardOwners(GameData("HeroStats") as JsonObject);
+			AddDataAsset("CharacterIndex", "CharacterIndex.bytes", Compile(index.ToJsonString()));
 			foreach (var proto in Category(db, "Currency"))
 			{
 				_currencyTypeByProtoId[proto.Key] = (string)proto.Value["type"];
@@ -200,6 +202,24 @@ namespace GameServer
 				["AllSynergies"] = Ids(db, "Synergy"),
 				["XPItemIDs"] = Ids(db, "XPItem")
 			};
+		}
+
+		/// <summary>Each hero's shards (the rank-up items of its HeroStats rows), by shard id.</summary>
+		private static JsonObject ShardOwners(JsonObject heroStats)
+		{
+			var owners = new JsonObject();
+			foreach (var hero in heroStats ?? new JsonObject())
+			{
+				foreach (JsonObject rank in (hero.Value as JsonArray ?? new JsonArray()).OfType<JsonObject>())
+				{
+					string shard = (string)rank["RankUpItem"];
+					if (!string.IsNullOrEmpty(shard) && !owners.ContainsKey(shard))
+					{
+						owners[shard] = hero.Key;
+					}
+				}
+			}
+			return owners;
 		}
 
 		private static JsonObject Category(JsonObject db, string name)

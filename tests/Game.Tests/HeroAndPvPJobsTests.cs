@@ -34,6 +34,16 @@ public class HeroAndPvPJobsTests
 		return _game.Run("screen").Contains(uiKey) && !_game.App.GetUIManager().QueueIsBusy;
 	}
 
+	/// <summary>
+	/// Puts the screen's script on its prefab (prefabs are blank in the stand-in; the real one holds
+	/// the script on its root), so that the shown screen runs its own code.
+	/// </summary>
+	private static void ScreenScript<T>(string uiKey) where T : UnityEngine.Component
+	{
+		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
+		UnityEngine.Resources.Load<UnityEngine.GameObject>(FileUtils.MakeFilePath("Prefabs/UI", "Prefabs/UI/" + uiKey + aspect)).GetComponent<T>();
+	}
+
 	/// <summary>Waits until a screen change started by another job is over, as a player would.</summary>
 	private void WaitForUI()
 	{
@@ -69,6 +79,7 @@ public class HeroAndPvPJobsTests
 	{
 		Profile profile = _game.App.GetProfile();
 		WaitForUI();
+		ScreenScript<HeroLibraryHub>(HeroLibraryHub.UIKey);
 		HeroLibraryHub.Show(profile);
 		Assert.True(_game.RunUntil(() => ScreenShown(HeroLibraryHub.UIKey), 20f));
 
@@ -124,7 +135,8 @@ public class HeroAndPvPJobsTests
 		Assert.True(found.HasFindData);
 
 		WaitForUI();
-		FindFrameHub.Show(new FindFrameHubParam { findType = "Shard", findId = "proto_shard_warden" });
+		ScreenScript<FindFrameHub>(FindFrameHub.UIKey);
+		FindFrameHub.Show(new FindFrameHubParam { findType = "Shard", findId = "proto_shard_warden", findCharId = "proto_hero_warden" });
 		Assert.True(_game.RunUntil(() => ScreenShown(FindFrameHub.UIKey), 20f));
 	}
 
