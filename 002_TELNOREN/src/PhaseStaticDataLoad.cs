@@ -5,6 +5,7 @@
 public class PhaseStaticDataLoad : Phase
 {
 	private ProgressionDataManager _progression = null;
+	private CharacterAttributeIndex _index = null;
 
 	public PhaseStaticDataLoad()
 		: base()
@@ -17,6 +18,10 @@ public class PhaseStaticDataLoad : Phase
 
 		app.GetEventManager().QueueEvent(new ObjectEvent(RalveRen.phaseStatusUpdateName, "Loading game data..."));
 
+		// Queued ahead of the progression tables, so that they are in before the phase ends: the
+		// notifications of later boot phases and the profile's daily drip read them.
+		app.GetLocalNofitDataManager().ReloadData();
+		app.GetDailyDripStaticDataManager().ReloadData();
 		_progression = app.GetProgressionDataManager();
 		_progression.ReloadData();
 		app.GetCostManager().ReloadData();
@@ -28,18 +33,21 @@ public class PhaseStaticDataLoad : Phase
 		app.GetSoundManager().ReloadData();
 		app.GetUISoundManager().ReloadData();
 		app.GetSuggestionsManager().ReloadData();
+		app.GetLoadingScreenManager().Setup(app.GetOptionsManager(), app.GetDataManager(), app.GetAssetManager());
 		app.GetWatchtowerRoomManager().ReloadData();
-		app.GetLocalNofitDataManager().ReloadData();
-		app.GetDailyDripStaticDataManager().ReloadData();
+		app.GetCombatAITuningDataManager().Setup(app);
+		_index = app.GetCharacterAttributeIndex();
+		_index.Setup(app.GetDataManager());
 	}
 
 	public override void Teardown(BaseApp hostApp)
 	{
 		_progression = null;
+		_index = null;
 	}
 
 	public override Phase.PhaseResponse Update(BaseApp hostApp)
 	{
-		return (_progression == null || _progression.IsLoaded) ? Phase.PhaseResponse.Finished : Phase.PhaseResponse.Normal;
+		return (_progression == null || (_progression.IsLoaded && _index.IsLoaded)) ? Phase.PhaseResponse.Finished : Phase.PhaseResponse.Normal;
 	}
 }
