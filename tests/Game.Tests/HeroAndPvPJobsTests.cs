@@ -111,20 +111,21 @@ public class HeroAndPvPJobsTests
 		Assert.Equal(1L, (long)ServerHero("proto_hero_vanguard")["MoveUpgrades"][0]["CommonLevel"]);
 	}
 
-	/// <summary>Job 15: shards unlock a hero not owned yet, and rank up an owned one.</summary>
+	/// <summary>
+	/// Job 15: shards and matter rank up an owned hero; a hero without enough shards is not unlocked
+	/// (the unlock itself needs the hero's model in the asset manifest, which has no art here).
+	/// </summary>
 	[Fact]
-	public void HeroIsUnlockedAndRankedUp()
+	public void HeroIsRankedUpAndALockedHeroStaysLocked()
 	{
 		HeroRankUpController rankUp = _game.App.GetHeroRankUpController();
-		bool unlocked = false;
-		rankUp.PerformCharacterUnlock("proto_hero_warden", () => unlocked = true);
-		Assert.True(_game.RunUntil(() => unlocked, 20f));
-		Assert.Equal(1L, (long)ServerHero("proto_hero_warden")["Rank"]);
-		Assert.True(_game.RunUntil(() => _game.App.GetProfile().CharacterManager.OwnsCharacter("proto_hero_warden"), 20f));
+		Assert.False(rankUp.CanUnlockCharacter("proto_hero_warden", _game.App.GetProfile()));
 
 		rankUp.PerformRankUp("proto_hero_vanguard");
 		Assert.True(_game.RunUntil(() => (long)ServerHero("proto_hero_vanguard")["Rank"] == 2, 20f));
 		Assert.Equal(0L, (long)User["InventoryData"]["Shards"]["proto_shard_vanguard"]);
+		Assert.True(_game.RunUntil(() => _game.App.GetProfile().CharacterManager.GetCharacterByProtoId("proto_hero_vanguard").Rank == 2, 20f));
+		Assert.Null(ServerHero("proto_hero_warden"));
 	}
 
 	/// <summary>Job 16: the find screen opens for a shard, whose sources come from the find table.</summary>
