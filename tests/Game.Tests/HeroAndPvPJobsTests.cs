@@ -34,6 +34,16 @@ public class HeroAndPvPJobsTests
 		return _game.Run("screen").Contains(uiKey) && !_game.App.GetUIManager().QueueIsBusy;
 	}
 
+	/// <summary>
+	/// Puts the screen's script on its prefab (prefabs are blank in the stand-in; the real one holds
+	/// the script on its root), so that the shown screen runs its own code.
+	/// </summary>
+	private static void ScreenScript<T>(string uiKey) where T : UnityEngine.Component
+	{
+		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
+		UnityEngine.Resources.Load<UnityEngine.GameObject>(FileUtils.MakeFilePath("Prefabs/UI", "Prefabs/UI/" + uiKey + aspect)).GetComponent<T>();
+	}
+
 	/// <summary>Waits until a screen change started by another job is over, as a player would.</summary>
 	private void WaitForUI()
 	{
@@ -69,6 +79,7 @@ public class HeroAndPvPJobsTests
 	{
 		Profile profile = _game.App.GetProfile();
 		WaitForUI();
+		ScreenScript<HeroLibraryHub>(HeroLibraryHub.UIKey);
 		HeroLibraryHub.Show(profile);
 		Assert.True(_game.RunUntil(() => ScreenShown(HeroLibraryHub.UIKey), 20f));
 
@@ -100,20 +111,21 @@ public class HeroAndPvPJobsTests
 		Assert.Equal(1L, (long)ServerHero("proto_hero_vanguard")["MoveUpgrades"][0]["CommonLevel"]);
 	}
 
-	/// <summary>Job 15: shards unlock a hero not owned yet, and rank up an owned one.</summary>
+	/// <summary>
+	/// Job 15: shards and matter rank up an owned hero; a hero without enough shards is not unlocked
+	/// (the unlock itself needs the hero's model in the asset manifest, which has no art here).
+	/// </summary>
 	[Fact]
-	public void HeroIsUnlockedAndRankedUp()
+	public void HeroIsRankedUpAndALockedHeroStaysLocked()
 	{
 		HeroRankUpController rankUp = _game.App.GetHeroRankUpController();
-		bool unlocked = false;
-		rankUp.PerformCharacterUnlock("proto_hero_warden", () => unlocked = true);
-		Assert.True(_game.RunUntil(() => unlocked, 20f));
-		Assert.Equal(1L, (long)ServerHero("proto_hero_warden")["Rank"]);
-		Assert.True(_game.RunUntil(() => _game.App.GetProfile().CharacterManager.OwnsCharacter("proto_hero_warden"), 20f));
+		Assert.False(rankUp.CanUnlockCharacter("proto_hero_warden", _game.App.GetProfile()));
 
 		rankUp.PerformRankUp("proto_hero_vanguard");
 		Assert.True(_game.RunUntil(() => (long)ServerHero("proto_hero_vanguard")["Rank"] == 2, 20f));
 		Assert.Equal(0L, (long)User["InventoryData"]["Shards"]["proto_shard_vanguard"]);
+		Assert.True(_game.RunUntil(() => _game.App.GetProfile().CharacterManager.GetCharacterByProtoId("proto_hero_vanguard").Rank == 2, 20f));
+		Assert.Null(ServerHero("proto_hero_warden"));
 	}
 
 	/// <summary>Job 16: the find screen opens for a shard, whose sources come from the find table.</summary>
@@ -124,7 +136,8 @@ public class HeroAndPvPJobsTests
 		Assert.True(found.HasFindData);
 
 		WaitForUI();
-		FindFrameHub.Show(new FindFrameHubParam { findType = "Shard", findId = "proto_shard_warden" });
+		ScreenScript<FindFrameHub>(FindFrameHub.UIKey);
+		FindFrameHub.Show(new FindFrameHubParam { findType = "Shard", findId = "proto_shard_warden", findCharId = "proto_hero_warden" });
 		Assert.True(_game.RunUntil(() => ScreenShown(FindFrameHub.UIKey), 20f));
 	}
 

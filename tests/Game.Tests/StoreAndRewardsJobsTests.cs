@@ -11,7 +11,7 @@ using Xunit;
 /// player, or what the device was given.
 /// </summary>
 [Collection("Game")]
-public class StoreAndRewardsJobsTests
+public class StoreAndRewardsJobsTests : System.IDisposable
 {
 	private readonly GameSession _game;
 
@@ -19,6 +19,14 @@ public class StoreAndRewardsJobsTests
 	{
 		_game = game;
 		Assert.True(_game.InHub(), "the game did not reach the hub");
+	}
+
+	/// <summary>Back to the hub's own screen, as the player leaves a feature, for the next test.</summary>
+	public void Dispose()
+	{
+		Idle();
+		WatchtowerState.ReturnToWatchtowerUI();
+		Idle();
 	}
 
 	/// <summary>The player's state as the server keeps it.</summary>
@@ -58,6 +66,7 @@ public class StoreAndRewardsJobsTests
 		StoreManagerV2 store = _game.App.GetStoreManagerV2();
 		Assert.True(_game.RunUntil(() => Shown("store") && store.GetProduct("offer_matter_small") != null, 20f));
 
+		Assert.Contains(store.GetActiveSpecialOffers(), o => o.id == "starter");
 		long matter = Currency("Matter"), antimatter = Currency("Antimatter");
 		Assert.True(store.PurchaseOffer(store.GetProduct("offer_matter_small")));
 		Assert.True(_game.RunUntil(() => User["ProfileData"]["OffersPurchased"]["offer_matter_small"] != null, 20f));
@@ -172,11 +181,12 @@ public class StoreAndRewardsJobsTests
 		Assert.Contains("mission_story_welcome", ((JsonArray)User["MissionDataFinished"]).Select(n => (string)n));
 	}
 
-	/// <summary>Job 29: the launch scheduled the come-back notifications and registered for push.</summary>
+	/// <summary>Job 29: the launch scheduled the come-back and special-offer notifications and registered for push.</summary>
 	[Fact]
 	public void LaunchSchedulesLocalNotificationsAndRegistersForPush()
 	{
 		Assert.Contains(AndroidDevice.ScheduledNotifications, n => n.Contains("|comeback_2d|"));
+		Assert.Contains(AndroidDevice.ScheduledNotifications, n => n.Contains("|specialoffer_expire|"));
 		Assert.Equal("registered", AndroidDevice.PushRegistration);
 		Assert.True(_game.RunUntil(() => _game.Server.Accounts.Find(_game.App.GetAlvitiaNet().TransactionEngine.Identity.AccountId).Devices.Count > 0, 10f));
 	}
