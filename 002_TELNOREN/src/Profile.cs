@@ -536,8 +536,8 @@ public class Profile : IProfile, IProfileController
 
 				string bundle = _app.GetAssetManifest().GetBundleName(curInstance.ViewEntry.ModelPrefabAsset, out bundleVersion, out level);
 				// The bundle version and level outputs are ignored, and the download is fired with
-				// no completion callback. A model that is in no bundle of the manifest has nothing to download.
-				if (bundle != null) _app.GetAssetManager().DownloadAsset(bundle, null);
+				// no completion callback.
+				_app.GetAssetManager().DownloadAsset(bundle, null);
 			}
 		}
 	}

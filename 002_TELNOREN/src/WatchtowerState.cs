@@ -908,7 +908,7 @@ public class WatchtowerState : RALTARIOGameState, IEventListener
         }
 
         // Init always leaves the camera in dolly mode, with the dolly set up.
-        CombatCameraDollyStrategy dolly = _camera != null ? _camera.SwitchMode(CombatCameraStrategyKey.Dolly) as CombatCameraDollyStrategy : null;
+        CombatCameraDollyStrategy dolly = _camera.SwitchMode(CombatCameraStrategyKey.Dolly) as CombatCameraDollyStrategy;
         if (dolly != null)
         {
             dolly.Setup();

@@ -33,7 +33,11 @@ public sealed class GameSession : IDisposable
 		Program.CreateBootScene();
 		BootLog = Run("wait 0");
 		BootLog += Capture(() => RunUntil(InHub, 120f));
+		HubScreen = Run("screen");
 	}
+
+	/// <summary>What the screen showed when the boot entered the hub (later tests move on from it).</summary>
+	public string HubScreen { get; private set; }
 
 	/// <summary>The server stand-in that the game talks to.</summary>
 	public server::GameServer.GameServerHost Server { get { return _server; } }

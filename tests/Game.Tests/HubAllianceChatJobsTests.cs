@@ -35,7 +35,7 @@ public class HubAllianceChatJobsTests
 	public void Job05_HubIsShownAndUnlockingARoomReachesTheServer()
 	{
 		Assert.True(_game.InHub());
-		Assert.Contains("watchtower.ui", _game.Run("screen"));
+		Assert.Contains("watchtower.ui", _game.HubScreen);
 
 		Json.Value reply = null;
 		_game.App.GetProfile().UnlockWatchtowerRoom("AllianceRoom", new List<Currency>(), r => reply = r);
