@@ -4,20 +4,11 @@ using UnityEngine;
 /// <summary>
 /// Alliance rules read from the AllianceConfig data file: the level needed to create or join an
 /// alliance, size and text limits, the default emblem, and the cost of founding one. Every value
-/// has a default until the file has arrived; the file is requested as soon as the data manager is
-/// up. A key missing from the file keeps its default.
+/// has a default until the file has arrived; the static-data load phase requests
+/// the file. A key missing from the file keeps its default.
 /// </summary>
 public class AllianceConfigManager
 {
-	#region Constants
-
-	/// <summary>
-	/// Seconds between checks for the data manager while waiting to load the file.
-	/// </summary>
-	private const float LoadRetrySeconds = 0.5f;
-
-	#endregion
-
 	#region Public fields
 
 	public int allianceCreationMinimumLevelReq = 10;
@@ -36,7 +27,6 @@ public class AllianceConfigManager
 	#region Private fields
 
 	private RalveRen _app;
-	private int _loadTask = -1;
 	private string _allianceCurrencyType = Currency.Antimatter;
 	private int _allianceCurrencyValue = 0;
 
@@ -58,20 +48,20 @@ public class AllianceConfigManager
 	{
 		_app = app;
 		IsLoaded = false;
-		if (!TryLoad())
-		{
-			_loadTask = _app.AddTask(OnLoadTask, LoadRetrySeconds, true);
-		}
 	}
 
 	public void Teardown()
 	{
-		if (_loadTask >= 0 && _app != null)
-		{
-			_app.CancelTask(_loadTask);
-		}
-		_loadTask = -1;
 		_app = null;
+	}
+
+	/// <summary>
+	/// Requests the file from the data manager (the static-data load phase calls it once the data
+	/// manager is set up).
+	/// </summary>
+	public void ReloadData()
+	{
+		_app.GetDataManager().LoadAssetAsync<TextAsset>(Files.allianceConfigFile, OnConfigLoaded);
 	}
 
 	#endregion
@@ -85,28 +75,6 @@ public class AllianceConfigManager
 	}
 
 	#region Private methods
-
-	private void OnLoadTask()
-	{
-		if (TryLoad() && _app != null)
-		{
-			_app.CancelTask(_loadTask);
-			_loadTask = -1;
-		}
-	}
-
-	/// <summary>
-	/// Requests the file once the data manager is set up; false while it is not.
-	/// </summary>
-	private bool TryLoad()
-	{
-		if (_app == null || _app.GetDataManager() == null || !_app.GetDataManager().IsSetup)
-		{
-			return false;
-		}
-		_app.GetDataManager().LoadAssetAsync<TextAsset>(Files.allianceConfigFile, OnConfigLoaded);
-		return true;
-	}
 
 	private void OnConfigLoaded(AssetHandle<TextAsset> handle, object param)
 	{

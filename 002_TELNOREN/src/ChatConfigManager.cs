@@ -7,24 +7,14 @@ using UnityEngine;
 /// sizes and timings of the chat hub and ticker, the send sound, a flag sprite per chat language
 /// ("LocaleFlags": {"English": "flag_en", ...}) and the room numbers each chat group offers
 /// ("RoomNumberRanges": {"global": {"Min": 1, "Max": 50}, ...}). Every value has a default until
-/// the file has arrived; the file is requested as soon as the data manager is up. A key missing
+/// the file has arrived; the static-data load phase requests the file. A key missing
 /// from the file keeps its default.
 /// </summary>
 public class ChatConfigManager
 {
-	#region Constants
-
-	/// <summary>
-	/// Seconds between checks for the data manager while waiting to load the file.
-	/// </summary>
-	private const float LoadRetrySeconds = 0.5f;
-
-	#endregion
-
 	#region Private fields
 
 	private RalveRen _app;
-	private int _loadTask = -1;
 	private Dictionary<string, string> _localeFlags = new Dictionary<string, string>();
 	private Dictionary<string, int[]> _roomRanges = new Dictionary<string, int[]>();
 
@@ -81,21 +71,21 @@ public class ChatConfigManager
 	{
 		_app = app;
 		IsLoaded = false;
-		if (!TryLoad())
-		{
-			_loadTask = _app.AddTask(OnLoadTask, LoadRetrySeconds, true);
-		}
 	}
 
 	public void Teardown()
 	{
-		if (_loadTask >= 0 && _app != null)
-		{
-			_app.CancelTask(_loadTask);
-		}
-		_loadTask = -1;
 		_app = null;
 		SetDefaults();
+	}
+
+	/// <summary>
+	/// Requests the file from the data manager (the static-data load phase calls it once the data
+	/// manager is set up).
+	/// </summary>
+	public void ReloadData()
+	{
+		_app.GetDataManager().LoadAssetAsync<TextAsset>(Files.chatConfigFile, OnConfigLoaded);
 	}
 
 	#endregion
@@ -141,28 +131,6 @@ public class ChatConfigManager
 		ChatTickerLineCharacterCount = 60;
 		_localeFlags.Clear();
 		_roomRanges.Clear();
-	}
-
-	private void OnLoadTask()
-	{
-		if (TryLoad() && _app != null)
-		{
-			_app.CancelTask(_loadTask);
-			_loadTask = -1;
-		}
-	}
-
-	/// <summary>
-	/// Requests the file once the data manager is set up; false while it is not.
-	/// </summary>
-	private bool TryLoad()
-	{
-		if (_app == null || _app.GetDataManager() == null || !_app.GetDataManager().IsSetup)
-		{
-			return false;
-		}
-		_app.GetDataManager().LoadAssetAsync<TextAsset>(Files.chatConfigFile, OnConfigLoaded);
-		return true;
 	}
 
 	private void OnConfigLoaded(AssetHandle<TextAsset> handle, object param)

@@ -35,6 +35,8 @@ public class PhaseStaticDataLoad : Phase
 		app.GetSuggestionsManager().ReloadData();
 		app.GetLoadingScreenManager().Setup(app.GetOptionsManager(), app.GetDataManager(), app.GetAssetManager());
 		app.GetWatchtowerRoomManager().ReloadData();
+		app.GetAllianceConfigManager().ReloadData();
+		app.GetChatConfigManager().ReloadData();
 		app.GetCombatAITuningDataManager().Setup(app);
 		_index = app.GetCharacterAttributeIndex();
 		_index.Setup(app.GetDataManager());
