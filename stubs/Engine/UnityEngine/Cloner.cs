@@ -144,7 +144,7 @@ namespace UnityEngine
 			return g;
 		}
 
-		/// <summary>Gives a component on a blank object blank children for its empty serialized fields of object and component types.</summary>
+		/// <summary>Gives a component on a blank object blank children for its empty serialized fields of object and component types, and empty serialized arrays and lists.</summary>
 		internal static void FillFields(Component c, int depth)
 		{
 			if (depth > 2) return;
@@ -152,6 +152,12 @@ namespace UnityEngine
 			{
 				if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
 				Type ft = f.FieldType;
+				if (f.GetValue(c) == null && (ft.IsArray || (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))))
+				{
+					// A serialized array or list is never null on a loaded object: an empty one.
+					f.SetValue(c, ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Activator.CreateInstance(ft));
+					continue;
+				}
 				bool isGo = ft == typeof(GameObject);
 				bool isComp = typeof(Component).IsAssignableFrom(ft) && (ft == typeof(Transform) || (!ft.IsAbstract && !ft.IsInterface));
 				if (!isGo && !isComp) continue;

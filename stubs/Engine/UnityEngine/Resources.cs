@@ -158,7 +158,8 @@ namespace UnityEngine
 	/// <summary>
 	/// A downloaded bundle: its bytes are kept. A bundle that is a zip archive (as the server
 	/// stand-in serves its data) holds text assets, one entry each, named after the asset with any
-	/// extension; every other asset is a blank placeholder by name.
+	/// extension but ".blank" (art that is not in the tree); every other asset is a blank placeholder
+	/// by name.
 	/// </summary>
 	public class AssetBundle : Object
 	{
@@ -182,7 +183,7 @@ namespace UnityEngine
 			if (!type.IsAssignableFrom(typeof(TextAsset)) || _bytes.Length < 4 || _bytes[0] != 'P' || _bytes[1] != 'K') return null;
 			using (var zip = new System.IO.Compression.ZipArchive(new MemoryStream(_bytes), System.IO.Compression.ZipArchiveMode.Read))
 			{
-				var entry = zip.Entries.FirstOrDefault(e => string.Equals(Path.GetFileNameWithoutExtension(e.Name), assetName, StringComparison.OrdinalIgnoreCase));
+				var entry = zip.Entries.FirstOrDefault(e => string.Equals(Path.GetFileNameWithoutExtension(e.Name), assetName, StringComparison.OrdinalIgnoreCase) && Path.GetExtension(e.Name) != ".blank");
 				if (entry == null) return null;
 				using (var stream = entry.Open())
 				using (var copy = new MemoryStream())
