@@ -314,15 +314,26 @@ namespace GameServer
 		}
 
 		/// <summary>
+		/// The battle choreographies that the client names in its code rather than in the content
+		/// (the arena's beam in and out, deaths, the plain apply-damage step).
+		/// </summary>
+		private static readonly string[] CodeNamedChoreographies =
+		{
+			"apply_damage", "beam_in_attacker", "beam_in_attacker_leader", "beam_in_defender", "beam_in_defender_leader",
+			"beam_out_attacker", "beam_out_defender", "death_attacker", "death_defender"
+		};
+
+		/// <summary>
 		/// The game's art is not part of this checkout: each art asset the content names (the value
-		/// of a member whose name ends in "Asset") is listed in a blank bundle of its own, which the
-		/// client loads as a blank placeholder.
+		/// of a member whose name ends in "Asset" or "ChoreographyId") and each choreography the
+		/// client names is listed in a blank bundle of its own, which the client loads as a blank
+		/// placeholder.
 		/// </summary>
 		private void BuildAssetManifest()
 		{
 			var assets = new JsonObject();
 			var bundles = new JsonObject();
-			var names = new SortedSet<string>(StringComparer.Ordinal);
+			var names = new SortedSet<string>(CodeNamedChoreographies, StringComparer.Ordinal);
 			foreach (JsonNode source in _gameDataSources.Values)
 			{
 				CollectArtNames(source, names);
@@ -342,7 +353,7 @@ namespace GameServer
 			{
 				foreach (var member in obj)
 				{
-					if (member.Key.EndsWith("Asset", StringComparison.Ordinal) && member.Value is JsonValue v && v.TryGetValue(out string name) && name.Length > 0)
+					if ((member.Key.EndsWith("Asset", StringComparison.Ordinal) || member.Key.EndsWith("ChoreographyId", StringComparison.Ordinal)) && member.Value is JsonValue v && v.TryGetValue(out string name) && name.Length > 0)
 					{
 						names.Add(name);
 					}
