@@ -646,8 +646,8 @@ public class BattleModel
         _battleResults = new BattleResultData();
         _battleResults.Conquered = false;
 
-        // Expects exactly one EncounterNodes in the loaded scene. If none is found, no
-        // ArenaPerformer is made, and OnFinishBattle then calls Teardown on a null field.
+        // Expects exactly one EncounterNodes in the loaded scene. If none is found, or the battle
+        // is headless (its view stands in for the arena's cinematics), no ArenaPerformer is made.
         _encounterNodes = (EncounterNodes)Object.FindObjectOfType(typeof(EncounterNodes));
 
         DebugUtils.Assert(_encounterNodes != null, "OnStartBattle: Unable to find EncounterNodes in scene!");
@@ -656,8 +656,11 @@ public class BattleModel
         {
             // A headless battle skips the camera intro, where the layout is otherwise chosen.
             if (_encounterNodes.SelectedLayout == null) _encounterNodes.Setup(battleInstance, RalveRen.Instance.GetGlobalConfig());
-            _arenaPerformer = _encounterNodes.SelectedLayout.gameObject.AddComponent<ArenaPerformer>();
-            DebugUtils.Assert(_arenaPerformer != null, "OnStartBattle: ArenaPerformer was null");
+            if (!IsBattleHeadless)
+            {
+                _arenaPerformer = _encounterNodes.SelectedLayout.gameObject.AddComponent<ArenaPerformer>();
+                DebugUtils.Assert(_arenaPerformer != null, "OnStartBattle: ArenaPerformer was null");
+            }
             if (_arenaPerformer != null)
             {
                 _arenaPerformer.Setup(this, RalveRen.Instance.GetFadeToColor(), _battleManager);
@@ -963,7 +966,7 @@ public class BattleModel
             _encounterDefenders = null;
         }
 
-        _arenaPerformer.Teardown();
+        if (_arenaPerformer != null) _arenaPerformer.Teardown();
         _arenaPerformer = null;
 
         _battleInstance = null;

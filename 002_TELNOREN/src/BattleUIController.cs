@@ -264,7 +264,8 @@ public class BattleUIController : IEventListener
                 OnFastForwardToggle(false);
             }
         }
-        else if(name == BattleManager.CombatBeginEvent)
+        // A headless battle shows no battle UI.
+        else if(name == BattleManager.CombatBeginEvent && !_battleManager.BattleModel.IsBattleHeadless)
         {
             CombatAbilityUISelector.Show(RalveRen.Instance);
             AffinityWheelCombatHud.Show();
