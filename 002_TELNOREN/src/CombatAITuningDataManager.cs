@@ -40,11 +40,19 @@ public class CombatAITuningDataManager
 	#region Setup
 
 	/// <summary>
-	/// Requests the tuning file; the values are filled when it arrives.
+	/// Keeps the data manager; the app sets this up before any data manifest is in, so the file is
+	/// requested by ReloadData in the static-data phase.
 	/// </summary>
 	public void Setup(RalveRen app)
 	{
 		_assetManager = app.GetDataManager();
+	}
+
+	/// <summary>
+	/// Requests the tuning file; the values are filled when it arrives.
+	/// </summary>
+	public void ReloadData()
+	{
 		if (_assetManager != null)
 		{
 			_assetManager.LoadAssetAsync<TextAsset>(Files.combatAITuning, OnLoad, null, false, false);

@@ -37,7 +37,7 @@ public class PhaseStaticDataLoad : Phase
 		app.GetWatchtowerRoomManager().ReloadData();
 		app.GetAllianceConfigManager().ReloadData();
 		app.GetChatConfigManager().ReloadData();
-		app.GetCombatAITuningDataManager().Setup(app);
+		app.GetCombatAITuningDataManager().ReloadData();
 		_index = app.GetCharacterAttributeIndex();
 		_index.Setup(app.GetDataManager());
 	}

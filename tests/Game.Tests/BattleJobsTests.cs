@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
@@ -110,9 +111,10 @@ public class BattleJobsTests
 
 	/// <summary>
 	/// Starts a campaign battle as the versus screen's Fight button does (the screen refreshes the
-	/// teams it shows, then asks the outpost manager to start); both sides are run by the AI.
+	/// teams it shows, then asks the outpost manager to start); both sides are run by the AI. The
+	/// headless toggle is set back once the battle has started, unless the battle stays headless.
 	/// </summary>
-	private void StartCampaignBattle(string scriptedBattleId)
+	private void StartCampaignBattle(string scriptedBattleId, bool staysHeadless = false)
 	{
 		PlayerPrefs.SetInt(BattleModel.HeadlessBattleTogglePrefsKey, 1);
 		_game.App.GetProfile().SuperteamManager.UpdateLocalCopy();
@@ -120,7 +122,10 @@ public class BattleJobsTests
 		_game.Run("frames 2");
 		Assert.True(_game.App.GetProfile().OutpostManager.StartPvEFight(scriptedBattleId, 0));
 		Assert.True(_game.RunUntil(() => _game.App.GetGameStateManager().GetCurrentState() is TurnBasedCombatState, 20f));
-		PlayerPrefs.SetInt(BattleModel.HeadlessBattleTogglePrefsKey, 0);
+		if (!staysHeadless)
+		{
+			PlayerPrefs.SetInt(BattleModel.HeadlessBattleTogglePrefsKey, 0);
+		}
 	}
 
 	private void BackToHub()
@@ -219,19 +224,34 @@ public class BattleJobsTests
 	}
 
 	/// <summary>
-	/// Job 34: with the headless toggle on, the battle starts without the arena scene or its camera
-	/// intro, and the AI runs both sides.
+	/// Job 34: with the headless toggle on, the battle runs without the arena scene, its camera intro
+	/// or its UI; the AI runs both sides until one side is dead, the result goes to the server and
+	/// the game returns to the hub.
 	/// </summary>
 	[Fact]
-	public void AHeadlessBattleHasTheAIOnBothSides()
+	public void AHeadlessBattleIsFoughtByTheAIToAWinnerAndEndsInTheHub()
 	{
 		BackToHub();
-		StartCampaignBattle("sb_c1_n3");
-		BattleInstance battle = _game.App.GetProfile().OutpostManager.CurrentBattleInstance;
+		BattleResultData finished = null;
+		var listener = new BattleFinishedListener(r => finished = r);
+		_game.App.GetEventManager().AddListener(listener, OutpostManager.BattleFinishedEventName);
+		StartCampaignBattle("sb_c1_n3", true);
+		BattleInstance battle = _game.App.GetBattleManager().BattleModel.CurrentBattleInstance;
 		Assert.Equal(CharacterControllerType.AICharacterControllerV2, battle.AttackerController);
 		Assert.Equal(CharacterControllerType.AICharacterControllerV2, battle.DefenderController);
-		Assert.Equal(3, battle.DefenderCharacterData.Count);
-		BackToHub();
+
+		bool ended = _game.RunUntil(() => finished != null && _game.InHub(), 60f);
+		PlayerPrefs.SetInt(BattleModel.HeadlessBattleTogglePrefsKey, 0);
+		_game.App.GetEventManager().DetachListener(listener, OutpostManager.BattleFinishedEventName);
+		Assert.True(ended);
+
+		Assert.Equal("sb_c1_n3", finished.ScriptedBattleID);
+		Assert.Equal(3, finished.DefenderCharacterStatus.Count);
+		bool attackersDead = finished.AttackerCharacterStatus.Values.All(c => c.IsDead);
+		bool defendersDead = finished.DefenderCharacterStatus.Values.All(c => c.IsDead);
+		Assert.NotEqual(attackersDead, defendersDead);
+		Assert.Equal(defendersDead, finished.Conquered);
+		Assert.Equal(finished.Conquered, _game.App.GetProfile().MapStateManager.IsBattleComplete("sb_c1_n3"));
 	}
 
 	/// <summary>
