@@ -325,46 +325,60 @@ namespace GameServer
 
 		/// <summary>
 		/// The game's art is not part of this checkout: each art asset the content names (the value
-		/// of a member whose name ends in "Asset" or "ChoreographyId") and each choreography the
-		/// client names is listed in a blank bundle of its own, which the client loads as a blank
-		/// placeholder.
+		/// of a member whose name ends in "Asset", or a choreography: "ChoreographyId") and each
+		/// choreography the client names is listed in a blank bundle of its own, which the client
+		/// loads as a blank placeholder (an empty timeline for a choreography).
 		/// </summary>
 		private void BuildAssetManifest()
 		{
 			var assets = new JsonObject();
 			var bundles = new JsonObject();
-			var names = new SortedSet<string>(CodeNamedChoreographies, StringComparer.Ordinal);
+			var names = new SortedSet<string>(StringComparer.Ordinal);
+			var choreographies = new SortedSet<string>(CodeNamedChoreographies, StringComparer.Ordinal);
 			foreach (JsonNode source in _gameDataSources.Values)
 			{
-				CollectArtNames(source, names);
+				CollectArtNames(source, names, choreographies);
 			}
+			names.ExceptWith(choreographies);
 			foreach (string name in names)
 			{
 				AddBundle(assets, bundles, name, "art_" + name.ToLowerInvariant(), "Art/" + name, Zip(name + ".blank", new byte[0]));
 			}
-			var manifest = new JsonObject { ["assets"] = assets, ["bundles"] = bundles, ["revision"] = names.Count };
+			// A choreography is a timeline asset, not a prefab: its blank entry names its class.
+			foreach (string name in choreographies)
+			{
+				AddBundle(assets, bundles, name, "art_" + name.ToLowerInvariant(), "Art/" + name, Zip(name + ".blank", Encoding.UTF8.GetBytes("ChoreographyTimeline")));
+			}
+			var manifest = new JsonObject { ["assets"] = assets, ["bundles"] = bundles, ["revision"] = names.Count + choreographies.Count };
 			_assetManifest = Compile(manifest.ToJsonString());
 			AssetVersion = Crc32(_assetManifest).ToString();
 		}
 
-		private static void CollectArtNames(JsonNode node, SortedSet<string> names)
+		private static void CollectArtNames(JsonNode node, SortedSet<string> names, SortedSet<string> choreographies)
 		{
 			if (node is JsonObject obj)
 			{
 				foreach (var member in obj)
 				{
-					if ((member.Key.EndsWith("Asset", StringComparison.Ordinal) || member.Key.EndsWith("ChoreographyId", StringComparison.Ordinal)) && member.Value is JsonValue v && v.TryGetValue(out string name) && name.Length > 0)
+					if (member.Value is JsonValue v && v.TryGetValue(out string name) && name.Length > 0)
 					{
-						names.Add(name);
+						if (member.Key.EndsWith("Asset", StringComparison.Ordinal))
+						{
+							names.Add(name);
+						}
+						else if (member.Key.EndsWith("ChoreographyId", StringComparison.Ordinal))
+						{
+							choreographies.Add(name);
+						}
 					}
-					CollectArtNames(member.Value, names);
+					CollectArtNames(member.Value, names, choreographies);
 				}
 			}
 			else if (node is JsonArray array)
 			{
 				foreach (JsonNode item in array)
 				{
-					CollectArtNames(item, names);
+					CollectArtNames(item, names, choreographies);
 				}
 			}
 		}

@@ -69,12 +69,20 @@ namespace UnityEngine
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 		public Component AddComponent(Type componentType)
 		{
+			Component added = Add(componentType);
+			// A blank prefab (outside the scene) that is given a component is laid out, as a test
+			// lays out the art it needs: it and its copies hold what they were given, and grow no more.
+			if (added != null && _blank && !_inScene) _blank = false;
+			return added;
+		}
+		Component Add(Type componentType)
+		{
 			if (_destroyed) return null;
 			if (componentType == typeof(Transform)) return _transform;
 			if (componentType.IsAbstract || componentType.IsInterface) { Debug.LogError("Cannot add abstract component " + componentType.Name); return null; }
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (t != null && t != componentType && !_components.Any(x => Matches(x, t))) AddComponent(t);
+					if (t != null && t != componentType && !_components.Any(x => Matches(x, t))) Add(t);
 			Component c = (Component)Activator.CreateInstance(componentType, true);
 			Attach(c);
 			if (_blank) Blanks.FillFields(c, 0);
@@ -91,7 +99,7 @@ namespace UnityEngine
 		public Component GetComponent(Type type)
 		{
 			foreach (Component c in _components) if (Matches(c, type)) return c;
-			if (_blank && !_destroyed && CanGrow(type)) return AddComponent(type);
+			if (_blank && !_destroyed && CanGrow(type)) return Add(type);
 			return null;
 		}
 		public Component GetComponent(string type)
@@ -118,7 +126,7 @@ namespace UnityEngine
 		{
 			foreach (GameObject g in Walk(includeInactive))
 				foreach (Component c in g._components) if (Matches(c, type)) return c;
-			if (_blank && !_destroyed && CanGrow(type)) return AddComponent(type);
+			if (_blank && !_destroyed && CanGrow(type)) return Add(type);
 			return null;
 		}
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }

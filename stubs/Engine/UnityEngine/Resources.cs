@@ -158,8 +158,9 @@ namespace UnityEngine
 	/// <summary>
 	/// A downloaded bundle: its bytes are kept. A bundle that is a zip archive (as the server
 	/// stand-in serves its data) holds text assets, one entry each, named after the asset with any
-	/// extension but ".blank" (art that is not in the tree); every other asset is a blank placeholder
-	/// by name.
+	/// extension but ".blank"; a ".blank" entry is art that is not in the tree, loaded as a blank
+	/// placeholder of the asset class the entry names (a blank prefab when it names none); every
+	/// other asset is a blank placeholder by name.
 	/// </summary>
 	public class AssetBundle : Object
 	{
@@ -175,8 +176,22 @@ namespace UnityEngine
 		{
 			Object o;
 			string key = assetName + "|" + type.FullName;
-			if (!_assets.TryGetValue(key, out o)) _assets[key] = o = ReadTextAsset(assetName, type) ?? Resources.Blank(assetName, type);
+			if (!_assets.TryGetValue(key, out o)) _assets[key] = o = ReadTextAsset(assetName, type) ?? Resources.Blank(assetName, BlankClass(assetName, type));
 			return o;
+		}
+		/// <summary>The asset class a ".blank" entry names, when it is the one asked for or a kind of it.</summary>
+		Type BlankClass(string assetName, Type type)
+		{
+			if (_bytes.Length < 4 || _bytes[0] != 'P' || _bytes[1] != 'K') return type;
+			using (var zip = new System.IO.Compression.ZipArchive(new MemoryStream(_bytes), System.IO.Compression.ZipArchiveMode.Read))
+			{
+				var entry = zip.Entries.FirstOrDefault(e => string.Equals(e.Name, assetName + ".blank", StringComparison.OrdinalIgnoreCase));
+				if (entry == null || entry.Length == 0) return type;
+				string className;
+				using (var reader = new StreamReader(entry.Open())) className = reader.ReadToEnd().Trim();
+				Type named = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className)).FirstOrDefault(x => x != null);
+				return named != null && type.IsAssignableFrom(named) ? named : type;
+			}
 		}
 		TextAsset ReadTextAsset(string assetName, Type type)
 		{
