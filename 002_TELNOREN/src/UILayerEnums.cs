@@ -41,13 +41,16 @@ public enum UILayerEnums
 	TopBarLayer = 140,
 	/// <summary>The battle pause popup: the highest layer a battle hides under.</summary>
 	LastBattleHideLayer = 145,
+	/// <summary>
+	/// The last layer the loading flow clears as the loading screen opens: below the loading
+	/// screen's own layer (160), which must stay to close itself when loading completes.
+	/// </summary>
+	SkippableCutsceneLayer = 155,
 	ConfirmationLayer = 160,
 	ForumConfirmationLayer = 161,
 	Highlight = 165,
 	TooltipLayer = 170,
 	BloopLayer = 175,
-	/// <summary>The last layer the loading flow clears once the loading popup closes.</summary>
-	SkippableCutsceneLayer = 180,
 
 	#endregion
 
