@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 /// <summary>
 /// The UI framework (job: every screen): a screen shown through the game's UIManager, its button
-/// tapped as the touch screen would, and the screen closed again by its handler.
+/// tapped as the touch screen would, and the screen closed again by its handler; a screen shown
+/// over the hub that queues popups through the PopupManager and is backed out of.
 /// </summary>
 [Collection("Game")]
 public class UIScreenTests
@@ -21,11 +25,7 @@ public class UIScreenTests
 	{
 		UIManager ui = _game.App.GetUIManager();
 
-		// The basic popup's prefab holds the screen script on its root (prefabs are blank in the
-		// stand-in, so the script is put on the blank one the UI manager will load).
-		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
-		GameObject prefab = Resources.Load<GameObject>(FileUtils.MakeFilePath("Prefabs/UI", "Prefabs/UI/popup.ui.basic" + aspect));
-		prefab.GetComponent<BasicPopupHub>();
+		Prefab(BasicPopupHub.UIKey).GetComponent<BasicPopupHub>();
 
 		int clicks = 0;
 		BasicPopupData data = new BasicPopupData
@@ -59,5 +59,54 @@ public class UIScreenTests
 		Assert.False(hub.IsEntered);
 		Assert.True(ui.IsLayerEmpty(layer));
 		Assert.Empty(UnityEngine.Object.FindObjectsOfType<BasicPopupHub>());
+	}
+
+	[Fact]
+	public void ScreenOverTheHubShowsItsQueuedPopupsInTurnAndBacksOutToTheHub()
+	{
+		UIManager ui = _game.App.GetUIManager();
+		string hub = ui.TendrilManager.Current.Id;
+		Prefab(AccountConflictController.UIKey).GetComponent<AccountConflictController>();
+		Prefab(BasicPopupHub.UIKey).GetComponent<BasicPopupHub>();
+
+		ui.Show(AccountConflictController.UIKey, null, allowWhileQueueIsBusy: true);
+		Assert.True(_game.RunUntil(() => !ui.QueueIsBusy && ui.TendrilManager.Current.Id == AccountConflictController.UIKey, 10f));
+		AccountConflictController screen = Object.FindObjectsOfType<AccountConflictController>().Single();
+		Assert.True(screen.IsEntered);
+		// The hub's screen sleeps under the new one.
+		Assert.DoesNotContain(Object.FindObjectsOfType<UIElement>(), e => e.PanelId == hub);
+
+		// Popups queued on the screen show one at a time; closing one runs its onClosed and shows the next.
+		var closed = new List<string>();
+		ui.PopupManager.QueuePopup(BasicPopupHub.UIKey, new BasicPopupData { title = "first" }, onClosed: () => closed.Add("first"));
+		ui.PopupManager.QueuePopup(BasicPopupHub.UIKey, new BasicPopupData { title = "second" }, onClosed: () => closed.Add("second"));
+		foreach (string title in new[] { "first", "second" })
+		{
+			FrameLoop.Run(2);
+			BasicPopupHub popup = Object.FindObjectsOfType<BasicPopupHub>().Single();
+			Assert.Equal(title, popup.transform.Find("title").GetComponent<UILabel>().text);
+			Assert.DoesNotContain(title, closed);
+			popup.Close();
+		}
+		FrameLoop.Run(2);
+		Assert.Equal(new[] { "first", "second" }, closed);
+		Assert.Empty(Object.FindObjectsOfType<BasicPopupHub>());
+		Assert.False(ui.PopupManager.IsDisplayingPopup);
+
+		ui.GoBackBy(1, allowWhileQueueIsBusy: true);
+		Assert.True(_game.RunUntil(() => !ui.QueueIsBusy && ui.TendrilManager.Current.Id == hub, 10f));
+		Assert.False(screen.IsEntered);
+		Assert.Empty(Object.FindObjectsOfType<AccountConflictController>());
+		Assert.True(Object.FindObjectsOfType<UIElement>().Single(e => e.PanelId == hub).IsEntered);
+	}
+
+	/// <summary>
+	/// The blank prefab the UI manager loads for a UI key: prefabs are blank in the stand-in, so a
+	/// test puts the screen script on it that the prefab holds on its root.
+	/// </summary>
+	private static GameObject Prefab(string uiKey)
+	{
+		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
+		return Resources.Load<GameObject>(FileUtils.MakeFilePath("Prefabs/UI", "Prefabs/UI/" + uiKey + aspect));
 	}
 }
