@@ -191,11 +191,16 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Assert.True(_game.RunUntil(() => _game.Server.Accounts.Find(_game.App.GetAlvitiaNet().TransactionEngine.Identity.AccountId).Devices.Count > 0, 10f));
 	}
 
-	/// <summary>Job 30: the launch event reaches the analytics collector.</summary>
+	/// <summary>
+	/// Job 30: the launch event and the social sign-in event of the boot reach the analytics
+	/// collector, each under its own schema's fingerprint.
+	/// </summary>
 	[Fact]
 	public void LaunchEventReachesTheAnalyticsCollector()
 	{
 		long appLaunch = 5667099283280606673;
+		long socialAuth = -4593696057651991511;
 		Assert.True(_game.RunUntil(() => _game.Server.Analytics.Events.Any(e => e.Fingerprint == appLaunch), 30f));
+		Assert.True(_game.RunUntil(() => _game.Server.Analytics.Events.Any(e => e.Fingerprint == socialAuth), 30f));
 	}
 }
