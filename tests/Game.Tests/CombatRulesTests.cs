@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Xunit;
 
@@ -95,4 +96,301 @@ public class CombatRulesTests
 		Assert.Equal(2, team.GetIndexForCharacter("hero_a"));
 		Assert.Equal(1, team.GetActiveCharacterCount());
 	}
+
+	/// <summary>
+	/// Combatants built as a battle builds them (CombatantInstance.Setup from the profile's owned
+	/// heroes, the game's speed threshold), in the booted game session.
+	/// </summary>
+	[Collection("Game")]
+	public class InBattle
+	{
+		private readonly GameSession _game;
+
+		public InBattle(GameSession game)
+		{
+			_game = game;
+		}
+
+		private CombatantInstance Combatant(string protoId, int factionId)
+		{
+			CharacterInstance hero = _game.App.GetProfile().CharacterManager.OwnedCharacters.Find(c => c.ProtoID == protoId);
+			Assert.NotNull(hero);
+			CombatantInstance combatant = new CombatantInstance();
+			combatant.Setup(hero, factionId, CharacterControllerType.AICharacterControllerV2, SuperteamInstance.SuperteamMemberRole.Any, _game.App.GetGlobalConfig().speedThreshold);
+			return combatant;
+		}
+
+		private static MoveInstance Move(string abilityJson, string moveModifiersJson = "")
+		{
+			MoveModel model = new MoveModel();
+			model.Setup();
+			model.Load(Json.Parser.Parse("{\"Id\":\"rules_move\",\"AbilityType\":\"Basic\",\"ExecutionType\":\"Selected\",\"InstigatorType\":\"Self\"," +
+				"\"Abilities\":[" + abilityJson + "],\"Modifiers\":[" + moveModifiersJson + "],\"Requirements\":[]}"), null);
+			MoveInstance move = new MoveInstance();
+			move.Setup(model, null, 0);
+			return move;
+		}
+
+		private static CharacterModifier AddStatModifier(CombatantInstance combatant, HeroStat stat, float value, string scoring)
+		{
+			Modifier modifier = ModifierFactory.LoadModifier(Json.Parser.Parse(
+				"{\"Type\":\"StatModifier\",\"Stat\":\"" + stat + "\",\"Value\":" + value + ",\"ScoringType\":\"" + scoring + "\"}"), null);
+			return combatant.AddModifier(modifier, new Lifecycle(), null);
+		}
+
+		/// <summary>
+		/// Runs the move as a controller's decision runs it, with every roll of the battle's random
+		/// source landing on <paramref name="roll"/> (0-100).
+		/// </summary>
+		private MoveHistory Use(MoveInstance move, CombatantInstance actor, CombatantInstance target, float roll, params CombatantInstance[] others)
+		{
+			BattleModel model = _game.App.GetBattleManager().BattleModel;
+			IRandomNumberGenerator random = model.RandomNumberGenerator;
+			IRandomNumberGenerator fixedRoll = RandomNumberGeneratorFactory.CreateRandomNumberGenerator(RandomNumberGeneratorType.Static);
+			fixedRoll.Seed = (int)roll;
+			model.RandomNumberGenerator = fixedRoll;
+			try
+			{
+				CharacterControllerDecision decision = new CharacterControllerDecision();
+				decision.Setup();
+				decision.Move = move;
+				decision.PriorityTarget = target;
+				List<CombatantInstance> everyone = new List<CombatantInstance> { actor, target };
+				everyone.AddRange(others);
+				MoveHistory history = decision.ExecuteDecision(actor, everyone, new List<MoveHistory>());
+				Assert.NotNull(history);
+				return history;
+			}
+			finally
+			{
+				model.RandomNumberGenerator = random;
+			}
+		}
+
+		/// <summary>2 S² / (S + A·DR) · m, divided by DR instead when DR is at least 1.</summary>
+		private static int PhysicalDamage(float strength, float agility, float drMod, float multiplier)
+		{
+			double damage = drMod >= 1 ? 2.0 * strength * strength / (strength + agility) * (multiplier / drMod)
+				: 2.0 * strength * strength / (strength + agility * drMod) * multiplier;
+			return Math.Max((int)Math.Floor(damage), 1);
+		}
+
+		[Fact]
+		public void AHeroStrikeHitsForThePhysicalDamageOfItsStats()
+		{
+			CombatantInstance vanguard = Combatant("proto_hero_vanguard", BattleManager.AttackerFactionID);
+			CombatantInstance striker = Combatant("proto_hero_striker", BattleManager.DefenderFactionID);
+			MoveInstance strike = vanguard.GetSelectableMoveByType(CombatAbility.AbilityMoveType.Basic);
+			DamageCombatAbility damage = Assert.IsType<DamageCombatAbility>(strike.Abilities[0]);
+
+			int expected = PhysicalDamage(vanguard.GetStat(HeroStat.Strength), striker.GetStat(HeroStat.Agility), striker.GetStat(HeroStat.DRMod),
+				damage.StatValue / 100f * vanguard.GetStat(HeroStat.AtkMod));
+			int health = striker.CurrentHealth;
+			MoveHistory history = Use(strike, vanguard, striker, 50);
+
+			Assert.Equal(health - expected, striker.CurrentHealth);
+			ExecutionHistory hit = history.abilityHistoryList[0].executionList[0];
+			Assert.Equal(AbilityExecutionResultType.Hit, hit.executionResult);
+			Assert.Equal(expected, hit.value);
+			Assert.True(expected > 1 && expected < health, "one strike deals " + expected + " of " + health);
+		}
+
+		[Fact]
+		public void StatModifiersOnAttackerDefenderAndMoveChangeTheDamage()
+		{
+			CombatantInstance vanguard = Combatant("proto_hero_vanguard", BattleManager.AttackerFactionID);
+			CombatantInstance striker = Combatant("proto_hero_striker", BattleManager.DefenderFactionID);
+			float strength = vanguard.GetStat(HeroStat.Strength);
+			float atkMod = vanguard.GetStat(HeroStat.AtkMod);
+			float drMod = striker.GetStat(HeroStat.DRMod);
+			// +50% Strength on the attacker, +1 DRMod on the defender, and the move's own +50 on
+			// its damage stat (a Flat value adds to the ability's StatValue of 100).
+			AddStatModifier(vanguard, HeroStat.Strength, 50, "Percent");
+			AddStatModifier(striker, HeroStat.DRMod, 1, "Flat");
+			MoveInstance strike = Move(
+				"{\"Type\":\"DamageCombatAbility\",\"TargetType\":\"EnemySingle\",\"AlwaysHit\":true,\"HitChance\":100,\"ExecutionChance\":100," +
+				"\"StatValue\":100,\"ScoringType\":\"Percent\",\"StatModifier\":\"AtkMod\"}",
+				"{\"Type\":\"StatModifier\",\"Stat\":\"AtkMod\",\"Value\":50,\"ScoringType\":\"Flat\"}");
+
+			int expected = PhysicalDamage(strength * 1.5f, striker.GetStat(HeroStat.Agility), drMod + 1, 1.5f * atkMod);
+			int health = striker.CurrentHealth;
+			Use(strike, vanguard, striker, 50);
+
+			Assert.Equal(health - expected, striker.CurrentHealth);
+		}
+
+		[Fact]
+		public void ACriticalHitMultipliesTheHitByCriticalDamage()
+		{
+			CombatantInstance vanguard = Combatant("proto_hero_vanguard", BattleManager.AttackerFactionID);
+			CombatantInstance striker = Combatant("proto_hero_striker", BattleManager.DefenderFactionID);
+			MoveInstance strike = vanguard.GetSelectableMoveByType(CombatAbility.AbilityMoveType.Basic);
+			float critChance = vanguard.GetStat(HeroStat.CriticalChance);
+			float critDamage = vanguard.GetStat(HeroStat.CriticalDamage);
+
+			// A roll at or above the critical chance is a plain hit; one below it is critical.
+			int health = striker.CurrentHealth;
+			Use(strike, vanguard, striker, critChance);
+			int hit = health - striker.CurrentHealth;
+			MoveHistory history = Use(strike, vanguard, striker, critChance - 1);
+			ExecutionHistory crit = history.abilityHistoryList[0].executionList[0];
+
+			Assert.Equal(AbilityExecutionResultType.CriticalHit, crit.executionResult);
+			Assert.Equal((int)Math.Floor(hit * critDamage), crit.value);
+			Assert.Equal(health - hit - crit.value, striker.CurrentHealth);
+			Assert.InRange(critDamage, 1f, 5f);
+		}
+
+		/// <summary>
+		/// A battle's attackers and one encounter's defenders as BattleModel, ArenaTeamInstance and
+		/// SpeedInstance join them; Update runs the first fill of the turn meters.
+		/// </summary>
+		private SpeedInstance StartMeters(BattleModel model, string attackerProtoId, string defenderProtoId, out CombatantInstance attacker, out CombatantInstance defender)
+		{
+			List<CharacterInstance> owned = _game.App.GetProfile().CharacterManager.OwnedCharacters;
+			SuperteamInstance team = new SuperteamInstance();
+			BattleInstance battle = new BattleInstance();
+			battle.AttackerSuperteam = team;
+			battle.AttackerController = CharacterControllerType.AICharacterControllerV2;
+			model.Setup(_game.App);
+			model.InitializeAttackers(battle, new List<CharacterInstance> { owned.Find(c => c.ProtoID == attackerProtoId) });
+			ArenaTeamInstance defenders = new ArenaTeamInstance();
+			defenders.Setup(_game.App.GetGlobalConfig(), team, new List<CharacterInstance> { owned.Find(c => c.ProtoID == defenderProtoId) },
+				BattleManager.DefenderFactionID, CharacterControllerType.AICharacterControllerV2, null);
+			attacker = model.Attackers.TeamMembers[0];
+			defender = defenders.TeamMembers[0];
+
+			SpeedInstance speed = new SpeedInstance();
+			speed.Setup(model, defenders);
+			return speed;
+		}
+
+		/// <summary>Steps the meters as the encounter does each frame, until one is full.</summary>
+		private static void FillUntilSomeoneIsReady(SpeedInstance speed)
+		{
+			int steps = 0;
+			while (speed.Update())
+			{
+				Assert.True(++steps < 100, "no meter fills");
+			}
+		}
+
+		private static List<CombatantInstance> Both(CombatantInstance a, CombatantInstance b)
+		{
+			return new List<CombatantInstance> { a, b };
+		}
+
+		/// <summary>
+		/// Meters fill in proportion to the Speed stat until the fastest is full, and the fastest
+		/// acts first; a ModifyTurnMeterAbility (with a TurnMeterValueModifier on its move) moves
+		/// the slower one ahead by a share of its meter.
+		/// </summary>
+		[Fact]
+		public void TheFastestActsFirstUntilATurnMeterAbilityMovesAnotherAhead()
+		{
+			BattleModel model = new BattleModel();
+			CombatantInstance striker, vanguard;
+			SpeedInstance speed = StartMeters(model, "proto_hero_striker", "proto_hero_vanguard", out striker, out vanguard);
+			try
+			{
+				float max = _game.App.GetGlobalConfig().speedThreshold;
+				FillUntilSomeoneIsReady(speed);
+				Assert.Equal(max, striker.CurrentSpeed, 2);
+				Assert.Equal(max * vanguard.GetStat(HeroStat.Speed) / striker.GetStat(HeroStat.Speed), vanguard.CurrentSpeed, 2);
+				Assert.Same(striker, SpeedInstance.CalculateNextCombatantInList(Both(striker, vanguard)));
+
+				// 5% from the ability and 10 points more from the move's modifier: 15% of a full meter.
+				float before = vanguard.CurrentSpeed;
+				MoveInstance haste = Move(
+					"{\"Type\":\"ModifyTurnMeterAbility\",\"TargetType\":\"EnemySingle\",\"AlwaysHit\":true,\"HitChance\":100,\"ExecutionChance\":100," +
+					"\"Percentage\":5,\"Operation\":\"Addition\"}",
+					"{\"Type\":\"TurnMeterValueModifier\",\"Value\":10,\"ScoringType\":\"Flat\"}");
+				Use(haste, striker, vanguard, 50);
+				Assert.Equal(before + max * 0.15f, vanguard.CurrentSpeed, 2);
+				Assert.Same(vanguard, SpeedInstance.CalculateNextCombatantInList(Both(striker, vanguard)));
+			}
+			finally
+			{
+				model.Teardown();
+			}
+		}
+
+		/// <summary>
+		/// A killing blow empties the meter, a dead combatant's meter stays empty while the others
+		/// fill, and it is never picked to act.
+		/// </summary>
+		[Fact]
+		public void AKilledCombatantNeitherFillsItsMeterNorActs()
+		{
+			BattleModel model = new BattleModel();
+			CombatantInstance striker, vanguard;
+			SpeedInstance speed = StartMeters(model, "proto_hero_striker", "proto_hero_vanguard", out striker, out vanguard);
+			try
+			{
+				FillUntilSomeoneIsReady(speed);
+				MoveInstance execute = Move(
+					"{\"Type\":\"DamageCombatAbility\",\"TargetType\":\"EnemySingle\",\"AlwaysHit\":true,\"HitChance\":100,\"ExecutionChance\":100," +
+					"\"StatValue\":100,\"ScoringType\":\"Percent\",\"StatModifier\":\"HP\"}");
+				MoveHistory history = Use(execute, striker, vanguard, 50);
+
+				Assert.True(vanguard.IsDead);
+				Assert.Equal(0f, vanguard.CurrentSpeed);
+				Assert.Contains(history.abilityHistoryList, a => a.abilityType == DeathCombatAbility.TypeID);
+				striker.SetSpeed(0f);
+				FillUntilSomeoneIsReady(speed);
+				Assert.Equal(0f, vanguard.CurrentSpeed);
+				Assert.Same(striker, SpeedInstance.CalculateNextCombatantInList(Both(vanguard, striker)));
+				Assert.False(vanguard.CanAct(Both(vanguard, striker)));
+			}
+			finally
+			{
+				model.Teardown();
+			}
+		}
+
+		/// <summary>
+		/// The modifier pass of a turn-end move update, as BattleModel.CallMoveUpdate runs it for
+		/// each combatant: the combatant owns the update, <paramref name="whoseTurn"/> caused it.
+		/// </summary>
+		private static void EndTurn(CombatantInstance whoseTurn, params CombatantInstance[] everyone)
+		{
+			List<CombatantInstance> combatants = new List<CombatantInstance>(everyone);
+			foreach (CombatantInstance combatant in combatants)
+			{
+				MoveExecutionInfo execInfo = new MoveExecutionInfo();
+				execInfo.Setup(combatant, combatants, combatant, new List<MoveHistory>(), whoseTurn, combatant, MoveExecutionType.EndTurn, false);
+				combatant.TickCharacterModifiers(new List<MoveHistory>(), execInfo, MoveExecutionType.EndTurn, combatants);
+			}
+		}
+
+		/// <summary>
+		/// A stun (the mystic's daze) lasts until the end of the stunned combatant's own next turn,
+		/// not someone else's; a TickLifecycleModifier on the move lengthens it by its value.
+		/// </summary>
+		[Fact]
+		public void AStunLastsItsTicksOfTheStunnedOnesOwnTurns()
+		{
+			CombatantInstance mystic = Combatant("proto_hero_mystic", BattleManager.AttackerFactionID);
+			CombatantInstance striker = Combatant("proto_hero_striker", BattleManager.DefenderFactionID);
+			MoveInstance daze = mystic.GetSelectableMoveById("mystic_daze");
+			daze.AdjustCooldown(-daze.CurrentCooldown);
+			Use(daze, mystic, striker, 50);
+			Assert.True(striker.IsStunned);
+			EndTurn(mystic, mystic, striker);
+			Assert.True(striker.IsStunned);
+			EndTurn(striker, mystic, striker);
+			Assert.False(striker.IsStunned);
+
+			MoveInstance longDaze = Move(
+				"{\"Type\":\"ApplyModifierAbility\",\"TargetType\":\"EnemySingle\",\"AlwaysHit\":true,\"HitChance\":100,\"ExecutionChance\":100," +
+				"\"Modifier\":{\"Type\":\"StunModifier\",\"Tag\":\"Debuff\"}," +
+				"\"ModifierLifecycle\":{\"Type\":\"TickLifecycle\",\"Ticks\":1,\"ExecutionType\":\"EndTurn\",\"InstigatorType\":\"Self\"}}",
+				"{\"Type\":\"TickLifecycleModifier\",\"AdjustmentValue\":1}");
+			Use(longDaze, mystic, striker, 50);
+			EndTurn(striker, mystic, striker);
+			Assert.True(striker.IsStunned);
+			EndTurn(striker, mystic, striker);
+			Assert.False(striker.IsStunned);
+		}
+}
 }
