@@ -142,7 +142,7 @@ public class CombatRulesTests
 		/// Runs the move as a controller's decision runs it, with every roll of the battle's random
 		/// source landing on <paramref name="roll"/> (0-100).
 		/// </summary>
-		private MoveHistory Use(MoveInstance move, CombatantInstance actor, CombatantInstance target, float roll, params CombatantInstance[] others)
+		private MoveHistory Use(MoveInstance move, CombatantInstance actor, CombatantInstance target, float roll)
 		{
 			BattleModel model = _game.App.GetBattleManager().BattleModel;
 			IRandomNumberGenerator random = model.RandomNumberGenerator;
@@ -155,9 +155,7 @@ public class CombatRulesTests
 				decision.Setup();
 				decision.Move = move;
 				decision.PriorityTarget = target;
-				List<CombatantInstance> everyone = new List<CombatantInstance> { actor, target };
-				everyone.AddRange(others);
-				MoveHistory history = decision.ExecuteDecision(actor, everyone, new List<MoveHistory>());
+				MoveHistory history = decision.ExecuteDecision(actor, new List<CombatantInstance> { actor, target }, new List<MoveHistory>());
 				Assert.NotNull(history);
 				return history;
 			}
@@ -170,11 +168,15 @@ public class CombatRulesTests
 		/// <summary>2 S² / (S + A·DR) · m, divided by DR instead when DR is at least 1.</summary>
 		private static int PhysicalDamage(float strength, float agility, float drMod, float multiplier)
 		{
-			double damage = drMod >= 1 ? 2.0 * strength * strength / (strength + agility) * (multiplier / drMod)
-				: 2.0 * strength * strength / (strength + agility * drMod) * multiplier;
+			float damage = drMod >= 1 ? 2f * strength * strength / (strength + agility) * (multiplier / drMod)
+				: 2f * strength * strength / (strength + agility * drMod) * multiplier;
 			return Math.Max((int)Math.Floor(damage), 1);
 		}
 
+		/// <summary>
+		/// A hero's basic strike (from the content) takes the physical damage its stats give off the
+		/// target's health, and records it.
+		/// </summary>
 		[Fact]
 		public void AHeroStrikeHitsForThePhysicalDamageOfItsStats()
 		{
@@ -195,6 +197,10 @@ public class CombatRulesTests
 			Assert.True(expected > 1 && expected < health, "one strike deals " + expected + " of " + health);
 		}
 
+		/// <summary>
+		/// Stat modifiers on the attacker and the defender change the stats the damage reads, and
+		/// one on the move changes the ability's own share of its damage stat.
+		/// </summary>
 		[Fact]
 		public void StatModifiersOnAttackerDefenderAndMoveChangeTheDamage()
 		{
@@ -219,6 +225,34 @@ public class CombatRulesTests
 			Assert.Equal(health - expected, striker.CurrentHealth);
 		}
 
+		/// <summary>
+		/// Against an enemy, an ability that may miss lands on a roll below its hit chance plus the
+		/// attacker's HitChanceMod (centred on 100) less the target's Evasion.
+		/// </summary>
+		[Fact]
+		public void AnAttackHitsOnARollBelowItsHitChanceLessTheTargetsEvasion()
+		{
+			CombatantInstance vanguard = Combatant("proto_hero_vanguard", BattleManager.AttackerFactionID);
+			CombatantInstance striker = Combatant("proto_hero_striker", BattleManager.DefenderFactionID);
+			MoveInstance swing = Move(
+				"{\"Type\":\"DamageCombatAbility\",\"TargetType\":\"EnemySingle\",\"AlwaysHit\":false,\"HitChance\":90,\"ExecutionChance\":100," +
+				"\"StatValue\":100,\"ScoringType\":\"Percent\",\"StatModifier\":\"AtkMod\"}");
+			float chance = 90 + vanguard.GetStat(HeroStat.HitChanceMod) - 100 - striker.GetStat(HeroStat.Evasion);
+
+			int health = striker.CurrentHealth;
+			Assert.Equal(AbilityExecutionResultType.Miss, Use(swing, vanguard, striker, chance + 1).abilityHistoryList[0].executionList[0].executionResult);
+			Assert.Equal(health, striker.CurrentHealth);
+			Assert.Equal(AbilityExecutionResultType.Hit, Use(swing, vanguard, striker, chance - 1).abilityHistoryList[0].executionList[0].executionResult);
+			Assert.True(striker.CurrentHealth < health);
+
+			AddStatModifier(striker, HeroStat.Evasion, 20, "Flat");
+			Assert.Equal(AbilityExecutionResultType.Miss, Use(swing, vanguard, striker, chance - 1).abilityHistoryList[0].executionList[0].executionResult);
+		}
+
+		/// <summary>
+		/// A roll below the attacker's CriticalChance makes the hit critical: the hit times the
+		/// CriticalDamage multiplier.
+		/// </summary>
 		[Fact]
 		public void ACriticalHitMultipliesTheHitByCriticalDamage()
 		{
@@ -239,6 +273,29 @@ public class CombatRulesTests
 			Assert.Equal((int)Math.Floor(hit * critDamage), crit.value);
 			Assert.Equal(health - hit - crit.value, striker.CurrentHealth);
 			Assert.InRange(critDamage, 1f, 5f);
+		}
+
+		/// <summary>
+		/// A used move waits its cooldown, less what MaxCooldownModifiers on the move and on its
+		/// user take off.
+		/// </summary>
+		[Fact]
+		public void MaxCooldownModifiersShortenTheCooldownAfterUse()
+		{
+			CombatantInstance vanguard = Combatant("proto_hero_vanguard", BattleManager.AttackerFactionID);
+			CombatantInstance striker = Combatant("proto_hero_striker", BattleManager.DefenderFactionID);
+			const string damage = "{\"Type\":\"DamageCombatAbility\",\"TargetType\":\"EnemySingle\",\"AlwaysHit\":true,\"HitChance\":100,\"ExecutionChance\":100," +
+				"\"StatValue\":10,\"ScoringType\":\"Percent\",\"StatModifier\":\"AtkMod\"}";
+			MoveInstance heavy = Move(damage, "{\"Type\":\"MaxCooldownModifier\",\"Value\":-1}");
+			heavy.MoveData.Cooldown = 4;
+
+			Use(heavy, vanguard, striker, 50);
+			Assert.Equal(3, heavy.CurrentCooldown);
+
+			vanguard.AddModifier(ModifierFactory.LoadModifier(Json.Parser.Parse("{\"Type\":\"MaxCooldownModifier\",\"Value\":-2}"), null), new Lifecycle(), null);
+			heavy.AdjustCooldown(-heavy.CurrentCooldown);
+			Use(heavy, vanguard, striker, 50);
+			Assert.Equal(1, heavy.CurrentCooldown);
 		}
 
 		/// <summary>
