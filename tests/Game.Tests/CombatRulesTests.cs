@@ -299,6 +299,28 @@ public class CombatRulesTests
 		}
 
 		/// <summary>
+		/// Once an enemy taunts (the vanguard's provoke), a single-target attack may pick only it.
+		/// </summary>
+		[Fact]
+		public void ATauntingEnemyIsTheOnlySingleTarget()
+		{
+			CombatantInstance striker = Combatant("proto_hero_striker", BattleManager.AttackerFactionID);
+			CombatantInstance vanguard = Combatant("proto_hero_vanguard", BattleManager.DefenderFactionID);
+			CombatantInstance mystic = Combatant("proto_hero_mystic", BattleManager.DefenderFactionID);
+			List<CombatantInstance> everyone = new List<CombatantInstance> { striker, mystic, vanguard };
+			List<CombatantInstance> targets = new List<CombatantInstance>();
+			TargetUtils.GetTargetsByTargetType(striker, CombatAbility.AbilityTargetType.EnemySingle, everyone, targets);
+			Assert.Equal(new[] { mystic, vanguard }, targets);
+
+			MoveInstance provoke = vanguard.GetSelectableMoveById("vanguard_provoke");
+			provoke.AdjustCooldown(-provoke.CurrentCooldown);
+			Use(provoke, vanguard, striker, 50);
+			targets.Clear();
+			TargetUtils.GetTargetsByTargetType(striker, CombatAbility.AbilityTargetType.EnemySingle, everyone, targets);
+			Assert.Equal(new[] { vanguard }, targets);
+		}
+
+		/// <summary>
 		/// A battle's attackers and one encounter's defenders as BattleModel, ArenaTeamInstance and
 		/// SpeedInstance join them; Update runs the first fill of the turn meters.
 		/// </summary>
