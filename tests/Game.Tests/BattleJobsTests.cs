@@ -78,7 +78,7 @@ public class BattleJobsTests
 	/// The battle scene's encounter layout, as an arena scene holds it (scene files are not in the
 	/// tree): three places a side, each with its performer spawner.
 	/// </summary>
-	private static void BattleSceneLayout()
+	internal static void BattleSceneLayout()
 	{
 		GameObject nodes = new GameObject("EncounterNodes");
 		GameObject layoutObject = new GameObject("Layout");

@@ -18,36 +18,6 @@ public class BattlePresentationTests
 	}
 
 	/// <summary>
-	/// The battle scene's encounter layout, as an arena scene holds it (scene files are not in the
-	/// tree): three places a side, each with its performer spawner.
-	/// </summary>
-	private static void BattleSceneLayout()
-	{
-		GameObject nodes = new GameObject("EncounterNodes");
-		GameObject layoutObject = new GameObject("Layout");
-		layoutObject.transform.SetParent(nodes.transform, false);
-		TacticalEncounterLayout layout = layoutObject.AddComponent<TacticalEncounterLayout>();
-		layout.tacticalCameraNodes = new TacticalEncounterLayout.TacticalEncounterCameraNode[0];
-		layout.ExclusiveProps = new GameObject[0];
-		layout.DisabledProps = new GameObject[0];
-		layout.tacticalNodes = new TacticalEncounterLayout.TacticalEncounterNode[6];
-		for (int i = 0; i < 6; i++)
-		{
-			GameObject place = new GameObject("Node" + i);
-			place.transform.SetParent(layoutObject.transform, false);
-			place.transform.position = new Vector3(i % 3 * 2f, 0f, i < 3 ? -5f : 5f);
-			layout.tacticalNodes[i] = new TacticalEncounterLayout.TacticalEncounterNode
-			{
-				teamIndex = i < 3 ? 0 : 1,
-				transform = place.transform,
-				spawner = place.AddComponent<TacticalPerformerSpawner>(),
-				spawnerUI = place.AddComponent<TacticalPerformerUI>()
-			};
-		}
-		nodes.AddComponent<EncounterNodes>();
-	}
-
-	/// <summary>
 	/// The art the presented battle shows, as its prefabs hold it (prefabs are blank in the
 	/// stand-in): the loading screen with its spinner, the arena's title banner, the HUD pieces over
 	/// each fighter and the performer that carries a fighter's model.
@@ -96,7 +66,7 @@ public class BattlePresentationTests
 		{
 			if (scene.name == "arena_rooftop_scene")
 			{
-				BattleSceneLayout();
+				BattleJobsTests.BattleSceneLayout();
 			}
 		};
 		SceneManager.sceneLoaded += arenaScene;
