@@ -6,16 +6,6 @@ public class QALiveEventEssentialTest : ISmokeStrategy
 {
 	public void ProgramTool(SmokeTool smokeTool)
 	{
-		string cardName = SmokeStrategySteps.LiveEventCardName("Essential");
-		if (cardName == null)
-		{
-			return;
-		}
-
-		smokeTool.BeginCommanding(SmokeTool.ExecutionType.SingleShot);
-		smokeTool.WaitForWatchtowerLoad();
-		smokeTool.DebugGrantCurrency();
-		SmokeStrategySteps.PlayLiveEventBattle(smokeTool, cardName);
-		smokeTool.EndAndExecute();
+		SmokeStrategySteps.ProgramLiveEventTest(smokeTool, "Essential");
 	}
 }

@@ -6,16 +6,6 @@ public class QALiveEventPhysicalTest : ISmokeStrategy
 {
 	public void ProgramTool(SmokeTool smokeTool)
 	{
-		string cardName = SmokeStrategySteps.LiveEventCardName("Physical");
-		if (cardName == null)
-		{
-			return;
-		}
-
-		smokeTool.BeginCommanding(SmokeTool.ExecutionType.SingleShot);
-		smokeTool.WaitForWatchtowerLoad();
-		smokeTool.DebugGrantCurrency();
-		SmokeStrategySteps.PlayLiveEventBattle(smokeTool, cardName);
-		smokeTool.EndAndExecute();
+		SmokeStrategySteps.ProgramLiveEventTest(smokeTool, "Physical");
 	}
 }

@@ -71,6 +71,25 @@ public static class SmokeStrategySteps
 	}
 
 	/// <summary>
+	/// Grants currency, then fights one battle of the scheduled live event of the given affinity.
+	/// Nothing is run when no such event is scheduled.
+	/// </summary>
+	public static void ProgramLiveEventTest(SmokeTool smokeTool, string affinity)
+	{
+		string cardName = LiveEventCardName(affinity);
+		if (cardName == null)
+		{
+			return;
+		}
+
+		smokeTool.BeginCommanding(SmokeTool.ExecutionType.SingleShot);
+		smokeTool.WaitForWatchtowerLoad();
+		smokeTool.DebugGrantCurrency();
+		PlayLiveEventBattle(smokeTool, cardName);
+		smokeTool.EndAndExecute();
+	}
+
+	/// <summary>
 	/// Switches to the choreography tool and plays every move of every store hero in it, measuring
 	/// each one.
 	/// </summary>
