@@ -49,7 +49,12 @@ public class UIGrid : UIWidgetContainer
 	/// <summary>The children to lay out (active ones when hideInactive), sorted by the sorting rule.</summary>
 	public List<Transform> GetChildList()
 	{
-		Transform t = transform;
+		return ChildList(transform, hideInactive, sorting, onCustomSort);
+	}
+
+	/// <summary>A container's children to lay out, sorted by the rule (UITable's rules are the same).</summary>
+	internal static List<Transform> ChildList(Transform t, bool hideInactive, Sorting sorting, Comparison<Transform> onCustomSort)
+	{
 		List<Transform> list = new List<Transform>();
 		for (int i = 0; i < t.childCount; ++i)
 		{

@@ -38,31 +38,7 @@ public class UITable : UIWidgetContainer
 
 	public List<Transform> GetChildList()
 	{
-		Transform t = transform;
-		List<Transform> list = new List<Transform>();
-		for (int i = 0; i < t.childCount; ++i)
-		{
-			Transform child = t.GetChild(i);
-			if (!hideInactive || child.gameObject.activeSelf) list.Add(child);
-		}
-		Comparison<Transform> cmp = null;
-		switch (sorting)
-		{
-			case Sorting.Alphabetic: cmp = (a, b) => string.CompareOrdinal(a.name, b.name); break;
-			case Sorting.Horizontal: cmp = (a, b) => a.localPosition.x.CompareTo(b.localPosition.x); break;
-			case Sorting.Vertical: cmp = (a, b) => b.localPosition.y.CompareTo(a.localPosition.y); break;
-			case Sorting.Custom: cmp = onCustomSort; break;
-		}
-		if (cmp != null)
-		{
-			List<Transform> order = new List<Transform>(list);
-			list.Sort((a, b) =>
-			{
-				int r = cmp(a, b);
-				return r != 0 ? r : order.IndexOf(a).CompareTo(order.IndexOf(b));
-			});
-		}
-		return list;
+		return UIGrid.ChildList(transform, hideInactive, (UIGrid.Sorting)sorting, onCustomSort);
 	}
 
 	/// <summary>
