@@ -165,6 +165,10 @@ internal static class Program
 			{
 				sb.Append(button.isEnabled ? "  [button]" : "  [button, disabled]");
 			}
+			else if (c is UIElement)
+			{
+				sb.Append("  [").Append(c.GetType().Name).Append(']');
+			}
 		}
 		Console.WriteLine(sb.ToString());
 

@@ -1,4 +1,9 @@
 // Stand-in for the Unity engine: Instantiate as a deep copy (serialized fields cloned, references inside the copy remapped), and blank placeholders for missing art.
+// Serialized arrays on blank art (one rule): a component grown on a blank object, which stands for a prefab's component whose
+// fields the art would fill, gets for each empty serialized array of objects or components (GameObject, Transform or a
+// concrete component class) eight blank elements, blank children named after the field and the index ("chatLineBuffer[0]"),
+// enough for what the code indexes without knowing the art (lines of a ticker, sectors of a wheel, slots of a 3-on-3
+// layout); every other serialized array and every serialized list is empty, never null.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -141,10 +146,12 @@ namespace UnityEngine
 		{
 			GameObject g = new GameObject(name, false);
 			g._blank = true;
+			Type screen = ScreenClasses.For(name);
+			if (screen != null) g.GetComponent(screen);
 			return g;
 		}
 
-		/// <summary>Gives a component on a blank object blank children for its empty serialized fields of object and component types, and empty serialized arrays and lists.</summary>
+		/// <summary>Gives a component on a blank object blank children for its empty serialized fields of object and component types, and its serialized arrays and lists by the rule at the top of this file.</summary>
 		internal static void FillFields(Component c, int depth)
 		{
 			if (depth > 2) return;
@@ -154,31 +161,47 @@ namespace UnityEngine
 				Type ft = f.FieldType;
 				if (f.GetValue(c) == null && (ft.IsArray || (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))))
 				{
-					// A serialized array or list is never null on a loaded object: an empty one.
-					f.SetValue(c, ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Activator.CreateInstance(ft));
+					// A serialized array or list is never null on a loaded object (see the rule at the top of this file).
+					if (!ft.IsArray || !Fillable(ft.GetElementType())) { f.SetValue(c, ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Activator.CreateInstance(ft)); continue; }
+					Array elements = Array.CreateInstance(ft.GetElementType(), BlankArrayLength);
+					for (int i = 0; i < BlankArrayLength; i++) elements.SetValue(Child(c, f.Name + "[" + i + "]", ft.GetElementType(), depth), i);
+					f.SetValue(c, elements);
 					continue;
 				}
-				bool isGo = ft == typeof(GameObject);
-				bool isComp = typeof(Component).IsAssignableFrom(ft) && (ft == typeof(Transform) || (!ft.IsAbstract && !ft.IsInterface));
-				if (!isGo && !isComp) continue;
+				if (!Fillable(ft)) continue;
 				if (Object.IsAlive(f.GetValue(c) as Object)) continue;
-				GameObject child = new GameObject(f.Name, c.gameObject._inScene);
-				child._blank = true;
-				child.transform._parent = c.transform;
-				c.transform._children.Add(child.transform);
-				object value;
-				if (isGo) value = child;
-				else if (ft == typeof(Transform)) value = child.transform;
-				else
-				{
-					Component nc = (Component)Activator.CreateInstance(ft, true);
-					child.Attach(nc);
-					FillFields(nc, depth + 1);
-					value = nc;
-					if (nc is MonoBehaviour && child._inScene && child.activeInHierarchy) Lifecycle.Activate((MonoBehaviour)nc);
-				}
-				f.SetValue(c, value);
+				f.SetValue(c, Child(c, f.Name, ft, depth));
 			}
+		}
+
+		/// <summary>The number of blank elements of a serialized array of objects or components on blank art.</summary>
+		internal const int BlankArrayLength = 8;
+
+		static bool Fillable(Type ft)
+		{
+			return ft == typeof(GameObject) || (typeof(Component).IsAssignableFrom(ft) && (ft == typeof(Transform) || (!ft.IsAbstract && !ft.IsInterface)));
+		}
+
+		/// <summary>A blank child of the component's object, given as the field's type asks: the object, its transform or a new component of that type.</summary>
+		static object Child(Component c, string name, Type ft, int depth)
+		{
+			bool isGo = ft == typeof(GameObject);
+			GameObject child = new GameObject(name, c.gameObject._inScene);
+			child._blank = true;
+			child.transform._parent = c.transform;
+			c.transform._children.Add(child.transform);
+			object value;
+			if (isGo) value = child;
+			else if (ft == typeof(Transform)) value = child.transform;
+			else
+			{
+				Component nc = (Component)Activator.CreateInstance(ft, true);
+				child.Attach(nc);
+				FillFields(nc, depth + 1);
+				value = nc;
+				if (nc is MonoBehaviour && child._inScene && child.activeInHierarchy) Lifecycle.Activate((MonoBehaviour)nc);
+			}
+			return value;
 		}
 	}
 }
