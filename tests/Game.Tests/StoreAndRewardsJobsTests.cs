@@ -96,28 +96,39 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Assert.Equal(wheel.GetSectorRewards()[wheel.GetCollectedSector()].ID, wheel.GetCollectedReward().ID);
 	}
 
-	/// <summary>Job 20: tapping the daily drip room collects the full drip, which then rests.</summary>
+	/// <summary>
+	/// Job 20: the daily drip room's tap collects the full drip and its marker says it rests;
+	/// tapped again while it rests, it explains the wait and gives nothing.
+	/// </summary>
 	[Fact]
 	public void DailyDripRoomCollectsTheFullDrip()
 	{
+		Idle();
 		DailyDripManager drip = _game.App.GetProfile().DailyDripManager;
-		Assert.Equal(DailyDripState.Full, drip.GetDisplayState());
 		long heroPoints = Currency("HeroPoints");
 
 		// The hub scene is blank art: the room is a blank placeholder, with the empty lists of
 		// ambient spawn nodes and effects that the scene would serialize and its pick node.
 		DailyDripWatchtowerRoom room = Object.Instantiate(Resources.Load<GameObject>("Watchtower/DailyDripRoom")).GetComponent<DailyDripWatchtowerRoom>();
+		room.name = room.roomName = DailyDripWatchtowerRoom.RoomName;
 		room.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
 		room.toggleableVFX = new GameObject[0];
 		new GameObject("PickNode").transform.SetParent(room.transform);
 		room.Setup(_game.App, null);
-		room.DoClick();
-		Assert.True(_game.RunUntil(() => Currency("HeroPoints") == heroPoints + drip.GetMaxCurrencyAmount(), 20f));
-		Assert.True(_game.RunUntil(() => drip.GetDisplayState() == DailyDripState.InCooldown, 20f));
+		DailyDripUIController marker = Object.FindObjectOfType<DailyDripUIController>();
+		Assert.Equal("Full", marker.label.text);
 
-		// The collection floats up over the room, and the drip will say when it is full again.
+		Assert.DoesNotContain("EXCEPTION", _game.Run("tap DailyDripRoom"));
+		Assert.True(_game.RunUntil(() => Currency("HeroPoints") == heroPoints + drip.GetMaxCurrencyAmount() && marker.label.text == "Resting", 20f));
 		Assert.NotEmpty(Object.FindObjectsOfType<FloatUpAnimation>());
 		Assert.Contains(AndroidDevice.ScheduledNotifications, n => n.Contains("|dailydrip_full|"));
+
+		_game.Run("tap DailyDripRoom");
+		Assert.True(_game.RunUntil(() => Shown(DailyDripPopupUI.UIKey), 20f));
+		Wait(1f);
+		Assert.StartsWith("The drip fills again in ", Object.FindObjectOfType<DailyDripPopupUI>().Countdown.text);
+		Assert.Equal(heroPoints + drip.GetMaxCurrencyAmount(), Currency("HeroPoints"));
+		_game.Run("call " + DailyDripPopupUI.UIKey + "_16_9(Clone) OnBack");
 		room.Teardown();
 		Object.Destroy(room.gameObject);
 	}
