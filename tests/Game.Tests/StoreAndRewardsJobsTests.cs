@@ -78,22 +78,57 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Assert.Equal(antimatter - 20, Currency("Antimatter"));
 	}
 
-	/// <summary>Job 19: the wheel's free spin gives the reward of the sector the server drew.</summary>
+	/// <summary>
+	/// Job 19: the wheel room's tap opens the wheel with its sectors; the free spin stops on the
+	/// sector the server drew and gives its reward; then only the paid spin is offered, at its cost.
+	/// </summary>
 	[Fact]
 	public void DailyWheelFreeSpinGivesTheDrawnSector()
 	{
 		Idle();
-		DailySpinUIHub.Show();
+		DailySpinWatchtowerRoom room = Object.Instantiate(Resources.Load<GameObject>("Watchtower/DailySpinRoom")).GetComponent<DailySpinWatchtowerRoom>();
+		room.name = room.roomName = DailySpinWatchtowerRoom.RoomName;
+		room.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
+		room.toggleableVFX = new GameObject[0];
+		room.Setup(_game.App, null);
+		// The wheel's art: each sector node holds the container its reward icon goes in.
+		foreach (GameObject node in Resources.Load<GameObject>("Prefabs/UI/Prefabs/UI/" + DailySpinUIHub.UIKey + "_16_9").GetComponent<DailySpinUIHub>().sectorNodes)
+		{
+			if (node.GetComponent<UIGrid>() == null) node.AddComponent<UIGrid>();
+		}
+		Assert.DoesNotContain("EXCEPTION", _game.Run("tap DailySpinRoom"));
 		DailySpinUIController wheel = _game.App.GetDailySpinUIController();
-		wheel.RefreshSpinData();
-		Assert.True(_game.RunUntil(() => Shown(DailySpinUIHub.UIKey) && wheel.GetSectorRewards() != null && wheel.GetSectorRewards().Count == 8, 20f));
-		Assert.True(wheel.FreeSpinAvailable());
+		Assert.True(_game.RunUntil(() => Shown(DailySpinUIHub.UIKey) && wheel.GetSectorRewards() != null, 20f));
+		Idle();
+		DailySpinUIHub hub = _game.Find(DailySpinUIHub.UIKey + "_16_9(Clone)").GetComponent<DailySpinUIHub>();
+		Assert.True(hub.FreeSpinButton.gameObject.activeSelf);
+		Assert.Equal(8, hub.sectorNodes.Count(n => n.GetComponent<UIGrid>().transform.childCount == 1));
 
-		wheel.CollectSpinReward();
-		Assert.True(_game.RunUntil(() => wheel.GetCollectedReward() != null, 20f));
-
+		long antimatter = Currency("Antimatter");
+		Assert.DoesNotContain("EXCEPTION", _game.Run("call " + DailySpinUIHub.UIKey + "_16_9(Clone) FreeSpinButtonPress"));
+		Assert.True(_game.RunUntil(() => wheel.GetCollectedReward() != null && hub.spinnerStopTween.to.z == wheel.GetCollectedSector() * 30f + hub.spinDegrees && !hub.spinnerStopTween.enabled, 20f));
+		// The stop tween's end is wired to the icon's bounce in the screen's art.
+		_game.Run("call " + DailySpinUIHub.UIKey + "_16_9(Clone) AnimateIconBounce");
+		Assert.True(_game.RunUntil(() => Shown(DailySpinRewardsPopupHub.UIKey), 20f));
+		int sector = wheel.GetCollectedSector();
+		Assert.Equal(sector * 30f, hub.spinnerStopTween.from.z);
+		Assert.Equal(wheel.GetSectorRewards()[sector].ID, wheel.GetCollectedReward().ID);
 		Assert.Equal(1L, (long)User["ProfileData"]["DailySpin"]["SpinsToday"]);
-		Assert.Equal(wheel.GetSectorRewards()[wheel.GetCollectedSector()].ID, wheel.GetCollectedReward().ID);
+		antimatter += AntimatterOf(wheel.GetCollectedReward());
+		Assert.Equal(antimatter, Currency("Antimatter"));
+
+		// No second free spin: the wheel offers the paid one, and the popup's spin-again pays it.
+		Assert.False(hub.FreeSpinButton.gameObject.activeSelf);
+		Assert.True(hub.SpinButton.gameObject.activeSelf);
+		Assert.Equal("10", hub.SpinButton.cost.text);
+		Assert.DoesNotContain("EXCEPTION", _game.Run("call " + DailySpinRewardsPopupHub.UIKey + "_16_9(Clone) SpinButtonClick"));
+		Assert.True(_game.RunUntil(() => (long)User["ProfileData"]["DailySpin"]["SpinsToday"] == 2L, 20f));
+		Assert.Equal(antimatter - 10 + AntimatterOf(wheel.GetCollectedReward()), Currency("Antimatter"));
+	}
+
+	private static long AntimatterOf(Reward reward)
+	{
+		return reward.ID == "proto_currency_antimatter" ? reward.Amount : 0;
 	}
 
 	/// <summary>
