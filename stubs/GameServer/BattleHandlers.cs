@@ -97,7 +97,7 @@ namespace GameServer
 			bool survival = instance["IsSurvivalMode"] != null && (bool)instance["IsSurvivalMode"];
 			if (survival)
 			{
-				FinishSurvivalBattle(account, instance, conquered, serverNow);
+				FinishSurvivalBattle(account, instance, conquered, results["attackCharacterStatus"] as JsonObject, serverNow);
 			}
 
 			instances.Remove(instance);

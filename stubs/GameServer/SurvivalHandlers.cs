@@ -8,7 +8,7 @@ namespace GameServer
 {
 	/// <summary>
 	/// Survival state kept in the player's state under "SurvivalMode": {Day, Team: [hero ids],
-	/// Nodes: [{nodeProtoId, threatId, cleared}], NumNodesCleared, EngagedNode, ActiveBattle}.
+	/// Nodes: [{nodeProtoId, threatId, cleared}], NumNodesCleared, EngagedNode, ActiveBattle, Characters: {hero id: status after the day's battles}}.
 	/// The threat nodes are the ThreatNode prototypes; each UTC day they roll over: every node is
 	/// open again with the next threat of its pool. The team starts as the player's first superteam.
 	/// </summary>
@@ -94,10 +94,19 @@ namespace GameServer
 		#endregion
 
 		#region Rules
-		/// <summary>A finished survival battle: a win clears its node; the node is no longer engaged.</summary>
-		private void FinishSurvivalBattle(Account account, JsonObject instance, bool conquered, long serverNow)
+		/// <summary>
+		/// A finished survival battle: a win clears its node; the node is no longer engaged; the
+		/// heroes keep the state they ended in (health, shields) for the day's next battles.
+		/// </summary>
+		private void FinishSurvivalBattle(Account account, JsonObject instance, bool conquered, JsonObject heroStatus, long serverNow)
 		{
 			JsonObject state = SurvivalState(account, serverNow);
+			JsonObject kept = state["Characters"] as JsonObject ?? new JsonObject();
+			foreach (var hero in heroStatus ?? new JsonObject())
+			{
+				kept[hero.Key] = hero.Value?.DeepClone();
+			}
+			state["Characters"] = kept;
 			int index = (int)Protocol.AsLong(instance["SurvivalNode"]);
 			JsonArray nodes = (JsonArray)state["Nodes"];
 			if (conquered && index >= 0 && index < nodes.Count && !(bool)nodes[index]["cleared"])
@@ -139,6 +148,7 @@ namespace GameServer
 				state["NumNodesCleared"] = 0;
 				state["EngagedNode"] = -1;
 				state["ActiveBattle"] = null;
+				state["Characters"] = new JsonObject();
 			}
 			return state;
 		}
@@ -146,11 +156,8 @@ namespace GameServer
 		private JsonObject SurvivalUserData(Account account, JsonObject state, long serverNow)
 		{
 			JsonArray nodes = (JsonArray)state["Nodes"];
-			var allCharacters = new JsonObject();
-			foreach (JsonObject hero in ((JsonArray)account.User["CharacterData"]["OwnedCharacters"]).OfType<JsonObject>())
-			{
-				allCharacters[(string)hero["ID"]] = new JsonObject();
-			}
+			// Heroes not yet fought today have no status: the client shows them at full health.
+			JsonNode allCharacters = state["Characters"]?.DeepClone() ?? new JsonObject();
 			return new JsonObject
 			{
 				["nextRolloverTime"] = (serverNow / SecondsPerDay + 1) * SecondsPerDay,
@@ -160,10 +167,22 @@ namespace GameServer
 				["activeBattle"] = state["ActiveBattle"]?.DeepClone(),
 				["activeBattleRewardsTier"] = 0,
 				["lastRegeneratedThreats"] = Protocol.AsLong(state["Day"]) * SecondsPerDay,
-				["nodes"] = nodes.DeepClone(),
+				["nodes"] = new JsonArray(nodes.OfType<JsonObject>().Select(n => (JsonNode)ThreatView(account, n, serverNow)).ToArray()),
 				["abandonedBattleResults"] = new JsonObject(),
 				["playerData"] = new JsonObject { ["team"] = state["Team"].DeepClone(), ["allCharacters"] = allCharacters }
 			};
+		}
+
+		/// <summary>A node as the map shows it: with the battle of its threat (the enemies it fields), not yet fought.</summary>
+		private JsonObject ThreatView(Account account, JsonObject node, long serverNow)
+		{
+			JsonObject view = (JsonObject)node.DeepClone();
+			JsonObject proto = _content.Proto("ThreatNode", (string)node["nodeProtoId"]);
+			string battleId = ((string)proto["ThreatPool"][(string)node["threatId"]]["ScriptedBattleID"]).ToLowerInvariant();
+			JsonObject battle = NewBattleInstance(account, "threat_" + (string)node["nodeProtoId"], battleId, _content.Proto("ScriptedBattle", battleId), new JsonArray(), null, serverNow);
+			battle["IsSurvivalMode"] = true;
+			view["battleInstance"] = battle;
+			return view;
 		}
 		#endregion
 	}

@@ -128,6 +128,12 @@ public class BattleJobsTests
 		}
 	}
 
+	/// <summary>Waits until the screens are done moving, as a player waits before the next tap.</summary>
+	private void Idle()
+	{
+		Assert.True(_game.RunUntil(() => !_game.App.GetUIManager().QueueIsBusy && !_game.App.GetUIManager().IsTransitioning, 20f));
+	}
+
 	private void BackToHub()
 	{
 		if (!_game.InHub())
@@ -255,27 +261,65 @@ public class BattleJobsTests
 	}
 
 	/// <summary>
-	/// Job 12: the survival map lists the day's threat nodes from the content, and a change to the
-	/// survival team is saved on the server.
+	/// Job 12: the laid-out survival room, locked, is unlocked by its tap at the level it asks; its
+	/// next tap opens the map with the day's threats and reward tiers; the first threat opens the
+	/// versus screen, where the team change is saved on the server as the battle starts, and the
+	/// battle ends on the survival reward screen.
 	/// </summary>
 	[Fact]
 	public void TheSurvivalMapListsTheDaysThreatsAndKeepsTheTeam()
 	{
 		BackToHub();
-		SurvivalModeManager survival = _game.App.GetSurvivalModeManager();
-		survival.RefetchData();
-		Assert.True(_game.RunUntil(() => survival.TotalNodes == 2, 10f));
-		Assert.Equal(0, survival.NumNodesCleared);
-		Assert.False(survival.SurvivalModeComplete);
+		GameObject go = new GameObject("SurvivalModeRoom");
+		SurvivalModeWatchtowerRoom room = go.AddComponent<SurvivalModeWatchtowerRoom>();
+		room.roomName = SurvivalModeWatchtowerRoom.RoomName;
+		room.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
+		room.toggleableVFX = new GameObject[0];
+		room.Setup(_game.App, null);
+		Assert.Equal(1, room.PlayerLevelRequirement());
+		// The hero pickers' art: their shard bar's foreground is a sprite.
+		foreach (string picker in new[] { Files.heroPrefab_70, Files.heroPrefab_95, Files.heroPrefab_125 })
+		{
+			UIProgressBar shards = Resources.Load<GameObject>(picker).GetComponent<HeroPickerItemController>().shardsProgress;
+			GameObject bar = new GameObject("Foreground");
+			bar.transform.SetParent(shards.transform, false);
+			shards.foregroundWidget = bar.AddComponent<UISprite>();
+		}
+		Assert.DoesNotContain("EXCEPTION", _game.Run("tap SurvivalModeRoom"));
+		Assert.True(_game.RunUntil(room.IsActivated, 10f));
 
-		Assert.True(survival.RemoveCharacterFromTeam("hero_mystic"));
-		bool? saved = null;
-		survival.FlushTeam(ok => saved = ok);
-		Assert.True(_game.RunUntil(() => saved.HasValue, 10f));
-		Assert.True(saved.Value);
-		survival.RefetchData();
-		Assert.True(_game.RunUntil(() => !survival.PlayerData.ServerTeam.Contains("hero_mystic"), 10f));
-		Assert.Contains("hero_vanguard", survival.PlayerData.ServerTeam);
+		_game.Run("tap SurvivalModeRoom");
+		Assert.True(_game.RunUntil(() => _game.Find("SurvivalModeMapUI_16_9(Clone)") != null, 10f));
+		SurvivalModeMapUIController map = _game.Find("SurvivalModeMapUI_16_9(Clone)").GetComponent<SurvivalModeMapUIController>();
+		Assert.True(_game.RunUntil(() => map.EventGrid.transform.childCount == 2, 10f));
+		Assert.Equal(2, map.RewardGrid.transform.childCount);
+		Assert.Equal("0 of 2 threats cleared", _game.Find("SurvivalModeMapUI_16_9(Clone)/threatSubDescription").GetComponent<UILabel>().text);
+
+		Idle();
+		Assert.DoesNotContain("EXCEPTION", _game.Run("call EventInfoCard ShowVersusScreen"));
+		Assert.True(_game.RunUntil(() => _game.Find("SurvivalModeVersusUI_16_9(Clone)") != null, 10f));
+		Idle();
+		Assert.DoesNotContain("EXCEPTION", _game.Run("call SurvivalModeVersusUI_16_9(Clone) OnRemoveHeroFromSuperTeam hero_mystic"));
+		// The battle is presented (arena scene, prefabs) and played by the auto toggle.
+		BattlePresentationTests.BattlePrefabs();
+		Resources.Load<GameObject>("Prefabs/UI/Prefabs/UI/loading_16_9").GetComponent<LoadingScreenHub>().logoSpinnerPrefab.GetComponent<BusyIndicatorController>().TextureList = new[] { new Texture2D(1, 1) };
+		UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> arena = (scene, mode) =>
+		{
+			if (scene.name == "arena_rooftop_scene") BattleSceneLayout();
+		};
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += arena;
+		_game.App.GetOptionsManager().SetBool(OptionsManager.AutoPlayKey, true);
+		Assert.DoesNotContain("EXCEPTION", _game.Run("call SurvivalModeVersusUI_16_9(Clone) StartBattle"));
+		bool ended = _game.RunUntil(() => _game.Find("rewards.ui.survival_16_9(Clone)") != null, 90f);
+		_game.App.GetOptionsManager().SetBool(OptionsManager.AutoPlayKey, false);
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded -= arena;
+		Assert.True(ended);
+		Assert.Equal("1", _game.Find("rewards.ui.survival_16_9(Clone)").GetComponent<SurvivalModeRewardScreenHub>().threatsClearedNumLabel.text);
+		string team = _game.Server.Accounts.Find(_game.App.GetAlvitiaNet().TransactionEngine.Identity.AccountId).User["SurvivalMode"]["Team"].ToJsonString();
+		Assert.DoesNotContain("hero_mystic", team);
+		Assert.Contains("hero_vanguard", team);
+		UnityEngine.Object.Destroy(go);
+		BackToHub();
 	}
 
 	private sealed class BattleFinishedListener : IEventListener

@@ -121,8 +121,10 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Assert.False(hub.FreeSpinButton.gameObject.activeSelf);
 		Assert.True(hub.SpinButton.gameObject.activeSelf);
 		Assert.Equal("10", hub.SpinButton.cost.text);
+		Reward free = wheel.GetCollectedReward();
 		Assert.DoesNotContain("EXCEPTION", _game.Run("call " + DailySpinRewardsPopupHub.UIKey + "_16_9(Clone) SpinButtonClick"));
-		Assert.True(_game.RunUntil(() => (long)User["ProfileData"]["DailySpin"]["SpinsToday"] == 2L, 20f));
+		Assert.True(_game.RunUntil(() => wheel.GetCollectedReward() != free, 20f));
+		Assert.Equal(2L, (long)User["ProfileData"]["DailySpin"]["SpinsToday"]);
 		Assert.Equal(antimatter - 10 + AntimatterOf(wheel.GetCollectedReward()), Currency("Antimatter"));
 	}
 
