@@ -33,8 +33,16 @@ public sealed class GameSession : IDisposable
 		Program.CreateBootScene();
 		BootLog = Run("wait 0");
 		BootLog += Capture(() => RunUntil(InHub, 120f));
+		// A new player: the tutorial greets them in the hub, and they close its popup as a player
+		// would; the tests after it start as a returning player.
+		BootLog += Capture(() => RunUntil(() => Find("genericconfirmation_16_9(Clone)") != null, 20f));
+		TutorialScreen = Run("screen");
+		BootLog += Run("call genericconfirmation_16_9(Clone) HandleOk");
 		HubScreen = Run("screen");
 	}
+
+	/// <summary>What the screen showed when the tutorial greeted the new player in the hub.</summary>
+	public string TutorialScreen { get; private set; }
 
 	/// <summary>What the screen showed when the boot entered the hub (later tests move on from it).</summary>
 	public string HubScreen { get; private set; }

@@ -134,14 +134,19 @@ public class HubAllianceChatJobsTests
 		public void OnMessageReceived(List<ChatMessage> messages, int newMessageIndex, int newMessageCount) { Received.AddRange(messages); }
 	}
 
+	/// <summary>
+	/// Job 27: the booted new player went from the start through the tutorial (the switch to the
+	/// hub, its welcome popup, its end), which the server keeps seen, so it never runs again.
+	/// </summary>
 	[Fact]
 	public void Job27_FtueSeenFlagIsMarkedOnTheServer()
 	{
-		ProfileData data = _game.App.GetProfile().ProfileData;
-		Json.Value reply = null;
-		data.TryMarkAsSeen("ftue_alliance_intro", _game.App.GetTrackingManager(), r => reply = r, e => reply = e);
-		Await(() => reply);
-		Assert.Contains("ftue_alliance_intro", ServerUser["ProfileData"]["SeenFlags"].ToJsonString());
+		Assert.Contains("Welcome to the watchtower", _game.TutorialScreen);
+		string[] steps = { "FTUEStart", "FTUEWelcome", "FTUEEnd" };
+		Assert.True(_game.RunUntil(() => steps.All(ServerUser["ProfileData"]["SeenFlags"].ToJsonString().Contains) && steps.All(_game.App.GetProfile().ProfileData.HasSeen), 20f));
+		Assert.True(_game.App.GetFTUEManager().IsFTUEComplete());
+		Assert.False(_game.App.GetFTUEManager().TriggerEvent("InitPhase"));
+		Assert.False(_game.App.GetFTUEManager().TriggerEvent(FTUETrigger.EnterWatchtowerTrigger));
 	}
 
 	[Fact]
