@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.IO;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 // The engine stand-in's frame loop and objects are one per process: tests take turns.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -128,6 +129,21 @@ public class BootJobTests
 	public void BootLogsInAndEntersTheHub()
 	{
 		Assert.True(_game.InHub(), _game.BootLog.Length > 4000 ? _game.BootLog.Substring(_game.BootLog.Length - 4000) : _game.BootLog);
-		Assert.False(string.IsNullOrEmpty(_game.App.GetAlvitiaNet().TransactionEngine.Identity.AccountId));
+		string account = _game.App.GetAlvitiaNet().TransactionEngine.Identity.AccountId;
+		Assert.False(string.IsNullOrEmpty(account));
+		Assert.DoesNotContain("EXCEPTION", _game.BootLog);
+
+		// The hub screen is its own class, showing the player and the currencies that the server keeps.
+		System.Text.Json.Nodes.JsonNode profile = _game.Server.Accounts.Find(account).User["ProfileData"];
+		Assert.Contains("watchtower.ui_16_9(Clone)  [WatchtowerUIController]", _game.HubScreen);
+		Assert.Contains("usernameLabel  label=\"" + (string)profile["Name"] + "\"", _game.HubScreen);
+		Assert.Contains("userLevelLabel  label=\"Level " + (long)profile["Level"] + "\"", _game.HubScreen);
+		UITopBarHub topBar = Object.FindObjectOfType<WatchtowerUIController>().TopBarHub;
+		foreach (string currency in new[] { "HeroPoints", "Energy", "Stamina" })
+		{
+			Transform slot;
+			Assert.True(topBar.TryGetCurrencyTransform(currency, out slot), currency);
+			Assert.StartsWith(((long)profile["Currencies"][currency]).ToString(), slot.Find("label").GetComponent<UILabel>().text);
+		}
 	}
 }
