@@ -159,6 +159,9 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Assert.True(_game.RunUntil(() => Currency("HeroPoints") == heroPoints + drip.GetMaxCurrencyAmount() && marker.label.text == "Resting", 20f));
 		Assert.NotEmpty(Object.FindObjectsOfType<FloatUpAnimation>());
 		Assert.Contains(AndroidDevice.ScheduledNotifications, n => n.Contains("|dailydrip_full|"));
+		Transform slot;
+		Assert.True(Object.FindObjectOfType<WatchtowerUIController>().TopBarHub.TryGetCurrencyTransform("HeroPoints", out slot));
+		Assert.True(_game.RunUntil(() => slot.GetComponent<ProfileDataViewCurrencyElement>()._uiTarget.label.text == Currency("HeroPoints").ToString(), 20f));
 
 		_game.Run("tap DailyDripRoom");
 		Assert.True(_game.RunUntil(() => Shown(DailyDripPopupUI.UIKey), 20f));
