@@ -206,8 +206,8 @@ public class AffectedByAbilityRequirement : Requirement
         {
             ExecutionHistory execHistory = history[i];
             AbilityExecutionResultType result = execHistory.executionResult;
-            // A wanted result of All also matches critical hits, besides executions whose stored
-            // result is itself All.
+            // A wanted result of Hit also matches critical hits, besides executions whose stored
+            // result is itself Hit.
             bool checkResult = result == _abilityResult ||
                                (_abilityResult == AbilityExecutionResultType.Hit &&
                                 result == AbilityExecutionResultType.CriticalHit);
