@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the store (soft-currency purchases, paid refreshes, pack look-ins),
+// Stand-in for the game's server: the store (soft-currency purchases, real-money purchases for a billing receipt, paid refreshes, pack look-ins),
 // the daily drip and mission collection.
 using System;
 using System.Collections.Generic;
@@ -23,7 +23,9 @@ namespace GameServer
 		/// <summary>
 		/// Body {"offerId", "costs": {currency: amount}}: buys a soft-currency offer. The costs sent
 		/// must be the offer's, the player must afford them and be under its purchase limit. Offers
-		/// with an IAPPackageId are paid through the platform's billing and are refused here. A pack
+		/// with an IAPPackageId are paid through the platform's billing: the body then carries
+		/// {"offerId", "receipt", "signature"}, and the offer is given only for a receipt of a paid
+		/// purchase (purchaseState 0) of that product whose order was not given before. A pack
 		/// (offer with "LookInRewards") gives one reward drawn from each of its panels; other offers
 		/// give their "Rewards"; an offer of a special offer is kept in that special offer's purchases.
 		/// Replies the rewards given, as an array.
@@ -40,7 +42,7 @@ namespace GameServer
 
 			string error = null;
 			if (offer == null) error = "no_such_offer";
-			else if (!string.IsNullOrEmpty((string)offer["IAPPackageId"])) error = "offer_needs_billing";
+			else if (!string.IsNullOrEmpty((string)offer["IAPPackageId"])) error = TakeReceipt(profile, (string)offer["IAPPackageId"], (string)body["receipt"]);
 			else if (Protocol.AsLong(offer["PurchaseLimit"]) > 0 && Protocol.AsLong(purchased[id]) >= Protocol.AsLong(offer["PurchaseLimit"])) error = "purchase_limit_reached";
 			else if (cost.Count != asked.Count || cost.Any(c => Protocol.AsLong(asked[c.Key]) != Protocol.AsLong(c.Value))) error = "cost_changed";
 			else error = TakeCost(profile, cost);
@@ -78,6 +80,23 @@ namespace GameServer
 
 			reply["result"] = given;
 			return reply;
+		}
+
+		/// <summary>
+		/// Checks a billing receipt ({"orderId", "productId", "purchaseState", ...}) for the product
+		/// and keeps its order in ProfileData.IAPOrders so that it is given once. Null when good.
+		/// </summary>
+		private static string TakeReceipt(JsonObject profile, string productId, string receipt)
+		{
+			JsonObject paid = null;
+			try { paid = string.IsNullOrEmpty(receipt) ? null : JsonNode.Parse(receipt) as JsonObject; }
+			catch (System.Text.Json.JsonException) { }
+			if (paid == null) return "offer_needs_billing";
+			if ((string)paid["productId"] != productId || Protocol.AsLong(paid["purchaseState"]) != 0 || string.IsNullOrEmpty((string)paid["orderId"])) return "receipt_invalid";
+			if (!(profile["IAPOrders"] is JsonArray orders)) profile["IAPOrders"] = orders = new JsonArray();
+			if (orders.Any(o => (string)o == (string)paid["orderId"])) return "receipt_already_used";
+			orders.Add((string)paid["orderId"]);
+			return null;
 		}
 
 		/// <summary>

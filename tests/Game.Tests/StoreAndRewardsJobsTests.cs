@@ -57,9 +57,12 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		_game.Run("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
 	}
 
-	/// <summary>Job 18: the store opens from the hub; a soft-currency offer is bought, a real-money one is not paid.</summary>
+	/// <summary>
+	/// Job 18: the store opens from the hub; a soft-currency offer is bought; a real-money one is
+	/// refused with a sign-in popup while billing is unpaid, and given for the billing receipt once paid.
+	/// </summary>
 	[Fact]
-	public void StoreSellsASoftCurrencyOfferAndLeavesTheRealMoneyOneUnpaid()
+	public void StoreSellsASoftCurrencyOfferAndARealMoneyOneOnlyWhenPaid()
 	{
 		Idle();
 		((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).OpenStore(StoreProductType.Currency);
@@ -73,9 +76,30 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Assert.Equal(matter + 1000, Currency("Matter"));
 		Assert.Equal(antimatter - 20, Currency("Antimatter"));
 
-		store.PurchaseOffer(store.GetProduct("offer_antimatter_iap"));
-		Wait(2f);
-		Assert.Equal(antimatter - 20, Currency("Antimatter"));
+		Assert.True(_game.RunUntil(() => Object.FindObjectOfType<RewardsPopupHub>() != null, 10f));
+		Object.FindObjectOfType<RewardsPopupHub>().Close();
+		// The confirmation popup's prefab is art: laid out with its controller, as it would be.
+		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
+		Resources.Load<GameObject>(FileUtils.MakeFilePath("Prefabs/UI", "Prefabs/UI/" + GenericConfirmController.UIKey + aspect)).GetComponent<GenericConfirmController>();
+		string signIn = _game.App.GetLocalizationManager().T("tf_android_please_login");
+		Assert.True(store.PurchaseOffer(store.GetProduct("offer_antimatter_iap")));
+		Assert.True(_game.RunUntil(() => Object.FindObjectsOfType<GenericConfirmController>().Any(p => p.description.text == signIn), 20f));
+		Assert.Null(User["ProfileData"]["IAPOrders"]);
+		PopupManager.ClosePopup(Object.FindObjectsOfType<GenericConfirmController>().First(p => p.description.text == signIn));
+
+		AndroidDevice.BillingPaid = true;
+		try
+		{
+			Assert.True(_game.RunUntil(() => _game.App.GetPurchaseManager().IsSetup, 10f));
+			Assert.True(store.PurchaseOffer(store.GetProduct("offer_antimatter_iap")));
+			Assert.True(_game.RunUntil(() => Currency("Antimatter") == antimatter - 20 + 100, 20f));
+			Assert.Single((JsonArray)User["ProfileData"]["IAPOrders"]);
+			Assert.True(_game.RunUntil(() => AndroidDevice.OwnedPurchases.Count == 0 && !_game.App.GetPurchaseManager().IsPurchasePending, 10f));
+		}
+		finally
+		{
+			AndroidDevice.BillingPaid = false;
+		}
 	}
 
 	/// <summary>Job 19: the wheel's free spin gives the reward of the sector the server drew.</summary>

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's Java bridge (UnityEngine.AndroidJavaObject, AndroidJavaClass, AndroidJavaRunnable) and the Android device behind it:
-// the Java classes that the game calls answer plainly: paths give persistentDataPath, the keychain keeps values in a file, billing is not available
-// (nothing is paid), push registration and local notifications are recorded and answered on this machine.
+// the Java classes that the game calls answer plainly: paths give persistentDataPath, the keychain keeps values in a file, billing answers unpaid
+// unless a test's own call sets it paid (BillingPaid; no start option or file sets it), push registration and local notifications are recorded and answered on this machine.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -57,6 +57,27 @@ namespace UnityEngine
 		public static IList<string> ScheduledNotifications { get { lock (_notifications) return _notifications.ToList(); } }
 		/// <summary>Push registration state ("registered", "unregistered" or "").</summary>
 		public static string PushRegistration { get; private set; } = "";
+
+		static bool _billingPaid;
+		static string[] _billingCallback;
+		static readonly List<string> _ownedPurchases = new List<string>();
+
+		/// <summary>
+		/// Whether the device's billing service pays: false (unpaid, billing not supported) unless a
+		/// test sets it. Setting it tells the billing plug-in's callback, as the service does when it
+		/// connects or goes away.
+		/// </summary>
+		public static bool BillingPaid
+		{
+			get { return _billingPaid; }
+			set
+			{
+				_billingPaid = value;
+				if (_billingCallback != null) SendBilling(value ? "billingSupported" : "billingNotSupported", "");
+			}
+		}
+		/// <summary>Receipts of purchases paid and not consumed yet.</summary>
+		public static IList<string> OwnedPurchases { get { lock (_ownedPurchases) return _ownedPurchases.ToList(); } }
 
 		static string DeviceDir { get { string d = Path.Combine(Application.persistentDataPath, "device"); Directory.CreateDirectory(d); return d; } }
 
@@ -118,9 +139,33 @@ namespace UnityEngine
 						return id;
 					}
 
-				// billing: no billing service on this device, so nothing is ever paid
+				// billing: answers through the callback named at init; nothing is paid unless BillingPaid is set
+				case "IabPlugin.init":
+					_billingCallback = new[] { Arg(args, 1), Arg(args, 2) };
+					SendBilling(_billingPaid ? "billingSupported" : "billingNotSupported", "");
+					return null;
 				case "IabPlugin.areInAppPurchasesSupported":
-				case "IabPlugin.areSubscriptionsSupported": return false;
+				case "IabPlugin.areSubscriptionsSupported": return _billingPaid;
+				case "IabPlugin.queryInventory":
+					if (!_billingPaid) { SendBilling("queryInventoryFailed", ""); return null; }
+					// the products asked for, unpriced: no store console sets prices on this machine
+					SendBilling("queryInventorySucceeded", "[" + string.Join(",", (Arg(args, 0) ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+						.Select(sku => "{\"productId\":\"" + sku + "\",\"type\":\"inapp\",\"title\":\"" + sku + "\",\"description\":\"\",\"price\":\"\",\"price_currency_code\":\"\",\"price_amount_micros\":0}")) + "]");
+					return null;
+				case "IabPlugin.purchaseProduct":
+					if (!_billingPaid) { SendBilling("purchaseFailed", ""); return null; }
+					{
+						// a receipt in the billing service's form: the order, the product, the payload the game sent
+						string token = Guid.NewGuid().ToString("N");
+						string receipt = "{\"orderId\":\"GPA." + token.Substring(0, 16) + "\",\"packageName\":\"com.mivalin.xenon\",\"productId\":\"" + Arg(args, 0)
+							+ "\",\"purchaseTime\":" + DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + ",\"purchaseState\":0,\"developerPayload\":\"" + Arg(args, 1) + "\",\"purchaseToken\":\"" + token + "\"}";
+						lock (_ownedPurchases) _ownedPurchases.Add(receipt);
+						SendBilling("purchaseSucceeded", "{\"purchaseData\":" + Quote(receipt) + ",\"signature\":\"\"}");
+						return null;
+					}
+				case "IabPlugin.consumeProduct":
+					lock (_ownedPurchases) _ownedPurchases.Remove(Arg(args, 0));
+					return null;
 
 				// push: registration is answered locally through the callback object the plug-in was made with
 				case "GcmPlugin.register":
@@ -152,6 +197,17 @@ namespace UnityEngine
 					return null;
 			}
 			return null;
+		}
+
+		/// <summary>A billing answer, {"event", "data" (text)}, to the callback named at init.</summary>
+		static void SendBilling(string evt, string data)
+		{
+			if (_billingCallback != null) SendToUnity(_billingCallback[0], _billingCallback[1], "{\"event\":\"" + evt + "\",\"data\":" + Quote(data) + "}");
+		}
+
+		static string Quote(string text)
+		{
+			return "\"" + text.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
 		}
 
 		static string Arg(object[] args, int i) { return args != null && i < args.Length && args[i] != null ? args[i].ToString() : null; }
