@@ -217,14 +217,20 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 
 	/// <summary>
 	/// Job 30: the launch event and the social sign-in event of the boot reach the analytics
-	/// collector, each under its own schema's fingerprint.
+	/// collector, each under the fingerprint of its schema, and decode with that schema to the event.
 	/// </summary>
 	[Fact]
 	public void LaunchEventReachesTheAnalyticsCollector()
 	{
-		long appLaunch = 5667099283280606673;
-		long socialAuth = -4593696057651991511;
-		Assert.True(_game.RunUntil(() => _game.Server.Analytics.Events.Any(e => e.Fingerprint == appLaunch), 30f));
-		Assert.True(_game.RunUntil(() => _game.Server.Analytics.Events.Any(e => e.Fingerprint == socialAuth), 30f));
+		JsonArray schemas = (JsonArray)JsonNode.Parse(Resources.Load<TextAsset>("Data/SchemaFingerprints").text);
+		foreach (string name in new[] { "applaunch", "socialauth" })
+		{
+			Avro.Schema schema = Avro.Schema.Parse(schemas.Single(e => (string)e["schema"]["name"] == name)["schema"].ToJsonString());
+			long fingerprint = Avro.SchemaNormalization.ParsingFingerprint64(schema);
+			Assert.True(_game.RunUntil(() => _game.Server.Analytics.Events.Any(e => e.Fingerprint == fingerprint), 30f), name);
+			byte[] payload = _game.Server.Analytics.Events.First(e => e.Fingerprint == fingerprint).Payload;
+			var read = new Avro.Generic.GenericDatumReader<Avro.Generic.GenericRecord>(schema, schema).Read(null, new Avro.IO.BinaryDecoder(new System.IO.MemoryStream(payload)));
+			Assert.Equal(name, read["event_name"]);
+		}
 	}
 }
