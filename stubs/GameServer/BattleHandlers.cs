@@ -21,6 +21,8 @@ namespace GameServer
 	public sealed partial class TransactionService
 	{
 		private const long SecondsPerDay = 24 * 3600;
+		/// <summary>The most stars a battle gives (the game's MapStateManager.MaxBattleRating).</summary>
+		private const long MaxBattleRating = 3;
 		private int _battleSerial;
 
 		private void AddBattleHandlers()
@@ -93,7 +95,10 @@ namespace GameServer
 
 			string battleId = (string)instance["ScriptedBattle"];
 			var heroes = ((JsonArray)instance["AttackerCharacters"]).OfType<JsonObject>().Select(c => (string)c["ID"]).ToList();
-			JsonArray rewards = conquered ? WinBattle(account, battleId, heroes, 1) : new JsonArray();
+			// Stars as the game rates a battle (BattleResultData.CombatRating): the most, less one for
+			// each attacker who died in it, and at least one.
+			long deaths = (results["attackCharacterStatus"] as JsonObject ?? new JsonObject()).Count(c => c.Value?["hasBeenDead"] != null && (bool)c.Value["hasBeenDead"]);
+			JsonArray rewards = conquered ? WinBattle(account, battleId, heroes, 1, Math.Max(MaxBattleRating - deaths, 1), serverNow) : new JsonArray();
 			bool survival = instance["IsSurvivalMode"] != null && (bool)instance["IsSurvivalMode"];
 			if (survival)
 			{
@@ -433,7 +438,7 @@ namespace GameServer
 			CountBattle(account, battleId, place, serverNow, times);
 			JsonArray team = Team(account, 0) ?? new JsonArray();
 			var heroes = team.OfType<JsonObject>().Select(s => (string)s["characterId"]).Where(h => !string.IsNullOrEmpty(h)).ToList();
-			JsonArray rewards = WinBattle(account, battleId, heroes, times);
+			JsonArray rewards = WinBattle(account, battleId, heroes, times, 0, serverNow);
 			Changed(account);
 
 			var instance = new JsonObject { ["CampaignId"] = place.CampaignId, ["MapId"] = place.MapId, ["NodeId"] = place.NodeId };
@@ -446,9 +451,10 @@ namespace GameServer
 		/// <summary>
 		/// A won battle: counted on its map; rewards of the first-win table the first time and of the
 		/// later-win table after (granted, and returned as {Type, ID, Amount, Rank}); the battle's XP
-		/// to the player and to each hero named.
+		/// to the player and to each hero named. The battle keeps its best stars so far; each win
+		/// moves on the player's "WinBattle" mission goals, each hero level gained "LevelUpHero".
 		/// </summary>
-		private JsonArray WinBattle(Account account, string battleId, List<string> heroes, int times)
+		private JsonArray WinBattle(Account account, string battleId, List<string> heroes, int times, long stars, long serverNow)
 		{
 			JsonObject battle = _content.Proto("ScriptedBattle", battleId);
 			var rewards = new JsonArray();
@@ -471,14 +477,17 @@ namespace GameServer
 				}
 				JsonObject mapState = MapStateData(account);
 				mapState["MapState"][battleId] = Wins(account, battleId) + 1;
-				mapState["BattleRating"][battleId] = 3;
+				mapState["BattleRating"][battleId] = Math.Max(Protocol.AsLong(mapState["BattleRating"][battleId]), stars);
 			}
 			long xp = Protocol.AsLong(battle["XP"]) * times;
 			AddPlayerXP(account, xp);
+			long levels = 0;
 			foreach (string hero in heroes)
 			{
-				AddHeroXP(account, hero, xp);
+				levels += AddHeroXP(account, hero, xp);
 			}
+			MissionEvent(account, "WinBattle", times, false, serverNow);
+			MissionEvent(account, "LevelUpHero", levels, false, serverNow);
 			return rewards;
 		}
 
@@ -523,14 +532,14 @@ namespace GameServer
 
 		/// <summary>
 		/// Adds XP to an owned hero; each level's XPtoLevel (HeroLevelCost HeroLevel rows) passed
-		/// raises its level, no higher than its rank's MaxLevel (HeroStats).
+		/// raises its level, no higher than its rank's MaxLevel (HeroStats). Returns the levels gained.
 		/// </summary>
-		private void AddHeroXP(Account account, string heroId, long xp)
+		private long AddHeroXP(Account account, string heroId, long xp)
 		{
 			JsonObject hero = ((JsonArray)account.User["CharacterData"]["OwnedCharacters"]).OfType<JsonObject>().FirstOrDefault(c => (string)c["ID"] == heroId);
 			if (hero == null)
 			{
-				return;
+				return 0;
 			}
 			JsonArray levels = _content.GameData("HeroLevelCost")?["HeroLevel"] as JsonArray ?? new JsonArray();
 			JsonArray ranks = _content.GameData("HeroStats")?[(string)hero["ProtoID"]] as JsonArray;
@@ -543,8 +552,10 @@ namespace GameServer
 				total -= Protocol.AsLong(levels[(int)level - 1][1]);
 				level++;
 			}
+			long gained = level - Math.Max(1, Protocol.AsLong(hero["Level"]));
 			hero["Level"] = level;
 			hero["XP"] = total;
+			return gained;
 		}
 
 		private long Wins(Account account, string battleId)

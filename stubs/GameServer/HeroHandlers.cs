@@ -60,7 +60,9 @@ namespace GameServer
 			{
 				held[item.Key] = Protocol.AsLong(held[item.Key]) - Protocol.AsLong(item.Value);
 			}
+			long level = Math.Max(1, Protocol.AsLong(hero["Level"]));
 			AddHeroXP(account, hero, xp);
+			MissionEvent(account, "LevelUpHero", Protocol.AsLong(hero["Level"]) - level, false, serverNow);
 			Changed(account);
 			return Done(serverNow, new JsonObject { ["Level"] = hero["Level"]?.DeepClone(), ["XP"] = hero["XP"]?.DeepClone() });
 		}
@@ -249,6 +251,7 @@ namespace GameServer
 			{
 				hero = NewHero(protoId, serverNow);
 				((JsonArray)account.User["CharacterData"]["OwnedCharacters"]).Add(hero);
+				MissionEvent(account, "OwnHero", ((JsonArray)account.User["CharacterData"]["OwnedCharacters"]).Count, true, serverNow);
 			}
 			hero["Rank"] = rank + 1;
 			hero["XP"] = 0L;

@@ -1,5 +1,5 @@
 // Stand-in for the game's server: the store (soft-currency purchases, real-money purchases for a billing receipt, paid refreshes, pack look-ins),
-// the daily drip and mission collection.
+// the daily drip, missions moved on by what the player does and their collection.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -231,6 +231,51 @@ namespace GameServer
 		#endregion
 
 		#region Missions
+		/// <summary>
+		/// Moves on the goals of the player's active missions that count the event, as the Mission
+		/// prototypes' goals name it ({"eventID", "count"}): "Login" (a sign-in), "WinBattle" (a battle
+		/// won), "LevelUpHero" (a hero level gained), "OwnHero" (heroes owned, a total). A goal goes up
+		/// by the amount, or to it for a total, no further than its count; a mission whose goals all
+		/// reach their counts becomes Collectable.
+		/// </summary>
+		private void MissionEvent(Account account, string eventId, long amount, bool total, long serverNow)
+		{
+			if (!(account.User?["MissionData"] is JsonObject missions) || (amount <= 0 && !total))
+			{
+				return;
+			}
+			foreach (var entry in missions)
+			{
+				JsonArray goals = _content.Proto("Mission", entry.Key)?["goals"] as JsonArray;
+				if (!(entry.Value is JsonObject mission) || goals == null || (string)mission["state"] != "Active" || !goals.Any(g => (string)g["eventID"] == eventId))
+				{
+					continue;
+				}
+				if (!(mission["storedGoalProgress"] is JsonArray progress))
+				{
+					mission["storedGoalProgress"] = progress = new JsonArray();
+				}
+				bool done = true;
+				for (int i = 0; i < goals.Count; i++)
+				{
+					long count = Protocol.AsLong(goals[i]["count"]);
+					long now = i < progress.Count ? Protocol.AsLong(progress[i]) : 0;
+					if ((string)goals[i]["eventID"] == eventId)
+					{
+						now = Math.Min(count, total ? amount : now + amount);
+					}
+					if (i < progress.Count) progress[i] = now; else progress.Add(now);
+					done &= now >= count;
+				}
+				if (done)
+				{
+					mission["state"] = "Collectable";
+					mission["stateChangeTimestamp"] = serverNow;
+				}
+				Changed(account);
+			}
+		}
+
 		/// <summary>
 		/// Body {"id"}: collects a mission the player has finished (state Collectable in
 		/// "MissionData"). Gives the rewards of its summary (ScriptedBattleRewards prototype named by

@@ -172,6 +172,8 @@ namespace GameServer
 				account.User = _players.CreateNewPlayer(account.Id, name, serverNow);
 				account.Version = 1;
 			}
+			MissionEvent(account, "Login", 1, false, serverNow);
+			MissionEvent(account, "OwnHero", ((JsonArray)account.User["CharacterData"]["OwnedCharacters"]).Count, true, serverNow);
 			account.User["Meta"]["Version"] = account.Version;
 
 			JsonObject reply = Protocol.Ok(serverNow);

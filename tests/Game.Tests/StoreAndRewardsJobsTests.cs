@@ -189,20 +189,29 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Assert.Null(User["Inbox"]["welcome"]);
 	}
 
-	/// <summary>Job 23: the missions screen collects a finished mission.</summary>
+	/// <summary>
+	/// Job 23: levelling a hero moves the training mission on, on the server, to collectable; the
+	/// missions screen collects it. The sign-in of the boot finished the welcome mission.
+	/// </summary>
 	[Fact]
-	public void MissionsScreenCollectsAFinishedMission()
+	public void MissionsScreenCollectsAMissionFinishedByPlay()
 	{
 		Idle();
 		_game.App.GetEventManager().TriggerEvent(new ObjectEvent(MissionsUC.ShowMissionsEventName));
 		Assert.True(_game.RunUntil(() => Shown(MissionsHub.UIKey), 20f));
+		Assert.Equal("Collectable", (string)User["MissionData"]["mission_story_welcome"]["state"]);
+		Assert.Equal("Active", (string)User["MissionData"]["mission_story_training"]["state"]);
+
+		var items = new Dictionary<string, XpItemData> { ["proto_xpitem_small"] = new XpItemData { ProtoId = "proto_xpitem_small", TotalCount = 5, ShoppingCartCount = 1 } };
+		_game.App.GetProfile().PerformApplyXPItemsToHero("hero_mystic", items, new List<Currency>(), v => { });
+		Assert.True(_game.RunUntil(() => _game.App.GetProfile().MissionManager.GetMissionByProtoID("mission_story_training").State == MissionInstance.MissionState.Collectable, 20f));
 		long antimatter = Currency("Antimatter");
 
-		_game.App.GetEventManager().TriggerEvent(new ObjectEvent(MissionsUC.MissionCollectEventName, "mission_story_welcome"));
-		Assert.True(_game.RunUntil(() => _game.App.GetProfile().MissionManager.IsMissionCompleted("mission_story_welcome"), 20f));
+		_game.App.GetEventManager().TriggerEvent(new ObjectEvent(MissionsUC.MissionCollectEventName, "mission_story_training"));
+		Assert.True(_game.RunUntil(() => _game.App.GetProfile().MissionManager.IsMissionCompleted("mission_story_training"), 20f));
 
-		Assert.Equal(antimatter + 20, Currency("Antimatter"));
-		Assert.Contains("mission_story_welcome", ((JsonArray)User["MissionDataFinished"]).Select(n => (string)n));
+		Assert.Equal(antimatter + 30, Currency("Antimatter"));
+		Assert.Contains("mission_story_training", ((JsonArray)User["MissionDataFinished"]).Select(n => (string)n));
 	}
 
 	/// <summary>Job 29: the launch scheduled the come-back and special-offer notifications and registered for push.</summary>
