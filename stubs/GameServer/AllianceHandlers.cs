@@ -432,7 +432,8 @@ namespace GameServer
 		/// The missions of Data/Server/AllianceMissions.json run one after the other, each for its
 		/// "durationHours", counted from the epoch, so every alliance sees the same current and next
 		/// mission. Collective goals count the whole alliance's progress, individual goals the
-		/// player's; progress is the alliance mission points the server has recorded this mission.
+		/// player's; progress is the alliance mission points the server has recorded this mission
+		/// (AllianceMissionEvent).
 		/// </summary>
 		private JsonObject GetMissionInfo(Account account, JsonObject body, long serverNow)
 		{
@@ -450,6 +451,9 @@ namespace GameServer
 
 			var currentJson = (JsonObject)current.DeepClone();
 			currentJson.Remove("durationHours");
+			currentJson.Remove("pointsFor");
+			currentJson.Remove("pointsPer");
+			currentJson.Remove("contributorRewards");
 			currentJson["EndTime"] = end;
 			currentJson["HasSeenMission"] = ((JsonArray)state["seen"]).Any(s => (string)s == account.Id);
 			currentJson["ClaimedGoals"] = state["claimed"][account.Id] != null ? state["claimed"][account.Id].DeepClone() : new JsonArray();
@@ -537,7 +541,35 @@ namespace GameServer
 			return reply;
 		}
 
-		/// <summary>The members of the player's alliance ranked by their points this mission.</summary>
+		/// <summary>
+		/// What a player did, counted by the running alliance mission when its "pointsFor" names it
+		/// ("WinBattle": a campaign battle won, "WinPvPBattle": a PvP match won): "pointsPer" each
+		/// time goes to the player's points this mission and to the alliance's score.
+		/// </summary>
+		private void AllianceMissionEvent(Account account, string eventId, long times, long serverNow)
+		{
+			JsonObject alliance = AllianceOf(account.Id);
+			if (alliance == null || times <= 0)
+			{
+				return;
+			}
+			JsonObject current, next;
+			long start, end;
+			CurrentMission(serverNow, out current, out next, out start, out end);
+			if ((string)current["pointsFor"] != eventId)
+			{
+				return;
+			}
+			long points = Protocol.AsLong(current["pointsPer"]) * times;
+			JsonObject earned = (JsonObject)MissionState(alliance, account.Id, (string)current["ID"], start)["points"];
+			earned[account.Id] = Protocol.AsLong(earned[account.Id]) + points;
+			alliance["score"] = Protocol.AsLong(alliance["score"]) + points;
+		}
+
+		/// <summary>
+		/// The members of the player's alliance ranked by their points this mission, and the
+		/// mission's rewards by contributor rank ("contributorRewards").
+		/// </summary>
 		private JsonObject GetContributors(Account account, JsonObject body, long serverNow)
 		{
 			JsonObject alliance = AllianceOf(account.Id);
@@ -562,7 +594,7 @@ namespace GameServer
 			}
 			JsonObject reply = AllianceReply(serverNow, true, null);
 			reply["result"]["leaderboard"] = board;
-			reply["result"]["rewards"] = new JsonArray();
+			reply["result"]["rewards"] = current["contributorRewards"]?.DeepClone() ?? new JsonArray();
 			return reply;
 		}
 

@@ -452,7 +452,8 @@ namespace GameServer
 		/// A won battle: counted on its map; rewards of the first-win table the first time and of the
 		/// later-win table after (granted, and returned as {Type, ID, Amount, Rank}); the battle's XP
 		/// to the player and to each hero named. The battle keeps its best stars so far; each win
-		/// moves on the player's "WinBattle" mission goals, each hero level gained "LevelUpHero".
+		/// moves on the player's "WinBattle" mission goals and alliance mission, each hero level
+		/// gained "LevelUpHero".
 		/// </summary>
 		private JsonArray WinBattle(Account account, string battleId, List<string> heroes, int times, long stars, long serverNow)
 		{
@@ -487,6 +488,7 @@ namespace GameServer
 				levels += AddHeroXP(account, hero, xp);
 			}
 			MissionEvent(account, "WinBattle", times, false, serverNow);
+			AllianceMissionEvent(account, "WinBattle", times, serverNow);
 			MissionEvent(account, "LevelUpHero", levels, false, serverNow);
 			return rewards;
 		}

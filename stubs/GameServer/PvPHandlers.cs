@@ -162,6 +162,7 @@ namespace GameServer
 			if (won)
 			{
 				match["cleared"] = true;
+				AllianceMissionEvent(account, "WinPvPBattle", 1, serverNow);
 			}
 			battle.Remove("AttackerCharacters");
 			battle.Remove("AttackerSuperteam");

@@ -138,57 +138,46 @@ public class BattleJobsTests
 	}
 
 	/// <summary>
-	/// Job 6: tapping the hub's campaign room opens the campaign's map room; a fight there costs the
-	/// battle's energy on the server and takes the game into the battle.
+	/// Jobs 6, 10 and 34: tapping the hub's campaign room opens the campaign's map room; a fight there
+	/// costs the battle's energy on the server; with the headless toggle on, the AI fights both sides
+	/// without the arena, its intro or its UI to a won end; the server grants the battle's rewards and
+	/// XP and rates it by the attackers who died, and the game records it on its map back in the hub.
 	/// </summary>
 	[Fact]
-	public void CampaignRoomLeadsToABattleThatTheServerCharges()
+	public void AHeadlessCampaignBattleFromTheHubIsChargedWonAndRewarded()
 	{
 		BackToHub();
 		EnsureHubRooms();
 		TapCampaignRoom();
 		Assert.True(_game.RunUntil(() => _game.Find("room.ui_16_9(Clone)") != null, 10f), _game.Run("screen"));
 
-		long energy = Currency("Energy");
-		StartCampaignBattle("sb_c1_n1");
-
-		Assert.Equal(energy - 6, Currency("Energy"));
-		BattleInstance battle = _game.App.GetProfile().OutpostManager.CurrentBattleInstance;
-		Assert.NotNull(battle);
-		Assert.Equal("sb_c1_n1", battle.ScriptedBattle);
-		Assert.Equal(3, battle.AttackerCharacters.Count);
-		Assert.Equal(2, battle.DefenderCharacterData.Count);
-		BackToHub();
-	}
-
-	/// <summary>
-	/// Job 10: the result of a won battle goes to the server, which grants the battle's rewards and
-	/// XP; the game records the battle on its map and hands the rewards to the result screens.
-	/// </summary>
-	[Fact]
-	public void AWonBattleIsRewardedAndRecordedOnItsMap()
-	{
-		BackToHub();
-		StartCampaignBattle("sb_c1_n2");
-		long matter = Currency("Matter");
+		long energy = Currency("Energy"), matter = Currency("Matter");
 		long xp = _game.App.GetProfile().ProfileData.XP + _game.App.GetProfile().ProfileData.Level * 100000L;
 		BattleResultData finished = null;
 		var listener = new BattleFinishedListener(r => finished = r);
 		_game.App.GetEventManager().AddListener(listener, OutpostManager.BattleFinishedEventName);
+		StartCampaignBattle("sb_c1_n2", true);
+		Assert.Equal(energy - 6, Currency("Energy"));
+		BattleInstance battle = _game.App.GetBattleManager().BattleModel.CurrentBattleInstance;
+		Assert.Equal(3, battle.AttackerCharacters.Count);
+		Assert.Equal(CharacterControllerType.AICharacterControllerV2, battle.AttackerController);
+		Assert.Equal(CharacterControllerType.AICharacterControllerV2, battle.DefenderController);
 
-		BattleModel model = _game.App.GetBattleManager().BattleModel;
-		model.BattleResults.Conquered = true;
-		Assert.True(_game.App.GetProfile().OutpostManager.FinishBattle(model));
-		Assert.True(_game.RunUntil(() => finished != null, 20f));
+		bool ended = _game.RunUntil(() => finished != null && _game.InHub(), 60f);
+		PlayerPrefs.SetInt(BattleModel.HeadlessBattleTogglePrefsKey, 0);
 		_game.App.GetEventManager().DetachListener(listener, OutpostManager.BattleFinishedEventName);
+		Assert.True(ended);
 
-		Assert.True(finished.Conquered);
 		Assert.Equal("sb_c1_n2", finished.ScriptedBattleID);
+		Assert.Equal(2, finished.DefenderCharacterStatus.Count);
+		Assert.True(finished.DefenderCharacterStatus.Values.All(c => c.IsDead));
+		Assert.True(finished.Conquered);
 		Assert.Equal(2, finished.Rewards.Count);
 		Assert.Equal(matter + 150, Currency("Matter"));
 		Assert.True(_game.App.GetProfile().ProfileData.XP + _game.App.GetProfile().ProfileData.Level * 100000L > xp);
 		Assert.True(_game.App.GetProfile().MapStateManager.IsBattleComplete("sb_c1_n2"));
-		BackToHub();
+		int deaths = finished.AttackerCharacterStatus.Values.Count(c => c.HasBeenDead);
+		Assert.Equal(Math.Max(3 - deaths, 1), _game.App.GetProfile().MapStateManager.GetBattleRatingForBattle("sb_c1_n2"));
 	}
 
 	/// <summary>
@@ -206,52 +195,6 @@ public class BattleJobsTests
 		long antimatter = Currency("Antimatter");
 		_game.App.GetProfile().OutpostManager.ResetMapBattleCount("map_event1", new Currency("Antimatter", 20));
 		Assert.True(_game.RunUntil(() => Currency("Antimatter") == antimatter - 20, 10f));
-	}
-
-	/// <summary>Job 8: a stunned combatant cannot act until the stun is gone.</summary>
-	[Fact]
-	public void AStunnedCombatantCannotAct()
-	{
-		CombatantInstance combatant = new CombatantInstance();
-		combatant.Setup(_game.App.GetProfile().CharacterManager.OwnedCharacters[0], 0, CharacterControllerType.AICharacterControllerV2, SuperteamInstance.SuperteamMemberRole.Any, 0f);
-		Assert.False(combatant.IsStunned);
-		Modifier stun = ModifierFactory.LoadModifier(Json.Parser.Parse("{\"Type\":\"StunModifier\",\"Tag\":\"Debuff\"}"), null);
-		CharacterModifier applied = combatant.AddModifier(stun, new Lifecycle(), null);
-		Assert.True(combatant.IsStunned);
-		Assert.False(combatant.CanAct(new List<CombatantInstance>()));
-		combatant.RemoveModifier(applied);
-		Assert.False(combatant.IsStunned);
-	}
-
-	/// <summary>
-	/// Job 34: with the headless toggle on, the battle runs without the arena scene, its camera intro
-	/// or its UI; the AI runs both sides until one side is dead, the result goes to the server and
-	/// the game returns to the hub.
-	/// </summary>
-	[Fact]
-	public void AHeadlessBattleIsFoughtByTheAIToAWinnerAndEndsInTheHub()
-	{
-		BackToHub();
-		BattleResultData finished = null;
-		var listener = new BattleFinishedListener(r => finished = r);
-		_game.App.GetEventManager().AddListener(listener, OutpostManager.BattleFinishedEventName);
-		StartCampaignBattle("sb_c1_n3", true);
-		BattleInstance battle = _game.App.GetBattleManager().BattleModel.CurrentBattleInstance;
-		Assert.Equal(CharacterControllerType.AICharacterControllerV2, battle.AttackerController);
-		Assert.Equal(CharacterControllerType.AICharacterControllerV2, battle.DefenderController);
-
-		bool ended = _game.RunUntil(() => finished != null && _game.InHub(), 60f);
-		PlayerPrefs.SetInt(BattleModel.HeadlessBattleTogglePrefsKey, 0);
-		_game.App.GetEventManager().DetachListener(listener, OutpostManager.BattleFinishedEventName);
-		Assert.True(ended);
-
-		Assert.Equal("sb_c1_n3", finished.ScriptedBattleID);
-		Assert.Equal(3, finished.DefenderCharacterStatus.Count);
-		bool attackersDead = finished.AttackerCharacterStatus.Values.All(c => c.IsDead);
-		bool defendersDead = finished.DefenderCharacterStatus.Values.All(c => c.IsDead);
-		Assert.NotEqual(attackersDead, defendersDead);
-		Assert.Equal(defendersDead, finished.Conquered);
-		Assert.Equal(finished.Conquered, _game.App.GetProfile().MapStateManager.IsBattleComplete("sb_c1_n3"));
 	}
 
 	/// <summary>

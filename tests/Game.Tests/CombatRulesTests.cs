@@ -175,53 +175,54 @@ public class CombatRulesTests
 
 		/// <summary>
 		/// A hero's basic strike (from the content) takes the physical damage its stats give off the
-		/// target's health, and records it.
+		/// target's health, and records it; a roll below the attacker's CriticalChance makes it
+		/// critical, the hit times CriticalDamage. Stat modifiers on the attacker and the defender
+		/// change the stats the damage reads, and one on the move the ability's share of its stat.
 		/// </summary>
 		[Fact]
-		public void AHeroStrikeHitsForThePhysicalDamageOfItsStats()
+		public void AStrikeHitsForThePhysicalDamageOfItsStatsCriticalsAndModifiers()
 		{
 			CombatantInstance vanguard = Combatant("proto_hero_vanguard", BattleManager.AttackerFactionID);
 			CombatantInstance striker = Combatant("proto_hero_striker", BattleManager.DefenderFactionID);
 			MoveInstance strike = vanguard.GetSelectableMoveByType(CombatAbility.AbilityMoveType.Basic);
 			DamageCombatAbility damage = Assert.IsType<DamageCombatAbility>(strike.Abilities[0]);
+			float critChance = vanguard.GetStat(HeroStat.CriticalChance);
+			float critDamage = vanguard.GetStat(HeroStat.CriticalDamage);
 
 			int expected = PhysicalDamage(vanguard.GetStat(HeroStat.Strength), striker.GetStat(HeroStat.Agility), striker.GetStat(HeroStat.DRMod),
 				damage.StatValue / 100f * vanguard.GetStat(HeroStat.AtkMod));
 			int health = striker.CurrentHealth;
-			MoveHistory history = Use(strike, vanguard, striker, 50);
+			// A roll at or above the critical chance is a plain hit; one below it is critical.
+			MoveHistory history = Use(strike, vanguard, striker, critChance);
 
 			Assert.Equal(health - expected, striker.CurrentHealth);
 			ExecutionHistory hit = history.abilityHistoryList[0].executionList[0];
 			Assert.Equal(AbilityExecutionResultType.Hit, hit.executionResult);
 			Assert.Equal(expected, hit.value);
 			Assert.True(expected > 1 && expected < health, "one strike deals " + expected + " of " + health);
-		}
 
-		/// <summary>
-		/// Stat modifiers on the attacker and the defender change the stats the damage reads, and
-		/// one on the move changes the ability's own share of its damage stat.
-		/// </summary>
-		[Fact]
-		public void StatModifiersOnAttackerDefenderAndMoveChangeTheDamage()
-		{
-			CombatantInstance vanguard = Combatant("proto_hero_vanguard", BattleManager.AttackerFactionID);
-			CombatantInstance striker = Combatant("proto_hero_striker", BattleManager.DefenderFactionID);
+			ExecutionHistory crit = Use(strike, vanguard, striker, critChance - 1).abilityHistoryList[0].executionList[0];
+			Assert.Equal(AbilityExecutionResultType.CriticalHit, crit.executionResult);
+			Assert.Equal((int)Math.Floor(expected * critDamage), crit.value);
+			Assert.Equal(health - expected - crit.value, striker.CurrentHealth);
+			Assert.InRange(critDamage, 1f, 5f);
+
+			// +50% Strength on the attacker, +1 DRMod on the defender, and the move's own +50 on
+			// its damage stat (a Flat value adds to the ability's StatValue of 100).
+			vanguard = Combatant("proto_hero_vanguard", BattleManager.AttackerFactionID);
+			striker = Combatant("proto_hero_striker", BattleManager.DefenderFactionID);
 			float strength = vanguard.GetStat(HeroStat.Strength);
 			float atkMod = vanguard.GetStat(HeroStat.AtkMod);
 			float drMod = striker.GetStat(HeroStat.DRMod);
-			// +50% Strength on the attacker, +1 DRMod on the defender, and the move's own +50 on
-			// its damage stat (a Flat value adds to the ability's StatValue of 100).
 			AddStatModifier(vanguard, HeroStat.Strength, 50, "Percent");
 			AddStatModifier(striker, HeroStat.DRMod, 1, "Flat");
-			MoveInstance strike = Move(
+			MoveInstance modified = Move(
 				"{\"Type\":\"DamageCombatAbility\",\"TargetType\":\"EnemySingle\",\"AlwaysHit\":true,\"HitChance\":100,\"ExecutionChance\":100," +
 				"\"StatValue\":100,\"ScoringType\":\"Percent\",\"StatModifier\":\"AtkMod\"}",
 				"{\"Type\":\"StatModifier\",\"Stat\":\"AtkMod\",\"Value\":50,\"ScoringType\":\"Flat\"}");
-
-			int expected = PhysicalDamage(strength * 1.5f, striker.GetStat(HeroStat.Agility), drMod + 1, 1.5f * atkMod);
-			int health = striker.CurrentHealth;
-			Use(strike, vanguard, striker, 50);
-
+			expected = PhysicalDamage(strength * 1.5f, striker.GetStat(HeroStat.Agility), drMod + 1, 1.5f * atkMod);
+			health = striker.CurrentHealth;
+			Use(modified, vanguard, striker, 50);
 			Assert.Equal(health - expected, striker.CurrentHealth);
 		}
 
@@ -247,32 +248,6 @@ public class CombatRulesTests
 
 			AddStatModifier(striker, HeroStat.Evasion, 20, "Flat");
 			Assert.Equal(AbilityExecutionResultType.Miss, Use(swing, vanguard, striker, chance - 1).abilityHistoryList[0].executionList[0].executionResult);
-		}
-
-		/// <summary>
-		/// A roll below the attacker's CriticalChance makes the hit critical: the hit times the
-		/// CriticalDamage multiplier.
-		/// </summary>
-		[Fact]
-		public void ACriticalHitMultipliesTheHitByCriticalDamage()
-		{
-			CombatantInstance vanguard = Combatant("proto_hero_vanguard", BattleManager.AttackerFactionID);
-			CombatantInstance striker = Combatant("proto_hero_striker", BattleManager.DefenderFactionID);
-			MoveInstance strike = vanguard.GetSelectableMoveByType(CombatAbility.AbilityMoveType.Basic);
-			float critChance = vanguard.GetStat(HeroStat.CriticalChance);
-			float critDamage = vanguard.GetStat(HeroStat.CriticalDamage);
-
-			// A roll at or above the critical chance is a plain hit; one below it is critical.
-			int health = striker.CurrentHealth;
-			Use(strike, vanguard, striker, critChance);
-			int hit = health - striker.CurrentHealth;
-			MoveHistory history = Use(strike, vanguard, striker, critChance - 1);
-			ExecutionHistory crit = history.abilityHistoryList[0].executionList[0];
-
-			Assert.Equal(AbilityExecutionResultType.CriticalHit, crit.executionResult);
-			Assert.Equal((int)Math.Floor(hit * critDamage), crit.value);
-			Assert.Equal(health - hit - crit.value, striker.CurrentHealth);
-			Assert.InRange(critDamage, 1f, 5f);
 		}
 
 		/// <summary>
@@ -362,10 +337,10 @@ public class CombatRulesTests
 		/// <summary>
 		/// Meters fill in proportion to the Speed stat until the fastest is full, and the fastest
 		/// acts first; a ModifyTurnMeterAbility (with a TurnMeterValueModifier on its move) moves
-		/// the slower one ahead by a share of its meter.
+		/// the slower one ahead by a share of its meter; a killed one neither fills nor acts.
 		/// </summary>
 		[Fact]
-		public void TheFastestActsFirstUntilATurnMeterAbilityMovesAnotherAhead()
+		public void TheFastestActsFirstUntilATurnMeterAbilityMovesAnotherAheadAndTheDeadNeverAct()
 		{
 			BattleModel model = new BattleModel();
 			CombatantInstance striker, vanguard;
@@ -387,31 +362,13 @@ public class CombatRulesTests
 				Use(haste, striker, vanguard, 50);
 				Assert.Equal(before + max * 0.15f, vanguard.CurrentSpeed, 2);
 				Assert.Same(vanguard, SpeedInstance.CalculateNextCombatantInList(Both(striker, vanguard)));
-			}
-			finally
-			{
-				model.Teardown();
-			}
-		}
 
-		/// <summary>
-		/// A killing blow empties the meter, a dead combatant's meter stays empty while the others
-		/// fill, and it is never picked to act.
-		/// </summary>
-		[Fact]
-		public void AKilledCombatantNeitherFillsItsMeterNorActs()
-		{
-			BattleModel model = new BattleModel();
-			CombatantInstance striker, vanguard;
-			SpeedInstance speed = StartMeters(model, "proto_hero_striker", "proto_hero_vanguard", out striker, out vanguard);
-			try
-			{
-				FillUntilSomeoneIsReady(speed);
+				// A killing blow empties the meter; a dead combatant's meter stays empty while the
+				// others fill, and it is never picked to act.
 				MoveInstance execute = Move(
 					"{\"Type\":\"DamageCombatAbility\",\"TargetType\":\"EnemySingle\",\"AlwaysHit\":true,\"HitChance\":100,\"ExecutionChance\":100," +
 					"\"StatValue\":100,\"ScoringType\":\"Percent\",\"StatModifier\":\"HP\"}");
 				MoveHistory history = Use(execute, striker, vanguard, 50);
-
 				Assert.True(vanguard.IsDead);
 				Assert.Equal(0f, vanguard.CurrentSpeed);
 				Assert.Contains(history.abilityHistoryList, a => a.abilityType == DeathCombatAbility.TypeID);
@@ -443,8 +400,9 @@ public class CombatRulesTests
 		}
 
 		/// <summary>
-		/// A stun (the mystic's daze) lasts until the end of the stunned combatant's own next turn,
-		/// not someone else's; a TickLifecycleModifier on the move lengthens it by its value.
+		/// A stunned combatant cannot act. A stun (the mystic's daze) lasts until the end of the
+		/// stunned combatant's own next turn, not someone else's; a TickLifecycleModifier on the
+		/// move lengthens it by its value.
 		/// </summary>
 		[Fact]
 		public void AStunLastsItsTicksOfTheStunnedOnesOwnTurns()
@@ -455,6 +413,7 @@ public class CombatRulesTests
 			daze.AdjustCooldown(-daze.CurrentCooldown);
 			Use(daze, mystic, striker, 50);
 			Assert.True(striker.IsStunned);
+			Assert.False(striker.CanAct(Both(mystic, striker)));
 			EndTurn(mystic, mystic, striker);
 			Assert.True(striker.IsStunned);
 			EndTurn(striker, mystic, striker);

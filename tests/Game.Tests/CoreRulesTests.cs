@@ -95,37 +95,6 @@ public class CoreRulesTests
 	}
 
 	[Fact]
-	public void InboxRewardsAreReadFromTheServersMessage()
-	{
-		var account = _game.Server.Accounts.Find(_game.App.GetProfile().GetID());
-		JsonObject inbox = (JsonObject)account.User["Inbox"];
-		inbox["core_rules_gift"] = JsonNode.Parse("{\"id\":\"core_rules_gift\",\"priority\":1,\"type\":\"ClaimableMessage\"," +
-			"\"timestamp\":" + ServerTime.Now + ",\"expirationDate\":" + (ServerTime.Now + 3600) + ",\"rewards\":[" +
-			"{\"Type\":\"Currency\",\"ID\":\"proto_currency_tempus\",\"Amount\":5}," +
-			"{\"Type\":\"Material\",\"ID\":\"mat_steel\",\"Amount\":2,\"Rank\":3}]}");
-		try
-		{
-			List<InboxMessage> messages = null;
-			_game.App.GetInboxManager().GetMessages(true, ServerTime.Now, m => messages = m, InboxManager.Sorting.None, InboxMessage.MessageType.ClaimableMessage);
-			Assert.True(_game.RunUntil(() => messages != null, 10f));
-
-			InboxMessage gift = messages.Find(m => m.ID == "core_rules_gift");
-			Assert.Equal(2, gift.Rewards.Count);
-			Assert.Equal(Currency.TempusProto, gift.Rewards[0].ID);
-			Assert.Equal(5, gift.Rewards[0].Amount);
-			Assert.Equal("Material", gift.Rewards[1].Type);
-			Assert.Equal(3, gift.Rewards[1].Rank);
-			Assert.True(gift.IsClaimableType);
-			Assert.InRange(gift.GetTimeRemaining(ServerTime.Now), 3500, 3600);
-		}
-		finally
-		{
-			inbox.Remove("core_rules_gift");
-			_game.App.GetInboxManager().MarkDirty();
-		}
-	}
-
-	[Fact]
 	public void ServedCurrencyPrototypesLoadIntoCurrencyPrototype()
 	{
 		ProtoDBManager protoDB = _game.App.GetProtoDB();

@@ -63,8 +63,12 @@ public class HubAllianceChatJobsTests
 		return alliances;
 	}
 
+	/// <summary>
+	/// Jobs 24 and 25: an alliance created from the hub's alliance entry has the player in it, and
+	/// the hub's alliance mission entry then names the mission the alliance is running.
+	/// </summary>
 	[Fact]
-	public void Job24_CreateAllianceThenTheHubFindsThePlayerInIt()
+	public void Job24_25_CreateAllianceThenTheHubFindsThePlayerInItAndItsRunningMission()
 	{
 		_game.Run("call watchtower.ui_16_9(Clone) OnAllianceClick");
 		AllianceController alliances = CreateAlliance("Night Owls");
@@ -81,6 +85,12 @@ public class HubAllianceChatJobsTests
 		Await(() => info);
 		Assert.Equal("Night Owls", info.name);
 		Assert.Equal(1, info.numMembers);
+
+		_game.Run("call watchtower.ui_16_9(Clone) OnAllianceMissionClick");
+		AllianceMissionController missions = _game.App.GetAllianceMissionController();
+		missions.RequestAllianceMissionInfo(false);
+		_game.RunUntil(() => missions.GetCurrentAllianceMissionInfo() != null && missions.GetMissionTimeLeft() > 0, 20f);
+		Assert.True(missions.GetMissionTimeLeft() > 0);
 	}
 
 	private sealed class InfoListener : IEventListener
@@ -88,17 +98,6 @@ public class HubAllianceChatJobsTests
 		private readonly Action<AllianceInfoData> _got;
 		public InfoListener(Action<AllianceInfoData> got) { _got = got; }
 		public bool HandleEvent(IEvent evt) { _got(evt.GetData() as AllianceInfoData); return false; }
-	}
-
-	[Fact]
-	public void Job25_AllianceMissionInfoNamesTheRunningMission()
-	{
-		_game.Run("call watchtower.ui_16_9(Clone) OnAllianceMissionClick");
-		CreateAlliance("Mission Crew");
-		AllianceMissionController missions = _game.App.GetAllianceMissionController();
-		missions.RequestAllianceMissionInfo(false);
-		_game.RunUntil(() => missions.GetCurrentAllianceMissionInfo() != null && missions.GetMissionTimeLeft() > 0, 20f);
-		Assert.True(missions.GetMissionTimeLeft() > 0);
 	}
 
 	[Fact]

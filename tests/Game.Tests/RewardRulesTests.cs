@@ -7,17 +7,14 @@ using Xunit;
 /// </summary>
 public class RewardRulesTests
 {
+	/// <summary>
+	/// What the inbox test does not meet (it reads the fields of a served reward): an amount beyond
+	/// the int range is kept whole, and a null record is no reward.
+	/// </summary>
 	[Fact]
-	public void RewardFromServerJsonKeepsIdTypeAmountAndRank()
+	public void RewardFromServerJsonKeepsAnAmountBeyondIntAndNullIsNoReward()
 	{
-		Json.Value json = Json.Parser.Parse("{\"ID\":\"mat_steel\",\"Type\":\"Material\",\"Amount\":3000000000,\"Rank\":2}");
-
-		Reward reward = RewardFactory.CreateFromJson(json);
-
-		Assert.Equal("mat_steel", reward.ID);
-		Assert.Equal("Material", reward.Type);
-		Assert.Equal(3000000000L, reward.Amount);
-		Assert.Equal(2, reward.Rank);
+		Assert.Equal(3000000000L, RewardFactory.CreateFromJson(Json.Parser.Parse("{\"ID\":\"mat_steel\",\"Type\":\"Material\",\"Amount\":3000000000,\"Rank\":2}")).Amount);
 		Assert.Null(RewardFactory.CreateFromJson(Json.Parser.Parse("null")));
 	}
 

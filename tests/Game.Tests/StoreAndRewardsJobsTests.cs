@@ -52,11 +52,6 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		return _game.Find(uiKey + "_16_9(Clone)") != null;
 	}
 
-	private void Wait(float seconds)
-	{
-		_game.Run("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
-	}
-
 	/// <summary>
 	/// Job 18: the store opens from the hub; a soft-currency offer is bought; a real-money one is
 	/// refused with a sign-in popup while billing is unpaid, and given for the billing receipt once paid.
@@ -76,8 +71,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Assert.Equal(matter + 1000, Currency("Matter"));
 		Assert.Equal(antimatter - 20, Currency("Antimatter"));
 
-		Assert.True(_game.RunUntil(() => Object.FindObjectOfType<RewardsPopupHub>() != null, 10f));
-		Object.FindObjectOfType<RewardsPopupHub>().Close();
+		CloseRewards();
 		// The confirmation popup's prefab is art: laid out with its controller, as it would be.
 		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
 		Resources.Load<GameObject>(FileUtils.MakeFilePath("Prefabs/UI", "Prefabs/UI/" + GenericConfirmController.UIKey + aspect)).GetComponent<GenericConfirmController>();
@@ -95,11 +89,21 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 			Assert.True(_game.RunUntil(() => Currency("Antimatter") == antimatter - 20 + 100, 20f));
 			Assert.Single((JsonArray)User["ProfileData"]["IAPOrders"]);
 			Assert.True(_game.RunUntil(() => AndroidDevice.OwnedPurchases.Count == 0 && !_game.App.GetPurchaseManager().IsPurchasePending, 10f));
+			CloseRewards();
 		}
 		finally
 		{
 			AndroidDevice.BillingPaid = false;
 		}
+	}
+
+	/// <summary>The player closes the purchase's rewards popup (its centre button closes it).</summary>
+	private void CloseRewards()
+	{
+		Assert.True(_game.RunUntil(() => _game.App.GetPopupManager().IsDisplayingPopup && Shown(RewardsPopupHub.UIKey), 10f));
+		// Blank art: the popup is a plain UIElement; its centre button closes it.
+		_game.Find(RewardsPopupHub.UIKey + "_16_9(Clone)").GetComponent<UIElement>().Close();
+		Assert.True(_game.RunUntil(() => !_game.App.GetPopupManager().IsDisplayingPopup, 10f));
 	}
 
 	/// <summary>Job 19: the wheel's free spin gives the reward of the sector the server drew.</summary>
@@ -166,7 +170,10 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Assert.False(bonuses.CanCollectDailyLoginReward);
 	}
 
-	/// <summary>Job 22: the welcome mail is claimed from the inbox and its reward given.</summary>
+	/// <summary>
+	/// Job 22: the welcome mail is read from the server's message with its rewards (type, id,
+	/// amount, rank), claimed from the inbox, and its rewards given.
+	/// </summary>
 	[Fact]
 	public void InboxWelcomeMailIsClaimed()
 	{
@@ -178,6 +185,8 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Assert.True(_game.RunUntil(() => messages != null, 20f));
 		Assert.True(_game.RunUntil(() => Shown(InboxUIHub.UIKey), 20f));
 		InboxMessage welcome = messages.Single(m => m.ID == "welcome");
+		Assert.True(welcome.IsClaimableType);
+		Assert.Equal(new[] { "Currency proto_currency_matter 250 0", "Material proto_material_alloy 2 1" }, welcome.Rewards.Select(r => r.Type + " " + r.ID + " " + r.Amount + " " + r.Rank));
 
 		long matter = Currency("Matter");
 		bool? claimed = null;
@@ -186,6 +195,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 
 		Assert.True(claimed.Value);
 		Assert.Equal(matter + 250, Currency("Matter"));
+		Assert.Contains(((JsonArray)User["InventoryData"]["GearMaterials"]).OfType<JsonObject>(), m => (string)m["ID"] == "proto_material_alloy" && (long)m["RK"] == 1 && (long)m["NUM"] == 2);
 		Assert.Null(User["Inbox"]["welcome"]);
 	}
 
