@@ -38,6 +38,8 @@ namespace GameServer
 		public AccountStore Accounts { get { return _accounts; } }
 		public ContentStore Content { get { return _content; } }
 		public AnalyticsService Analytics { get { return _analytics; } }
+		/// <summary>The settings of this run (the client version gates are read on each request).</summary>
+		public ServerOptions Options { get { return _options; } }
 
 		/// <summary>
 		/// Builds the content from the data sources, then starts listening. A port of 0 takes a free
@@ -51,6 +53,7 @@ namespace GameServer
 			_chat = new ChatService();
 			_analytics = new AnalyticsService();
 			_transactions.Chat = _chat;
+			_transactions.Options = _options;
 
 			GamePort = Listen(_options.GamePort, HandleGame);
 			InfoPort = Listen(_options.InfoPort, HandleInfo);

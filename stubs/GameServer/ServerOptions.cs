@@ -18,10 +18,20 @@ namespace GameServer
 		public string EnvironmentName = "localhost";
 		/// <summary>The folder 002_TELNOREN (Data/ and Resources/ are read from it).</summary>
 		public string GameFolder;
+		/// <summary>
+		/// The oldest client build served (compared with the build number a client sends as its
+		/// GateVersion): an older client gets the hard gate and must update. None by default.
+		/// </summary>
+		public string MinimumClientVersion;
+		/// <summary>The newest client build: an older client is told an update is out (the soft gate). None by default.</summary>
+		public string LatestClientVersion;
+		/// <summary>Where a gated client updates from (its store page).</summary>
+		public string UpdateUrl = "market://details?id=com.mivalin.xenon";
 
 		/// <summary>
-		/// --port N, --info-port N, --content-port N, --env NAME, --game-folder DIR. Port 0 asks the
-		/// system for a free port (see GameServerHost for the port actually bound).
+		/// --port N, --info-port N, --content-port N, --env NAME, --game-folder DIR,
+		/// --min-client-version V, --latest-client-version V. Port 0 asks the system for a free port
+		/// (see GameServerHost for the port actually bound).
 		/// </summary>
 		public static ServerOptions Parse(string[] args)
 		{
@@ -36,6 +46,8 @@ namespace GameServer
 					case "--content-port": options.ContentPort = int.Parse(value); i++; break;
 					case "--env": options.EnvironmentName = value; i++; break;
 					case "--game-folder": options.GameFolder = value; i++; break;
+					case "--min-client-version": options.MinimumClientVersion = value; i++; break;
+					case "--latest-client-version": options.LatestClientVersion = value; i++; break;
 					default: throw new ArgumentException("unknown argument: " + args[i]);
 				}
 			}

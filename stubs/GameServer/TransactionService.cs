@@ -62,6 +62,9 @@ namespace GameServer
 			AddChatAndOptionsHandlers();
 		}
 
+		/// <summary>The settings of the run (the host sets it); the client version gates are read from it.</summary>
+		public ServerOptions Options { get; set; }
+
 		/// <summary>
 		/// A hash of the served action names: it changes whenever the set of transactions does.
 		/// </summary>
@@ -114,6 +117,7 @@ namespace GameServer
 			{
 				reply["extra"] = new JsonObject();
 			}
+			Gate(body, (JsonObject)reply["extra"]);
 			return reply;
 		}
 
@@ -133,7 +137,46 @@ namespace GameServer
 				["AssetProtocol"] = "http",
 				["DataProtocol"] = "http"
 			};
+			Gate(body, (JsonObject)reply["result"]);
 			return reply;
+		}
+
+		/// <summary>
+		/// The update gate for the client build that asked (its "GateVersion"): older than the
+		/// minimum client version it gets "HardGate", older than the latest "SoftGate", each the
+		/// page to update from. Without those settings nothing is gated.
+		/// </summary>
+		private void Gate(JsonObject body, JsonObject into)
+		{
+			string build = body["GateVersion"]?.ToString();
+			if (Older(build, Options?.MinimumClientVersion))
+			{
+				into["HardGate"] = Options.UpdateUrl;
+			}
+			else if (Older(build, Options?.LatestClientVersion))
+			{
+				into["SoftGate"] = Options.UpdateUrl;
+			}
+		}
+
+		/// <summary>True when the dotted build number is below the other, part by part ("9" &lt; "10").</summary>
+		private static bool Older(string build, string than)
+		{
+			if (string.IsNullOrEmpty(build) || string.IsNullOrEmpty(than))
+			{
+				return false;
+			}
+			string[] a = build.Split('.'), b = than.Split('.');
+			for (int i = 0; i < Math.Max(a.Length, b.Length); i++)
+			{
+				long x = i < a.Length && long.TryParse(a[i], out long p) ? p : 0;
+				long y = i < b.Length && long.TryParse(b[i], out long q) ? q : 0;
+				if (x != y)
+				{
+					return x < y;
+				}
+			}
+			return false;
 		}
 
 		/// <summary>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Text.Json.Nodes;
 using UnityEngine;
@@ -91,6 +92,35 @@ public class CoreRulesTests
 		finally
 		{
 			profile.Load(Json.Parser.Parse(account.User.ToJsonString()));
+		}
+	}
+
+	/// <summary>
+	/// The update gate: once the server's latest client version is above this build, the answers
+	/// to the store opened from the hub say so, and the game shows its update popup over the store.
+	/// </summary>
+	[Fact]
+	public void AServerWithANewerClientOutMakesTheGameShowItsUpdatePopup()
+	{
+		// The confirmation popup's prefab is art: laid out with its controller, as it would be.
+		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
+		Resources.Load<GameObject>(FileUtils.MakeFilePath("Prefabs/UI", "Prefabs/UI/" + GenericConfirmController.UIKey + aspect)).GetComponent<GenericConfirmController>();
+		string title = _game.App.GetLocalizationManager().T("gate_softgate_title");
+		_game.Server.Options.LatestClientVersion = (long.Parse(_game.App.GetBuildNumber()) + 1).ToString();
+		try
+		{
+			_game.RunUntil(() => !_game.App.GetUIManager().QueueIsBusy && !_game.App.GetUIManager().IsTransitioning, 20f);
+			((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).OpenStore(StoreProductType.Special);
+			// The store screen asks for the offers as it opens (StoreHub; blank art has no screen class).
+			_game.App.GetStoreManagerV2().RefreshOffers(null);
+			Assert.True(_game.RunUntil(() => Object.FindObjectsOfType<GenericConfirmController>().Any(p => p.title.text == title), 20f));
+			PopupManager.ClosePopup(Object.FindObjectsOfType<GenericConfirmController>().First(p => p.title.text == title));
+		}
+		finally
+		{
+			_game.Server.Options.LatestClientVersion = null;
+			WatchtowerState.ReturnToWatchtowerUI();
+			_game.RunUntil(() => !_game.App.GetUIManager().QueueIsBusy && !_game.App.GetUIManager().IsTransitioning, 20f);
 		}
 	}
 
