@@ -109,8 +109,10 @@ public class CoreRulesTests
 		_game.Server.Options.LatestClientVersion = (long.Parse(_game.App.GetBuildNumber()) + 1).ToString();
 		try
 		{
-			_game.RunUntil(() => !_game.App.GetUIManager().QueueIsBusy && !_game.App.GetUIManager().IsTransitioning, 20f);
+			UIManager ui = _game.App.GetUIManager();
+			_game.RunUntil(() => !ui.QueueIsBusy && !ui.IsTransitioning, 20f);
 			((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).OpenStore(StoreProductType.Special);
+			Assert.True(_game.RunUntil(() => ui.TendrilManager.Current.Id == "store" && !ui.QueueIsBusy && !ui.IsTransitioning, 20f));
 			// The store screen asks for the offers as it opens (StoreHub; blank art has no screen class).
 			_game.App.GetStoreManagerV2().RefreshOffers(null);
 			Assert.True(_game.RunUntil(() => Object.FindObjectsOfType<GenericConfirmController>().Any(p => p.title.text == title), 20f));
