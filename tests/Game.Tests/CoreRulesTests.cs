@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Text.Json.Nodes;
 using UnityEngine;
@@ -94,34 +95,34 @@ public class CoreRulesTests
 		}
 	}
 
+	/// <summary>
+	/// The update gate: once the server's latest client version is above this build, the answers
+	/// to the store opened from the hub say so, and the game shows its update popup over the store.
+	/// </summary>
 	[Fact]
-	public void InboxRewardsAreReadFromTheServersMessage()
+	public void AServerWithANewerClientOutMakesTheGameShowItsUpdatePopup()
 	{
-		var account = _game.Server.Accounts.Find(_game.App.GetProfile().GetID());
-		JsonObject inbox = (JsonObject)account.User["Inbox"];
-		inbox["core_rules_gift"] = JsonNode.Parse("{\"id\":\"core_rules_gift\",\"priority\":1,\"type\":\"ClaimableMessage\"," +
-			"\"timestamp\":" + ServerTime.Now + ",\"expirationDate\":" + (ServerTime.Now + 3600) + ",\"rewards\":[" +
-			"{\"Type\":\"Currency\",\"ID\":\"proto_currency_tempus\",\"Amount\":5}," +
-			"{\"Type\":\"Material\",\"ID\":\"mat_steel\",\"Amount\":2,\"Rank\":3}]}");
+		// The confirmation popup's prefab is art: laid out with its controller, as it would be.
+		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
+		Resources.Load<GameObject>(FileUtils.MakeFilePath("Prefabs/UI", "Prefabs/UI/" + GenericConfirmController.UIKey + aspect)).GetComponent<GenericConfirmController>();
+		string title = _game.App.GetLocalizationManager().T("gate_softgate_title");
+		_game.Server.Options.LatestClientVersion = (long.Parse(_game.App.GetBuildNumber()) + 1).ToString();
 		try
 		{
-			List<InboxMessage> messages = null;
-			_game.App.GetInboxManager().GetMessages(true, ServerTime.Now, m => messages = m, InboxManager.Sorting.None, InboxMessage.MessageType.ClaimableMessage);
-			Assert.True(_game.RunUntil(() => messages != null, 10f));
-
-			InboxMessage gift = messages.Find(m => m.ID == "core_rules_gift");
-			Assert.Equal(2, gift.Rewards.Count);
-			Assert.Equal(Currency.TempusProto, gift.Rewards[0].ID);
-			Assert.Equal(5, gift.Rewards[0].Amount);
-			Assert.Equal("Material", gift.Rewards[1].Type);
-			Assert.Equal(3, gift.Rewards[1].Rank);
-			Assert.True(gift.IsClaimableType);
-			Assert.InRange(gift.GetTimeRemaining(ServerTime.Now), 3500, 3600);
+			UIManager ui = _game.App.GetUIManager();
+			_game.RunUntil(() => !ui.QueueIsBusy && !ui.IsTransitioning, 20f);
+			((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).OpenStore(StoreProductType.Special);
+			Assert.True(_game.RunUntil(() => ui.TendrilManager.Current.Id == "store" && !ui.QueueIsBusy && !ui.IsTransitioning, 20f));
+			// The store screen asks for the offers as it opens (StoreHub; blank art has no screen class).
+			_game.App.GetStoreManagerV2().RefreshOffers(null);
+			Assert.True(_game.RunUntil(() => Object.FindObjectsOfType<GenericConfirmController>().Any(p => p.title.text == title), 20f));
+			PopupManager.ClosePopup(Object.FindObjectsOfType<GenericConfirmController>().First(p => p.title.text == title));
 		}
 		finally
 		{
-			inbox.Remove("core_rules_gift");
-			_game.App.GetInboxManager().MarkDirty();
+			_game.Server.Options.LatestClientVersion = null;
+			WatchtowerState.ReturnToWatchtowerUI();
+			_game.RunUntil(() => !_game.App.GetUIManager().QueueIsBusy && !_game.App.GetUIManager().IsTransitioning, 20f);
 		}
 	}
 

@@ -52,14 +52,12 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		return _game.Find(uiKey + "_16_9(Clone)") != null;
 	}
 
-	private void Wait(float seconds)
-	{
-		_game.Run("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
-	}
-
-	/// <summary>Job 18: the store opens from the hub; a soft-currency offer is bought, a real-money one is not paid.</summary>
+	/// <summary>
+	/// Job 18: the store opens from the hub; a soft-currency offer is bought; a real-money one is
+	/// refused with a sign-in popup while billing is unpaid, and given for the billing receipt once paid.
+	/// </summary>
 	[Fact]
-	public void StoreSellsASoftCurrencyOfferAndLeavesTheRealMoneyOneUnpaid()
+	public void StoreSellsASoftCurrencyOfferAndARealMoneyOneOnlyWhenPaid()
 	{
 		Idle();
 		((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).OpenStore(StoreProductType.Currency);
@@ -73,9 +71,39 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Assert.Equal(matter + 1000, Currency("Matter"));
 		Assert.Equal(antimatter - 20, Currency("Antimatter"));
 
-		store.PurchaseOffer(store.GetProduct("offer_antimatter_iap"));
-		Wait(2f);
-		Assert.Equal(antimatter - 20, Currency("Antimatter"));
+		CloseRewards();
+		// The confirmation popup's prefab is art: laid out with its controller, as it would be.
+		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
+		Resources.Load<GameObject>(FileUtils.MakeFilePath("Prefabs/UI", "Prefabs/UI/" + GenericConfirmController.UIKey + aspect)).GetComponent<GenericConfirmController>();
+		string signIn = _game.App.GetLocalizationManager().T("tf_android_please_login");
+		Assert.True(store.PurchaseOffer(store.GetProduct("offer_antimatter_iap")));
+		Assert.True(_game.RunUntil(() => Object.FindObjectsOfType<GenericConfirmController>().Any(p => p.description.text == signIn), 20f));
+		Assert.Null(User["ProfileData"]["IAPOrders"]);
+		PopupManager.ClosePopup(Object.FindObjectsOfType<GenericConfirmController>().First(p => p.description.text == signIn));
+
+		AndroidDevice.BillingPaid = true;
+		try
+		{
+			Assert.True(_game.RunUntil(() => _game.App.GetPurchaseManager().IsSetup, 10f));
+			Assert.True(store.PurchaseOffer(store.GetProduct("offer_antimatter_iap")));
+			Assert.True(_game.RunUntil(() => Currency("Antimatter") == antimatter - 20 + 100, 20f));
+			Assert.Single((JsonArray)User["ProfileData"]["IAPOrders"]);
+			Assert.True(_game.RunUntil(() => AndroidDevice.OwnedPurchases.Count == 0 && !_game.App.GetPurchaseManager().IsPurchasePending, 10f));
+			CloseRewards();
+		}
+		finally
+		{
+			AndroidDevice.BillingPaid = false;
+		}
+	}
+
+	/// <summary>The player closes the purchase's rewards popup (its centre button closes it).</summary>
+	private void CloseRewards()
+	{
+		Assert.True(_game.RunUntil(() => _game.App.GetPopupManager().IsDisplayingPopup && Shown(RewardsPopupHub.UIKey), 10f));
+		// Blank art: the popup is a plain UIElement; its centre button closes it.
+		_game.Find(RewardsPopupHub.UIKey + "_16_9(Clone)").GetComponent<UIElement>().Close();
+		Assert.True(_game.RunUntil(() => !_game.App.GetPopupManager().IsDisplayingPopup, 10f));
 	}
 
 	/// <summary>
@@ -193,7 +221,10 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Assert.False(bonuses.CanCollectDailyLoginReward);
 	}
 
-	/// <summary>Job 22: the welcome mail is claimed from the inbox and its reward given.</summary>
+	/// <summary>
+	/// Job 22: the welcome mail is read from the server's message with its rewards (type, id,
+	/// amount, rank), claimed from the inbox, and its rewards given.
+	/// </summary>
 	[Fact]
 	public void InboxWelcomeMailIsClaimed()
 	{
@@ -205,6 +236,8 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Assert.True(_game.RunUntil(() => messages != null, 20f));
 		Assert.True(_game.RunUntil(() => Shown(InboxUIHub.UIKey), 20f));
 		InboxMessage welcome = messages.Single(m => m.ID == "welcome");
+		Assert.True(welcome.IsClaimableType);
+		Assert.Equal(new[] { "Currency proto_currency_matter 250 0", "Material proto_material_alloy 2 1" }, welcome.Rewards.Select(r => r.Type + " " + r.ID + " " + r.Amount + " " + r.Rank));
 
 		long matter = Currency("Matter");
 		bool? claimed = null;
@@ -213,23 +246,33 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 
 		Assert.True(claimed.Value);
 		Assert.Equal(matter + 250, Currency("Matter"));
+		Assert.Contains(((JsonArray)User["InventoryData"]["GearMaterials"]).OfType<JsonObject>(), m => (string)m["ID"] == "proto_material_alloy" && (long)m["RK"] == 1 && (long)m["NUM"] == 2);
 		Assert.Null(User["Inbox"]["welcome"]);
 	}
 
-	/// <summary>Job 23: the missions screen collects a finished mission.</summary>
+	/// <summary>
+	/// Job 23: levelling a hero moves the training mission on, on the server, to collectable; the
+	/// missions screen collects it. The sign-in of the boot finished the welcome mission.
+	/// </summary>
 	[Fact]
-	public void MissionsScreenCollectsAFinishedMission()
+	public void MissionsScreenCollectsAMissionFinishedByPlay()
 	{
 		Idle();
 		_game.App.GetEventManager().TriggerEvent(new ObjectEvent(MissionsUC.ShowMissionsEventName));
 		Assert.True(_game.RunUntil(() => Shown(MissionsHub.UIKey), 20f));
+		Assert.Equal("Collectable", (string)User["MissionData"]["mission_story_welcome"]["state"]);
+		Assert.Equal("Active", (string)User["MissionData"]["mission_story_training"]["state"]);
+
+		var items = new Dictionary<string, XpItemData> { ["proto_xpitem_small"] = new XpItemData { ProtoId = "proto_xpitem_small", TotalCount = 5, ShoppingCartCount = 1 } };
+		_game.App.GetProfile().PerformApplyXPItemsToHero("hero_mystic", items, new List<Currency>(), v => { });
+		Assert.True(_game.RunUntil(() => _game.App.GetProfile().MissionManager.GetMissionByProtoID("mission_story_training").State == MissionInstance.MissionState.Collectable, 20f));
 		long antimatter = Currency("Antimatter");
 
-		_game.App.GetEventManager().TriggerEvent(new ObjectEvent(MissionsUC.MissionCollectEventName, "mission_story_welcome"));
-		Assert.True(_game.RunUntil(() => _game.App.GetProfile().MissionManager.IsMissionCompleted("mission_story_welcome"), 20f));
+		_game.App.GetEventManager().TriggerEvent(new ObjectEvent(MissionsUC.MissionCollectEventName, "mission_story_training"));
+		Assert.True(_game.RunUntil(() => _game.App.GetProfile().MissionManager.IsMissionCompleted("mission_story_training"), 20f));
 
-		Assert.Equal(antimatter + 20, Currency("Antimatter"));
-		Assert.Contains("mission_story_welcome", ((JsonArray)User["MissionDataFinished"]).Select(n => (string)n));
+		Assert.Equal(antimatter + 30, Currency("Antimatter"));
+		Assert.Contains("mission_story_training", ((JsonArray)User["MissionDataFinished"]).Select(n => (string)n));
 	}
 
 	/// <summary>Job 29: the launch scheduled the come-back and special-offer notifications and registered for push.</summary>
@@ -244,14 +287,20 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 
 	/// <summary>
 	/// Job 30: the launch event and the social sign-in event of the boot reach the analytics
-	/// collector, each under its own schema's fingerprint.
+	/// collector, each under the fingerprint of its schema, and decode with that schema to the event.
 	/// </summary>
 	[Fact]
 	public void LaunchEventReachesTheAnalyticsCollector()
 	{
-		long appLaunch = 5667099283280606673;
-		long socialAuth = -4593696057651991511;
-		Assert.True(_game.RunUntil(() => _game.Server.Analytics.Events.Any(e => e.Fingerprint == appLaunch), 30f));
-		Assert.True(_game.RunUntil(() => _game.Server.Analytics.Events.Any(e => e.Fingerprint == socialAuth), 30f));
+		JsonArray schemas = (JsonArray)JsonNode.Parse(Resources.Load<TextAsset>("Data/SchemaFingerprints").text);
+		foreach (string name in new[] { "applaunch", "socialauth" })
+		{
+			Avro.Schema schema = Avro.Schema.Parse(schemas.Single(e => (string)e["schema"]["name"] == name)["schema"].ToJsonString());
+			long fingerprint = Avro.SchemaNormalization.ParsingFingerprint64(schema);
+			Assert.True(_game.RunUntil(() => _game.Server.Analytics.Events.Any(e => e.Fingerprint == fingerprint), 30f), name);
+			byte[] payload = _game.Server.Analytics.Events.First(e => e.Fingerprint == fingerprint).Payload;
+			var read = new Avro.Generic.GenericDatumReader<Avro.Generic.GenericRecord>(schema, schema).Read(null, new Avro.IO.BinaryDecoder(new System.IO.MemoryStream(payload)));
+			Assert.Equal(name, read["event_name"]);
+		}
 	}
 }
