@@ -193,7 +193,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 
 		_game.Run("tap DailyDripRoom");
 		Assert.True(_game.RunUntil(() => Shown(DailyDripPopupUI.UIKey), 20f));
-		Wait(1f);
+		_game.Run("wait 1");
 		Assert.StartsWith("The drip fills again in ", Object.FindObjectOfType<DailyDripPopupUI>().Countdown.text);
 		Assert.Equal(heroPoints + drip.GetMaxCurrencyAmount(), Currency("HeroPoints"));
 		_game.Run("call " + DailyDripPopupUI.UIKey + "_16_9(Clone) OnBack");
