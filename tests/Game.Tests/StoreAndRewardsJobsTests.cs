@@ -154,6 +154,8 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Assert.True(_game.RunUntil(() => wheel.GetCollectedReward() != free, 20f));
 		Assert.Equal(2L, (long)User["ProfileData"]["DailySpin"]["SpinsToday"]);
 		Assert.Equal(antimatter - 10 + AntimatterOf(wheel.GetCollectedReward()), Currency("Antimatter"));
+		room.Teardown();
+		Object.Destroy(room.gameObject);
 	}
 
 	private static long AntimatterOf(Reward reward)
