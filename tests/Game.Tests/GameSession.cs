@@ -151,7 +151,7 @@ public class BootJobTests
 		{
 			Transform slot;
 			Assert.True(topBar.TryGetCurrencyTransform(currency, out slot), currency);
-			Assert.StartsWith(((long)profile["Currencies"][currency]).ToString(), slot.Find("label").GetComponent<UILabel>().text);
+			Assert.StartsWith(((long)profile["Currencies"][currency]).ToString(), slot.Find("_uiTarget/label").GetComponent<UILabel>().text);
 		}
 	}
 }
