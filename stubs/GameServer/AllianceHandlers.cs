@@ -59,6 +59,7 @@ namespace GameServer
 			Add("AllianceMissionController/MarkSeenNewMission", MarkSeenNewMission, true);
 			Add("AllianceMissionController/GetLeaderboardInfo", GetContributors, true);
 			Add("AllianceLeaderboardController/GetLeaderboardInfo", GetAllianceLeaderboard, true);
+			AddAllianceWorld();
 		}
 
 		#region Alliance info
@@ -80,6 +81,18 @@ namespace GameServer
 			if (error != null)
 			{
 				return AllianceReply(serverNow, false, error);
+			}
+			// The creation cost of the AllianceConfig table is paid from the player's currencies.
+			JsonNode cost = _content.GameData("AllianceConfig")?["allianceCreationCost"];
+			JsonObject currencies = (JsonObject)Profile(account)["Currencies"];
+			if (cost != null && Protocol.AsLong(currencies[(string)cost["type"]]) < Protocol.AsLong(cost["value"]))
+			{
+				return AllianceReply(serverNow, false, "tf_insufficient_currency_title");
+			}
+			if (cost != null)
+			{
+				currencies[(string)cost["type"]] = Protocol.AsLong(currencies[(string)cost["type"]]) - Protocol.AsLong(cost["value"]);
+				Changed(account);
 			}
 			string id = "a" + _nextAllianceId++;
 			var alliance = new JsonObject
@@ -686,10 +699,12 @@ namespace GameServer
 				["JustJoinedAlliance"] = _justJoined.Contains(account.Id),
 				["JustRejectedByAlliance"] = _justRejected.Contains(account.Id)
 			};
-			JsonObject owned = account.User["CharacterData"]?["OwnedCharacters"] as JsonObject;
-			if (owned != null && owned.Count > 0)
+			// The player's first hero (the state keeps them as a list).
+			JsonNode owned = account.User["CharacterData"]?["OwnedCharacters"];
+			JsonNode first = owned is JsonArray list ? list.FirstOrDefault() : (owned as JsonObject)?.FirstOrDefault().Value;
+			if (first != null)
 			{
-				json["Character"] = owned.First().Value.DeepClone();
+				json["Character"] = first.DeepClone();
 			}
 			return json;
 		}

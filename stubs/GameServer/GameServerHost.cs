@@ -38,6 +38,8 @@ namespace GameServer
 		public AccountStore Accounts { get { return _accounts; } }
 		public ContentStore Content { get { return _content; } }
 		public AnalyticsService Analytics { get { return _analytics; } }
+		/// <summary>The transactions, as other accounts' clients send them.</summary>
+		public TransactionService Transactions { get { return _transactions; } }
 
 		/// <summary>
 		/// Builds the content from the data sources, then starts listening. A port of 0 takes a free

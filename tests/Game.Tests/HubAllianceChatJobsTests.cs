@@ -11,13 +11,37 @@ using Xunit;
 /// hub, managers and controllers as the screens do, and checks what the player would see change.
 /// </summary>
 [Collection("Game")]
-public class HubAllianceChatJobsTests
+public class HubAllianceChatJobsTests : IDisposable
 {
 	private readonly GameSession _game;
 
 	public HubAllianceChatJobsTests(GameSession game)
 	{
 		_game = game;
+	}
+
+	/// <summary>Back to the hub's own screen, as the player leaves a feature, for the next test.</summary>
+	public void Dispose()
+	{
+		Idle();
+		WatchtowerState.ReturnToWatchtowerUI();
+		Idle();
+	}
+
+	/// <summary>Waits until the screens are done moving, as a player waits before the next tap.</summary>
+	private void Idle()
+	{
+		Assert.True(_game.RunUntil(() => !_game.App.GetUIManager().QueueIsBusy && !_game.App.GetUIManager().IsTransitioning, 20f));
+	}
+
+	/// <summary>Closes the unhandled-error popups that entering the hub queues (see README), which hold back the popups queued after them.</summary>
+	private void CloseErrorPopups()
+	{
+		for (int i = 0; i < 5 && OnScreen("genericerror_16_9(Clone)"); i++)
+		{
+			_game.Run("call genericerror_16_9(Clone) OnBack");
+			_game.Run("wait 0.5");
+		}
 	}
 
 	private string AccountId { get { return _game.App.GetAlvitiaNet().TransactionEngine.Identity.AccountId; } }
@@ -43,62 +67,157 @@ public class HubAllianceChatJobsTests
 		Assert.Contains(((JsonArray)ServerUser["ProfileData"]["UnlockedRooms"]).Select(r => (string)r), r => r == "AllianceRoom");
 	}
 
-	/// <summary>Creates (or, after leaving the one a test made, re-creates) an alliance as the creation tab does.</summary>
-	private AllianceController CreateAlliance(string name)
+	/// <summary>
+	/// The hero tiles that member, request and contributor rows show are art: laid out here without
+	/// the shards bar, whose foreground the code reads as a sprite (blank art holds a plain widget).
+	/// </summary>
+	private static void LayOutHeroTiles()
 	{
-		AllianceController alliances = _game.App.GetAllianceController();
-		Json.Value user = null;
-		alliances.GetUserData(AccountId, r => user = r);
-		Await(() => user);
-		AllianceUserData data = new AllianceUserData(user["result"]);
-		if (data.inAlliance)
+		foreach (string tile in new[] { Files.heroPrefab_70, Files.heroPrefab_95 })
 		{
-			alliances.LeaveAlliance(data.allianceId);
-			_game.RunUntil(() => false, 1f);
+			UnityEngine.Resources.Load<UnityEngine.GameObject>(tile).GetComponent<HeroPickerItemController>().shardsProgress = null;
 		}
-		alliances.CreateAlliance(new AllianceEmblemData(), name, "We fly at night", false);
-		Json.Value after = null;
-		alliances.GetUserData(AccountId, r => after = r);
-		Await(() => after);
-		return alliances;
 	}
 
+	/// <summary>Runs Player command lines, then frames until the condition holds.</summary>
+	private void Do(Func<bool> until, params string[] lines)
+	{
+		Idle();
+		CloseErrorPopups();
+		foreach (string line in lines)
+		{
+			_game.Run(line);
+		}
+		Assert.True(_game.RunUntil(until, 20f), "not reached after: " + string.Join(" / ", lines) + "\n" + _game.Run("screen"));
+	}
+
+	private bool OnScreen(string text) { return _game.Run("screen").Contains(text); }
+
+	private server::GameServer.Account Player(string name)
+	{
+		return _game.Server.Accounts.All.First(a => a.User != null && (string)a.User["ProfileData"]["Name"] == name);
+	}
+
+	/// <summary>A transaction of the player named (another player's client, or the player's own to read the server's state).</summary>
+	private JsonNode Send(server::GameServer.Account account, string controllerAction, JsonObject body = null)
+	{
+		body = body ?? new JsonObject();
+		body["controller"] = controllerAction.Split('/')[0];
+		body["action"] = controllerAction.Split('/')[1];
+		return _game.Server.Transactions.Handle(body, account.Id, account.Token, account.Uuid, DateTimeOffset.UtcNow.ToUnixTimeSeconds())["result"];
+	}
+
+	private server::GameServer.Account Me { get { return _game.Server.Accounts.Find(AccountId); } }
+
+	private JsonNode MyAllianceOnServer { get { return Send(Me, "AllianceInfoController/GetAllianceHubInfo"); } }
+
+	private string RankOnServer(string name)
+	{
+		JsonNode member = ((JsonArray)MyAllianceOnServer["memberList"]).FirstOrDefault(m => (string)m["UserData"]["Name"] == name);
+		return member != null ? (string)member["Rank"] : null;
+	}
+
+	/// <summary>The row of the member or request list that shows the player of that name.</summary>
+	private T Row<T>(string name) where T : UnityEngine.MonoBehaviour
+	{
+		CloseErrorPopups();
+		return UnityEngine.Object.FindObjectsOfType<T>().First(r => r.GetComponentsInChildren<UILabel>(true).Any(l => l.text == name));
+	}
+
+	private void Confirm(Func<bool> until)
+	{
+		Assert.True(_game.RunUntil(() => OnScreen("[GenericConfirmController]"), 20f));
+		Do(until, "call genericconfirmation_16_9(Clone) HandleOk");
+	}
+
+	/// <summary>
+	/// Job 24: the hub's alliance button, for a player in none, opens the join tab with the alliances
+	/// the server keeps; a search finds one, a request to it is made and cancelled; the create tab
+	/// refuses an empty and a taken name and creates the alliance, whose hub shows it; its leader
+	/// edits the description, answers other players' requests, promotes, demotes, removes, hands
+	/// over the leadership and leaves.
+	/// </summary>
 	[Fact]
-	public void Job24_CreateAllianceThenTheHubFindsThePlayerInIt()
+	public void Job24_AllianceIsFoundJoinedCreatedLedAndLeft()
 	{
-		_game.Run("call watchtower.ui_16_9(Clone) OnAllianceClick");
-		AllianceController alliances = CreateAlliance("Night Owls");
-		Json.Value user = null;
-		alliances.GetUserData(AccountId, r => user = r);
-		Await(() => user);
-		Assert.True(user["success"].AsBoolean);
-		AllianceUserData data = new AllianceUserData(user["result"]);
-		Assert.True(data.inAlliance);
+		LayOutHeroTiles();
+		Do(() => OnScreen("Iron Wolves (3/30)") && OnScreen("Star Forge (1/30)"), "call watchtower.ui_16_9(Clone) OnAllianceClick");
+		Do(() => OnScreen("resultsLabel"), "call AllianceJoinUI/searchLabel set_text \"Silent\"", "call AllianceJoinUI OnSearch");
+		string silent = (string)Send(Me, "AllianceJoinController/Search", new JsonObject { ["searchString"] = "Silent" })["result"][0]["allianceInfo"]["id"];
+		Do(() => OnScreen("pendingLabel"), "call elementGrid/AllianceJoinEntryUI OnButton");
+		Assert.Equal(silent, (string)Send(Me, "AllianceJoinController/GetRecommendations")["request"][0]["allianceInfo"]["id"]);
+		Do(() => !OnScreen("pendingLabel"), "call elementGrid/AllianceJoinEntryUI OnButton");
+		Assert.Null(Send(Me, "AllianceJoinController/GetRecommendations")["request"]);
 
-		AllianceInfoData info = null;
-		_game.App.GetEventManager().AddListener(new InfoListener(i => info = i), AllianceController.OnAllianceInfoSuccessAction);
-		alliances.GetAllianceInfo(data.allianceId);
-		Await(() => info);
-		Assert.Equal("Night Owls", info.name);
-		Assert.Equal(1, info.numMembers);
+		Do(() => OnScreen("AllianceCreateUI"), "call watchtower.notInAlliance_16_9(Clone) SelectTab 4");
+		Do(() => OnScreen("Invalid name"), "call AllianceCreateUI OnCheckNameClicked");
+		_game.Run("call popup.ui.basic_16_9(Clone) OnBack");
+		Do(() => OnScreen("Name taken"), "call AllianceNameInputText set_value \"iron wolves\"", "call AllianceCreateUI OnChangeInputAllianceName", "call AllianceCreateUI OnCheckNameClicked");
+		_game.Run("call popup.ui.basic_16_9(Clone) OnBack");
+		long matter = (long)ServerUser["ProfileData"]["Currencies"]["Matter"];
+		Do(() => OnScreen("Found Night Owls?"), "call AllianceNameInputText set_value \"Night Owls\"", "call AllianceCreateUI OnChangeInputAllianceName",
+			"call AlliancePrivacy set_value true", "call AllianceCreateUI OnChangePrivacy", "call AllianceCreateUI OnCreateAllianceClicked");
+		Confirm(() => OnScreen("Night Owls is yours to lead."));
+		Confirm(() => OnScreen("[AllianceHub]") && OnScreen("AllianceName  label=\"Night Owls\"") && OnScreen("1/30"));
+		Assert.Equal(matter - 100, (long)ServerUser["ProfileData"]["Currencies"]["Matter"]);
+		Assert.Equal("Leader", RankOnServer("Local Player"));
+
+		Do(() => (string)MyAllianceOnServer["allianceInfo"]["data"]["description"] == "We fly at night",
+			"call AllianceInfoUI/AllianceDescriptionInputText set_value \"We fly at night\"", "call AllianceInfoUI OnSaveDescription");
+
+		string mine = (string)MyAllianceOnServer["allianceInfo"]["id"];
+		foreach (string name in new[] { "Rook", "Tamsin", "Ossian" })
+		{
+			Assert.False((bool)Send(Player(name), "AllianceJoinController/MakeRequest", new JsonObject { ["allianceId"] = mine })["joined"]);
+		}
+		Do(() => OnScreen("Ossian"), "call watchtower.alliance_16_9(Clone) SelectTab 3");
+		Row<AllianceRequestEntryHub>("Rook").OnAcceptButton();
+		Row<AllianceRequestEntryHub>("Tamsin").OnAcceptButton();
+		Row<AllianceRequestEntryHub>("Ossian").OnIgnoreButton();
+		Assert.True(_game.RunUntil(() => RankOnServer("Rook") == "Member" && RankOnServer("Tamsin") == "Member" && (int)MyAllianceOnServer["numRequests"] == 0, 20f));
+		Assert.Null(RankOnServer("Ossian"));
+
+		Do(() => OnScreen("Tamsin"), "call watchtower.alliance_16_9(Clone) SelectTab 1");
+		Row<AllianceMemberEntryHub>("Rook").OnPromoteDemote();
+		Confirm(() => RankOnServer("Rook") == "Officer");
+		Do(() => OnScreen("AllianceInfoUI"), "call watchtower.alliance_16_9(Clone) SelectTab 0");
+		Do(() => OnScreen("rank  label=\"Officer\""), "call watchtower.alliance_16_9(Clone) SelectTab 1");
+		Row<AllianceMemberEntryHub>("Rook").OnPromoteDemote();
+		Confirm(() => RankOnServer("Rook") == "Member");
+		Row<AllianceMemberEntryHub>("Tamsin").OnRemove();
+		Confirm(() => RankOnServer("Tamsin") == null);
+		Row<AllianceMemberEntryHub>("Rook").OnLeaderTransfer();
+		Confirm(() => RankOnServer("Rook") == "Leader" && RankOnServer("Local Player") == "Officer");
+
+		Do(() => OnScreen("OwnerUserName  label=\"Rook\""), "call watchtower.alliance_16_9(Clone) SelectTab 0");
+		Do(() => OnScreen("[GenericConfirmController]"), "call AllianceInfoUI OnLeaveAllianceClicked");
+		Confirm(() => !(bool)Send(Me, "AllianceMemberController/GetUserData")["result"]["InAlliance"]);
 	}
 
-	private sealed class InfoListener : IEventListener
-	{
-		private readonly Action<AllianceInfoData> _got;
-		public InfoListener(Action<AllianceInfoData> got) { _got = got; }
-		public bool HandleEvent(IEvent evt) { _got(evt.GetData() as AllianceInfoData); return false; }
-	}
-
+	/// <summary>
+	/// Job 25: the hub's alliance-missions button sends a player in no alliance to the join tab;
+	/// once in one it shows the running mission with its goals and contributors as the server
+	/// counts them, and the leaderboard tab ranks the alliances the server keeps.
+	/// </summary>
 	[Fact]
-	public void Job25_AllianceMissionInfoNamesTheRunningMission()
+	public void Job25_AllianceMissionsShowTheRunningMissionAndTheLeaderboard()
 	{
-		_game.Run("call watchtower.ui_16_9(Clone) OnAllianceMissionClick");
-		CreateAlliance("Mission Crew");
-		AllianceMissionController missions = _game.App.GetAllianceMissionController();
-		missions.RequestAllianceMissionInfo(false);
-		_game.RunUntil(() => missions.GetCurrentAllianceMissionInfo() != null && missions.GetMissionTimeLeft() > 0, 20f);
-		Assert.True(missions.GetMissionTimeLeft() > 0);
+		LayOutHeroTiles();
+		CloseErrorPopups();
+		Do(() => OnScreen("[tf_join_alliance_for_alliance_missions_title]"), "call watchtower.ui_16_9(Clone) OnAllianceMissionClick");
+		Do(() => OnScreen("Star Forge (1/30)"), "call popup.ui.basic_16_9(Clone) OnClickButton");
+		Row<AllianceJoinEntryHub>("Star Forge (1/30)").OnButton();
+		Assert.True(_game.RunUntil(() => (bool)Send(Me, "AllianceMemberController/GetUserData")["result"]["InAlliance"], 20f));
+		Do(_game.InHub, "call watchtower.notInAlliance_16_9(Clone) OnBack");
+		Idle();
+
+		JsonNode mission = Send(Me, "AllianceMissionController/GetMissionInfo")["currentMission"];
+		Do(() => OnScreen("currentMissionTitleLabel  label=\"[" + (string)mission["Name"] + "]\"") && OnScreen("nameLabel  label=\"Vex\""),
+			"call watchtower.ui_16_9(Clone) OnAllianceMissionClick");
+		Assert.Contains("personalProgressBarLabel  label=\"0/" + (long)mission["IndividualGoals"][0]["target"] + "\"", _game.Run("screen"));
+		Do(() => OnScreen("Iron Wolves") && OnScreen("Star Forge") && OnScreen("Silent Order"), "call watchtower.alliance.mission_16_9(Clone) SelectTab 7");
+
+		Send(Me, "AllianceMemberController/LeaveAlliance");
 	}
 
 	[Fact]

@@ -100,6 +100,8 @@ namespace UnityEngine
 		{
 			foreach (Component c in _components) if (Matches(c, type)) return c;
 			if (_blank && !_destroyed && CanGrow(type)) return Add(type);
+			Type concrete = _blank && !_destroyed && type.IsAbstract && typeof(Component).IsAssignableFrom(type) ? ScreenClasses.Concrete(name, type) : null;
+			if (concrete != null) return Add(concrete);
 			return null;
 		}
 		public Component GetComponent(string type)
@@ -127,6 +129,8 @@ namespace UnityEngine
 			foreach (GameObject g in Walk(includeInactive))
 				foreach (Component c in g._components) if (Matches(c, type)) return c;
 			if (_blank && !_destroyed && CanGrow(type)) return Add(type);
+			Type concrete = _blank && !_destroyed && type.IsAbstract && typeof(Component).IsAssignableFrom(type) ? ScreenClasses.Concrete(name, type) : null;
+			if (concrete != null) return Add(concrete);
 			return null;
 		}
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }

@@ -3,6 +3,8 @@
 // game names the Resources paths of Data/UIPrefabPaths and its bundle entries) carries the game's component class
 // that declares that key in its static UIKey member, found among the loaded classes at run time. Where several
 // classes declare one key, the one whose members the other classes use (the one that the live path opens).
+// A blank prefab asked for an abstract component class (a screen that loads a tab's view as its abstract view class)
+// carries the concrete class of that kind whose name shares the longest beginning with the prefab's name, where one does.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,6 +26,23 @@ namespace UnityEngine
 			Type t;
 			if (_byKey.TryGetValue(prefabName, out t) || _byKey.TryGetValue(AspectSuffix.Replace(prefabName, ""), out t)) return t;
 			return null;
+		}
+
+		/// <summary>The concrete subclass of the abstract class asked that a blank prefab of this name carries, or null: the one whose name shares the longest beginning with the prefab's name, where exactly one does and it shares more than the class asked.</summary>
+		internal static Type Concrete(string prefabName, Type asked)
+		{
+			if (string.IsNullOrEmpty(prefabName)) return null;
+			var kinds = AppDomain.CurrentDomain.GetAssemblies().Where(a => a != typeof(Object).Assembly && !a.IsDynamic).SelectMany(Types)
+				.Where(t => asked.IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && !t.IsGenericTypeDefinition)
+				.GroupBy(t => Shared(t.Name, prefabName)).OrderByDescending(g => g.Key).FirstOrDefault();
+			return kinds != null && kinds.Count() == 1 && kinds.Key > Shared(asked.Name, prefabName) ? kinds.First() : null;
+		}
+
+		static int Shared(string a, string b)
+		{
+			int n = 0;
+			while (n < a.Length && n < b.Length && a[n] == b[n]) n++;
+			return n;
 		}
 
 		static Dictionary<string, Type> Collect()
