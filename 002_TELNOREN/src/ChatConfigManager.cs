@@ -17,6 +17,7 @@ public class ChatConfigManager
 	private RalveRen _app;
 	private Dictionary<string, string> _localeFlags = new Dictionary<string, string>();
 	private Dictionary<string, int[]> _roomRanges = new Dictionary<string, int[]>();
+	private bool _chatEnabled;
 
 	#endregion
 
@@ -24,7 +25,15 @@ public class ChatConfigManager
 
 	public bool IsLoaded { get; private set; }
 
-	public bool ChatEnabled { get; private set; }
+	/// <summary>
+	/// Chat is on: the ChatConfig switch, and the player's own chat option (OptionsManager.ChatKey,
+	/// which the options screen's chat toggle sets).
+	/// </summary>
+	public bool ChatEnabled
+	{
+		get { return _chatEnabled && (_app == null || _app.GetOptionsManager().GetBool(OptionsManager.ChatKey, true)); }
+		private set { _chatEnabled = value; }
+	}
 
 	public bool ChatFeedEnabled { get; private set; }
 

@@ -160,7 +160,7 @@ public class HubAllianceChatJobsTests : IDisposable
 		Confirm(() => OnScreen("Night Owls is yours to lead."));
 		Confirm(() => OnScreen("[AllianceHub]") && OnScreen("AllianceName  label=\"Night Owls\"") && OnScreen("1/30"));
 		Assert.Equal(matter - 100, (long)ServerUser["ProfileData"]["Currencies"]["Matter"]);
-		Assert.Equal("Leader", RankOnServer("Local Player"));
+		Assert.Equal("Leader", RankOnServer(MyName));
 
 		Do(() => (string)MyAllianceOnServer["allianceInfo"]["data"]["description"] == "We fly at night",
 			"call AllianceInfoUI/AllianceDescriptionInputText set_value \"We fly at night\"", "call AllianceInfoUI OnSaveDescription");
@@ -187,7 +187,7 @@ public class HubAllianceChatJobsTests : IDisposable
 		Row<AllianceMemberEntryHub>("Tamsin").OnRemove();
 		Confirm(() => RankOnServer("Tamsin") == null);
 		Row<AllianceMemberEntryHub>("Rook").OnLeaderTransfer();
-		Confirm(() => RankOnServer("Rook") == "Leader" && RankOnServer("Local Player") == "Officer");
+		Confirm(() => RankOnServer("Rook") == "Leader" && RankOnServer(MyName) == "Officer");
 
 		Do(() => OnScreen("OwnerUserName  label=\"Rook\""), "call watchtower.alliance_16_9(Clone) SelectTab 0");
 		Do(() => OnScreen("[GenericConfirmController]"), "call AllianceInfoUI OnLeaveAllianceClicked");
@@ -220,37 +220,36 @@ public class HubAllianceChatJobsTests : IDisposable
 		Send(Me, "AllianceMemberController/LeaveAlliance");
 	}
 
+	private string MyName { get { return _game.App.GetProfile().ProfileData.Name; } }
+
+	/// <summary>
+	/// Job 26: in an alliance (whose hub opens its chat channel), the hub's chat button opens the
+	/// chat; a line sent comes back through the chat service into the list, an empty one adds
+	/// nothing; with chat turned off in the options the button offers the options instead.
+	/// </summary>
 	[Fact]
-	public void Job26_ChatMessageSentInAChannelComesBackToItsListener()
+	public void Job26_ChatLineComesBackIntoTheListAndChatOffOffersTheOptions()
 	{
-		_game.Run("call watchtower.ui_16_9(Clone) OnChatClick");
-		ChatController chat = _game.App.GetChatController();
-		ChatGroup group = new ChatGroup { groupId = ChatConstants.GlobalChatGroup, locale = "English", roomNumber = 1 };
-		group.channelId = ChatGroup.GetChatChannelID(group);
-		var listener = new ChatListener();
+		Do(() => OnScreen("Iron Wolves (3/30)"), "call watchtower.ui_16_9(Clone) OnAllianceClick");
+		Row<AllianceJoinEntryHub>("Iron Wolves (3/30)").OnButton();
+		Assert.True(_game.RunUntil(() => (bool)Send(Me, "AllianceMemberController/GetUserData")["result"]["InAlliance"], 20f));
+		Do(_game.InHub, "call watchtower.notInAlliance_16_9(Clone) OnBack");
+		Do(() => OnScreen("[AllianceHub]"), "call watchtower.ui_16_9(Clone) OnAllianceClick");
+		Do(_game.InHub, "call watchtower.alliance_16_9(Clone) OnBack");
 
-		Json.Value joined = null;
-		chat.JoinChatGroup(group, listener, r => joined = Json.Factory.CreateString("joined"), e => joined = e);
-		Await(() => joined);
-		Json.Value sent = null;
-		chat.SendMessage(group, "Anyone up for a raid?", "English", r => sent = r, e => sent = e);
-		Await(() => sent);
-		_game.RunUntil(() => listener.Received.Count > 0, 20f);
+		Do(() => OnScreen("[ChatPopup]"), "call watchtower.ui_16_9(Clone) OnChatClick");
+		Do(() => OnScreen(MyName + ":[-] Anyone up for a raid?"), "call chatHub/chatInput set_value \"Anyone up for a raid?\"", "call chatHub OnChatSubmit");
+		int lines = UnityEngine.Object.FindObjectsOfType<ChatLineHub>().Length;
+		_game.Run("call chatHub OnChatSubmit");
+		_game.Run("wait 2");
+		Assert.Equal(lines, UnityEngine.Object.FindObjectsOfType<ChatLineHub>().Length);
+		Do(_game.InHub, "call chat.popup_16_9(Clone) OnBack");
 
-		Assert.Equal("Anyone up for a raid?", sent["msg"].AsString);
-		Assert.Contains(listener.Received, m => m.message == "Anyone up for a raid?");
-
-		Json.Value language = null;
-		chat.SetLanguage("French", r => language = r, e => language = e);
-		Await(() => language);
-		Assert.Equal("French", (string)ServerUser["Chat"]["Language"]);
-	}
-
-	private sealed class ChatListener : IChatChannelListener
-	{
-		public readonly List<ChatMessage> Received = new List<ChatMessage>();
-		public bool ListenerExists() { return true; }
-		public void OnMessageReceived(List<ChatMessage> messages, int newMessageIndex, int newMessageCount) { Received.AddRange(messages); }
+		_game.App.GetOptionsManager().SetBool(OptionsManager.ChatKey, false);
+		Do(() => OnScreen("Chat is off"), "call watchtower.ui_16_9(Clone) OnChatClick");
+		Do(() => OnScreen("[OptionsUIController]"), "call genericconfirmation_16_9(Clone) HandleOk");
+		_game.App.GetOptionsManager().SetBool(OptionsManager.ChatKey, true);
+		Send(Me, "AllianceMemberController/LeaveAlliance");
 	}
 
 	[Fact]
@@ -263,23 +262,52 @@ public class HubAllianceChatJobsTests : IDisposable
 		Assert.Contains("ftue_alliance_intro", ServerUser["ProfileData"]["SeenFlags"].ToJsonString());
 	}
 
-	[Fact]
-	public void Job28_CustomerServiceTicketIsFiled()
+	/// <summary>Types the name into the device keyboard that the options' rename opens.</summary>
+	private void Rename(string name)
 	{
-		_game.Run("call watchtower.ui_16_9(Clone) OnOptionsClick");
-		Json.Value reply = null;
-		_game.App.GetProfile().CustomerService("English", "Android", "generic", "phone", "Europe", "Bug", "Chat", "The chat button does nothing", "me@example.org", AccountId, r => reply = r, e => reply = e);
-		Await(() => reply);
-		Assert.True(reply["success"].AsBoolean);
-		Assert.False(string.IsNullOrEmpty(reply["ticketId"].AsString));
+		_game.Run("call options_16_9(Clone) OnEditNameButtonClicked");
+		UnityEngine.TouchScreenKeyboard.Current.text = name;
+		UnityEngine.TouchScreenKeyboard.Current.done = true;
+		_game.Run("wait 1");
 	}
 
+	/// <summary>
+	/// Job 28: the hub's options button opens the options; the sound toggle changes the setting the
+	/// game reads; a rename reaches the server and the hub shows it, an empty name is refused.
+	/// </summary>
 	[Fact]
-	public void Job31_QualityProfileIsChosenForTheDevice()
+	public void Job28_OptionsChangeTheSoundAndTheNameThatTheServerKeeps()
+	{
+		string name = MyName;
+		Do(() => OnScreen("[OptionsUIController]"), "call watchtower.ui_16_9(Clone) OnOptionsClick");
+		bool sound = _game.App.GetSoundManager().SoundEnabled;
+		Do(() => _game.App.GetSoundManager().SoundEnabled != sound, "call soundToggle set_value " + (!sound).ToString().ToLowerInvariant(), "call options_16_9(Clone) OnSoundToggle");
+
+		Rename("Night Flyer");
+		Assert.True(_game.RunUntil(() => (string)ServerUser["ProfileData"]["Name"] == "Night Flyer", 20f));
+		Rename("");
+		Assert.Equal("Night Flyer", (string)ServerUser["ProfileData"]["Name"]);
+		// The hub writes the name as it is entered: back from the next screen it shows the new one.
+		Do(() => OnScreen("[NotInAllianceHub]"), "call options_16_9(Clone) OnBackClicked", "call watchtower.ui_16_9(Clone) OnAllianceClick");
+		Do(() => OnScreen("usernameLabel  label=\"Night Flyer\""), "call watchtower.notInAlliance_16_9(Clone) OnBack");
+
+		Do(() => OnScreen("[OptionsUIController]"), "call watchtower.ui_16_9(Clone) OnOptionsClick");
+		Rename(name);
+		_game.Run("call soundToggle set_value " + sound.ToString().ToLowerInvariant());
+		Do(() => (string)ServerUser["ProfileData"]["Name"] == name, "call options_16_9(Clone) OnSoundToggle", "call options_16_9(Clone) OnBackClicked");
+	}
+
+	/// <summary>Job 31: the options' quality button moves to the next supported quality, which QualitySettingsManager applies to the scene.</summary>
+	[Fact]
+	public void Job31_OptionsQualityIsAppliedToTheScene()
 	{
 		QualitySettingsManager quality = _game.App.GetQualitySettingsManager();
-		Assert.NotEmpty(quality.GetSupportedQualityLevels());
-		Assert.False(string.IsNullOrEmpty(quality.GetPlayerType()));
+		string before = quality.QualitySettingsLevel;
+		Do(() => OnScreen("[OptionsUIController]"), "call watchtower.ui_16_9(Clone) OnOptionsClick");
+		Do(() => quality.QualitySettingsLevel != before, "call options_16_9(Clone) OnQualityClicked");
+		Assert.Contains(quality.QualitySettingsLevel, quality.GetSupportedQualityLevels());
+		Assert.Equal(quality.GetCurrentQualitySetting().ShaderLOD, UnityEngine.Shader.globalMaximumLOD);
+		Do(() => true, "call options_16_9(Clone) OnBackClicked");
 	}
 
 	[Fact]
