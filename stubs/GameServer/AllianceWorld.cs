@@ -71,6 +71,9 @@ namespace GameServer
 			Account account = _accounts.Find((string)reply["account_id"]);
 			account.User = _players.CreateNewPlayer(account.Id, name, now);
 			account.User["ProfileData"]["Level"] = seed["level"] != null ? Protocol.AsLong(seed["level"]) : 1L;
+			// They own heroes (the member rows show the first) but keep no arena team, so they are
+			// not arena opponents and not on its ladder.
+			account.User["SuperteamData"]["Teams"] = new JsonArray();
 			return account;
 		}
 	}

@@ -23,15 +23,16 @@ public class HubAllianceChatJobsTests : IDisposable
 	/// <summary>Back to the hub's own screen, as the player leaves a feature, for the next test.</summary>
 	public void Dispose()
 	{
-		Idle();
+		Func<bool> idle = () => !_game.App.GetUIManager().QueueIsBusy && !_game.App.GetUIManager().IsTransitioning;
+		_game.RunUntil(idle, 20f);
 		WatchtowerState.ReturnToWatchtowerUI();
-		Idle();
+		_game.RunUntil(idle, 20f);
 	}
 
 	/// <summary>Waits until the screens are done moving, as a player waits before the next tap.</summary>
 	private void Idle()
 	{
-		Assert.True(_game.RunUntil(() => !_game.App.GetUIManager().QueueIsBusy && !_game.App.GetUIManager().IsTransitioning, 20f));
+		Assert.True(_game.RunUntil(() => !_game.App.GetUIManager().QueueIsBusy && !_game.App.GetUIManager().IsTransitioning, 20f), "the screens stay busy");
 	}
 
 	/// <summary>Closes the unhandled-error popups that entering the hub queues (see README), which hold back the popups queued after them.</summary>
