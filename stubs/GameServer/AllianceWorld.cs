@@ -1,5 +1,5 @@
 // Stand-in for the game's server: the other players and their alliances that a server already keeps when a
-// new player arrives (Data/Server/Alliances.json), made at start as accounts and alliances like any other.
+// new player arrives (Data/Server/Alliances.json), made as accounts and alliances like any other when the first alliance transaction comes.
 using System;
 using System.IO;
 using System.Linq;
@@ -9,19 +9,42 @@ namespace GameServer
 {
 	public sealed partial class TransactionService
 	{
+		private bool _allianceWorldMade;
+
+		/// <summary>
+		/// The world is made when the first alliance transaction arrives, so that the players who
+		/// were there first stay first where the server orders equals by arrival (the arena ladder).
+		/// </summary>
+		private void AddAllianceWorld()
+		{
+			foreach (string key in _handlers.Keys.Where(k => k.StartsWith("Alliance", StringComparison.Ordinal)).ToList())
+			{
+				Handler handler = _handlers[key];
+				_handlers[key] = (account, body, serverNow) =>
+				{
+					MakeAllianceWorld(serverNow);
+					return handler(account, body, serverNow);
+				};
+			}
+		}
+
 		/// <summary>
 		/// Makes the accounts of Data/Server/Alliances.json ("players" without an alliance, and each
 		/// alliance's members with their level and rank) and their alliances, as CreateAlliance and Join
 		/// keep them.
 		/// </summary>
-		private void AddAllianceWorld()
+		private void MakeAllianceWorld(long now)
 		{
+			if (_allianceWorldMade)
+			{
+				return;
+			}
+			_allianceWorldMade = true;
 			string path = Path.Combine(_players.GameFolder, "Data", "Server", "Alliances.json");
 			if (!File.Exists(path))
 			{
 				return;
 			}
-			long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 			JsonObject world = (JsonObject)JsonNode.Parse(File.ReadAllText(path));
 			foreach (JsonObject player in (JsonArray)world["players"] ?? new JsonArray())
 			{
@@ -71,9 +94,6 @@ namespace GameServer
 			Account account = _accounts.Find((string)reply["account_id"]);
 			account.User = _players.CreateNewPlayer(account.Id, name, now);
 			account.User["ProfileData"]["Level"] = seed["level"] != null ? Protocol.AsLong(seed["level"]) : 1L;
-			// They own heroes (the member rows show the first) but keep no arena team, so they are
-			// not arena opponents and not on its ladder.
-			account.User["SuperteamData"]["Teams"] = new JsonArray();
 			return account;
 		}
 	}

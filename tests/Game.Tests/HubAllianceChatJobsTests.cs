@@ -7,8 +7,9 @@ using System.Text.Json.Nodes;
 using Xunit;
 
 /// <summary>
-/// Jobs 5, 24-28, 31, 33 and 35 from the hub of the booted game: each goes through the game's own
-/// hub, managers and controllers as the screens do, and checks what the player would see change.
+/// Jobs 5, 24-28, 31, 33 and 35 from the hub of the booted game: the alliance, chat and options jobs
+/// start at the hub screen's handler (the Player's own commands) and go through each screen's class
+/// to what the screen shows and what the server keeps.
 /// </summary>
 [Collection("Game")]
 public class HubAllianceChatJobsTests : IDisposable
