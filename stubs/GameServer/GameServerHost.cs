@@ -40,6 +40,8 @@ namespace GameServer
 		public AnalyticsService Analytics { get { return _analytics; } }
 		/// <summary>The settings of this run (the client version gates are read on each request).</summary>
 		public ServerOptions Options { get { return _options; } }
+		/// <summary>The transactions, as other accounts' clients send them.</summary>
+		public TransactionService Transactions { get { return _transactions; } }
 
 		/// <summary>
 		/// Builds the content from the data sources, then starts listening. A port of 0 takes a free
