@@ -57,6 +57,27 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		_game.Run("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
 	}
 
+	/// <summary>The blank prefab of a screen, where a test lays out what its art would hold.</summary>
+	private static T Art<T>(string uiKey) where T : Component
+	{
+		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
+		return Resources.Load<GameObject>(FileUtils.MakeFilePath("Prefabs/UI", "Prefabs/UI/" + uiKey + aspect)).GetComponent<T>();
+	}
+
+	/// <summary>A serialized field of laid-out art, as the prefab would hold it.</summary>
+	private static void Set(object component, string field, object value)
+	{
+		component.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(component, value);
+	}
+
+	/// <summary>A widget of laid-out art: a child object of the art carrying it.</summary>
+	private static T Widget<T>(Component art, string name) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(art.transform);
+		return go.AddComponent<T>();
+	}
+
 	/// <summary>Job 18: the store opens from the hub; a soft-currency offer is bought, a real-money one is not paid.</summary>
 	[Fact]
 	public void StoreSellsASoftCurrencyOfferAndLeavesTheRealMoneyOneUnpaid()
@@ -165,20 +186,51 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Assert.Null(User["Inbox"]["welcome"]);
 	}
 
-	/// <summary>Job 23: the missions screen collects a finished mission.</summary>
+	/// <summary>
+	/// Job 23: the hub's missions button opens the missions screen on the tab with a finished
+	/// mission; its collect button collects it and the reward is given. An unfinished daily's
+	/// button only asks for more about it, and collects nothing.
+	/// </summary>
 	[Fact]
 	public void MissionsScreenCollectsAFinishedMission()
 	{
 		Idle();
-		_game.App.GetEventManager().TriggerEvent(new ObjectEvent(MissionsUC.ShowMissionsEventName));
+		// Prefabs are art: the screen's tabs, as its prefab would hold them.
+		MissionsHub art = Art<MissionsHub>(MissionsHub.UIKey);
+		MissionsHub.MissionsTab[] tabs = System.Enum.GetValues(typeof(MissionsHub.MissionTabType)).Cast<MissionsHub.MissionTabType>().Select(t => new MissionsHub.MissionsTab
+		{
+			tabType = t, button = Widget<UIButton>(art, t + "Tab"), enabledButton = Widget<UISprite>(art, t + "On"),
+			disabledButton = Widget<UISprite>(art, t + "Off"), label = Widget<UILabel>(art, t + "Label"), emptyListLocKey = "tf_missions_empty"
+		}).ToArray();
+		foreach (MissionsHub.MissionsTab tab in tabs)
+		{
+			tab.label.text = "tf_missions_tab_" + tab.tabType.ToString().ToLowerInvariant();
+		}
+		Set(art, "tabs", tabs);
+		_game.Run("call watchtower.ui_16_9(Clone) OnTournamentsAchievementClick");
 		Assert.True(_game.RunUntil(() => Shown(MissionsHub.UIKey), 20f));
+		// The first visit of the run explains the dailies in a popup; the player closes it.
+		if (_game.RunUntil(() => Shown(MissionsDailiesExplanationHub.UIKey), 3f))
+		{
+			_game.Run("call " + MissionsDailiesExplanationHub.UIKey + "_16_9(Clone) OnBack");
+		}
+		Idle();
+		string welcome = _game.App.GetLocalizationManager().T("tf_mission_welcome_name");
+		Assert.Contains("label=\"" + welcome + "\"", _game.Run("screen"));
+		Assert.Contains("label=\"1/1\"", _game.Run("screen"));
+
 		long antimatter = Currency("Antimatter");
-
-		_game.App.GetEventManager().TriggerEvent(new ObjectEvent(MissionsUC.MissionCollectEventName, "mission_story_welcome"));
+		_game.Run("tap templateHub(Clone)/actionButton");
 		Assert.True(_game.RunUntil(() => _game.App.GetProfile().MissionManager.IsMissionCompleted("mission_story_welcome"), 20f));
-
 		Assert.Equal(antimatter + 20, Currency("Antimatter"));
 		Assert.Contains("mission_story_welcome", ((JsonArray)User["MissionDataFinished"]).Select(n => (string)n));
+
+		// An unfinished daily's button tells about it instead of collecting it.
+		_game.Run("tap DailyMissionsTab");
+		Assert.True(_game.RunUntil(() => _game.Run("screen").Contains("label=\"0/3\""), 10f));
+		_game.Run("tap templateHub(Clone)/actionButton");
+		Assert.True(_game.RunUntil(() => Shown(MissionInfoHub.UIKey), 10f));
+		Assert.Equal("Active", (string)User["MissionData"]["mission_daily_battles"]["state"]);
 	}
 
 	/// <summary>Job 29: the launch scheduled the come-back and special-offer notifications and registered for push.</summary>
