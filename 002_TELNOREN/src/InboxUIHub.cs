@@ -29,11 +29,11 @@ public class InboxUIHub : UIElement
 
 	public InboxTab CurrentTab { get { return _currentTab; } }
 
-	/// <summary>Opens the inbox on a tab (and message), going back to it if it is already open.</summary>
+	/// <summary>Opens the inbox on a tab (and message), going back to it if it is already open; otherwise it opens over the screens below, which the back button returns to.</summary>
 	public static void Show(InboxTab tab = InboxTab.Mail, string messageId = null)
 	{
 		Params param = new Params { tab = tab, messageId = messageId };
-		RalveRen.Instance.GetUIManager().GoBackToUIWithNewDataOrCreate(UIKey, param, UIGroupStack.ShowFlag.None, (int)UILayerEnums.DefaultScreenLayer, false, UITransitionManager.FadeOutInViaBlack);
+		RalveRen.Instance.GetUIManager().GoBackToUIWithNewDataOrCreate(UIKey, param, UIGroupStack.ShowFlag.None, (int)UILayerEnums.DefaultScreenLayer, true, UITransitionManager.FadeOutInViaBlack);
 	}
 
 	protected override void OnEnter(int direction, object param)

@@ -28,6 +28,7 @@ public class PhaseStaticDataLoad : Phase
 		app.GetCurrencyRechargeManager().ReloadData();
 		app.GetFTUEManager().ReloadData();
 		app.GetInboxManager().ReloadData();
+		app.GetInboxDisplayFormatManager().Setup(app.GetDataManager());
 		app.GetKTPlayManager().ReloadData();
 		app.GetLoginRewardManager().ReloadData();
 		app.GetSoundManager().ReloadData();

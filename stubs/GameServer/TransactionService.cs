@@ -173,6 +173,8 @@ namespace GameServer
 				account.Version = 1;
 			}
 			account.User["Meta"]["Version"] = account.Version;
+			// The profile carries the player's login bonus state as of this sign-in.
+			LoginRewardState(account, serverNow);
 
 			JsonObject reply = Protocol.Ok(serverNow);
 			reply["result"] = new JsonObject();
@@ -734,6 +736,7 @@ namespace GameServer
 			return reply;
 		}
 
+		/// <summary>The player's login bonus state now; the user document keeps a copy under "DailyLogin".</summary>
 		private static JsonObject LoginRewardState(Account account, long serverNow)
 		{
 			JsonObject profile = Profile(account);
@@ -749,12 +752,15 @@ namespace GameServer
 				};
 				profile["LoginReward"] = kept;
 			}
-			return new JsonObject
+			var state = new JsonObject
 			{
 				["TimesCollectedThisMonth"] = Protocol.AsLong(kept["TimesCollectedThisMonth"]),
 				["LastTimeCollected"] = Protocol.AsLong(kept["LastTimeCollected"]),
 				["LastTimeUpdated"] = serverNow
 			};
+			// The user document's copy, which the client's profile reads on load.
+			account.User["DailyLogin"] = state.DeepClone();
+			return state;
 		}
 		#endregion
 

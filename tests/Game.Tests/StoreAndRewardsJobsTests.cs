@@ -70,6 +70,14 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		component.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(component, value);
 	}
 
+	/// <summary>A blank piece of art carrying the component, placed under laid-out art.</summary>
+	private static T Blank<T>(string name, Component parent) where T : Component
+	{
+		T blank = Resources.Load<GameObject>("Art/" + name).GetComponent<T>();
+		blank.transform.SetParent(parent.transform);
+		return blank;
+	}
+
 	/// <summary>A widget of laid-out art: a child object of the art carrying it.</summary>
 	private static T Widget<T>(Component art, string name) where T : Component
 	{
@@ -143,53 +151,120 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Object.Destroy(room.gameObject);
 	}
 
-	/// <summary>Job 21: today's login bonus is collected once.</summary>
+	/// <summary>
+	/// Job 21: the login bonuses, on the inbox's login-bonus tab from the hub's inbox button (the hub
+	/// shows them by itself once the tutorial is over), list the month's rewards; a tap on another
+	/// day gives nothing, today's is collected once, and a second tap on it is refused.
+	/// </summary>
 	[Fact]
 	public void LoginBonusOfTheDayIsCollectedOnce()
 	{
 		Idle();
-		LoginBonuses.Show();
-		LoginRewardManager bonuses = _game.App.GetLoginRewardManager();
-		bonuses.UpdateUser(null);
-		Assert.True(_game.RunUntil(() => Shown(LoginBonuses.UIKey) && bonuses.CanCollectDailyLoginReward, 20f));
-		int before = bonuses.TimesCollectedThisMonth;
+		LayOutInbox();
+		_game.Run("call watchtower.ui_16_9(Clone) OnInboxClick");
+		Assert.True(_game.RunUntil(() => Shown(InboxUIHub.UIKey), 20f));
+		Idle();
+		_game.Run("tap tabs[1]");
+		Assert.True(_game.RunUntil(() => _game.Find("Bonus Icon: Day 1 (Today)(Collectable)") != null, 10f));
+		Assert.Contains("Bonus Icon: Day 7 ", _game.Run("screen"));
+		long matter = Currency("Matter");
 
-		bool? collected = null;
-		bonuses.CollectReward(ok => collected = ok);
-		Assert.True(_game.RunUntil(() => collected != null, 20f));
+		_game.Run("tap \"Bonus Icon: Day 2 /iconContainer/Currency_95\"");
+		_game.Run("tap \"Bonus Icon: Day 1 (Today)(Collectable)/iconContainer/Currency_95\"");
+		Assert.True(_game.RunUntil(() => (long?)User["ProfileData"]["LoginReward"]["TimesCollectedThisMonth"] == 1L, 10f));
+		Assert.Equal(matter + 100, Currency("Matter"));
 
-		Assert.True(collected.Value);
-		Assert.Equal(before + 1L, (long)User["ProfileData"]["LoginReward"]["TimesCollectedThisMonth"]);
-		Assert.False(bonuses.CanCollectDailyLoginReward);
+		_game.Run("tap \"Bonus Icon: Day 1 (Today)(Collectable)/iconContainer/Currency_95\"");
+		Wait(1f);
+		Assert.Equal(1L, (long)User["ProfileData"]["LoginReward"]["TimesCollectedThisMonth"]);
+		Assert.Equal(matter + 100, Currency("Matter"));
+		LeaveInbox();
 	}
 
-	/// <summary>Job 22: the welcome mail is claimed from the inbox and its reward given.</summary>
+	/// <summary>
+	/// Job 22: the hub's inbox button opens the inbox on the mail tab, which lists the welcome mail;
+	/// it opens in the detail, its button claims it and the reward is given, and a second tap claims
+	/// nothing more. The login-bonus tab shows the month's bonuses.
+	/// </summary>
 	[Fact]
 	public void InboxWelcomeMailIsClaimed()
 	{
 		Idle();
-		InboxUIHub.Show(InboxTab.Mail);
-		InboxManager inbox = _game.App.GetInboxManager();
-		List<InboxMessage> messages = null;
-		inbox.GetMessages(true, ServerTime.Now, list => messages = list, InboxManager.Sorting.Descending, InboxMessage.MessageType.ClaimableMessage);
-		Assert.True(_game.RunUntil(() => messages != null, 20f));
-		Assert.True(_game.RunUntil(() => Shown(InboxUIHub.UIKey), 20f));
-		InboxMessage welcome = messages.Single(m => m.ID == "welcome");
+		LayOutInbox();
+		_game.Run("call watchtower.ui_16_9(Clone) OnInboxClick");
+		string subject = _game.App.GetLocalizationManager().T("tf_inbox_welcome_title");
+		Assert.True(_game.RunUntil(() => _game.Run("screen").Contains("label=\"" + subject + "\""), 20f));
 
+		Assert.Contains("label=\"" + _game.App.GetLocalizationManager().T("tf_inbox_tips_title") + "\"", _game.Run("screen"));
+
+		// The welcome mail (listed first) opens in the detail, with its text, rewards and claim button.
+		_game.Run("call itemTemplate(Clone) OnClicked");
+		string body = _game.App.GetLocalizationManager().T("tf_inbox_welcome_body");
+		Assert.True(_game.RunUntil(() => _game.Run("screen").Contains("label=\"" + body + "\""), 10f));
+		Assert.Contains("countLabel  label=\"x250\"", _game.Run("screen"));
 		long matter = Currency("Matter");
-		bool? claimed = null;
-		inbox.ClaimMessage(welcome, (ok, code) => claimed = ok);
-		Assert.True(_game.RunUntil(() => claimed != null, 20f));
-
-		Assert.True(claimed.Value);
+		_game.Run("call detail OnClickedGoButton");
+		Assert.True(_game.RunUntil(() => Shown(RewardsPopupHub.UIKey), 10f));
 		Assert.Equal(matter + 250, Currency("Matter"));
 		Assert.Null(User["Inbox"]["welcome"]);
+		Idle();
+		_game.Run("tap " + RewardsPopupHub.UIKey + "_16_9(Clone)/centerButton");
+		Assert.True(_game.RunUntil(() => !Shown(RewardsPopupHub.UIKey), 10f));
+
+		// A second tap on the claimed mail's button claims nothing more.
+		_game.Run("call detail OnClickedGoButton");
+		Wait(1f);
+		Assert.Equal(matter + 250, Currency("Matter"));
+
+		// The login-bonus tab shows the month's bonuses.
+		_game.Run("tap tabs[1]");
+		Assert.True(_game.RunUntil(() => _game.Run("screen").Contains("countLabel  label=\"x100\""), 10f));
+		LeaveInbox();
+	}
+
+	/// <summary>
+	/// The player closes the unhandled-error popup that entering the hub queues (its camera has no
+	/// strategies in the blank scene), so that the popups the screens queue can show.
+	/// </summary>
+	private void CloseErrorPopup()
+	{
+		if (_game.RunUntil(() => _game.Find("genericerror_16_9(Clone)") != null, 1f))
+		{
+			_game.Run("call genericerror_16_9(Clone) Close");
+			Assert.True(_game.RunUntil(() => _game.Find("genericerror_16_9(Clone)") == null, 10f));
+		}
+	}
+
+	/// <summary>The player leaves the inbox with its back button, back to the hub.</summary>
+	private void LeaveInbox()
+	{
+		Idle();
+		_game.Run("call " + InboxUIHub.UIKey + "_16_9(Clone) OnBack");
+		Assert.True(_game.RunUntil(() => _game.Find("watchtower.ui_16_9(Clone)") != null, 10f));
+	}
+
+	/// <summary>The inbox's mail and login-bonus tabs, as its prefab would hold them (prefabs are art).</summary>
+	private static void LayOutInbox()
+	{
+		InboxTabGroup group = Art<InboxUIHub>(InboxUIHub.UIKey).GetComponentInChildren<InboxTabGroup>(true);
+		if (group.transform.Find("tabs[1]/InboxLoginBonuses") != null)
+		{
+			return;
+		}
+		InboxTabHub[] tabs = group.GetComponentsInChildren<InboxTabHub>(true);
+		InboxItemCollectionHub mail = Blank<InboxItemCollectionHub>("InboxMail", tabs[0]);
+		Object.DestroyImmediate(mail.transform.Find("feedHub").gameObject);
+		Set(mail, "feedHub", Blank<InboxItemFeedHub>("InboxMailFeed", mail));
+		Set(tabs[0], "content", mail);
+		Set(tabs[1], "type", InboxTab.__LoginBonuses);
+		Set(tabs[1], "content", Blank<InboxLoginBonusesHub>("InboxLoginBonuses", tabs[1]));
+		Set(group, "tabs", tabs.Take(2).ToArray());
 	}
 
 	/// <summary>
 	/// Job 23: the hub's missions button opens the missions screen on the tab with a finished
-	/// mission; its collect button collects it and the reward is given. An unfinished daily's
-	/// button only asks for more about it, and collects nothing.
+	/// mission; its collect button collects it and the reward is given. An unfinished daily is
+	/// listed in progress, and stays so on the server.
 	/// </summary>
 	[Fact]
 	public void MissionsScreenCollectsAFinishedMission()
@@ -209,11 +284,12 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Set(art, "tabs", tabs);
 		_game.Run("call watchtower.ui_16_9(Clone) OnTournamentsAchievementClick");
 		Assert.True(_game.RunUntil(() => Shown(MissionsHub.UIKey), 20f));
-		// The first visit of the run explains the dailies in a popup; the player closes it.
-		if (_game.RunUntil(() => Shown(MissionsDailiesExplanationHub.UIKey), 3f))
-		{
-			_game.Run("call " + MissionsDailiesExplanationHub.UIKey + "_16_9(Clone) OnBack");
-		}
+		// The first visit explains the dailies in a popup; the player closes it.
+		CloseErrorPopup();
+		Assert.True(_game.RunUntil(() => Shown(MissionsDailiesExplanationHub.UIKey), 10f));
+		Idle();
+		_game.Run("call " + MissionsDailiesExplanationHub.UIKey + "_16_9(Clone) OnBack");
+		Assert.True(_game.RunUntil(() => !Shown(MissionsDailiesExplanationHub.UIKey), 10f));
 		Idle();
 		string welcome = _game.App.GetLocalizationManager().T("tf_mission_welcome_name");
 		Assert.Contains("label=\"" + welcome + "\"", _game.Run("screen"));
@@ -225,11 +301,10 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Assert.Equal(antimatter + 20, Currency("Antimatter"));
 		Assert.Contains("mission_story_welcome", ((JsonArray)User["MissionDataFinished"]).Select(n => (string)n));
 
-		// An unfinished daily's button tells about it instead of collecting it.
+		// An unfinished daily is listed in progress, with no collect button.
 		_game.Run("tap DailyMissionsTab");
 		Assert.True(_game.RunUntil(() => _game.Run("screen").Contains("label=\"0/3\""), 10f));
-		_game.Run("tap templateHub(Clone)/actionButton");
-		Assert.True(_game.RunUntil(() => Shown(MissionInfoHub.UIKey), 10f));
+		Assert.Contains("actionButtonLabel  label=\"" + _game.App.GetLocalizationManager().T("tf_achievement_in_progress_label") + "\"", _game.Run("screen"));
 		Assert.Equal("Active", (string)User["MissionData"]["mission_daily_battles"]["state"]);
 	}
 
