@@ -86,25 +86,128 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		return go.AddComponent<T>();
 	}
 
-	/// <summary>Job 18: the store opens from the hub; a soft-currency offer is bought, a real-money one is not paid.</summary>
+	/// <summary>
+	/// Job 18: the hub's store button opens the store on its special offers (the starter offer); the
+	/// currency tab lists the served offers with their prices; a soft-currency offer is bought (the
+	/// top bar and the server show the new amounts); one the player cannot afford is refused with the
+	/// code's popup; a real-money one goes to the billing stand-in, which answers unpaid, and nothing
+	/// is given. The hub's special-offer button shows the starter offer (three days from the player's
+	/// arrival) and its time left.
+	/// </summary>
 	[Fact]
 	public void StoreSellsASoftCurrencyOfferAndLeavesTheRealMoneyOneUnpaid()
 	{
 		Idle();
-		((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).OpenStore(StoreProductType.Currency);
-		StoreManagerV2 store = _game.App.GetStoreManagerV2();
-		Assert.True(_game.RunUntil(() => Shown("store") && store.GetProduct("offer_matter_small") != null, 20f));
+		LayOutStore();
+		_game.Run("call watchtower.ui_16_9(Clone) OnShopClick");
+		Assert.True(_game.RunUntil(() => _game.Run("screen").Contains("title  label=\"" + T("tf_offer_starter_special") + "\""), 20f));
+		_game.Run("call CurrencyButtonTab HandleClick");
+		Assert.True(_game.RunUntil(() => _game.Find("CurrencyTab/cardGrid/Container 0 (Regular)/Card2") != null, 10f));
+		string screen = _game.Run("screen");
+		Assert.Contains("title  label=\"" + T("tf_offer_matter_small") + "\"", screen);
+		Assert.Contains("title  label=\"" + T("tf_offer_antimatter_iap") + "\"", screen);
+		Assert.Contains("cost  label=\"20\"", screen);
+		Assert.Contains("cost  label=\"500\"", screen);
 
-		Assert.Contains(store.GetActiveSpecialOffers(), o => o.id == "starter");
+		// The small matter offer (the third card) is bought for 20 antimatter.
 		long matter = Currency("Matter"), antimatter = Currency("Antimatter");
-		Assert.True(store.PurchaseOffer(store.GetProduct("offer_matter_small")));
-		Assert.True(_game.RunUntil(() => User["ProfileData"]["OffersPurchased"]["offer_matter_small"] != null, 20f));
+		_game.Run("call \"Container 0 (Regular)/Card2\" OnPurchaseClicked");
+		Assert.True(_game.RunUntil(() => Shown("genericpurchase"), 10f));
+		_game.Run("call " + "genericpurchase" + "_16_9(Clone) HandleOk");
+		Assert.True(_game.RunUntil(() => Shown(RewardsPopupHub.UIKey), 20f));
 		Assert.Equal(matter + 1000, Currency("Matter"));
 		Assert.Equal(antimatter - 20, Currency("Antimatter"));
+		// The top bar (the currency tab names matter and antimatter) shows the new amounts.
+		Assert.True(_game.RunUntil(() => _game.Run("screen").Contains("label  label=\"" + (matter + 1000).ToString("#,0", System.Globalization.CultureInfo.InvariantCulture) + "\""), 10f));
+		Assert.Contains("label  label=\"" + (antimatter - 20).ToString("#,0", System.Globalization.CultureInfo.InvariantCulture) + "\"", _game.Run("screen"));
+		Idle();
+		_game.Run("tap " + RewardsPopupHub.UIKey + "_16_9(Clone)/centerButton");
+		Assert.True(_game.RunUntil(() => !Shown(RewardsPopupHub.UIKey), 10f));
 
-		store.PurchaseOffer(store.GetProduct("offer_antimatter_iap"));
-		Wait(2f);
+		// The matter vault (the first card) costs more antimatter than the player has.
+		_game.Run("call \"Container 0 (Regular)/Card0\" OnPurchaseClicked");
+		Assert.True(_game.RunUntil(() => _game.Run("screen").Contains("title  label=\"" + T("tf_insufficient_currency_title", "0", T("tf_currency_Antimatter")) + "\""), 10f));
+		Assert.False(Shown("genericpurchase"));
+		Idle();
+		_game.Run("call popup.ui.basic_16_9(Clone) OnBack");
+		Assert.True(_game.RunUntil(() => !Shown("popup.ui.basic"), 10f));
+
+		// The antimatter pouch (the second card) is paid for real money: billing answers unpaid.
+		_game.Run("call \"Container 0 (Regular)/Card1\" OnPurchaseClicked");
+		Assert.True(_game.RunUntil(() => Shown("genericpurchase"), 10f));
+		_game.Run("call " + "genericpurchase" + "_16_9(Clone) HandleOk");
+		Assert.True(_game.RunUntil(() => _game.Run("screen").Contains("description  label=\"" + T("tf_android_please_login") + "\""), 20f));
+		Assert.Contains("title  label=\"" + T("tf_purchase_failed") + "\"", _game.Run("screen"));
 		Assert.Equal(antimatter - 20, Currency("Antimatter"));
+		Assert.Null(User["ProfileData"]["OffersPurchased"]["offer_antimatter_iap"]);
+		Idle();
+		_game.Run("call " + GenericConfirmController.UIKey + "_16_9(Clone) OnBack");
+		Assert.True(_game.RunUntil(() => !Shown(GenericConfirmController.UIKey), 10f));
+
+		// The hub's special-offer button shows the starter offer and its time left.
+		Idle();
+		_game.Run("call store_16_9(Clone) OnBack");
+		Assert.True(_game.RunUntil(() => _game.Find("watchtower.ui_16_9(Clone)") != null, 10f));
+		CloseErrorPopup();
+		_game.Run("call watchtower.ui_16_9(Clone) OnSpecialOfferClick");
+		string popup = SpecialOfferUIController.UIKey + "_16_9(Clone)";
+		Assert.True(_game.RunUntil(() => _game.Find(popup + "/SpecialTab/cardGrid/Container 0 (Featured)/Card0/title") != null, 20f));
+		Assert.Equal(T("tf_offer_starter_special"), _game.Find(popup + "/SpecialTab/cardGrid/Container 0 (Featured)/Card0/title").GetComponent<UILabel>().text);
+		string timeLeft = _game.Find(popup + "/timerLabel").GetComponent<UILabel>().text;
+		Assert.Matches("^2d 2[23]h$", timeLeft);
+		Assert.Equal(_game.Find("specialOfferTimerLabel").GetComponent<UILabel>().text, timeLeft);
+		_game.Run("call " + popup + " OnBackClicked");
+		Assert.True(_game.RunUntil(() => _game.Find(popup) == null, 10f));
+	}
+
+	private string T(string key, params string[] args)
+	{
+		return _game.App.GetLocalizationManager().T(key, args);
+	}
+
+	/// <summary>
+	/// The store's tabs (special offers, currency) and their buttons, and the special-offer popup's
+	/// tab, as their prefabs would hold them (prefabs are art).
+	/// </summary>
+	private static void LayOutStore()
+	{
+		StoreHub store = Art<StoreHub>("store");
+		if (store.transform.Find("CurrencyTab") != null)
+		{
+			return;
+		}
+		foreach (StoreProductType type in new[] { StoreProductType.Special, StoreProductType.Currency })
+		{
+			StoreTab(type, store);
+			ButtonTab button = Blank<ButtonTab>(type + "ButtonTab", store);
+			Set(button, "storeProductType", type);
+			Set(button, "visibleName", "tf_store_tab_" + type.ToString().ToLowerInvariant());
+			Object.DestroyImmediate(button.transform.Find("store").gameObject);
+			Set(button, "store", store);
+		}
+		SpecialOfferUIController offers = Art<SpecialOfferUIController>(SpecialOfferUIController.UIKey);
+		Object.DestroyImmediate(offers.tab.gameObject);
+		offers.tab = StoreTab(StoreProductType.Special, offers);
+	}
+
+	/// <summary>A store tab of one product type: no refresh section, three cards a row, matter and antimatter in the top bar.</summary>
+	private static StoreTabHub StoreTab(StoreProductType type, Component parent)
+	{
+		StoreTabHub tab = Blank<StoreTabHub>(parent.name + type + "Tab", parent);
+		tab.name = type + "Tab";
+		Set(tab, "storeProductType", type);
+		Set(tab, "visibleName", "tf_store_tab_" + type.ToString().ToLowerInvariant());
+		Set(tab, "topBarCurrency", new List<string> { "Matter", "Antimatter" });
+		Object.DestroyImmediate(tab.transform.Find("RefreshSection").gameObject);
+		StoreCellManager cells = tab.GetComponentInChildren<StoreCellManager>(true);
+		foreach (string prefab in new[] { "featuredOffersPrefab", "regularOffersPrefab" })
+		{
+			StoreCellContainer container = (StoreCellContainer)typeof(StoreCellManager).GetField(prefab, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(cells);
+			List<StoreCardHub> cards = Enumerable.Range(0, 3).Select(i => Blank<StoreCardHub>(parent.name + type + prefab + i, container)).ToList();
+			cards.ForEach(card => card.name = "Card" + cards.IndexOf(card));
+			Set(container, "cards", cards);
+		}
+		return tab;
 	}
 
 	/// <summary>Job 19: the wheel's free spin gives the reward of the sector the server drew.</summary>
