@@ -1,5 +1,5 @@
-// Stand-in for the game's server: the store (soft-currency purchases, paid refreshes, pack look-ins),
-// the daily drip and mission collection.
+// Stand-in for the game's server: the store (soft-currency purchases, real-money purchases for a billing receipt, paid refreshes, pack look-ins),
+// the daily drip, missions moved on by what the player does and their collection.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,7 +23,9 @@ namespace GameServer
 		/// <summary>
 		/// Body {"offerId", "costs": {currency: amount}}: buys a soft-currency offer. The costs sent
 		/// must be the offer's, the player must afford them and be under its purchase limit. Offers
-		/// with an IAPPackageId are paid through the platform's billing and are refused here. A pack
+		/// with an IAPPackageId are paid through the platform's billing: the body then carries
+		/// {"offerId", "receipt", "signature"}, and the offer is given only for a receipt of a paid
+		/// purchase (purchaseState 0) of that product whose order was not given before. A pack
 		/// (offer with "LookInRewards") gives one reward drawn from each of its panels; other offers
 		/// give their "Rewards"; an offer of a special offer is kept in that special offer's purchases.
 		/// Replies the rewards given, as an array.
@@ -40,7 +42,7 @@ namespace GameServer
 
 			string error = null;
 			if (offer == null) error = "no_such_offer";
-			else if (!string.IsNullOrEmpty((string)offer["IAPPackageId"])) error = "offer_needs_billing";
+			else if (!string.IsNullOrEmpty((string)offer["IAPPackageId"])) error = TakeReceipt(profile, (string)offer["IAPPackageId"], (string)body["receipt"]);
 			else if (Protocol.AsLong(offer["PurchaseLimit"]) > 0 && Protocol.AsLong(purchased[id]) >= Protocol.AsLong(offer["PurchaseLimit"])) error = "purchase_limit_reached";
 			else if (cost.Count != asked.Count || cost.Any(c => Protocol.AsLong(asked[c.Key]) != Protocol.AsLong(c.Value))) error = "cost_changed";
 			else error = TakeCost(profile, cost);
@@ -78,6 +80,23 @@ namespace GameServer
 
 			reply["result"] = given;
 			return reply;
+		}
+
+		/// <summary>
+		/// Checks a billing receipt ({"orderId", "productId", "purchaseState", ...}) for the product
+		/// and keeps its order in ProfileData.IAPOrders so that it is given once. Null when good.
+		/// </summary>
+		private static string TakeReceipt(JsonObject profile, string productId, string receipt)
+		{
+			JsonObject paid = null;
+			try { paid = string.IsNullOrEmpty(receipt) ? null : JsonNode.Parse(receipt) as JsonObject; }
+			catch (System.Text.Json.JsonException) { }
+			if (paid == null) return "offer_needs_billing";
+			if ((string)paid["productId"] != productId || Protocol.AsLong(paid["purchaseState"]) != 0 || string.IsNullOrEmpty((string)paid["orderId"])) return "receipt_invalid";
+			if (!(profile["IAPOrders"] is JsonArray orders)) profile["IAPOrders"] = orders = new JsonArray();
+			if (orders.Any(o => (string)o == (string)paid["orderId"])) return "receipt_already_used";
+			orders.Add((string)paid["orderId"]);
+			return null;
 		}
 
 		/// <summary>
@@ -212,6 +231,51 @@ namespace GameServer
 		#endregion
 
 		#region Missions
+		/// <summary>
+		/// Moves on the goals of the player's active missions that count the event, as the Mission
+		/// prototypes' goals name it ({"eventID", "count"}): "Login" (a sign-in), "WinBattle" (a battle
+		/// won), "LevelUpHero" (a hero level gained), "OwnHero" (heroes owned, a total). A goal goes up
+		/// by the amount, or to it for a total, no further than its count; a mission whose goals all
+		/// reach their counts becomes Collectable.
+		/// </summary>
+		private void MissionEvent(Account account, string eventId, long amount, bool total, long serverNow)
+		{
+			if (!(account.User?["MissionData"] is JsonObject missions) || (amount <= 0 && !total))
+			{
+				return;
+			}
+			foreach (var entry in missions)
+			{
+				JsonArray goals = _content.Proto("Mission", entry.Key)?["goals"] as JsonArray;
+				if (!(entry.Value is JsonObject mission) || goals == null || (string)mission["state"] != "Active" || !goals.Any(g => (string)g["eventID"] == eventId))
+				{
+					continue;
+				}
+				if (!(mission["storedGoalProgress"] is JsonArray progress))
+				{
+					mission["storedGoalProgress"] = progress = new JsonArray();
+				}
+				bool done = true;
+				for (int i = 0; i < goals.Count; i++)
+				{
+					long count = Protocol.AsLong(goals[i]["count"]);
+					long now = i < progress.Count ? Protocol.AsLong(progress[i]) : 0;
+					if ((string)goals[i]["eventID"] == eventId)
+					{
+						now = Math.Min(count, total ? amount : now + amount);
+					}
+					if (i < progress.Count) progress[i] = now; else progress.Add(now);
+					done &= now >= count;
+				}
+				if (done)
+				{
+					mission["state"] = "Collectable";
+					mission["stateChangeTimestamp"] = serverNow;
+				}
+				Changed(account);
+			}
+		}
+
 		/// <summary>
 		/// Body {"id"}: collects a mission the player has finished (state Collectable in
 		/// "MissionData"). Gives the rewards of its summary (ScriptedBattleRewards prototype named by

@@ -91,11 +91,11 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 	/// currency tab lists the served offers with their prices; a soft-currency offer is bought (the
 	/// top bar and the server show the new amounts); one the player cannot afford is refused with the
 	/// code's popup; a real-money one goes to the billing stand-in, which answers unpaid, and nothing
-	/// is given. The hub's special-offer button shows the starter offer (three days from the player's
+	/// is given, and with billing set paid it is given for the billing receipt. The hub's special-offer button shows the starter offer (three days from the player's
 	/// arrival) and its time left.
 	/// </summary>
 	[Fact]
-	public void StoreSellsASoftCurrencyOfferAndLeavesTheRealMoneyOneUnpaid()
+	public void StoreSellsASoftCurrencyOfferAndARealMoneyOneOnlyWhenPaid()
 	{
 		Idle();
 		LayOutStore();
@@ -143,6 +143,27 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Idle();
 		_game.Run("call " + GenericConfirmController.UIKey + "_16_9(Clone) OnBack");
 		Assert.True(_game.RunUntil(() => !Shown(GenericConfirmController.UIKey), 10f));
+
+		// With billing paid (a test's own setting), the pouch is given for the billing receipt.
+		AndroidDevice.BillingPaid = true;
+		try
+		{
+			Assert.True(_game.RunUntil(() => _game.App.GetPurchaseManager().IsSetup, 10f));
+			_game.Run("call \"Container 0 (Regular)/Card1\" OnPurchaseClicked");
+			Assert.True(_game.RunUntil(() => Shown("genericpurchase"), 10f));
+			_game.Run("call genericpurchase_16_9(Clone) HandleOk");
+			Assert.True(_game.RunUntil(() => Currency("Antimatter") == antimatter - 20 + 100, 20f));
+			Assert.Single((JsonArray)User["ProfileData"]["IAPOrders"]);
+			Assert.True(_game.RunUntil(() => AndroidDevice.OwnedPurchases.Count == 0 && !_game.App.GetPurchaseManager().IsPurchasePending, 10f));
+			Assert.True(_game.RunUntil(() => Shown(RewardsPopupHub.UIKey), 10f));
+			Idle();
+			_game.Run("tap " + RewardsPopupHub.UIKey + "_16_9(Clone)/centerButton");
+			Assert.True(_game.RunUntil(() => !Shown(RewardsPopupHub.UIKey), 10f));
+		}
+		finally
+		{
+			AndroidDevice.BillingPaid = false;
+		}
 
 		// The hub's special-offer button shows the starter offer and its time left.
 		Idle();
@@ -309,7 +330,9 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		_game.Run("call detail OnClickedGoButton");
 		Assert.True(_game.RunUntil(() => Shown(RewardsPopupHub.UIKey), 10f));
 		Assert.Equal(matter + 250, Currency("Matter"));
+		Assert.Contains(((JsonArray)User["InventoryData"]["GearMaterials"]).OfType<JsonObject>(), m => (string)m["ID"] == "proto_material_alloy" && (long)m["RK"] == 1 && (long)m["NUM"] == 2);
 		Assert.Null(User["Inbox"]["welcome"]);
+		Assert.Contains(((JsonArray)User["InventoryData"]["GearMaterials"]).OfType<JsonObject>(), m => (string)m["ID"] == "proto_material_alloy" && (long)m["RK"] == 1 && (long)m["NUM"] == 2);
 		Idle();
 		_game.Run("tap " + RewardsPopupHub.UIKey + "_16_9(Clone)/centerButton");
 		Assert.True(_game.RunUntil(() => !Shown(RewardsPopupHub.UIKey), 10f));
@@ -326,12 +349,12 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 	}
 
 	/// <summary>
-	/// The player closes the unhandled-error popup that entering the hub queues (its camera has no
+	/// The player closes the unhandled-error popups that entering the hub queues (its camera has no
 	/// strategies in the blank scene), so that the popups the screens queue can show.
 	/// </summary>
 	private void CloseErrorPopup()
 	{
-		if (_game.RunUntil(() => _game.Find("genericerror_16_9(Clone)") != null, 1f))
+		while (_game.RunUntil(() => _game.Find("genericerror_16_9(Clone)") != null, 1f))
 		{
 			_game.Run("call genericerror_16_9(Clone) Close");
 			Assert.True(_game.RunUntil(() => _game.Find("genericerror_16_9(Clone)") == null, 10f));
@@ -370,7 +393,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 	/// listed in progress, and stays so on the server.
 	/// </summary>
 	[Fact]
-	public void MissionsScreenCollectsAFinishedMission()
+	public void MissionsScreenCollectsAMissionFinishedByPlay()
 	{
 		Idle();
 		// Prefabs are art: the screen's tabs, as its prefab would hold them.
@@ -388,6 +411,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		_game.Run("call watchtower.ui_16_9(Clone) OnTournamentsAchievementClick");
 		Assert.True(_game.RunUntil(() => Shown(MissionsHub.UIKey), 20f));
 		// The first visit explains the dailies in a popup; the player closes it.
+		Assert.True(_game.RunUntil(() => Shown(MissionsDailiesExplanationHub.UIKey) || _game.Find("genericerror_16_9(Clone)") != null, 10f));
 		CloseErrorPopup();
 		Assert.True(_game.RunUntil(() => Shown(MissionsDailiesExplanationHub.UIKey), 10f));
 		Idle();
@@ -423,14 +447,20 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 
 	/// <summary>
 	/// Job 30: the launch event and the social sign-in event of the boot reach the analytics
-	/// collector, each under its own schema's fingerprint.
+	/// collector, each under the fingerprint of its schema, and decode with that schema to the event.
 	/// </summary>
 	[Fact]
 	public void LaunchEventReachesTheAnalyticsCollector()
 	{
-		long appLaunch = 5667099283280606673;
-		long socialAuth = -4593696057651991511;
-		Assert.True(_game.RunUntil(() => _game.Server.Analytics.Events.Any(e => e.Fingerprint == appLaunch), 30f));
-		Assert.True(_game.RunUntil(() => _game.Server.Analytics.Events.Any(e => e.Fingerprint == socialAuth), 30f));
+		JsonArray schemas = (JsonArray)JsonNode.Parse(Resources.Load<TextAsset>("Data/SchemaFingerprints").text);
+		foreach (string name in new[] { "applaunch", "socialauth" })
+		{
+			Avro.Schema schema = Avro.Schema.Parse(schemas.Single(e => (string)e["schema"]["name"] == name)["schema"].ToJsonString());
+			long fingerprint = Avro.SchemaNormalization.ParsingFingerprint64(schema);
+			Assert.True(_game.RunUntil(() => _game.Server.Analytics.Events.Any(e => e.Fingerprint == fingerprint), 30f), name);
+			byte[] payload = _game.Server.Analytics.Events.First(e => e.Fingerprint == fingerprint).Payload;
+			var read = new Avro.Generic.GenericDatumReader<Avro.Generic.GenericRecord>(schema, schema).Read(null, new Avro.IO.BinaryDecoder(new System.IO.MemoryStream(payload)));
+			Assert.Equal(name, read["event_name"]);
+		}
 	}
 }
