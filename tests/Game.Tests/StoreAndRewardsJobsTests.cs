@@ -231,46 +231,99 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		return tab;
 	}
 
-	/// <summary>Job 19: the wheel's free spin gives the reward of the sector the server drew.</summary>
+	/// <summary>
+	/// Job 19: the wheel room's tap opens the wheel with its sectors; the free spin stops on the
+	/// sector the server drew and gives its reward; then only the paid spin is offered, at its cost.
+	/// </summary>
 	[Fact]
 	public void DailyWheelFreeSpinGivesTheDrawnSector()
 	{
 		Idle();
-		DailySpinUIHub.Show();
+		DailySpinWatchtowerRoom room = Object.Instantiate(Resources.Load<GameObject>("Watchtower/DailySpinRoom")).GetComponent<DailySpinWatchtowerRoom>();
+		room.name = room.roomName = DailySpinWatchtowerRoom.RoomName;
+		room.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
+		room.toggleableVFX = new GameObject[0];
+		room.Setup(_game.App, null);
+		// The wheel's art: each sector node holds the container its reward icon goes in.
+		foreach (GameObject node in Resources.Load<GameObject>("Prefabs/UI/Prefabs/UI/" + DailySpinUIHub.UIKey + "_16_9").GetComponent<DailySpinUIHub>().sectorNodes)
+		{
+			if (node.GetComponent<UIGrid>() == null) node.AddComponent<UIGrid>();
+		}
+		Assert.DoesNotContain("EXCEPTION", _game.Run("tap DailySpinRoom"));
 		DailySpinUIController wheel = _game.App.GetDailySpinUIController();
-		wheel.RefreshSpinData();
-		Assert.True(_game.RunUntil(() => Shown(DailySpinUIHub.UIKey) && wheel.GetSectorRewards() != null && wheel.GetSectorRewards().Count == 8, 20f));
-		Assert.True(wheel.FreeSpinAvailable());
+		Assert.True(_game.RunUntil(() => Shown(DailySpinUIHub.UIKey) && wheel.GetSectorRewards() != null, 20f));
+		Idle();
+		DailySpinUIHub hub = _game.Find(DailySpinUIHub.UIKey + "_16_9(Clone)").GetComponent<DailySpinUIHub>();
+		Assert.True(hub.FreeSpinButton.gameObject.activeSelf);
+		Assert.Equal(8, hub.sectorNodes.Count(n => n.GetComponent<UIGrid>().transform.childCount == 1));
 
-		wheel.CollectSpinReward();
-		Assert.True(_game.RunUntil(() => wheel.GetCollectedReward() != null, 20f));
-
+		long antimatter = Currency("Antimatter");
+		Assert.DoesNotContain("EXCEPTION", _game.Run("call " + DailySpinUIHub.UIKey + "_16_9(Clone) FreeSpinButtonPress"));
+		Assert.True(_game.RunUntil(() => wheel.GetCollectedReward() != null && hub.spinnerStopTween.to.z == wheel.GetCollectedSector() * 30f + hub.spinDegrees && !hub.spinnerStopTween.enabled, 20f));
+		// The stop tween's end is wired to the icon's bounce in the screen's art.
+		_game.Run("call " + DailySpinUIHub.UIKey + "_16_9(Clone) AnimateIconBounce");
+		Assert.True(_game.RunUntil(() => Shown(DailySpinRewardsPopupHub.UIKey), 20f));
+		int sector = wheel.GetCollectedSector();
+		Assert.Equal(sector * 30f, hub.spinnerStopTween.from.z);
+		Assert.Equal(wheel.GetSectorRewards()[sector].ID, wheel.GetCollectedReward().ID);
 		Assert.Equal(1L, (long)User["ProfileData"]["DailySpin"]["SpinsToday"]);
-		Assert.Equal(wheel.GetSectorRewards()[wheel.GetCollectedSector()].ID, wheel.GetCollectedReward().ID);
+		antimatter += AntimatterOf(wheel.GetCollectedReward());
+		Assert.Equal(antimatter, Currency("Antimatter"));
+
+		// No second free spin: the wheel offers the paid one, and the popup's spin-again pays it.
+		Assert.False(hub.FreeSpinButton.gameObject.activeSelf);
+		Assert.True(hub.SpinButton.gameObject.activeSelf);
+		Assert.Equal("10", hub.SpinButton.cost.text);
+		Reward free = wheel.GetCollectedReward();
+		Assert.DoesNotContain("EXCEPTION", _game.Run("call " + DailySpinRewardsPopupHub.UIKey + "_16_9(Clone) SpinButtonClick"));
+		Assert.True(_game.RunUntil(() => wheel.GetCollectedReward() != free, 20f));
+		Assert.Equal(2L, (long)User["ProfileData"]["DailySpin"]["SpinsToday"]);
+		Assert.Equal(antimatter - 10 + AntimatterOf(wheel.GetCollectedReward()), Currency("Antimatter"));
+		room.Teardown();
+		Object.Destroy(room.gameObject);
 	}
 
-	/// <summary>Job 20: tapping the daily drip room collects the full drip, which then rests.</summary>
+	private static long AntimatterOf(Reward reward)
+	{
+		return reward.ID == "proto_currency_antimatter" ? reward.Amount : 0;
+	}
+
+	/// <summary>
+	/// Job 20: the daily drip room's tap collects the full drip and its marker says it rests;
+	/// tapped again while it rests, it explains the wait and gives nothing.
+	/// </summary>
 	[Fact]
 	public void DailyDripRoomCollectsTheFullDrip()
 	{
+		Idle();
 		DailyDripManager drip = _game.App.GetProfile().DailyDripManager;
-		Assert.Equal(DailyDripState.Full, drip.GetDisplayState());
 		long heroPoints = Currency("HeroPoints");
 
 		// The hub scene is blank art: the room is a blank placeholder, with the empty lists of
 		// ambient spawn nodes and effects that the scene would serialize and its pick node.
 		DailyDripWatchtowerRoom room = Object.Instantiate(Resources.Load<GameObject>("Watchtower/DailyDripRoom")).GetComponent<DailyDripWatchtowerRoom>();
+		room.name = room.roomName = DailyDripWatchtowerRoom.RoomName;
 		room.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
 		room.toggleableVFX = new GameObject[0];
 		new GameObject("PickNode").transform.SetParent(room.transform);
 		room.Setup(_game.App, null);
-		room.DoClick();
-		Assert.True(_game.RunUntil(() => Currency("HeroPoints") == heroPoints + drip.GetMaxCurrencyAmount(), 20f));
-		Assert.True(_game.RunUntil(() => drip.GetDisplayState() == DailyDripState.InCooldown, 20f));
+		DailyDripUIController marker = Object.FindObjectOfType<DailyDripUIController>();
+		Assert.Equal("Full", marker.label.text);
 
-		// The collection floats up over the room, and the drip will say when it is full again.
+		Assert.DoesNotContain("EXCEPTION", _game.Run("tap DailyDripRoom"));
+		Assert.True(_game.RunUntil(() => Currency("HeroPoints") == heroPoints + drip.GetMaxCurrencyAmount() && marker.label.text == "Resting", 20f));
 		Assert.NotEmpty(Object.FindObjectsOfType<FloatUpAnimation>());
 		Assert.Contains(AndroidDevice.ScheduledNotifications, n => n.Contains("|dailydrip_full|"));
+		Transform slot;
+		Assert.True(Object.FindObjectOfType<WatchtowerUIController>().TopBarHub.TryGetCurrencyTransform("HeroPoints", out slot));
+		Assert.True(_game.RunUntil(() => slot.GetComponent<ProfileDataViewCurrencyElement>()._uiTarget.label.text == Currency("HeroPoints").ToString(), 20f));
+
+		_game.Run("tap DailyDripRoom");
+		Assert.True(_game.RunUntil(() => Shown(DailyDripPopupUI.UIKey), 20f));
+		_game.Run("wait 1");
+		Assert.StartsWith("The drip fills again in ", Object.FindObjectOfType<DailyDripPopupUI>().Countdown.text);
+		Assert.Equal(heroPoints + drip.GetMaxCurrencyAmount(), Currency("HeroPoints"));
+		_game.Run("call " + DailyDripPopupUI.UIKey + "_16_9(Clone) OnBack");
 		room.Teardown();
 		Object.Destroy(room.gameObject);
 	}
