@@ -218,6 +218,8 @@ namespace GameServer
 			MissionEvent(account, "Login", 1, false, serverNow);
 			MissionEvent(account, "OwnHero", ((JsonArray)account.User["CharacterData"]["OwnedCharacters"]).Count, true, serverNow);
 			account.User["Meta"]["Version"] = account.Version;
+			// The profile carries the player's login bonus state as of this sign-in.
+			LoginRewardState(account, serverNow);
 
 			JsonObject reply = Protocol.Ok(serverNow);
 			reply["result"] = new JsonObject();
@@ -779,6 +781,7 @@ namespace GameServer
 			return reply;
 		}
 
+		/// <summary>The player's login bonus state now; the user document keeps a copy under "DailyLogin".</summary>
 		private static JsonObject LoginRewardState(Account account, long serverNow)
 		{
 			JsonObject profile = Profile(account);
@@ -794,12 +797,15 @@ namespace GameServer
 				};
 				profile["LoginReward"] = kept;
 			}
-			return new JsonObject
+			var state = new JsonObject
 			{
 				["TimesCollectedThisMonth"] = Protocol.AsLong(kept["TimesCollectedThisMonth"]),
 				["LastTimeCollected"] = Protocol.AsLong(kept["LastTimeCollected"]),
 				["LastTimeUpdated"] = serverNow
 			};
+			// The user document's copy, which the client's profile reads on load.
+			account.User["DailyLogin"] = state.DeepClone();
+			return state;
 		}
 		#endregion
 

@@ -52,58 +52,183 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		return _game.Find(uiKey + "_16_9(Clone)") != null;
 	}
 
+	private void Wait(float seconds)
+	{
+		_game.Run("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
+	}
+
+	/// <summary>The blank prefab of a screen, where a test lays out what its art would hold.</summary>
+	private static T Art<T>(string uiKey) where T : Component
+	{
+		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
+		return Resources.Load<GameObject>(FileUtils.MakeFilePath("Prefabs/UI", "Prefabs/UI/" + uiKey + aspect)).GetComponent<T>();
+	}
+
+	/// <summary>A serialized field of laid-out art, as the prefab would hold it.</summary>
+	private static void Set(object component, string field, object value)
+	{
+		component.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(component, value);
+	}
+
+	/// <summary>A blank piece of art carrying the component, placed under laid-out art.</summary>
+	private static T Blank<T>(string name, Component parent) where T : Component
+	{
+		T blank = Resources.Load<GameObject>("Art/" + name).GetComponent<T>();
+		blank.transform.SetParent(parent.transform);
+		return blank;
+	}
+
+	/// <summary>A widget of laid-out art: a child object of the art carrying it.</summary>
+	private static T Widget<T>(Component art, string name) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(art.transform);
+		return go.AddComponent<T>();
+	}
+
 	/// <summary>
-	/// Job 18: the store opens from the hub; a soft-currency offer is bought; a real-money one is
-	/// refused with a sign-in popup while billing is unpaid, and given for the billing receipt once paid.
+	/// Job 18: the hub's store button opens the store on its special offers (the starter offer); the
+	/// currency tab lists the served offers with their prices; a soft-currency offer is bought (the
+	/// top bar and the server show the new amounts); one the player cannot afford is refused with the
+	/// code's popup; a real-money one goes to the billing stand-in, which answers unpaid, and nothing
+	/// is given, and with billing set paid it is given for the billing receipt. The hub's special-offer button shows the starter offer (three days from the player's
+	/// arrival) and its time left.
 	/// </summary>
 	[Fact]
 	public void StoreSellsASoftCurrencyOfferAndARealMoneyOneOnlyWhenPaid()
 	{
 		Idle();
-		((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).OpenStore(StoreProductType.Currency);
-		StoreManagerV2 store = _game.App.GetStoreManagerV2();
-		Assert.True(_game.RunUntil(() => Shown("store") && store.GetProduct("offer_matter_small") != null, 20f));
+		LayOutStore();
+		_game.Run("call watchtower.ui_16_9(Clone) OnShopClick");
+		Assert.True(_game.RunUntil(() => _game.Run("screen").Contains("title  label=\"" + T("tf_offer_starter_special") + "\""), 20f));
+		_game.Run("call CurrencyButtonTab HandleClick");
+		Assert.True(_game.RunUntil(() => _game.Find("CurrencyTab/cardGrid/Container 0 (Regular)/Card2") != null, 10f));
+		string screen = _game.Run("screen");
+		Assert.Contains("title  label=\"" + T("tf_offer_matter_small") + "\"", screen);
+		Assert.Contains("title  label=\"" + T("tf_offer_antimatter_iap") + "\"", screen);
+		Assert.Contains("cost  label=\"20\"", screen);
+		Assert.Contains("cost  label=\"500\"", screen);
 
-		Assert.Contains(store.GetActiveSpecialOffers(), o => o.id == "starter");
+		// The small matter offer (the third card) is bought for 20 antimatter.
 		long matter = Currency("Matter"), antimatter = Currency("Antimatter");
-		Assert.True(store.PurchaseOffer(store.GetProduct("offer_matter_small")));
-		Assert.True(_game.RunUntil(() => User["ProfileData"]["OffersPurchased"]["offer_matter_small"] != null, 20f));
+		_game.Run("call \"Container 0 (Regular)/Card2\" OnPurchaseClicked");
+		Assert.True(_game.RunUntil(() => Shown("genericpurchase"), 10f));
+		_game.Run("call " + "genericpurchase" + "_16_9(Clone) HandleOk");
+		Assert.True(_game.RunUntil(() => Shown(RewardsPopupHub.UIKey), 20f));
 		Assert.Equal(matter + 1000, Currency("Matter"));
 		Assert.Equal(antimatter - 20, Currency("Antimatter"));
+		// The top bar (the currency tab names matter and antimatter) shows the new amounts.
+		Assert.True(_game.RunUntil(() => _game.Run("screen").Contains("label  label=\"" + (matter + 1000).ToString("#,0", System.Globalization.CultureInfo.InvariantCulture) + "\""), 10f));
+		Assert.Contains("label  label=\"" + (antimatter - 20).ToString("#,0", System.Globalization.CultureInfo.InvariantCulture) + "\"", _game.Run("screen"));
+		Idle();
+		_game.Run("tap " + RewardsPopupHub.UIKey + "_16_9(Clone)/centerButton");
+		Assert.True(_game.RunUntil(() => !Shown(RewardsPopupHub.UIKey), 10f));
 
-		CloseRewards();
-		// The confirmation popup's prefab is art: laid out with its controller, as it would be.
-		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
-		Resources.Load<GameObject>(FileUtils.MakeFilePath("Prefabs/UI", "Prefabs/UI/" + GenericConfirmController.UIKey + aspect)).GetComponent<GenericConfirmController>();
-		string signIn = _game.App.GetLocalizationManager().T("tf_android_please_login");
-		Assert.True(store.PurchaseOffer(store.GetProduct("offer_antimatter_iap")));
-		Assert.True(_game.RunUntil(() => Object.FindObjectsOfType<GenericConfirmController>().Any(p => p.description.text == signIn), 20f));
-		Assert.Null(User["ProfileData"]["IAPOrders"]);
-		PopupManager.ClosePopup(Object.FindObjectsOfType<GenericConfirmController>().First(p => p.description.text == signIn));
+		// The matter vault (the first card) costs more antimatter than the player has.
+		_game.Run("call \"Container 0 (Regular)/Card0\" OnPurchaseClicked");
+		Assert.True(_game.RunUntil(() => _game.Run("screen").Contains("title  label=\"" + T("tf_insufficient_currency_title", "0", T("tf_currency_Antimatter")) + "\""), 10f));
+		Assert.False(Shown("genericpurchase"));
+		Idle();
+		_game.Run("call popup.ui.basic_16_9(Clone) OnBack");
+		Assert.True(_game.RunUntil(() => !Shown("popup.ui.basic"), 10f));
 
+		// The antimatter pouch (the second card) is paid for real money: billing answers unpaid.
+		_game.Run("call \"Container 0 (Regular)/Card1\" OnPurchaseClicked");
+		Assert.True(_game.RunUntil(() => Shown("genericpurchase"), 10f));
+		_game.Run("call " + "genericpurchase" + "_16_9(Clone) HandleOk");
+		Assert.True(_game.RunUntil(() => _game.Run("screen").Contains("description  label=\"" + T("tf_android_please_login") + "\""), 20f));
+		Assert.Contains("title  label=\"" + T("tf_purchase_failed") + "\"", _game.Run("screen"));
+		Assert.Equal(antimatter - 20, Currency("Antimatter"));
+		Assert.Null(User["ProfileData"]["OffersPurchased"]["offer_antimatter_iap"]);
+		Idle();
+		_game.Run("call " + GenericConfirmController.UIKey + "_16_9(Clone) OnBack");
+		Assert.True(_game.RunUntil(() => !Shown(GenericConfirmController.UIKey), 10f));
+
+		// With billing paid (a test's own setting), the pouch is given for the billing receipt.
 		AndroidDevice.BillingPaid = true;
 		try
 		{
 			Assert.True(_game.RunUntil(() => _game.App.GetPurchaseManager().IsSetup, 10f));
-			Assert.True(store.PurchaseOffer(store.GetProduct("offer_antimatter_iap")));
+			_game.Run("call \"Container 0 (Regular)/Card1\" OnPurchaseClicked");
+			Assert.True(_game.RunUntil(() => Shown("genericpurchase"), 10f));
+			_game.Run("call genericpurchase_16_9(Clone) HandleOk");
 			Assert.True(_game.RunUntil(() => Currency("Antimatter") == antimatter - 20 + 100, 20f));
 			Assert.Single((JsonArray)User["ProfileData"]["IAPOrders"]);
 			Assert.True(_game.RunUntil(() => AndroidDevice.OwnedPurchases.Count == 0 && !_game.App.GetPurchaseManager().IsPurchasePending, 10f));
-			CloseRewards();
+			Assert.True(_game.RunUntil(() => Shown(RewardsPopupHub.UIKey), 10f));
+			Idle();
+			_game.Run("tap " + RewardsPopupHub.UIKey + "_16_9(Clone)/centerButton");
+			Assert.True(_game.RunUntil(() => !Shown(RewardsPopupHub.UIKey), 10f));
 		}
 		finally
 		{
 			AndroidDevice.BillingPaid = false;
 		}
+
+		// The hub's special-offer button shows the starter offer and its time left.
+		Idle();
+		_game.Run("call store_16_9(Clone) OnBack");
+		Assert.True(_game.RunUntil(() => _game.Find("watchtower.ui_16_9(Clone)") != null, 10f));
+		CloseErrorPopup();
+		_game.Run("call watchtower.ui_16_9(Clone) OnSpecialOfferClick");
+		string popup = SpecialOfferUIController.UIKey + "_16_9(Clone)";
+		Assert.True(_game.RunUntil(() => _game.Find(popup + "/SpecialTab/cardGrid/Container 0 (Featured)/Card0/title") != null, 20f));
+		Assert.Equal(T("tf_offer_starter_special"), _game.Find(popup + "/SpecialTab/cardGrid/Container 0 (Featured)/Card0/title").GetComponent<UILabel>().text);
+		string timeLeft = _game.Find(popup + "/timerLabel").GetComponent<UILabel>().text;
+		Assert.Matches("^2d 2[23]h$", timeLeft);
+		Assert.Equal(_game.Find("specialOfferTimerLabel").GetComponent<UILabel>().text, timeLeft);
+		_game.Run("call " + popup + " OnBackClicked");
+		Assert.True(_game.RunUntil(() => _game.Find(popup) == null, 10f));
 	}
 
-	/// <summary>The player closes the purchase's rewards popup (its centre button closes it).</summary>
-	private void CloseRewards()
+	private string T(string key, params string[] args)
 	{
-		Assert.True(_game.RunUntil(() => _game.App.GetPopupManager().IsDisplayingPopup && Shown(RewardsPopupHub.UIKey), 10f));
-		// Blank art: the popup is a plain UIElement; its centre button closes it.
-		_game.Find(RewardsPopupHub.UIKey + "_16_9(Clone)").GetComponent<UIElement>().Close();
-		Assert.True(_game.RunUntil(() => !_game.App.GetPopupManager().IsDisplayingPopup, 10f));
+		return _game.App.GetLocalizationManager().T(key, args);
+	}
+
+	/// <summary>
+	/// The store's tabs (special offers, currency) and their buttons, and the special-offer popup's
+	/// tab, as their prefabs would hold them (prefabs are art).
+	/// </summary>
+	private static void LayOutStore()
+	{
+		StoreHub store = Art<StoreHub>("store");
+		if (store.transform.Find("CurrencyTab") != null)
+		{
+			return;
+		}
+		foreach (StoreProductType type in new[] { StoreProductType.Special, StoreProductType.Currency })
+		{
+			StoreTab(type, store);
+			ButtonTab button = Blank<ButtonTab>(type + "ButtonTab", store);
+			Set(button, "storeProductType", type);
+			Set(button, "visibleName", "tf_store_tab_" + type.ToString().ToLowerInvariant());
+			Object.DestroyImmediate(button.transform.Find("store").gameObject);
+			Set(button, "store", store);
+		}
+		SpecialOfferUIController offers = Art<SpecialOfferUIController>(SpecialOfferUIController.UIKey);
+		Object.DestroyImmediate(offers.tab.gameObject);
+		offers.tab = StoreTab(StoreProductType.Special, offers);
+	}
+
+	/// <summary>A store tab of one product type: no refresh section, three cards a row, matter and antimatter in the top bar.</summary>
+	private static StoreTabHub StoreTab(StoreProductType type, Component parent)
+	{
+		StoreTabHub tab = Blank<StoreTabHub>(parent.name + type + "Tab", parent);
+		tab.name = type + "Tab";
+		Set(tab, "storeProductType", type);
+		Set(tab, "visibleName", "tf_store_tab_" + type.ToString().ToLowerInvariant());
+		Set(tab, "topBarCurrency", new List<string> { "Matter", "Antimatter" });
+		Object.DestroyImmediate(tab.transform.Find("RefreshSection").gameObject);
+		StoreCellManager cells = tab.GetComponentInChildren<StoreCellManager>(true);
+		foreach (string prefab in new[] { "featuredOffersPrefab", "regularOffersPrefab" })
+		{
+			StoreCellContainer container = (StoreCellContainer)typeof(StoreCellManager).GetField(prefab, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(cells);
+			List<StoreCardHub> cards = Enumerable.Range(0, 3).Select(i => Blank<StoreCardHub>(parent.name + type + prefab + i, container)).ToList();
+			cards.ForEach(card => card.name = "Card" + cards.IndexOf(card));
+			Set(container, "cards", cards);
+		}
+		return tab;
 	}
 
 	/// <summary>
@@ -203,78 +328,164 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Object.Destroy(room.gameObject);
 	}
 
-	/// <summary>Job 21: today's login bonus is collected once.</summary>
+	/// <summary>
+	/// Job 21: the login bonuses, on the inbox's login-bonus tab from the hub's inbox button (the hub
+	/// shows them by itself once the tutorial is over), list the month's rewards; a tap on another
+	/// day gives nothing, today's is collected once, and a second tap on it is refused.
+	/// </summary>
 	[Fact]
 	public void LoginBonusOfTheDayIsCollectedOnce()
 	{
 		Idle();
-		LoginBonuses.Show();
-		LoginRewardManager bonuses = _game.App.GetLoginRewardManager();
-		bonuses.UpdateUser(null);
-		Assert.True(_game.RunUntil(() => Shown(LoginBonuses.UIKey) && bonuses.CanCollectDailyLoginReward, 20f));
-		int before = bonuses.TimesCollectedThisMonth;
+		LayOutInbox();
+		_game.Run("call watchtower.ui_16_9(Clone) OnInboxClick");
+		Assert.True(_game.RunUntil(() => Shown(InboxUIHub.UIKey), 20f));
+		Idle();
+		_game.Run("tap tabs[1]");
+		Assert.True(_game.RunUntil(() => _game.Find("Bonus Icon: Day 1 (Today)(Collectable)") != null, 10f));
+		Assert.Contains("Bonus Icon: Day 7 ", _game.Run("screen"));
+		long matter = Currency("Matter");
 
-		bool? collected = null;
-		bonuses.CollectReward(ok => collected = ok);
-		Assert.True(_game.RunUntil(() => collected != null, 20f));
+		_game.Run("tap \"Bonus Icon: Day 2 /iconContainer/Currency_95\"");
+		_game.Run("tap \"Bonus Icon: Day 1 (Today)(Collectable)/iconContainer/Currency_95\"");
+		Assert.True(_game.RunUntil(() => (long?)User["ProfileData"]["LoginReward"]["TimesCollectedThisMonth"] == 1L, 10f));
+		Assert.Equal(matter + 100, Currency("Matter"));
 
-		Assert.True(collected.Value);
-		Assert.Equal(before + 1L, (long)User["ProfileData"]["LoginReward"]["TimesCollectedThisMonth"]);
-		Assert.False(bonuses.CanCollectDailyLoginReward);
+		_game.Run("tap \"Bonus Icon: Day 1 (Today)(Collectable)/iconContainer/Currency_95\"");
+		Wait(1f);
+		Assert.Equal(1L, (long)User["ProfileData"]["LoginReward"]["TimesCollectedThisMonth"]);
+		Assert.Equal(matter + 100, Currency("Matter"));
+		LeaveInbox();
 	}
 
 	/// <summary>
-	/// Job 22: the welcome mail is read from the server's message with its rewards (type, id,
-	/// amount, rank), claimed from the inbox, and its rewards given.
+	/// Job 22: the hub's inbox button opens the inbox on the mail tab, which lists the welcome mail;
+	/// it opens in the detail, its button claims it and the reward is given, and a second tap claims
+	/// nothing more. The login-bonus tab shows the month's bonuses.
 	/// </summary>
 	[Fact]
 	public void InboxWelcomeMailIsClaimed()
 	{
 		Idle();
-		InboxUIHub.Show(InboxTab.Mail);
-		InboxManager inbox = _game.App.GetInboxManager();
-		List<InboxMessage> messages = null;
-		inbox.GetMessages(true, ServerTime.Now, list => messages = list, InboxManager.Sorting.Descending, InboxMessage.MessageType.ClaimableMessage);
-		Assert.True(_game.RunUntil(() => messages != null, 20f));
-		Assert.True(_game.RunUntil(() => Shown(InboxUIHub.UIKey), 20f));
-		InboxMessage welcome = messages.Single(m => m.ID == "welcome");
-		Assert.True(welcome.IsClaimableType);
-		Assert.Equal(new[] { "Currency proto_currency_matter 250 0", "Material proto_material_alloy 2 1" }, welcome.Rewards.Select(r => r.Type + " " + r.ID + " " + r.Amount + " " + r.Rank));
+		LayOutInbox();
+		_game.Run("call watchtower.ui_16_9(Clone) OnInboxClick");
+		string subject = _game.App.GetLocalizationManager().T("tf_inbox_welcome_title");
+		Assert.True(_game.RunUntil(() => _game.Run("screen").Contains("label=\"" + subject + "\""), 20f));
 
+		Assert.Contains("label=\"" + _game.App.GetLocalizationManager().T("tf_inbox_tips_title") + "\"", _game.Run("screen"));
+
+		// The welcome mail (listed first) opens in the detail, with its text, rewards and claim button.
+		_game.Run("call itemTemplate(Clone) OnClicked");
+		string body = _game.App.GetLocalizationManager().T("tf_inbox_welcome_body");
+		Assert.True(_game.RunUntil(() => _game.Run("screen").Contains("label=\"" + body + "\""), 10f));
+		Assert.Contains("countLabel  label=\"x250\"", _game.Run("screen"));
 		long matter = Currency("Matter");
-		bool? claimed = null;
-		inbox.ClaimMessage(welcome, (ok, code) => claimed = ok);
-		Assert.True(_game.RunUntil(() => claimed != null, 20f));
-
-		Assert.True(claimed.Value);
+		_game.Run("call detail OnClickedGoButton");
+		Assert.True(_game.RunUntil(() => Shown(RewardsPopupHub.UIKey), 10f));
 		Assert.Equal(matter + 250, Currency("Matter"));
 		Assert.Contains(((JsonArray)User["InventoryData"]["GearMaterials"]).OfType<JsonObject>(), m => (string)m["ID"] == "proto_material_alloy" && (long)m["RK"] == 1 && (long)m["NUM"] == 2);
 		Assert.Null(User["Inbox"]["welcome"]);
+		Assert.Contains(((JsonArray)User["InventoryData"]["GearMaterials"]).OfType<JsonObject>(), m => (string)m["ID"] == "proto_material_alloy" && (long)m["RK"] == 1 && (long)m["NUM"] == 2);
+		Idle();
+		_game.Run("tap " + RewardsPopupHub.UIKey + "_16_9(Clone)/centerButton");
+		Assert.True(_game.RunUntil(() => !Shown(RewardsPopupHub.UIKey), 10f));
+
+		// A second tap on the claimed mail's button claims nothing more.
+		_game.Run("call detail OnClickedGoButton");
+		Wait(1f);
+		Assert.Equal(matter + 250, Currency("Matter"));
+
+		// The login-bonus tab shows the month's bonuses.
+		_game.Run("tap tabs[1]");
+		Assert.True(_game.RunUntil(() => _game.Run("screen").Contains("countLabel  label=\"x100\""), 10f));
+		LeaveInbox();
 	}
 
 	/// <summary>
-	/// Job 23: levelling a hero moves the training mission on, on the server, to collectable; the
-	/// missions screen collects it. The sign-in of the boot finished the welcome mission.
+	/// The player closes the unhandled-error popups that entering the hub queues (its camera has no
+	/// strategies in the blank scene), so that the popups the screens queue can show.
+	/// </summary>
+	private void CloseErrorPopup()
+	{
+		while (_game.RunUntil(() => _game.Find("genericerror_16_9(Clone)") != null, 1f))
+		{
+			_game.Run("call genericerror_16_9(Clone) Close");
+			Assert.True(_game.RunUntil(() => _game.Find("genericerror_16_9(Clone)") == null, 10f));
+		}
+	}
+
+	/// <summary>The player leaves the inbox with its back button, back to the hub.</summary>
+	private void LeaveInbox()
+	{
+		Idle();
+		_game.Run("call " + InboxUIHub.UIKey + "_16_9(Clone) OnBack");
+		Assert.True(_game.RunUntil(() => _game.Find("watchtower.ui_16_9(Clone)") != null, 10f));
+	}
+
+	/// <summary>The inbox's mail and login-bonus tabs, as its prefab would hold them (prefabs are art).</summary>
+	private static void LayOutInbox()
+	{
+		InboxTabGroup group = Art<InboxUIHub>(InboxUIHub.UIKey).GetComponentInChildren<InboxTabGroup>(true);
+		if (group.transform.Find("tabs[1]/InboxLoginBonuses") != null)
+		{
+			return;
+		}
+		InboxTabHub[] tabs = group.GetComponentsInChildren<InboxTabHub>(true);
+		InboxItemCollectionHub mail = Blank<InboxItemCollectionHub>("InboxMail", tabs[0]);
+		Object.DestroyImmediate(mail.transform.Find("feedHub").gameObject);
+		Set(mail, "feedHub", Blank<InboxItemFeedHub>("InboxMailFeed", mail));
+		Set(tabs[0], "content", mail);
+		Set(tabs[1], "type", InboxTab.__LoginBonuses);
+		Set(tabs[1], "content", Blank<InboxLoginBonusesHub>("InboxLoginBonuses", tabs[1]));
+		Set(group, "tabs", tabs.Take(2).ToArray());
+	}
+
+	/// <summary>
+	/// Job 23: the hub's missions button opens the missions screen on the tab with a finished
+	/// mission; its collect button collects it and the reward is given. An unfinished daily is
+	/// listed in progress, and stays so on the server.
 	/// </summary>
 	[Fact]
 	public void MissionsScreenCollectsAMissionFinishedByPlay()
 	{
 		Idle();
-		_game.App.GetEventManager().TriggerEvent(new ObjectEvent(MissionsUC.ShowMissionsEventName));
+		// Prefabs are art: the screen's tabs, as its prefab would hold them.
+		MissionsHub art = Art<MissionsHub>(MissionsHub.UIKey);
+		MissionsHub.MissionsTab[] tabs = System.Enum.GetValues(typeof(MissionsHub.MissionTabType)).Cast<MissionsHub.MissionTabType>().Select(t => new MissionsHub.MissionsTab
+		{
+			tabType = t, button = Widget<UIButton>(art, t + "Tab"), enabledButton = Widget<UISprite>(art, t + "On"),
+			disabledButton = Widget<UISprite>(art, t + "Off"), label = Widget<UILabel>(art, t + "Label"), emptyListLocKey = "tf_missions_empty"
+		}).ToArray();
+		foreach (MissionsHub.MissionsTab tab in tabs)
+		{
+			tab.label.text = "tf_missions_tab_" + tab.tabType.ToString().ToLowerInvariant();
+		}
+		Set(art, "tabs", tabs);
+		_game.Run("call watchtower.ui_16_9(Clone) OnTournamentsAchievementClick");
 		Assert.True(_game.RunUntil(() => Shown(MissionsHub.UIKey), 20f));
-		Assert.Equal("Collectable", (string)User["MissionData"]["mission_story_welcome"]["state"]);
-		Assert.Equal("Active", (string)User["MissionData"]["mission_story_training"]["state"]);
+		// The first visit explains the dailies in a popup; the player closes it.
+		Assert.True(_game.RunUntil(() => Shown(MissionsDailiesExplanationHub.UIKey) || _game.Find("genericerror_16_9(Clone)") != null, 10f));
+		CloseErrorPopup();
+		Assert.True(_game.RunUntil(() => Shown(MissionsDailiesExplanationHub.UIKey), 10f));
+		Idle();
+		_game.Run("call " + MissionsDailiesExplanationHub.UIKey + "_16_9(Clone) OnBack");
+		Assert.True(_game.RunUntil(() => !Shown(MissionsDailiesExplanationHub.UIKey), 10f));
+		Idle();
+		string welcome = _game.App.GetLocalizationManager().T("tf_mission_welcome_name");
+		Assert.Contains("label=\"" + welcome + "\"", _game.Run("screen"));
+		Assert.Contains("label=\"1/1\"", _game.Run("screen"));
 
-		var items = new Dictionary<string, XpItemData> { ["proto_xpitem_small"] = new XpItemData { ProtoId = "proto_xpitem_small", TotalCount = 5, ShoppingCartCount = 1 } };
-		_game.App.GetProfile().PerformApplyXPItemsToHero("hero_mystic", items, new List<Currency>(), v => { });
-		Assert.True(_game.RunUntil(() => _game.App.GetProfile().MissionManager.GetMissionByProtoID("mission_story_training").State == MissionInstance.MissionState.Collectable, 20f));
 		long antimatter = Currency("Antimatter");
+		_game.Run("tap templateHub(Clone)/actionButton");
+		Assert.True(_game.RunUntil(() => _game.App.GetProfile().MissionManager.IsMissionCompleted("mission_story_welcome"), 20f));
+		Assert.Equal(antimatter + 20, Currency("Antimatter"));
+		Assert.Contains("mission_story_welcome", ((JsonArray)User["MissionDataFinished"]).Select(n => (string)n));
 
-		_game.App.GetEventManager().TriggerEvent(new ObjectEvent(MissionsUC.MissionCollectEventName, "mission_story_training"));
-		Assert.True(_game.RunUntil(() => _game.App.GetProfile().MissionManager.IsMissionCompleted("mission_story_training"), 20f));
-
-		Assert.Equal(antimatter + 30, Currency("Antimatter"));
-		Assert.Contains("mission_story_training", ((JsonArray)User["MissionDataFinished"]).Select(n => (string)n));
+		// An unfinished daily is listed in progress, with no collect button.
+		_game.Run("tap DailyMissionsTab");
+		Assert.True(_game.RunUntil(() => _game.Run("screen").Contains("label=\"0/3\""), 10f));
+		Assert.Contains("actionButtonLabel  label=\"" + _game.App.GetLocalizationManager().T("tf_achievement_in_progress_label") + "\"", _game.Run("screen"));
+		Assert.Equal("Active", (string)User["MissionData"]["mission_daily_battles"]["state"]);
 	}
 
 	/// <summary>Job 29: the launch scheduled the come-back and special-offer notifications and registered for push.</summary>
