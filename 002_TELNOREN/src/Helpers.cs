@@ -677,7 +677,7 @@ public static class Helpers
 		return icon;
 	}
 
-	/// <summary>The icon of a gear material of a rank; onWidget gets the icon's widget once it is built.</summary>
+	/// <summary>The icon of a gear material of a rank; onWidget gets the icon's texture widget once it is built.</summary>
 	public static ItemRewardIconHub CreateMaterialItemUIElement(RalveRen app, UnityEngine.Object parent, MaterialPrototype material, long count, int rank, ElementFragmentSize size, bool addInspect = false, Action<UIWidget> onWidget = null, ItemRewardIconHub.DecoratorDisplayMask displayMask = ItemRewardIconHub.DecoratorDisplayMask.ALL)
 	{
 		ItemRewardIconHub icon = CreateIcon(parent, size == ElementFragmentSize._200 ? Files.matPrefab_200 : Files.matPrefab_95, material.ProtoID, material.Icon, count, rank);
@@ -747,8 +747,7 @@ public static class Helpers
 		}
 		if (onWidget != null)
 		{
-			UIWidget[] widgets = icon.GetComponentsInChildren<UIWidget>(true);
-			onWidget(widgets.Length > 0 ? widgets[0] : null);
+			onWidget(icon.GetTexture());
 		}
 		return icon;
 	}

@@ -43,6 +43,15 @@ public class HeroAbilitiesHub : MonoBehaviour
 		UpdateLegendaryBackGround();
 	}
 
+	/// <summary>A tap on the row opens the skill tree of the hero shown (the player's own heroes only).</summary>
+	public void OnClick()
+	{
+		if (_character != null && RalveRen.Instance.GetHeroLibraryUIController().IsMyProfileInspecting())
+		{
+			SkillTreeHub.Show(_character.ID);
+		}
+	}
+
 	/// <summary>Shows the legendary background when the hero shown is a legend.</summary>
 	public void UpdateLegendaryBackGround()
 	{

@@ -361,7 +361,7 @@ public class HeroPickerItemController : MonoBehaviour, IEventListener
         // update shards bar
         if (shardsProgress != null)
         {
-            UISprite foregroundBar 	= shardsProgress.foregroundWidget as UISprite;
+            UISprite foregroundBar 	= shardsProgress.foregroundWidget.GetComponent<UISprite>();
             foregroundBar.spriteName= charInstance.ViewEntry.Legendary ? legendaryProgressBarSprite : normalProgressBarSprite;
         }
 

@@ -42,6 +42,8 @@ public class ItemRewardIconHub : MonoBehaviour
 	[SerializeField]
 	private UISprite icon;
 	[SerializeField]
+	private SmartUITexture texture;
+	[SerializeField]
 	private UILabel countLabel;
 	[SerializeField]
 	private UILabel levelLabel;
@@ -89,6 +91,14 @@ public class ItemRewardIconHub : MonoBehaviour
 	public UISprite GetIcon()
 	{
 		return icon;
+	}
+
+	/// <summary>
+	/// The picture of an item drawn as a texture (gear) rather than a sprite.
+	/// </summary>
+	public SmartUITexture GetTexture()
+	{
+		return texture;
 	}
 
 	/// <summary>
@@ -177,6 +187,15 @@ public class ItemRewardIconHub : MonoBehaviour
 	}
 
 	#region MonoBehaviour
+
+	/// <summary>
+	/// Tells the item's own parts on this object (XpItemHub, HeroShardHub) which item it shows, once
+	/// the icon is set up and its parts are in place.
+	/// </summary>
+	void Start()
+	{
+		SendMessage("OnDataSet", this, SendMessageOptions.DontRequireReceiver);
+	}
 
 	void Update()
 	{

@@ -324,8 +324,8 @@ namespace GameServer
 		};
 
 		/// <summary>
-		/// The game's art is not part of this checkout: each art asset the content names (the value
-		/// of a member whose name ends in "Asset", or a choreography: "ChoreographyId") and each
+		/// The game's art is not part of this checkout: each art asset the content (game data and
+		/// ProtoDB) names (the value of a member whose name ends in "Asset", or a choreography: "ChoreographyId") and each
 		/// choreography the client names is listed in a blank bundle of its own, which the client
 		/// loads as a blank placeholder (an empty timeline for a choreography).
 		/// </summary>
@@ -339,6 +339,7 @@ namespace GameServer
 			{
 				CollectArtNames(source, names, choreographies);
 			}
+			CollectArtNames(_protoDB, names, choreographies);
 			names.ExceptWith(choreographies);
 			foreach (string name in names)
 			{

@@ -40,8 +40,13 @@ namespace GameServer
 			foreach (var item in items)
 			{
 				long count = Protocol.AsLong(item.Value);
+				if (count == 0)
+				{
+					// The client lists every item it holds, with 0 for those not in the cart.
+					continue;
+				}
 				JsonObject proto = _content.Proto("XPItem", item.Key);
-				if (proto == null || count <= 0 || Protocol.AsLong(held[item.Key]) < count)
+				if (proto == null || count < 0 || Protocol.AsLong(held[item.Key]) < count)
 				{
 					return Failed(serverNow, "not_enough_items");
 				}

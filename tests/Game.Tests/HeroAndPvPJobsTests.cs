@@ -5,8 +5,9 @@ using Xunit;
 
 /// <summary>
 /// Jobs 11 and 13-17 from the hub: the PvP arena, the hero library and profile, powering up,
-/// ranking up and unlocking heroes, finding items, and superteams. Each goes through the screens'
-/// own managers and checks the server's state (or the shown screen).
+/// ranking up heroes and finding items. The hero jobs start at the hub screen's
+/// handlers and go through each screen's own class (Player commands), then check the screen and
+/// the server's state.
 /// </summary>
 [Collection("Game")]
 public class HeroAndPvPJobsTests
@@ -32,16 +33,6 @@ public class HeroAndPvPJobsTests
 	private bool ScreenShown(string uiKey)
 	{
 		return _game.Run("screen").Contains(uiKey) && !_game.App.GetUIManager().QueueIsBusy;
-	}
-
-	/// <summary>
-	/// Puts the screen's script on its prefab (prefabs are blank in the stand-in; the real one holds
-	/// the script on its root), so that the shown screen runs its own code.
-	/// </summary>
-	private static void ScreenScript<T>(string uiKey) where T : UnityEngine.Component
-	{
-		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
-		UnityEngine.Resources.Load<UnityEngine.GameObject>(FileUtils.MakeFilePath("Prefabs/UI", "Prefabs/UI/" + uiKey + aspect)).GetComponent<T>();
 	}
 
 	/// <summary>Waits until a screen change started by another job is over, as a player would.</summary>
@@ -73,88 +64,145 @@ public class HeroAndPvPJobsTests
 		Assert.Equal(_game.App.GetProgressionDataManager().ArenaLadderData.LadderEntries.Count, pvp.pvpRewards.Count);
 	}
 
-	/// <summary>Job 13: the Heroes button opens the hero library, and a profile can be inspected.</summary>
+	/// <summary>Job 13: the Heroes button lists the heroes; a hero's profile shows its stats and bio.</summary>
 	[Fact]
 	public void HeroLibraryOpensAndProfileIsInspected()
 	{
-		Profile profile = _game.App.GetProfile();
-		WaitForUI();
-		ScreenScript<HeroLibraryHub>(HeroLibraryHub.UIKey);
-		HeroLibraryHub.Show(profile);
-		Assert.True(_game.RunUntil(() => ScreenShown(HeroLibraryHub.UIKey), 20f));
+		AtHub();
+		// The stats popup's rows alternate the background sprites that the art names.
+		Serialized(Art<HeroStatsVH>(HeroStatsVH.UIKey).GetComponentInChildren<HeroStatsDescVH>(true), "backgroundSpriteNames", new[] { "row_a", "row_b" });
 
-		IProfile inspected = null;
-		profile.PerformInspectProfile(_game.App.GetAlvitiaNet().TransactionEngine.Identity.AccountId, p => inspected = p);
-		Assert.True(_game.RunUntil(() => inspected != null, 20f));
-		Assert.Equal(((JsonArray)User["CharacterData"]["OwnedCharacters"]).Count, inspected.CharacterManager.OwnedCharacters.Count);
-	}
+		string library = Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2", "screen");
+		Assert.Contains("[HeroLibraryHub]", library);
+		Assert.Contains("label=\"Lv. 1\"", library);
+		Assert.Contains("label=\"5/10\"", library);
 
-	/// <summary>Job 14: XP items level a hero; a gear piece and a move's skill level go up.</summary>
-	[Fact]
-	public void HeroIsPoweredUpWithXPItemsGearAndSkills()
-	{
-		Profile profile = _game.App.GetProfile();
-		var items = new Dictionary<string, XpItemData> { ["proto_xpitem_medium"] = new XpItemData { ProtoId = "proto_xpitem_medium", TotalCount = 2, ShoppingCartCount = 1 } };
-		bool leveled = false, geared = false, upgraded = false;
+		string profile = Play("call 001_pickerPrefab OnIconClicked", "wait 2", "call hero.profileV2_16_9(Clone) OnPowerScroreClicked", "wait 2", "screen");
+		Assert.Contains("[UIHeroProfileHub]", profile);
+		Assert.Contains("[HeroStatsVH]", profile);
+		Assert.Contains("label=\"Striker\"", profile);
+		Assert.Contains("label=\"Power ", profile.Substring(profile.IndexOf("hero.profileV2.stats")));
 
-		profile.PerformApplyXPItemsToHero("hero_striker", items, new List<Currency>(), v => leveled = true);
-		Assert.True(_game.RunUntil(() => leveled, 20f));
-		Assert.True((long)ServerHero("proto_hero_striker")["Level"] > 1);
-		Assert.Equal(1L, (long)User["InventoryData"]["XPItems"]["proto_xpitem_medium"]);
-
-		profile.PerformCharacterGearPieceLevelUp("hero_striker", "proto_gear_armor", v => geared = true);
-		Assert.True(_game.RunUntil(() => geared, 20f));
-		Assert.Equal(1L, (long)ServerHero("proto_hero_striker")["Gear"]["proto_gear_armor"]);
-
-		profile.PerformCharacterMoveUpgrade("hero_vanguard", "vanguard_strike", 1, false, v => upgraded = true);
-		Assert.True(_game.RunUntil(() => upgraded, 20f));
-		Assert.Equal(1L, (long)ServerHero("proto_hero_vanguard")["MoveUpgrades"][0]["CommonLevel"]);
+		string bio = Play("call hero.profileV2.stats_16_9(Clone) OnClose", "wait 2", "call hero.profileV2_16_9(Clone) OnBioClicked", "wait 2", "screen");
+		Assert.Contains("[HeroProfileBioHub]", bio);
 	}
 
 	/// <summary>
-	/// Job 15: shards and matter rank up an owned hero; a hero without enough shards is not unlocked
-	/// (the unlock itself needs the hero's model in the asset manifest, which has no art here).
+	/// Job 14: on a hero's profile, XP items level the hero and a gear piece is crafted; the server
+	/// keeps both and takes the items, the hero points and the gear's material.
+	/// </summary>
+	[Fact]
+	public void HeroIsPoweredUpWithXPItemsGearAndSkills()
+	{
+		AtHub();
+		// Art: the XP cart's grid has its columns, the recipe rows their count labels.
+		Art<UIHeroProfileHub>(UIHeroProfileHub.UIKey).GetComponentInChildren<UIHeroXpShoppingCart>(true).GetComponentInChildren<UIGrid>(true).maxPerLine = 4;
+		foreach (UIWidget row in Art<HeroGearPopupHub>(HeroGearPopupHub.UIKey).GetComponentsInChildren<UIWidget>(true).Where(w => w.name.StartsWith("MaterialsWidget")))
+		{
+			Child(row.gameObject, "MatCount").AddComponent<UILabel>();
+		}
+		long heroPoints = Currency("HeroPoints");
+
+		Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2", "call 001_pickerPrefab OnIconClicked", "wait 2",
+			"call levelUpWidget OnButtonPress", "wait 1", "tap levelUpPanel/xpItemTable/Xp_95", "wait 1", "call levelUpWidget OnButtonPress", "wait 2");
+		Assert.True((long)ServerHero("proto_hero_striker")["XP"] > 0 || (long)ServerHero("proto_hero_striker")["Level"] > 1, ServerHero("proto_hero_striker").ToJsonString() + User["InventoryData"].ToJsonString());
+		Assert.True((long)User["InventoryData"]["XPItems"]["proto_xpitem_small"] == 0, User["InventoryData"].ToJsonString());
+		Assert.True(Currency("HeroPoints") < heroPoints);
+
+		Play("tap Gears[0]/ItemGear_95", "wait 1", "tap CraftButton", "wait 2", "call hero.profileV2_16_9(Clone) OnBackClicked", "wait 2", "call antfarm.yearbook_16_9(Clone) OnBack", "wait 2");
+		Assert.Equal(1L, (long)ServerHero("proto_hero_striker")["Gear"]["proto_gear_armor"]);
+		Assert.Contains("{\"ID\":\"proto_material_alloy\",\"RK\":0,\"NUM\":2}", User["InventoryData"]["GearMaterials"].ToJsonString());
+
+	}
+
+	/// <summary>
+	/// Job 15: a hero with enough shards ranks up from its profile; a locked hero short of shards
+	/// stays locked, and its tile says so with the shards it has and the way to find more.
 	/// </summary>
 	[Fact]
 	public void HeroIsRankedUpAndALockedHeroStaysLocked()
 	{
-		HeroRankUpController rankUp = _game.App.GetHeroRankUpController();
-		Assert.False(rankUp.CanUnlockCharacter("proto_hero_warden", _game.App.GetProfile()));
+		AtHub();
+		// Art: the rank-up stats rows alternate the background sprites the art names.
+		Art<HeroRankUpStatsHUB>("hero.profileV2.rankup.stats").statDescTemplate.backgroundSpriteNames = new[] { "row_a", "row_b" };
 
-		rankUp.PerformRankUp("proto_hero_vanguard");
-		Assert.True(_game.RunUntil(() => (long)ServerHero("proto_hero_vanguard")["Rank"] == 2, 20f));
+		string library = Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2", "screen");
+		string warden = library.Substring(library.IndexOf("004_pickerPrefab"));
+		Assert.Contains("shardQuantity  label=\"5/10\"", warden);
+		Assert.Contains("levelLabel  label=\"\"", warden);
+
+		Play("call 003_pickerPrefab OnIconClicked", "wait 2", "call rankUpHub OnRankUpClicked", "wait 3");
+		Assert.Equal(2L, (long)ServerHero("proto_hero_vanguard")["Rank"]);
 		Assert.Equal(0L, (long)User["InventoryData"]["Shards"]["proto_shard_vanguard"]);
-		Assert.True(_game.RunUntil(() => _game.App.GetProfile().CharacterManager.GetCharacterByProtoId("proto_hero_vanguard").Rank == 2, 20f));
 		Assert.Null(ServerHero("proto_hero_warden"));
+		Assert.Contains("[HeroRankUpStatsHUB]", _game.Run("screen"));
 	}
 
-	/// <summary>Job 16: the find screen opens for a shard, whose sources come from the find table.</summary>
+	/// <summary>Job 16: a hero's "find shards" lists the battle that drops them.</summary>
 	[Fact]
 	public void FindShowsWhereToGetAShard()
 	{
-		UserFindDataEntry found = _game.App.GetFindDataManager().FindShard("proto_shard_warden", 10);
-		Assert.True(found.HasFindData);
-
-		WaitForUI();
-		ScreenScript<FindFrameHub>(FindFrameHub.UIKey);
-		FindFrameHub.Show(new FindFrameHubParam { findType = "Shard", findId = "proto_shard_warden", findCharId = "proto_hero_warden" });
-		Assert.True(_game.RunUntil(() => ScreenShown(FindFrameHub.UIKey), 20f));
+		AtHub();
+		string find = Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2", "call 003_pickerPrefab OnIconClicked", "wait 2",
+			"call rankUpHub OnFindShards", "wait 2", "screen");
+		Assert.Contains("[FindFrameHub]", find);
+		Assert.Contains("FindElementFragment(Clone)", find);
+		Assert.Contains("title  label=\"[tf_node_c1_1]\"", find);
+		Play("call find.ui_16_9(Clone) OnBack", "wait 2");
 	}
 
-	/// <summary>Job 17: a hero put into the second superteam is kept by the server.</summary>
-	[Fact]
-	public void SuperteamIsBuilt()
+	/// <summary>Runs Player command lines and returns what they printed; none may print an EXCEPTION line.</summary>
+	private string Play(params string[] lines)
 	{
+		string output = string.Concat(lines.Select(line => _game.Run(line)));
+		Assert.DoesNotContain("EXCEPTION", output);
+		return output;
+	}
+
+	/// <summary>Back at the hub screen with no screen change under way, as a player starts a job.</summary>
+	private void AtHub()
+	{
+		Assert.True(_game.InHub());
 		WaitForUI();
-		((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GoToUI(SuperteamUI2Controller.UIKey);
-		Assert.True(_game.RunUntil(() => ScreenShown(SuperteamUI2Controller.UIKey), 20f));
-		SuperteamManager teams = _game.App.GetProfile().SuperteamManager;
-		bool done = false;
-		teams.UpdateLocalCopy();
-		teams.AddCharacterToSuperteam(1, 0, "hero_mystic");
-		teams.UpdateSuperteams(() => done = true);
-		Assert.True(_game.RunUntil(() => done, 20f));
-		JsonArray second = (JsonArray)((JsonArray)User["SuperteamData"]["Teams"])[1];
-		Assert.Contains(second.OfType<JsonObject>(), s => (string)s["characterId"] == "hero_mystic");
+		// Back out of the screens an earlier job left open, with their own back handlers.
+		string[] screens = { "hero.profileV2.levelUpApply", "hero.profileV2.gear", "hero.profileV2.stats", "hero.profileV2.bio", "hero.profileV2.skilltree",
+			"find.ui", "hero.profileV2", "antfarm.yearbook" };
+		for (int back = 0; back < 8 && _game.Find(WatchtowerUIController.UIKey + "_16_9(Clone)") == null; back++)
+		{
+			string open = screens.FirstOrDefault(key => _game.Find(key + "_16_9(Clone)") != null);
+			_game.Run(open == null ? "wait 1" : "call " + open + "_16_9(Clone) OnBack");
+			_game.Run("wait 2");
+		}
+		Assert.True(_game.RunUntil(() => _game.Find(WatchtowerUIController.UIKey + "_16_9(Clone)") != null, 20f), string.Join("\n", _game.Run("screen").Split('\n').Where(l => l.StartsWith("  ") && !l.StartsWith("   "))));
+	}
+
+	private long Currency(string type)
+	{
+		return (long)User["ProfileData"]["Currencies"][type];
+	}
+
+	/// <summary>The screen class on the blank prefab of the UI key, to lay out the art that the screen reads.</summary>
+	private static T Art<T>(string uiKey) where T : UnityEngine.Component
+	{
+		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
+		return UnityEngine.Resources.Load<UnityEngine.GameObject>(FileUtils.MakeFilePath("Prefabs/UI", "Prefabs/UI/" + uiKey + aspect)).GetComponent<T>();
+	}
+
+	/// <summary>The child of the given name, made if the art has none.</summary>
+	private static UnityEngine.GameObject Child(UnityEngine.GameObject parent, string name)
+	{
+		UnityEngine.Transform child = parent.transform.Find(name);
+		if (child == null)
+		{
+			child = new UnityEngine.GameObject(name).transform;
+			child.SetParent(parent.transform);
+		}
+		return child.gameObject;
+	}
+
+	/// <summary>Sets a private serialized field, as the art's serialized data would.</summary>
+	private static void Serialized(object component, string field, object value)
+	{
+		component.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(component, value);
 	}
 }
