@@ -167,10 +167,11 @@ public class HeroAndPvPJobsTests
 		// Back out of the screens an earlier job left open, with their own back handlers.
 		string[] screens = { "hero.profileV2.levelUpApply", "hero.profileV2.gear", "hero.profileV2.stats", "hero.profileV2.bio", "hero.profileV2.skilltree",
 			"find.ui", "hero.profileV2", "antfarm.yearbook" };
-		for (int back = 0; back < 8 && _game.Find(WatchtowerUIController.UIKey + "_16_9(Clone)") == null; back++)
+		string open;
+		for (int back = 0; back < 8 && _game.Find(WatchtowerUIController.UIKey + "_16_9(Clone)") == null
+			&& (open = screens.FirstOrDefault(key => _game.Find(key + "_16_9(Clone)") != null)) != null; back++)
 		{
-			string open = screens.FirstOrDefault(key => _game.Find(key + "_16_9(Clone)") != null);
-			_game.Run(open == null ? "wait 1" : "call " + open + "_16_9(Clone) OnBack");
+			_game.Run("call " + open + "_16_9(Clone) OnBack");
 			_game.Run("wait 2");
 		}
 		Assert.True(_game.RunUntil(() => _game.Find(WatchtowerUIController.UIKey + "_16_9(Clone)") != null, 20f), string.Join("\n", _game.Run("screen").Split('\n').Where(l => l.StartsWith("  ") && !l.StartsWith("   "))));
