@@ -36,6 +36,14 @@ public class URLHandler
 	/// </summary>
 	public static readonly string ALL_RESOURCES = "*";
 
+	/// <summary>
+	/// The game's own scheme goes by two names (links name it "galtero", handlers "dccl"): both are one protocol.
+	/// </summary>
+	private static string Scheme(string protocol)
+	{
+		return string.Equals(protocol, "galtero", StringComparison.OrdinalIgnoreCase) ? "dccl" : protocol;
+	}
+
 	#region Private fields
 
 	private List<URLConfigHandle> _configs = new List<URLConfigHandle>();
@@ -60,7 +68,7 @@ public class URLHandler
 
 	public URLConfigHandle AddURLConfig(string protocol, string resource, URLCallback callback)
 	{
-		URLConfigHandle handle = new URLConfigHandle(protocol, resource, callback);
+		URLConfigHandle handle = new URLConfigHandle(Scheme(protocol), resource, callback);
 		_configs.Add(handle);
 		return handle;
 	}
@@ -137,7 +145,7 @@ public class URLHandler
 		{
 			return false;
 		}
-		protocol = url.Substring(0, schemeEnd);
+		protocol = Scheme(url.Substring(0, schemeEnd));
 
 		string rest = url.Substring(schemeEnd + 3);
 		string query = string.Empty;

@@ -324,18 +324,24 @@ namespace GameServer
 		};
 
 		/// <summary>
-		/// The game's art is not part of this checkout: each art asset the content names (the value
-		/// of a member whose name ends in "Asset", or a choreography: "ChoreographyId") and each
-		/// choreography the client names is listed in a blank bundle of its own, which the client
+		/// The campaign map's art that the client names in its code (the link between two nodes and the
+		/// node prefabs of its global config's defaults).
+		/// </summary>
+		private static readonly string[] CodeNamedArt = { "MapNodeLink", "MapNodePvE", "MapNodePvP", "MapNodeEvent", "MapNodeBoss" };
+
+		/// <summary>
+		/// The game's art is not part of this checkout: each art asset the content (data and prototypes) names (the value
+		/// of a member whose name ends in "Asset" or "Prefab", or a choreography: "ChoreographyId") and each
+		/// choreography or map art the client names is listed in a blank bundle of its own, which the client
 		/// loads as a blank placeholder (an empty timeline for a choreography).
 		/// </summary>
 		private void BuildAssetManifest()
 		{
 			var assets = new JsonObject();
 			var bundles = new JsonObject();
-			var names = new SortedSet<string>(StringComparer.Ordinal);
+			var names = new SortedSet<string>(CodeNamedArt, StringComparer.Ordinal);
 			var choreographies = new SortedSet<string>(CodeNamedChoreographies, StringComparer.Ordinal);
-			foreach (JsonNode source in _gameDataSources.Values)
+			foreach (JsonNode source in _gameDataSources.Values.Append(_protoDB))
 			{
 				CollectArtNames(source, names, choreographies);
 			}
@@ -362,7 +368,7 @@ namespace GameServer
 				{
 					if (member.Value is JsonValue v && v.TryGetValue(out string name) && name.Length > 0)
 					{
-						if (member.Key.EndsWith("Asset", StringComparison.Ordinal))
+						if (member.Key.EndsWith("Asset", StringComparison.Ordinal) || member.Key.EndsWith("Prefab", StringComparison.Ordinal))
 						{
 							names.Add(name);
 						}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 using Xunit.Abstractions;
@@ -23,12 +24,13 @@ public class BattleJobsTests
 	}
 
 	private static bool _hubRoomsInScenes;
+	private static bool _hubSceneLaidOut;
 
 	/// <summary>
-	/// The hub scene's campaign rooms, as the scene holds them (scene files are not in the tree): the
-	/// room the player taps (CampaignRoom) and the room the map screens show in (MapRoom). Every
-	/// loaded scene gets them, as the hub scene would have them; the hub finds its rooms when it is
-	/// entered, so it is left and entered again the first time.
+	/// The hub scene's camera and map room, as the scene holds them (scene files are not in the tree):
+	/// the camera's zoom and offset moves and the room the map screens show in (MapRoom, a blank
+	/// placeholder). Every loaded hub scene gets them; the hub finds its rooms when it is entered, so
+	/// the first time it is left and entered again through a scene load (with the loading screen's art).
 	/// </summary>
 	private void EnsureHubRooms()
 	{
@@ -43,34 +45,63 @@ public class BattleJobsTests
 				}
 				GameObject camera = new GameObject("WatchtowerCamera");
 				camera.AddComponent<Camera>();
-				camera.AddComponent<CombatCameraDollyStrategy>();
 				camera.AddComponent<CombatCameraZoomStrategy>();
+				camera.AddComponent<CombatCameraOffsetStrategy>();
 				camera.AddComponent<CombatCamera>();
-				GameObject map = new GameObject("MapRoom");
-				MapWatchtowerRoom mapRoom = map.AddComponent<MapWatchtowerRoom>();
+				MapWatchtowerRoom mapRoom = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Watchtower/MapRoom")).GetComponent<MapWatchtowerRoom>();
 				mapRoom.roomName = MapWatchtowerRoom.RoomName;
 				mapRoom.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
 				mapRoom.toggleableVFX = new GameObject[0];
-				mapRoom.cameraNode = new GameObject("MapRoomCameraNode").AddComponent<CombatCameraNode>();
+				_hubSceneLaidOut = true;
 			};
-			_game.App.SwitchToState(EmptyState.StateKey);
-			_game.RunUntil(() => !_game.InHub(), 30f);
-			_game.App.SwitchToState(WatchtowerState.StateKey);
+			ReenterHub();
 		}
-		_game.RunUntil(() => _game.InHub() && ((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetRoom(MapWatchtowerRoom.RoomName) != null, 60f);
 	}
 
-	/// <summary>Taps the hub's campaign room (a tappable room the hub does not enter itself).</summary>
+	/// <summary>Leaves the hub and enters it again through a scene load: it finds its rooms again, none entered.</summary>
+	private void ReenterHub()
+	{
+		_hubSceneLaidOut = false;
+		_game.App.SwitchToState(EmptyState.StateKey);
+		_game.RunUntil(() => _hubSceneLaidOut, 30f);
+		BattlePresentationTests.BattlePrefabs();
+		_game.App.GetGameStateManager().SwitchToState(WatchtowerState.StateKey, null, true);
+		_game.RunUntil(() => _game.InHub() && ((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetRoom(MapWatchtowerRoom.RoomName) != null && !_game.App.GetUIManager().QueueIsBusy, 60f);
+		_game.Run("wait 1");
+	}
+
+	/// <summary>
+	/// The campaign map frame's art (its prefab is blank in the stand-in): the frame the panel slides
+	/// and the chapter icon with its selector and lock.
+	/// </summary>
+	private static void MapFramePrefab()
+	{
+		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
+		GameObject prefab = Resources.Load<GameObject>("Prefabs/UI/Prefabs/UI/map.frame.pve" + aspect);
+		MapPveFrameUIController frame = prefab.GetComponent<MapPveFrameUIController>();
+		if (frame.mapFrame == null)
+		{
+			frame.mapFrame = frame.mapPanelPosition;
+			Transform icon = prefab.transform.Find("ChapterIcon");
+			new GameObject("Selector").AddComponent<UISprite>().transform.SetParent(icon);
+			new GameObject("Lock").AddComponent<UISprite>().transform.SetParent(icon);
+		}
+	}
+
+	/// <summary>
+	/// Taps the hub's campaign room, laid out as the scene holds it: a blank placeholder with the
+	/// empty lists of ambient spawn nodes and effects the scene would serialize.
+	/// </summary>
 	private string TapCampaignRoom()
 	{
-		GameObject go = new GameObject("CampaignRoom");
-		CampaignWatchtowerRoom room = go.AddComponent<CampaignWatchtowerRoom>();
+		MapFramePrefab();
+		CampaignWatchtowerRoom room = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Watchtower/CampaignRoom")).GetComponent<CampaignWatchtowerRoom>();
 		room.roomName = MapWatchtowerRoom.RoomName;
 		room.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
 		room.toggleableVFX = new GameObject[0];
 		room.Setup(_game.App, null);
-		string log = _game.Run("tap CampaignRoom");
-		UnityEngine.Object.Destroy(go);
+		string log = _game.Run("tap " + room.name) + _game.Run("wait 3");
+		UnityEngine.Object.Destroy(room.gameObject);
 		return log;
 	}
 
@@ -104,6 +135,11 @@ public class BattleJobsTests
 		nodes.AddComponent<EncounterNodes>();
 	}
 
+	private JsonObject User
+	{
+		get { return _game.Server.Accounts.Find(_game.App.GetAlvitiaNet().TransactionEngine.Identity.AccountId).User; }
+	}
+
 	private long Currency(string type)
 	{
 		return _game.App.GetProfile().ProfileData.GetCurrencyRaw(type);
@@ -130,6 +166,18 @@ public class BattleJobsTests
 
 	private void BackToHub()
 	{
+		// A screen's top bar (a map's) has the Home button.
+		UITopBarHub bar = UnityEngine.Object.FindObjectsOfType<UITopBarHub>().FirstOrDefault(b => b.gameObject.activeInHierarchy && b.name.StartsWith("topbar_16_9(Clone) ("));
+		if (bar != null)
+		{
+			bar.OnHomeButtonClicked();
+			_game.RunUntil(() => _game.Find("room.ui_16_9(Clone)")?.activeInHierarchy != true && !_game.App.GetUIManager().QueueIsBusy, 10f);
+		}
+		// Back on the hub's screen the last room stays active, exited: the hub is entered afresh.
+		if (_game.InHub() && ((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetActiveRoom() != null)
+		{
+			ReenterHub();
+		}
 		if (!_game.InHub())
 		{
 			_game.App.SwitchToState(WatchtowerState.StateKey);
@@ -138,26 +186,33 @@ public class BattleJobsTests
 	}
 
 	/// <summary>
-	/// Job 6: tapping the hub's campaign room opens the campaign's map room; a fight there costs the
-	/// battle's energy on the server and takes the game into the battle.
+	/// Job 6: tapping the hub's campaign room opens the campaign's map on its next node's panel; the
+	/// panel's Fight opens the versus screen with the team, whose Fight costs the battle's energy on
+	/// the server and takes the game into the battle.
 	/// </summary>
 	[Fact]
 	public void CampaignRoomLeadsToABattleThatTheServerCharges()
 	{
 		BackToHub();
 		EnsureHubRooms();
-		TapCampaignRoom();
-		Assert.True(_game.RunUntil(() => _game.Find("room.ui_16_9(Clone)") != null, 10f), _game.Run("screen"));
+		long energy = (long)User["ProfileData"]["Currencies"]["Energy"];
+		string log = TapCampaignRoom();
+		Assert.True(_game.RunUntil(() => _game.Find("mappanelpve_16_9(Clone)")?.activeInHierarchy == true && !_game.App.GetUIManager().QueueIsBusy, 20f), log + _game.Run("screen"));
+		Assert.NotNull(_game.Find("map.frame.pve_16_9(Clone)"));
+		MapNodeItem node = ((MapWatchtowerRoom)((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetRoom(MapWatchtowerRoom.RoomName)).mapManager.SelectedNode;
+		Assert.Equal(MapNodeState.Available, _game.App.GetProfile().MapStateManager.GetNodeState(node.Map, node.NodeId));
 
-		long energy = Currency("Energy");
-		StartCampaignBattle("sb_c1_n1");
+		_game.Run("call mappanelpve_16_9(Clone) OnBattleClicked");
+		Assert.True(_game.RunUntil(() => _game.Find("versus_16_9(Clone)")?.activeInHierarchy == true && !_game.App.GetUIManager().QueueIsBusy, 20f), _game.Run("screen"));
+		PlayerPrefs.SetInt(BattleModel.HeadlessBattleTogglePrefsKey, 1);
+		_game.Run("call versus_16_9(Clone) OnFightClicked");
+		Assert.True(_game.RunUntil(() => _game.App.GetGameStateManager().GetCurrentState() is TurnBasedCombatState, 20f), _game.Run("screen"));
+		PlayerPrefs.SetInt(BattleModel.HeadlessBattleTogglePrefsKey, 0);
 
-		Assert.Equal(energy - 6, Currency("Energy"));
+		Assert.Equal(energy - 6, (long)User["ProfileData"]["Currencies"]["Energy"]);
 		BattleInstance battle = _game.App.GetProfile().OutpostManager.CurrentBattleInstance;
-		Assert.NotNull(battle);
-		Assert.Equal("sb_c1_n1", battle.ScriptedBattle);
+		Assert.Equal(node.Map.Nodes[node.NodeId].Battles[0], battle.ScriptedBattle);
 		Assert.Equal(3, battle.AttackerCharacters.Count);
-		Assert.Equal(2, battle.DefenderCharacterData.Count);
 		BackToHub();
 	}
 
@@ -192,20 +247,33 @@ public class BattleJobsTests
 	}
 
 	/// <summary>
-	/// Job 7: the live event is scheduled now, and resetting its map's fight count costs its reset
-	/// price on the server.
+	/// Job 7: the hub's Events button lists the scheduled live event as a card; its Go button leads
+	/// (through the in-app link) to the event's map, which shows the time left and today's plays
+	/// left; with the day's plays used up, the map's reset costs its price on the server.
 	/// </summary>
 	[Fact]
 	public void ALiveEventIsOpenAndItsMapCanBeReset()
 	{
 		BackToHub();
-		List<ScheduledEvent> events = _game.App.GetCampaignManager().ScheduleManager.GetScheduledEvents(ServerTime.Now, CampaignSubType.None);
-		CampaignPrototype live = _game.App.GetProtoDB().GetPrototype<CampaignPrototype>("campaign_event1");
-		Assert.True(events.Exists(e => e.Campaign.ProtoID == "campaign_event1"), "now " + ServerTime.Now + " " + live.Type + " " + live.SubType + " " + live.InitialStartTime + " " + live.OpenDuration + " " + _game.App.GetCampaignManager().AvailableCampaigns.Count);
+		EnsureHubRooms();
+		JsonObject counters = (JsonObject)(User["BattleCounters"] ??= new JsonObject());
+		JsonObject maps = (JsonObject)(counters["Maps"] ??= new JsonObject());
+		maps["map_event1"] = new JsonObject { ["Day"] = ServerTime.Now / (24 * 3600), ["DailyBattlesFought"] = 3, ["CooldownEndTime"] = 0, ["ResetCount"] = 0 };
 
-		long antimatter = Currency("Antimatter");
-		_game.App.GetProfile().OutpostManager.ResetMapBattleCount("map_event1", new Currency("Antimatter", 20));
-		Assert.True(_game.RunUntil(() => Currency("Antimatter") == antimatter - 20, 10f));
+		_game.Run("call watchtower.ui_16_9(Clone) OnEventsButtonClick");
+		Assert.True(_game.RunUntil(() => _game.Find("Card-00000") != null && !_game.App.GetUIManager().QueueIsBusy, 20f), _game.Run("screen"));
+		Assert.Contains("titleText  label=\"Event: Breach\"", _game.Run("screen"));
+		_game.Run("call Card-00000 OnClickGoButton");
+		MapLiveEventFrameUIController frame = null;
+		Assert.True(_game.RunUntil(() => (frame = _game.Find("map.frame.liveevent_16_9(Clone)")?.GetComponent<MapLiveEventFrameUIController>()) != null && frame.mapCountLabel.text == "0/3", 30f), _game.Run("screen"));
+		Assert.StartsWith("Ends in ", frame.eventTimeLabel.text);
+		Assert.True(frame.mapRefreshButton.gameObject.activeInHierarchy);
+
+		long antimatter = (long)User["ProfileData"]["Currencies"]["Antimatter"];
+		_game.Run("call " + frame.name + " RefreshMap");
+		Assert.True(_game.RunUntil(() => frame.mapCountLabel.text == "3/3", 10f), _game.Run("screen"));
+		Assert.Equal(antimatter - 20, (long)User["ProfileData"]["Currencies"]["Antimatter"]);
+		BackToHub();
 	}
 
 	/// <summary>Job 8: a stunned combatant cannot act until the stun is gone.</summary>

@@ -22,7 +22,7 @@ public class BattlePresentationTests
 	/// stand-in): the loading screen with its spinner, the arena's title banner, the HUD pieces over
 	/// each fighter and the performer that carries a fighter's model.
 	/// </summary>
-	private static void BattlePrefabs()
+	internal static void BattlePrefabs()
 	{
 		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
 		LoadingScreenHub loading = Resources.Load<GameObject>("Prefabs/UI/Prefabs/UI/loading" + aspect).GetComponent<LoadingScreenHub>();
