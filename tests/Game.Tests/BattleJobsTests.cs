@@ -24,7 +24,6 @@ public class BattleJobsTests
 	}
 
 	private static bool _hubRoomsInScenes;
-	private static bool _hubSceneLaidOut;
 
 	/// <summary>
 	/// The hub scene's camera and map room, as the scene holds them (scene files are not in the tree):
@@ -52,22 +51,21 @@ public class BattleJobsTests
 				mapRoom.roomName = MapWatchtowerRoom.RoomName;
 				mapRoom.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
 				mapRoom.toggleableVFX = new GameObject[0];
-				_hubSceneLaidOut = true;
 			};
-			ReenterHub();
+			ReenterHub(_game);
 		}
+		_game.RunUntil(() => ((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetRoom(MapWatchtowerRoom.RoomName) != null, 10f);
 	}
 
 	/// <summary>Leaves the hub and enters it again through a scene load: it finds its rooms again, none entered.</summary>
-	private void ReenterHub()
+	internal static void ReenterHub(GameSession game)
 	{
-		_hubSceneLaidOut = false;
-		_game.App.SwitchToState(EmptyState.StateKey);
-		_game.RunUntil(() => _hubSceneLaidOut, 30f);
+		game.App.SwitchToState(EmptyState.StateKey);
+		game.Run("wait 1");
 		BattlePresentationTests.BattlePrefabs();
-		_game.App.GetGameStateManager().SwitchToState(WatchtowerState.StateKey, null, true);
-		_game.RunUntil(() => _game.InHub() && ((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetRoom(MapWatchtowerRoom.RoomName) != null && !_game.App.GetUIManager().QueueIsBusy, 60f);
-		_game.Run("wait 1");
+		game.App.GetGameStateManager().SwitchToState(WatchtowerState.StateKey, null, true);
+		game.RunUntil(() => game.InHub() && game.Find("watchtower.ui_16_9(Clone)")?.activeInHierarchy == true && !game.App.GetUIManager().QueueIsBusy, 60f);
+		game.Run("wait 1");
 	}
 
 	/// <summary>
@@ -166,22 +164,34 @@ public class BattleJobsTests
 
 	private void BackToHub()
 	{
-		// A screen's top bar (a map's) has the Home button.
-		UITopBarHub bar = UnityEngine.Object.FindObjectsOfType<UITopBarHub>().FirstOrDefault(b => b.gameObject.activeInHierarchy && b.name.StartsWith("topbar_16_9(Clone) ("));
-		if (bar != null)
-		{
-			bar.OnHomeButtonClicked();
-			_game.RunUntil(() => _game.Find("room.ui_16_9(Clone)")?.activeInHierarchy != true && !_game.App.GetUIManager().QueueIsBusy, 10f);
-		}
+		ToHubScreen(_game);
 		// Back on the hub's screen the last room stays active, exited: the hub is entered afresh.
 		if (_game.InHub() && ((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetActiveRoom() != null)
 		{
-			ReenterHub();
+			ReenterHub(_game);
 		}
-		if (!_game.InHub())
+	}
+
+	/// <summary>
+	/// Back to the hub's own screen, as a screen's Home button goes (the game's return to the hub),
+	/// from a screen another test left open; after a battle, the hub is entered again.
+	/// </summary>
+	internal static void ToHubScreen(GameSession game)
+	{
+		game.RunUntil(() => !game.App.GetUIManager().QueueIsBusy, 20f);
+		if (!game.InHub())
 		{
-			_game.App.SwitchToState(WatchtowerState.StateKey);
-			_game.RunUntil(_game.InHub, 30f);
+			game.App.SwitchToState(WatchtowerState.StateKey);
+			game.RunUntil(game.InHub, 30f);
+		}
+		if (game.Find("watchtower.ui_16_9(Clone)")?.activeInHierarchy != true)
+		{
+			WatchtowerState.ReturnToWatchtowerUI();
+		}
+		if (!game.RunUntil(() => game.Find("watchtower.ui_16_9(Clone)")?.activeInHierarchy == true && !game.App.GetUIManager().QueueIsBusy, 5f))
+		{
+			// A screen the hub's return does not close (the arena's, on the store popup layer) goes with the hub's scene.
+			ReenterHub(game);
 		}
 	}
 

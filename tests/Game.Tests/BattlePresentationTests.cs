@@ -56,11 +56,7 @@ public class BattlePresentationTests
 	[Fact]
 	public void APresentedBattlePlaysItsMovesToTheEnd()
 	{
-		if (!_game.InHub())
-		{
-			_game.App.SwitchToState(WatchtowerState.StateKey);
-			_game.RunUntil(_game.InHub, 30f);
-		}
+		BattleJobsTests.ToHubScreen(_game);
 		BattlePrefabs();
 		UnityEngine.Events.UnityAction<Scene, LoadSceneMode> arenaScene = (scene, mode) =>
 		{
