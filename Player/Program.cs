@@ -1,7 +1,8 @@
 // The start: does what the Unity player does for the game's boot scene, and nothing more. It makes
 // the scene's AppProxy object, runs the engine stand-in's frame loop, and stands in for the screen
 // and the touch screen through commands read one a line from standard input or from the file given
-// as the first argument:
+// as an argument. An argument that names a game state class (e.g. ChoreographyToolState,
+// AssetViewerState) is the scene's default state instead of the hub, as in the tool scenes:
 //   frames N               run N frames
 //   wait S                 run frames for S seconds
 //   screen                 print the active objects under the UI root: label texts, sprites, buttons
@@ -29,9 +30,11 @@ internal static class Program
 
 	private static int Main(string[] args)
 	{
-		TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+		string state = Array.Find(args, a => typeof(RALTARIOGameState).IsAssignableFrom(typeof(AppProxy).Assembly.GetType(a)));
+		string file = Array.Find(args, a => a != state);
+		TextReader input = file != null ? new StreamReader(file) : Console.In;
 
-		CreateBootScene();
+		CreateBootScene(state ?? DefaultState);
 
 		string line;
 		while ((line = input.ReadLine()) != null)
@@ -72,18 +75,18 @@ internal static class Program
 	}
 
 	/// <summary>
-	/// The boot scene holds one object with the app proxy (its default state set to the hub) and
-	/// the components the code finds on it or looks up in the scene (Swrve, the analytics
-	/// uploader); the KTPlay prefab it names is missing art.
+	/// The boot scene holds one object with the app proxy (its default state set to the hub, or to
+	/// the tool scene's state) and the components the code finds on it or looks up in the scene
+	/// (Swrve, the analytics uploader); the KTPlay prefab it names is missing art.
 	/// </summary>
-	internal static void CreateBootScene()
+	internal static void CreateBootScene(string defaultState = DefaultState)
 	{
 		GameObject boot = new GameObject("AppProxy");
 		boot.AddComponent<SwrveComponent>();
 		boot.AddComponent<selvavia.AvroWrapper>();
 		boot.AddComponent<FancyFontMapper>();
 		AppProxy proxy = boot.AddComponent<AppProxy>();
-		proxy.defaultState = DefaultState;
+		proxy.defaultState = defaultState;
 		proxy._ktPlayObjectPrefab = Resources.Load("Prefabs/KTPlay") as GameObject;
 	}
 

@@ -22,6 +22,9 @@ namespace GameServer
 	///   the ProtoDB and the CharacterIndex);
 	/// - the versioned files that Resources/Data/VersionedFiles lists: the data file (JSON text),
 	///   its version file ([FNV-1a hash of that text]) and the compiled file.
+	/// - the asset viewer's uploads, Data/AssetViewer/{namespace}/{asset}.{ext}, under AssetViewer/{namespace}/ in
+	///   the URL as the viewer polls them: {asset}, a bundle holding the upload as its one entry, and {asset}.txt,
+	///   {"version": hash of the upload}.
 	/// The ProtoDB is {category: {protoId: prototype}} from Data/ProtoDB/{category}.json, and the
 	/// CharacterIndex is worked out from it.
 	/// Versions are hashes of what is served, so they change exactly when the sources do.
@@ -32,6 +35,7 @@ namespace GameServer
 		private static readonly Regex AssetManifestName = new Regex(@"^Assets\.manifest\.(.+?)\.[^.]+\.bin$");
 
 		private readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>(StringComparer.Ordinal);
+		private readonly Dictionary<string, byte[]> _viewerFiles = new Dictionary<string, byte[]>(StringComparer.Ordinal);
 		private readonly Dictionary<string, JsonNode> _gameDataSources = new Dictionary<string, JsonNode>(StringComparer.Ordinal);
 		private readonly Dictionary<string, string> _currencyTypeByProtoId = new Dictionary<string, string>(StringComparer.Ordinal);
 		private JsonObject _protoDB = new JsonObject();
@@ -55,6 +59,7 @@ namespace GameServer
 			LoadVersionedFiles(Path.Combine(data, "VersionedFiles"), Path.Combine(gameFolder, "Resources"));
 			BuildDataManifest();
 			BuildAssetManifest();
+			LoadAssetViewerUploads(Path.Combine(data, "AssetViewer"));
 		}
 
 		/// <summary>
@@ -111,6 +116,11 @@ namespace GameServer
 			{
 				bytes = m.Groups[1].Value == AssetVersion ? _assetManifest : null;
 				return bytes != null;
+			}
+			int viewer = path.IndexOf("/AssetViewer/", StringComparison.Ordinal);
+			if (viewer >= 0)
+			{
+				return _viewerFiles.TryGetValue(path.Substring(viewer + "/AssetViewer/".Length), out bytes);
 			}
 			return _files.TryGetValue(name, out bytes);
 		}
@@ -272,6 +282,26 @@ namespace GameServer
 				{
 					_files[compiledFile] = Compile(serialized);
 				}
+			}
+		}
+
+		/// <summary>
+		/// What the asset viewer's upload step puts in each namespace: the asset's bundle and its
+		/// version file.
+		/// </summary>
+		private void LoadAssetViewerUploads(string folder)
+		{
+			if (!Directory.Exists(folder))
+			{
+				return;
+			}
+			foreach (string upload in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
+			{
+				string key = Path.GetFileName(Path.GetDirectoryName(upload)) + "/" + Path.GetFileNameWithoutExtension(upload);
+				byte[] contents = File.ReadAllBytes(upload);
+				uint version = global::Json.Compiler.FnvHash32String(Path.GetFileName(upload) + Encoding.UTF8.GetString(contents)) & 0x7fffffff;
+				_viewerFiles[key] = Zip(Path.GetFileName(upload), contents);
+				_viewerFiles[key + ".txt"] = Encoding.UTF8.GetBytes("{\"version\": " + version + "}");
 			}
 		}
 

@@ -15,6 +15,7 @@ namespace GameServer
 		private readonly JsonObject _newPlayer;
 		private readonly JsonArray _storeOffers;
 		private readonly JsonObject _dailySpin;
+		private readonly JsonObject _globalConfigs;
 
 		public PlayerStateFactory(string gameFolder)
 		{
@@ -23,6 +24,7 @@ namespace GameServer
 			_newPlayer = (JsonObject)JsonNode.Parse(File.ReadAllText(Path.Combine(serverData, "NewPlayer.json")));
 			_storeOffers = (JsonArray)JsonNode.Parse(File.ReadAllText(Path.Combine(serverData, "StoreOffers.json")));
 			_dailySpin = (JsonObject)JsonNode.Parse(File.ReadAllText(Path.Combine(serverData, "DailySpin.json")));
+			_globalConfigs = (JsonObject)JsonNode.Parse(File.ReadAllText(Path.Combine(serverData, "GlobalConfigs.json")));
 		}
 
 		/// <summary>The game's folder (002_TELNOREN), where Data/Server holds the server's own tables.</summary>
@@ -35,6 +37,12 @@ namespace GameServer
 		/// the first, second, ... spin of a UTC day (the last one holds for later spins).
 		/// </summary>
 		public JsonObject DailySpin { get { return _dailySpin; } }
+
+		/// <summary>
+		/// The global config entries the server sets over the client's own (Data/Server/GlobalConfigs.json),
+		/// sent with every UserInit as "globalConfigs".
+		/// </summary>
+		public JsonObject GlobalConfigs { get { return _globalConfigs; } }
 
 		public JsonObject CreateNewPlayer(string accountId, string name, long serverNow)
 		{

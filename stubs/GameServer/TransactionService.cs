@@ -175,7 +175,7 @@ namespace GameServer
 			account.User["Meta"]["Version"] = account.Version;
 
 			JsonObject reply = Protocol.Ok(serverNow);
-			reply["result"] = new JsonObject();
+			reply["result"] = new JsonObject { ["globalConfigs"] = _players.GlobalConfigs.DeepClone() };
 			return reply;
 		}
 

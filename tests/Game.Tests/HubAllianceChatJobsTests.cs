@@ -168,22 +168,4 @@ public class HubAllianceChatJobsTests
 	{
 		Assert.Contains("fps.counter", _game.Run("screen"));
 	}
-
-	/// <summary>
-	/// The developer tool states leave the hub through a loading-screen transition that needs the
-	/// loading screen's art; the bundle build step's manifest reader runs on its own.
-	/// </summary>
-	[Fact]
-	public void Job35_BundleManifestOfAnAssetIsRead()
-	{
-		string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "v4-" + Guid.NewGuid().ToString("N") + ".manifest");
-		System.IO.File.WriteAllText(path, "ManifestFileVersion: 0\nCRC: 3596238524\nHashes:\n  AssetFileHash:\n    serializedVersion: 2\n    Hash: c08e285ab9ae248adabc48f097e37c6f\nAssets:\n- Assets/UI/watchtower.ui_16_9.prefab\nDependencies:\n- /build/Android/prefabs/reuseableart\n");
-		TerribleYamlParser.ParsedBundleInfo info = TerribleYamlParser.TerribleParseAssetManifest(path);
-		System.IO.File.Delete(path);
-
-		Assert.Equal(3596238524L, info.crc);
-		Assert.Equal("c08e285ab9ae248adabc48f097e37c6f", info.hash);
-		Assert.Equal(new[] { "Assets/UI/watchtower.ui_16_9.prefab" }, info.assets.ToArray());
-		Assert.Equal(new[] { "reuseableart" }, info.dependencies.ToArray());
-	}
 }

@@ -259,10 +259,14 @@ namespace Json
 			return new Builder(Factory.CreateFloat(v));
 		}
 
-		/// <summary>A null string gives a null value.</summary>
+		/// <summary>
+		/// A string value; a null string gives the empty string (as StringValue keeps it), so a
+		/// saved object whose text field is unset loads back with text (a battle instance built in
+		/// code without a scripted battle).
+		/// </summary>
 		public static implicit operator Builder(string v)
 		{
-			return new Builder(v == null ? Factory.Null : Factory.CreateString(v));
+			return new Builder(Factory.CreateString(v));
 		}
 
 		public static implicit operator Builder(List<Value> v)

@@ -84,9 +84,10 @@ namespace UnityEngine
 		{
 			Object[] all = FindObjectsOfType(type);
 			if (all.Length > 0) return all[0];
-			// A loaded scene is blank art: asked for a component it does not hold, it grows one, as a blank prefab does.
+			// A loaded scene is blank art: asked for a component it does not hold, it grows one, as a blank prefab does;
+			// not one of a class the code adds itself to objects it makes (CodeMadeComponents), which art does not hold.
 			GameObject root = SceneManagement.SceneManager._activeRoot;
-			return IsAlive(root) && typeof(Component).IsAssignableFrom(type) ? root.GetComponent(type) : null;
+			return IsAlive(root) && typeof(Component).IsAssignableFrom(type) && !CodeMadeComponents.Contains(type) ? root.GetComponent(type) : null;
 		}
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 		#endregion
