@@ -222,7 +222,7 @@ namespace GameServer
 			LoginRewardState(account, serverNow);
 
 			JsonObject reply = Protocol.Ok(serverNow);
-			reply["result"] = new JsonObject();
+			reply["result"] = new JsonObject { ["globalConfigs"] = _players.GlobalConfigs.DeepClone() };
 			return reply;
 		}
 

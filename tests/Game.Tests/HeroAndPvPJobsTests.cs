@@ -62,6 +62,7 @@ public class HeroAndPvPJobsTests
 		Assert.True(_game.RunUntil(() => pvp.top100Data != null && pvp.pvpRewards != null, 20f));
 		Assert.Equal(1, pvp.PlayerRank);
 		Assert.Equal(_game.App.GetProgressionDataManager().ArenaLadderData.LadderEntries.Count, pvp.pvpRewards.Count);
+		BattleJobsTests.ToHubScreen(_game);
 	}
 
 	/// <summary>Job 13: the Heroes button lists the heroes; a hero's profile shows its stats and bio.</summary>
