@@ -208,6 +208,7 @@ public class BattleJobsTests
 		var listener = new BattleFinishedListener(r => finished = r);
 		_game.App.GetEventManager().AddListener(listener, OutpostManager.BattleFinishedEventName);
 		PlayerPrefs.SetInt(BattleModel.HeadlessBattleTogglePrefsKey, 1);
+		BattleSceneLayout();
 		_game.Run("call versus_16_9(Clone) OnFightClicked");
 		Assert.True(_game.RunUntil(() => _game.App.GetGameStateManager().GetCurrentState() is TurnBasedCombatState, 20f), _game.Run("screen"));
 		Assert.Equal(energy - 6, Currency("Energy"));
@@ -282,14 +283,6 @@ public class BattleJobsTests
 		room.toggleableVFX = new GameObject[0];
 		room.Setup(_game.App, null);
 		Assert.Equal(1, room.PlayerLevelRequirement());
-		// The hero pickers' art: their shard bar's foreground is a sprite.
-		foreach (string picker in new[] { Files.heroPrefab_70, Files.heroPrefab_95, Files.heroPrefab_125 })
-		{
-			UIProgressBar shards = Resources.Load<GameObject>(picker).GetComponent<HeroPickerItemController>().shardsProgress;
-			GameObject bar = new GameObject("Foreground");
-			bar.transform.SetParent(shards.transform, false);
-			shards.foregroundWidget = bar.AddComponent<UISprite>();
-		}
 		Assert.DoesNotContain("EXCEPTION", _game.Run("tap SurvivalModeRoom"));
 		Assert.True(_game.RunUntil(room.IsActivated, 10f));
 
@@ -298,7 +291,8 @@ public class BattleJobsTests
 		SurvivalModeMapUIController map = _game.Find("SurvivalModeMapUI_16_9(Clone)").GetComponent<SurvivalModeMapUIController>();
 		Assert.True(_game.RunUntil(() => map.EventGrid.transform.childCount == 2, 10f));
 		Assert.Equal(2, map.RewardGrid.transform.childCount);
-		Assert.Equal("0 of 2 threats cleared", _game.Find("SurvivalModeMapUI_16_9(Clone)/threatSubDescription").GetComponent<UILabel>().text);
+		UILabel cleared = map.transform.Find("threatSubDescription").GetComponent<UILabel>();
+		Assert.True(_game.RunUntil(() => cleared.text == "0 of 2 threats cleared", 10f), cleared.text);
 
 		Idle();
 		Assert.DoesNotContain("EXCEPTION", _game.Run("call EventInfoCard ShowVersusScreen"));

@@ -4,9 +4,9 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
 
 // The engine stand-in's frame loop and objects are one per process: tests take turns.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -40,7 +40,11 @@ public sealed class GameSession : IDisposable
 		TutorialScreen = Run("screen");
 		BootLog += Run("call genericconfirmation_16_9(Clone) HandleOk");
 		HubScreen = Run("screen");
+		HubProfile = _server.Accounts.Find(App.GetAlvitiaNet().TransactionEngine.Identity.AccountId).User["ProfileData"].DeepClone();
 	}
+
+	/// <summary>The player's profile as the server kept it when the hub screen was shown.</summary>
+	public System.Text.Json.Nodes.JsonNode HubProfile { get; private set; }
 
 	/// <summary>What the screen showed when the tutorial greeted the new player in the hub.</summary>
 	public string TutorialScreen { get; private set; }
@@ -142,16 +146,25 @@ public class BootJobTests
 		Assert.DoesNotContain("EXCEPTION", _game.BootLog);
 
 		// The hub screen is its own class, showing the player and the currencies that the server keeps.
-		System.Text.Json.Nodes.JsonNode profile = _game.Server.Accounts.Find(account).User["ProfileData"];
+		System.Text.Json.Nodes.JsonNode profile = _game.HubProfile;
 		Assert.Contains("watchtower.ui_16_9(Clone)  [WatchtowerUIController]", _game.HubScreen);
 		Assert.Contains("usernameLabel  label=\"" + (string)profile["Name"] + "\"", _game.HubScreen);
 		Assert.Contains("userLevelLabel  label=\"Level " + (long)profile["Level"] + "\"", _game.HubScreen);
-		UITopBarHub topBar = Object.FindObjectOfType<WatchtowerUIController>().TopBarHub;
-		foreach (string currency in new[] { "HeroPoints", "Energy", "Stamina" })
+		// The top bar's slots, in the order the hub lists its currencies, show the amounts.
+		string[] lines = _game.HubScreen.Split('\n');
+		var shown = new List<string>();
+		for (int i = 0; i < lines.Length; i++)
 		{
-			Transform slot;
-			Assert.True(topBar.TryGetCurrencyTransform(currency, out slot), currency);
-			Assert.StartsWith(((long)profile["Currencies"][currency]).ToString(), slot.Find("_uiTarget/label").GetComponent<UILabel>().text);
+			if (lines[i].Trim().StartsWith("CurrencyTemplate(Clone)"))
+			{
+				shown.Add(lines.Skip(i + 1).First(l => l.Trim().StartsWith("label  label=")).Trim());
+			}
+		}
+		string[] currencies = { "Tempus", "HeroPoints", "PvP", "Energy", "Stamina" };
+		Assert.Equal(currencies.Length, shown.Count);
+		for (int i = 0; i < currencies.Length; i++)
+		{
+			Assert.StartsWith("label  label=\"" + (long)profile["Currencies"][currencies[i]], shown[i]);
 		}
 	}
 }

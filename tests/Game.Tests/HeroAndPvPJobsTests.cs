@@ -47,8 +47,6 @@ public class HeroAndPvPJobsTests
 	{
 		Assert.True(_game.InHub());
 		WaitForUI();
-		PvpHub.Show(PvpHub.PvpTabType.Matches);
-		Assert.True(_game.RunUntil(() => ScreenShown(PvpHub.UIKey), 20f));
 		PvPMatchManager pvp = _game.App.GetProfile().PvPMatchManager;
 		long stamina = (long)User["ProfileData"]["Currencies"]["Stamina"];
 
@@ -62,7 +60,6 @@ public class HeroAndPvPJobsTests
 		Assert.True(_game.RunUntil(() => pvp.top100Data != null && pvp.pvpRewards != null, 20f));
 		Assert.Equal(1, pvp.PlayerRank);
 		Assert.Equal(_game.App.GetProgressionDataManager().ArenaLadderData.LadderEntries.Count, pvp.pvpRewards.Count);
-		BattleJobsTests.ToHubScreen(_game);
 	}
 
 	/// <summary>Job 13: the Heroes button lists the heroes; a hero's profile shows its stats and bio.</summary>

@@ -69,18 +69,6 @@ public class HubAllianceChatJobsTests : IDisposable
 		Assert.Contains(((JsonArray)ServerUser["ProfileData"]["UnlockedRooms"]).Select(r => (string)r), r => r == "AllianceRoom");
 	}
 
-	/// <summary>
-	/// The hero tiles that member, request and contributor rows show are art: laid out here without
-	/// the shards bar, whose foreground the code reads as a sprite (blank art holds a plain widget).
-	/// </summary>
-	private static void LayOutHeroTiles()
-	{
-		foreach (string tile in new[] { Files.heroPrefab_70, Files.heroPrefab_95 })
-		{
-			UnityEngine.Resources.Load<UnityEngine.GameObject>(tile).GetComponent<HeroPickerItemController>().shardsProgress = null;
-		}
-	}
-
 	/// <summary>Runs Player command lines, then frames until the condition holds.</summary>
 	private void Do(Func<bool> until, params string[] lines)
 	{
@@ -142,7 +130,6 @@ public class HubAllianceChatJobsTests : IDisposable
 	[Fact]
 	public void Job24_AllianceIsFoundJoinedCreatedLedAndLeft()
 	{
-		LayOutHeroTiles();
 		Do(() => OnScreen("Iron Wolves (3/30)") && OnScreen("Star Forge (1/30)"), "call watchtower.ui_16_9(Clone) OnAllianceClick");
 		Do(() => OnScreen("resultsLabel"), "call AllianceJoinUI/searchLabel set_text \"Silent\"", "call AllianceJoinUI OnSearch");
 		string silent = (string)Send(Me, "AllianceJoinController/Search", new JsonObject { ["searchString"] = "Silent" })["result"][0]["allianceInfo"]["id"];
@@ -204,7 +191,6 @@ public class HubAllianceChatJobsTests : IDisposable
 	[Fact]
 	public void Job25_AllianceMissionsShowTheRunningMissionAndTheLeaderboard()
 	{
-		LayOutHeroTiles();
 		CloseErrorPopups();
 		Do(() => OnScreen("[tf_join_alliance_for_alliance_missions_title]"), "call watchtower.ui_16_9(Clone) OnAllianceMissionClick");
 		Do(() => OnScreen("Star Forge (1/30)"), "call popup.ui.basic_16_9(Clone) OnClickButton");

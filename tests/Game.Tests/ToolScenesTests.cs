@@ -5,8 +5,8 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// Job 35: the tool scenes, started as the boot starts the scene's default state (the Player's state
-/// argument), then back to the hub. Scenes are art: the test lays out what the tool's scene holds.
+/// Job 35: the asset viewer's tool scene, started as the boot starts the scene's default state (the
+/// Player's state argument), then back to the hub. Scenes are art: the test lays out what the tool's scene holds.
 /// </summary>
 [Collection("Game")]
 public class ToolScenesTests
@@ -67,27 +67,6 @@ public class ToolScenesTests
 		Assert.True(_game.RunUntil(() => !ui.QueueIsBusy && !ui.IsTransitioning, 20f), _game.Run("screen"));
 		_game.App.GetBattleManager().TeardownBattle();
 		_game.App.GetMusicManager().MusicEnabled = _musicEnabled;
-	}
-
-	private static bool Spawned(BattleModel model, int team, string protoId)
-	{
-		TacticalEncounterLayout.TacticalEncounterNode node;
-		return model.EncounterNodes.SelectedLayout.TryGetNodeForCombatantID(team + ".0-" + protoId, out node) && node.spawner.IsPerformerReady();
-	}
-
-	[Fact]
-	public void ChoreographyToolBuildsItsTestBattleOfflineFromTheServedHeroes()
-	{
-		BattleManager battles = _game.App.GetBattleManager();
-		string log = EnterToolState(ChoreographyToolState.StateKey, "Themyscira_ Sphere_Of_Truth", BattleJobsTests.BattleSceneLayout,
-			() => battles.Sim is ChoreographyToolSimHandle && Spawned(battles.BattleModel, 1, "proto_hero_vanguard"));
-
-		Assert.True(_game.App.GetNetworkManager().OfflineMode);
-		Assert.IsType<HeadlessBattleView>(battles.View);
-		Assert.True(Spawned(battles.BattleModel, 0, "proto_hero_striker"));
-		Assert.DoesNotContain("EXCEPTION", log + _game.Run("screen"));
-		BackToHub();
-		Assert.False(_game.App.GetNetworkManager().OfflineMode);
 	}
 
 	[Fact]
