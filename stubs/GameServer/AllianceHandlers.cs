@@ -84,14 +84,12 @@ namespace GameServer
 			}
 			// The creation cost of the AllianceConfig table is paid from the player's currencies.
 			JsonNode cost = _content.GameData("AllianceConfig")?["allianceCreationCost"];
-			JsonObject currencies = (JsonObject)Profile(account)["Currencies"];
-			if (cost != null && Protocol.AsLong(currencies[(string)cost["type"]]) < Protocol.AsLong(cost["value"]))
+			if (cost != null && PayCurrency(account, (string)cost["type"], Protocol.AsLong(cost["value"])) != null)
 			{
 				return AllianceReply(serverNow, false, "tf_insufficient_currency_title");
 			}
 			if (cost != null)
 			{
-				currencies[(string)cost["type"]] = Protocol.AsLong(currencies[(string)cost["type"]]) - Protocol.AsLong(cost["value"]);
 				Changed(account);
 			}
 			string id = "a" + _nextAllianceId++;

@@ -21,33 +21,12 @@ namespace UnityEngine
 			return made.Contains(type);
 		}
 
-		/// <summary>The type arguments of every AddComponent&lt;T&gt; call (call/callvirt of a method instantiation) in the assembly's method bodies.</summary>
+		/// <summary>The type arguments of every AddComponent&lt;T&gt; call in the assembly's method bodies.</summary>
 		static HashSet<Type> Collect(Assembly assembly)
 		{
-			const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-			var made = new HashSet<Type>();
-			Type[] types;
-			try { types = assembly.GetTypes(); }
-			catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
-			foreach (Type t in types)
-				foreach (MethodBase m in t.GetMethods(All).Cast<MethodBase>().Concat(t.GetConstructors(All)))
-				{
-					byte[] il;
-					try { il = m.GetMethodBody()?.GetILAsByteArray(); } catch (Exception) { continue; }
-					if (il == null) continue;
-					for (int i = 0; i + 4 < il.Length; i++)
-					{
-						if ((il[i] != 0x28 && il[i] != 0x6F) || il[i + 4] != 0x2B) continue;
-						try
-						{
-							MethodInfo called = m.Module.ResolveMethod(BitConverter.ToInt32(il, i + 1)) as MethodInfo;
-							if (called != null && called.Name == "AddComponent" && called.IsGenericMethod && !called.GetGenericArguments()[0].IsGenericParameter)
-								made.Add(called.GetGenericArguments()[0]);
-						}
-						catch (Exception) { }
-					}
-				}
-			return made;
+			return new HashSet<Type>(CodeReferences.Types(assembly).SelectMany(CodeReferences.Referenced).OfType<MethodInfo>()
+				.Where(m => m.Name == "AddComponent" && m.IsGenericMethod && !m.GetGenericArguments()[0].IsGenericParameter)
+				.Select(m => m.GetGenericArguments()[0]));
 		}
 	}
 }

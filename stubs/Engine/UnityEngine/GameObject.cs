@@ -94,15 +94,20 @@ namespace UnityEngine
 
 		static bool Matches(Component c, Type t) { return IsAlive(c) && t.IsInstanceOfType(c); }
 		static bool CanGrow(Type t) { return typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface; }
+		/// <summary>On blank art, the component asked for that it does not hold: the class itself, or for an abstract class the concrete one the object's name names (ScreenClasses.Concrete); else null.</summary>
+		Component Grow(Type type)
+		{
+			if (!_blank || _destroyed) return null;
+			if (CanGrow(type)) return Add(type);
+			Type concrete = type.IsAbstract && typeof(Component).IsAssignableFrom(type) ? ScreenClasses.Concrete(name, type) : null;
+			return concrete != null ? Add(concrete) : null;
+		}
 
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 		public Component GetComponent(Type type)
 		{
 			foreach (Component c in _components) if (Matches(c, type)) return c;
-			if (_blank && !_destroyed && CanGrow(type)) return Add(type);
-			Type concrete = _blank && !_destroyed && type.IsAbstract && typeof(Component).IsAssignableFrom(type) ? ScreenClasses.Concrete(name, type) : null;
-			if (concrete != null) return Add(concrete);
-			return null;
+			return Grow(type);
 		}
 		public Component GetComponent(string type)
 		{
@@ -128,10 +133,7 @@ namespace UnityEngine
 		{
 			foreach (GameObject g in Walk(includeInactive))
 				foreach (Component c in g._components) if (Matches(c, type)) return c;
-			if (_blank && !_destroyed && CanGrow(type)) return Add(type);
-			Type concrete = _blank && !_destroyed && type.IsAbstract && typeof(Component).IsAssignableFrom(type) ? ScreenClasses.Concrete(name, type) : null;
-			if (concrete != null) return Add(concrete);
-			return null;
+			return Grow(type);
 		}
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }

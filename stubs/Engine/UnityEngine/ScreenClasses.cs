@@ -16,6 +16,17 @@ namespace UnityEngine
 	internal static class ScreenClasses
 	{
 		static Dictionary<string, Type> _byKey;
+		static List<Type> _gameComponents;
+
+		/// <summary>The game's concrete component classes (of the loaded assemblies but this stand-in's).</summary>
+		static List<Type> GameComponents
+		{
+			get
+			{
+				return _gameComponents ?? (_gameComponents = AppDomain.CurrentDomain.GetAssemblies().Where(a => a != typeof(Object).Assembly && !a.IsDynamic)
+					.SelectMany(CodeReferences.Types).Where(t => typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && !t.IsGenericTypeDefinition).ToList());
+			}
+		}
 		static readonly Regex AspectSuffix = new Regex(@"_\d+_\d+$");
 
 		/// <summary>The screen class of a blank prefab's name, or null.</summary>
@@ -32,8 +43,7 @@ namespace UnityEngine
 		internal static Type Concrete(string prefabName, Type asked)
 		{
 			if (string.IsNullOrEmpty(prefabName)) return null;
-			var kinds = AppDomain.CurrentDomain.GetAssemblies().Where(a => a != typeof(Object).Assembly && !a.IsDynamic).SelectMany(Types)
-				.Where(t => asked.IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && !t.IsGenericTypeDefinition)
+			var kinds = GameComponents.Where(asked.IsAssignableFrom)
 				.GroupBy(t => Shared(t.Name, prefabName)).OrderByDescending(g => g.Key).FirstOrDefault();
 			return kinds != null && kinds.Count() == 1 && kinds.Key > Shared(asked.Name, prefabName) ? kinds.First() : null;
 		}
@@ -48,22 +58,15 @@ namespace UnityEngine
 		static Dictionary<string, Type> Collect()
 		{
 			var candidates = new Dictionary<string, List<Type>>();
-			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies().Where(a => a != typeof(Object).Assembly && !a.IsDynamic))
-				foreach (Type t in Types(a).Where(t => typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition))
-				{
-					string key = KeyOf(t);
-					if (key == null) continue;
-					List<Type> list;
-					if (!candidates.TryGetValue(key, out list)) candidates[key] = list = new List<Type>();
-					list.Add(t);
-				}
+			foreach (Type t in GameComponents)
+			{
+				string key = KeyOf(t);
+				if (key == null) continue;
+				List<Type> list;
+				if (!candidates.TryGetValue(key, out list)) candidates[key] = list = new List<Type>();
+				list.Add(t);
+			}
 			return candidates.ToDictionary(kv => kv.Key, kv => kv.Value.Count == 1 ? kv.Value[0] : kv.Value.OrderByDescending(UsesFromOtherClasses).First());
-		}
-
-		static IEnumerable<Type> Types(Assembly a)
-		{
-			try { return a.GetTypes(); }
-			catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
 		}
 
 		static string KeyOf(Type t)
@@ -80,31 +83,11 @@ namespace UnityEngine
 			return null;
 		}
 
-		/// <summary>How many of the other classes of its assembly read its fields or call its methods (call, callvirt, newobj, ldsfld, ldfld, stsfld operands in their method bodies).</summary>
+		/// <summary>How many of the other classes of its assembly read its fields or call its methods.</summary>
 		static int UsesFromOtherClasses(Type screen)
 		{
-			const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-			var tokenOps = new HashSet<byte> { 0x28, 0x6F, 0x73, 0x7E, 0x7B, 0x80 };
-			int users = 0;
-			foreach (Type other in Types(screen.Assembly).Where(t => t != screen && t.DeclaringType != screen))
-			{
-				bool uses = false;
-				foreach (MethodBase m in other.GetMethods(All).Cast<MethodBase>().Concat(other.GetConstructors(All)))
-				{
-					byte[] il;
-					try { il = m.GetMethodBody()?.GetILAsByteArray(); } catch (Exception) { continue; }
-					if (il == null) continue;
-					for (int i = 0; i + 4 < il.Length && !uses; i++)
-					{
-						if (!tokenOps.Contains(il[i]) || (il[i + 4] != 0x0A && il[i + 4] != 0x06 && il[i + 4] != 0x04)) continue;
-						try { uses = m.Module.ResolveMember(BitConverter.ToInt32(il, i + 1))?.DeclaringType == screen; }
-						catch (Exception) { }
-					}
-					if (uses) break;
-				}
-				if (uses) users++;
-			}
-			return users;
+			return CodeReferences.Types(screen.Assembly).Where(t => t != screen && t.DeclaringType != screen)
+				.Count(other => CodeReferences.Referenced(other).Any(m => m.DeclaringType == screen));
 		}
 	}
 }
