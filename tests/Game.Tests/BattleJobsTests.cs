@@ -74,9 +74,8 @@ public class BattleJobsTests
 	/// </summary>
 	private static void MapFramePrefab()
 	{
-		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
-		GameObject prefab = Resources.Load<GameObject>("Prefabs/UI/Prefabs/UI/map.frame.pve" + aspect);
-		MapPveFrameUIController frame = prefab.GetComponent<MapPveFrameUIController>();
+		MapPveFrameUIController frame = GameSession.Art<MapPveFrameUIController>("map.frame.pve");
+		GameObject prefab = frame.gameObject;
 		if (frame.mapFrame == null)
 		{
 			frame.mapFrame = frame.mapPanelPosition;

@@ -103,8 +103,7 @@ public class CoreRulesTests
 	public void AServerWithANewerClientOutMakesTheGameShowItsUpdatePopup()
 	{
 		// The confirmation popup's prefab is art: laid out with its controller, as it would be.
-		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
-		Resources.Load<GameObject>(FileUtils.MakeFilePath("Prefabs/UI", "Prefabs/UI/" + GenericConfirmController.UIKey + aspect)).GetComponent<GenericConfirmController>();
+		GameSession.Art<GenericConfirmController>(GenericConfirmController.UIKey);
 		string title = _game.App.GetLocalizationManager().T("gate_softgate_title");
 		_game.Server.Options.LatestClientVersion = (long.Parse(_game.App.GetBuildNumber()) + 1).ToString();
 		try

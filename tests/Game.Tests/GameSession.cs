@@ -60,6 +60,13 @@ public sealed class GameSession : IDisposable
 
 	public RalveRen App { get { return RalveRen.Instance; } }
 
+	/// <summary>The component of a screen's blank prefab (the UI key's Resources path at this aspect ratio), where a test lays out what its art would hold.</summary>
+	public static T Art<T>(string uiKey) where T : Component
+	{
+		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
+		return Resources.Load<GameObject>(FileUtils.MakeFilePath("Prefabs/UI", "Prefabs/UI/" + uiKey + aspect)).GetComponent<T>();
+	}
+
 	public bool InHub()
 	{
 		return RalveRen.Instance != null && RalveRen.Instance.GetGameStateManager() != null

@@ -68,7 +68,7 @@ public class HeroAndPvPJobsTests
 	{
 		AtHub();
 		// The stats popup's rows alternate the background sprites that the art names.
-		Serialized(Art<HeroStatsVH>(HeroStatsVH.UIKey).GetComponentInChildren<HeroStatsDescVH>(true), "backgroundSpriteNames", new[] { "row_a", "row_b" });
+		Serialized(GameSession.Art<HeroStatsVH>(HeroStatsVH.UIKey).GetComponentInChildren<HeroStatsDescVH>(true), "backgroundSpriteNames", new[] { "row_a", "row_b" });
 
 		string library = Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2", "screen");
 		Assert.Contains("[HeroLibraryHub]", library);
@@ -94,8 +94,8 @@ public class HeroAndPvPJobsTests
 	{
 		AtHub();
 		// Art: the XP cart's grid has its columns, the recipe rows their count labels.
-		Art<UIHeroProfileHub>(UIHeroProfileHub.UIKey).GetComponentInChildren<UIHeroXpShoppingCart>(true).GetComponentInChildren<UIGrid>(true).maxPerLine = 4;
-		foreach (UIWidget row in Art<HeroGearPopupHub>(HeroGearPopupHub.UIKey).GetComponentsInChildren<UIWidget>(true).Where(w => w.name.StartsWith("MaterialsWidget")))
+		GameSession.Art<UIHeroProfileHub>(UIHeroProfileHub.UIKey).GetComponentInChildren<UIHeroXpShoppingCart>(true).GetComponentInChildren<UIGrid>(true).maxPerLine = 4;
+		foreach (UIWidget row in GameSession.Art<HeroGearPopupHub>(HeroGearPopupHub.UIKey).GetComponentsInChildren<UIWidget>(true).Where(w => w.name.StartsWith("MaterialsWidget")))
 		{
 			Child(row.gameObject, "MatCount").AddComponent<UILabel>();
 		}
@@ -122,7 +122,7 @@ public class HeroAndPvPJobsTests
 	{
 		AtHub();
 		// Art: the rank-up stats rows alternate the background sprites the art names.
-		Art<HeroRankUpStatsHUB>("hero.profileV2.rankup.stats").statDescTemplate.backgroundSpriteNames = new[] { "row_a", "row_b" };
+		GameSession.Art<HeroRankUpStatsHUB>("hero.profileV2.rankup.stats").statDescTemplate.backgroundSpriteNames = new[] { "row_a", "row_b" };
 
 		string library = Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2", "screen");
 		string warden = library.Substring(library.IndexOf("004_pickerPrefab"));
@@ -178,13 +178,6 @@ public class HeroAndPvPJobsTests
 	private long Currency(string type)
 	{
 		return (long)User["ProfileData"]["Currencies"][type];
-	}
-
-	/// <summary>The screen class on the blank prefab of the UI key, to lay out the art that the screen reads.</summary>
-	private static T Art<T>(string uiKey) where T : UnityEngine.Component
-	{
-		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
-		return UnityEngine.Resources.Load<UnityEngine.GameObject>(FileUtils.MakeFilePath("Prefabs/UI", "Prefabs/UI/" + uiKey + aspect)).GetComponent<T>();
 	}
 
 	/// <summary>The child of the given name, made if the art has none.</summary>

@@ -57,13 +57,6 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		_game.Run("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
 	}
 
-	/// <summary>The blank prefab of a screen, where a test lays out what its art would hold.</summary>
-	private static T Art<T>(string uiKey) where T : Component
-	{
-		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
-		return Resources.Load<GameObject>(FileUtils.MakeFilePath("Prefabs/UI", "Prefabs/UI/" + uiKey + aspect)).GetComponent<T>();
-	}
-
 	/// <summary>A serialized field of laid-out art, as the prefab would hold it.</summary>
 	private static void Set(object component, string field, object value)
 	{
@@ -192,7 +185,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 	/// </summary>
 	private static void LayOutStore()
 	{
-		StoreHub store = Art<StoreHub>("store");
+		StoreHub store = GameSession.Art<StoreHub>("store");
 		if (store.transform.Find("CurrencyTab") != null)
 		{
 			return;
@@ -206,7 +199,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 			Object.DestroyImmediate(button.transform.Find("store").gameObject);
 			Set(button, "store", store);
 		}
-		SpecialOfferUIController offers = Art<SpecialOfferUIController>(SpecialOfferUIController.UIKey);
+		SpecialOfferUIController offers = GameSession.Art<SpecialOfferUIController>(SpecialOfferUIController.UIKey);
 		Object.DestroyImmediate(offers.tab.gameObject);
 		offers.tab = StoreTab(StoreProductType.Special, offers);
 	}
@@ -425,7 +418,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 	/// <summary>The inbox's mail and login-bonus tabs, as its prefab would hold them (prefabs are art).</summary>
 	private static void LayOutInbox()
 	{
-		InboxTabGroup group = Art<InboxUIHub>(InboxUIHub.UIKey).GetComponentInChildren<InboxTabGroup>(true);
+		InboxTabGroup group = GameSession.Art<InboxUIHub>(InboxUIHub.UIKey).GetComponentInChildren<InboxTabGroup>(true);
 		if (group.transform.Find("tabs[1]/InboxLoginBonuses") != null)
 		{
 			return;
@@ -450,7 +443,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 	{
 		Idle();
 		// Prefabs are art: the screen's tabs, as its prefab would hold them.
-		MissionsHub art = Art<MissionsHub>(MissionsHub.UIKey);
+		MissionsHub art = GameSession.Art<MissionsHub>(MissionsHub.UIKey);
 		MissionsHub.MissionsTab[] tabs = System.Enum.GetValues(typeof(MissionsHub.MissionTabType)).Cast<MissionsHub.MissionTabType>().Select(t => new MissionsHub.MissionsTab
 		{
 			tabType = t, button = Widget<UIButton>(art, t + "Tab"), enabledButton = Widget<UISprite>(art, t + "On"),

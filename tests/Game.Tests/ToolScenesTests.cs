@@ -50,9 +50,7 @@ public class ToolScenesTests
 	private static void LoadingScreenArt()
 	{
 		BattlePresentationTests.BattlePrefabs();
-		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
-		LoadingScreenHub loading = Resources.Load<GameObject>("Prefabs/UI/Prefabs/UI/loading" + aspect).GetComponent<LoadingScreenHub>();
-		loading.logoSpinnerPrefab.GetComponent<BusyIndicatorController>().TextureList = new[] { new Texture2D(2, 2) };
+		GameSession.Art<LoadingScreenHub>("loading").logoSpinnerPrefab.GetComponent<BusyIndicatorController>().TextureList = new[] { new Texture2D(2, 2) };
 	}
 
 	/// <summary>
