@@ -25,9 +25,10 @@ public class ToolScenesTests
 	/// </summary>
 	private string EnterToolState(string state, string scene, Action layOutScene, Func<bool> until)
 	{
-		TextWriter console = Console.Out;
+		TextWriter console = Console.Out, errors = Console.Error;
 		StringWriter log = new StringWriter();
 		Console.SetOut(log);
+		Console.SetError(log);
 		try
 		{
 			UIManager ui = _game.App.GetUIManager();
@@ -42,6 +43,7 @@ public class ToolScenesTests
 		finally
 		{
 			Console.SetOut(console);
+			Console.SetError(errors);
 		}
 		return log.ToString();
 	}
@@ -73,9 +75,10 @@ public class ToolScenesTests
 		AssetViewerManager manager = null;
 		string log = EnterToolState(AssetViewerState.StateKey, "AssetViewer", () =>
 			{
-				// The viewer scene's art: its skyboxes (the first entry is "no skybox").
+				// The viewer scene's art: its skyboxes (the first entry is "no skybox") and their material.
 				manager = GameObject.Find("AssetViewer").AddComponent<AssetViewerManager>();
 				manager.skyboxes = new Cubemap[] { null, new Cubemap { name = "Sky" } };
+				manager.cubemapMaterial = new Material(Shader.Find("Skybox/Cubemap"));
 			},
 			() => manager.AssetInstance != null);
 		_game.Run("frames 1");
