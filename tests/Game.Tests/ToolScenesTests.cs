@@ -1,12 +1,13 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// Job 35: the asset viewer's tool scene, started as the boot starts the scene's default state (the
-/// Player's state argument), then back to the hub. Scenes are art: the test lays out what the tool's scene holds.
+/// Job 35: the tool scenes (asset viewer, choreography tool), each started as the boot starts the scene's
+/// default state (the Player's state argument), then back to the hub. Scenes are art: the test lays out what the tool's scene holds.
 /// </summary>
 [Collection("Game")]
 public class ToolScenesTests
@@ -90,5 +91,27 @@ public class ToolScenesTests
 		Assert.Equal("Sky", viewer.skyboxNameLabel.text);
 		Assert.DoesNotContain("EXCEPTION", log);
 		BackToHub();
+	}
+
+	[Fact]
+	public void ChoreographyToolBuildsItsTestBattleOffline()
+	{
+		EncounterNodes nodes = null;
+		string log = EnterToolState(ChoreographyToolState.StateKey, "Themyscira_ Sphere_Of_Truth",
+			() => { BattleJobsTests.BattleSceneLayout(); nodes = UnityEngine.Object.FindObjectOfType<EncounterNodes>(); },
+			() => nodes.SelectedLayout != null && nodes.SelectedLayout.tacticalNodes.Count(n => n.spawner.IsPerformerReady()) == 2);
+		string screen = _game.Run("screen");
+
+		Assert.True(_game.App.GetNetworkManager().OfflineMode);
+		Assert.Equal(new[] { "0.0-proto_hero_striker", "1.0-proto_hero_vanguard" },
+			nodes.SelectedLayout.tacticalNodes.Where(n => n.spawner.IsPerformerReady()).Select(n => n.spawner.CombatantID));
+		Assert.Equal("Encounter1", _game.App.GetBattleManager().BattleModel.CurrentBattleInstance.Room);
+		Assert.Contains("abilitySelector_16_9(Clone)  [CombatAbilityUISelector]", screen);
+		Assert.DoesNotContain("EXCEPTION", log);
+		// The tool's battle never ends (the tool closes with the app); it ends here for the tests that follow.
+		_game.Run("frames 2");
+		_game.App.GetBattleManager().OnBattleFinished();
+		BackToHub();
+		Assert.False(_game.App.GetNetworkManager().OfflineMode);
 	}
 }

@@ -259,10 +259,13 @@ namespace Json
 			return new Builder(Factory.CreateFloat(v));
 		}
 
-		/// <summary>A null string gives a null value.</summary>
+		/// <summary>
+		/// A null string gives the empty string, as StringValue keeps it and as the game's own copy
+		/// of this library (LocalJson) does.
+		/// </summary>
 		public static implicit operator Builder(string v)
 		{
-			return new Builder(v == null ? Factory.Null : Factory.CreateString(v));
+			return new Builder(Factory.CreateString(v));
 		}
 
 		public static implicit operator Builder(List<Value> v)
