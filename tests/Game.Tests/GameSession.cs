@@ -41,7 +41,25 @@ public sealed class GameSession : IDisposable
 		BootLog += Run("call genericconfirmation_16_9(Clone) HandleOk");
 		HubScreen = Run("screen");
 		HubProfile = _server.Accounts.Find(App.GetAlvitiaNet().TransactionEngine.Identity.AccountId).User["ProfileData"].DeepClone();
+
+		// At their next visit to the hub the tutorial points at the hub's missions button (the mark the
+		// hub's art gives it), whose tap starts its first battle (played by the AI, headless), and
+		// switches back to the hub.
+		Art<WatchtowerUIController>("watchtower.ui").transform.Find("missionRoomButton").gameObject.AddComponent<UIHighlight>().highlightName = "FTUEMissionsButton";
+		UIHighlightController highlight = Art<UIHighlightController>("highlight");
+		highlight.highlight.highlightButton.onClick.Add(new EventDelegate(highlight, "OnHighlightClicked"));
+		BattleJobsTests.ReenterHub(this);
+		BootLog += Capture(() => RunUntil(() => Find("highlight_16_9(Clone)") != null, 20f));
+		TutorialHighlightScreen = Run("screen");
+		BattleJobsTests.BattleSceneLayout();
+		PlayerPrefs.SetInt(BattleModel.HeadlessBattleTogglePrefsKey, 1);
+		BootLog += Run("tap highlightButton");
+		BootLog += Capture(() => RunUntil(() => App.GetProfile().ProfileData.HasSeen("FirstBattleCompleted") && InHub(), 60f));
+		PlayerPrefs.SetInt(BattleModel.HeadlessBattleTogglePrefsKey, 0);
 	}
+
+	/// <summary>What the screen showed when the tutorial pointed at the hub's missions button.</summary>
+	public string TutorialHighlightScreen { get; private set; }
 
 	/// <summary>The player's profile as the server kept it when the hub screen was shown.</summary>
 	public System.Text.Json.Nodes.JsonNode HubProfile { get; private set; }

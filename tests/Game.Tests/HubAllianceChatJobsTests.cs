@@ -242,14 +242,19 @@ public class HubAllianceChatJobsTests : IDisposable
 
 	/// <summary>
 	/// Job 27: the booted new player went from the start through the tutorial (the switch to the
-	/// hub, its welcome popup, its end), which the server keeps seen, so it never runs again.
+	/// hub, its welcome popup, its end); at the next visit it pointed at the hub's missions button,
+	/// whose tap started the first battle, won, and switched back to the hub. The server keeps each
+	/// step seen, so it never runs again.
 	/// </summary>
 	[Fact]
 	public void Job27_FtueSeenFlagIsMarkedOnTheServer()
 	{
 		Assert.Contains("Welcome to the watchtower", _game.TutorialScreen);
-		string[] steps = { "FTUEStart", "FTUEWelcome", "FTUEEnd" };
+		Assert.Contains("highlight_16_9(Clone)  [UIHighlightController]", _game.TutorialHighlightScreen);
+		Assert.Contains("tap Missions to fight it", _game.TutorialHighlightScreen);
+		string[] steps = { "FTUEStart", "FTUEWelcome", "FTUEEnd", "FTUEFirstBattleHighlight", "FTUEBattle", "FirstBattleCompleted" };
 		Assert.True(_game.RunUntil(() => steps.All(ServerUser["ProfileData"]["SeenFlags"].ToJsonString().Contains) && steps.All(_game.App.GetProfile().ProfileData.HasSeen), 20f));
+		Assert.Contains("BATTLE SIM COMPLETE", _game.BootLog);
 		Assert.True(_game.App.GetFTUEManager().IsFTUEComplete());
 		Assert.False(_game.App.GetFTUEManager().TriggerEvent("InitPhase"));
 		Assert.False(_game.App.GetFTUEManager().TriggerEvent(FTUETrigger.EnterWatchtowerTrigger));
