@@ -284,6 +284,7 @@ public class BattleJobsTests
 		Assert.Equal(1, room.PlayerLevelRequirement());
 		Assert.DoesNotContain("EXCEPTION", _game.Run("tap SurvivalModeRoom"));
 		Assert.True(_game.RunUntil(room.IsActivated, 10f));
+		Assert.Contains("\"SurvivalModeRoom\"", User["ProfileData"]["UnlockedRooms"].ToJsonString());
 
 		_game.Run("tap SurvivalModeRoom");
 		Assert.True(_game.RunUntil(() => _game.Find("SurvivalModeMapUI_16_9(Clone)") != null, 10f));
