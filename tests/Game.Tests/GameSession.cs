@@ -42,9 +42,9 @@ public sealed class GameSession : IDisposable
 		HubScreen = Run("screen");
 		HubProfile = _server.Accounts.Find(App.GetAlvitiaNet().TransactionEngine.Identity.AccountId).User["ProfileData"].DeepClone();
 
-		// At their next visit to the hub the tutorial points at the hub's missions button (the mark the
-		// hub's art gives it), whose tap starts its first battle (played by the AI, headless), and
-		// switches back to the hub.
+		// At the next visit to the hub (entered again) the tutorial points at the hub's missions button
+		// (the highlight mark and the highlight's button wiring are the prefabs' art), whose tap starts
+		// its first battle (on the laid-out arena, played by the AI, headless) and switches back to the hub.
 		Art<WatchtowerUIController>("watchtower.ui").transform.Find("missionRoomButton").gameObject.AddComponent<UIHighlight>().highlightName = "FTUEMissionsButton";
 		UIHighlightController highlight = Art<UIHighlightController>("highlight");
 		highlight.highlight.highlightButton.onClick.Add(new EventDelegate(highlight, "OnHighlightClicked"));
