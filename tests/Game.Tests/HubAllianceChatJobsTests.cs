@@ -266,7 +266,11 @@ public class HubAllianceChatJobsTests : IDisposable
 
 	/// <summary>
 	/// Job 28: the hub's options button opens the options; the sound toggle changes the setting the
-	/// game reads; a rename reaches the server and the hub shows it, an empty name is refused.
+	/// game reads; a rename reaches the server and the hub shows it, an empty name is refused. A
+	/// support ticket without an e-mail is refused, with one the server keeps it; the credits list
+	/// the served names; the player signed in through Google Play at the start is offered the
+	/// sign-out (and cancels it); the hub's KTPlay button opens the community window, which mutes
+	/// the game until it closes; the heroes' share button reaches the share sheet.
 	/// </summary>
 	[Fact]
 	public void Job28_OptionsChangeTheSoundAndTheNameThatTheServerKeeps()
@@ -288,6 +292,35 @@ public class HubAllianceChatJobsTests : IDisposable
 		Rename(name);
 		_game.Run("call soundToggle set_value " + sound.ToString().ToLowerInvariant());
 		Do(() => (string)ServerUser["ProfileData"]["Name"] == name, "call options_16_9(Clone) OnSoundToggle", "call options_16_9(Clone) OnBackClicked");
+
+		Do(() => OnScreen("[OptionsUIController]"), "call watchtower.ui_16_9(Clone) OnOptionsClick");
+		Do(() => OnScreen("[CustomerServiceController]"), "call options_16_9(Clone) OnSupportClicked");
+		Do(() => OnScreen("Please enter a valid e-mail address."), "call customerservice_16_9(Clone) OnSubmitClicked");
+		Do(() => !OnScreen("[BasicPopupHub]") && OnScreen("[CustomerServiceController]"), "call popup.ui.basic_16_9(Clone) OnClickButton");
+		Do(() => OnScreen("Your ticket was sent."), "wait 1", "call EmailText set_text player@example.com", "call DescriptionText set_text \"The store did not open.\"", "call customerservice_16_9(Clone) OnSubmitClicked");
+		JsonObject ticket = _game.Server.Transactions.SupportTickets(AccountId).Single();
+		Assert.Equal(new[] { "player@example.com", "The store did not open.", "1289" }, new[] { (string)ticket["email"], (string)ticket["issue"], (string)ticket["language"] });
+		Do(() => !OnScreen("[CustomerServiceController]"), "call popup.ui.basic_16_9(Clone) OnClickButton");
+
+		// Art: a credits row holds two name labels.
+		UnityEngine.Transform row = GameSession.Art<CreditsUIHub>(CreditsUIHub.UIKey).itemTemplate.transform;
+		for (int i = row.childCount; i < 2; i++)
+		{
+			new UnityEngine.GameObject("name" + i).AddComponent<UILabel>().transform.SetParent(row);
+		}
+		Do(() => OnScreen("[OptionsUIController]"), "call watchtower.ui_16_9(Clone) OnOptionsClick");
+		Do(() => OnScreen("label=\"Games Maintainers\"") && OnScreen("label=\"Content\""), "call options_16_9(Clone) OnAboutClicked");
+		Do(() => OnScreen("Signed in with Google Play"), "call credits_16_9(Clone) OnCloseClick");
+		Do(() => OnScreen("Sign out of Google Play?"), "call options_16_9(Clone) OnGooglePlayButtonClicked");
+		Do(() => !OnScreen("[GenericConfirmController]"), "call genericconfirmation_16_9(Clone) HandleCancel", "call options_16_9(Clone) OnBackClicked");
+		Assert.True(GooglePlayGames.PlayGamesPlatform.Instance.IsAuthenticated());
+
+		sound = _game.App.GetSoundManager().SoundEnabled;
+		Do(() => KTPlay.IsShowing && !_game.App.GetSoundManager().SoundEnabled, "call watchtower.ui_16_9(Clone) OnPressKTPlay");
+		KTPlay.Dismiss();
+		Assert.Equal(sound, _game.App.GetSoundManager().SoundEnabled);
+		Do(() => OnScreen("NativeShareButton(Clone)"), "call watchtower.ui_16_9(Clone) OnHeroesClick");
+		Do(() => _game.Find("NativeShareButton(Clone)").GetComponent<NativeShare>().Shared.Count == 1, "call NativeShareButton(Clone) OnShareClicked");
 	}
 
 	/// <summary>Job 31: the options' quality button moves to the next supported quality, which QualitySettingsManager applies to the scene.</summary>

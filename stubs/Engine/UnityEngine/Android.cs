@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's Java bridge (UnityEngine.AndroidJavaObject, AndroidJavaClass, AndroidJavaRunnable) and the Android device behind it:
 // the Java classes that the game calls answer plainly: paths give persistentDataPath, the keychain keeps values in a file, billing answers unpaid
-// unless a test's own call sets it paid (BillingPaid; no start option or file sets it), push registration and local notifications are recorded and answered on this machine.
+// unless a test's own call sets it paid (BillingPaid; no start option or file sets it), push registration and local notifications are recorded and answered on this machine, the continent is the time zone's area.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -129,7 +129,8 @@ namespace UnityEngine
 				case "OpenGLESExtUtil.SupportsTextureFormat": return true;
 				case "DeviceUtil.DeviceIdentifier": return SystemInfo.deviceUniqueIdentifier;
 				case "DeviceUtil.GetDeviceCodeName": return "generic";
-				case "DeviceUtil.GetUserContinent": return "";
+				// the area of the device's time zone id ("Europe/Berlin": "Europe"), as the device reads its region
+				case "DeviceUtil.GetUserContinent": return TimeZoneInfo.Local.Id.Split('/')[0];
 				case "TestJB.isDeviceJacked": return false;
 				case "TalraTecTracker.GetUserID":
 					{
