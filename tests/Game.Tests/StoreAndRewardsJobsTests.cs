@@ -436,7 +436,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 	/// <summary>
 	/// Job 23: the hub's missions button opens the missions screen on the tab with a finished
 	/// mission; its collect button collects it and the reward is given. An unfinished daily is
-	/// listed in progress, and stays so on the server.
+	/// listed in progress; its button opens its info, and it stays in progress on the server.
 	/// </summary>
 	[Fact]
 	public void MissionsScreenCollectsAMissionFinishedByPlay()
@@ -478,7 +478,14 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		_game.Run("tap DailyMissionsTab");
 		Assert.True(_game.RunUntil(() => _game.Run("screen").Contains("label=\"0/3\""), 10f));
 		Assert.Contains("actionButtonLabel  label=\"" + _game.App.GetLocalizationManager().T("tf_achievement_in_progress_label") + "\"", _game.Run("screen"));
+		// Its button opens the mission's info instead of collecting it.
+		antimatter = Currency("Antimatter");
+		_game.Run("tap templateHub(Clone)/actionButton");
+		Assert.True(_game.RunUntil(() => Shown(MissionInfoHub.UIKey), 10f));
 		Assert.Equal("Active", (string)User["MissionData"]["mission_daily_battles"]["state"]);
+		Assert.Equal(antimatter, Currency("Antimatter"));
+		Idle();
+		_game.Run("call " + MissionInfoHub.UIKey + "_16_9(Clone) OnBack");
 	}
 
 	/// <summary>Job 29: the launch scheduled the come-back and special-offer notifications and registered for push.</summary>
