@@ -3,7 +3,8 @@
 // fields the art would fill, gets for each empty serialized array of objects or components (GameObject, Transform or a
 // concrete component class) eight blank elements, blank children named after the field and the index ("chatLineBuffer[0]"),
 // enough for what the code indexes without knowing the art (lines of a ticker, sectors of a wheel, slots of a 3-on-3
-// layout); every other serialized array and every serialized list is empty, never null.
+// layout); an array the class itself makes with a length (new StoreCardHub[4]) keeps it, its empty slots blank elements; every
+// other serialized array and every serialized list is empty, never null.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -166,6 +167,13 @@ namespace UnityEngine
 					Array elements = Array.CreateInstance(ft.GetElementType(), BlankArrayLength);
 					for (int i = 0; i < BlankArrayLength; i++) elements.SetValue(Child(c, f.Name + "[" + i + "]", ft.GetElementType(), depth), i);
 					f.SetValue(c, elements);
+					continue;
+				}
+				Array given = f.GetValue(c) as Array;
+				if (given != null && Fillable(ft.GetElementType() ?? typeof(object)))
+				{
+					for (int i = 0; i < given.Length; i++)
+						if (!Object.IsAlive(given.GetValue(i) as Object)) given.SetValue(Child(c, f.Name + "[" + i + "]", ft.GetElementType(), depth), i);
 					continue;
 				}
 				if (!Fillable(ft)) continue;
