@@ -57,15 +57,63 @@ public class BattleJobsTests
 		_game.RunUntil(() => ((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetRoom(MapWatchtowerRoom.RoomName) != null, 10f);
 	}
 
-	/// <summary>Leaves the hub and enters it again through a scene load: it finds its rooms again, none entered.</summary>
+	/// <summary>
+	/// Leaves the hub and enters it again through a scene load: it finds its rooms again, none entered
+	/// (the unhandled-error popup its entry queues is closed, as after the boot).
+	/// </summary>
 	internal static void ReenterHub(GameSession game)
 	{
 		game.App.SwitchToState(EmptyState.StateKey);
 		game.Run("wait 1");
-		BattlePresentationTests.BattlePrefabs();
+		BattlePrefabs();
 		game.App.GetGameStateManager().SwitchToState(WatchtowerState.StateKey, null, true);
 		game.RunUntil(() => game.InHub() && game.Find("watchtower.ui_16_9(Clone)")?.activeInHierarchy == true && !game.App.GetUIManager().QueueIsBusy, 60f);
 		game.Run("wait 1");
+		game.Run("call genericerror_16_9(Clone) OnBack");
+	}
+
+	/// <summary>
+	/// The art the presented battle shows, as its prefabs hold it (prefabs are blank in the
+	/// stand-in): the loading screen with its spinner, the arena's title banner, the HUD pieces over
+	/// each fighter and the performer that carries a fighter's model.
+	/// </summary>
+	internal static void BattlePrefabs()
+	{
+		string aspect = AspectRatio.GetAspectRatio().ToString().Replace("r", string.Empty);
+		LoadingScreenHub loading = Resources.Load<GameObject>("Prefabs/UI/Prefabs/UI/loading" + aspect).GetComponent<LoadingScreenHub>();
+		loading.Spinner.Colors = new[] { Color.white };
+		loading.Spinner.dotTemplate.GetComponent<SpinnerDot>();
+		Texture2D[] faces = { new Texture2D(1, 1) };
+		loading.logoSpinnerPrefab.GetComponent<BusyIndicatorController>().TextureList = faces;
+		// The victory screen's show animation, which it asks for by its interface (IUIStates), so
+		// blank art cannot grow it; and the battle buttons' busy spinners with their faces.
+		VictoryScreenHub victory = GameSession.Art<VictoryScreenHub>("rewards.ui.victory");
+		victory.GetComponent<RewardsAnimationController>();
+		foreach (Component screen in new Component[] { GameSession.Art<MapPanelPvEV2UIController>("mappanelpve"), victory, GameSession.Art<DefeatScreenHub>("rewards.ui.defeat") })
+		{
+			foreach (BattleButton button in screen.GetComponentsInChildren<BattleButton>(true))
+			{
+				button.Loading.TextureList = faces;
+			}
+		}
+		Resources.Load<GameObject>("Prefabs/UI/Prefabs/UI/combat.arenaIntro" + aspect).GetComponent<ArenaIntroUIController>();
+		Resources.Load<GameObject>(Files.healthBar).GetComponent<CharacterHealthBar>();
+		Resources.Load<GameObject>(Files.speedBar).GetComponent<CharacterSpeedbar>();
+		Resources.Load<GameObject>(Files.shieldbar).GetComponent<CharacterShieldBar>();
+		Resources.Load<GameObject>(Files.statusEffect).GetComponent<CharacterStatusEffect>();
+		Resources.Load<GameObject>(Files.affinityMatchDoinker).GetComponent<CombatAffinityIndicatorController>();
+		Resources.Load<GameObject>(Files.combatText).GetComponent<CharacterCombatTextHub>();
+		GameObject performer = Resources.Load<GameObject>(Files.baseTacticalPerformerPrefab);
+		// Laid out by AddComponent: the performer holds these and no more (the battle adds its
+		// player view itself).
+		if (performer.GetComponents<TacticalPerformer>().Length == 0)
+		{
+			performer.AddComponent<TacticalPerformer>();
+			performer.AddComponent<CharacterAnimationController>();
+			performer.AddComponent<BlobShadow>();
+			performer.AddComponent<SphereShadow>();
+			performer.AddComponent<ShadowSlot>();
+		}
 	}
 
 	/// <summary>
@@ -86,12 +134,27 @@ public class BattleJobsTests
 	}
 
 	/// <summary>
+	/// The versus screen's info tabs (its prefab is blank in the stand-in): one toggle per info panel
+	/// type, as the screen looks them up by type.
+	/// </summary>
+	private static void VersusPrefab()
+	{
+		VersusUIHub versus = GameSession.Art<VersusUIHub>("versus");
+		for (int i = 0; i < versus.toggleButtons.Length; i++)
+		{
+			versus.toggleButtons[i].GetComponent<VersusInfoPanel>().panelType = (VersusInfoPanel.InfoPanelType)(i % 4);
+		}
+	}
+
+	/// <summary>
 	/// Taps the hub's campaign room, laid out as the scene holds it: a blank placeholder with the
 	/// empty lists of ambient spawn nodes and effects the scene would serialize.
 	/// </summary>
 	private string TapCampaignRoom()
 	{
 		MapFramePrefab();
+		VersusPrefab();
+		BattlePrefabs();
 		CampaignWatchtowerRoom room = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Watchtower/CampaignRoom")).GetComponent<CampaignWatchtowerRoom>();
 		room.roomName = MapWatchtowerRoom.RoomName;
 		room.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
@@ -146,6 +209,22 @@ public class BattleJobsTests
 	private void Idle()
 	{
 		Assert.True(_game.RunUntil(() => !_game.App.GetUIManager().QueueIsBusy && !_game.App.GetUIManager().IsTransitioning, 20f));
+	}
+
+	/// <summary>
+	/// Waits until the object named shows, closing on the way the unhandled-error popups that the
+	/// blank hub and arena cameras' logged errors queue (popups wait behind them).
+	/// </summary>
+	private bool Shows(string name, float seconds = 20f)
+	{
+		return _game.RunUntil(() =>
+		{
+			if (_game.Find("genericerror_16_9(Clone)") != null)
+			{
+				_game.Run("call genericerror_16_9(Clone) OnBack");
+			}
+			return _game.Find(name) != null;
+		}, seconds);
 	}
 
 	private void BackToHub()
@@ -232,6 +311,104 @@ public class BattleJobsTests
 		Assert.True(_game.App.GetProfile().MapStateManager.IsBattleComplete(battleId));
 		int deaths = finished.AttackerCharacterStatus.Values.Count(c => c.HasBeenDead);
 		Assert.Equal(Math.Max(3 - deaths, 1), _game.App.GetProfile().MapStateManager.GetBattleRatingForBattle(battleId));
+		ReenterHub(_game);
+		EnsureHubRooms();
+
+		// Back on the map: the locked node takes no tap; the next node's team breaks its condition and is refused.
+		log = TapCampaignRoom();
+		MapManager map = ((MapWatchtowerRoom)((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetRoom(MapWatchtowerRoom.RoomName)).mapManager;
+		Assert.True(_game.RunUntil(() => map.SelectedNode?.NodeId == "node_2" && _game.Find("mappanelpve_16_9(Clone)")?.activeInHierarchy == true, 20f), log + map.SelectedNode?.NodeId + _game.Run("screen"));
+		UICamera.Tap(map.FindMapNode("node_3").gameObject);
+		Idle();
+		Assert.Equal("node_2", map.SelectedNode.NodeId);
+		_game.Run("call mappanelpve_16_9(Clone) OnBattleClicked");
+		Assert.True(_game.RunUntil(() => _game.Find("versus_16_9(Clone)")?.activeInHierarchy == true && !_game.App.GetUIManager().QueueIsBusy, 20f), _game.Run("screen"));
+		energy = Currency("Energy");
+		_game.Run("call versus_16_9(Clone) OnFightClicked");
+		Assert.True(Shows("popup.ui.basic_16_9(Clone)"), _game.Run("screen"));
+		Assert.Contains("No Mystic", _game.Run("screen"));
+		Assert.Equal(energy, (long)User["ProfileData"]["Currencies"]["Energy"]);
+		_game.Run("call popup.ui.basic_16_9(Clone) OnClickButton");
+		Idle();
+		_game.Run("call versus_16_9(Clone) OnBackClicked");
+		Idle();
+
+		// The won node's auto-resolve and multi auto-resolve (all tickets left: two) give its rewards without a battle.
+		long fought = (long?)User["BattleCounters"]?["Battles"]?[battleId]?["BattleFought"] ?? 0;
+		UICamera.Tap(map.FindMapNode("node_1").gameObject);
+		Assert.True(_game.RunUntil(() => _game.Find("mappanelpve_16_9(Clone)/AutoResolveButton")?.activeInHierarchy == true && !_game.App.GetUIManager().QueueIsBusy, 20f), _game.Run("screen"));
+		_game.Run("call mappanelpve_16_9(Clone) OnAutoResolveClicked");
+		Assert.True(Shows("rewards.ui.nobattle_16_9(Clone)"), _game.Run("screen"));
+		_game.Run("call rewards.ui.nobattle_16_9(Clone) OnBack");
+		Idle();
+		_game.Run("call mappanelpve_16_9(Clone) OnMultiAutoResolveClicked");
+		Assert.True(Shows("popup.ui.speedforceamount_16_9(Clone)"), _game.Run("screen"));
+		_game.Run("call popup.ui.speedforceamount_16_9(Clone) SpeedForce");
+		Assert.True(Shows("rewards.ui.nobattle_16_9(Clone)"), _game.Run("screen"));
+		Assert.Equal(fought + 3, (long)User["BattleCounters"]["Battles"][battleId]["BattleFought"]);
+		Assert.Equal(0L, (long)User["ProfileData"]["Currencies"]["AutoResolveTicket"]);
+		Assert.Equal(energy - 18, (long)User["ProfileData"]["Currencies"]["Energy"]);
+		_game.Run("call rewards.ui.nobattle_16_9(Clone) OnBack");
+		BackToHub();
+	}
+
+	/// <summary>
+	/// Jobs 9 and 10: a campaign battle on the laid-out arena, from the map's first node: the HUD's
+	/// ability frames and the fighters' bars choose each hero's move and target until the enemies,
+	/// acting by their AI, are beaten; the victory screen shows, the server grants the rewards and
+	/// the player's new level (level-up popup), and the screen's back leads to the campaign map.
+	/// </summary>
+	[Fact]
+	public void ABattleIsPlayedThroughItsHudToItsResultsAndBackToTheMap()
+	{
+		BackToHub();
+		EnsureHubRooms();
+		UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> arena = (scene, mode) =>
+		{
+			if (scene.name == "arena_rooftop_scene") BattleSceneLayout();
+		};
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += arena;
+		// The player is one battle's XP short of the next level (XPtoLevel is 100 a level in HeroLevelCost).
+		long level = (long)User["ProfileData"]["Level"];
+		User["ProfileData"]["XP"] = 100 * level - 1;
+		long matter = (long)User["ProfileData"]["Currencies"]["Matter"];
+		TapCampaignRoom();
+		MapManager map = ((MapWatchtowerRoom)((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetRoom(MapWatchtowerRoom.RoomName)).mapManager;
+		UICamera.Tap(map.FindMapNode("node_1").gameObject);
+		Assert.True(_game.RunUntil(() => map.SelectedNode?.NodeId == "node_1" && _game.Find("mappanelpve_16_9(Clone)")?.activeInHierarchy == true && !_game.App.GetUIManager().QueueIsBusy, 20f), _game.Run("screen"));
+		_game.Run("call mappanelpve_16_9(Clone) OnBattleClicked");
+		Assert.True(_game.RunUntil(() => _game.Find("versus_16_9(Clone)")?.activeInHierarchy == true && !_game.App.GetUIManager().QueueIsBusy, 20f), _game.Run("screen"));
+		Assert.DoesNotContain("EXCEPTION", _game.Run("call versus_16_9(Clone) OnFightClicked"));
+
+		BattleUIController hud = _game.App.GetBattleUIController();
+		Func<bool> won = () => _game.Find("rewards.ui.victory_16_9(Clone)") != null;
+		int chosen = 0;
+		while (_game.RunUntil(() => won() || hud.GetCurrentAbilityProtoId != null, 60f) && !won())
+		{
+			chosen++;
+			// The hero's last ability frame (if ready), then the first fighter it may target.
+			CombatAbilityUIElement[] frames = _game.Find("abilitySelector_16_9(Clone)").GetComponentsInChildren<CombatAbilityUIElement>();
+			UICamera.Tap(frames[frames.Length - 1].gameObject);
+			Assert.Contains(UnityEngine.Object.FindObjectsOfType<CharacterStatusEffect>(), bar =>
+			{
+				bar.OnClickStatusEffect();
+				return _game.RunUntil(() => hud.GetCurrentAbilityProtoId == null, 1f);
+			});
+		}
+		Assert.True(won(), _game.Run("screen"));
+		Assert.True(chosen >= 2, "moves chosen: " + chosen);
+		Assert.True((long)User["ProfileData"]["Currencies"]["Matter"] > matter);
+		Assert.True(Shows("playerLevelUpPopup_16_9(Clone)"), _game.Run("screen"));
+		Assert.Equal(level + 1, (long)User["ProfileData"]["Level"]);
+		Assert.Equal(level + 1, _game.App.GetProfile().ProfileData.Level);
+		Idle();
+		_game.Run("call playerLevelUpPopup_16_9(Clone) OnBack");
+		Assert.True(_game.RunUntil(() => _game.Find("rewards.ui.victory_16_9(Clone)")?.activeInHierarchy == true && !_game.App.GetUIManager().QueueIsBusy, 20f), _game.Run("screen"));
+
+		_game.Run("call rewards.ui.victory_16_9(Clone) OnBack");
+		bool onMap = _game.RunUntil(() => _game.InHub() && _game.Find("map.frame.pve_16_9(Clone)")?.activeInHierarchy == true, 60f);
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded -= arena;
+		Assert.True(onMap, _game.Run("screen"));
 		BackToHub();
 	}
 
@@ -299,8 +476,7 @@ public class BattleJobsTests
 		Idle();
 		Assert.DoesNotContain("EXCEPTION", _game.Run("call SurvivalModeVersusUI_16_9(Clone) OnRemoveHeroFromSuperTeam hero_mystic"));
 		// The battle is presented (arena scene, prefabs) and played by the auto toggle.
-		BattlePresentationTests.BattlePrefabs();
-		Resources.Load<GameObject>("Prefabs/UI/Prefabs/UI/loading_16_9").GetComponent<LoadingScreenHub>().logoSpinnerPrefab.GetComponent<BusyIndicatorController>().TextureList = new[] { new Texture2D(1, 1) };
+		BattlePrefabs();
 		UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> arena = (scene, mode) =>
 		{
 			if (scene.name == "arena_rooftop_scene") BattleSceneLayout();

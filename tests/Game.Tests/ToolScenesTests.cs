@@ -49,7 +49,7 @@ public class ToolScenesTests
 	/// <summary>The loading screen's spinner, as its prefab holds it (the switch from the hub shows it).</summary>
 	private static void LoadingScreenArt()
 	{
-		BattlePresentationTests.BattlePrefabs();
+		BattleJobsTests.BattlePrefabs();
 		GameSession.Art<LoadingScreenHub>("loading").logoSpinnerPrefab.GetComponent<BusyIndicatorController>().TextureList = new[] { new Texture2D(2, 2) };
 	}
 

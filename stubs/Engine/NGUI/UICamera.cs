@@ -47,11 +47,12 @@ public class UICamera : MonoBehaviour
 
 	/// <summary>
 	/// Delivers a tap on the object as a finger would: OnPress(true), OnPress(false) and then OnClick are sent to
-	/// the object's components, with <see cref="currentTouch"/> describing the touch while they run.
+	/// the object's components, with <see cref="currentTouch"/> describing the touch while they run. An object whose
+	/// collider is disabled is not hit, as NGUI's raycast skips it.
 	/// </summary>
 	public static void Tap(GameObject go)
 	{
-		if (go == null || !go.activeInHierarchy) return;
+		if (go == null || !go.activeInHierarchy || System.Array.Exists(go.GetComponents<Collider>(), c => !c.enabled)) return;
 		MouseOrTouch touch = new MouseOrTouch();
 		touch.current = go;
 		touch.pressed = go;
