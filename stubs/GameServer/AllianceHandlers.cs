@@ -812,16 +812,75 @@ namespace GameServer
 			end = start + Protocol.AsLong(current["durationHours"]) * 3600L;
 		}
 
-		/// <summary>The alliance's record of the running mission; a new mission starts a fresh one.</summary>
-		private static JsonObject MissionState(JsonObject alliance, string accountId, string missionId, long start)
+		/// <summary>
+		/// The alliance's record of the running mission; a new mission starts a fresh one, once the
+		/// ended one has paid its contributors (SettleMission).
+		/// </summary>
+		private JsonObject MissionState(JsonObject alliance, string accountId, string missionId, long start)
 		{
 			JsonObject state = alliance["mission"] as JsonObject;
 			if (state == null || (string)state["id"] != missionId || Protocol.AsLong(state["start"]) != start)
 			{
+				if (state != null && Protocol.AsLong(state["start"]) < start)
+				{
+					SettleMission(alliance, state);
+				}
 				state = new JsonObject { ["id"] = missionId, ["start"] = start, ["points"] = new JsonObject(), ["claimed"] = new JsonObject(), ["seen"] = new JsonArray() };
 				alliance["mission"] = state;
 			}
 			return state;
+		}
+
+		/// <summary>
+		/// An ended mission pays the members who earned points in it, by a claimable inbox message:
+		/// the "contributorRewards" of their rank among them (the most points first, as the
+		/// contributors are listed) and the rewards of the collective goals the alliance reached.
+		/// </summary>
+		private void SettleMission(JsonObject alliance, JsonObject state)
+		{
+			JsonObject mission = ((JsonArray)AllianceMissions()["missions"]).OfType<JsonObject>().FirstOrDefault(m => (string)m["ID"] == (string)state["id"]);
+			if (mission == null)
+			{
+				return;
+			}
+			JsonObject points = (JsonObject)state["points"];
+			long all = points.Sum(p => Protocol.AsLong(p.Value));
+			JsonNode[] collective = ((JsonArray)mission["CollectiveGoals"]).Where(g => all >= Protocol.AsLong(g["target"])).SelectMany(g => (JsonArray)g["rewards"]).ToArray();
+			JsonArray byRank = mission["contributorRewards"] as JsonArray ?? new JsonArray();
+			long end = Protocol.AsLong(state["start"]) + Protocol.AsLong(mission["durationHours"]) * 3600L;
+			int rank = 0;
+			foreach (var member in points.Where(p => Protocol.AsLong(p.Value) > 0 && Rank(alliance, p.Key) != null).OrderByDescending(p => Protocol.AsLong(p.Value)).ThenBy(p => p.Key, StringComparer.Ordinal).ToList())
+			{
+				Account account = _accounts.Find(member.Key);
+				JsonNode[] mine = (rank < byRank.Count ? ((JsonArray)byRank[rank]).ToArray() : new JsonNode[0]).Concat(collective).ToArray();
+				rank++;
+				if (account == null || account.User == null || mine.Length == 0)
+				{
+					continue;
+				}
+				string id = "alliance_mission_" + (string)state["id"] + "_" + Protocol.AsLong(state["start"]);
+				Inbox(account)[id] = new JsonObject
+				{
+					["id"] = id, ["priority"] = 1, ["type"] = "ClaimableMessage", ["timestamp"] = end, ["expirationDate"] = 0,
+					["rewards"] = new JsonArray(mine.Select(r => r.DeepClone()).ToArray()), ["seen"] = false, ["localization"] = true,
+					["subject"] = "tf_inbox_alliance_mission_title", ["from"] = "tf_inbox_from_alliance", ["header"] = "tf_inbox_alliance_mission_title",
+					["body"] = "tf_inbox_alliance_mission_body", ["buttonLabel"] = "tf_inbox_claim",
+					["localizedTokens"] = new JsonObject { ["title"] = "tf_inbox_alliance_mission_title", ["body"] = "tf_inbox_alliance_mission_body" }
+				};
+				Changed(account);
+			}
+		}
+
+		/// <summary>Every alliance that keeps the record of an ended mission is paid for it, whoever's request comes first.</summary>
+		private void SettleEndedMissions(long serverNow)
+		{
+			JsonObject current, next;
+			long start, end;
+			CurrentMission(serverNow, out current, out next, out start, out end);
+			foreach (JsonObject alliance in _alliances.Values.Where(a => a["mission"] != null).ToList())
+			{
+				MissionState(alliance, null, (string)current["ID"], start);
+			}
 		}
 		#endregion
 	}

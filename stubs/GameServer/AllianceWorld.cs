@@ -1,5 +1,6 @@
 // Stand-in for the game's server: the other players and their alliances that a server already keeps when a
-// new player arrives (Data/Server/Alliances.json), made as accounts and alliances like any other when the first alliance transaction comes.
+// new player arrives (Data/Server/Alliances.json), made as accounts and alliances like any other when the first alliance transaction comes; and
+// at every alliance transaction, the pay of the alliance missions that have ended.
 using System;
 using System.IO;
 using System.Linq;
@@ -23,6 +24,7 @@ namespace GameServer
 				_handlers[key] = (account, body, serverNow) =>
 				{
 					MakeAllianceWorld(serverNow);
+					SettleEndedMissions(serverNow);
 					return handler(account, body, serverNow);
 				};
 			}

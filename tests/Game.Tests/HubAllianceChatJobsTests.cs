@@ -89,12 +89,12 @@ public class HubAllianceChatJobsTests : IDisposable
 	}
 
 	/// <summary>A transaction of the player named (another player's client, or the player's own to read the server's state).</summary>
-	private JsonNode Send(server::GameServer.Account account, string controllerAction, JsonObject body = null)
+	private JsonNode Send(server::GameServer.Account account, string controllerAction, JsonObject body = null, long at = 0)
 	{
 		body = body ?? new JsonObject();
 		body["controller"] = controllerAction.Split('/')[0];
 		body["action"] = controllerAction.Split('/')[1];
-		return _game.Server.Transactions.Handle(body, account.Id, account.Token, account.Uuid, DateTimeOffset.UtcNow.ToUnixTimeSeconds())["result"];
+		return _game.Server.Transactions.Handle(body, account.Id, account.Token, account.Uuid, at > 0 ? at : DateTimeOffset.UtcNow.ToUnixTimeSeconds())["result"];
 	}
 
 	private server::GameServer.Account Me { get { return _game.Server.Accounts.Find(AccountId); } }
@@ -143,12 +143,21 @@ public class HubAllianceChatJobsTests : IDisposable
 		_game.Run("call popup.ui.basic_16_9(Clone) OnBack");
 		Do(() => OnScreen("Name taken"), "call AllianceNameInputText set_value \"iron wolves\"", "call AllianceCreateUI OnChangeInputAllianceName", "call AllianceCreateUI OnCheckNameClicked");
 		_game.Run("call popup.ui.basic_16_9(Clone) OnBack");
+		// Prefabs are art: the emblem picker's template holds its "Texture" widget and its button.
+		AllianceEmblemPickerPopupHub picker = GameSession.Art<AllianceEmblemPickerPopupHub>(AllianceEmblemPickerPopupHub.UIKey);
+		UIButton template = StoreAndRewardsJobsTests.Widget<UIButton>(picker, "Emblem");
+		StoreAndRewardsJobsTests.Widget<UITexture>(template, "Texture");
+		StoreAndRewardsJobsTests.Set(picker, "EmblemTemplate", template.gameObject);
+		Do(() => UnityEngine.Object.FindObjectsOfType<UIButton>().Count(b => b.name == "Emblem(Clone)") == 4, "call AllianceCreateUI OnEmblemPickerClick");
+		UICamera.Tap(UnityEngine.Object.FindObjectsOfType<UIButton>().Where(b => b.name == "Emblem(Clone)").ElementAt(2).gameObject);
+		Do(() => !OnScreen("[AllianceEmblemPickerPopupHub]"), "call AllianceEmblemPickerPopup_16_9(Clone) Close");
 		long matter = (long)ServerUser["ProfileData"]["Currencies"]["Matter"];
 		Do(() => OnScreen("Found Night Owls?"), "call AllianceNameInputText set_value \"Night Owls\"", "call AllianceCreateUI OnChangeInputAllianceName",
 			"call AlliancePrivacy set_value true", "call AllianceCreateUI OnChangePrivacy", "call AllianceCreateUI OnCreateAllianceClicked");
 		Confirm(() => OnScreen("Night Owls is yours to lead."));
 		Confirm(() => OnScreen("[AllianceHub]") && OnScreen("AllianceName  label=\"Night Owls\"") && OnScreen("1/30"));
 		Assert.Equal(matter - 100, (long)ServerUser["ProfileData"]["Currencies"]["Matter"]);
+		Assert.Equal("emblem_star", (string)MyAllianceOnServer["allianceInfo"]["data"]["emblem"]["icons"][0]);
 		Assert.Equal("Leader", RankOnServer(MyName));
 
 		Do(() => (string)MyAllianceOnServer["allianceInfo"]["data"]["description"] == "We fly at night",
@@ -199,13 +208,48 @@ public class HubAllianceChatJobsTests : IDisposable
 		Do(_game.InHub, "call watchtower.notInAlliance_16_9(Clone) OnBack");
 		Idle();
 
+		// The player wins what the running mission counts (as the client sends it) until the personal goal is reached.
 		JsonNode mission = Send(Me, "AllianceMissionController/GetMissionInfo")["currentMission"];
+		long target = (long)mission["IndividualGoals"][0]["target"];
+		while ((long)Send(Me, "AllianceMissionController/GetMissionInfo")["currentMission"]["IndividualGoals"][0]["progress"] < target)
+		{
+			WinForTheMission((string)mission["ID"] == "alliance_mission_pvp");
+		}
 		Do(() => OnScreen("currentMissionTitleLabel  label=\"[" + (string)mission["Name"] + "]\"") && OnScreen("nameLabel  label=\"Vex\""),
 			"call watchtower.ui_16_9(Clone) OnAllianceMissionClick");
-		Assert.Contains("personalProgressBarLabel  label=\"0/" + (long)mission["IndividualGoals"][0]["target"] + "\"", _game.Run("screen"));
+		Assert.Contains("personalProgressBarLabel  label=\"" + target + "/" + target + "\"", _game.Run("screen"));
+		JsonNode reward = mission["IndividualGoals"][0]["rewards"][0];
+		string currency = (string)reward["ID"] == Currency.MatterProto ? "Matter" : "Antimatter";
+		long before = (long)ServerUser["ProfileData"]["Currencies"][currency];
+		Do(() => (long)ServerUser["ProfileData"]["Currencies"][currency] == before + (long)reward["Amount"], "call AllianceMissionsTabUI OnButtonClick");
+		Do(() => _game.App.GetProfile().GetCurrency(currency) == before + (long)reward["Amount"]);
+		Assert.Contains("countLabel  label=\"x" + (long)reward["Amount"] + "\"", _game.Run("screen"));
 		Do(() => OnScreen("Iron Wolves") && OnScreen("Star Forge") && OnScreen("Silent Order"), "call watchtower.alliance.mission_16_9(Clone) SelectTab 7");
 
+		// When the mission has ended, its contributors are paid by rank (the player first, Vex earned nothing) through the inbox.
+		JsonNode first = Send(Me, "AllianceMissionController/GetLeaderboardInfo")["rewards"][0][0];
+		Send(Me, "AllianceMissionController/GetMissionInfo", null, (long)mission["EndTime"] + 1);
+		JsonNode paid = ((JsonObject)ServerUser["Inbox"]).Single(m => m.Key.StartsWith("alliance_mission_")).Value["rewards"][0];
+		Assert.Equal(((string)first["ID"], (long)first["Amount"]), ((string)paid["ID"], (long)paid["Amount"]));
+		Assert.DoesNotContain(((JsonObject)Player("Vex").User["Inbox"]), m => m.Key.StartsWith("alliance_mission_"));
 		Send(Me, "AllianceMemberController/LeaveAlliance");
+	}
+
+	/// <summary>Wins, as the player's client sends it, a match of a new PvP list, or the first campaign battle.</summary>
+	private void WinForTheMission(bool pvp)
+	{
+		string id;
+		if (pvp)
+		{
+			Send(Me, "PvPMatchController/GetNewMatchList", new JsonObject { ["Cost"] = new JsonObject() });
+			id = (string)((JsonArray)ServerUser["PvPMatchData"]["matches"]).First(m => !(bool)m["cleared"])["battleInstance"]["ID"];
+			Send(Me, "PvPMatchController/StartBattle", new JsonObject { ["battleInstanceId"] = id, ["superteamIndex"] = 0, ["Cost"] = new JsonObject() });
+		}
+		else
+		{
+			id = (string)Send(Me, "BattleController/StartPvEBattle", new JsonObject { ["scriptedBattleID"] = "sb_c1_n1", ["superteamIndex"] = 0 })["battleID"];
+		}
+		Send(Me, "BattleController/FinishBattle", new JsonObject { ["battleInstanceID"] = id, ["battleResults"] = new JsonObject { ["conquered"] = true } });
 	}
 
 	private string MyName { get { return _game.App.GetProfile().ProfileData.Name; } }

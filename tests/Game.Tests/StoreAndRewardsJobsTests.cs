@@ -58,7 +58,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 	}
 
 	/// <summary>A serialized field of laid-out art, as the prefab would hold it.</summary>
-	private static void Set(object component, string field, object value)
+	internal static void Set(object component, string field, object value)
 	{
 		component.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(component, value);
 	}
@@ -72,7 +72,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 	}
 
 	/// <summary>A widget of laid-out art: a child object of the art carrying it.</summary>
-	private static T Widget<T>(Component art, string name) where T : Component
+	internal static T Widget<T>(Component art, string name) where T : Component
 	{
 		GameObject go = new GameObject(name);
 		go.transform.SetParent(art.transform);
