@@ -123,9 +123,9 @@ public class HubAllianceChatJobsTests : IDisposable
 	/// <summary>
 	/// Job 24: the hub's alliance button, for a player in none, opens the join tab with the alliances
 	/// the server keeps; a search finds one, a request to it is made and cancelled; the create tab
-	/// refuses an empty and a taken name and creates the alliance, whose hub shows it; its leader
-	/// edits the description, answers other players' requests, promotes, demotes, removes, hands
-	/// over the leadership and leaves.
+	/// refuses an empty and a taken name and creates the alliance with the emblem picked, whose hub
+	/// shows it; its leader edits the description, answers other players' requests, promotes,
+	/// demotes, removes, hands over the leadership and leaves.
 	/// </summary>
 	[Fact]
 	public void Job24_AllianceIsFoundJoinedCreatedLedAndLeft()
@@ -194,8 +194,9 @@ public class HubAllianceChatJobsTests : IDisposable
 
 	/// <summary>
 	/// Job 25: the hub's alliance-missions button sends a player in no alliance to the join tab;
-	/// once in one it shows the running mission with its goals and contributors as the server
-	/// counts them, and the leaderboard tab ranks the alliances the server keeps.
+	/// once in one, with the personal goal reached by play, it shows the running mission with its
+	/// goals and contributors as the server counts them and collects the goal's reward; the
+	/// leaderboard tab ranks the alliances the server keeps; the ended mission pays its contributors.
 	/// </summary>
 	[Fact]
 	public void Job25_AllianceMissionsShowTheRunningMissionAndTheLeaderboard()
@@ -208,12 +209,19 @@ public class HubAllianceChatJobsTests : IDisposable
 		Do(_game.InHub, "call watchtower.notInAlliance_16_9(Clone) OnBack");
 		Idle();
 
-		// The player wins what the running mission counts (as the client sends it) until the personal goal is reached.
+		// The player wins what the running mission counts (as the client sends it) until the personal
+		// goal is reached. Only the mission keeps count of them: the rest of what they changed in the
+		// player's state is put back (the client, with no frame run, never saw it) for the later jobs.
 		JsonNode mission = Send(Me, "AllianceMissionController/GetMissionInfo")["currentMission"];
 		long target = (long)mission["IndividualGoals"][0]["target"];
-		while ((long)Send(Me, "AllianceMissionController/GetMissionInfo")["currentMission"]["IndividualGoals"][0]["progress"] < target)
+		JsonObject kept = (JsonObject)ServerUser.DeepClone();
+		for (int wins = 0; wins < 10 && (long)Send(Me, "AllianceMissionController/GetMissionInfo")["currentMission"]["IndividualGoals"][0]["progress"] < target; wins++)
 		{
 			WinForTheMission((string)mission["ID"] == "alliance_mission_pvp");
+		}
+		foreach (string key in ServerUser.Select(p => p.Key).Where(k => k != "Meta").ToList())
+		{
+			ServerUser[key] = kept[key]?.DeepClone();
 		}
 		Do(() => OnScreen("currentMissionTitleLabel  label=\"[" + (string)mission["Name"] + "]\"") && OnScreen("nameLabel  label=\"Vex\""),
 			"call watchtower.ui_16_9(Clone) OnAllianceMissionClick");
@@ -226,7 +234,8 @@ public class HubAllianceChatJobsTests : IDisposable
 		Assert.Contains("countLabel  label=\"x" + (long)reward["Amount"] + "\"", _game.Run("screen"));
 		Do(() => OnScreen("Iron Wolves") && OnScreen("Star Forge") && OnScreen("Silent Order"), "call watchtower.alliance.mission_16_9(Clone) SelectTab 7");
 
-		// When the mission has ended, its contributors are paid by rank (the player first, Vex earned nothing) through the inbox.
+		// When the mission has ended, its contributors are paid by rank through the inbox (the player
+		// first; Vex earned nothing).
 		JsonNode first = Send(Me, "AllianceMissionController/GetLeaderboardInfo")["rewards"][0][0];
 		Send(Me, "AllianceMissionController/GetMissionInfo", null, (long)mission["EndTime"] + 1);
 		JsonNode paid = ((JsonObject)ServerUser["Inbox"]).Single(m => m.Key.StartsWith("alliance_mission_")).Value["rewards"][0];
@@ -277,8 +286,16 @@ public class HubAllianceChatJobsTests : IDisposable
 		Assert.Equal(lines, UnityEngine.Object.FindObjectsOfType<ChatLineHub>().Length);
 		Do(_game.InHub, "call chat.popup_16_9(Clone) OnBack");
 
-		_game.App.GetOptionsManager().SetBool(OptionsManager.ChatKey, false);
-		Do(() => OnScreen("Chat is off"), "call watchtower.ui_16_9(Clone) OnChatClick");
+		// Prefabs are art: the chat feed toggles' check marks are sprites, which the options restyle.
+		OptionsUIController options = GameSession.Art<OptionsUIController>(OptionsUIController.UIKey);
+		foreach (string feed in new[] { "EnableChatFeed", "EnableChatFeedCombat" })
+		{
+			UIToggle toggle = (UIToggle)typeof(OptionsUIController).GetField(feed, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(options);
+			toggle.activeSprite = StoreAndRewardsJobsTests.Widget<UISprite>(toggle, "checkmark");
+		}
+		Do(() => OnScreen("[OptionsUIController]"), "call watchtower.ui_16_9(Clone) OnOptionsClick");
+		Do(() => !_game.App.GetOptionsManager().GetBool(OptionsManager.ChatKey, true), "call EnableChat set_value false", "call options_16_9(Clone) OnEnableChatToggle");
+		Do(() => OnScreen("Chat is off"), "call options_16_9(Clone) OnBackClicked", "call watchtower.ui_16_9(Clone) OnChatClick");
 		Do(() => OnScreen("[OptionsUIController]"), "call genericconfirmation_16_9(Clone) HandleOk");
 		_game.App.GetOptionsManager().SetBool(OptionsManager.ChatKey, true);
 		Send(Me, "AllianceMemberController/LeaveAlliance");
