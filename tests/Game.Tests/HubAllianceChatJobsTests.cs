@@ -202,7 +202,7 @@ public class HubAllianceChatJobsTests : IDisposable
 	public void Job25_AllianceMissionsShowTheRunningMissionAndTheLeaderboard()
 	{
 		CloseErrorPopups();
-		Do(() => OnScreen("[tf_join_alliance_for_alliance_missions_title]"), "call watchtower.ui_16_9(Clone) OnAllianceMissionClick");
+		Do(() => OnScreen("Join an alliance"), "call watchtower.ui_16_9(Clone) OnAllianceMissionClick");
 		Do(() => OnScreen("Star Forge (1/30)"), "call popup.ui.basic_16_9(Clone) OnClickButton");
 		Row<AllianceJoinEntryHub>("Star Forge (1/30)").OnButton();
 		Assert.True(_game.RunUntil(() => (bool)Send(Me, "AllianceMemberController/GetUserData")["result"]["InAlliance"], 20f));
@@ -223,7 +223,7 @@ public class HubAllianceChatJobsTests : IDisposable
 		{
 			ServerUser[key] = kept[key]?.DeepClone();
 		}
-		Do(() => OnScreen("currentMissionTitleLabel  label=\"[" + (string)mission["Name"] + "]\"") && OnScreen("nameLabel  label=\"Vex\""),
+		Do(() => OnScreen("currentMissionTitleLabel  label=\"" + _game.App.GetLocalizationManager().T((string)mission["Name"]) + "\"") && OnScreen("nameLabel  label=\"Vex\""),
 			"call watchtower.ui_16_9(Clone) OnAllianceMissionClick");
 		Assert.Contains("personalProgressBarLabel  label=\"" + target + "/" + target + "\"", _game.Run("screen"));
 		JsonNode reward = mission["IndividualGoals"][0]["rewards"][0];
