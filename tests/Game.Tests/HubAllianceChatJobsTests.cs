@@ -89,12 +89,12 @@ public class HubAllianceChatJobsTests : IDisposable
 	}
 
 	/// <summary>A transaction of the player named (another player's client, or the player's own to read the server's state).</summary>
-	private JsonNode Send(server::GameServer.Account account, string controllerAction, JsonObject body = null)
+	private JsonNode Send(server::GameServer.Account account, string controllerAction, JsonObject body = null, long at = 0)
 	{
 		body = body ?? new JsonObject();
 		body["controller"] = controllerAction.Split('/')[0];
 		body["action"] = controllerAction.Split('/')[1];
-		return _game.Server.Transactions.Handle(body, account.Id, account.Token, account.Uuid, DateTimeOffset.UtcNow.ToUnixTimeSeconds())["result"];
+		return _game.Server.Transactions.Handle(body, account.Id, account.Token, account.Uuid, at > 0 ? at : DateTimeOffset.UtcNow.ToUnixTimeSeconds())["result"];
 	}
 
 	private server::GameServer.Account Me { get { return _game.Server.Accounts.Find(AccountId); } }
@@ -123,9 +123,9 @@ public class HubAllianceChatJobsTests : IDisposable
 	/// <summary>
 	/// Job 24: the hub's alliance button, for a player in none, opens the join tab with the alliances
 	/// the server keeps; a search finds one, a request to it is made and cancelled; the create tab
-	/// refuses an empty and a taken name and creates the alliance, whose hub shows it; its leader
-	/// edits the description, answers other players' requests, promotes, demotes, removes, hands
-	/// over the leadership and leaves.
+	/// refuses an empty and a taken name and creates the alliance with the emblem picked, whose hub
+	/// shows it; its leader edits the description, answers other players' requests, promotes,
+	/// demotes, removes, hands over the leadership and leaves.
 	/// </summary>
 	[Fact]
 	public void Job24_AllianceIsFoundJoinedCreatedLedAndLeft()
@@ -143,12 +143,21 @@ public class HubAllianceChatJobsTests : IDisposable
 		_game.Run("call popup.ui.basic_16_9(Clone) OnBack");
 		Do(() => OnScreen("Name taken"), "call AllianceNameInputText set_value \"iron wolves\"", "call AllianceCreateUI OnChangeInputAllianceName", "call AllianceCreateUI OnCheckNameClicked");
 		_game.Run("call popup.ui.basic_16_9(Clone) OnBack");
+		// Prefabs are art: the emblem picker's template holds its "Texture" widget and its button.
+		AllianceEmblemPickerPopupHub picker = GameSession.Art<AllianceEmblemPickerPopupHub>(AllianceEmblemPickerPopupHub.UIKey);
+		UIButton template = StoreAndRewardsJobsTests.Widget<UIButton>(picker, "Emblem");
+		StoreAndRewardsJobsTests.Widget<UITexture>(template, "Texture");
+		StoreAndRewardsJobsTests.Set(picker, "EmblemTemplate", template.gameObject);
+		Do(() => UnityEngine.Object.FindObjectsOfType<UIButton>().Count(b => b.name == "Emblem(Clone)") == 4, "call AllianceCreateUI OnEmblemPickerClick");
+		UICamera.Tap(UnityEngine.Object.FindObjectsOfType<UIButton>().Where(b => b.name == "Emblem(Clone)").ElementAt(2).gameObject);
+		Do(() => !OnScreen("[AllianceEmblemPickerPopupHub]"), "call AllianceEmblemPickerPopup_16_9(Clone) Close");
 		long matter = (long)ServerUser["ProfileData"]["Currencies"]["Matter"];
 		Do(() => OnScreen("Found Night Owls?"), "call AllianceNameInputText set_value \"Night Owls\"", "call AllianceCreateUI OnChangeInputAllianceName",
 			"call AlliancePrivacy set_value true", "call AllianceCreateUI OnChangePrivacy", "call AllianceCreateUI OnCreateAllianceClicked");
 		Confirm(() => OnScreen("Night Owls is yours to lead."));
 		Confirm(() => OnScreen("[AllianceHub]") && OnScreen("AllianceName  label=\"Night Owls\"") && OnScreen("1/30"));
 		Assert.Equal(matter - 100, (long)ServerUser["ProfileData"]["Currencies"]["Matter"]);
+		Assert.Equal("emblem_star", (string)MyAllianceOnServer["allianceInfo"]["data"]["emblem"]["icons"][0]);
 		Assert.Equal("Leader", RankOnServer(MyName));
 
 		Do(() => (string)MyAllianceOnServer["allianceInfo"]["data"]["description"] == "We fly at night",
@@ -185,27 +194,71 @@ public class HubAllianceChatJobsTests : IDisposable
 
 	/// <summary>
 	/// Job 25: the hub's alliance-missions button sends a player in no alliance to the join tab;
-	/// once in one it shows the running mission with its goals and contributors as the server
-	/// counts them, and the leaderboard tab ranks the alliances the server keeps.
+	/// once in one, with the personal goal reached by play, it shows the running mission with its
+	/// goals and contributors as the server counts them and collects the goal's reward; the
+	/// leaderboard tab ranks the alliances the server keeps; the ended mission pays its contributors.
 	/// </summary>
 	[Fact]
 	public void Job25_AllianceMissionsShowTheRunningMissionAndTheLeaderboard()
 	{
 		CloseErrorPopups();
-		Do(() => OnScreen("[tf_join_alliance_for_alliance_missions_title]"), "call watchtower.ui_16_9(Clone) OnAllianceMissionClick");
+		Do(() => OnScreen("Join an alliance"), "call watchtower.ui_16_9(Clone) OnAllianceMissionClick");
 		Do(() => OnScreen("Star Forge (1/30)"), "call popup.ui.basic_16_9(Clone) OnClickButton");
 		Row<AllianceJoinEntryHub>("Star Forge (1/30)").OnButton();
 		Assert.True(_game.RunUntil(() => (bool)Send(Me, "AllianceMemberController/GetUserData")["result"]["InAlliance"], 20f));
 		Do(_game.InHub, "call watchtower.notInAlliance_16_9(Clone) OnBack");
 		Idle();
 
+		// The player wins what the running mission counts (as the client sends it) until the personal
+		// goal is reached. Only the mission keeps count of them: the rest of what they changed in the
+		// player's state is put back (the client, with no frame run, never saw it) for the later jobs.
 		JsonNode mission = Send(Me, "AllianceMissionController/GetMissionInfo")["currentMission"];
-		Do(() => OnScreen("currentMissionTitleLabel  label=\"[" + (string)mission["Name"] + "]\"") && OnScreen("nameLabel  label=\"Vex\""),
+		long target = (long)mission["IndividualGoals"][0]["target"];
+		JsonObject kept = (JsonObject)ServerUser.DeepClone();
+		for (int wins = 0; wins < 10 && (long)Send(Me, "AllianceMissionController/GetMissionInfo")["currentMission"]["IndividualGoals"][0]["progress"] < target; wins++)
+		{
+			WinForTheMission((string)mission["ID"] == "alliance_mission_pvp");
+		}
+		foreach (string key in ServerUser.Select(p => p.Key).Where(k => k != "Meta").ToList())
+		{
+			ServerUser[key] = kept[key]?.DeepClone();
+		}
+		Do(() => OnScreen("currentMissionTitleLabel  label=\"" + _game.App.GetLocalizationManager().T((string)mission["Name"]) + "\"") && OnScreen("nameLabel  label=\"Vex\""),
 			"call watchtower.ui_16_9(Clone) OnAllianceMissionClick");
-		Assert.Contains("personalProgressBarLabel  label=\"0/" + (long)mission["IndividualGoals"][0]["target"] + "\"", _game.Run("screen"));
+		Assert.Contains("personalProgressBarLabel  label=\"" + target + "/" + target + "\"", _game.Run("screen"));
+		JsonNode reward = mission["IndividualGoals"][0]["rewards"][0];
+		string currency = (string)reward["ID"] == Currency.MatterProto ? "Matter" : "Antimatter";
+		long before = (long)ServerUser["ProfileData"]["Currencies"][currency];
+		Do(() => (long)ServerUser["ProfileData"]["Currencies"][currency] == before + (long)reward["Amount"], "call AllianceMissionsTabUI OnButtonClick");
+		Do(() => _game.App.GetProfile().GetCurrency(currency) == before + (long)reward["Amount"]);
+		Assert.Contains("countLabel  label=\"x" + (long)reward["Amount"] + "\"", _game.Run("screen"));
 		Do(() => OnScreen("Iron Wolves") && OnScreen("Star Forge") && OnScreen("Silent Order"), "call watchtower.alliance.mission_16_9(Clone) SelectTab 7");
 
+		// When the mission has ended, its contributors are paid by rank through the inbox (the player
+		// first; Vex earned nothing).
+		JsonNode first = Send(Me, "AllianceMissionController/GetLeaderboardInfo")["rewards"][0][0];
+		Send(Me, "AllianceMissionController/GetMissionInfo", null, (long)mission["EndTime"] + 1);
+		JsonNode paid = ((JsonObject)ServerUser["Inbox"]).Single(m => m.Key.StartsWith("alliance_mission_")).Value["rewards"][0];
+		Assert.Equal(((string)first["ID"], (long)first["Amount"]), ((string)paid["ID"], (long)paid["Amount"]));
+		Assert.DoesNotContain(((JsonObject)Player("Vex").User["Inbox"]), m => m.Key.StartsWith("alliance_mission_"));
 		Send(Me, "AllianceMemberController/LeaveAlliance");
+	}
+
+	/// <summary>Wins, as the player's client sends it, a match of a new PvP list, or the first campaign battle.</summary>
+	private void WinForTheMission(bool pvp)
+	{
+		string id;
+		if (pvp)
+		{
+			Send(Me, "PvPMatchController/GetNewMatchList", new JsonObject { ["Cost"] = new JsonObject() });
+			id = (string)((JsonArray)ServerUser["PvPMatchData"]["matches"]).First(m => !(bool)m["cleared"])["battleInstance"]["ID"];
+			Send(Me, "PvPMatchController/StartBattle", new JsonObject { ["battleInstanceId"] = id, ["superteamIndex"] = 0, ["Cost"] = new JsonObject() });
+		}
+		else
+		{
+			id = (string)Send(Me, "BattleController/StartPvEBattle", new JsonObject { ["scriptedBattleID"] = "sb_c1_n1", ["superteamIndex"] = 0 })["battleID"];
+		}
+		Send(Me, "BattleController/FinishBattle", new JsonObject { ["battleInstanceID"] = id, ["battleResults"] = new JsonObject { ["conquered"] = true } });
 	}
 
 	private string MyName { get { return _game.App.GetProfile().ProfileData.Name; } }
@@ -233,8 +286,16 @@ public class HubAllianceChatJobsTests : IDisposable
 		Assert.Equal(lines, UnityEngine.Object.FindObjectsOfType<ChatLineHub>().Length);
 		Do(_game.InHub, "call chat.popup_16_9(Clone) OnBack");
 
-		_game.App.GetOptionsManager().SetBool(OptionsManager.ChatKey, false);
-		Do(() => OnScreen("Chat is off"), "call watchtower.ui_16_9(Clone) OnChatClick");
+		// Prefabs are art: the chat feed toggles' check marks are sprites, which the options restyle.
+		OptionsUIController options = GameSession.Art<OptionsUIController>(OptionsUIController.UIKey);
+		foreach (string feed in new[] { "EnableChatFeed", "EnableChatFeedCombat" })
+		{
+			UIToggle toggle = (UIToggle)typeof(OptionsUIController).GetField(feed, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(options);
+			toggle.activeSprite = StoreAndRewardsJobsTests.Widget<UISprite>(toggle, "checkmark");
+		}
+		Do(() => OnScreen("[OptionsUIController]"), "call watchtower.ui_16_9(Clone) OnOptionsClick");
+		Do(() => !_game.App.GetOptionsManager().GetBool(OptionsManager.ChatKey, true), "call EnableChat set_value false", "call options_16_9(Clone) OnEnableChatToggle");
+		Do(() => OnScreen("Chat is off"), "call options_16_9(Clone) OnBackClicked", "call watchtower.ui_16_9(Clone) OnChatClick");
 		Do(() => OnScreen("[OptionsUIController]"), "call genericconfirmation_16_9(Clone) HandleOk");
 		_game.App.GetOptionsManager().SetBool(OptionsManager.ChatKey, true);
 		Send(Me, "AllianceMemberController/LeaveAlliance");
