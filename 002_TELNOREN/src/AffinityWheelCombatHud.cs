@@ -15,7 +15,7 @@ public class AffinityWheelCombatHud : UIElement, IEventListener
 
     public static void Show()
     {
-        RalveRen.Instance.GetUIManager().Show(UIKey, null, UIGroupStack.ShowFlag.Overlay, 30);
+        RalveRen.Instance.GetUIManager().Show(UIKey, null, UIGroupStack.ShowFlag.Overlay, 30, allowWhileQueueIsBusy: true);
     }
 
     protected override void OnEnter(int direction, object param)

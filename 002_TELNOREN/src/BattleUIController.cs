@@ -284,7 +284,7 @@ public class BattleUIController : IEventListener
                 _battleControlStates[(int)BattleControl.Auto] = _model.CachedTrackingAIState;
                 _battleControlStates[(int)BattleControl.FastForward] = _model.GetPlayerPrefsAnimationSpeed() == _globalConfig.combatAnimationSpeedFast;
                 // show it on the combat state now - otherwise it will appear only after the first turn completes
-                _uiManager.Show(BattleControlsHub.UIKey, this, UIGroupStack.ShowFlag.Overlay | UIGroupStack.ShowFlag.NewGroup, (int)UILayerEnums.FirstBattleShowLayer);
+                _uiManager.Show(BattleControlsHub.UIKey, this, UIGroupStack.ShowFlag.Overlay | UIGroupStack.ShowFlag.NewGroup, (int)UILayerEnums.FirstBattleShowLayer, allowWhileQueueIsBusy: true);
             }
         }
         else if(name == EnemyClickEventName)

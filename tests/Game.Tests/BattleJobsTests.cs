@@ -352,6 +352,32 @@ public class BattleJobsTests
 		BackToHub();
 	}
 
+	/// <summary>The arena scene's layout, laid out as each arena scene loads.</summary>
+	private static void ArenaLayout(UnityEngine.SceneManagement.Scene scene, UnityEngine.SceneManagement.LoadSceneMode mode)
+	{
+		if (scene.name == "arena_rooftop_scene") BattleSceneLayout();
+	}
+
+	/// <summary>
+	/// Starts the battle of the campaign map's first node on the laid-out arena (the hub's campaign
+	/// room, the node's panel, the versus screen's Fight); its HUD shows the battle controls and the
+	/// affinity wheel beside the ability selector.
+	/// </summary>
+	private void FightFirstNode()
+	{
+		BackToHub();
+		EnsureHubRooms();
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += ArenaLayout;
+		TapCampaignRoom();
+		MapManager map = ((MapWatchtowerRoom)((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetRoom(MapWatchtowerRoom.RoomName)).mapManager;
+		UICamera.Tap(map.FindMapNode("node_1").gameObject);
+		Assert.True(_game.RunUntil(() => map.SelectedNode?.NodeId == "node_1" && _game.Find("mappanelpve_16_9(Clone)")?.activeInHierarchy == true && !_game.App.GetUIManager().QueueIsBusy, 20f), _game.Run("screen"));
+		_game.Run("call mappanelpve_16_9(Clone) OnBattleClicked");
+		Assert.True(_game.RunUntil(() => _game.Find("versus_16_9(Clone)")?.activeInHierarchy == true && !_game.App.GetUIManager().QueueIsBusy, 20f), _game.Run("screen"));
+		Assert.DoesNotContain("EXCEPTION", _game.Run("call versus_16_9(Clone) OnFightClicked"));
+		Assert.True(_game.RunUntil(() => _game.Find("battle.controls_16_9(Clone)")?.activeInHierarchy == true && _game.Find("rpg.affinitywheelbattleHud_16_9(Clone)")?.activeInHierarchy == true, 60f), _game.Run("screen"));
+	}
+
 	/// <summary>
 	/// Jobs 9 and 10: a campaign battle on the laid-out arena, from the map's first node: the HUD's
 	/// ability frames and the fighters' bars choose each hero's move and target until the enemies,
@@ -361,24 +387,11 @@ public class BattleJobsTests
 	[Fact]
 	public void ABattleIsPlayedThroughItsHudToItsResultsAndBackToTheMap()
 	{
-		BackToHub();
-		EnsureHubRooms();
-		UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> arena = (scene, mode) =>
-		{
-			if (scene.name == "arena_rooftop_scene") BattleSceneLayout();
-		};
-		UnityEngine.SceneManagement.SceneManager.sceneLoaded += arena;
 		// The player is one battle's XP short of the next level (XPtoLevel is 100 a level in HeroLevelCost).
 		long level = (long)User["ProfileData"]["Level"];
 		User["ProfileData"]["XP"] = 100 * level - 1;
 		long matter = (long)User["ProfileData"]["Currencies"]["Matter"];
-		TapCampaignRoom();
-		MapManager map = ((MapWatchtowerRoom)((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetRoom(MapWatchtowerRoom.RoomName)).mapManager;
-		UICamera.Tap(map.FindMapNode("node_1").gameObject);
-		Assert.True(_game.RunUntil(() => map.SelectedNode?.NodeId == "node_1" && _game.Find("mappanelpve_16_9(Clone)")?.activeInHierarchy == true && !_game.App.GetUIManager().QueueIsBusy, 20f), _game.Run("screen"));
-		_game.Run("call mappanelpve_16_9(Clone) OnBattleClicked");
-		Assert.True(_game.RunUntil(() => _game.Find("versus_16_9(Clone)")?.activeInHierarchy == true && !_game.App.GetUIManager().QueueIsBusy, 20f), _game.Run("screen"));
-		Assert.DoesNotContain("EXCEPTION", _game.Run("call versus_16_9(Clone) OnFightClicked"));
+		FightFirstNode();
 
 		BattleUIController hud = _game.App.GetBattleUIController();
 		Func<bool> won = () => _game.Find("rewards.ui.victory_16_9(Clone)") != null;
@@ -407,8 +420,31 @@ public class BattleJobsTests
 
 		_game.Run("call rewards.ui.victory_16_9(Clone) OnBack");
 		bool onMap = _game.RunUntil(() => _game.InHub() && _game.Find("map.frame.pve_16_9(Clone)")?.activeInHierarchy == true, 60f);
-		UnityEngine.SceneManagement.SceneManager.sceneLoaded -= arena;
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded -= ArenaLayout;
 		Assert.True(onMap, _game.Run("screen"));
+		BackToHub();
+	}
+
+	/// <summary>
+	/// Jobs 9 and 10, the retreat: the battle controls' pause opens the pause screen, whose retreat
+	/// resigns the player's heroes; the battle ends in defeat, and the server closes the started
+	/// battle without recording it on the map.
+	/// </summary>
+	[Fact]
+	public void ABattlePausedAndRetreatedEndsInDefeat()
+	{
+		FightFirstNode();
+		string battleId = _game.App.GetBattleManager().BattleModel.CurrentBattleInstance.ScriptedBattle;
+		long wins = (long?)User["MapStateData"]?["MapState"]?[battleId] ?? 0;
+		_game.Run("call battle.controls_16_9(Clone) OnPause");
+		Assert.True(Shows("battle.pause_16_9(Clone)"), _game.Run("screen"));
+		Assert.DoesNotContain("EXCEPTION", _game.Run("call battle.pause_16_9(Clone) OnRecall"));
+		bool defeated = Shows("rewards.ui.defeat_16_9(Clone)", 60f);
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded -= ArenaLayout;
+		Assert.True(defeated, _game.Run("screen"));
+		Assert.Equal(string.Empty, (string)User["ProfileData"]["PvEBattleID"]);
+		Assert.Empty((JsonArray)User["BattleInstances"]);
+		Assert.Equal(wins, (long?)User["MapStateData"]?["MapState"]?[battleId] ?? 0);
 		BackToHub();
 	}
 
