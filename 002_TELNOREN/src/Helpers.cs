@@ -674,6 +674,12 @@ public static class Helpers
 		{
 			icon.GetItemCountLabel().text = "0";
 		}
+		if (icon != null)
+		{
+			// The icon's counter (XpItemHub) hears the cart's events from its setup on, before Start.
+			NGUITools.AddMissingComponent<XpItemHub>(icon.gameObject);
+			icon.SendMessage("OnDataSet", icon, SendMessageOptions.DontRequireReceiver);
+		}
 		return icon;
 	}
 

@@ -99,6 +99,9 @@ public class HeroAndPvPJobsTests
 		{
 			Child(row.gameObject, "MatCount").AddComponent<UILabel>();
 		}
+		UnityEngine.GameObject cost = GameSession.Art<SkillTreeHub>(SkillTreeHub.UIKey).ExtraCostMaterialTemplate;
+		Child(cost, "Icon").AddComponent<UISprite>();
+		Child(cost, "MatCount").AddComponent<UILabel>();
 		long heroPoints = Currency("HeroPoints");
 
 		Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2", "call 001_pickerPrefab OnIconClicked", "wait 2",
@@ -107,10 +110,21 @@ public class HeroAndPvPJobsTests
 		Assert.True((long)User["InventoryData"]["XPItems"]["proto_xpitem_small"] == 0, User["InventoryData"].ToJsonString());
 		Assert.True(Currency("HeroPoints") < heroPoints);
 
-		Play("tap Gears[0]/ItemGear_95", "wait 1", "tap CraftButton", "wait 2", "call hero.profileV2_16_9(Clone) OnBackClicked", "wait 2", "call antfarm.yearbook_16_9(Clone) OnBack", "wait 2");
+		// The item the player has used up is no longer offered.
+		string panel = Play("call hero.profileV2.levelup.stats_16_9(Clone) OnBack", "wait 1", "call levelUpWidget OnButtonPress", "wait 1", "screen");
+		panel = panel.Substring(panel.IndexOf("xpItemTable"), panel.IndexOf("shoppingCart") - panel.IndexOf("xpItemTable"));
+		Assert.Contains("sprite=icon_xpitem_medium", panel);
+		Assert.DoesNotContain("icon_xpitem_small", panel);
+
+		Play("call levelUpPanel OnCloseButton", "wait 1", "tap Gears[0]/ItemGear_95", "wait 1", "tap CraftButton", "wait 2", "call hero.profileV2_16_9(Clone) OnBackClicked", "wait 2");
 		Assert.Equal(1L, (long)ServerHero("proto_hero_striker")["Gear"]["proto_gear_armor"]);
 		Assert.Contains("{\"ID\":\"proto_material_alloy\",\"RK\":0,\"NUM\":2}", User["InventoryData"]["GearMaterials"].ToJsonString());
 
+		string skills = Play("call 003_pickerPrefab OnIconClicked", "wait 2", "call abilitiesHub OnClick", "wait 2",
+			"call SkillElementTemplate(Clone) OnLevelUpClicked", "wait 1", "tap UpgradeButton/button", "wait 2", "screen");
+		Assert.Contains("ExtraSectionDesc  label=\"[tf_move_vanguard_strike_up2]\"", skills);
+		Assert.Contains("\"MoveId\":\"vanguard_strike\",\"CommonLevel\":1", ServerHero("proto_hero_vanguard")["MoveUpgrades"].ToJsonString());
+		Assert.Contains("{\"ID\":\"proto_material_circuit\",\"RK\":0,\"NUM\":3}", User["InventoryData"]["GearMaterials"].ToJsonString());
 	}
 
 	/// <summary>
