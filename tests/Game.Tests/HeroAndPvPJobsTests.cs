@@ -73,9 +73,9 @@ public class HeroAndPvPJobsTests
 		string library = Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2", "screen");
 		Assert.Contains("[HeroLibraryHub]", library);
 		Assert.Contains("label=\"Lv. 1\"", library);
-		Assert.Contains("label=\"5/10\"", library);
+		Assert.Contains("label=\"0/20\"", library);
 
-		string profile = Play("call 001_pickerPrefab OnIconClicked", "wait 2", "call hero.profileV2_16_9(Clone) OnPowerScroreClicked", "wait 2", "screen");
+		string profile = Play("call " + Tile("hero_striker") + " OnIconClicked", "wait 2", "call hero.profileV2_16_9(Clone) OnPowerScroreClicked", "wait 2", "screen");
 		Assert.Contains("[UIHeroProfileHub]", profile);
 		Assert.Contains("[HeroStatsVH]", profile);
 		Assert.Contains("label=\"Striker\"", profile);
@@ -104,7 +104,8 @@ public class HeroAndPvPJobsTests
 		Child(cost, "MatCount").AddComponent<UILabel>();
 		long heroPoints = Currency("HeroPoints");
 
-		Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2", "call 001_pickerPrefab OnIconClicked", "wait 2",
+		Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2");
+		Play("call " + Tile("hero_striker") + " OnIconClicked", "wait 2",
 			"call levelUpWidget OnButtonPress", "wait 1", "tap levelUpPanel/xpItemTable/Xp_95", "wait 1", "call levelUpWidget OnButtonPress", "wait 2");
 		Assert.True((long)ServerHero("proto_hero_striker")["XP"] > 0 || (long)ServerHero("proto_hero_striker")["Level"] > 1, ServerHero("proto_hero_striker").ToJsonString() + User["InventoryData"].ToJsonString());
 		Assert.True((long)User["InventoryData"]["XPItems"]["proto_xpitem_small"] == 0, User["InventoryData"].ToJsonString());
@@ -120,7 +121,7 @@ public class HeroAndPvPJobsTests
 		Assert.Equal(1L, (long)ServerHero("proto_hero_striker")["Gear"]["proto_gear_armor"]);
 		Assert.Contains("{\"ID\":\"proto_material_alloy\",\"RK\":0,\"NUM\":2}", User["InventoryData"]["GearMaterials"].ToJsonString());
 
-		string skills = Play("call 003_pickerPrefab OnIconClicked", "wait 2", "call abilitiesHub OnClick", "wait 2",
+		string skills = Play("call " + Tile("hero_vanguard") + " OnIconClicked", "wait 2", "call abilitiesHub OnClick", "wait 2",
 			"call SkillElementTemplate(Clone) OnLevelUpClicked", "wait 1", "tap UpgradeButton/button", "wait 2", "screen");
 		Assert.Contains("ExtraSectionDesc  label=\"[tf_move_vanguard_strike_up2]\"", skills);
 		Assert.Contains("\"MoveId\":\"vanguard_strike\",\"CommonLevel\":1", ServerHero("proto_hero_vanguard")["MoveUpgrades"].ToJsonString());
@@ -128,26 +129,36 @@ public class HeroAndPvPJobsTests
 	}
 
 	/// <summary>
-	/// Job 15: a hero with enough shards ranks up from its profile; a locked hero short of shards
-	/// stays locked, and its tile says so with the shards it has and the way to find more.
+	/// Job 15: a hero with enough shards ranks up from its profile; a locked hero one shard short
+	/// stays locked and its tile says so; once the server holds its last shard, it unlocks from its tile.
 	/// </summary>
 	[Fact]
-	public void HeroIsRankedUpAndALockedHeroStaysLocked()
+	public void HeroIsRankedUpAndALockedHeroUnlocks()
 	{
 		AtHub();
 		// Art: the rank-up stats rows alternate the background sprites the art names.
 		GameSession.Art<HeroRankUpStatsHUB>("hero.profileV2.rankup.stats").statDescTemplate.backgroundSpriteNames = new[] { "row_a", "row_b" };
 
 		string library = Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2", "screen");
-		string warden = library.Substring(library.IndexOf("004_pickerPrefab"));
-		Assert.Contains("shardQuantity  label=\"5/10\"", warden);
-		Assert.Contains("levelLabel  label=\"\"", warden);
+		Assert.Contains("shardQuantity  label=\"9/10\"", library.Substring(library.IndexOf("004_pickerPrefab")));
+		Assert.False(_game.Find("004_pickerPrefab").GetComponent<HeroPickerItemController>().IsReadyToUnlock());
 
-		Play("call 003_pickerPrefab OnIconClicked", "wait 2", "call rankUpHub OnRankUpClicked", "wait 3");
+		// The last shard reaches the server; the rank-up's answer brings it to the client.
+		User["InventoryData"]["Shards"]["proto_shard_warden"] = 10;
+		Play("call " + Tile("hero_vanguard") + " OnIconClicked", "wait 2", "call rankUpHub OnRankUpClicked", "wait 3");
 		Assert.Equal(2L, (long)ServerHero("proto_hero_vanguard")["Rank"]);
 		Assert.Equal(0L, (long)User["InventoryData"]["Shards"]["proto_shard_vanguard"]);
 		Assert.Null(ServerHero("proto_hero_warden"));
 		Assert.Contains("[HeroRankUpStatsHUB]", _game.Run("screen"));
+
+		Play("call hero.profileV2.rankup.stats_16_9(Clone) OnBack", "wait 1", "call hero.profileV2_16_9(Clone) OnBackClicked", "wait 2",
+			"call 004_pickerPrefab OnTapToUnlockClicked", "wait 2", "call 004_pickerPrefab GoToHeroProfile", "wait 2");
+		Assert.Equal(1L, (long)ServerHero("proto_hero_warden")["Rank"]);
+		Assert.Equal(0L, (long)User["InventoryData"]["Shards"]["proto_shard_warden"]);
+		// The tile's unlock effect and reveal are art: their end (which redraws the tile) gives the clicks back.
+		_game.App.GetEventManager().TriggerEvent(new ObjectEvent(HeroPickerItemController.HeroPickerSetClickAbilityEventName, true));
+		library = Play("call antfarm.yearbook_16_9(Clone) OnBack", "wait 2", "call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2", "screen");
+		Assert.DoesNotContain("levelLabel  label=\"\"", library);
 	}
 
 	/// <summary>Job 16: a hero's "find shards" lists the battle that drops them.</summary>
@@ -155,7 +166,8 @@ public class HeroAndPvPJobsTests
 	public void FindShowsWhereToGetAShard()
 	{
 		AtHub();
-		string find = Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2", "call 003_pickerPrefab OnIconClicked", "wait 2",
+		Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2");
+		string find = Play("call " + Tile("hero_vanguard") + " OnIconClicked", "wait 2",
 			"call rankUpHub OnFindShards", "wait 2", "screen");
 		Assert.Contains("[FindFrameHub]", find);
 		Assert.Contains("FindElementFragment(Clone)", find);
@@ -187,6 +199,12 @@ public class HeroAndPvPJobsTests
 			_game.Run("wait 2");
 		}
 		Assert.True(_game.RunUntil(() => _game.Find(WatchtowerUIController.UIKey + "_16_9(Clone)") != null, 20f), string.Join("\n", _game.Run("screen").Split('\n').Where(l => l.StartsWith("  ") && !l.StartsWith("   "))));
+	}
+
+	/// <summary>The library's tile of the player's hero (tiles are named by their place, strongest first).</summary>
+	private static string Tile(string heroId)
+	{
+		return UnityEngine.Object.FindObjectsOfType<HeroPickerItemController>().First(t => t.characterID == heroId).name;
 	}
 
 	private long Currency(string type)
