@@ -5,7 +5,8 @@ using System.Collections.Generic;
 /// server's InspectProfile reply, or from the defending side of a PvP match or battle log entry.
 /// Only the parts an inspection shows are kept (profile data, heroes, teams, items); the managers
 /// of the player's own progress (outposts, missions, messages, harvest, map, leaderboards,
-/// daily drip, PvP matches, battle log, previews) stay null, and nothing here talks to the server.
+/// daily drip, battle log, previews) stay null, and nothing here talks to the server. The PvP
+/// section is kept for the arena rank that an inspection shows.
 /// </summary>
 public class RemoteProfile : IProfile
 {
@@ -17,6 +18,7 @@ public class RemoteProfile : IProfile
 	private InventoryManager _inventoryManager;
 	private CharacterManager _characterManager;
 	private SuperteamManager _superteamManager;
+	private PvPMatchManager _pvpMatchManager;
 	#endregion
 
 	public RemoteProfile()
@@ -50,7 +52,7 @@ public class RemoteProfile : IProfile
 
 	public DailyDripManager DailyDripManager { get { return null; } }
 
-	public PvPMatchManager PvPMatchManager { get { return null; } }
+	public PvPMatchManager PvPMatchManager { get { return _pvpMatchManager; } }
 
 	public BattleLogManager BattleLogManager { get { return null; } }
 
@@ -70,6 +72,8 @@ public class RemoteProfile : IProfile
 		_inventoryManager = new InventoryManager(app, null);
 		_characterManager = new CharacterManager(app);
 		_superteamManager = new SuperteamManager(app, null);
+		_pvpMatchManager = new PvPMatchManager();
+		_pvpMatchManager.Setup(app);
 		_isLoaded = false;
 	}
 
@@ -83,6 +87,8 @@ public class RemoteProfile : IProfile
 		_characterManager = null;
 		_superteamManager.Teardown();
 		_superteamManager = null;
+		_pvpMatchManager.Teardown();
+		_pvpMatchManager = null;
 		_isLoaded = false;
 		_id = null;
 		_app = null;
@@ -92,7 +98,8 @@ public class RemoteProfile : IProfile
 	#region Load
 	/// <summary>
 	/// A profile section as the server sends it: "id", "ProfileData", "CharacterData",
-	/// "SuperteamData", "InventoryData". Missing sections leave their part as it was.
+	/// "SuperteamData", "InventoryData", "PvPMatchData". Missing sections leave their part as it was
+	/// (an inspected player with no PvP section is at rank 0).
 	/// </summary>
 	public void Load(Json.Value json)
 	{
@@ -108,6 +115,7 @@ public class RemoteProfile : IProfile
 		_inventoryManager.Load(json["InventoryData"]);
 		_characterManager.Load(json["CharacterData"]);
 		_superteamManager.Load(json["SuperteamData"]);
+		_pvpMatchManager.Load(json["PvPMatchData"]);
 		_isLoaded = true;
 	}
 

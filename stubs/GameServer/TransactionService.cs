@@ -428,7 +428,7 @@ namespace GameServer
 
 		/// <summary>
 		/// Body {"OtherUserID"}: what another player shows of themselves (id, name and level, heroes,
-		/// teams, items); result.error when there is no such player.
+		/// teams, items, PvP section); result.error when there is no such player.
 		/// </summary>
 		private JsonObject InspectProfile(Account account, JsonObject body, long serverNow)
 		{
@@ -446,7 +446,8 @@ namespace GameServer
 				["ProfileData"] = new JsonObject { ["Name"] = profile["Name"]?.DeepClone(), ["Level"] = profile["Level"]?.DeepClone(), ["XP"] = profile["XP"]?.DeepClone() },
 				["CharacterData"] = other.User["CharacterData"]?.DeepClone(),
 				["SuperteamData"] = other.User["SuperteamData"]?.DeepClone(),
-				["InventoryData"] = other.User["InventoryData"]?.DeepClone()
+				["InventoryData"] = other.User["InventoryData"]?.DeepClone(),
+				["PvPMatchData"] = other.User["PvPMatchData"]?.DeepClone()
 			};
 			return reply;
 		}

@@ -5,7 +5,7 @@ using Xunit;
 
 /// <summary>
 /// Jobs 11 and 13-17 from the hub: the PvP arena, the hero library and profile, powering up,
-/// ranking up heroes and finding items. The hero jobs start at the hub screen's
+/// ranking up heroes, finding items and superteams. The hero jobs start at the hub screen's
 /// handlers and go through each screen's own class (Player commands), then check the screen and
 /// the server's state.
 /// </summary>
@@ -83,6 +83,17 @@ public class HeroAndPvPJobsTests
 
 		string bio = Play("call hero.profileV2.stats_16_9(Clone) OnClose", "wait 2", "call hero.profileV2_16_9(Clone) OnBioClicked", "wait 2", "screen");
 		Assert.Contains("[HeroProfileBioHub]", bio);
+
+		// Another player's profile: the alliance join list's leader, inspected, shows that account's teams read-only.
+		AtHub();
+		SuperteamRoom();
+		string inspected = Play("call watchtower.ui_16_9(Clone) OnAllianceClick", "wait 3", "call elementGrid/AllianceJoinEntryUI InspectPlayer", "wait 3", "screen");
+		string name = inspected.Split("PlayerName  label=\"")[1].Split('"')[0];
+		JsonObject other = _game.Server.Accounts.All.First(a => a.User != null && (string)a.User["ProfileData"]["Name"] == name).User;
+		Assert.NotSame(User, other);
+		string leader = (string)other["SuperteamData"]["Teams"][0][0]["characterId"];
+		Assert.Contains("heroNames[0]\n      heroNameLabel  label=\"" + char.ToUpper(leader[5]) + leader.Substring(6) + "\"", inspected);
+		Play("call antfarm.superteam_16_9(Clone) OnBackClicked", "wait 3", "call watchtower.notInAlliance_16_9(Clone) OnBack", "wait 2");
 	}
 
 	/// <summary>
@@ -175,6 +186,66 @@ public class HeroAndPvPJobsTests
 		Play("call find.ui_16_9(Clone) OnBack", "wait 2");
 	}
 
+	/// <summary>
+	/// Job 17: on the superteam screen (in its hub room) the player picks the second team and taps a
+	/// hero into it; leaving the screen saves the teams, and the server keeps the new one.
+	/// </summary>
+	[Fact]
+	public void SuperteamIsPickedAndSaved()
+	{
+		AtHub();
+		SuperteamRoom();
+		string team = Play("call watchtower.ui_16_9(Clone) OnSuperteamClick", "wait 3", "call antfarm.superteam_16_9(Clone) OnTeamClicked 1", "wait 1",
+			"tap HeroPickerFragment_95", "wait 1", "screen", "call antfarm.superteam_16_9(Clone) OnBackClicked", "wait 3");
+		string picked = (string)User["SuperteamData"]["Teams"][1][0]["characterId"];
+		Assert.Equal(1, ((JsonArray)User["SuperteamData"]["Teams"][1]).Count);
+		Assert.Contains("heroNames[0]\n      heroNameLabel  label=\"" + char.ToUpper(picked[5]) + picked.Substring(6) + "\"", team);
+		Assert.Equal(3, ((JsonArray)User["SuperteamData"]["Teams"][0]).Count);
+	}
+
+	/// <summary>
+	/// The hub scene's superteam and heroes rooms, blank placeholders laid out as the scene holds them
+	/// (a line-up of four spawn nodes, the heroes room's hero node, the scene's hero spawner), found by
+	/// the hub on its next entry; and the superteam screen's art: the four places of a team.
+	/// </summary>
+	private void SuperteamRoom()
+	{
+		SuperteamUI2Controller art = GameSession.Art<SuperteamUI2Controller>(SuperteamUI2Controller.UIKey);
+		art.heroNames = art.heroNames.Take(SuperteamManager.CharactersPerSuperteam).ToArray();
+		if (_superteamRoom)
+		{
+			return;
+		}
+		_superteamRoom = true;
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+		{
+			if (!string.IsNullOrEmpty(scene.name) && !scene.name.Contains("Watchtower"))
+			{
+				return;
+			}
+			CharacterSpawner spawner = new UnityEngine.GameObject("CharacterSpawner").AddComponent<CharacterSpawner>();
+			spawner.LoadingPrefab = spawner.EmptySlotPrefab = new UnityEngine.GameObject("Slot");
+			HeroesWatchtowerRoom heroes = UnityEngine.Object.Instantiate(UnityEngine.Resources.Load<UnityEngine.GameObject>("Watchtower/HeroesRoom")).GetComponent<HeroesWatchtowerRoom>();
+			heroes.roomName = HeroesWatchtowerRoom.RoomName;
+			heroes.ambientCharacterSpawnNodes = new[] { new SpawnNodePairing { Node = new UnityEngine.GameObject("HeroNode").AddComponent<AmbientSpawnNode>() } };
+			heroes.toggleableVFX = new UnityEngine.GameObject[0];
+			SuperteamWatchtowerRoom room = UnityEngine.Object.Instantiate(UnityEngine.Resources.Load<UnityEngine.GameObject>("Watchtower/SuperteamsRoom")).GetComponent<SuperteamWatchtowerRoom>();
+			room.roomName = SuperteamWatchtowerRoom.RoomName;
+			room.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
+			room.toggleableVFX = new UnityEngine.GameObject[0];
+			SuperteamLayoutPositions layout = room.superteamLayout.layouts[0];
+			room.superteamLayout.layouts = new[] { layout };
+			for (int i = 0; i < layout.NumPositions; i++)
+			{
+				layout.GetPosition(i).position = new UnityEngine.GameObject("Node" + i).AddComponent<AmbientSpawnNode>();
+			}
+		};
+		BattleJobsTests.ReenterHub(_game);
+		_game.Run("call genericerror_16_9(Clone) OnBack");
+	}
+
+	private static bool _superteamRoom;
+
 	/// <summary>Runs Player command lines and returns what they printed; none may print an EXCEPTION line.</summary>
 	private string Play(params string[] lines)
 	{
@@ -190,7 +261,7 @@ public class HeroAndPvPJobsTests
 		WaitForUI();
 		// Back out of the screens an earlier job left open, with their own back handlers.
 		string[] screens = { "hero.profileV2.levelUpApply", "hero.profileV2.gear", "hero.profileV2.stats", "hero.profileV2.bio", "hero.profileV2.skilltree",
-			"find.ui", "hero.profileV2", "antfarm.yearbook" };
+			"find.ui", "hero.profileV2", "antfarm.yearbook", "antfarm.superteam", "watchtower.notInAlliance" };
 		string open;
 		for (int back = 0; back < 8 && _game.Find(WatchtowerUIController.UIKey + "_16_9(Clone)") == null
 			&& (open = screens.FirstOrDefault(key => _game.Find(key + "_16_9(Clone)") != null)) != null; back++)
@@ -204,7 +275,7 @@ public class HeroAndPvPJobsTests
 	/// <summary>The library's tile of the player's hero (tiles are named by their place, strongest first).</summary>
 	private static string Tile(string heroId)
 	{
-		return UnityEngine.Object.FindObjectsOfType<HeroPickerItemController>().First(t => t.characterID == heroId).name;
+		return UnityEngine.Object.FindObjectOfType<HeroLibraryHub>().GetComponentsInChildren<HeroPickerItemController>().First(t => t.characterID == heroId).name;
 	}
 
 	private long Currency(string type)
