@@ -31,7 +31,7 @@ public class BattleJobsTests
 	/// placeholder). Every loaded hub scene gets them; the hub finds its rooms when it is entered, so
 	/// the first time it is left and entered again through a scene load (with the loading screen's art).
 	/// </summary>
-	private void EnsureHubRooms()
+	internal static void EnsureHubRooms(GameSession game)
 	{
 		if (!_hubRoomsInScenes)
 		{
@@ -52,9 +52,9 @@ public class BattleJobsTests
 				mapRoom.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
 				mapRoom.toggleableVFX = new GameObject[0];
 			};
-			ReenterHub(_game);
+			ReenterHub(game);
 		}
-		_game.RunUntil(() => ((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetRoom(MapWatchtowerRoom.RoomName) != null, 10f);
+		game.RunUntil(() => ((WatchtowerState)game.App.GetGameStateManager().GetCurrentState()).GetRoom(MapWatchtowerRoom.RoomName) != null, 10f);
 	}
 
 	/// <summary>Leaves the hub and enters it again through a scene load: it finds its rooms again, none entered.</summary>
@@ -72,7 +72,7 @@ public class BattleJobsTests
 	/// The campaign map frame's art (its prefab is blank in the stand-in): the frame the panel slides
 	/// and the chapter icon with its selector and lock.
 	/// </summary>
-	private static void MapFramePrefab()
+	internal static void MapFramePrefab()
 	{
 		MapPveFrameUIController frame = GameSession.Art<MapPveFrameUIController>("map.frame.pve");
 		GameObject prefab = frame.gameObject;
@@ -192,7 +192,7 @@ public class BattleJobsTests
 	public void AHeadlessCampaignBattleFromTheHubIsChargedWonAndRewarded()
 	{
 		BackToHub();
-		EnsureHubRooms();
+		EnsureHubRooms(_game);
 		long energy = Currency("Energy"), matter = Currency("Matter");
 		long xp = _game.App.GetProfile().ProfileData.XP + _game.App.GetProfile().ProfileData.Level * 100000L;
 		string log = TapCampaignRoom();
@@ -244,7 +244,7 @@ public class BattleJobsTests
 	public void ALiveEventIsOpenAndItsMapCanBeReset()
 	{
 		BackToHub();
-		EnsureHubRooms();
+		EnsureHubRooms(_game);
 		JsonObject counters = (JsonObject)(User["BattleCounters"] ??= new JsonObject());
 		JsonObject maps = (JsonObject)(counters["Maps"] ??= new JsonObject());
 		maps["map_event1"] = new JsonObject { ["Day"] = ServerTime.Now / (24 * 3600), ["DailyBattlesFought"] = 3, ["CooldownEndTime"] = 0, ["ResetCount"] = 0 };

@@ -86,7 +86,7 @@ public class HeroAndPvPJobsTests
 
 		// Another player's profile: the alliance join list's leader, inspected, shows that account's teams read-only.
 		AtHub();
-		SuperteamRoom();
+		HeroRooms();
 		string inspected = Play("call watchtower.ui_16_9(Clone) OnAllianceClick", "wait 3", "call elementGrid/AllianceJoinEntryUI InspectPlayer", "wait 3", "screen");
 		string name = inspected.Split("PlayerName  label=\"")[1].Split('"')[0];
 		JsonObject other = _game.Server.Accounts.All.First(a => a.User != null && (string)a.User["ProfileData"]["Name"] == name).User;
@@ -172,18 +172,23 @@ public class HeroAndPvPJobsTests
 		Assert.DoesNotContain("levelLabel  label=\"\"", library);
 	}
 
-	/// <summary>Job 16: a hero's "find shards" lists the battle that drops them.</summary>
+	/// <summary>Job 16: a hero's "find shards" lists the battle that drops them, and goes to that battle's map.</summary>
 	[Fact]
-	public void FindShowsWhereToGetAShard()
+	public void FindShowsWhereToGetAShardAndGoesToItsMap()
 	{
 		AtHub();
+		HeroRooms();
+		BattleJobsTests.EnsureHubRooms(_game);
+		BattleJobsTests.MapFramePrefab();
 		Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2");
-		string find = Play("call " + Tile("hero_vanguard") + " OnIconClicked", "wait 2",
-			"call rankUpHub OnFindShards", "wait 2", "screen");
+		string find = Play("call " + Tile("hero_vanguard") + " OnIconClicked", "wait 2", "call rankUpHub OnFindShards", "wait 2", "screen");
 		Assert.Contains("[FindFrameHub]", find);
-		Assert.Contains("FindElementFragment(Clone)", find);
 		Assert.Contains("title  label=\"[tf_node_c1_1]\"", find);
-		Play("call find.ui_16_9(Clone) OnBack", "wait 2");
+		string map = Play("call FindElementFragment(Clone) OnClick", "wait 3", "screen");
+		Assert.Contains("[MapPveFrameUIController]", map);
+		Assert.Contains("[MapPanelPvEV2UIController]", map);
+		Assert.Equal("node_1", ((MapWatchtowerRoom)((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetRoom(MapWatchtowerRoom.RoomName)).mapManager.SelectedNode.NodeId);
+		BattleJobsTests.ToHubScreen(_game);
 	}
 
 	/// <summary>
@@ -194,7 +199,7 @@ public class HeroAndPvPJobsTests
 	public void SuperteamIsPickedAndSaved()
 	{
 		AtHub();
-		SuperteamRoom();
+		HeroRooms();
 		string team = Play("call watchtower.ui_16_9(Clone) OnSuperteamClick", "wait 3", "call antfarm.superteam_16_9(Clone) OnTeamClicked 1", "wait 1",
 			"tap HeroPickerFragment_95", "wait 1", "screen", "call antfarm.superteam_16_9(Clone) OnBackClicked", "wait 3");
 		string picked = (string)User["SuperteamData"]["Teams"][1][0]["characterId"];
@@ -208,15 +213,15 @@ public class HeroAndPvPJobsTests
 	/// (a line-up of four spawn nodes, the heroes room's hero node, the scene's hero spawner), found by
 	/// the hub on its next entry; and the superteam screen's art: the four places of a team.
 	/// </summary>
-	private void SuperteamRoom()
+	private void HeroRooms()
 	{
 		SuperteamUI2Controller art = GameSession.Art<SuperteamUI2Controller>(SuperteamUI2Controller.UIKey);
 		art.heroNames = art.heroNames.Take(SuperteamManager.CharactersPerSuperteam).ToArray();
-		if (_superteamRoom)
+		if (_heroRooms)
 		{
 			return;
 		}
-		_superteamRoom = true;
+		_heroRooms = true;
 		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
 		{
 			if (!string.IsNullOrEmpty(scene.name) && !scene.name.Contains("Watchtower"))
@@ -244,7 +249,7 @@ public class HeroAndPvPJobsTests
 		_game.Run("call genericerror_16_9(Clone) OnBack");
 	}
 
-	private static bool _superteamRoom;
+	private static bool _heroRooms;
 
 	/// <summary>Runs Player command lines and returns what they printed; none may print an EXCEPTION line.</summary>
 	private string Play(params string[] lines)
@@ -261,7 +266,7 @@ public class HeroAndPvPJobsTests
 		WaitForUI();
 		// Back out of the screens an earlier job left open, with their own back handlers.
 		string[] screens = { "hero.profileV2.levelUpApply", "hero.profileV2.gear", "hero.profileV2.stats", "hero.profileV2.bio", "hero.profileV2.skilltree",
-			"find.ui", "hero.profileV2", "antfarm.yearbook", "antfarm.superteam", "watchtower.notInAlliance" };
+			"find.ui", "hero.profileV2", "antfarm.yearbook", "antfarm.superteam", "watchtower.notInAlliance", "room.ui" };
 		string open;
 		for (int back = 0; back < 8 && _game.Find(WatchtowerUIController.UIKey + "_16_9(Clone)") == null
 			&& (open = screens.FirstOrDefault(key => _game.Find(key + "_16_9(Clone)") != null)) != null; back++)
