@@ -193,7 +193,8 @@ public class HeroAndPvPJobsTests
 
 	/// <summary>
 	/// Job 17: on the superteam screen (in its hub room) the player picks the second team and taps a
-	/// hero into it; leaving the screen saves the teams, and the server keeps the new one.
+	/// hero into it; leaving the screen (from the first team again, which battles use) saves the teams,
+	/// and the server keeps the new one.
 	/// </summary>
 	[Fact]
 	public void SuperteamIsPickedAndSaved()
@@ -201,7 +202,7 @@ public class HeroAndPvPJobsTests
 		AtHub();
 		HeroRooms();
 		string team = Play("call watchtower.ui_16_9(Clone) OnSuperteamClick", "wait 3", "call antfarm.superteam_16_9(Clone) OnTeamClicked 1", "wait 1",
-			"tap HeroPickerFragment_95", "wait 1", "screen", "call antfarm.superteam_16_9(Clone) OnBackClicked", "wait 3");
+			"tap HeroPickerFragment_95", "wait 1", "screen", "call antfarm.superteam_16_9(Clone) OnTeamClicked 0", "call antfarm.superteam_16_9(Clone) OnBackClicked", "wait 3");
 		string picked = (string)User["SuperteamData"]["Teams"][1][0]["characterId"];
 		Assert.Equal(1, ((JsonArray)User["SuperteamData"]["Teams"][1]).Count);
 		Assert.Contains("heroNames[0]\n      heroNameLabel  label=\"" + char.ToUpper(picked[5]) + picked.Substring(6) + "\"", team);
