@@ -5,7 +5,7 @@ using Xunit;
 
 /// <summary>
 /// Jobs 11 and 13-17 from the hub: the PvP arena, the hero library and profile, powering up,
-/// ranking up heroes and finding items. The hero jobs start at the hub screen's
+/// ranking up heroes, finding items and superteams. The hero jobs start at the hub screen's
 /// handlers and go through each screen's own class (Player commands), then check the screen and
 /// the server's state.
 /// </summary>
@@ -73,9 +73,9 @@ public class HeroAndPvPJobsTests
 		string library = Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2", "screen");
 		Assert.Contains("[HeroLibraryHub]", library);
 		Assert.Contains("label=\"Lv. 1\"", library);
-		Assert.Contains("label=\"5/10\"", library);
+		Assert.Contains("label=\"0/20\"", library);
 
-		string profile = Play("call 001_pickerPrefab OnIconClicked", "wait 2", "call hero.profileV2_16_9(Clone) OnPowerScroreClicked", "wait 2", "screen");
+		string profile = Play("call " + Tile("hero_striker") + " OnIconClicked", "wait 2", "call hero.profileV2_16_9(Clone) OnPowerScroreClicked", "wait 2", "screen");
 		Assert.Contains("[UIHeroProfileHub]", profile);
 		Assert.Contains("[HeroStatsVH]", profile);
 		Assert.Contains("label=\"Striker\"", profile);
@@ -83,6 +83,17 @@ public class HeroAndPvPJobsTests
 
 		string bio = Play("call hero.profileV2.stats_16_9(Clone) OnClose", "wait 2", "call hero.profileV2_16_9(Clone) OnBioClicked", "wait 2", "screen");
 		Assert.Contains("[HeroProfileBioHub]", bio);
+
+		// Another player's profile: the alliance join list's leader, inspected, shows that account's teams read-only.
+		AtHub();
+		HeroRooms();
+		string inspected = Play("call watchtower.ui_16_9(Clone) OnAllianceClick", "wait 3", "call elementGrid/AllianceJoinEntryUI InspectPlayer", "wait 3", "screen");
+		string name = inspected.Split("PlayerName  label=\"")[1].Split('"')[0];
+		JsonObject other = _game.Server.Accounts.All.First(a => a.User != null && (string)a.User["ProfileData"]["Name"] == name).User;
+		Assert.NotSame(User, other);
+		string leader = (string)other["SuperteamData"]["Teams"][0][0]["characterId"];
+		Assert.Contains("heroNames[0]\n      heroNameLabel  label=\"" + char.ToUpper(leader[5]) + leader.Substring(6) + "\"", inspected);
+		Play("call antfarm.superteam_16_9(Clone) OnBackClicked", "wait 3", "call watchtower.notInAlliance_16_9(Clone) OnBack", "wait 2");
 	}
 
 	/// <summary>
@@ -99,55 +110,147 @@ public class HeroAndPvPJobsTests
 		{
 			Child(row.gameObject, "MatCount").AddComponent<UILabel>();
 		}
+		UnityEngine.GameObject cost = GameSession.Art<SkillTreeHub>(SkillTreeHub.UIKey).ExtraCostMaterialTemplate;
+		Child(cost, "Icon").AddComponent<UISprite>();
+		Child(cost, "MatCount").AddComponent<UILabel>();
 		long heroPoints = Currency("HeroPoints");
 
-		Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2", "call 001_pickerPrefab OnIconClicked", "wait 2",
+		Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2");
+		Play("call " + Tile("hero_striker") + " OnIconClicked", "wait 2",
 			"call levelUpWidget OnButtonPress", "wait 1", "tap levelUpPanel/xpItemTable/Xp_95", "wait 1", "call levelUpWidget OnButtonPress", "wait 2");
 		Assert.True((long)ServerHero("proto_hero_striker")["XP"] > 0 || (long)ServerHero("proto_hero_striker")["Level"] > 1, ServerHero("proto_hero_striker").ToJsonString() + User["InventoryData"].ToJsonString());
 		Assert.True((long)User["InventoryData"]["XPItems"]["proto_xpitem_small"] == 0, User["InventoryData"].ToJsonString());
 		Assert.True(Currency("HeroPoints") < heroPoints);
 
-		Play("tap Gears[0]/ItemGear_95", "wait 1", "tap CraftButton", "wait 2", "call hero.profileV2_16_9(Clone) OnBackClicked", "wait 2", "call antfarm.yearbook_16_9(Clone) OnBack", "wait 2");
+		// The item the player has used up is no longer offered.
+		string panel = Play("call hero.profileV2.levelup.stats_16_9(Clone) OnBack", "wait 1", "call levelUpWidget OnButtonPress", "wait 1", "screen");
+		panel = panel.Substring(panel.IndexOf("xpItemTable"), panel.IndexOf("shoppingCart") - panel.IndexOf("xpItemTable"));
+		Assert.Contains("sprite=icon_xpitem_medium", panel);
+		Assert.DoesNotContain("icon_xpitem_small", panel);
+
+		Play("call levelUpPanel OnCloseButton", "wait 1", "tap Gears[0]/ItemGear_95", "wait 1", "tap CraftButton", "wait 2", "call hero.profileV2_16_9(Clone) OnBackClicked", "wait 2");
 		Assert.Equal(1L, (long)ServerHero("proto_hero_striker")["Gear"]["proto_gear_armor"]);
 		Assert.Contains("{\"ID\":\"proto_material_alloy\",\"RK\":0,\"NUM\":2}", User["InventoryData"]["GearMaterials"].ToJsonString());
 
+		string skills = Play("call " + Tile("hero_vanguard") + " OnIconClicked", "wait 2", "call abilitiesHub OnClick", "wait 2",
+			"call SkillElementTemplate(Clone) OnLevelUpClicked", "wait 1", "tap UpgradeButton/button", "wait 2", "screen");
+		Assert.Contains("ExtraSectionDesc  label=\"[tf_move_vanguard_strike_up2]\"", skills);
+		Assert.Contains("\"MoveId\":\"vanguard_strike\",\"CommonLevel\":1", ServerHero("proto_hero_vanguard")["MoveUpgrades"].ToJsonString());
+		Assert.Contains("{\"ID\":\"proto_material_circuit\",\"RK\":0,\"NUM\":3}", User["InventoryData"]["GearMaterials"].ToJsonString());
 	}
 
 	/// <summary>
-	/// Job 15: a hero with enough shards ranks up from its profile; a locked hero short of shards
-	/// stays locked, and its tile says so with the shards it has and the way to find more.
+	/// Job 15: a hero with enough shards ranks up from its profile; a locked hero one shard short
+	/// stays locked and its tile says so; once the server holds its last shard, it unlocks from its tile.
 	/// </summary>
 	[Fact]
-	public void HeroIsRankedUpAndALockedHeroStaysLocked()
+	public void HeroIsRankedUpAndALockedHeroUnlocks()
 	{
 		AtHub();
 		// Art: the rank-up stats rows alternate the background sprites the art names.
 		GameSession.Art<HeroRankUpStatsHUB>("hero.profileV2.rankup.stats").statDescTemplate.backgroundSpriteNames = new[] { "row_a", "row_b" };
 
 		string library = Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2", "screen");
-		string warden = library.Substring(library.IndexOf("004_pickerPrefab"));
-		Assert.Contains("shardQuantity  label=\"5/10\"", warden);
-		Assert.Contains("levelLabel  label=\"\"", warden);
+		Assert.Contains("shardQuantity  label=\"9/10\"", library.Substring(library.IndexOf("004_pickerPrefab")));
+		Assert.False(_game.Find("004_pickerPrefab").GetComponent<HeroPickerItemController>().IsReadyToUnlock());
 
-		Play("call 003_pickerPrefab OnIconClicked", "wait 2", "call rankUpHub OnRankUpClicked", "wait 3");
+		// The last shard reaches the server; the rank-up's answer brings it to the client.
+		User["InventoryData"]["Shards"]["proto_shard_warden"] = 10;
+		Play("call " + Tile("hero_vanguard") + " OnIconClicked", "wait 2", "call rankUpHub OnRankUpClicked", "wait 3");
 		Assert.Equal(2L, (long)ServerHero("proto_hero_vanguard")["Rank"]);
 		Assert.Equal(0L, (long)User["InventoryData"]["Shards"]["proto_shard_vanguard"]);
 		Assert.Null(ServerHero("proto_hero_warden"));
 		Assert.Contains("[HeroRankUpStatsHUB]", _game.Run("screen"));
+
+		Play("call hero.profileV2.rankup.stats_16_9(Clone) OnBack", "wait 1", "call hero.profileV2_16_9(Clone) OnBackClicked", "wait 2",
+			"call 004_pickerPrefab OnTapToUnlockClicked", "wait 2", "call 004_pickerPrefab GoToHeroProfile", "wait 2");
+		Assert.Equal(1L, (long)ServerHero("proto_hero_warden")["Rank"]);
+		Assert.Equal(0L, (long)User["InventoryData"]["Shards"]["proto_shard_warden"]);
+		// The tile's unlock effect and reveal are art: their end (which redraws the tile) gives the clicks back.
+		_game.App.GetEventManager().TriggerEvent(new ObjectEvent(HeroPickerItemController.HeroPickerSetClickAbilityEventName, true));
+		library = Play("call antfarm.yearbook_16_9(Clone) OnBack", "wait 2", "call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2", "screen");
+		Assert.DoesNotContain("levelLabel  label=\"\"", library);
 	}
 
-	/// <summary>Job 16: a hero's "find shards" lists the battle that drops them.</summary>
+	/// <summary>Job 16: a hero's "find shards" lists the battle that drops them, and goes to that battle's map.</summary>
 	[Fact]
-	public void FindShowsWhereToGetAShard()
+	public void FindShowsWhereToGetAShardAndGoesToItsMap()
 	{
 		AtHub();
-		string find = Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2", "call 003_pickerPrefab OnIconClicked", "wait 2",
-			"call rankUpHub OnFindShards", "wait 2", "screen");
+		HeroRooms();
+		BattleJobsTests.EnsureHubRooms(_game);
+		BattleJobsTests.MapFramePrefab();
+		Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2");
+		string find = Play("call " + Tile("hero_vanguard") + " OnIconClicked", "wait 2", "call rankUpHub OnFindShards", "wait 2", "screen");
 		Assert.Contains("[FindFrameHub]", find);
-		Assert.Contains("FindElementFragment(Clone)", find);
 		Assert.Contains("title  label=\"[tf_node_c1_1]\"", find);
-		Play("call find.ui_16_9(Clone) OnBack", "wait 2");
+		string map = Play("call FindElementFragment(Clone) OnClick", "wait 3", "screen");
+		Assert.Contains("[MapPveFrameUIController]", map);
+		Assert.Contains("[MapPanelPvEV2UIController]", map);
+		Assert.Equal("node_1", ((MapWatchtowerRoom)((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetRoom(MapWatchtowerRoom.RoomName)).mapManager.SelectedNode.NodeId);
+		BattleJobsTests.ToHubScreen(_game);
 	}
+
+	/// <summary>
+	/// Job 17: on the superteam screen (in its hub room) the player picks the second team and taps a
+	/// hero into it; leaving the screen (from the first team again, which battles use) saves the teams,
+	/// and the server keeps the new one.
+	/// </summary>
+	[Fact]
+	public void SuperteamIsPickedAndSaved()
+	{
+		AtHub();
+		HeroRooms();
+		string team = Play("call watchtower.ui_16_9(Clone) OnSuperteamClick", "wait 3", "call antfarm.superteam_16_9(Clone) OnTeamClicked 1", "wait 1",
+			"tap HeroPickerFragment_95", "wait 1", "screen", "call antfarm.superteam_16_9(Clone) OnTeamClicked 0", "call antfarm.superteam_16_9(Clone) OnBackClicked", "wait 3");
+		string picked = (string)User["SuperteamData"]["Teams"][1][0]["characterId"];
+		Assert.Equal(1, ((JsonArray)User["SuperteamData"]["Teams"][1]).Count);
+		Assert.Contains("heroNames[0]\n      heroNameLabel  label=\"" + char.ToUpper(picked[5]) + picked.Substring(6) + "\"", team);
+		Assert.Equal(3, ((JsonArray)User["SuperteamData"]["Teams"][0]).Count);
+	}
+
+	/// <summary>
+	/// The hub scene's superteam and heroes rooms, blank placeholders laid out as the scene holds them
+	/// (a line-up of four spawn nodes, the heroes room's hero node, the scene's hero spawner), found by
+	/// the hub on its next entry; and the superteam screen's art: the four places of a team.
+	/// </summary>
+	private void HeroRooms()
+	{
+		SuperteamUI2Controller art = GameSession.Art<SuperteamUI2Controller>(SuperteamUI2Controller.UIKey);
+		art.heroNames = art.heroNames.Take(SuperteamManager.CharactersPerSuperteam).ToArray();
+		if (_heroRooms)
+		{
+			return;
+		}
+		_heroRooms = true;
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+		{
+			if (!string.IsNullOrEmpty(scene.name) && !scene.name.Contains("Watchtower"))
+			{
+				return;
+			}
+			CharacterSpawner spawner = new UnityEngine.GameObject("CharacterSpawner").AddComponent<CharacterSpawner>();
+			spawner.LoadingPrefab = spawner.EmptySlotPrefab = new UnityEngine.GameObject("Slot");
+			HeroesWatchtowerRoom heroes = UnityEngine.Object.Instantiate(UnityEngine.Resources.Load<UnityEngine.GameObject>("Watchtower/HeroesRoom")).GetComponent<HeroesWatchtowerRoom>();
+			heroes.roomName = HeroesWatchtowerRoom.RoomName;
+			heroes.ambientCharacterSpawnNodes = new[] { new SpawnNodePairing { Node = new UnityEngine.GameObject("HeroNode").AddComponent<AmbientSpawnNode>() } };
+			heroes.toggleableVFX = new UnityEngine.GameObject[0];
+			SuperteamWatchtowerRoom room = UnityEngine.Object.Instantiate(UnityEngine.Resources.Load<UnityEngine.GameObject>("Watchtower/SuperteamsRoom")).GetComponent<SuperteamWatchtowerRoom>();
+			room.roomName = SuperteamWatchtowerRoom.RoomName;
+			room.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
+			room.toggleableVFX = new UnityEngine.GameObject[0];
+			SuperteamLayoutPositions layout = room.superteamLayout.layouts[0];
+			room.superteamLayout.layouts = new[] { layout };
+			for (int i = 0; i < layout.NumPositions; i++)
+			{
+				layout.GetPosition(i).position = new UnityEngine.GameObject("Node" + i).AddComponent<AmbientSpawnNode>();
+			}
+		};
+		BattleJobsTests.ReenterHub(_game);
+		_game.Run("call genericerror_16_9(Clone) OnBack");
+	}
+
+	private static bool _heroRooms;
 
 	/// <summary>Runs Player command lines and returns what they printed; none may print an EXCEPTION line.</summary>
 	private string Play(params string[] lines)
@@ -164,7 +267,7 @@ public class HeroAndPvPJobsTests
 		WaitForUI();
 		// Back out of the screens an earlier job left open, with their own back handlers.
 		string[] screens = { "hero.profileV2.levelUpApply", "hero.profileV2.gear", "hero.profileV2.stats", "hero.profileV2.bio", "hero.profileV2.skilltree",
-			"find.ui", "hero.profileV2", "antfarm.yearbook" };
+			"find.ui", "hero.profileV2", "antfarm.yearbook", "antfarm.superteam", "watchtower.notInAlliance", "room.ui" };
 		string open;
 		for (int back = 0; back < 8 && _game.Find(WatchtowerUIController.UIKey + "_16_9(Clone)") == null
 			&& (open = screens.FirstOrDefault(key => _game.Find(key + "_16_9(Clone)") != null)) != null; back++)
@@ -173,6 +276,12 @@ public class HeroAndPvPJobsTests
 			_game.Run("wait 2");
 		}
 		Assert.True(_game.RunUntil(() => _game.Find(WatchtowerUIController.UIKey + "_16_9(Clone)") != null, 20f), string.Join("\n", _game.Run("screen").Split('\n').Where(l => l.StartsWith("  ") && !l.StartsWith("   "))));
+	}
+
+	/// <summary>The library's tile of the player's hero (tiles are named by their place, strongest first).</summary>
+	private static string Tile(string heroId)
+	{
+		return UnityEngine.Object.FindObjectOfType<HeroLibraryHub>().GetComponentsInChildren<HeroPickerItemController>().First(t => t.characterID == heroId).name;
 	}
 
 	private long Currency(string type)
