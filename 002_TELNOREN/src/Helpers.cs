@@ -676,6 +676,8 @@ public static class Helpers
 		}
 		if (icon != null)
 		{
+			// The cart finds its rows by this name.
+			icon.gameObject.name = "Item: " + xpItem.ProtoID;
 			// The icon's counter (XpItemHub) hears the cart's events from its setup on, before Start.
 			NGUITools.AddMissingComponent<XpItemHub>(icon.gameObject);
 			icon.SendMessage("OnDataSet", icon, SendMessageOptions.DontRequireReceiver);

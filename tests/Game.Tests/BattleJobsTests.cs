@@ -272,7 +272,7 @@ public class BattleJobsTests
 	{
 		BackToHub();
 		EnsureHubRooms(_game);
-		long energy = Currency("Energy"), matter = Currency("Matter");
+		long matter = Currency("Matter");
 		long xp = _game.App.GetProfile().ProfileData.XP + _game.App.GetProfile().ProfileData.Level * 100000L;
 		string log = TapCampaignRoom();
 		Assert.True(_game.RunUntil(() => _game.Find("mappanelpve_16_9(Clone)")?.activeInHierarchy == true && !_game.App.GetUIManager().QueueIsBusy, 20f), log + _game.Run("screen"));
@@ -287,6 +287,7 @@ public class BattleJobsTests
 		_game.App.GetEventManager().AddListener(listener, OutpostManager.BattleFinishedEventName);
 		PlayerPrefs.SetInt(BattleModel.HeadlessBattleTogglePrefsKey, 1);
 		BattleSceneLayout();
+		long energy = Currency("Energy");
 		_game.Run("call versus_16_9(Clone) OnFightClicked");
 		Assert.True(_game.RunUntil(() => _game.App.GetGameStateManager().GetCurrentState() is TurnBasedCombatState, 20f), _game.Run("screen"));
 		Assert.Equal(energy - 6, Currency("Energy"));
@@ -312,7 +313,7 @@ public class BattleJobsTests
 		int deaths = finished.AttackerCharacterStatus.Values.Count(c => c.HasBeenDead);
 		Assert.Equal(Math.Max(3 - deaths, 1), _game.App.GetProfile().MapStateManager.GetBattleRatingForBattle(battleId));
 		ReenterHub(_game);
-		EnsureHubRooms();
+		EnsureHubRooms(_game);
 
 		// Back on the map: the locked node takes no tap; the next node's team breaks its condition and is refused.
 		log = TapCampaignRoom();
@@ -366,7 +367,7 @@ public class BattleJobsTests
 	private void FightFirstNode()
 	{
 		BackToHub();
-		EnsureHubRooms();
+		EnsureHubRooms(_game);
 		UnityEngine.SceneManagement.SceneManager.sceneLoaded += ArenaLayout;
 		TapCampaignRoom();
 		MapManager map = ((MapWatchtowerRoom)((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetRoom(MapWatchtowerRoom.RoomName)).mapManager;

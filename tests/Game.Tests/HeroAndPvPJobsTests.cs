@@ -117,7 +117,7 @@ public class HeroAndPvPJobsTests
 
 		Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2");
 		Play("call " + Tile("hero_striker") + " OnIconClicked", "wait 2",
-			"call levelUpWidget OnButtonPress", "wait 1", "tap levelUpPanel/xpItemTable/Xp_95", "wait 1", "call levelUpWidget OnButtonPress", "wait 2");
+			"call levelUpWidget OnButtonPress", "wait 1", "tap \"levelUpPanel/xpItemTable/Item: proto_xpitem_small\"", "wait 1", "call levelUpWidget OnButtonPress", "wait 2");
 		Assert.True((long)ServerHero("proto_hero_striker")["XP"] > 0 || (long)ServerHero("proto_hero_striker")["Level"] > 1, ServerHero("proto_hero_striker").ToJsonString() + User["InventoryData"].ToJsonString());
 		Assert.True((long)User["InventoryData"]["XPItems"]["proto_xpitem_small"] == 0, User["InventoryData"].ToJsonString());
 		Assert.True(Currency("HeroPoints") < heroPoints);
