@@ -38,7 +38,8 @@ public abstract class BaseApp
 
 	private EventManager _eventManager;
 	private AlvitiaNet _alvitiaNet;
-	private NetworkManager _networkManager;
+	// One for the app's life: a relaunch sets it up again and it keeps the session's social sign-in.
+	private NetworkManager _networkManager = new NetworkManager();
 	private ExperimentManager _experimentManager;
 	private ProtoDBManager _protoDB;
 	private AssetManager _assetManager;
@@ -138,6 +139,8 @@ public abstract class BaseApp
 
 		phaseFailed = false;
 		_relaunchPending = false;
+		// A relaunch has loaded the boot scene again, so no scene of the app's is showing.
+		CurrentSceneID = null;
 		_phaseStack.Clear();
 		_tasks.Clear();
 
@@ -146,7 +149,6 @@ public abstract class BaseApp
 		_alvitiaNet = new AlvitiaNet();
 		_alvitiaNet.Setup();
 
-		_networkManager = new NetworkManager();
 		_networkManager.Setup(this);
 
 		_experimentManager = new ExperimentManager();

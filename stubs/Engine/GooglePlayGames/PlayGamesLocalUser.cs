@@ -1,6 +1,8 @@
 // Stand-in for the Google Play Games plug-in's signed-in player (namespace GooglePlayGames): one local
-// player whose sign-in always succeeds. Its id is made from the device id of the run, so the same run
-// folder signs in as the same player.
+// player whose sign-in succeeds at once while the device keeps them signed in. After the player signs out,
+// a sign-in shows the plug-in's sign-in prompt (the object "PlayGamesSignIn"), which waits for the
+// player's answer: `call PlayGamesSignIn OnSignIn` or `call PlayGamesSignIn OnCancel`. Its id is made
+// from the device id of the run, so the same run folder signs in as the same player.
 using System;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
@@ -20,21 +22,31 @@ namespace GooglePlayGames
 		public bool authenticated { get { return _authenticated; } }
 		public bool underage { get { return false; } }
 
+		private bool _signedOut;
+
 		public void Authenticate(Action<bool> callback)
 		{
-			_authenticated = true;
-			if (callback != null)
-			{
-				callback(true);
-			}
+			Authenticate((bool ok, string error) => { if (callback != null) callback(ok); });
 		}
 
 		public void Authenticate(Action<bool, string> callback)
 		{
-			_authenticated = true;
+			if (_signedOut)
+			{
+				PlayGamesSignInPrompt.Show(this, callback);
+				return;
+			}
+			Answer(true, callback);
+		}
+
+		/// <summary>The sign-in's answer: signed in, or the player declined.</summary>
+		internal void Answer(bool signedIn, Action<bool, string> callback)
+		{
+			_authenticated = signedIn;
+			_signedOut = !signedIn;
 			if (callback != null)
 			{
-				callback(true, null);
+				callback(signedIn, signedIn ? null : "sign-in cancelled");
 			}
 		}
 
@@ -49,6 +61,7 @@ namespace GooglePlayGames
 		internal void SignOut()
 		{
 			_authenticated = false;
+			_signedOut = true;
 		}
 	}
 }
