@@ -319,6 +319,24 @@ public class HubAllianceChatJobsTests : IDisposable
 		Do(() => OnScreen("Sign out of Google Play?"), "call options_16_9(Clone) OnGooglePlayButtonClicked");
 		Do(() => !OnScreen("[GenericConfirmController]"), "call genericconfirmation_16_9(Clone) HandleCancel", "call options_16_9(Clone) OnBackClicked");
 		Assert.True(GooglePlayGames.PlayGamesPlatform.Instance.IsAuthenticated());
+		// Signed out, the game relaunches through its boot, where Play Games asks for the account again;
+		// declined, the hub is reached signed out, and the hub's name signs in (and relaunches) again.
+		string account = AccountId;
+		UnityEngine.GameObject hub = _game.Find("watchtower.ui_16_9(Clone)");
+		Do(() => OnScreen("[OptionsUIController]"), "call watchtower.ui_16_9(Clone) OnOptionsClick");
+		Do(() => OnScreen("Sign out of Google Play?"), "call options_16_9(Clone) OnGooglePlayButtonClicked");
+		_game.Run("call genericconfirmation_16_9(Clone) HandleOk");
+		Assert.True(_game.RunUntil(() => _game.Find("PlayGamesSignIn") != null, 60f));
+		Do(() => OnScreen("Sign-in failed"), "call PlayGamesSignIn OnCancel");
+		_game.Run("call genericconfirmation_16_9(Clone) HandleCancel");
+		Assert.True(_game.RunUntil(() => _game.InHub() && _game.Find("watchtower.ui_16_9(Clone)") != hub, 60f));
+		Do(() => OnScreen("[OptionsUIController]") && !OnScreen("Signed in with Google Play"), "call watchtower.ui_16_9(Clone) OnOptionsClick");
+		hub = _game.Find("watchtower.ui_16_9(Clone)");
+		Do(() => _game.Find("PlayGamesSignIn") != null, "call options_16_9(Clone) OnBackClicked", "call watchtower.ui_16_9(Clone) OnUserNameClick");
+		_game.Run("call PlayGamesSignIn OnSignIn");
+		Assert.True(_game.RunUntil(() => _game.InHub() && _game.Find("watchtower.ui_16_9(Clone)") != hub, 60f));
+		Assert.True(GooglePlayGames.PlayGamesPlatform.Instance.IsAuthenticated());
+		Assert.Equal(account, AccountId);
 
 		sound = _game.App.GetSoundManager().SoundEnabled;
 		Do(() => KTPlay.IsShowing && !_game.App.GetSoundManager().SoundEnabled, "call watchtower.ui_16_9(Clone) OnPressKTPlay");

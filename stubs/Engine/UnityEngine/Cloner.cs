@@ -149,6 +149,8 @@ namespace UnityEngine
 			g._blank = true;
 			Type screen = ScreenClasses.For(name);
 			if (screen != null) g.GetComponent(screen);
+			// The UI root prefab's art holds NGUI's UIRoot on its root (found by FindObjectOfType<UIRoot>, as a relaunch's UI does).
+			if (name == "UIRoot") g.GetComponent(typeof(UIRoot));
 			return g;
 		}
 
