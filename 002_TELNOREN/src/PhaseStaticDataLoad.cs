@@ -35,6 +35,7 @@ public class PhaseStaticDataLoad : Phase
 		app.GetUISoundManager().ReloadData();
 		app.GetSuggestionsManager().ReloadData();
 		app.GetLoadingScreenManager().Setup(app.GetOptionsManager(), app.GetDataManager(), app.GetAssetManager());
+		app.GetRateMeUIManager().Setup(app.GetOptionsManager(), app.GetDataManager());
 		app.GetWatchtowerRoomManager().ReloadData();
 		app.GetAllianceConfigManager().ReloadData();
 		app.GetChatConfigManager().ReloadData();
