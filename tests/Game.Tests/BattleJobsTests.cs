@@ -346,7 +346,7 @@ public class BattleJobsTests
 		Assert.True(Shows("popup.ui.speedforceamount_16_9(Clone)"), _game.Run("screen"));
 		_game.Run("call popup.ui.speedforceamount_16_9(Clone) SpeedForce");
 		Assert.True(Shows("rewards.ui.nobattle_16_9(Clone)"), _game.Run("screen"));
-		Assert.Equal(fought + 3, (long)User["BattleCounters"]["Battles"][battleId]["BattleFought"]);
+		Assert.True(_game.RunUntil(() => (long)User["BattleCounters"]["Battles"][battleId]["BattleFought"] == fought + 3, 20f), User["BattleCounters"].ToJsonString());
 		Assert.Equal(0L, (long)User["ProfileData"]["Currencies"]["AutoResolveTicket"]);
 		Assert.Equal(energy - 18, (long)User["ProfileData"]["Currencies"]["Energy"]);
 		_game.Run("call rewards.ui.nobattle_16_9(Clone) OnBack");
