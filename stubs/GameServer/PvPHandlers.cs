@@ -1,5 +1,6 @@
 // Stand-in for the game's server: the PvP arena (match list, battle start and finish, the top 100
-// and the league rewards), worked out from the players' states and the ArenaLadder table.
+// and the league rewards, the defence log and its revenge battles), worked out from the players'
+// states and the ArenaLadder table.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,15 +17,16 @@ namespace GameServer
 		{
 			Add("PvPMatchController/GetNewMatchList", GetNewMatchList, true);
 			Add("PvPMatchController/StartBattle", StartPvPMatchBattle, true);
+			Add("PvPMatchController/StartRevenge", StartRevenge, true);
 			Add("RollingLeaderboardController/GetTop100", GetTop100, true);
 			Add("RollingLeaderboardController/GetPvPRewardsAndUpdateUserPosition", GetPvPRewards, true);
 
-			// The battle finish is shared with the other battles: PvP match battles are settled
-			// here and every other battle goes on to the handler registered before (if any).
+			// The battle finish is shared with the other battles: PvP match and revenge battles are
+			// settled here and every other battle goes on to the handler registered before (if any).
 			Handler other;
 			_handlers.TryGetValue("BattleController/FinishBattle", out other);
 			Add("BattleController/FinishBattle", (account, body, serverNow) =>
-				FindMatch(account, (string)body["battleInstanceID"]) != null || other == null
+				FindMatch(account, (string)body["battleInstanceID"]) != null || FindRevenge(account, (string)body["battleInstanceID"]) != null || other == null
 					? FinishPvPMatchBattle(account, body, serverNow)
 					: other(account, body, serverNow), true);
 		}
@@ -79,7 +81,8 @@ namespace GameServer
 					["DefenderLevel"] = opponent != null ? Protocol.AsLong(Profile(opponent)["Level"]) : Protocol.AsLong(Profile(account)["Level"]),
 					["MatchmakingBand"] = (string)LeagueRow(opponentTrophies)?["LocTitle"] ?? string.Empty,
 					["ScriptedBattle"] = (string)LeagueRow(opponentTrophies)?["ScriptedBattle"] ?? string.Empty,
-					["IsPVP"] = true
+					["IsPVP"] = true,
+					["Encounters"] = EncounterOf(defenders)
 				};
 				list.Add(new JsonObject
 				{
@@ -87,7 +90,7 @@ namespace GameServer
 					["battleInstance"] = battle,
 					["opponentTrophies"] = opponentTrophies,
 					["Rank"] = i,
-					["rewards"] = new JsonArray(new JsonObject { ["Type"] = "Currency", ["ID"] = "VictoryPoints", ["Amount"] = VictoryGain(trophies, opponentTrophies), ["Rank"] = 0 })
+					["rewards"] = new JsonArray(VictoryPointsReward(VictoryGain(trophies, opponentTrophies)))
 				});
 			}
 			data["matches"] = list;
@@ -108,6 +111,30 @@ namespace GameServer
 		private JsonObject StartPvPMatchBattle(Account account, JsonObject body, long serverNow)
 		{
 			JsonObject match = FindMatch(account, (string)body["battleInstanceId"]);
+			if (match == null || (match["cleared"] != null && (bool)match["cleared"]))
+			{
+				return Failed(serverNow, "no_such_match");
+			}
+			return StartArenaBattle(account, (JsonObject)match["battleInstance"], body, serverNow, null);
+		}
+
+		/// <summary>
+		/// Body as StartBattle, naming the revenge battle of a BattleLog entry: revenge on the player
+		/// who attacked, once an entry.
+		/// </summary>
+		private JsonObject StartRevenge(Account account, JsonObject body, long serverNow)
+		{
+			JsonObject entry = FindRevenge(account, (string)body["battleInstanceId"]);
+			if (entry == null || (bool)entry["revengeAttempted"])
+			{
+				return Failed(serverNow, "no_such_revenge");
+			}
+			return StartArenaBattle(account, (JsonObject)entry["revengeBattleInstance"], body, serverNow, () => entry["revengeAttempted"] = true);
+		}
+
+		/// <summary>Puts the team of "superteamIndex" into the battle once its "Cost" is paid.</summary>
+		private JsonObject StartArenaBattle(Account account, JsonObject battle, JsonObject body, long serverNow, Action started)
+		{
 			int teamIndex = (int)Protocol.AsLong(body["superteamIndex"]);
 			JsonArray teams = account.User["SuperteamData"]["Teams"] as JsonArray ?? new JsonArray();
 			JsonArray team = teamIndex >= 0 && teamIndex < teams.Count ? teams[teamIndex] as JsonArray : null;
@@ -120,10 +147,6 @@ namespace GameServer
 					attackers.Add(hero.DeepClone());
 				}
 			}
-			if (match == null || (match["cleared"] != null && (bool)match["cleared"]))
-			{
-				return Failed(serverNow, "no_such_match");
-			}
 			if (attackers.Count == 0)
 			{
 				JsonObject failed = Failed(serverNow, "empty_team");
@@ -134,10 +157,10 @@ namespace GameServer
 			{
 				return Failed(serverNow, "cannot_afford");
 			}
-			JsonObject battle = (JsonObject)match["battleInstance"];
 			battle["AttackerCharacters"] = attackers.DeepClone();
 			battle["AttackerSuperteam"] = team.DeepClone();
 			battle["AttackerSuperteamIndex"] = teamIndex;
+			started?.Invoke();
 			Changed(account);
 			return Done(serverNow, new JsonObject { ["battleInstance"] = battle.DeepClone() });
 		}
@@ -148,21 +171,35 @@ namespace GameServer
 		/// </summary>
 		private JsonObject FinishPvPMatchBattle(Account account, JsonObject body, long serverNow)
 		{
-			JsonObject match = FindMatch(account, (string)body["battleInstanceID"]);
-			if (match == null)
+			string battleId = (string)body["battleInstanceID"];
+			JsonObject match = FindMatch(account, battleId);
+			JsonObject revenge = match == null ? FindRevenge(account, battleId) : null;
+			if (match == null && revenge == null)
 			{
 				return Failed(serverNow, "no_such_battle");
 			}
 			bool won = body["battleResults"]?["conquered"] != null && (bool)body["battleResults"]["conquered"];
-			JsonObject battle = (JsonObject)match["battleInstance"];
+			JsonObject battle = (JsonObject)(match ?? revenge)[match != null ? "battleInstance" : "revengeBattleInstance"];
+			long opponentTrophies = Protocol.AsLong((match ?? revenge)["opponentTrophies"]);
 			string before = (string)LeagueRow(Trophies(account))?["LocTitle"];
-			long gain = won ? VictoryGain(Trophies(account), Protocol.AsLong(match["opponentTrophies"])) : -Math.Min(Trophies(account), VictoryGain(Protocol.AsLong(match["opponentTrophies"]), Trophies(account)));
+			long gain = won ? VictoryGain(Trophies(account), opponentTrophies) : -Math.Min(Trophies(account), VictoryGain(opponentTrophies, Trophies(account)));
 			JsonObject currencies = (JsonObject)Profile(account)["Currencies"];
 			currencies["VictoryPoints"] = Trophies(account) + gain;
 			if (won)
 			{
-				match["cleared"] = true;
+				if (match != null)
+				{
+					match["cleared"] = true;
+				}
 				AllianceMissionEvent(account, "WinPvPBattle", 1, serverNow);
+			}
+			if (revenge != null)
+			{
+				revenge["revengeWon"] = won;
+			}
+			else
+			{
+				LogDefence(account, battle, won, won ? gain : 0, serverNow);
 			}
 			battle.Remove("AttackerCharacters");
 			battle.Remove("AttackerSuperteam");
@@ -173,14 +210,59 @@ namespace GameServer
 			{
 				["Conquered"] = won,
 				["IsPVP"] = true,
+				["ScriptedBattleID"] = (string)battle["ScriptedBattle"],
 				["battleID"] = (string)battle["ID"],
 				["MatchmakingBand"] = (string)battle["MatchmakingBand"],
 				["AttackerVictoryPointCount"] = Trophies(account),
 				["AttackerVictoryPointGain"] = gain,
 				["DefenderVictoryPointGain"] = -gain,
+				["DefenderVictoryPointCount"] = Math.Max(0, opponentTrophies - gain),
 				["NewLeagueName"] = after != before ? after : null,
 				["Rewards"] = new JsonArray()
 			});
+		}
+
+		/// <summary>
+		/// A match against another player goes into that player's BattleLog: who attacked with which
+		/// heroes, whether the defence fell (the defender then loses the points the attacker won), and
+		/// the revenge battle against the attacker's team.
+		/// </summary>
+		private void LogDefence(Account attacker, JsonObject battle, bool attackerWon, long attackerGain, long serverNow)
+		{
+			Account defender = _accounts.Find((string)battle["DefenderUserID"] ?? string.Empty);
+			if (defender == null || defender.User == null || defender == attacker)
+			{
+				return;
+			}
+			long lost = Math.Min(Trophies(defender), attackerGain);
+			Profile(defender)["Currencies"]["VictoryPoints"] = Trophies(defender) - lost;
+			JsonArray heroes = (JsonArray)battle["AttackerCharacters"].DeepClone();
+			JsonArray log = defender.User["BattleLog"] as JsonArray ?? new JsonArray();
+			defender.User["BattleLog"] = log;
+			log.Add(new JsonObject
+			{
+				["opponentName"] = (string)Profile(attacker)["Name"],
+				["opponentTrophies"] = Trophies(attacker),
+				["time"] = serverNow,
+				["defeated"] = attackerWon,
+				["revengeAttempted"] = false,
+				["revengeWon"] = false,
+				["rewards"] = new JsonArray(VictoryPointsReward(-lost)),
+				["revengeBattleInstance"] = new JsonObject
+				{
+					["ID"] = "revenge_" + defender.Id + "_" + (string)battle["ID"],
+					["DefenderCharacterData"] = heroes,
+					["DefenderSuperteam"] = TeamOf(heroes),
+					["DefenderUserID"] = attacker.Id,
+					["DefenderUserName"] = (string)Profile(attacker)["Name"],
+					["DefenderLevel"] = Protocol.AsLong(Profile(attacker)["Level"]),
+					["MatchmakingBand"] = (string)LeagueRow(Trophies(attacker))?["LocTitle"] ?? string.Empty,
+					["ScriptedBattle"] = (string)battle["ScriptedBattle"],
+					["IsPVP"] = true,
+					["Encounters"] = EncounterOf(heroes)
+				}
+			});
+			Changed(defender);
 		}
 
 		/// <summary>
@@ -330,6 +412,22 @@ namespace GameServer
 			return heroes;
 		}
 
+		/// <summary>The battle's one encounter: the defending heroes in the defenders' places (3, 4, 5).</summary>
+		private static JsonArray EncounterOf(JsonArray heroes)
+		{
+			var defenders = new JsonArray();
+			for (int i = 0; i < heroes.Count; i++)
+			{
+				defenders.Add(new JsonObject { ["CharacterID"] = (string)heroes[i]["ID"], ["SlotID"] = 3 + i });
+			}
+			return new JsonArray(new JsonObject { ["DefenderStatusEffects"] = new JsonArray(), ["Defenders"] = defenders });
+		}
+
+		private static JsonObject VictoryPointsReward(long amount)
+		{
+			return new JsonObject { ["Type"] = "Currency", ["ID"] = "proto_currency_victorypoints", ["Amount"] = amount, ["Rank"] = 0 };
+		}
+
 		private static JsonArray TeamOf(JsonArray heroes)
 		{
 			var team = new JsonArray();
@@ -349,6 +447,12 @@ namespace GameServer
 				account.User["PvPMatchData"] = data;
 			}
 			return data;
+		}
+
+		private static JsonObject FindRevenge(Account account, string battleId)
+		{
+			JsonArray log = account.User?["BattleLog"] as JsonArray;
+			return log?.OfType<JsonObject>().FirstOrDefault(e => (string)e["revengeBattleInstance"]["ID"] == battleId);
 		}
 
 		private static JsonObject FindMatch(Account account, string battleId)

@@ -31,7 +31,7 @@ public class BattleJobsTests
 	/// placeholder). Every loaded hub scene gets them; the hub finds its rooms when it is entered, so
 	/// the first time it is left and entered again through a scene load (with the loading screen's art).
 	/// </summary>
-	private void EnsureHubRooms()
+	internal void EnsureHubRooms()
 	{
 		if (!_hubRoomsInScenes)
 		{
@@ -51,6 +51,10 @@ public class BattleJobsTests
 				mapRoom.roomName = MapWatchtowerRoom.RoomName;
 				mapRoom.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
 				mapRoom.toggleableVFX = new GameObject[0];
+				MapTerminalWatchtowerRoom terminal = new GameObject(MapTerminalWatchtowerRoom.RoomName).AddComponent<MapTerminalWatchtowerRoom>();
+				terminal.roomName = MapTerminalWatchtowerRoom.RoomName;
+				terminal.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
+				terminal.toggleableVFX = new GameObject[0];
 			};
 			ReenterHub(_game);
 		}

@@ -41,25 +41,110 @@ public class HeroAndPvPJobsTests
 		_game.RunUntil(() => !_game.App.GetUIManager().QueueIsBusy, 20f);
 	}
 
-	/// <summary>Job 11: the arena's match list, top 100 and league rewards come from the server.</summary>
+	/// <summary>
+	/// Job 11: from the laid-out map terminal room, the arena shows the league rewards, the top
+	/// players and the matches the server lists; a match goes through the versus screen to the
+	/// battle and its reward screen, and back in the arena the new rank shows; a rival's attack is in
+	/// the log, and its revenge is fought from there.
+	/// </summary>
 	[Fact]
-	public void PvPArenaListsMatchesTopAndRewards()
+	public void PvPArenaRunsThroughItsScreens()
 	{
-		Assert.True(_game.InHub());
-		WaitForUI();
-		PvPMatchManager pvp = _game.App.GetProfile().PvPMatchManager;
-		long stamina = (long)User["ProfileData"]["Currencies"]["Stamina"];
+		AtHub();
+		new BattleJobsTests(_game, null).EnsureHubRooms();
+		UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> arena = ArenaArt();
+		// A returning player (no first-battle prompts) with stamina for the refreshes and fights.
+		_game.App.GetProfile().ProfileData.TryMarkAsSeen(FTUESeenFlags.FirstBattleCompleted, _game.App.GetTrackingManager());
+		User["ProfileData"]["Currencies"]["Stamina"] = 30L;
+		RivalAttacks("Rival");
 
-		pvp.GetNewMatchData(true);
-		Assert.True(_game.RunUntil(() => pvp.matchData != null && pvp.matchData.matchList.Count > 0, 20f));
-		Assert.Equal(3, ((JsonArray)User["PvPMatchData"]["matches"]).Count);
-		Assert.True((long)User["ProfileData"]["Currencies"]["Stamina"] < stamina);
+		string rewards = Play("tap MapTerminalRoom", "wait 2", "call watchtower.ui_16_9(Clone) OnPvPTop100Click", "wait 3", "screen");
+		Assert.Equal(3, rewards.Split("rewardTemplate(Clone)").Length - 1);
+		Assert.Contains("leagueName  label=\"Gold League\"", rewards);
+		Assert.Contains("playerName  label=\"Rival\"", Play("call watchtower.pvp_16_9(Clone) SelectTab Top", "wait 3", "screen"));
+		Assert.Contains("PlayerName  label=\"Rival\"", Play("call watchtower.pvp_16_9(Clone) SelectTab Matches", "wait 3", "call matchesTemplate(Clone) PlayBattle", "wait 3", "screen"));
+		string result = Fight();
+		bool won = (bool)User["PvPMatchData"]["matches"][0]["cleared"];
+		Assert.Contains("titleLabel  label=\"[" + (won ? "tf_victory" : "tf_defeat") + "]\"", result);
+		string top = Play("call rewards.ui.pvp_16_9(Clone) OnBack", "wait 10", "call watchtower.pvp_16_9(Clone) SelectTab Top", "wait 3", "screen");
+		Assert.Contains("yourRankNumber  label=\"" + (long)User["PvPMatchData"]["rank"] + "\"", top);
 
-		pvp.GetTop100();
-		pvp.GetRewards();
-		Assert.True(_game.RunUntil(() => pvp.top100Data != null && pvp.pvpRewards != null, 20f));
-		Assert.Equal(1, pvp.PlayerRank);
-		Assert.Equal(_game.App.GetProgressionDataManager().ArenaLadderData.LadderEntries.Count, pvp.pvpRewards.Count);
+		Assert.Contains("wonText  label=\"Lost\"", Play("call watchtower.pvp_16_9(Clone) SelectTab Logs", "wait 3", "screen"));
+		Play("call logTemplate(Clone) PlayBattle", "wait 3");
+		Fight();
+		JsonNode revenge = User["BattleLog"][0];
+		Assert.True((bool)revenge["revengeAttempted"]);
+		string logs = Play("call rewards.ui.pvp_16_9(Clone) OnBack", "wait 10", "screen");
+		Assert.Contains("revengeText  label=\"" + ((bool)revenge["revengeWon"] ? "Avenged" : "Revenge failed") + "\"", logs);
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded -= arena;
+		Play("call watchtower.pvp_16_9(Clone) OnBack", "wait 3");
+	}
+
+	/// <summary>
+	/// The art the arena's screens index: the list rows' classes, the reward screen's versus section,
+	/// the versus screen's info toggles, the battle's prefabs and the arena scene's layout.
+	/// </summary>
+	private static UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> ArenaArt()
+	{
+		UnityEngine.Transform hub = GameSession.Art<PvpHub>(PvpHub.UIKey).transform;
+		hub.Find("matchesTemplate").GetComponent<PvpMatchesElementHub>();
+		hub.Find("logTemplate").GetComponent<PvpLogsElementHub>();
+		hub.Find("topTemplate").GetComponent<PvpTopElementHub>();
+		hub.Find("rewardTemplate").GetComponent<PvpRewardsElementHub>();
+		PVPRewardScreenHub rewards = GameSession.Art<PVPRewardScreenHub>(PVPRewardScreenHub.UIKey);
+		rewards.Player = rewards.Player ?? VsInfo(rewards.transform, "Player");
+		rewards.Enemy = rewards.Enemy ?? VsInfo(rewards.transform, "Enemy");
+		UIToggle[] toggles = GameSession.Art<VersusUIHub>(VersusUIHub.UIKey).toggleButtons;
+		for (int i = 0; i < 4; i++)
+		{
+			toggles[i].GetComponent<VersusInfoPanel>().panelType = (VersusInfoPanel.InfoPanelType)i;
+		}
+		BattlePresentationTests.BattlePrefabs();
+		UnityEngine.Resources.Load<UnityEngine.GameObject>("Prefabs/UI/Prefabs/UI/loading_16_9").GetComponent<LoadingScreenHub>().logoSpinnerPrefab.GetComponent<BusyIndicatorController>().TextureList = new[] { new UnityEngine.Texture2D(1, 1) };
+		UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> arena = (scene, mode) =>
+		{
+			if (scene.name.StartsWith("arena")) BattleJobsTests.BattleSceneLayout();
+		};
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += arena;
+		return arena;
+	}
+
+	/// <summary>A side of the reward screen's versus section, as its art holds it.</summary>
+	private static PVPRewardScreenHub.VsCharacterInfo VsInfo(UnityEngine.Transform screen, string side)
+	{
+		T Widget<T>(string name) where T : UIWidget { return Child(screen.gameObject, side + name).AddComponent<T>(); }
+		return new PVPRewardScreenHub.VsCharacterInfo { CharacterPortrait = Widget<UIWidget>("Portrait"), CharacterName = Widget<UILabel>("Name"), CharacterLevel = Widget<UILabel>("Level"), CharacterVpCount = Widget<UILabel>("Vp") };
+	}
+
+	/// <summary>Another player's client, through the server: a new player of the player's points attacks the player and wins.</summary>
+	private void RivalAttacks(string name)
+	{
+		long now = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+		var rival = _game.Server.Accounts.Find((string)_game.Server.Accounts.Auth(new JsonObject { ["UUID"] = "uuid-" + name }, now)["account_id"]);
+		System.Action<string, JsonObject> send = (action, body) =>
+		{
+			body["controller"] = action.Split('/')[0];
+			body["action"] = action.Split('/')[1];
+			_game.Server.Transactions.Handle(body, rival.Id, rival.Token, rival.Uuid, now);
+		};
+		send("UserController/UserInit", new JsonObject { ["profileName"] = name });
+		rival.User["ProfileData"]["Currencies"]["VictoryPoints"] = Currency("VictoryPoints");
+		send("PvPMatchController/GetNewMatchList", new JsonObject());
+		string attack = (string)((JsonArray)rival.User["PvPMatchData"]["matches"]).First(m => (string)m["battleInstance"]["DefenderUserID"] == _game.App.GetProfile().GetID())["battleInstance"]["ID"];
+		send("PvPMatchController/StartBattle", new JsonObject { ["battleInstanceId"] = attack, ["superteamIndex"] = 0 });
+		send("BattleController/FinishBattle", new JsonObject { ["battleInstanceID"] = attack, ["battleResults"] = new JsonObject { ["conquered"] = true } });
+	}
+
+	/// <summary>Fights the battle the versus screen starts, on the battle controls' Auto, to the reward screen.</summary>
+	private string Fight()
+	{
+		Play("call versus_16_9(Clone) OnFightClicked");
+		Assert.True(_game.RunUntil(() => _game.Find("abilitySelector_16_9(Clone)") != null, 30f), _game.Run("screen"));
+		// PvP battles start without auto; the controls' own screen is not shown (its show comes while
+		// the ability selector's waits in the UI queue), so their controller takes the Auto toggle.
+		_game.App.GetBattleUIController().BattleControlToggle(BattleUIController.BattleControl.Auto);
+		Assert.True(_game.RunUntil(() => _game.Find("rewards.ui.pvp_16_9(Clone)") != null, 120f), _game.Run("screen"));
+		return Play("wait 2", "screen");
 	}
 
 	/// <summary>Job 13: the Heroes button lists the heroes; a hero's profile shows its stats and bio.</summary>
