@@ -62,7 +62,8 @@ public class HeroAndPvPJobsTests
 		Assert.Equal(3, rewards.Split("rewardTemplate(Clone)").Length - 1);
 		Assert.Contains("leagueName  label=\"Gold League\"", rewards);
 		Assert.Contains("playerName  label=\"Rival\"", Play("call watchtower.pvp_16_9(Clone) SelectTab Top", "wait 3", "screen"));
-		Assert.Contains("PlayerName  label=\"Rival\"", Play("call watchtower.pvp_16_9(Clone) SelectTab Matches", "wait 3", "call matchesTemplate(Clone) PlayBattle", "wait 3", "screen"));
+		string versus = Play("call watchtower.pvp_16_9(Clone) SelectTab Matches", "wait 3", "call matchesTemplate(Clone) PlayBattle", "wait 3", "screen");
+		Assert.Contains("PlayerName  label=\"" + (string)User["PvPMatchData"]["matches"][0]["battleInstance"]["DefenderUserName"] + "\"", versus);
 		string result = Fight();
 		bool won = (bool)User["PvPMatchData"]["matches"][0]["cleared"];
 		Assert.Contains("titleLabel  label=\"[" + (won ? "tf_victory" : "tf_defeat") + "]\"", result);
@@ -77,7 +78,8 @@ public class HeroAndPvPJobsTests
 		string logs = Play("call rewards.ui.pvp_16_9(Clone) OnBack", "wait 10", "screen");
 		Assert.Contains("revengeText  label=\"" + ((bool)revenge["revengeWon"] ? "Avenged" : "Revenge failed") + "\"", logs);
 		UnityEngine.SceneManagement.SceneManager.sceneLoaded -= arena;
-		Play("call watchtower.pvp_16_9(Clone) OnBack", "wait 3");
+		// The arena's back closes it and wakes the hub's screen under it.
+		Assert.Contains("watchtower.ui_16_9(Clone)  [WatchtowerUIController]", Play("call watchtower.pvp_16_9(Clone) OnBack", "wait 3", "screen"));
 	}
 
 	/// <summary>
