@@ -141,7 +141,7 @@ public class BattleJobsTests
 	/// The versus screen's info tabs (its prefab is blank in the stand-in): one toggle per info panel
 	/// type, as the screen looks them up by type.
 	/// </summary>
-	private static void VersusPrefab()
+	internal static void VersusPrefab()
 	{
 		VersusUIHub versus = GameSession.Art<VersusUIHub>("versus");
 		for (int i = 0; i < versus.toggleButtons.Length; i++)

@@ -84,7 +84,7 @@ public class HeroAndPvPJobsTests
 
 	/// <summary>
 	/// The art the arena's screens index: the list rows' classes, the reward screen's versus section,
-	/// the versus screen's info toggles, the battle's prefabs and the arena scene's layout.
+	/// the versus screen's info tabs, the battle's prefabs and the arena scene's layout.
 	/// </summary>
 	private static UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> ArenaArt()
 	{
@@ -96,13 +96,8 @@ public class HeroAndPvPJobsTests
 		PVPRewardScreenHub rewards = GameSession.Art<PVPRewardScreenHub>(PVPRewardScreenHub.UIKey);
 		rewards.Player = rewards.Player ?? VsInfo(rewards.transform, "Player");
 		rewards.Enemy = rewards.Enemy ?? VsInfo(rewards.transform, "Enemy");
-		UIToggle[] toggles = GameSession.Art<VersusUIHub>(VersusUIHub.UIKey).toggleButtons;
-		for (int i = 0; i < 4; i++)
-		{
-			toggles[i].GetComponent<VersusInfoPanel>().panelType = (VersusInfoPanel.InfoPanelType)i;
-		}
-		BattlePresentationTests.BattlePrefabs();
-		UnityEngine.Resources.Load<UnityEngine.GameObject>("Prefabs/UI/Prefabs/UI/loading_16_9").GetComponent<LoadingScreenHub>().logoSpinnerPrefab.GetComponent<BusyIndicatorController>().TextureList = new[] { new UnityEngine.Texture2D(1, 1) };
+		BattleJobsTests.VersusPrefab();
+		BattleJobsTests.BattlePrefabs();
 		UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> arena = (scene, mode) =>
 		{
 			if (scene.name.StartsWith("arena")) BattleJobsTests.BattleSceneLayout();
