@@ -50,7 +50,7 @@ public class HeroAndPvPJobsTests
 	[Fact]
 	public void PvPArenaRunsThroughItsScreens()
 	{
-		AtHub();
+		BattleJobsTests.ToHubScreen(_game);
 		new BattleJobsTests(_game, null).EnsureHubRooms();
 		UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> arena = ArenaArt();
 		// A returning player (no first-battle prompts) with stamina for the refreshes and fights.
