@@ -51,6 +51,10 @@ public class BattleJobsTests
 				mapRoom.roomName = MapWatchtowerRoom.RoomName;
 				mapRoom.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
 				mapRoom.toggleableVFX = new GameObject[0];
+				MapTerminalWatchtowerRoom terminal = new GameObject(MapTerminalWatchtowerRoom.RoomName).AddComponent<MapTerminalWatchtowerRoom>();
+				terminal.roomName = MapTerminalWatchtowerRoom.RoomName;
+				terminal.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
+				terminal.toggleableVFX = new GameObject[0];
 			};
 			ReenterHub(game);
 		}
@@ -137,7 +141,7 @@ public class BattleJobsTests
 	/// The versus screen's info tabs (its prefab is blank in the stand-in): one toggle per info panel
 	/// type, as the screen looks them up by type.
 	/// </summary>
-	private static void VersusPrefab()
+	internal static void VersusPrefab()
 	{
 		VersusUIHub versus = GameSession.Art<VersusUIHub>("versus");
 		for (int i = 0; i < versus.toggleButtons.Length; i++)
