@@ -56,6 +56,8 @@ public sealed class GameSession : IDisposable
 		BootLog += Run("tap highlightButton");
 		BootLog += Capture(() => RunUntil(() => App.GetProfile().ProfileData.HasSeen("FirstBattleCompleted") && InHub(), 60f));
 		PlayerPrefs.SetInt(BattleModel.HeadlessBattleTogglePrefsKey, 0);
+		// The headless battle's switch back keeps no hub screen (as after the campaign's headless battle): the hub is entered again.
+		BattleJobsTests.ReenterHub(this);
 	}
 
 	/// <summary>What the screen showed when the tutorial pointed at the hub's missions button.</summary>
