@@ -85,6 +85,15 @@ namespace GameServer
 		/// </summary>
 		public JsonObject Handle(JsonObject body, string accountId, string token, string deviceUuid, long serverNow)
 		{
+			// The game's requests and a test's own (another player's client) take turns on the state.
+			lock (_handlers)
+			{
+				return Run(body, accountId, token, deviceUuid, serverNow);
+			}
+		}
+
+		private JsonObject Run(JsonObject body, string accountId, string token, string deviceUuid, long serverNow)
+		{
 			string controller = (string)body["controller"];
 			string action = (string)body["action"];
 			string key = controller + "/" + action;
