@@ -370,17 +370,23 @@ public class BattleJobsTests
 	/// </summary>
 	private void FightFirstNode()
 	{
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += ArenaLayout;
+		FirstNodesVersus();
+		Assert.DoesNotContain("EXCEPTION", _game.Run("call versus_16_9(Clone) OnFightClicked"));
+		Assert.True(_game.RunUntil(() => _game.Find("battle.controls_16_9(Clone)")?.activeInHierarchy == true && _game.Find("rpg.affinitywheelbattleHud_16_9(Clone)")?.activeInHierarchy == true, 60f), _game.Run("screen"));
+	}
+
+	/// <summary>The versus screen of the campaign map's first node, from the hub's campaign room and the node's panel.</summary>
+	private void FirstNodesVersus()
+	{
 		BackToHub();
 		EnsureHubRooms(_game);
-		UnityEngine.SceneManagement.SceneManager.sceneLoaded += ArenaLayout;
 		TapCampaignRoom();
 		MapManager map = ((MapWatchtowerRoom)((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetRoom(MapWatchtowerRoom.RoomName)).mapManager;
 		UICamera.Tap(map.FindMapNode("node_1").gameObject);
 		Assert.True(_game.RunUntil(() => map.SelectedNode?.NodeId == "node_1" && _game.Find("mappanelpve_16_9(Clone)")?.activeInHierarchy == true && !_game.App.GetUIManager().QueueIsBusy, 20f), _game.Run("screen"));
 		_game.Run("call mappanelpve_16_9(Clone) OnBattleClicked");
 		Assert.True(_game.RunUntil(() => _game.Find("versus_16_9(Clone)")?.activeInHierarchy == true && !_game.App.GetUIManager().QueueIsBusy, 20f), _game.Run("screen"));
-		Assert.DoesNotContain("EXCEPTION", _game.Run("call versus_16_9(Clone) OnFightClicked"));
-		Assert.True(_game.RunUntil(() => _game.Find("battle.controls_16_9(Clone)")?.activeInHierarchy == true && _game.Find("rpg.affinitywheelbattleHud_16_9(Clone)")?.activeInHierarchy == true, 60f), _game.Run("screen"));
 	}
 
 	/// <summary>
@@ -484,8 +490,9 @@ public class BattleJobsTests
 	}
 
 	/// <summary>
-	/// Job 12: the laid-out survival room, locked, is unlocked by its tap at the level it asks; its
-	/// next tap opens the map with the day's threats and reward tiers; the first threat opens the
+	/// Job 12: the laid-out survival room, below the level it asks (3), answers its tap with the
+	/// locked popup and stays locked; at that level (a won campaign battle's XP) its tap unlocks it;
+	/// its next tap opens the map with the day's threats and reward tiers; the first threat opens the
 	/// versus screen, where the team change is saved on the server as the battle starts, and the
 	/// battle ends on the survival reward screen.
 	/// </summary>
@@ -493,13 +500,40 @@ public class BattleJobsTests
 	public void TheSurvivalMapListsTheDaysThreatsAndKeepsTheTeam()
 	{
 		BackToHub();
-		GameObject go = new GameObject("SurvivalModeRoom");
-		SurvivalModeWatchtowerRoom room = go.AddComponent<SurvivalModeWatchtowerRoom>();
-		room.roomName = SurvivalModeWatchtowerRoom.RoomName;
-		room.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
-		room.toggleableVFX = new GameObject[0];
-		room.Setup(_game.App, null);
-		Assert.Equal(1, room.PlayerLevelRequirement());
+		Func<SurvivalModeWatchtowerRoom> layOut = () =>
+		{
+			SurvivalModeWatchtowerRoom laid = new GameObject("SurvivalModeRoom").AddComponent<SurvivalModeWatchtowerRoom>();
+			laid.roomName = SurvivalModeWatchtowerRoom.RoomName;
+			laid.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
+			laid.toggleableVFX = new GameObject[0];
+			laid.lockedTitleLocKey = "tf_room_locked_title";
+			laid.lockedBodyLocKey = "tf_room_locked_desc";
+			laid.Setup(_game.App, null);
+			return laid;
+		};
+		SurvivalModeWatchtowerRoom room = layOut();
+		Assert.Equal(3, room.PlayerLevelRequirement());
+		long level = _game.App.GetProfile().ProfileData.Level;
+		Assert.True(level < 3);
+		Assert.DoesNotContain("EXCEPTION", _game.Run("tap SurvivalModeRoom"));
+		Assert.True(Shows("popup.ui.basic_16_9(Clone)"), _game.Run("screen"));
+		Assert.Contains("Reach level 3 to open this room.", _game.Run("screen"));
+		_game.Run("call popup.ui.basic_16_9(Clone) OnClickButton");
+		Assert.False(room.IsActivated());
+		Assert.DoesNotContain("\"SurvivalModeRoom\"", User["ProfileData"]["UnlockedRooms"].ToJsonString());
+		UnityEngine.Object.Destroy(room.gameObject);
+
+		// One campaign battle's XP short of level 3 (XPtoLevel is 100 a level), the player wins one.
+		User["ProfileData"]["XP"] = level == 1 ? 299 : 199;
+		FirstNodesVersus();
+		PlayerPrefs.SetInt(BattleModel.HeadlessBattleTogglePrefsKey, 1);
+		BattleSceneLayout();
+		_game.Run("call versus_16_9(Clone) OnFightClicked");
+		bool leveled = _game.RunUntil(() => _game.App.GetProfile().ProfileData.Level == 3 && _game.InHub(), 60f);
+		PlayerPrefs.SetInt(BattleModel.HeadlessBattleTogglePrefsKey, 0);
+		Assert.True(leveled, _game.Run("screen"));
+		BackToHub();
+		room = layOut();
 		Assert.DoesNotContain("EXCEPTION", _game.Run("tap SurvivalModeRoom"));
 		Assert.True(_game.RunUntil(room.IsActivated, 10f));
 		Assert.Contains("\"SurvivalModeRoom\"", User["ProfileData"]["UnlockedRooms"].ToJsonString());
@@ -534,7 +568,7 @@ public class BattleJobsTests
 		string team = _game.Server.Accounts.Find(_game.App.GetAlvitiaNet().TransactionEngine.Identity.AccountId).User["SurvivalMode"]["Team"].ToJsonString();
 		Assert.DoesNotContain("hero_mystic", team);
 		Assert.Contains("hero_vanguard", team);
-		UnityEngine.Object.Destroy(go);
+		UnityEngine.Object.Destroy(room.gameObject);
 		BackToHub();
 	}
 
