@@ -338,8 +338,9 @@ public class BattleJobsTests
 		_game.Run("call versus_16_9(Clone) OnBackClicked");
 		Idle();
 
-		// The won node's auto-resolve and multi auto-resolve (all tickets left: two) give its rewards without a battle.
+		// The won node's auto-resolve and multi auto-resolve (all tickets left; level-ups give more) give its rewards without a battle.
 		long fought = (long?)User["BattleCounters"]?["Battles"]?[battleId]?["BattleFought"] ?? 0;
+		long tickets = (long)User["ProfileData"]["Currencies"]["AutoResolveTicket"];
 		UICamera.Tap(map.FindMapNode("node_1").gameObject);
 		Assert.True(_game.RunUntil(() => _game.Find("mappanelpve_16_9(Clone)/AutoResolveButton")?.activeInHierarchy == true && !_game.App.GetUIManager().QueueIsBusy, 20f), _game.Run("screen"));
 		_game.Run("call mappanelpve_16_9(Clone) OnAutoResolveClicked");
@@ -350,9 +351,9 @@ public class BattleJobsTests
 		Assert.True(Shows("popup.ui.speedforceamount_16_9(Clone)"), _game.Run("screen"));
 		_game.Run("call popup.ui.speedforceamount_16_9(Clone) SpeedForce");
 		Assert.True(Shows("rewards.ui.nobattle_16_9(Clone)"), _game.Run("screen"));
-		Assert.True(_game.RunUntil(() => (long)User["BattleCounters"]["Battles"][battleId]["BattleFought"] == fought + 3, 20f), User["BattleCounters"].ToJsonString());
+		Assert.True(_game.RunUntil(() => (long)User["BattleCounters"]["Battles"][battleId]["BattleFought"] == fought + tickets, 20f), User["BattleCounters"].ToJsonString());
 		Assert.Equal(0L, (long)User["ProfileData"]["Currencies"]["AutoResolveTicket"]);
-		Assert.Equal(energy - 18, (long)User["ProfileData"]["Currencies"]["Energy"]);
+		Assert.Equal(energy - 6 * tickets, (long)User["ProfileData"]["Currencies"]["Energy"]);
 		_game.Run("call rewards.ui.nobattle_16_9(Clone) OnBack");
 		BackToHub();
 	}
