@@ -71,19 +71,10 @@ namespace GameServer
 				}
 				long opponentTrophies = opponent != null ? Trophies(opponent) : Math.Max(0, trophies + (i - 1) * 10);
 				string id = "pvp_" + account.Id + "_" + serverNow + "_" + i;
-				var battle = new JsonObject
-				{
-					["ID"] = id,
-					["DefenderCharacterData"] = defenders,
-					["DefenderSuperteam"] = TeamOf(defenders),
-					["DefenderUserID"] = opponent != null ? opponent.Id : string.Empty,
-					["DefenderUserName"] = opponent != null ? (string)Profile(opponent)["Name"] : "Sparring " + (i + 1),
-					["DefenderLevel"] = opponent != null ? Protocol.AsLong(Profile(opponent)["Level"]) : Protocol.AsLong(Profile(account)["Level"]),
-					["MatchmakingBand"] = (string)LeagueRow(opponentTrophies)?["LocTitle"] ?? string.Empty,
-					["ScriptedBattle"] = (string)LeagueRow(opponentTrophies)?["ScriptedBattle"] ?? string.Empty,
-					["IsPVP"] = true,
-					["Encounters"] = EncounterOf(defenders)
-				};
+				JsonObject battle = ArenaBattle(id, defenders, opponent != null ? opponent.Id : string.Empty,
+					opponent != null ? (string)Profile(opponent)["Name"] : "Sparring " + (i + 1),
+					opponent != null ? Protocol.AsLong(Profile(opponent)["Level"]) : Protocol.AsLong(Profile(account)["Level"]),
+					opponentTrophies, (string)LeagueRow(opponentTrophies)?["ScriptedBattle"] ?? string.Empty);
 				list.Add(new JsonObject
 				{
 					["cleared"] = false,
@@ -248,19 +239,8 @@ namespace GameServer
 				["revengeAttempted"] = false,
 				["revengeWon"] = false,
 				["rewards"] = new JsonArray(VictoryPointsReward(-lost)),
-				["revengeBattleInstance"] = new JsonObject
-				{
-					["ID"] = "revenge_" + defender.Id + "_" + (string)battle["ID"],
-					["DefenderCharacterData"] = heroes,
-					["DefenderSuperteam"] = TeamOf(heroes),
-					["DefenderUserID"] = attacker.Id,
-					["DefenderUserName"] = (string)Profile(attacker)["Name"],
-					["DefenderLevel"] = Protocol.AsLong(Profile(attacker)["Level"]),
-					["MatchmakingBand"] = (string)LeagueRow(Trophies(attacker))?["LocTitle"] ?? string.Empty,
-					["ScriptedBattle"] = (string)battle["ScriptedBattle"],
-					["IsPVP"] = true,
-					["Encounters"] = EncounterOf(heroes)
-				}
+				["revengeBattleInstance"] = ArenaBattle("revenge_" + defender.Id + "_" + (string)battle["ID"], heroes, attacker.Id,
+					(string)Profile(attacker)["Name"], Protocol.AsLong(Profile(attacker)["Level"]), Trophies(attacker), (string)battle["ScriptedBattle"])
 			});
 			Changed(defender);
 		}
@@ -410,6 +390,24 @@ namespace GameServer
 				hero["ID"] = "sparring_" + index + "_" + (string)hero["ID"];
 			}
 			return heroes;
+		}
+
+		/// <summary>An arena battle against the defenders of a player (or a sparring team), in the league band of their points.</summary>
+		private JsonObject ArenaBattle(string id, JsonArray defenders, string userId, string userName, long level, long trophies, string scriptedBattle)
+		{
+			return new JsonObject
+			{
+				["ID"] = id,
+				["DefenderCharacterData"] = defenders,
+				["DefenderSuperteam"] = TeamOf(defenders),
+				["DefenderUserID"] = userId,
+				["DefenderUserName"] = userName,
+				["DefenderLevel"] = level,
+				["MatchmakingBand"] = (string)LeagueRow(trophies)?["LocTitle"] ?? string.Empty,
+				["ScriptedBattle"] = scriptedBattle,
+				["IsPVP"] = true,
+				["Encounters"] = EncounterOf(defenders)
+			};
 		}
 
 		/// <summary>The battle's one encounter: the defending heroes in the defenders' places (3, 4, 5).</summary>
