@@ -72,8 +72,32 @@ public class BattleJobsTests
 		BattlePrefabs();
 		game.App.GetGameStateManager().SwitchToState(WatchtowerState.StateKey, null, true);
 		game.RunUntil(() => game.InHub() && game.Find("watchtower.ui_16_9(Clone)")?.activeInHierarchy == true && !game.App.GetUIManager().QueueIsBusy, 60f);
-		game.Run("wait 1");
-		game.Run("call genericerror_16_9(Clone) OnBack");
+		CloseHubPopups(game);
+	}
+
+	/// <summary>
+	/// Closes the popups the hub queues as it shows, with their own handlers, as a player would: its
+	/// unhandled-error popup and, once the player is past the tutorials, the special offers.
+	/// </summary>
+	internal static void CloseHubPopups(GameSession game)
+	{
+		string offers = SpecialOfferUIController.UIKey + "_16_9(Clone)";
+		for (int i = 0; i < 4; i++)
+		{
+			game.Run("wait 1");
+			if (game.Find("genericerror_16_9(Clone)") != null)
+			{
+				game.Run("call genericerror_16_9(Clone) OnBack");
+			}
+			else if (game.Find(offers) != null)
+			{
+				game.Run("call " + offers + " OnBackClicked");
+			}
+			else
+			{
+				return;
+			}
+		}
 	}
 
 	/// <summary>
@@ -262,6 +286,7 @@ public class BattleJobsTests
 			// A screen the hub's return does not close (the arena's, on the store popup layer) goes with the hub's scene.
 			ReenterHub(game);
 		}
+		CloseHubPopups(game);
 	}
 
 	/// <summary>

@@ -249,8 +249,18 @@ public class HeroAndPvPJobsTests
 		Assert.Equal(0L, (long)User["InventoryData"]["Shards"]["proto_shard_warden"]);
 		// The tile's unlock effect and reveal are art: their end (which redraws the tile) gives the clicks back.
 		_game.App.GetEventManager().TriggerEvent(new ObjectEvent(HeroPickerItemController.HeroPickerSetClickAbilityEventName, true));
-		library = Play("call antfarm.yearbook_16_9(Clone) OnBack", "wait 2", "call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2", "screen");
+		// The missions screen, opened before its story mission is done, starts the Bane tutorial (no rate-me until its end, a swap this content lacks); the player is past it:
+		_game.App.GetProfile().ProfileData.TryMarkAsSeen(FTUESeenFlags.FTUEExtraBaneSwapEnd, _game.App.GetTrackingManager());
+		// The rank-up armed the rate-me popup (GlobalConfig showRateMeBools): the hub shows it on the return; rating opens the store review page, and it never comes back.
+		Play("call antfarm.yearbook_16_9(Clone) OnBack", "wait 2");
+		BattleJobsTests.CloseHubPopups(_game);
+		Assert.Contains("[RateMeUIHub]", _game.Run("screen"));
+		Play("call rateMe_16_9(Clone) RateButtonPress", "wait 2", "call rateMe_16_9(Clone) RateButtonPress", "wait 1");
+		Assert.Equal("market://details?id=com.example.game", UnityEngine.Application.OpenedUrls.Last());
+		Assert.True(_game.RunUntil(() => User["ProfileData"]["NoMoreRateMe"]?.GetValue<bool>() == true, 20f));
+		library = Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2", "screen");
 		Assert.DoesNotContain("levelLabel  label=\"\"", library);
+		Assert.DoesNotContain("[RateMeUIHub]", library);
 	}
 
 	/// <summary>Job 16: a hero's "find shards" lists the battle that drops them, and goes to that battle's map.</summary>
@@ -356,6 +366,7 @@ public class HeroAndPvPJobsTests
 			_game.Run("call " + open + "_16_9(Clone) OnBack");
 			_game.Run("wait 2");
 		}
+		BattleJobsTests.CloseHubPopups(_game);
 		Assert.True(_game.RunUntil(() => _game.Find(WatchtowerUIController.UIKey + "_16_9(Clone)") != null, 20f), string.Join("\n", _game.Run("screen").Split('\n').Where(l => l.StartsWith("  ") && !l.StartsWith("   "))));
 	}
 
