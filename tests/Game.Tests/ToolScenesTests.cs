@@ -34,7 +34,7 @@ public class ToolScenesTests
 		{
 			UIManager ui = _game.App.GetUIManager();
 			Assert.True(_game.RunUntil(() => !ui.QueueIsBusy && !ui.IsTransitioning, 20f));
-			LoadingScreenArt();
+			BattleJobsTests.BattlePrefabs();
 			_musicEnabled = _game.App.GetMusicManager().MusicEnabled;
 			_game.App.SwitchToState(state);
 			Assert.True(_game.RunUntil(() => SceneManager.GetActiveScene().name == scene, 30f), log.ToString());
@@ -47,13 +47,6 @@ public class ToolScenesTests
 			Console.SetError(errors);
 		}
 		return log.ToString();
-	}
-
-	/// <summary>The loading screen's spinner, as its prefab holds it (the switch from the hub shows it).</summary>
-	private static void LoadingScreenArt()
-	{
-		BattleJobsTests.BattlePrefabs();
-		GameSession.Art<LoadingScreenHub>("loading").logoSpinnerPrefab.GetComponent<BusyIndicatorController>().TextureList = new[] { new Texture2D(2, 2) };
 	}
 
 	/// <summary>
@@ -73,22 +66,17 @@ public class ToolScenesTests
 	[Fact]
 	public void AssetViewerLoadsTheUploadedAssetFromTheContentHost()
 	{
-		AssetViewerManager manager = null;
-		string log = EnterToolState(AssetViewerState.StateKey, "AssetViewer", () =>
-			{
-				// The viewer scene's art: its skyboxes (the first entry is "no skybox") and their material.
-				manager = GameObject.Find("AssetViewer").AddComponent<AssetViewerManager>();
-				manager.skyboxes = new Cubemap[] { null, new Cubemap { name = "Sky" } };
-				manager.cubemapMaterial = new Material(Shader.Find("Skybox/Cubemap"));
-			},
-			() => manager.AssetInstance != null);
+		// The viewer's scene is blank art: its manager's skyboxes and their material are blank assets.
+		string log = EnterToolState(AssetViewerState.StateKey, "AssetViewer", () => { },
+			() => UnityEngine.Object.FindObjectOfType<AssetViewerManager>().AssetInstance != null);
 		_game.Run("frames 1");
+		AssetViewerManager manager = UnityEngine.Object.FindObjectOfType<AssetViewerManager>();
 
 		Assert.Contains("Checking config at URL: http://127.0.0.1:8080/AssetViewer/default/ViewerTarget.txt", log);
 		Assert.Equal("ViewerTarget(Clone)", manager.AssetInstance.name);
 		AssetViewerController viewer = _game.Find("assetviewer_16_9(Clone)").GetComponent<AssetViewerController>();
 		Assert.Equal(Color.green, viewer.indicatorSprite.color);
-		Assert.Equal("Sky", viewer.skyboxNameLabel.text);
+		Assert.Equal("skyboxes[1]", viewer.skyboxNameLabel.text);
 		Assert.DoesNotContain("EXCEPTION", log);
 		BackToHub();
 	}

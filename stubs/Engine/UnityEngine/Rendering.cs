@@ -144,6 +144,7 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		readonly PropertyStore _props = new PropertyStore();
+		internal Material() { }	// a blank material (missing art)
 		public Material(Shader shader) { this.shader = shader; }
 		public Material(Material source) { shader = source.shader; foreach (KeyValuePair<int, object> kv in source._props._values) _props.Put(kv.Key, kv.Value); name = source.name; }
 		public Material(string contents) { }
