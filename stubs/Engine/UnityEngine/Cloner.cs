@@ -4,9 +4,7 @@
 // concrete component class) eight blank elements, blank children named after the field and the index ("chatLineBuffer[0]"),
 // enough for what the code indexes without knowing the art (lines of a ticker, sectors of a wheel, slots of a 3-on-3
 // layout); an array the class itself makes with a length (new StoreCardHub[4]) keeps it, its empty slots blank elements; every
-// other serialized array and every serialized list is empty, never null. A serialized reference to an engine asset (a texture,
-// cubemap, material, mesh, sound...) is a blank asset of its class named after the field, as a missing asset loads; an array of
-// them holds eight ("skyboxes[0]"), as an array of components holds blank children.
+// other serialized array and every serialized list is empty, never null.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -164,12 +162,13 @@ namespace UnityEngine
 			{
 				if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
 				Type ft = f.FieldType;
+				if (f.GetValue(c) == null && IsAsset(ft.IsArray ? ft.GetElementType() : ft)) { f.SetValue(c, BlankAssets(f.Name, ft)); continue; }
 				if (f.GetValue(c) == null && (ft.IsArray || (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))))
 				{
 					// A serialized array or list is never null on a loaded object (see the rule at the top of this file).
-					if (!ft.IsArray || !(Fillable(ft.GetElementType()) || IsAsset(ft.GetElementType()))) { f.SetValue(c, ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Activator.CreateInstance(ft)); continue; }
+					if (!ft.IsArray || !Fillable(ft.GetElementType())) { f.SetValue(c, ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Activator.CreateInstance(ft)); continue; }
 					Array elements = Array.CreateInstance(ft.GetElementType(), BlankArrayLength);
-					for (int i = 0; i < BlankArrayLength; i++) elements.SetValue(IsAsset(ft.GetElementType()) ? Resources.Blank(f.Name + "[" + i + "]", ft.GetElementType()) : Child(c, f.Name + "[" + i + "]", ft.GetElementType(), depth), i);
+					for (int i = 0; i < BlankArrayLength; i++) elements.SetValue(Child(c, f.Name + "[" + i + "]", ft.GetElementType(), depth), i);
 					f.SetValue(c, elements);
 					continue;
 				}
@@ -180,7 +179,6 @@ namespace UnityEngine
 						if (!Object.IsAlive(given.GetValue(i) as Object)) given.SetValue(Child(c, f.Name + "[" + i + "]", ft.GetElementType(), depth), i);
 					continue;
 				}
-				if (IsAsset(ft) && f.GetValue(c) == null) { f.SetValue(c, Resources.Blank(f.Name, ft)); continue; }
 				if (!Fillable(ft)) continue;
 				if (Object.IsAlive(f.GetValue(c) as Object)) continue;
 				f.SetValue(c, Child(c, f.Name, ft, depth));
@@ -195,11 +193,23 @@ namespace UnityEngine
 			return ft == typeof(GameObject) || (typeof(Component).IsAssignableFrom(ft) && (ft == typeof(Transform) || (!ft.IsAbstract && !ft.IsInterface)));
 		}
 
-		/// <summary>An engine asset class (not an object, component or ScriptableObject): a reference to one on blank art is a blank asset.</summary>
+		/// <summary>An engine asset class (a texture, cubemap, material, mesh, sound...; not an object, component or ScriptableObject).</summary>
 		static bool IsAsset(Type ft)
 		{
 			return typeof(Object).IsAssignableFrom(ft) && ft != typeof(Object) && ft != typeof(GameObject) && !typeof(Component).IsAssignableFrom(ft)
 				&& !typeof(ScriptableObject).IsAssignableFrom(ft) && !ft.IsAbstract && ft.Assembly == typeof(Object).Assembly;
+		}
+
+		/// <summary>
+		/// A serialized reference to an engine asset on blank art is a blank asset of its class named after the field, as a
+		/// missing asset loads; an array of them holds eight ("skyboxes[0]"), as an array of components holds blank children.
+		/// </summary>
+		static object BlankAssets(string name, Type ft)
+		{
+			if (!ft.IsArray) return Resources.Blank(name, ft);
+			Array assets = Array.CreateInstance(ft.GetElementType(), BlankArrayLength);
+			for (int i = 0; i < BlankArrayLength; i++) assets.SetValue(Resources.Blank(name + "[" + i + "]", ft.GetElementType()), i);
+			return assets;
 		}
 
 		/// <summary>A blank child of the component's object, given as the field's type asks: the object, its transform or a new component of that type.</summary>
