@@ -485,7 +485,8 @@ namespace GameServer
 			long levels = 0;
 			foreach (string hero in heroes)
 			{
-				levels += AddHeroXP(account, hero, xp);
+				JsonObject owned = OwnedHero(account, hero);
+				levels += owned == null ? 0 : AddHeroXP(account, owned, xp);
 			}
 			MissionEvent(account, "WinBattle", times, false, serverNow);
 			AllianceMissionEvent(account, "WinBattle", times, serverNow);
@@ -530,34 +531,6 @@ namespace GameServer
 			profile["Level"] = level;
 			profile["XP"] = total;
 			account.User["levelUp"] = leveledUp;
-		}
-
-		/// <summary>
-		/// Adds XP to an owned hero; each level's XPtoLevel (HeroLevelCost HeroLevel rows) passed
-		/// raises its level, no higher than its rank's MaxLevel (HeroStats). Returns the levels gained.
-		/// </summary>
-		private long AddHeroXP(Account account, string heroId, long xp)
-		{
-			JsonObject hero = ((JsonArray)account.User["CharacterData"]["OwnedCharacters"]).OfType<JsonObject>().FirstOrDefault(c => (string)c["ID"] == heroId);
-			if (hero == null)
-			{
-				return 0;
-			}
-			JsonArray levels = _content.GameData("HeroLevelCost")?["HeroLevel"] as JsonArray ?? new JsonArray();
-			JsonArray ranks = _content.GameData("HeroStats")?[(string)hero["ProtoID"]] as JsonArray;
-			long rank = Protocol.AsLong(hero["Rank"]);
-			long maxLevel = ranks != null && rank < ranks.Count ? Protocol.AsLong(ranks[(int)rank]["MaxLevel"]) : levels.Count;
-			long level = Math.Max(1, Protocol.AsLong(hero["Level"]));
-			long total = Protocol.AsLong(hero["XP"]) + xp;
-			while (level < maxLevel && level <= levels.Count && total >= Protocol.AsLong(levels[(int)level - 1][1]))
-			{
-				total -= Protocol.AsLong(levels[(int)level - 1][1]);
-				level++;
-			}
-			long gained = level - Math.Max(1, Protocol.AsLong(hero["Level"]));
-			hero["Level"] = level;
-			hero["XP"] = total;
-			return gained;
 		}
 
 		private long Wins(Account account, string battleId)

@@ -307,8 +307,12 @@ namespace GameServer
 			return gear;
 		}
 
-		/// <summary>Adds XP and levels the hero up as the HeroLevel table allows, up to its cap.</summary>
-		private void AddHeroXP(Account account, JsonObject hero, long xp)
+		/// <summary>
+		/// Adds XP and levels the hero up as the HeroLevel table allows, up to the lower of its rank's
+		/// MaxLevel (HeroStats) and the player level's cap, where the XP over the cap is dropped.
+		/// Returns the levels gained.
+		/// </summary>
+		private long AddHeroXP(Account account, JsonObject hero, long xp)
 		{
 			JsonArray levels = (JsonArray)_content.GameData("HeroLevelCost")["HeroLevel"];
 			JsonArray playerLevels = (JsonArray)_content.GameData("HeroLevelCost")["PlayerLevel"];
@@ -334,8 +338,10 @@ namespace GameServer
 			{
 				held = 0;
 			}
+			long gained = level - Math.Max(1, Protocol.AsLong(hero["Level"]));
 			hero["Level"] = level;
 			hero["XP"] = held;
+			return gained;
 		}
 
 		/// <summary>Takes the currencies {type: amount} if the player has them all; false (and nothing taken) otherwise.</summary>
