@@ -215,7 +215,7 @@ public class HeroAndPvPJobsTests
 
 		string skills = Play("call " + Tile("hero_vanguard") + " OnIconClicked", "wait 2", "call abilitiesHub OnClick", "wait 2",
 			"call SkillElementTemplate(Clone) OnLevelUpClicked", "wait 1", "tap UpgradeButton/button", "wait 2", "screen");
-		Assert.Contains("ExtraSectionDesc  label=\"[tf_move_vanguard_strike_up2]\"", skills);
+		Assert.Contains("ExtraSectionDesc  label=\"Shield Strike hits harder still.\"", skills);
 		Assert.Contains("\"MoveId\":\"vanguard_strike\",\"CommonLevel\":1", ServerHero("proto_hero_vanguard")["MoveUpgrades"].ToJsonString());
 		Assert.Contains("{\"ID\":\"proto_material_circuit\",\"RK\":0,\"NUM\":3}", User["InventoryData"]["GearMaterials"].ToJsonString());
 	}
