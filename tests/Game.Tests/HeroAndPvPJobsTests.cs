@@ -264,7 +264,7 @@ public class HeroAndPvPJobsTests
 		Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2");
 		string find = Play("call " + Tile("hero_vanguard") + " OnIconClicked", "wait 2", "call rankUpHub OnFindShards", "wait 2", "screen");
 		Assert.Contains("[FindFrameHub]", find);
-		Assert.Contains("title  label=\"[tf_node_c1_1]\"", find);
+		Assert.Contains("title  label=\"First Contact\"", find);
 		string map = Play("call FindElementFragment(Clone) OnClick", "wait 3", "screen");
 		Assert.Contains("[MapPveFrameUIController]", map);
 		Assert.Contains("[MapPanelPvEV2UIController]", map);
