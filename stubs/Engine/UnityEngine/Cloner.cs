@@ -162,6 +162,7 @@ namespace UnityEngine
 			{
 				if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) continue;
 				Type ft = f.FieldType;
+				if (f.GetValue(c) == null && IsAsset(ft.IsArray ? ft.GetElementType() : ft)) { f.SetValue(c, BlankAssets(f.Name, ft)); continue; }
 				if (f.GetValue(c) == null && (ft.IsArray || (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))))
 				{
 					// A serialized array or list is never null on a loaded object (see the rule at the top of this file).
@@ -190,6 +191,25 @@ namespace UnityEngine
 		static bool Fillable(Type ft)
 		{
 			return ft == typeof(GameObject) || (typeof(Component).IsAssignableFrom(ft) && (ft == typeof(Transform) || (!ft.IsAbstract && !ft.IsInterface)));
+		}
+
+		/// <summary>An engine asset class (a texture, cubemap, material, mesh, sound...; not an object, component or ScriptableObject).</summary>
+		static bool IsAsset(Type ft)
+		{
+			return typeof(Object).IsAssignableFrom(ft) && ft != typeof(Object) && ft != typeof(GameObject) && !typeof(Component).IsAssignableFrom(ft)
+				&& !typeof(ScriptableObject).IsAssignableFrom(ft) && !ft.IsAbstract && ft.Assembly == typeof(Object).Assembly;
+		}
+
+		/// <summary>
+		/// A serialized reference to an engine asset on blank art is a blank asset of its class named after the field, as a
+		/// missing asset loads; an array of them holds eight ("skyboxes[0]"), as an array of components holds blank children.
+		/// </summary>
+		static object BlankAssets(string name, Type ft)
+		{
+			if (!ft.IsArray) return Resources.Blank(name, ft);
+			Array assets = Array.CreateInstance(ft.GetElementType(), BlankArrayLength);
+			for (int i = 0; i < BlankArrayLength; i++) assets.SetValue(Resources.Blank(name + "[" + i + "]", ft.GetElementType()), i);
+			return assets;
 		}
 
 		/// <summary>A blank child of the component's object, given as the field's type asks: the object, its transform or a new component of that type.</summary>
