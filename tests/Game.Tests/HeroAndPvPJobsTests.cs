@@ -249,7 +249,7 @@ public class HeroAndPvPJobsTests
 		Assert.Equal(0L, (long)User["InventoryData"]["Shards"]["proto_shard_warden"]);
 		// The tile's unlock effect and reveal are art: their end (which redraws the tile) gives the clicks back.
 		_game.App.GetEventManager().TriggerEvent(new ObjectEvent(HeroPickerItemController.HeroPickerSetClickAbilityEventName, true));
-		// The missions screen, opened before its story mission is done, starts the Bane tutorial (no rate-me until its end, a swap this content lacks); the player is past it:
+		// The missions screen, opened before its story mission is done, starts the extra tutorial (FTUEExtraBaneStarted; no rate-me until its swap step, which this content lacks); the player is past it:
 		_game.App.GetProfile().ProfileData.TryMarkAsSeen(FTUESeenFlags.FTUEExtraBaneSwapEnd, _game.App.GetTrackingManager());
 		// The rank-up armed the rate-me popup (GlobalConfig showRateMeBools): the hub shows it on the return; rating opens the store review page, and it never comes back.
 		Play("call antfarm.yearbook_16_9(Clone) OnBack", "wait 2");
