@@ -66,7 +66,7 @@ public class HeroAndPvPJobsTests
 		Assert.Contains("PlayerName  label=\"" + (string)User["PvPMatchData"]["matches"][0]["battleInstance"]["DefenderUserName"] + "\"", versus);
 		string result = Fight();
 		bool won = (bool)User["PvPMatchData"]["matches"][0]["cleared"];
-		Assert.Contains("titleLabel  label=\"[" + (won ? "tf_victory" : "tf_defeat") + "]\"", result);
+		Assert.Contains("titleLabel  label=\"" + (won ? "Victory!" : "Defeat") + "\"", result);
 		string top = Play("call rewards.ui.pvp_16_9(Clone) OnBack", "wait 10", "call watchtower.pvp_16_9(Clone) SelectTab Top", "wait 3", "screen");
 		Assert.Contains("yourRankNumber  label=\"" + (long)User["PvPMatchData"]["rank"] + "\"", top);
 
