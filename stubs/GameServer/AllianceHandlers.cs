@@ -848,6 +848,7 @@ namespace GameServer
 			JsonNode[] collective = ((JsonArray)mission["CollectiveGoals"]).Where(g => all >= Protocol.AsLong(g["target"])).SelectMany(g => (JsonArray)g["rewards"]).ToArray();
 			JsonArray byRank = mission["contributorRewards"] as JsonArray ?? new JsonArray();
 			long end = Protocol.AsLong(state["start"]) + Protocol.AsLong(mission["durationHours"]) * 3600L;
+			string id = "alliance_mission_" + (string)state["id"] + "_" + Protocol.AsLong(state["start"]);
 			int rank = 0;
 			foreach (var member in points.Where(p => Protocol.AsLong(p.Value) > 0 && Rank(alliance, p.Key) != null).OrderByDescending(p => Protocol.AsLong(p.Value)).ThenBy(p => p.Key, StringComparer.Ordinal).ToList())
 			{
@@ -858,7 +859,6 @@ namespace GameServer
 				{
 					continue;
 				}
-				string id = "alliance_mission_" + (string)state["id"] + "_" + Protocol.AsLong(state["start"]);
 				Inbox(account)[id] = new JsonObject
 				{
 					["id"] = id, ["priority"] = 1, ["type"] = "ClaimableMessage", ["timestamp"] = end, ["expirationDate"] = 0,

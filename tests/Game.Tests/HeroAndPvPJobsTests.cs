@@ -338,7 +338,6 @@ public class HeroAndPvPJobsTests
 			}
 		};
 		BattleJobsTests.ReenterHub(_game);
-		_game.Run("call genericerror_16_9(Clone) OnBack");
 	}
 
 	private static bool _heroRooms;
