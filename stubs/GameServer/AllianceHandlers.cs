@@ -619,7 +619,7 @@ namespace GameServer
 			int rank = 0, myRank = 0;
 			long myScore = 0;
 			string mine = AllianceIdOf(account);
-			foreach (JsonObject a in _alliances.Values.OrderByDescending(a => Protocol.AsLong(a["score"])).ThenBy(a => (string)a["id"], StringComparer.Ordinal))
+			foreach (JsonObject a in AlliancesByScore())
 			{
 				rank++;
 				if ((string)a["id"] == mine)
@@ -834,7 +834,9 @@ namespace GameServer
 		/// <summary>
 		/// An ended mission pays the members who earned points in it, by a claimable inbox message:
 		/// the "contributorRewards" of their rank among them (the most points first, as the
-		/// contributors are listed) and the rewards of the collective goals the alliance reached.
+		/// contributors are listed), the rewards of the collective goals the alliance reached and the
+		/// "leaderboardRewards" of the first tier whose "topRank" holds the alliance's place on the
+		/// leaderboard, which ends with the mission.
 		/// </summary>
 		private void SettleMission(JsonObject alliance, JsonObject state)
 		{
@@ -845,7 +847,10 @@ namespace GameServer
 			}
 			JsonObject points = (JsonObject)state["points"];
 			long all = points.Sum(p => Protocol.AsLong(p.Value));
-			JsonNode[] collective = ((JsonArray)mission["CollectiveGoals"]).Where(g => all >= Protocol.AsLong(g["target"])).SelectMany(g => (JsonArray)g["rewards"]).ToArray();
+			int place = AlliancesByScore().ToList().IndexOf(alliance) + 1;
+			JsonNode tier = ((JsonArray)AllianceMissions()["leaderboardRewards"]).FirstOrDefault(t => place <= Protocol.AsLong(t["topRank"]));
+			JsonNode[] collective = ((JsonArray)mission["CollectiveGoals"]).Where(g => all >= Protocol.AsLong(g["target"])).SelectMany(g => (JsonArray)g["rewards"])
+				.Concat(tier != null ? (JsonArray)tier["Rewards"] : new JsonArray()).ToArray();
 			JsonArray byRank = mission["contributorRewards"] as JsonArray ?? new JsonArray();
 			long end = Protocol.AsLong(state["start"]) + Protocol.AsLong(mission["durationHours"]) * 3600L;
 			string id = "alliance_mission_" + (string)state["id"] + "_" + Protocol.AsLong(state["start"]);
@@ -869,6 +874,12 @@ namespace GameServer
 				};
 				Changed(account);
 			}
+		}
+
+		/// <summary>The alliances as the leaderboard ranks them: the highest score first.</summary>
+		private IEnumerable<JsonObject> AlliancesByScore()
+		{
+			return _alliances.Values.OrderByDescending(a => Protocol.AsLong(a["score"])).ThenBy(a => (string)a["id"], StringComparer.Ordinal);
 		}
 
 		/// <summary>Every alliance that keeps the record of an ended mission is paid for it, whoever's request comes first.</summary>

@@ -77,7 +77,7 @@ namespace GameServer
 						["notice"] = string.Empty,
 						["isPrivate"] = seed["isPrivate"] != null && (bool)seed["isPrivate"],
 						["owner"] = owner,
-						["emblem"] = null,
+						["emblem"] = seed["emblem"]?.DeepClone(),
 						["language"] = (string)seed["language"]
 					},
 					["members"] = members,

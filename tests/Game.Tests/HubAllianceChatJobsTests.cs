@@ -196,7 +196,7 @@ public class HubAllianceChatJobsTests : IDisposable
 	/// Job 25: the hub's alliance-missions button sends a player in no alliance to the join tab;
 	/// once in one, with the personal goal reached by play, it shows the running mission with its
 	/// goals and contributors as the server counts them and collects the goal's reward; the
-	/// leaderboard tab ranks the alliances the server keeps; the ended mission pays its contributors.
+	/// leaderboard tab ranks the alliances the server keeps; the ended mission pays its contributors and its leaderboard place.
 	/// </summary>
 	[Fact]
 	public void Job25_AllianceMissionsShowTheRunningMissionAndTheLeaderboard()
@@ -235,11 +235,13 @@ public class HubAllianceChatJobsTests : IDisposable
 		Do(() => OnScreen("Iron Wolves") && OnScreen("Star Forge") && OnScreen("Silent Order"), "call watchtower.alliance.mission_16_9(Clone) SelectTab 7");
 
 		// When the mission has ended, its contributors are paid by rank through the inbox (the player
-		// first; Vex earned nothing).
+		// first; Vex earned nothing), with the leaderboard's first place (the only alliance that scored).
 		JsonNode first = Send(Me, "AllianceMissionController/GetLeaderboardInfo")["rewards"][0][0];
+		JsonNode top = Send(Me, "AllianceLeaderboardController/GetLeaderboardInfo")["leaderboardRewards"][0]["Rewards"][0];
 		Send(Me, "AllianceMissionController/GetMissionInfo", null, (long)mission["EndTime"] + 1);
-		JsonNode paid = ((JsonObject)ServerUser["Inbox"]).Single(m => m.Key.StartsWith("alliance_mission_")).Value["rewards"][0];
-		Assert.Equal(((string)first["ID"], (long)first["Amount"]), ((string)paid["ID"], (long)paid["Amount"]));
+		JsonArray paid = (JsonArray)((JsonObject)ServerUser["Inbox"]).Single(m => m.Key.StartsWith("alliance_mission_")).Value["rewards"];
+		Assert.Equal(((string)first["ID"], (long)first["Amount"]), ((string)paid[0]["ID"], (long)paid[0]["Amount"]));
+		Assert.Contains(paid, r => (string)r["ID"] == (string)top["ID"] && (long)r["Amount"] == (long)top["Amount"]);
 		Assert.DoesNotContain(((JsonObject)Player("Vex").User["Inbox"]), m => m.Key.StartsWith("alliance_mission_"));
 		Send(Me, "AllianceMemberController/LeaveAlliance");
 	}
