@@ -36,16 +36,6 @@ public class HubAllianceChatJobsTests : IDisposable
 		Assert.True(_game.RunUntil(() => !_game.App.GetUIManager().QueueIsBusy && !_game.App.GetUIManager().IsTransitioning, 20f), "the screens stay busy");
 	}
 
-	/// <summary>Closes the unhandled-error popups that entering the hub queues (see README), which hold back the popups queued after them.</summary>
-	private void CloseErrorPopups()
-	{
-		for (int i = 0; i < 5 && OnScreen("genericerror_16_9(Clone)"); i++)
-		{
-			_game.Run("call genericerror_16_9(Clone) OnBack");
-			_game.Run("wait 0.5");
-		}
-	}
-
 	private string AccountId { get { return _game.App.GetAlvitiaNet().TransactionEngine.Identity.AccountId; } }
 
 	private JsonObject ServerUser { get { return _game.Server.Accounts.Find(AccountId).User; } }
@@ -73,7 +63,7 @@ public class HubAllianceChatJobsTests : IDisposable
 	private void Do(Func<bool> until, params string[] lines)
 	{
 		Idle();
-		CloseErrorPopups();
+		BattleJobsTests.CloseHubPopups(_game);
 		foreach (string line in lines)
 		{
 			_game.Run(line);
@@ -110,7 +100,7 @@ public class HubAllianceChatJobsTests : IDisposable
 	/// <summary>The row of the member or request list that shows the player of that name.</summary>
 	private T Row<T>(string name) where T : UnityEngine.MonoBehaviour
 	{
-		CloseErrorPopups();
+		BattleJobsTests.CloseHubPopups(_game);
 		return UnityEngine.Object.FindObjectsOfType<T>().First(r => r.GetComponentsInChildren<UILabel>(true).Any(l => l.text == name));
 	}
 
@@ -201,7 +191,7 @@ public class HubAllianceChatJobsTests : IDisposable
 	[Fact]
 	public void Job25_AllianceMissionsShowTheRunningMissionAndTheLeaderboard()
 	{
-		CloseErrorPopups();
+		BattleJobsTests.CloseHubPopups(_game);
 		Do(() => OnScreen("Join an alliance"), "call watchtower.ui_16_9(Clone) OnAllianceMissionClick");
 		Do(() => OnScreen("Star Forge (1/30)"), "call popup.ui.basic_16_9(Clone) OnClickButton");
 		Row<AllianceJoinEntryHub>("Star Forge (1/30)").OnButton();

@@ -162,7 +162,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Idle();
 		_game.Run("call store_16_9(Clone) OnBack");
 		Assert.True(_game.RunUntil(() => _game.Find("watchtower.ui_16_9(Clone)") != null, 10f));
-		CloseErrorPopup();
+		BattleJobsTests.CloseHubPopups(_game);
 		_game.Run("call watchtower.ui_16_9(Clone) OnSpecialOfferClick");
 		string popup = SpecialOfferUIController.UIKey + "_16_9(Clone)";
 		Assert.True(_game.RunUntil(() => _game.Find(popup + "/SpecialTab/cardGrid/Container 0 (Featured)/Card0/title") != null, 20f));
@@ -394,19 +394,6 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		LeaveInbox();
 	}
 
-	/// <summary>
-	/// The player closes the unhandled-error popups that entering the hub queues (its camera has no
-	/// strategies in the blank scene), so that the popups the screens queue can show.
-	/// </summary>
-	private void CloseErrorPopup()
-	{
-		while (_game.RunUntil(() => _game.Find("genericerror_16_9(Clone)") != null, 1f))
-		{
-			_game.Run("call genericerror_16_9(Clone) Close");
-			Assert.True(_game.RunUntil(() => _game.Find("genericerror_16_9(Clone)") == null, 10f));
-		}
-	}
-
 	/// <summary>The player leaves the inbox with its back button, back to the hub.</summary>
 	private void LeaveInbox()
 	{
@@ -458,7 +445,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Assert.True(_game.RunUntil(() => Shown(MissionsHub.UIKey), 20f));
 		// The first visit explains the dailies in a popup; the player closes it.
 		Assert.True(_game.RunUntil(() => Shown(MissionsDailiesExplanationHub.UIKey) || _game.Find("genericerror_16_9(Clone)") != null, 10f));
-		CloseErrorPopup();
+		BattleJobsTests.CloseHubPopups(_game);
 		Assert.True(_game.RunUntil(() => Shown(MissionsDailiesExplanationHub.UIKey), 10f));
 		Idle();
 		_game.Run("call " + MissionsDailiesExplanationHub.UIKey + "_16_9(Clone) OnBack");
