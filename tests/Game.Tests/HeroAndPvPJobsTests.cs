@@ -241,7 +241,7 @@ public class HeroAndPvPJobsTests
 		Assert.Equal(2L, (long)ServerHero("proto_hero_vanguard")["Rank"]);
 		Assert.Equal(0L, (long)User["InventoryData"]["Shards"]["proto_shard_vanguard"]);
 		Assert.Null(ServerHero("proto_hero_warden"));
-		Assert.Contains("[HeroRankUpStatsHUB]", _game.Run("screen"));
+		Assert.Contains("itemName  label=\"Strength\"", _game.Run("screen").Split("[HeroRankUpStatsHUB]")[1]);
 
 		Play("call hero.profileV2.rankup.stats_16_9(Clone) OnBack", "wait 1", "call hero.profileV2_16_9(Clone) OnBackClicked", "wait 2",
 			"call 004_pickerPrefab OnTapToUnlockClicked", "wait 2", "call 004_pickerPrefab GoToHeroProfile", "wait 2");
