@@ -279,6 +279,7 @@ public class HubAllianceChatJobsTests : IDisposable
 		Do(_game.InHub, "call watchtower.alliance_16_9(Clone) OnBack");
 
 		Do(() => OnScreen("[ChatPopup]"), "call watchtower.ui_16_9(Clone) OnChatClick");
+		Assert.DoesNotContain("[tf_", _game.Run("screen"));
 		Do(() => OnScreen(MyName + ":[-] Anyone up for a raid?"), "call chatHub/chatInput set_value \"Anyone up for a raid?\"", "call chatHub OnChatSubmit");
 		int lines = UnityEngine.Object.FindObjectsOfType<ChatLineHub>().Length;
 		_game.Run("call chatHub OnChatSubmit");

@@ -94,6 +94,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		LayOutStore();
 		_game.Run("call watchtower.ui_16_9(Clone) OnShopClick");
 		Assert.True(_game.RunUntil(() => _game.Run("screen").Contains("title  label=\"" + T("tf_offer_starter_special") + "\""), 20f));
+		Assert.Contains("purchaseLimitLabel  label=\"1 of 1 left\"", _game.Run("screen"));
 		_game.Run("call CurrencyButtonTab HandleClick");
 		Assert.True(_game.RunUntil(() => _game.Find("CurrencyTab/cardGrid/Container 0 (Regular)/Card2") != null, 10f));
 		string screen = _game.Run("screen");
@@ -473,6 +474,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Assert.True(_game.RunUntil(() => _game.App.GetProfile().MissionManager.IsMissionCompleted("mission_story_welcome"), 20f));
 		Assert.Equal(antimatter + 20, Currency("Antimatter"));
 		Assert.Contains("mission_story_welcome", ((JsonArray)User["MissionDataFinished"]).Select(n => (string)n));
+		Assert.True(_game.RunUntil(() => _game.Run("screen").Contains("titleLabel  label=\"Mission complete\""), 10f));
 
 		// An unfinished daily is listed in progress, with no collect button.
 		_game.Run("tap DailyMissionsTab");
