@@ -139,7 +139,7 @@ public class HeroRankUpStatsHUB : PopupBehaviour
         if (_controller == null)
             return;
 
-        heroName.text = _controller.GetHeroName(_data.CharacterProtoID, heroLibraryUIController.CurrentProfileInspecting);
+        heroName.text = RalveRen.Instance.GetLocalizationManager().T(_controller.GetHeroName(_data.CharacterProtoID, heroLibraryUIController.CurrentProfileInspecting));
         powerBeforeRU.text = _controller.GetPowerBeforeRU(_data.CharacterProtoID, heroLibraryUIController.CurrentProfileInspecting).ToString();
         powerAfterRU.text = _controller.GetPowerAfterRU(_data.CharacterProtoID, heroLibraryUIController.CurrentProfileInspecting).ToString();
 

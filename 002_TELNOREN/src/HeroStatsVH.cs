@@ -80,6 +80,7 @@ public class HeroStatsVH : UIElement
         }
         else
         {
+            heroNameLabel.text = loc.T(heroNameLabel.text);
             nameValueHeaderLabel.text = Helpers.GetLocalizationColor("tf_herostats_name_header", loc);
             descriptionHeaderLabel.text = loc.T("tf_herostats_description_header");
             heroPowerLevel.text = loc.T("tf_herostats_power", "amount", uiController.GetHeroPower(_characterProtoID, _heroLibraryController.CurrentProfileInspecting).ToString(Files.StandardNumberFormat, LocalizationManager.currentCulture));

@@ -159,7 +159,7 @@ public class HeroAndPvPJobsTests
 		string profile = Play("call " + Tile("hero_striker") + " OnIconClicked", "wait 2", "call hero.profileV2_16_9(Clone) OnPowerScroreClicked", "wait 2", "screen");
 		Assert.Contains("[UIHeroProfileHub]", profile);
 		Assert.Contains("[HeroStatsVH]", profile);
-		Assert.Contains("label=\"Striker\"", profile);
+		Assert.Contains("heroNameLabel  label=\"Striker\"", profile);
 		Assert.Contains("label=\"Power ", profile.Substring(profile.IndexOf("hero.profileV2.stats")));
 
 		string bio = Play("call hero.profileV2.stats_16_9(Clone) OnClose", "wait 2", "call hero.profileV2_16_9(Clone) OnBioClicked", "wait 2", "screen");
@@ -237,11 +237,14 @@ public class HeroAndPvPJobsTests
 
 		// The last shard reaches the server; the rank-up's answer brings it to the client.
 		User["InventoryData"]["Shards"]["proto_shard_warden"] = 10;
+		long heroPoints = Currency("HeroPoints");
 		Play("call " + Tile("hero_vanguard") + " OnIconClicked", "wait 2", "call rankUpHub OnRankUpClicked", "wait 3");
 		Assert.Equal(2L, (long)ServerHero("proto_hero_vanguard")["Rank"]);
 		Assert.Equal(0L, (long)User["InventoryData"]["Shards"]["proto_shard_vanguard"]);
 		Assert.Null(ServerHero("proto_hero_warden"));
-		Assert.Contains("[HeroRankUpStatsHUB]", _game.Run("screen"));
+		Assert.Contains("heroName  label=\"Vanguard\"", _game.Run("screen"));
+		// The rank-up panel shows the player's hero points against the rank's cost, and the rank-up spends them.
+		Assert.Equal(heroPoints - 200, Currency("HeroPoints"));
 
 		Play("call hero.profileV2.rankup.stats_16_9(Clone) OnBack", "wait 1", "call hero.profileV2_16_9(Clone) OnBackClicked", "wait 2",
 			"call 004_pickerPrefab OnTapToUnlockClicked", "wait 2", "call 004_pickerPrefab GoToHeroProfile", "wait 2");
