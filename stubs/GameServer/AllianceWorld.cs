@@ -32,7 +32,7 @@ namespace GameServer
 
 		/// <summary>
 		/// Makes the accounts of Data/Server/Alliances.json ("players" without an alliance, and each
-		/// alliance's members with their level and rank) and their alliances, as CreateAlliance and Join
+		/// alliance's members with their level and rank, and its emblem) and their alliances, as CreateAlliance and Join
 		/// keep them.
 		/// </summary>
 		private void MakeAllianceWorld(long now)
@@ -77,7 +77,7 @@ namespace GameServer
 						["notice"] = string.Empty,
 						["isPrivate"] = seed["isPrivate"] != null && (bool)seed["isPrivate"],
 						["owner"] = owner,
-						["emblem"] = null,
+						["emblem"] = seed["emblem"]?.DeepClone(),
 						["language"] = (string)seed["language"]
 					},
 					["members"] = members,
