@@ -242,7 +242,9 @@ public class HeroAndPvPJobsTests
 		Assert.Equal(2L, (long)ServerHero("proto_hero_vanguard")["Rank"]);
 		Assert.Equal(0L, (long)User["InventoryData"]["Shards"]["proto_shard_vanguard"]);
 		Assert.Null(ServerHero("proto_hero_warden"));
-		Assert.Contains("heroName  label=\"Vanguard\"", _game.Run("screen"));
+		string stats = _game.Run("screen").Split("[HeroRankUpStatsHUB]")[1];
+		Assert.Contains("itemName  label=\"Strength\"", stats);
+		Assert.Contains("heroName  label=\"Vanguard\"", stats);
 		// The rank-up panel shows the player's hero points against the rank's cost, and the rank-up spends them.
 		Assert.Equal(heroPoints - 200, Currency("HeroPoints"));
 
