@@ -32,7 +32,7 @@ namespace GameServer
 
 		/// <summary>
 		/// Makes the accounts of Data/Server/Alliances.json ("players" without an alliance, and each
-		/// alliance's members with their level and rank) and their alliances, as CreateAlliance and Join
+		/// alliance's members with their level and rank, and its emblem) and their alliances, as CreateAlliance and Join
 		/// keep them.
 		/// </summary>
 		private void MakeAllianceWorld(long now)
