@@ -122,9 +122,10 @@ public sealed class GameSession : IDisposable
 
 	private static string Capture(Action action)
 	{
-		TextWriter previous = Console.Out;
+		TextWriter previous = Console.Out, errors = Console.Error;
 		var output = new StringWriter();
 		Console.SetOut(output);
+		Console.SetError(output);
 		try
 		{
 			action();
@@ -132,6 +133,7 @@ public sealed class GameSession : IDisposable
 		finally
 		{
 			Console.SetOut(previous);
+			Console.SetError(errors);
 		}
 		return output.ToString();
 	}

@@ -166,8 +166,11 @@ public class HeroAndPvPJobsTests
 		Assert.Contains("[HeroProfileBioHub]", bio);
 
 		// Another player's profile: the alliance join list's leader, inspected, shows that account's teams read-only.
+		// It starts on a hub just entered: entering the superteam room again after another room
+		// tweens the camera before the screen lays out its team (README).
 		AtHub();
 		HeroRooms();
+		BattleJobsTests.ReenterHub(_game);
 		string inspected = Play("call watchtower.ui_16_9(Clone) OnAllianceClick", "wait 3", "call elementGrid/AllianceJoinEntryUI InspectPlayer", "wait 3", "screen");
 		string name = inspected.Split("PlayerName  label=\"")[1].Split('"')[0];
 		JsonObject other = _game.Server.Accounts.All.First(a => a.User != null && (string)a.User["ProfileData"]["Name"] == name).User;
