@@ -72,19 +72,20 @@ public class BattleJobsTests
 		BattlePrefabs();
 		game.App.GetGameStateManager().SwitchToState(WatchtowerState.StateKey, null, true);
 		game.RunUntil(() => game.InHub() && game.Find("watchtower.ui_16_9(Clone)")?.activeInHierarchy == true && !game.App.GetUIManager().QueueIsBusy, 60f);
+		game.Run("wait 1");
 		CloseHubPopups(game);
 	}
 
 	/// <summary>
-	/// Closes the popups the hub queues as it shows, with their own handlers, as a player would: its
-	/// unhandled-error popup and, once the player is past the tutorials, the special offers.
+	/// Closes the popups the hub has queued, with their own handlers, as a player would: its
+	/// unhandled-error popup and, once the player is past the tutorials, the special offers; each
+	/// close gives the next one a second to come. Just after the hub shows, wait a second first.
 	/// </summary>
 	internal static void CloseHubPopups(GameSession game)
 	{
 		string offers = SpecialOfferUIController.UIKey + "_16_9(Clone)";
 		for (int i = 0; i < 4; i++)
 		{
-			game.Run("wait 1");
 			if (game.Find("genericerror_16_9(Clone)") != null)
 			{
 				game.Run("call genericerror_16_9(Clone) OnBack");
@@ -97,6 +98,7 @@ public class BattleJobsTests
 			{
 				return;
 			}
+			game.Run("wait 1");
 		}
 	}
 
@@ -286,6 +288,7 @@ public class BattleJobsTests
 			// A screen the hub's return does not close (the arena's, on the store popup layer) goes with the hub's scene.
 			ReenterHub(game);
 		}
+		game.Run("wait 1");
 		CloseHubPopups(game);
 	}
 

@@ -373,6 +373,7 @@ public class HeroAndPvPJobsTests
 			_game.Run("call " + open + "_16_9(Clone) OnBack");
 			_game.Run("wait 2");
 		}
+		_game.Run("wait 1");
 		BattleJobsTests.CloseHubPopups(_game);
 		Assert.True(_game.RunUntil(() => _game.Find(WatchtowerUIController.UIKey + "_16_9(Clone)") != null, 20f), string.Join("\n", _game.Run("screen").Split('\n').Where(l => l.StartsWith("  ") && !l.StartsWith("   "))));
 	}

@@ -163,6 +163,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Idle();
 		_game.Run("call store_16_9(Clone) OnBack");
 		Assert.True(_game.RunUntil(() => _game.Find("watchtower.ui_16_9(Clone)") != null, 10f));
+		_game.Run("wait 1");
 		BattleJobsTests.CloseHubPopups(_game);
 		_game.Run("call watchtower.ui_16_9(Clone) OnSpecialOfferClick");
 		string popup = SpecialOfferUIController.UIKey + "_16_9(Clone)";
@@ -446,6 +447,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Assert.True(_game.RunUntil(() => Shown(MissionsHub.UIKey), 20f));
 		// The first visit explains the dailies in a popup; the player closes it.
 		Assert.True(_game.RunUntil(() => Shown(MissionsDailiesExplanationHub.UIKey) || _game.Find("genericerror_16_9(Clone)") != null, 10f));
+		_game.Run("wait 1");
 		BattleJobsTests.CloseHubPopups(_game);
 		Assert.True(_game.RunUntil(() => Shown(MissionsDailiesExplanationHub.UIKey), 10f));
 		Idle();
