@@ -188,15 +188,8 @@ public class HeroAndPvPJobsTests
 	public void HeroIsPoweredUpWithXPItemsGearAndSkills()
 	{
 		AtHub();
-		// Art: the XP cart's grid has its columns, the recipe rows their count labels.
+		// Art: the XP cart's grid has its columns.
 		GameSession.Art<UIHeroProfileHub>(UIHeroProfileHub.UIKey).GetComponentInChildren<UIHeroXpShoppingCart>(true).GetComponentInChildren<UIGrid>(true).maxPerLine = 4;
-		foreach (UIWidget row in GameSession.Art<HeroGearPopupHub>(HeroGearPopupHub.UIKey).GetComponentsInChildren<UIWidget>(true).Where(w => w.name.StartsWith("MaterialsWidget")))
-		{
-			Child(row.gameObject, "MatCount").AddComponent<UILabel>();
-		}
-		UnityEngine.GameObject cost = GameSession.Art<SkillTreeHub>(SkillTreeHub.UIKey).ExtraCostMaterialTemplate;
-		Child(cost, "Icon").AddComponent<UISprite>();
-		Child(cost, "MatCount").AddComponent<UILabel>();
 		long heroPoints = Currency("HeroPoints");
 
 		Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2");

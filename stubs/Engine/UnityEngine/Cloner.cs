@@ -212,6 +212,16 @@ namespace UnityEngine
 			return assets;
 		}
 
+		/// <summary>A blank child of the given name, as a prefab's art holds the children its code finds by name.</summary>
+		internal static Transform NamedChild(Transform parent, string name)
+		{
+			GameObject child = new GameObject(name, parent._gameObject._inScene);
+			child._blank = true;
+			child.transform._parent = parent;
+			parent._children.Add(child.transform);
+			return child.transform;
+		}
+
 		/// <summary>A blank child of the component's object, given as the field's type asks: the object, its transform or a new component of that type.</summary>
 		static object Child(Component c, string name, Type ft, int depth)
 		{

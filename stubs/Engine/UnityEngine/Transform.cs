@@ -137,7 +137,7 @@ namespace UnityEngine
 		public void SetAsFirstSibling() { SetSiblingIndex(0); }
 		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
-		/// <summary>A descendant by name or by a path "A/B/C" (".." goes up).</summary>
+		/// <summary>A descendant by name or by a path "A/B/C" (".." goes up); on blank art, one the code names is grown.</summary>
 		public Transform Find(string n)
 		{
 			if (n == null) return null;
@@ -148,6 +148,8 @@ namespace UnityEngine
 				if (part == "..") { t = t._parent; if (t is null) return null; continue; }
 				Transform next = null;
 				foreach (Transform c in t._children) if (c._gameObject.name == part) { next = c; break; }
+				// blank art holds the children that the code finds by a fixed name (CodeNamedChildren)
+				if (next is null && t._gameObject._blank && CodeNamedChildren.Contains(n)) next = Blanks.NamedChild(t, part);
 				if (next is null) return null;
 				t = next;
 			}
