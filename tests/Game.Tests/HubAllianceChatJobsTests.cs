@@ -279,13 +279,6 @@ public class HubAllianceChatJobsTests : IDisposable
 		Assert.Equal(lines, UnityEngine.Object.FindObjectsOfType<ChatLineHub>().Length);
 		Do(_game.InHub, "call chat.popup_16_9(Clone) OnBack");
 
-		// Prefabs are art: the chat feed toggles' check marks are sprites, which the options restyle.
-		OptionsUIController options = GameSession.Art<OptionsUIController>(OptionsUIController.UIKey);
-		foreach (string feed in new[] { "EnableChatFeed", "EnableChatFeedCombat" })
-		{
-			UIToggle toggle = (UIToggle)typeof(OptionsUIController).GetField(feed, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(options);
-			toggle.activeSprite = StoreAndRewardsJobsTests.Widget<UISprite>(toggle, "checkmark");
-		}
 		Do(() => OnScreen("[OptionsUIController]"), "call watchtower.ui_16_9(Clone) OnOptionsClick");
 		Do(() => !_game.App.GetOptionsManager().GetBool(OptionsManager.ChatKey, true), "call EnableChat set_value false", "call options_16_9(Clone) OnEnableChatToggle");
 		Do(() => OnScreen("Chat is off"), "call options_16_9(Clone) OnBackClicked", "call watchtower.ui_16_9(Clone) OnChatClick");

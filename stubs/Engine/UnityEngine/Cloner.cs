@@ -181,7 +181,7 @@ namespace UnityEngine
 				}
 				if (!Fillable(ft)) continue;
 				if (Object.IsAlive(f.GetValue(c) as Object)) continue;
-				f.SetValue(c, Child(c, f.Name, ft, depth));
+				f.SetValue(c, Child(c, f.Name, CodeNamedChildren.CastOf(f) ?? ft, depth));
 			}
 		}
 

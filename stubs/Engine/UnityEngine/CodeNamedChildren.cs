@@ -1,7 +1,8 @@
-// Stand-in for the Unity engine: the children that the game's code finds by a fixed name and uses at once. A prefab's art holds
-// the children its code looks up by a name written in the code and uses without a check (Transform.Find("MatCount").GetComponent);
-// a name the code builds at run time ("Item: " + id) names a child the code made itself and makes again when it is not found, and
-// one the code checks first may be missing from the art, so blank art grows only the former.
+// Stand-in for the Unity engine: what the game's code asks of a prefab's children and fields, read from its method bodies, for the
+// rules of blank art. A prefab's art holds the children its code looks up by a name written in the code and uses without a check
+// (Transform.Find("MatCount").GetComponent); a name the code builds at run time ("Item: " + id) names a child the code made itself
+// and makes again when it is not found, and one the code checks first may be missing from the art, so blank art grows only the
+// former. A serialized field holds in the art an object of the class the code takes it as ("activeSprite as UISprite").
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,18 +13,28 @@ namespace UnityEngine
 	internal static class CodeNamedChildren
 	{
 		static HashSet<string> _names;
+		static Dictionary<string, Type> _casts;
 
 		/// <summary>True when the game's components pass this name as a string literal to Transform.Find or FindChild and use the child at once.</summary>
 		internal static bool Contains(string name)
 		{
-			if (_names == null) _names = Collect();
+			if (_names == null) Collect();
 			return _names.Contains(name);
 		}
 
-		/// <summary>The literals loaded (ldstr) just before a call of Transform.Find or FindChild in the methods of the game's components and of the classes nested in them.</summary>
-		static HashSet<string> Collect()
+		/// <summary>The subclass of the field's type that the game's components cast the field's value to (isinst or castclass just after ldfld), or null.</summary>
+		internal static Type CastOf(FieldInfo field)
+		{
+			if (_casts == null) Collect();
+			Type t;
+			return _casts.TryGetValue(field.DeclaringType.FullName + "." + field.Name, out t) ? t : null;
+		}
+
+		/// <summary>Reads the methods of the game's components and of the classes nested in them.</summary>
+		static void Collect()
 		{
 			HashSet<string> names = new HashSet<string>();
+			Dictionary<string, Type> casts = new Dictionary<string, Type>();
 			const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 			IEnumerable<Type> types = AppDomain.CurrentDomain.GetAssemblies().Where(a => a != typeof(Object).Assembly && !a.IsDynamic)
 				.SelectMany(CodeReferences.Types).Where(t => { for (Type o = t; o != null; o = o.DeclaringType) if (typeof(Component).IsAssignableFrom(o)) return true; return false; });
@@ -35,17 +46,29 @@ namespace UnityEngine
 					if (il == null) continue;
 					for (int i = 0; i + 9 < il.Length; i++)
 					{
-						if (il[i] != 0x72 || il[i + 4] != 0x70 || (il[i + 5] != 0x28 && il[i + 5] != 0x6F)) continue;
 						try
 						{
-							MethodBase called = m.Module.ResolveMethod(BitConverter.ToInt32(il, i + 6));
-							if (called.DeclaringType == typeof(Transform) && (called.Name == "Find" || called.Name == "FindChild") && UsedAtOnce(il, i + 10))
-								names.Add(m.Module.ResolveString(BitConverter.ToInt32(il, i + 1)));
+							// ldstr "name"; call(virt) Transform.Find/FindChild
+							if (il[i] == 0x72 && il[i + 4] == 0x70 && (il[i + 5] == 0x28 || il[i + 5] == 0x6F))
+							{
+								MethodBase called = m.Module.ResolveMethod(BitConverter.ToInt32(il, i + 6));
+								if (called.DeclaringType == typeof(Transform) && (called.Name == "Find" || called.Name == "FindChild") && UsedAtOnce(il, i + 10))
+									names.Add(m.Module.ResolveString(BitConverter.ToInt32(il, i + 1)));
+							}
+							// ldfld field; isinst/castclass type
+							else if (il[i] == 0x7B && (il[i + 4] == 0x04 || il[i + 4] == 0x0A) && (il[i + 5] == 0x75 || il[i + 5] == 0x74))
+							{
+								FieldInfo f = m.Module.ResolveField(BitConverter.ToInt32(il, i + 1));
+								Type to = m.Module.ResolveType(BitConverter.ToInt32(il, i + 6));
+								if (to != f.FieldType && f.FieldType.IsAssignableFrom(to) && typeof(Component).IsAssignableFrom(to) && !to.IsAbstract)
+									casts[f.DeclaringType.FullName + "." + f.Name] = to;
+							}
 						}
 						catch (Exception) { }
 					}
 				}
-			return names;
+			_casts = casts;
+			_names = names;
 		}
 
 		/// <summary>
