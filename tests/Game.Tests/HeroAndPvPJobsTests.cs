@@ -148,8 +148,6 @@ public class HeroAndPvPJobsTests
 	public void HeroLibraryOpensAndProfileIsInspected()
 	{
 		AtHub();
-		// The stats popup's rows alternate the background sprites that the art names.
-		Serialized(GameSession.Art<HeroStatsVH>(HeroStatsVH.UIKey).GetComponentInChildren<HeroStatsDescVH>(true), "backgroundSpriteNames", new[] { "row_a", "row_b" });
 
 		string library = Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2", "screen");
 		Assert.Contains("[HeroLibraryHub]", library);
@@ -188,8 +186,6 @@ public class HeroAndPvPJobsTests
 	public void HeroIsPoweredUpWithXPItemsGearAndSkills()
 	{
 		AtHub();
-		// Art: the XP cart's grid has its columns.
-		GameSession.Art<UIHeroProfileHub>(UIHeroProfileHub.UIKey).GetComponentInChildren<UIHeroXpShoppingCart>(true).GetComponentInChildren<UIGrid>(true).maxPerLine = 4;
 		long heroPoints = Currency("HeroPoints");
 
 		Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2");
@@ -224,8 +220,6 @@ public class HeroAndPvPJobsTests
 	public void HeroIsRankedUpAndALockedHeroUnlocks()
 	{
 		AtHub();
-		// Art: the rank-up stats rows alternate the background sprites the art names.
-		GameSession.Art<HeroRankUpStatsHUB>("hero.profileV2.rankup.stats").statDescTemplate.backgroundSpriteNames = new[] { "row_a", "row_b" };
 
 		string library = Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2", "screen");
 		Assert.Contains("shardQuantity  label=\"9/10\"", library.Substring(library.IndexOf("004_pickerPrefab")));
@@ -392,11 +386,5 @@ public class HeroAndPvPJobsTests
 			child.SetParent(parent.transform);
 		}
 		return child.gameObject;
-	}
-
-	/// <summary>Sets a private serialized field, as the art's serialized data would.</summary>
-	private static void Serialized(object component, string field, object value)
-	{
-		component.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(component, value);
 	}
 }

@@ -4,7 +4,8 @@
 // concrete component class) eight blank elements, blank children named after the field and the index ("chatLineBuffer[0]"),
 // enough for what the code indexes without knowing the art (lines of a ticker, sectors of a wheel, slots of a 3-on-3
 // layout); an array the class itself makes with a length (new StoreCardHub[4]) keeps it, its empty slots blank elements; every
-// other serialized array and every serialized list is empty, never null.
+// other serialized array is empty (one blank value where the code cycles through it by index, CodeArtAssumptions) and every
+// serialized list is empty, never null.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -166,7 +167,7 @@ namespace UnityEngine
 				if (f.GetValue(c) == null && (ft.IsArray || (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))))
 				{
 					// A serialized array or list is never null on a loaded object (see the rule at the top of this file).
-					if (!ft.IsArray || !Fillable(ft.GetElementType())) { f.SetValue(c, ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Activator.CreateInstance(ft)); continue; }
+					if (!ft.IsArray || !Fillable(ft.GetElementType())) { f.SetValue(c, ft.IsArray ? BlankValues(ft.GetElementType(), CodeArtAssumptions.Divides(f) ? 1 : 0) : Activator.CreateInstance(ft)); continue; }
 					Array elements = Array.CreateInstance(ft.GetElementType(), BlankArrayLength);
 					for (int i = 0; i < BlankArrayLength; i++) elements.SetValue(Child(c, f.Name + "[" + i + "]", ft.GetElementType(), depth), i);
 					f.SetValue(c, elements);
@@ -179,10 +180,19 @@ namespace UnityEngine
 						if (!Object.IsAlive(given.GetValue(i) as Object)) given.SetValue(Child(c, f.Name + "[" + i + "]", ft.GetElementType(), depth), i);
 					continue;
 				}
+				if (ft == typeof(int) && (int)f.GetValue(c) == 0 && CodeArtAssumptions.Divides(f)) f.SetValue(c, 1);
 				if (!Fillable(ft)) continue;
 				if (Object.IsAlive(f.GetValue(c) as Object)) continue;
-				f.SetValue(c, Child(c, f.Name, CodeNamedChildren.CastOf(f) ?? ft, depth));
+				f.SetValue(c, Child(c, f.Name, CodeArtAssumptions.CastOf(f) ?? ft, depth));
 			}
+		}
+
+		/// <summary>An array of blank values (strings empty, as Unity loads them, never null).</summary>
+		static Array BlankValues(Type element, int length)
+		{
+			Array values = Array.CreateInstance(element, length);
+			if (element == typeof(string)) for (int i = 0; i < length; i++) values.SetValue(string.Empty, i);
+			return values;
 		}
 
 		/// <summary>The number of blank elements of a serialized array of objects or components on blank art.</summary>

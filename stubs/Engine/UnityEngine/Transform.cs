@@ -148,8 +148,8 @@ namespace UnityEngine
 				if (part == "..") { t = t._parent; if (t is null) return null; continue; }
 				Transform next = null;
 				foreach (Transform c in t._children) if (c._gameObject.name == part) { next = c; break; }
-				// blank art holds the children that the code finds by a fixed name (CodeNamedChildren)
-				if (next is null && t._gameObject._blank && CodeNamedChildren.Contains(n)) next = Blanks.NamedChild(t, part);
+				// blank art holds the children that the code finds by a fixed name (CodeArtAssumptions)
+				if (next is null && t._gameObject._blank && CodeArtAssumptions.NamesChild(n)) next = Blanks.NamedChild(t, part);
 				if (next is null) return null;
 				t = next;
 			}

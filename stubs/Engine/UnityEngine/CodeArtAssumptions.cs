@@ -2,7 +2,8 @@
 // rules of blank art. A prefab's art holds the children its code looks up by a name written in the code and uses without a check
 // (Transform.Find("MatCount").GetComponent); a name the code builds at run time ("Item: " + id) names a child the code made itself
 // and makes again when it is not found, and one the code checks first may be missing from the art, so blank art grows only the
-// former. A serialized field holds in the art an object of the class the code takes it as ("activeSprite as UISprite").
+// former. A serialized field holds in the art an object of the class the code takes it as ("activeSprite as UISprite"), an int that
+// the code divides by is 1, not 0 (a grid's maxPerLine), and an array that it cycles through by index holds one blank value (row sprite names).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,13 +11,14 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	internal static class CodeNamedChildren
+	internal static class CodeArtAssumptions
 	{
 		static HashSet<string> _names;
 		static Dictionary<string, Type> _casts;
+		static HashSet<string> _divisors;
 
 		/// <summary>True when the game's components pass this name as a string literal to Transform.Find or FindChild and use the child at once.</summary>
-		internal static bool Contains(string name)
+		internal static bool NamesChild(string name)
 		{
 			if (_names == null) Collect();
 			return _names.Contains(name);
@@ -30,11 +32,19 @@ namespace UnityEngine
 			return _casts.TryGetValue(field.DeclaringType.FullName + "." + field.Name, out t) ? t : null;
 		}
 
+		/// <summary>True when the game's components divide by the int field, or take an index modulo the array field's length (cycle through it).</summary>
+		internal static bool Divides(FieldInfo field)
+		{
+			if (_divisors == null) Collect();
+			return _divisors.Contains(field.DeclaringType.FullName + "." + field.Name);
+		}
+
 		/// <summary>Reads the methods of the game's components and of the classes nested in them.</summary>
 		static void Collect()
 		{
 			HashSet<string> names = new HashSet<string>();
 			Dictionary<string, Type> casts = new Dictionary<string, Type>();
+			HashSet<string> divisors = new HashSet<string>();
 			const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 			IEnumerable<Type> types = AppDomain.CurrentDomain.GetAssemblies().Where(a => a != typeof(Object).Assembly && !a.IsDynamic)
 				.SelectMany(CodeReferences.Types).Where(t => { for (Type o = t; o != null; o = o.DeclaringType) if (typeof(Component).IsAssignableFrom(o)) return true; return false; });
@@ -65,8 +75,20 @@ namespace UnityEngine
 							}
 						}
 						catch (Exception) { }
+						try
+						{
+							// ldfld int; div or rem: a divisor. ldfld array; ldlen; conv.i4; rem: an array cycled through by index.
+							if (il[i] == 0x7B && (il[i + 4] == 0x04 || il[i + 4] == 0x0A) && (il[i + 5] == 0x5B || il[i + 5] == 0x5D
+								|| (il[i + 5] == 0x8E && il[i + 6] == 0x69 && il[i + 7] == 0x5D)))
+							{
+								FieldInfo f = m.Module.ResolveField(BitConverter.ToInt32(il, i + 1));
+								if (f.FieldType == typeof(int) || f.FieldType.IsArray) divisors.Add(f.DeclaringType.FullName + "." + f.Name);
+							}
+						}
+						catch (Exception) { }
 					}
 				}
+			_divisors = divisors;
 			_casts = casts;
 			_names = names;
 		}
