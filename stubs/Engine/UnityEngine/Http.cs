@@ -21,7 +21,9 @@ namespace UnityEngine
 
 	internal static class Http
 	{
-		static readonly HttpClient _client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true, UseProxy = false }) { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
+		// An idle connection is let go before a listener's keep-alive timeout (15 s in .NET's HttpListener), so a request
+		// never goes out on a connection the server is closing at that moment (a reset, where the engine would get its answer).
+		static readonly HttpClient _client = new HttpClient(new SocketsHttpHandler { AllowAutoRedirect = true, UseProxy = false, PooledConnectionIdleTimeout = TimeSpan.FromSeconds(5) }) { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
 
 		/// <summary>Starts the request; onDone runs at the start of a frame once the answer is in.</summary>
 		internal static CancellationTokenSource Send(string url, string method, byte[] body, IDictionary<string, string> headers, int timeoutSeconds, Action<HttpResult> onDone)
