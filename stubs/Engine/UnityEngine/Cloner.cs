@@ -236,10 +236,7 @@ namespace UnityEngine
 		static object Child(Component c, string name, Type ft, int depth)
 		{
 			bool isGo = ft == typeof(GameObject);
-			GameObject child = new GameObject(name, c.gameObject._inScene);
-			child._blank = true;
-			child.transform._parent = c.transform;
-			c.transform._children.Add(child.transform);
+			GameObject child = NamedChild(c.transform, name).gameObject;
 			object value;
 			if (isGo) value = child;
 			else if (ft == typeof(Transform)) value = child.transform;

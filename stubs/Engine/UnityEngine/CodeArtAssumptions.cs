@@ -29,14 +29,14 @@ namespace UnityEngine
 		{
 			if (_casts == null) Collect();
 			Type t;
-			return _casts.TryGetValue(field.DeclaringType.FullName + "." + field.Name, out t) ? t : null;
+			return _casts.TryGetValue(Key(field), out t) ? t : null;
 		}
 
 		/// <summary>True when the game's components divide by the int field, or take an index modulo the array field's length (cycle through it).</summary>
 		internal static bool Divides(FieldInfo field)
 		{
 			if (_divisors == null) Collect();
-			return _divisors.Contains(field.DeclaringType.FullName + "." + field.Name);
+			return _divisors.Contains(Key(field));
 		}
 
 		/// <summary>Reads the methods of the game's components and of the classes nested in them.</summary>
@@ -45,52 +45,51 @@ namespace UnityEngine
 			HashSet<string> names = new HashSet<string>();
 			Dictionary<string, Type> casts = new Dictionary<string, Type>();
 			HashSet<string> divisors = new HashSet<string>();
-			const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 			IEnumerable<Type> types = AppDomain.CurrentDomain.GetAssemblies().Where(a => a != typeof(Object).Assembly && !a.IsDynamic)
 				.SelectMany(CodeReferences.Types).Where(t => { for (Type o = t; o != null; o = o.DeclaringType) if (typeof(Component).IsAssignableFrom(o)) return true; return false; });
-			foreach (Type t in types)
-				foreach (MethodBase m in t.GetMethods(all).Cast<MethodBase>().Concat(t.GetConstructors(all)))
+			foreach (KeyValuePair<MethodBase, byte[]> body in types.SelectMany(CodeReferences.Bodies))
+			{
+				Module module = body.Key.Module;
+				byte[] il = body.Value;
+				for (int i = 0; i + 9 < il.Length; i++)
 				{
-					byte[] il;
-					try { il = m.GetMethodBody()?.GetILAsByteArray(); } catch (Exception) { continue; }
-					if (il == null) continue;
-					for (int i = 0; i + 9 < il.Length; i++)
+					bool ldfld = il[i] == 0x7B && (il[i + 4] == 0x04 || il[i + 4] == 0x0A);
+					try
 					{
-						try
+						// ldstr "name"; call(virt) Transform.Find/FindChild
+						if (il[i] == 0x72 && il[i + 4] == 0x70 && (il[i + 5] == 0x28 || il[i + 5] == 0x6F))
 						{
-							// ldstr "name"; call(virt) Transform.Find/FindChild
-							if (il[i] == 0x72 && il[i + 4] == 0x70 && (il[i + 5] == 0x28 || il[i + 5] == 0x6F))
-							{
-								MethodBase called = m.Module.ResolveMethod(BitConverter.ToInt32(il, i + 6));
-								if (called.DeclaringType == typeof(Transform) && (called.Name == "Find" || called.Name == "FindChild") && UsedAtOnce(il, i + 10))
-									names.Add(m.Module.ResolveString(BitConverter.ToInt32(il, i + 1)));
-							}
-							// ldfld field; isinst/castclass type
-							else if (il[i] == 0x7B && (il[i + 4] == 0x04 || il[i + 4] == 0x0A) && (il[i + 5] == 0x75 || il[i + 5] == 0x74))
-							{
-								FieldInfo f = m.Module.ResolveField(BitConverter.ToInt32(il, i + 1));
-								Type to = m.Module.ResolveType(BitConverter.ToInt32(il, i + 6));
-								if (to != f.FieldType && f.FieldType.IsAssignableFrom(to) && typeof(Component).IsAssignableFrom(to) && !to.IsAbstract)
-									casts[f.DeclaringType.FullName + "." + f.Name] = to;
-							}
+							MethodBase called = module.ResolveMethod(BitConverter.ToInt32(il, i + 6));
+							if (called.DeclaringType == typeof(Transform) && (called.Name == "Find" || called.Name == "FindChild") && UsedAtOnce(il, i + 10))
+								names.Add(module.ResolveString(BitConverter.ToInt32(il, i + 1)));
 						}
-						catch (Exception) { }
-						try
+						// ldfld field; isinst/castclass type
+						else if (ldfld && (il[i + 5] == 0x75 || il[i + 5] == 0x74))
 						{
-							// ldfld int; div or rem: a divisor. ldfld array; ldlen; conv.i4; rem: an array cycled through by index.
-							if (il[i] == 0x7B && (il[i + 4] == 0x04 || il[i + 4] == 0x0A) && (il[i + 5] == 0x5B || il[i + 5] == 0x5D
-								|| (il[i + 5] == 0x8E && il[i + 6] == 0x69 && il[i + 7] == 0x5D)))
-							{
-								FieldInfo f = m.Module.ResolveField(BitConverter.ToInt32(il, i + 1));
-								if (f.FieldType == typeof(int) || f.FieldType.IsArray) divisors.Add(f.DeclaringType.FullName + "." + f.Name);
-							}
+							FieldInfo f = module.ResolveField(BitConverter.ToInt32(il, i + 1));
+							Type to = module.ResolveType(BitConverter.ToInt32(il, i + 6));
+							if (to != f.FieldType && f.FieldType.IsAssignableFrom(to) && typeof(Component).IsAssignableFrom(to) && !to.IsAbstract)
+								casts[Key(f)] = to;
 						}
-						catch (Exception) { }
+						// ldfld int; div or rem: a divisor. ldfld array; ldlen; conv.i4; rem: an array cycled through by index.
+						else if (ldfld && (il[i + 5] == 0x5B || il[i + 5] == 0x5D || (il[i + 5] == 0x8E && il[i + 6] == 0x69 && il[i + 7] == 0x5D)))
+						{
+							FieldInfo f = module.ResolveField(BitConverter.ToInt32(il, i + 1));
+							if (f.FieldType == typeof(int) || f.FieldType.IsArray) divisors.Add(Key(f));
+						}
 					}
+					catch (Exception) { }
 				}
+			}
 			_divisors = divisors;
 			_casts = casts;
 			_names = names;
+		}
+
+		/// <summary>A field's key: the same field, whether resolved from a method body or read from its class.</summary>
+		static string Key(FieldInfo field)
+		{
+			return field.DeclaringType.FullName + "." + field.Name;
 		}
 
 		/// <summary>

@@ -22,14 +22,24 @@ namespace UnityEngine
 			catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
 		}
 
-		/// <summary>The members that the type's own methods and constructors call or whose fields they use, in the order met.</summary>
-		internal static IEnumerable<MemberInfo> Referenced(Type t)
+		/// <summary>The type's own methods and constructors that have a body, with its IL.</summary>
+		internal static IEnumerable<KeyValuePair<MethodBase, byte[]>> Bodies(Type t)
 		{
 			foreach (MethodBase m in t.GetMethods(All).Cast<MethodBase>().Concat(t.GetConstructors(All)))
 			{
 				byte[] il;
 				try { il = m.GetMethodBody()?.GetILAsByteArray(); } catch (Exception) { continue; }
-				if (il == null) continue;
+				if (il != null) yield return new KeyValuePair<MethodBase, byte[]>(m, il);
+			}
+		}
+
+		/// <summary>The members that the type's own methods and constructors call or whose fields they use, in the order met.</summary>
+		internal static IEnumerable<MemberInfo> Referenced(Type t)
+		{
+			foreach (KeyValuePair<MethodBase, byte[]> body in Bodies(t))
+			{
+				MethodBase m = body.Key;
+				byte[] il = body.Value;
 				for (int i = 0; i + 4 < il.Length; i++)
 				{
 					if (!MemberOps.Contains(il[i]) || !MemberTables.Contains(il[i + 4])) continue;
