@@ -180,7 +180,7 @@ public class BattleJobsTests
 	/// Taps the hub's campaign room, laid out as the scene holds it: a blank placeholder with the
 	/// empty lists of ambient spawn nodes and effects the scene would serialize.
 	/// </summary>
-	private string TapCampaignRoom()
+	internal static string TapCampaignRoom(GameSession game)
 	{
 		MapFramePrefab();
 		VersusPrefab();
@@ -189,8 +189,8 @@ public class BattleJobsTests
 		room.roomName = MapWatchtowerRoom.RoomName;
 		room.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
 		room.toggleableVFX = new GameObject[0];
-		room.Setup(_game.App, null);
-		string log = _game.Run("tap " + room.name) + _game.Run("wait 3");
+		room.Setup(game.App, null);
+		string log = game.Run("tap " + room.name) + game.Run("wait 3");
 		UnityEngine.Object.Destroy(room.gameObject);
 		return log;
 	}
@@ -257,13 +257,13 @@ public class BattleJobsTests
 		}, seconds);
 	}
 
-	private void BackToHub()
+	internal static void BackToHub(GameSession game)
 	{
-		ToHubScreen(_game);
+		ToHubScreen(game);
 		// Back on the hub's screen the last room stays active, exited: the hub is entered afresh.
-		if (_game.InHub() && ((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetActiveRoom() != null)
+		if (game.InHub() && ((WatchtowerState)game.App.GetGameStateManager().GetCurrentState()).GetActiveRoom() != null)
 		{
-			ReenterHub(_game);
+			ReenterHub(game);
 		}
 	}
 
@@ -302,11 +302,11 @@ public class BattleJobsTests
 	[Fact]
 	public void AHeadlessCampaignBattleFromTheHubIsChargedWonAndRewarded()
 	{
-		BackToHub();
+		BackToHub(_game);
 		EnsureHubRooms(_game);
 		long matter = Currency("Matter");
 		long xp = _game.App.GetProfile().ProfileData.XP + _game.App.GetProfile().ProfileData.Level * 100000L;
-		string log = TapCampaignRoom();
+		string log = TapCampaignRoom(_game);
 		Assert.True(_game.RunUntil(() => _game.Find("mappanelpve_16_9(Clone)")?.activeInHierarchy == true && !_game.App.GetUIManager().QueueIsBusy, 20f), log + _game.Run("screen"));
 		Assert.NotNull(_game.Find("map.frame.pve_16_9(Clone)"));
 		MapNodeItem node = ((MapWatchtowerRoom)((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetRoom(MapWatchtowerRoom.RoomName)).mapManager.SelectedNode;
@@ -348,7 +348,7 @@ public class BattleJobsTests
 		EnsureHubRooms(_game);
 
 		// Back on the map: the locked node takes no tap; the next node's team breaks its condition and is refused.
-		log = TapCampaignRoom();
+		log = TapCampaignRoom(_game);
 		MapManager map = ((MapWatchtowerRoom)((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetRoom(MapWatchtowerRoom.RoomName)).mapManager;
 		Assert.True(_game.RunUntil(() => map.SelectedNode?.NodeId == "node_2" && _game.Find("mappanelpve_16_9(Clone)")?.activeInHierarchy == true, 20f), log + map.SelectedNode?.NodeId + _game.Run("screen"));
 		UICamera.Tap(map.FindMapNode("node_3").gameObject);
@@ -383,7 +383,7 @@ public class BattleJobsTests
 		Assert.Equal(0L, (long)User["ProfileData"]["Currencies"]["AutoResolveTicket"]);
 		Assert.Equal(energy - 6 * tickets, (long)User["ProfileData"]["Currencies"]["Energy"]);
 		_game.Run("call rewards.ui.nobattle_16_9(Clone) OnBack");
-		BackToHub();
+		BackToHub(_game);
 	}
 
 	/// <summary>The arena scene's layout, laid out as each arena scene loads.</summary>
@@ -400,22 +400,22 @@ public class BattleJobsTests
 	private void FightFirstNode()
 	{
 		UnityEngine.SceneManagement.SceneManager.sceneLoaded += ArenaLayout;
-		FirstNodesVersus();
+		FirstNodesVersus(_game);
 		Assert.DoesNotContain("EXCEPTION", _game.Run("call versus_16_9(Clone) OnFightClicked"));
 		Assert.True(_game.RunUntil(() => _game.Find("battle.controls_16_9(Clone)")?.activeInHierarchy == true && _game.Find("rpg.affinitywheelbattleHud_16_9(Clone)")?.activeInHierarchy == true, 60f), _game.Run("screen"));
 	}
 
 	/// <summary>The versus screen of the campaign map's first node, from the hub's campaign room and the node's panel.</summary>
-	private void FirstNodesVersus()
+	internal static void FirstNodesVersus(GameSession game)
 	{
-		BackToHub();
-		EnsureHubRooms(_game);
-		TapCampaignRoom();
-		MapManager map = ((MapWatchtowerRoom)((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetRoom(MapWatchtowerRoom.RoomName)).mapManager;
+		BackToHub(game);
+		EnsureHubRooms(game);
+		TapCampaignRoom(game);
+		MapManager map = ((MapWatchtowerRoom)((WatchtowerState)game.App.GetGameStateManager().GetCurrentState()).GetRoom(MapWatchtowerRoom.RoomName)).mapManager;
 		UICamera.Tap(map.FindMapNode("node_1").gameObject);
-		Assert.True(_game.RunUntil(() => map.SelectedNode?.NodeId == "node_1" && _game.Find("mappanelpve_16_9(Clone)")?.activeInHierarchy == true && !_game.App.GetUIManager().QueueIsBusy, 20f), _game.Run("screen"));
-		_game.Run("call mappanelpve_16_9(Clone) OnBattleClicked");
-		Assert.True(_game.RunUntil(() => _game.Find("versus_16_9(Clone)")?.activeInHierarchy == true && !_game.App.GetUIManager().QueueIsBusy, 20f), _game.Run("screen"));
+		Assert.True(game.RunUntil(() => map.SelectedNode?.NodeId == "node_1" && game.Find("mappanelpve_16_9(Clone)")?.activeInHierarchy == true && !game.App.GetUIManager().QueueIsBusy, 20f), game.Run("screen"));
+		game.Run("call mappanelpve_16_9(Clone) OnBattleClicked");
+		Assert.True(game.RunUntil(() => game.Find("versus_16_9(Clone)")?.activeInHierarchy == true && !game.App.GetUIManager().QueueIsBusy, 20f), game.Run("screen"));
 	}
 
 	/// <summary>
@@ -462,7 +462,7 @@ public class BattleJobsTests
 		bool onMap = _game.RunUntil(() => _game.InHub() && _game.Find("map.frame.pve_16_9(Clone)")?.activeInHierarchy == true, 60f);
 		UnityEngine.SceneManagement.SceneManager.sceneLoaded -= ArenaLayout;
 		Assert.True(onMap, _game.Run("screen"));
-		BackToHub();
+		BackToHub(_game);
 	}
 
 	/// <summary>
@@ -485,7 +485,7 @@ public class BattleJobsTests
 		Assert.Equal(string.Empty, (string)User["ProfileData"]["PvEBattleID"]);
 		Assert.Empty((JsonArray)User["BattleInstances"]);
 		Assert.Equal(wins, (long?)User["MapStateData"]?["MapState"]?[battleId] ?? 0);
-		BackToHub();
+		BackToHub(_game);
 	}
 
 	/// <summary>
@@ -496,7 +496,7 @@ public class BattleJobsTests
 	[Fact]
 	public void ALiveEventIsOpenAndItsMapCanBeReset()
 	{
-		BackToHub();
+		BackToHub(_game);
 		EnsureHubRooms(_game);
 		JsonObject counters = (JsonObject)(User["BattleCounters"] ??= new JsonObject());
 		JsonObject maps = (JsonObject)(counters["Maps"] ??= new JsonObject());
@@ -515,7 +515,7 @@ public class BattleJobsTests
 		_game.Run("call " + frame.name + " RefreshMap");
 		Assert.True(_game.RunUntil(() => frame.mapCountLabel.text == "3/3", 10f), _game.Run("screen"));
 		Assert.Equal(antimatter - 20, (long)User["ProfileData"]["Currencies"]["Antimatter"]);
-		BackToHub();
+		BackToHub(_game);
 	}
 
 	/// <summary>
@@ -528,7 +528,7 @@ public class BattleJobsTests
 	[Fact]
 	public void TheSurvivalMapListsTheDaysThreatsAndKeepsTheTeam()
 	{
-		BackToHub();
+		BackToHub(_game);
 		Func<SurvivalModeWatchtowerRoom> layOut = () =>
 		{
 			SurvivalModeWatchtowerRoom laid = new GameObject("SurvivalModeRoom").AddComponent<SurvivalModeWatchtowerRoom>();
@@ -554,14 +554,14 @@ public class BattleJobsTests
 
 		// One campaign battle's XP short of level 3 (XPtoLevel is 100 a level), the player wins one.
 		User["ProfileData"]["XP"] = level == 1 ? 299 : 199;
-		FirstNodesVersus();
+		FirstNodesVersus(_game);
 		PlayerPrefs.SetInt(BattleModel.HeadlessBattleTogglePrefsKey, 1);
 		BattleSceneLayout();
 		_game.Run("call versus_16_9(Clone) OnFightClicked");
 		bool leveled = _game.RunUntil(() => _game.App.GetProfile().ProfileData.Level == 3 && _game.InHub(), 60f);
 		PlayerPrefs.SetInt(BattleModel.HeadlessBattleTogglePrefsKey, 0);
 		Assert.True(leveled, _game.Run("screen"));
-		BackToHub();
+		BackToHub(_game);
 		room = layOut();
 		Assert.DoesNotContain("EXCEPTION", _game.Run("tap SurvivalModeRoom"));
 		Assert.True(_game.RunUntil(room.IsActivated, 10f));
@@ -598,7 +598,7 @@ public class BattleJobsTests
 		Assert.DoesNotContain("hero_mystic", team);
 		Assert.Contains("hero_vanguard", team);
 		UnityEngine.Object.Destroy(room.gameObject);
-		BackToHub();
+		BackToHub(_game);
 	}
 
 	private sealed class BattleFinishedListener : IEventListener

@@ -53,8 +53,8 @@ public class HeroAndPvPJobsTests
 		BattleJobsTests.ToHubScreen(_game);
 		BattleJobsTests.EnsureHubRooms(_game);
 		UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> arena = ArenaArt();
-		// A returning player (no first-battle prompts) with stamina for the refreshes and fights.
-		_game.App.GetProfile().ProfileData.TryMarkAsSeen(FTUESeenFlags.FirstBattleCompleted, _game.App.GetTrackingManager());
+		// A returning player (past the tutorial's first battle: no first-battle prompts) with stamina for the refreshes and fights.
+		Assert.True(_game.App.GetProfile().ProfileData.HasSeen(FTUESeenFlags.FirstBattleCompleted));
 		User["ProfileData"]["Currencies"]["Stamina"] = 30L;
 		RivalAttacks("Rival");
 
@@ -67,7 +67,11 @@ public class HeroAndPvPJobsTests
 		string result = Fight();
 		bool won = (bool)User["PvPMatchData"]["matches"][0]["cleared"];
 		Assert.Contains("titleLabel  label=\"" + (won ? "Victory!" : "Defeat") + "\"", result);
+		// The arena's first list marked the first-time flag (its tutorial step on the inspect trigger): its next open keeps the list.
+		Assert.True(_game.App.GetProfile().ProfileData.HasSeen(PvPMatchManager.PvpFlagFirstTime));
+		string matches = User["PvPMatchData"]["matches"].ToJsonString();
 		string top = Play("call rewards.ui.pvp_16_9(Clone) OnBack", "wait 10", "call watchtower.pvp_16_9(Clone) SelectTab Top", "wait 3", "screen");
+		Assert.Equal(matches, User["PvPMatchData"]["matches"].ToJsonString());
 		Assert.Contains("yourRankNumber  label=\"" + (long)User["PvPMatchData"]["rank"] + "\"", top);
 
 		Assert.Contains("wonText  label=\"Lost\"", Play("call watchtower.pvp_16_9(Clone) SelectTab Logs", "wait 3", "screen"));
@@ -244,18 +248,11 @@ public class HeroAndPvPJobsTests
 		Assert.Equal(0L, (long)User["InventoryData"]["Shards"]["proto_shard_warden"]);
 		// The tile's unlock effect and reveal are art: their end (which redraws the tile) gives the clicks back.
 		_game.App.GetEventManager().TriggerEvent(new ObjectEvent(HeroPickerItemController.HeroPickerSetClickAbilityEventName, true));
-		// The missions screen, opened before its story mission is done, starts the extra tutorial (FTUEExtraBaneStarted; no rate-me until its swap step, which this content lacks); the player is past it:
-		_game.App.GetProfile().ProfileData.TryMarkAsSeen(FTUESeenFlags.FTUEExtraBaneSwapEnd, _game.App.GetTrackingManager());
-		// The rank-up armed the rate-me popup (GlobalConfig showRateMeBools): the hub shows it on the return; rating opens the store review page, and it never comes back.
+		// The rank-up armed the rate-me popup (GlobalConfig showRateMeBools), which the hub shows once the player is past the tutorial's later parts (AfterTutorialJobsTests).
 		Play("call antfarm.yearbook_16_9(Clone) OnBack", "wait 2");
 		BattleJobsTests.CloseHubPopups(_game);
-		Assert.Contains("[RateMeUIHub]", _game.Run("screen"));
-		Play("call rateMe_16_9(Clone) RateButtonPress", "wait 2", "call rateMe_16_9(Clone) RateButtonPress", "wait 1");
-		Assert.Equal("market://details?id=com.example.game", UnityEngine.Application.OpenedUrls.Last());
-		Assert.True(_game.RunUntil(() => User["ProfileData"]["NoMoreRateMe"]?.GetValue<bool>() == true, 20f));
-		library = Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2", "screen");
-		Assert.DoesNotContain("levelLabel  label=\"\"", library);
-		Assert.DoesNotContain("[RateMeUIHub]", library);
+		Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2");
+		Assert.NotEqual(string.Empty, _game.Find(Tile("proto_hero_warden")).GetComponent<HeroPickerItemController>().levelLabel.text);
 	}
 
 	/// <summary>Job 16: a hero's "find shards" lists the battle that drops them, and goes to that battle's map.</summary>

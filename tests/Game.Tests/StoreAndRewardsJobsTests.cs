@@ -422,17 +422,14 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		Set(group, "tabs", tabs.Take(2).ToArray());
 	}
 
-	/// <summary>
-	/// Job 23: the hub's missions button opens the missions screen on the tab with a finished
-	/// mission; its collect button collects it and the reward is given. An unfinished daily is
-	/// listed in progress; its button opens its info, and it stays in progress on the server.
-	/// </summary>
-	[Fact]
-	public void MissionsScreenCollectsAMissionFinishedByPlay()
+	/// <summary>Prefabs are art: the missions screen's tabs, as its prefab would hold them (laid out once).</summary>
+	internal static void MissionsTabs()
 	{
-		Idle();
-		// Prefabs are art: the screen's tabs, as its prefab would hold them.
 		MissionsHub art = GameSession.Art<MissionsHub>(MissionsHub.UIKey);
+		if (((System.Array)typeof(MissionsHub).GetField("tabs", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(art))?.Length > 0)
+		{
+			return;
+		}
 		MissionsHub.MissionsTab[] tabs = System.Enum.GetValues(typeof(MissionsHub.MissionTabType)).Cast<MissionsHub.MissionTabType>().Select(t => new MissionsHub.MissionsTab
 		{
 			tabType = t, button = Widget<UIButton>(art, t + "Tab"), enabledButton = Widget<UISprite>(art, t + "On"),
@@ -443,6 +440,18 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 			tab.label.text = "tf_missions_tab_" + tab.tabType.ToString().ToLowerInvariant();
 		}
 		Set(art, "tabs", tabs);
+	}
+
+	/// <summary>
+	/// Job 23: the hub's missions button opens the missions screen on the tab with a finished
+	/// mission; its collect button collects it and the reward is given. An unfinished daily is
+	/// listed in progress; its button opens its info, and it stays in progress on the server.
+	/// </summary>
+	[Fact]
+	public void MissionsScreenCollectsAMissionFinishedByPlay()
+	{
+		Idle();
+		MissionsTabs();
 		_game.Run("call watchtower.ui_16_9(Clone) OnTournamentsAchievementClick");
 		Assert.True(_game.RunUntil(() => Shown(MissionsHub.UIKey), 20f));
 		// The first visit explains the dailies in a popup; the player closes it.
