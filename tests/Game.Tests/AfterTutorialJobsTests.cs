@@ -38,19 +38,12 @@ public class AfterTutorialJobsTests
 		return output;
 	}
 
-	/// <summary>Waits until the object shows and the screens are done moving, closing on the way the hub's error and special-offer popups.</summary>
+	/// <summary>Waits until the object shows and the screens are done moving, closing on the way the hub's popups (its errors, special offers).</summary>
 	private void Shows(string name, float seconds = 20f)
 	{
 		Assert.True(_game.RunUntil(() =>
 		{
-			if (_game.Find("genericerror_16_9(Clone)") != null)
-			{
-				_game.Run("call genericerror_16_9(Clone) OnBack");
-			}
-			else if (_game.Find(SpecialOfferUIController.UIKey + "_16_9(Clone)") != null)
-			{
-				_game.Run("call " + SpecialOfferUIController.UIKey + "_16_9(Clone) OnBackClicked");
-			}
+			BattleJobsTests.CloseHubPopups(_game);
 			return _game.Find(name)?.activeInHierarchy == true && !_game.App.GetUIManager().QueueIsBusy && !_game.App.GetUIManager().IsTransitioning;
 		}, seconds), name + " did not show:\n" + _game.Run("screen"));
 	}
@@ -83,7 +76,7 @@ public class AfterTutorialJobsTests
 		}
 		// It opens on a tab with a mission done: on the story tab the tutorial points at its mission's collect
 		// button; on another (a daily done), the player goes to the story tab and collects it there.
-		System.Func<UIHighlight> collect = () => UnityEngine.Object.FindObjectsOfType<UIHighlight>().FirstOrDefault(h => h.highlightName == "CollectButton");
+		Func<UIHighlight> collect = () => UnityEngine.Object.FindObjectsOfType<UIHighlight>().FirstOrDefault(h => h.highlightName == "CollectButton");
 		if (collect() != null)
 		{
 			TapHighlight();
@@ -149,12 +142,7 @@ public class AfterTutorialJobsTests
 				{
 					return;
 				}
-				SurvivalModeWatchtowerRoom room = new GameObject("SurvivalModeRoom").AddComponent<SurvivalModeWatchtowerRoom>();
-				room.roomName = SurvivalModeWatchtowerRoom.RoomName;
-				room.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
-				room.toggleableVFX = new GameObject[0];
-				room.lockedTitleLocKey = "tf_room_locked_title";
-				room.lockedBodyLocKey = "tf_room_locked_desc";
+				BattleJobsTests.SurvivalRoom();
 			};
 			UnityEngine.SceneManagement.SceneManager.sceneLoaded += survivalRoom;
 			BattleJobsTests.EnsureHubRooms(_game);

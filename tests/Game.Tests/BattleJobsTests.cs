@@ -519,6 +519,21 @@ public class BattleJobsTests
 	}
 
 	/// <summary>
+	/// The hub scene's survival room, laid out as the scene holds it: a blank placeholder with the empty
+	/// lists the scene would serialize and the locked popup's texts ("{level}").
+	/// </summary>
+	internal static SurvivalModeWatchtowerRoom SurvivalRoom()
+	{
+		SurvivalModeWatchtowerRoom room = new GameObject("SurvivalModeRoom").AddComponent<SurvivalModeWatchtowerRoom>();
+		room.roomName = SurvivalModeWatchtowerRoom.RoomName;
+		room.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
+		room.toggleableVFX = new GameObject[0];
+		room.lockedTitleLocKey = "tf_room_locked_title";
+		room.lockedBodyLocKey = "tf_room_locked_desc";
+		return room;
+	}
+
+	/// <summary>
 	/// Job 12: the laid-out survival room, below the level it asks (3), answers its tap with the
 	/// locked popup and stays locked; at that level (a won campaign battle's XP) its tap unlocks it;
 	/// its next tap opens the map with the day's threats and reward tiers; the first threat opens the
@@ -531,12 +546,7 @@ public class BattleJobsTests
 		BackToHub(_game);
 		Func<SurvivalModeWatchtowerRoom> layOut = () =>
 		{
-			SurvivalModeWatchtowerRoom laid = new GameObject("SurvivalModeRoom").AddComponent<SurvivalModeWatchtowerRoom>();
-			laid.roomName = SurvivalModeWatchtowerRoom.RoomName;
-			laid.ambientCharacterSpawnNodes = new SpawnNodePairing[0];
-			laid.toggleableVFX = new GameObject[0];
-			laid.lockedTitleLocKey = "tf_room_locked_title";
-			laid.lockedBodyLocKey = "tf_room_locked_desc";
+			SurvivalModeWatchtowerRoom laid = SurvivalRoom();
 			laid.Setup(_game.App, null);
 			return laid;
 		};
