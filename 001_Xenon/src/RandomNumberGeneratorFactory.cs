@@ -91,11 +91,11 @@ public sealed class RandomNumberGeneratorFactory
 				float max = 6.28318548f; // 0 to 360 in radians - entire rotational space
 
 				float phi = Range(0f, max);
-				float theta = Range(0f, max);
+				float theta = UnityEngine.Mathf.Acos(Range(-1f, 1f));
 				float x = UnityEngine.Mathf.Sin(theta)*UnityEngine.Mathf.Cos(phi);
 				float y = UnityEngine.Mathf.Sin(theta)*UnityEngine.Mathf.Sin(phi);
 				float z = UnityEngine.Mathf.Cos(theta);
-				UnityEngine.Vector3 v = new UnityEngine.Vector3(x,y,z);
+				UnityEngine.Vector3 v = new UnityEngine.Vector3(x,y,z) * UnityEngine.Mathf.Pow(Range(0f, 1f), 1f/3f);
 
 				return v;
 			}
@@ -127,7 +127,7 @@ public sealed class RandomNumberGeneratorFactory
 
 				float x = UnityEngine.Mathf.Cos(angle);
 				float y = UnityEngine.Mathf.Sin(angle);
-				UnityEngine.Vector2 v = new UnityEngine.Vector2(x,y);
+				UnityEngine.Vector2 v = new UnityEngine.Vector2(x,y) * UnityEngine.Mathf.Sqrt(Range(0f, 1f));
 
 				return v;
 			}
