@@ -165,11 +165,11 @@ namespace Xenon
                     }
 
                     // For the legacy code
-                    if (members.Contains("DeviceModel") && !DoesKeywordMatch(SystemInfo.deviceModel, profile["DeviceModel"].AsString, false))
+                    if (members.Contains("DeviceModel") && !DoesKeywordMatch(SystemInfo.deviceModel.ToLower(), profile["DeviceModel"].AsString, false))
                     {
                         continue;
                     }
-                    if (members.Contains("DeviceName") && !DoesKeywordMatch(SystemInfo.deviceName, profile["DeviceName"].AsString, false))
+                    if (members.Contains("DeviceName") && !DoesKeywordMatch(SystemInfo.deviceName.ToLower(), profile["DeviceName"].AsString, false))
                     {
                         continue;
                     }
