@@ -62,13 +62,12 @@ public class AICharacterControllerV2 : AbstractCharacterController
             //Set the target via the AI
             AIDebug.Log("Getting Optimal Target");
             decision.PriorityTarget = GetOptimalTarget(combatant, selectedMove, noTargets);
-            // PriorityTarget can be null when no target survives filtering, and the log line
-            // dereferences it.
-            AIDebug.Log("Chose target: " + decision.PriorityTarget.ProtoId);
+            // PriorityTarget can be null when no target survives filtering.
+            AIDebug.Log("Chose target: " + decision.PriorityTarget?.ProtoId);
         } else {
             AIDebug.Log("Getting Random Target");
             decision.PriorityTarget = GetRandomTarget(combatant, selectedMove, noTargets);
-            AIDebug.Log("Chose target: " + decision.PriorityTarget.ProtoId);
+            AIDebug.Log("Chose target: " + decision.PriorityTarget?.ProtoId);
         }
 
         CombatUtils.PutCombatantList(noTargets);
