@@ -81,6 +81,7 @@ public class AIMoveCancelFilter
 		// FilterAliveTargets reads the pooled combatants list, not potentialTargets, so the two
 		// lists it is given must be filled in this order.
 		TargetUtils.FilterAliveTargets(selectedMove, combatants, filteredTargets);
+		CombatUtils.PutCombatantList(combatants);
 
 		if (filteredTargets.Count == 0)
 		{
