@@ -139,9 +139,9 @@ public class AIProfileData : IStaticData
 		weight += " Optimal:" + profile.Optimal.ToString();
 		AIDebug.Log(weight);
 		
-		// Unity's integer Random.Range excludes the max, so with a total of 10 the roll is 1 to 9
-		// and the last weight unit is never picked. A zero total gives a range of (1, 0).
-		int roll = (int)Random.Range(1, (atkWeight + specialWeight));
+		// Unity's integer Random.Range excludes the max, so the max is the total plus one and the
+		// roll is 1 to the total. A zero total rolls 0, which picks Basic.
+		int roll = atkWeight + specialWeight > 0 ? Random.Range(1, (int)(atkWeight + specialWeight) + 1) : 0;
 		
 		if( roll <= basicWeight )
 		{
@@ -161,12 +161,11 @@ public class AIProfileData : IStaticData
 		}
 		else
 		{
-			// Subtracts unmasked special weights, so a masked-out special can still absorb the
-			// roll here.
+			// Subtracts masked special weights, so a masked-out special cannot absorb the roll here.
 			var unusedRoll = roll - basicWeight - heavyWeight - superWeight - epicWeight;
 			for( int i = 0; i < SpecialActionCount; i++ )
 			{
-				unusedRoll -= profile.Special[i];
+				unusedRoll -= mask.special[i] ? profile.Special[i] : 0;
 				
 				if( unusedRoll <= 0)
 				{
