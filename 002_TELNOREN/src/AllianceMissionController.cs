@@ -75,6 +75,12 @@ public class AllianceMissionController : IEventListener
             _allianceMissionUpdateTimersTask = -1;
         }
 
+        if (_allianceMissionRefreshTask > -1)
+        {
+            _app.CancelTask(_allianceMissionRefreshTask);
+            _allianceMissionRefreshTask = -1;
+        }
+
         if (_eventManager != null)
         {
             _eventManager = null;
