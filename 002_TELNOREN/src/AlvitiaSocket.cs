@@ -272,6 +272,12 @@ public sealed class AlvitiaSocket
 		}
 		catch (Exception)
 		{
+			this._state = AlvitiaSocketState.Closed;
+
+			if (onDisconnect != null)
+			{
+				onDisconnect();
+			}
 			
 		}
 	}
@@ -413,13 +419,19 @@ public sealed class AlvitiaSocket
 		}
 		catch (Exception)
 		{
+			return;
+		}
+
+		if (se != SocketError.Success || cnt <= 0)
+		{
+			return;
 		}
 
 		state.sentBytes += cnt;
 		Interlocked.Add(ref this._bytesSent, cnt);
 
-		// Partial sends resume from offset + sentBytes until the whole length is written; if cnt
-		// stays 0 the send is retried with no end.
+		// Partial sends resume from offset + sentBytes until the whole length is written; a failed
+		// or empty send stops the sequence.
 		if (state.sentBytes != state.length)
 		{
 			workSocket.BeginSend(state.buffer, state.offset + state.sentBytes, state.length - state.sentBytes, SocketFlags.None, out se, new AsyncCallback(this.OnSend), state);
@@ -452,8 +464,14 @@ public sealed class AlvitiaSocket
 		AlvitiaSocketAsyncDisconnectState state = (AlvitiaSocketAsyncDisconnectState)ar.AsyncState;
 		Socket workSocket = state.workSocket;
 
-		// Throws on failure, so State and onDisconnect are then not updated.
-		workSocket.EndDisconnect(ar);
+		// A failure is ignored; State and onDisconnect are updated either way.
+		try
+		{
+			workSocket.EndDisconnect(ar);
+		}
+		catch (Exception)
+		{
+		}
 
 		this._state = AlvitiaSocketState.Closed;
 
