@@ -214,24 +214,26 @@ public class AlvitiaSocketEngine
 
 	public void Update(float dt)
 	{
-		// Count is read once, so sockets added by a listener during dispatch wait for the next
+		// The list is copied once, so sockets added by a listener during dispatch wait for the next
 		// Update.
-		int count = this._activeWebSockets.Count;
+		AlvitiaWebSocket[] sockets = this._activeWebSockets.ToArray();
+		int count = sockets.Length;
 
 		for (int i = 0; i < count; i++)
 		{
-			AlvitiaWebSocket socket = this._activeWebSockets[i];
+			AlvitiaWebSocket socket = sockets[i];
 
 			// Drains every queued event before moving to the next socket.
 			while (socket.HasEvents)
 			{
 				AlvitiaWebSocketEvent ev = socket.NextEvent;
 
-				int listenerCount = this._webSocketEventListeners.Count;
+				IAlvitiaWebSocketEventListener[] listeners = this._webSocketEventListeners.ToArray();
+				int listenerCount = listeners.Length;
 
 				for (int j = 0; j < listenerCount; j++)
 				{
-					IAlvitiaWebSocketEventListener listener = this._webSocketEventListeners[j];
+					IAlvitiaWebSocketEventListener listener = listeners[j];
 					listener.HandleWebSocketEvent(ev);
 				}
 			}
