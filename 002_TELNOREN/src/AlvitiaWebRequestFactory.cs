@@ -264,7 +264,18 @@ public static class AlvitiaWebRequestFactory
             {
                 // End the get response operation
                 var request = asyncState.request;
-                asyncState.response = (HttpWebResponse)request.EndGetResponse( ar );
+                try
+                {
+                    asyncState.response = (HttpWebResponse)request.EndGetResponse( ar );
+                }
+                catch ( WebException we )
+                {
+                    if ( we.Response == null )
+                    {
+                        throw;
+                    }
+                    asyncState.response = (HttpWebResponse)we.Response;
+                }
                 // Stored before the body is read so the status code and headers are visible while
                 // downloading.
                 _resp = asyncState.response;
