@@ -101,15 +101,25 @@ public sealed class AlvitiaWebSocket {
   }
   
   /// <summary>
-  /// Events are kept on a stack, so they come out newest first. Check HasEvents first, because
+  /// Events come out oldest first. Check HasEvents first, because
   /// popping an empty stack throws.
   /// </summary>
   public AlvitiaWebSocketEvent NextEvent {
     get {
       AlvitiaWebSocketEvent evt = null;
       
-      lock (_events)
-        evt = _events.Pop();
+      lock (_events) {
+        if (_events.Count <= 1) {
+          evt = _events.Pop();
+        } else {
+          AlvitiaWebSocketEvent[] pending = _events.ToArray();
+          evt = pending[pending.Length - 1];
+          _events.Clear();
+          for (int i = pending.Length - 2; i >= 0; i--) {
+            _events.Push(pending[i]);
+          }
+        }
+      }
       
       return evt;
     }
@@ -277,9 +287,13 @@ public sealed class AlvitiaWebSocket {
 
     try {
       socket.EndConnect(ar);
-    } catch(Exception ex) {}
+    } catch(Exception ex) {
+      _state = AlvitiaWebSocketState.Closed;
+      SendClosedEvent();
+      return;
+    }
 
-    // The state is set to Connected even if EndConnect threw, because the exception is swallowed.
+    // The state is set to Connected only once EndConnect has succeeded.
     _state = AlvitiaWebSocketState.Connected;
     
     SendConnectedEvent();
@@ -308,33 +322,50 @@ public sealed class AlvitiaWebSocket {
       
       state.mb.Write(state.buffer, 0, bytesRead);
       
-      // A read shorter than the buffer is taken as the end of a message, and the bytes gathered so
-      // far are parsed as one unit. A message that is an exact multiple of 1024 bytes keeps
+      // A read shorter than the buffer is taken as the end of a message, and the complete frames
+      // gathered so far are parsed. A message that is an exact multiple of 1024 bytes keeps
       // collecting until a later short read.
       if (bytesRead < state.buffer.Length) {
         try {
+          byte[] received = state.mb.GetBuffer();
+          int start = (int) (state.mb.Position - state.bytesReceived);
+          int end = (int) state.mb.Position;
           switch(_state)
           {
           case AlvitiaWebSocketState.Connected:
             // While Connected, the first data received is taken to be the HTTP upgrade response.
             // Frames are parsed only once the state is Open.
-            ReceiveWebSocketHandshake(state.mb.GetBuffer(), (int) (state.mb.Position - state.bytesReceived), (int) state.bytesReceived);
+            int headerEnd = FindHeaderEnd(received, start, end);
+            ReceiveWebSocketHandshake(received, start, headerEnd - start);
+            start = headerEnd;
+            if (_state == AlvitiaWebSocketState.Open) {
+              goto case AlvitiaWebSocketState.Open;
+            }
             break;
           case AlvitiaWebSocketState.Open:
-            AlvitiaWebSocketFrame frame = AlvitiaWebSocketFrame.CreateFromResponseData(state.mb.GetBuffer(), (int) (state.mb.Position - state.bytesReceived), (int) state.bytesReceived);
-            if (frame == null) {
-              state.mb.Position = 0;
-            } else {
-              ProcessFrame(frame, state);
+            long frameSize = GetFrameSize(received, start, end - start);
+            while (frameSize >= 0 && frameSize <= end - start) {
+              AlvitiaWebSocketFrame frame = AlvitiaWebSocketFrame.CreateFromResponseData(received, start, (int) frameSize);
+              if (frame != null) {
+                ProcessFrame(frame, state);
+              }
+              start += (int) frameSize;
+              frameSize = GetFrameSize(received, start, end - start);
             }            
+            break;
+          default:
+            start = end;
             break;
           }
           
-          // After parsing, the accumulator is emptied so the next message starts at offset 0.
-          state.bytesReceived = 0;
+          // After parsing, bytes of an incomplete frame are moved to offset 0 so the next read adds to them.
+          int remaining = end - start;
+          Array.Copy(received, start, received, 0, remaining);
+          state.bytesReceived = remaining;
           
           state.mb.Position = 0;
-          state.mb.SetLength(0);
+          state.mb.SetLength(remaining);
+          state.mb.Position = remaining;
         } catch(Exception ex) {}
       }
       
@@ -441,8 +472,7 @@ public sealed class AlvitiaWebSocket {
   }
   
   private void ProcessPongFrame(AlvitiaWebSocketFrame frame) {
-    AlvitiaWebSocketFrame newFrame = AlvitiaWebSocketFrame.CreatePing(true, frame.mask, frame.data, 0, frame.length);
-    Send(newFrame);
+    // A pong needs no reply.
   }
   
   private void SendConnectedEvent() {
@@ -533,6 +563,32 @@ public sealed class AlvitiaWebSocket {
   }
   
   private void SendWebSocketCloseHandshake() {
+  }
+  
+  private static int FindHeaderEnd(byte[] data, int offset, int end) {
+    for (int i = offset; i + 3 < end; i++) {
+      if (data[i] == '\r' && data[i+1] == '\n' && data[i+2] == '\r' && data[i+3] == '\n') {
+        return i + 4;
+      }
+    }
+    return end;
+  }
+  
+  private static long GetFrameSize(byte[] data, int offset, int length) {
+    if (length < 2) {
+      return -1;
+    }
+    int code = data[offset + 1] & 0x7F;
+    int extBytes = code == 126 ? 2 : (code == 127 ? 8 : 0);
+    int headerSize = 2 + extBytes + ((data[offset + 1] & 0x80) == 0x80 ? 4 : 0);
+    if (length < headerSize) {
+      return -1;
+    }
+    long payloadSize = extBytes == 0 ? code : 0;
+    for (int i = 0; i < extBytes; i++) {
+      payloadSize = (payloadSize << 8) | data[offset + 2 + i];
+    }
+    return headerSize + payloadSize;
   }
   
   /// <summary>
@@ -759,7 +815,7 @@ public sealed class AlvitiaWebSocket {
       // A close frame with no status code carries an empty body. Otherwise the body is the 2-byte
       // big-endian code followed by the UTF-8 reason.
       if (code == AlvitiaWebSocketCloseStatus.NoStatus) {
-        frame = Create(true, AlvitiaWebSocketFrameOpCode.ConnectionClose, false, null, 0, 0);
+        frame = Create(true, AlvitiaWebSocketFrameOpCode.ConnectionClose, true, null, 0, 0);
       } else {
         using (MemoryStream ms = new MemoryStream()) {
           byte[] data = BitConverter.GetBytes((ushort) code);
@@ -773,7 +829,7 @@ public sealed class AlvitiaWebSocket {
             ms.Write(data, 0, data.Length);
           }
           
-          frame = Create(true, AlvitiaWebSocketFrameOpCode.ConnectionClose, false, ms.GetBuffer(), 0, (int) ms.Length);
+          frame = Create(true, AlvitiaWebSocketFrameOpCode.ConnectionClose, true, ms.GetBuffer(), 0, (int) ms.Length);
         }
       }
 
@@ -910,7 +966,7 @@ public sealed class AlvitiaWebSocket {
       long available = (long) offset + length - index;
       // A frame whose declared payload runs past the bytes read is rejected, as is a 64-bit length
       // too large to fit a long. For example, a header declaring 126 with extended length 300, but
-      // only 200 payload bytes present, returns null, and the caller then rewinds its buffer.
+      // only 200 payload bytes present, returns null.
       if (payloadSize < 0 || payloadSize > available) {
         return null;
       }
