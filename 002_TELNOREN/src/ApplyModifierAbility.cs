@@ -64,9 +64,12 @@ public class ApplyModifierAbility : CombatAbility
                 }
                 else
                 {
-                    // This appends to the loaded Modifier each execution, so the list grows with
-                    // every use of the ability.
-                    this.Modifier.Modifiers.Add(modifier);
+                    // This appends to the loaded Modifier only once per distinct modifier, so
+                    // repeated uses of the ability do not add duplicates.
+                    if (!this.Modifier.Modifiers.Contains(modifier))
+                    {
+                        this.Modifier.Modifiers.Add(modifier);
+                    }
                 }
             }
         }
@@ -82,7 +85,7 @@ public class ApplyModifierAbility : CombatAbility
                 {
                     tickAdjustment += timeAdj.GetAdjustmentValue(execInfo);
                 }
-                else
+                else if (!this.Modifier.Modifiers.Contains(modifier))
                 {
                     this.Modifier.Modifiers.Add(modifier);
                 }
