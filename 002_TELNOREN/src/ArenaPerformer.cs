@@ -34,6 +34,7 @@ public class ArenaPerformer : MonoBehaviour, IEventListener
         // Listeners added here must match the ones detached in Teardown, or events keep reaching a
         // torn-down performer.
         _battleModel.EventManager.AddListener(this, BattleManager.CombatBeginEncounterEvent);
+        _battleModel.EventManager.AddListener(this, BattleManager.CombatCancelEventName);
         
         _battleModel.EventManager.AddListener(this, ArenaManager.SimArenaBeginEvent);
         _battleModel.EventManager.AddListener(this, ArenaManager.SimArenaFinishEvent);
@@ -42,6 +43,7 @@ public class ArenaPerformer : MonoBehaviour, IEventListener
 	public void Teardown() 
 	{
         _battleModel.EventManager.DetachListener(this, BattleManager.CombatBeginEncounterEvent);
+        _battleModel.EventManager.DetachListener(this, BattleManager.CombatCancelEventName);
         
         _battleModel.EventManager.DetachListener(this, ArenaManager.SimArenaBeginEvent);
         _battleModel.EventManager.DetachListener(this, ArenaManager.SimArenaFinishEvent);
@@ -253,6 +255,7 @@ public class ArenaPerformer : MonoBehaviour, IEventListener
     private class ArenaCinematic
     {
         private bool _isRunning = false;
+        private int _runId = 0;
         private Queue<IArenaCinematicStep> _steps = new Queue<IArenaCinematicStep> ();
         
         public ArenaCinematic() 
@@ -268,6 +271,7 @@ public class ArenaPerformer : MonoBehaviour, IEventListener
         
         private IEnumerator PlayCinematicCoroutine(ArenaPerformer arena)
         {
+            int runId = ++_runId;
             _isRunning = true;
 
             while (_steps.Count > 0)
@@ -276,19 +280,22 @@ public class ArenaPerformer : MonoBehaviour, IEventListener
                 IEnumerator it = step.PerformStep(arena);
                 // The running flag is checked after every yield, so Reset or Stop ends the
                 // sequence within one frame.
-                if (!_isRunning) break;
+                if (!_isRunning || runId != _runId) break;
                 
                 while (it.MoveNext())
                 {
                     yield return it.Current;
-                    if (!_isRunning) break;
+                    if (!_isRunning || runId != _runId) break;
                 }
-                if (!_isRunning) break;
+                if (!_isRunning || runId != _runId) break;
             }
             
-            // Reaching this point by a break still drops any steps left in the queue.
-            _steps.Clear();
-            _isRunning = false;
+            // A run that is still the latest drops any steps left in the queue, even after a break.
+            if (runId == _runId)
+            {
+                _steps.Clear();
+                _isRunning = false;
+            }
         }
         
         public void Add(IArenaCinematicStep step)
