@@ -21,7 +21,10 @@ public class AssetHandle<T> : IAssetHandle where T : UnityEngine.Object
 		_asset = asset;
 		if(_asset != null)
 		{
-			_asset.Ref();
+			lock(_asset)
+			{
+				_asset.Ref();
+			}
 		}
 		error = null;
 		_loadedDependencies = new List<AssetHandle<GameObject>>();
@@ -121,7 +124,10 @@ public class AssetHandle<T> : IAssetHandle where T : UnityEngine.Object
 	{
 		if(_asset != null)
 		{
-			_asset.Unref();
+			lock(_asset)
+			{
+				_asset.Unref();
+			}
 			_asset = null;
 		}
 	}
@@ -134,7 +140,10 @@ public class AssetHandle<T> : IAssetHandle where T : UnityEngine.Object
 	{
 		if(_asset != null)
 		{
-			_asset.Unref();
+			lock(_asset)
+			{
+				_asset.Unref();
+			}
 		}
 		UnloadDependencies();
 		_asset = null;
