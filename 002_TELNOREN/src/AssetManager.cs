@@ -255,8 +255,8 @@ public class AssetManager
 		bool local = false;
 		long size = 0;
 		string bundlePath = _manifest.GetBundlePath(bundleName, _useBundles, out version, out crc, out size, out local);
-		// The callback is run for an unknown bundle, but the code then goes on with the empty path
-		// instead of returning.
+		// The callback is run for an unknown bundle, and the method then returns without queuing
+		// a request.
 		if(string.IsNullOrEmpty(bundlePath))
 		{
 			LoggingManager.LogError("Failed to download asset: " + bundleName);
@@ -264,6 +264,7 @@ public class AssetManager
 			{
 				callback(bundleName, param);
 			}
+			return;
 		}
 		if (local)
 		{
@@ -645,8 +646,11 @@ public class AssetManager
 			}
 		}
 		
-		// With nothing to track, totalBytes is 0 and this divides 0 by 0. The result is NaN, which
-		// Clamp01 passes through unchanged.
+		// With nothing to track, totalBytes is 0 and the progress is reported as 0.
+		if(totalBytes == 0)
+		{
+			return 0.0f;
+		}
 		return Mathf.Clamp01((float)bytes/(float)totalBytes);
 	}
 
