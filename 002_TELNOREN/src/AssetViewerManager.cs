@@ -143,6 +143,7 @@ public class AssetViewerManager: MonoBehaviour
     
     // Stops any running poll before starting one for the new base URL.
     StopCoroutine("PollAssetVersion");
+    _currentAssetVersion = -1;
     StartCoroutine("PollAssetVersion");
   }
   
