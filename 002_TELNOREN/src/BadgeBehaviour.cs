@@ -34,8 +34,8 @@ public class BadgeBehaviour : MonoBehaviour {
 	/// </summary>
 	/// <value><c>true</c> if this instance is enabled; otherwise, <c>false</c>.</value>
 	public bool IsEnabled { 
-		// Reports this object's own active state, while SetEnabled toggles the root object.
-		get { return gameObject.activeSelf; }
+		// Reports the root object's active state, which SetEnabled toggles.
+		get { return root.activeSelf; }
 	}
 	
 	/// <summary>
