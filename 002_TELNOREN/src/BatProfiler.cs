@@ -101,8 +101,14 @@ public class BatProfiler
         // The post runs as a coroutine, so it needs a live MonoBehaviour to host it.
         MonoBehaviour mb = RalveRen.Instance.CoroutineRunner;
 
-        // queue up request, and erase this session when the request is done
-        mb.StartCoroutine(PostSessionToBATS(profileName, url, () => { _sessionData.Remove(profileName); }));
+        // queue up request, and erase this session when the request is done unless it was restarted meanwhile
+        List<SessionEntry> stoppedSession = _sessionData[profileName];
+        mb.StartCoroutine(PostSessionToBATS(profileName, url, () =>
+        {
+            List<SessionEntry> current;
+            if (_sessionData.TryGetValue(profileName, out current) && current == stoppedSession)
+                _sessionData.Remove(profileName);
+        }));
     }
 
     [Conditional("ENABLE_PROFILING")]
