@@ -297,8 +297,11 @@ public class BattleAssetManager
     private void AddAssetsForArena(AssetManifest m, ProtoDBManager protoDB, BattleInstance battle)
     {
         ScriptedBattlePrototype sbp = protoDB.GetPrototype<ScriptedBattlePrototype>(battle.ScriptedBattle);
-        // Assumes the scripted battle and arena prototypes exist; a null from either lookup throws
-        // here.
+        if (sbp == null)
+        {
+            return;
+        }
+        // Assumes the arena prototype exists; a null from that lookup throws here.
         ArenaPrototype ap = protoDB.GetPrototype<ArenaPrototype>(sbp.Arena);
 
         if (!string.IsNullOrEmpty(ap.MusicTrackAsset))
@@ -475,8 +478,8 @@ public class BattleAssetManager
             TeardownList(_lastList);
             _lastList.Clear();
         }
-        // Resets the count for the new list; loads still arriving from an earlier list also add to
-        // it.
+        // Resets the count for the new list; loads still arriving from an earlier list do not add
+        // to it.
         _numLoaded = 0;
         _loadingCB = cb;
 
@@ -682,12 +685,21 @@ public class BattleAssetManager
     //-----------------------------------------
     private void OnAssetLoaded(BattleAsset asset)
     {
-        _numLoaded++;
         asset.loaded = true;
 
-        // Fires the callback only when the count hits the list size exactly. With 3 assets it
-        // fires on the third load; a later load or a list change in between can make it never
-        // fire.
+        // Counts the assets of the current list that have loaded, so loads from an earlier list
+        // do not change the count; the callback fires once all of them are in.
+        _numLoaded = 0;
+        if (_lastList != null)
+        {
+            for (int i = 0, n = _lastList.Count; i < n; i++)
+            {
+                if (_lastList[i].loaded)
+                {
+                    _numLoaded++;
+                }
+            }
+        }
         if (_loadingCB != null && _lastList != null && _numLoaded == _lastList.Count)
         {
             _loadingCB();
@@ -700,6 +712,7 @@ public class BattleAssetManager
         for (int i = 0, n = assets.Count; i < n; i++)
         {
             BattleAsset asset = assets[i];
+            asset.loaded = false;
             switch (asset.Type)
             {
                 case BattleAssetType.GameObject:
