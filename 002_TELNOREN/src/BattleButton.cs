@@ -66,6 +66,7 @@ public class BattleButton : MonoBehaviour, IEventListener
     private bool _ignoreConditions;
     private OutpostManager.CoolDownData _cooldownData;
     private OutpostManager.MapCoolDownData _mapCooldownData;
+    private bool _hasMapSet;
 
 
     public void SetVisible(bool visible)
@@ -126,7 +127,8 @@ public class BattleButton : MonoBehaviour, IEventListener
         int mapIndex;
         string mapProtoId;
         Helpers.GetCampaignForScriptedBattle(app.GetProtoDB(), app.GetCampaignManager(), battleProtoId, out campaignPrototype, out mapIndex, out mapProtoId);
-        if (campaignPrototype != null && campaignPrototype.Maps[mapIndex].MapSetID != null)
+        _hasMapSet = campaignPrototype != null && campaignPrototype.Maps[mapIndex].MapSetID != null;
+        if (_hasMapSet)
         {
             // The map cooldown reply triggers a second battle cooldown request in HandleEvent.
             // Battles whose map has no MapSetID issue no request here.
@@ -345,9 +347,9 @@ public class BattleButton : MonoBehaviour, IEventListener
         if (evt.GetName() == OutpostManager.CoolDownDataEventName)
         {
             var coolDownData = evt.GetData() as OutpostManager.CoolDownData;
-            // Battle data is only applied once map cooldown data has arrived. SetupBattleButton
-            // dereferences _mapCooldownData without a null check, so this guard must stay.
-            if (_mapCooldownData != null && coolDownData.BattleInstanceID == _battleId)
+            // Battle data is only applied once map cooldown data has arrived, unless the battle has
+            // no map set. SetupBattleButton only reads _mapCooldownData when there is a map set.
+            if ((_mapCooldownData != null || !_hasMapSet) && coolDownData.BattleInstanceID == _battleId)
             {
                 _cooldownData = coolDownData;
                 SetupBattleButton();
@@ -545,7 +547,7 @@ public class BattleButton : MonoBehaviour, IEventListener
         }
         // The button is greyed out during a map cooldown or once the map's daily cap is reached,
         // even if the battle itself still has plays.
-        if (_mapCooldownData.CooldownEndTime > ServerTime.Now || (mapDailyCap != 0 && _mapCooldownData.DailyBattlesFought >= mapDailyCap))
+        if (_hasMapSet && (_mapCooldownData.CooldownEndTime > ServerTime.Now || (mapDailyCap != 0 && _mapCooldownData.DailyBattlesFought >= mapDailyCap)))
         {
             foreach (var speedF in SpeedForce)
             {
