@@ -36,10 +36,10 @@ public class BattleHUDStrategicController : UIElement, BattleResultDataObserver
     public void OnUniversePointChanged(int universe)
     {
         // Dividing by 1.0 keeps the raw value, so 42 points shows as "42.00%" and sets the bar
-        // value to 42.
+        // value to 0.42.
         var percent = (float)universe / 1.0f;
         universePointsLabel.text = String.Format("{0:f2}", percent) + "%";
-        universePointsBar.value = percent;
+        universePointsBar.value = percent / 100.0f;
     }
 
     public void OnHeroPointsChanged(int points)
