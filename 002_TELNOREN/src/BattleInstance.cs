@@ -133,7 +133,7 @@ public class BattleInstance
 
         json["CampaignId"] = CampaignID;
         json["MapId"] = MapID;
-        json["NodeID"] = NodeID;
+        json["NodeId"] = NodeID;
         // The superteam writes its own JSON through its Save method.
         json["DefenderSuperteam"] = DefenderSuperteamData.Save();
         json["DefenderUserID"] = DefenderUserID;
