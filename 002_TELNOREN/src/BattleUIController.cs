@@ -47,6 +47,9 @@ public class BattleUIController : IEventListener
 
     private bool _suppressBattleUI;
 
+    // True outside a battle: the flag was saved when the last battle ended (or no battle ran).
+    private bool _fastForwardSaved = true;
+
     /// <summary>
     /// Keyed by the Resources path of each HUD prefab. Every spawned combatant gets one element
     /// from every list, and unused elements are reused before new ones are instantiated.
@@ -157,7 +160,8 @@ public class BattleUIController : IEventListener
         {
             // set the battle to normal speed for the next battle
             bool wasFastForward = _options.GetFloat(OptionsManager.AnimationSpeedKey, _globalConfig.combatAnimationSpeedNormal) == _globalConfig.combatAnimationSpeedFast;
-            _options.SetBool(OptionsManager.FastForwardToggledKey, wasFastForward);
+            if(!_fastForwardSaved)
+                _options.SetBool(OptionsManager.FastForwardToggledKey, wasFastForward);
             // Resets the stored animation speed to normal, so the next battle starts at normal
             // speed whatever the toggle was.
             OnFastForwardToggle(false);
@@ -260,6 +264,7 @@ public class BattleUIController : IEventListener
                 // special case fast-forward, we want to remeber what it was set to after combat ends...
                 bool wasFastForward = _options.GetFloat(OptionsManager.AnimationSpeedKey, _globalConfig.combatAnimationSpeedNormal) == _globalConfig.combatAnimationSpeedFast;
                 _options.SetBool(OptionsManager.FastForwardToggledKey, wasFastForward);
+                _fastForwardSaved = true;
                 // ...then reset the fast-forward to off
                 OnFastForwardToggle(false);
             }
@@ -273,6 +278,7 @@ public class BattleUIController : IEventListener
                 ChatCombatHub.Show();
             AbilitySelectRing.Show(_eventManager,_battleManager.BattleModel);
             // Start setup for the combat animation speed toggles
+            _fastForwardSaved = false;
             OnFastForwardToggle(_options.GetBool(OptionsManager.FastForwardToggledKey,false));
 
             // don't allow the controls until the first encounter is completed
