@@ -38,7 +38,10 @@ public class BundledAtlasManager
 					value.handle.Release();
 				}
 				value.handle = null;
-				Object.Destroy(value.atlasGO.gameObject);
+				if (value.atlasGO != null)
+				{
+					Object.Destroy(value.atlasGO.gameObject);
+				}
 				value.atlasGO = null;
 			}
 		}
