@@ -8,9 +8,10 @@ public class CameraFace : MonoBehaviour
         _cam = Camera.main;
     }
 
-    void OnEnabled()
+    void OnEnable()
     {
-        // Needs Start to have run and Camera.main to exist, otherwise _cam is null.
+        // Needs Camera.main to exist, otherwise _cam is null.
+        if (_cam == null) _cam = Camera.main;
         gameObject.transform.forward = _cam.transform.forward; //needed because of sorts
     }
 }
