@@ -32,7 +32,7 @@ public class CameraShakeEvent
         for (int i = 0; i < axisCount; i++)
         {
             // Spreads axes over [0,1], e.g. 3 axes give 0, 0.5, 1.
-            float normalizedComplexity = axisCount == 1 ? 1.0f : (float)i / (float)(axisCount - 1);
+            float normalizedComplexity = axisCount == 1 ? 0.0f : (float)i / (float)(axisCount - 1);
             float rotationZ;
             float rotationX;
             float instability;
