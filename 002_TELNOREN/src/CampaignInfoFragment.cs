@@ -317,8 +317,11 @@ public class CampaignInfoFragment : MonoBehaviour
 	/// </summary>
 	private void OnImageLoaded( AssetHandle< Texture2D > asset, object param )
 	{
-		if( this == null ) //was destroyed before load completed
+		if( this == null || _campaign == null ) //was destroyed or torn down before load completed
+		{
+			asset.Release();
 			return;
+		}
 
 		_imageAsset = asset;
 
