@@ -209,6 +209,7 @@ public class CampaignManager
 				}
 				continue;
 			}
+			num = -1;
 			break;
 		}
 		return num;
@@ -225,7 +226,7 @@ public class CampaignManager
 			if (campaignProto == null)
 			{
 				CampaignPrototype prototype = _app.GetProtoDB().GetPrototype<CampaignPrototype>(v.AsString);
-				CampaignMap campaignMap = Array.Find(prototype.Maps, (CampaignMap x) => x.NormalMapID == mapId || x.HardMapID == mapId);
+				CampaignMap campaignMap = (prototype != null) ? Array.Find(prototype.Maps, (CampaignMap x) => x.NormalMapID == mapId || x.HardMapID == mapId) : null;
 				if (campaignMap != null)
 				{
 					campaignProto = prototype;
