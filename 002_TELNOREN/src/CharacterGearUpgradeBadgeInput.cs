@@ -14,7 +14,7 @@ public class CharacterGearUpgradeBadgeInput : BadgeInput, IEventListener
 	
 	private void CalculateValue()
 	{
-		CharacterInstance characterInstance = RalveRen.Instance.GetProfile().CharacterManager.GetCharacterById(context.characterId);
+		CharacterInstance characterInstance = context == null ? null : RalveRen.Instance.GetProfile().CharacterManager.GetCharacterById(context.characterId);
 
 		// Short-circuit keeps characterInstance from being used when the hero is not owned.
 		Value = ClampValue(OwnsCharacter && gearController.CanLevelUpGear(characterInstance.ProtoID, RalveRen.Instance.GetProfile()) ? 1 : 0);
