@@ -319,13 +319,6 @@ public class CharacterInstance
 
             s += GetGearStat(stat);
 
-            if (stat == HeroStat.Stamina)
-                s *= _npcStaminaModMultiplier;
-            else if (stat == HeroStat.Strength)
-                s *= _npcStrengthModMultiplier;
-            else if (stat == HeroStat.Agility)
-                s *= _npcAgilityModMultiplier;
-
             return s;
         }
 
@@ -534,6 +527,18 @@ public class CharacterInstance
         {
             // Upgrades are saved by index, including any added from NPC level keys at load.
             result["MoveUpgrades"][i] = _moveUpgrades[i].ToJson();
+        }
+
+        for (int i = 0; i < _trainedAbilities.Count; i++)
+        {
+            result["TrainedAbilities"][i] = _trainedAbilities[i];
+        }
+
+        if (_aiAbilityProfileOverrides != null)
+        {
+            result[AIBasicAbilityOverride] = _aiAbilityProfileOverrides[(int)CombatAbility.AbilityMoveType.Basic];
+            result[AIHeavyAbilityOverride] = _aiAbilityProfileOverrides[(int)CombatAbility.AbilityMoveType.Heavy];
+            result[AISuperAbilityOverride] = _aiAbilityProfileOverrides[(int)CombatAbility.AbilityMoveType.Super];
         }
 
         result["StaminaMod"] = _npcStaminaModMultiplier;
@@ -1172,7 +1177,7 @@ public class CharacterInstance
         // When the HP setting is on, base HP is the rank's base stamina at this level plus gear
         // stamina, times the rank's HP mod. For example, (200 + 50) × 4 = 1000. The NPC stamina
         // multiplier is not applied here.
-        return baseStat * HPMod;
+        return baseStat * heroStatsEntry.HpMod;
     }
 
     public float GetBaseStat(HeroStat stat, int rank, int level)
