@@ -302,6 +302,10 @@ public class CharacterSpawner : MonoBehaviour
 				StartCoroutine(entry.spawnCoroutine);
           }
           }
+				else
+				{
+					handle.Release();
+				}
 			} );
 		return true;
 	}
@@ -330,8 +334,9 @@ public class CharacterSpawner : MonoBehaviour
 			e.prefab.Release();
 			e.prefab = null;
 		}
-		// Keeps a clone of the handle; the one passed to the load callback is never released here.
+		// Keeps a clone of the handle and releases the one passed to the load callback.
 		e.prefab = newHandle.Clone();
+		newHandle.Release();
 
 		e.state = AssetSpawnerEntryState.Character;
 
@@ -463,6 +468,7 @@ public class CharacterSpawner : MonoBehaviour
 			// The entry stays in the dictionary with a null protoId, so a later Spawn for any
 			// protoId loads again.
 			entry.protoId = null;
+			entry.state = AssetSpawnerEntryState.LoadingIcon;
 		}
 	}
 
