@@ -103,6 +103,10 @@ public class CharacterStatusEffect : MonoBehaviour, IEventListener, BattleUICont
 
 
         _isDead = false;
+        if (!_isUserTeam) {
+            BoxCollider collider = gameObject.GetComponent<BoxCollider>();
+            collider.enabled = true;
+        }
         _isUsed = true;
         SetVisible(true);
     }
