@@ -73,7 +73,7 @@ public sealed class ChatChannelManager
 					ChatMessage chatMessage = ChatMessage.FromJson(message);
 					_chatBuffer.Add(chatMessage);
                     _chatBuffer.Sort();
-                    NotifyNewMessages(_chatBuffer.Count - 1, 1);
+                    NotifyNewMessages(_chatBuffer.FindIndex(x => x.index == index), 1);
 				}
 			}
 		}
@@ -88,6 +88,7 @@ public sealed class ChatChannelManager
 				_chatBuffer.Capacity = _chatBuffer.Count + size;
 
 				int oldcount = _chatBuffer.Count;
+				List<long> newIndices = new List<long>();
 
 				messages.ForeachArray((int i, Json.Value m) => {
 					// Batch entries may be JSON objects or strings that hold JSON, so strings are
@@ -99,6 +100,7 @@ public sealed class ChatChannelManager
 					{
 						ChatMessage chatMessage = ChatMessage.FromJson(json);
 						_chatBuffer.Add(chatMessage);
+						newIndices.Add(index);
 					}
 				});
 
@@ -108,7 +110,15 @@ public sealed class ChatChannelManager
                 if (_chatBuffer.Count != oldcount)
                 {
                     _chatBuffer.Sort();
-                    NotifyNewMessages(oldcount, _chatBuffer.Count - oldcount);
+                    // New messages all after the old ones are one range; otherwise each is told
+                    // apart, in buffer order.
+                    int first = _chatBuffer.FindIndex(x => newIndices.Contains(x.index));
+                    if (first == oldcount)
+                        NotifyNewMessages(oldcount, _chatBuffer.Count - oldcount);
+                    else
+                        for (int i = first; i < _chatBuffer.Count; i++)
+                            if (newIndices.Contains(_chatBuffer[i].index))
+                                NotifyNewMessages(i, 1);
                 }
             }
 		}
