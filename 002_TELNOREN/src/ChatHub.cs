@@ -366,10 +366,18 @@ public class ChatHub : MonoBehaviour, IChatChannelListener
                 string groupId = chatGroup.groupId;
                 _app.GetChatController().JoinChatGroup(chatGroup, this, (Json.Value x) =>
                 {
-                    // The tab switch runs only after a successful join; ChangeChatTab is a no-op
-                    // when already on this group, so the log may stay cleared until the next
-                    // message.
-                    ChangeChatTab(groupId);
+                    // The tab switch runs only after a successful join; when already on this group
+                    // the seen index is reset and the log rebuilt here, as ChangeChatTab does nothing.
+                    if (_app != null && _currentGroupID == groupId)
+                    {
+                        _lastSeenIndex = 0;
+                        UpdateChatRoomButton();
+                        RebuildChatLog();
+                    }
+                    else
+                    {
+                        ChangeChatTab(groupId);
+                    }
                 }, new Action<Json.Value>(this.OnJoinRoomFailed));
                 return true;
             }
@@ -427,7 +435,14 @@ public class ChatHub : MonoBehaviour, IChatChannelListener
         ChatGroup chatGroup;
         if (_app.GetChatController().TryGetChatGroup(_currentGroupID, out chatGroup))
         {
-            _app.GetChatController().Poll(chatGroup, _lastSeenIndex, RalveRen.Instance.GetChatConfigManager().ChatHubRefreshMessageAmount, new Action<long>(this.RefreshChatSuccess), new Action<Json.Value>(this.RefreshChatFailure));
+            string polledGroupID = _currentGroupID;
+            _app.GetChatController().Poll(chatGroup, _lastSeenIndex, RalveRen.Instance.GetChatConfigManager().ChatHubRefreshMessageAmount, (long x) =>
+            {
+                if (polledGroupID == _currentGroupID)
+                {
+                    RefreshChatSuccess(x);
+                }
+            }, new Action<Json.Value>(this.RefreshChatFailure));
         }
     }
 
