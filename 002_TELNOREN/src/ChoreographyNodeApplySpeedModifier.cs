@@ -19,6 +19,9 @@ public class ChoreographyNodeApplySpeedModifier : IChoreographyNode
     [SerializeField] private SpeedModifierInstigator _instigator;
     [SerializeField] private float _speedModifier = 1.0f;
 
+    // Run ids whose start passed the instigator check, so the end undoes exactly those.
+    [NonSerialized] private HashSet<long> _appliedIds;
+
     public string Type
     {
         get { return TypeID; }
@@ -74,6 +77,12 @@ public class ChoreographyNodeApplySpeedModifier : IChoreographyNode
             return;
         }
 
+        if (_appliedIds == null)
+        {
+            _appliedIds = new HashSet<long>();
+        }
+        _appliedIds.Add(id);
+
         if(_speedModifier != 0.0f)
         {
             // Scales multiplicatively so overlapping steps stack: 2 then 0.5 gives 1. OnEnd
@@ -110,9 +119,8 @@ public class ChoreographyNodeApplySpeedModifier : IChoreographyNode
         string sourcePerformerID,
         List<string> targetPerformerIDs)
     {
-        // Checked again at end; if the check now disagrees with OnStart, the speed stays scaled or
-        // is undone twice.
-        if (!ShouldApply(battleModel, sourcePerformerID))
+        // Undone only for runs whose OnStart passed the instigator check.
+        if (_appliedIds == null || !_appliedIds.Remove(id))
         {
             return;
         }
