@@ -81,11 +81,13 @@ public class ChoreographyNodeVisibility : IChoreographyNode
     {
         // The event is queued before the performer is changed, so listeners receive the visibility
         // value and not a performer.
-        battleModel.EventManager.QueueEvent(new ObjectEvent(PerformerVisibilityChangeEvent, _visibility));
         TacticalEncounterLayout.TacticalEncounterNode encounterNode;
-        // The return value is ignored, so an unknown source ID leaves encounterNode unset and the
-        // next line acts on it.
-        battleModel.EncounterNodes.SelectedLayout.TryGetNodeForCombatantID(sourcePerformerID, out encounterNode);
+        // An unknown source ID leaves nothing to change, so no event is queued for it.
+        if (!battleModel.EncounterNodes.SelectedLayout.TryGetNodeForCombatantID(sourcePerformerID, out encounterNode))
+        {
+            return;
+        }
+        battleModel.EventManager.QueueEvent(new ObjectEvent(PerformerVisibilityChangeEvent, _visibility));
         // Only the source performer is affected, and target IDs are not used.
         encounterNode.spawner.Performer.AttemptVisibilityChange(_visibility);
     }
