@@ -174,6 +174,11 @@ public class ChoreographySequencer : IEventListener, IChoreographySequencer, IBa
         });
         _allSequences.Clear();
 
+        if (_loadingTask != null)
+        {
+            _app.GetPreloadManager().DestroyTask(ref _loadingTask);
+        }
+
         _state = SequenceState.Idle;
 
         if (notify)
