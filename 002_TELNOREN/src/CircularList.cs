@@ -46,7 +46,7 @@ public sealed class CircularList<T> : IEnumerable, ICollection<T>, IEnumerable<T
     {
         Node<T> node = new Node<T>(item);
         node.Previous = _tail;
-        node.Next = _head;
+        node.Next = _head ?? node;
 
         if (_head == null)
         {
@@ -58,8 +58,8 @@ public sealed class CircularList<T> : IEnumerable, ICollection<T>, IEnumerable<T
             _tail.Next = node;
         }
 
-        // On the first Add, the node is its own Next and Previous, because _head was set to it
-        // just above.
+        // On the first Add, the node is its own Next and Previous; Previous because _head was set
+        // to it just above.
         _head.Previous = node;
 
         _tail = node;
