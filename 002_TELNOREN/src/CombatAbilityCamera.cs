@@ -36,6 +36,8 @@ public class CombatAbilityCamera : MonoBehaviour
                     Keyframe frame = sourceCurve[j];
                     float newTime = frame.time * normalizedRatio;
                     frame.time = newTime;
+                    frame.inTangent /= normalizedRatio;
+                    frame.outTangent /= normalizedRatio;
                     newCurve.AddKey(frame);
                 }
                 // Keys are rebuilt in a new curve and then copied back. This changes the existing
