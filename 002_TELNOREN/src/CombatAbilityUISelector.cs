@@ -58,6 +58,7 @@ public class CombatAbilityUISelector : UIElement, IEventListener {
 	private LocalizationManager _loc;
 
 	private List<AbilityElementData> _abilitiesData;
+	private List<AbilityElementData> _frameAbilitiesData = new List<AbilityElementData>();
 
 	private bool _abilityShouldBeVisible = true;
 
@@ -167,9 +168,8 @@ public class CombatAbilityUISelector : UIElement, IEventListener {
 		// fires.
 		if ( !string.IsNullOrEmpty( abilityProtoId ) && abilityProtoId != _battleController.GetCurrentAbilityProtoId) {
 
-			// Indexes _abilitiesData by frame position; frames skipped for rank make the two lists
-			// differ in length and order after the first skip.
-			for( int i=0; i < _abilityElements.Count; i++ )
+			// Searches every entry of _abilitiesData, including ones that got no frame for rank.
+			for( int i=0; i < _abilitiesData.Count; i++ )
 			{
 				if( _abilitiesData[i].move.Id == abilityProtoId && _abilitiesData[i].enabled )
 				{
@@ -184,7 +184,7 @@ public class CombatAbilityUISelector : UIElement, IEventListener {
 	public void SetActiveAbility( string abilityProtoId ) {
 		for( int i=0; i < _abilityElements.Count; i++ )
 		{
-			_abilityElements[i].SetSelected( _abilitiesData[i].move.Id == abilityProtoId && _abilitiesData[i].enabled );
+			_abilityElements[i].SetSelected( _frameAbilitiesData[i].move.Id == abilityProtoId && _frameAbilitiesData[i].enabled );
 		}
 	}
 
@@ -193,7 +193,7 @@ public class CombatAbilityUISelector : UIElement, IEventListener {
 	/// </summary>
 	public void OnTapAndHoldAbility(string abilityProtoId) {
 		MoveInstance move = null;
-		for( int i=0; i < _abilityElements.Count; i++ )
+		for( int i=0; i < _abilitiesData.Count; i++ )
 		{
 			if( _abilitiesData[i].move.Id == abilityProtoId ) {
 				move = _abilitiesData[i].move;
@@ -232,6 +232,7 @@ public class CombatAbilityUISelector : UIElement, IEventListener {
 		_abilitiesData = validAbilities;
 
 		_abilityElements.Clear();
+		_frameAbilitiesData.Clear();
 
 		// Old frames are destroyed before new ones are built, so rebuilding never stacks frames.
 		FrameworkHelpers.ClearChildrenUnderRootObject( abilityHostFrame.transform, null );
@@ -263,6 +264,7 @@ public class CombatAbilityUISelector : UIElement, IEventListener {
 			abilityFrameInstance.Setup( ability.Icon, abilityData.cooldown, abilityData.maxCooldown, i, abilityData.enabled );
 
 			_abilityElements.Add( abilityFrameInstance );
+			_frameAbilitiesData.Add( abilityData );
 
 			HoldButtonElement holdButton = abilityFrameInstance.GetComponent<HoldButtonElement>();
 
