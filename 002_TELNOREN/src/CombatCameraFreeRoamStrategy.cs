@@ -386,9 +386,9 @@ public class CombatCameraFreeRoamStrategy : CombatCameraStrategy
 		leftAxis.y *= rotationScale.y;
 		_rotX += leftAxis.x;
 		_rotY += leftAxis.y;
-		// Rotation angles accumulate in _rotX and _rotY and are handed to TargetForward as a
-		// vector.
-		_camera.TargetForward = new Vector3(-_rotY, _rotX, 0);
+		// Rotation angles accumulate in _rotX and _rotY and are turned into a forward direction
+		// for TargetForward.
+		_camera.TargetForward = Quaternion.Euler(-_rotY, _rotX, 0) * Vector3.forward;
 		
 		Vector2 rightAxis = GetRightAxis();
 		Vector2 dPad = GetDPad();
