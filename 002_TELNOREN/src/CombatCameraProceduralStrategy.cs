@@ -71,7 +71,7 @@ public class CombatCameraProceduralStrategy : CombatCameraStrategy, IEventListen
 
     void KillHostObject()
     {
-        if (_oldHostTransform != null)
+        if (_oldHostTransform != null || (_hostObject != null && _camera.transform.parent == _hostObject.transform))
         {
             _camera.transform.SetParent(_oldHostTransform, true);
             _oldHostTransform = null;
