@@ -75,6 +75,8 @@ public class CombatCameraSecurityCamStrategy : CombatCameraStrategy
                     // together with the camera.
                     OnDistUpdate((float)((double)_panDist.x * (1.0 - (double)normLerp)), (float)((double)_panDist.y * (1.0 - (double)normLerp)));
                 }
+                if (normLerp >= 1f)
+                    _panDist = Vector3.zero;
             }
             float t = Time.deltaTime * TrackSpeed;
             Vector3 targetForward = _camera.CurrentForward;
