@@ -241,6 +241,8 @@ public class AllianceMissionTabHub : BaseAllianceHUB.AllianceViewElement, IEvent
 			missionScrollView.gameObject.SetActive(value: true);
 			if (missionInfo.HasCurrentMission())
 			{
+				currentMissionGameObject.SetActive(value: true);
+				noCurrentAllianceMissionLabel.gameObject.SetActive(value: false);
 				LoadMissionInfo(missionInfo);
 				LoadCollectiveGoal(missionInfo.CollectiveGoal);
 				LoadIndividualGoal(missionInfo.IndividualGoal);
@@ -356,10 +358,11 @@ public class AllianceMissionTabHub : BaseAllianceHUB.AllianceViewElement, IEvent
 
 	/// <summary>
 	/// Only the first reward is shown. A null or empty list, or a null first entry, adds nothing.
-	/// Each call adds a new child under the given transform without removing earlier ones.
+	/// Each call removes earlier children under the given transform before adding a new one.
 	/// </summary>
 	private void LoadRewards(List<Reward> rewards, Transform transform, UILabel label)
 	{
+		FrameworkHelpers.ClearChildrenUnderRootObject(transform);
 		if (rewards == null || rewards.Count <= 0)
 		{
 			return;
