@@ -56,15 +56,16 @@ public class CurrencyAnimationController : MonoBehaviour, IUIStates
             if (Immediate)
             {
                 Text.alpha = 1;
+                if (callback != null) callback();
             }
             else
             {
-                StartCoroutine(AnimationVisible());
+                StartCoroutine(RunThen(AnimationVisible(), callback));
             }
         }
         else
         {
-            StartCoroutine(AnimationVisibleFalse());
+            StartCoroutine(RunThen(AnimationVisibleFalse(), callback));
         }
     }
 
@@ -105,6 +106,10 @@ public class CurrencyAnimationController : MonoBehaviour, IUIStates
         } else
         {
             LoggingManager.LogWarning("CurrencyAnimationController: Could not parse : " + Text.text);
+            if (LabelFade)
+            {
+                Text.alpha = 1;
+            }
         }
 
         
@@ -114,5 +119,11 @@ public class CurrencyAnimationController : MonoBehaviour, IUIStates
     {
         Text.alpha = 0;
         yield return null;
+    }
+
+    private IEnumerator RunThen(IEnumerator routine, Action callback)
+    {
+        yield return StartCoroutine(routine);
+        if (callback != null) callback();
     }
 }
