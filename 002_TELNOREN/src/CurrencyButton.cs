@@ -88,6 +88,7 @@ public class CurrencyButton : MonoBehaviour
 		}
 		else if (this.cost != null)
 		{
+			this.cost.alpha = 1f;
 			this.cost.text = item.localizedPrice;
 		}
 		if (this.icon != null)
@@ -212,6 +213,7 @@ public class CurrencyButton : MonoBehaviour
 				}
 				if (this.icon != null)
 				{
+					this.icon.alpha = 1f;
 					this.icon.spriteName = firstProto.SpriteName;
 				}
 			}
