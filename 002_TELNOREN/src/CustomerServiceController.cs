@@ -65,7 +65,7 @@ public class CustomerServiceController : PopupBehaviour
 
         // The ID table arrives asynchronously, so a submit made before it loads leaves
         // _paratureIDs null. The language lookup then returns an empty string, and the continent
-        // lookup throws on the null dictionary.
+        // lookup keeps the raw continent value.
         _app.GetDataManager().LoadAssetAsync<TextAsset>(Files.ParatureIDs, (AssetHandle<TextAsset> h, object parameter) =>
         {
 
@@ -175,8 +175,8 @@ public class CustomerServiceController : PopupBehaviour
         // by the default continent.
         paratureID = Xenon.TELNORENUtilities.GetUserContinent();
 
-        string resultString = string.Empty;
-        _paratureIDs.TryGetValue(paratureID, out resultString);
+        string resultString = null;
+        if (_paratureIDs != null) _paratureIDs.TryGetValue(paratureID, out resultString);
         if (resultString != null)
         {
             paratureID = resultString;
