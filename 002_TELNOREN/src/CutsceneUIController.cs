@@ -401,6 +401,10 @@ public class CutsceneUIController : UIElement, IEventListener, UISystem.IInputRe
                 }
             });
         }
+        else
+        {
+            _isAnimating = false;
+        }
     }
 
     private void AnimateOut(int marketCardIndex)
@@ -752,7 +756,7 @@ public class CutsceneUIController : UIElement, IEventListener, UISystem.IInputRe
 
     private void SetBubbleDirection(int bubbleId, int location)
     {
-        UISprite bubble = Bubbles[bubbleId];
+        UISprite bubble = CurrentBubbles[bubbleId];
         UILabel name = Names[bubbleId];
         UILabel text = Labels[bubbleId];
         Rect pos = new Rect();
