@@ -53,8 +53,11 @@ public class DailyDripWatchtowerRoom : WatchtowerRoom
 		_combatTextManager.Teardown();
 		if (_dailyDrip != null)
 		{
-			// Assumes the floater UI was found at setup.
-			_floatersUI.UnbindFloater(_dailyDrip.floaterID);
+			// Unbinds only when the floater UI was found at setup.
+			if (_floatersUI != null)
+			{
+				_floatersUI.UnbindFloater(_dailyDrip.floaterID);
+			}
 			_dailyDrip.Teardown();
 			Object.Destroy(_dailyDrip.gameObject);
 			_dailyDrip = null;
