@@ -110,9 +110,8 @@ public class DailySpinRewardsPopupHub : PopupBehaviour
             cards.Add(fragment.GetComponentInChildren<UISprite>());
         }
 
-        // fragment can be null here, which throws, even though the null check above guards only
-        // adding it to cards.
-        CurrencyAnimationController items = fragment.GetComponent<CurrencyAnimationController>();
+        // fragment can be null here, in which case there is no animation controller to set up.
+        CurrencyAnimationController items = fragment != null ? fragment.GetComponent<CurrencyAnimationController>() : null;
         if (items != null && cs != null)
         {
             items.NoVisibleAnimation = false;
@@ -124,7 +123,7 @@ public class DailySpinRewardsPopupHub : PopupBehaviour
         }
         // The "found" banner appears only when the reward matches both the proto ID and the rank
         // of the item the player is currently searching for.
-        if (findState != null && string.Compare(findState.ProtoId, reward.ID) == 0 && findState.Rank == reward.Rank)
+        if (fragment != null && findState != null && string.Compare(findState.ProtoId, reward.ID) == 0 && findState.Rank == reward.Rank)
         {
             AddSearchingForBanner(fragment, reward, findState.Amount);
         }
