@@ -98,13 +98,18 @@ public class DailySpinUIController
             }
         }
 
-        // This keeps only one info request in flight at a time. A request that fails never clears
-        // the flag, so later refreshes skip the request.
+        // This keeps only one info request in flight at a time. A request that fails clears
+        // the flag, so a later refresh requests the info again.
         if (!spinInfoRequestInFlight)
         {
-            _app.GetProfile().GetDailySpinInfo(SaveSpinInfo, null);
             spinInfoRequestInFlight = true;
+            _app.GetProfile().GetDailySpinInfo(SaveSpinInfo, SpinInfoFailed);
         }
+    }
+
+    private void SpinInfoFailed(string err)
+    {
+        spinInfoRequestInFlight = false;
     }
 
     public void SaveSpinInfo(Json.Value v)
