@@ -322,12 +322,12 @@ public class DailySpinUIHub : UIElement, IEventListener
         // created it.
         if (!BGLoaded && _controller.BGLoadComplete)
         {
-            bgMaterial.SetTexture("_MainTex", _controller.FGHandle.asset);
+            bgMaterial.SetTexture("_SecondaryTex", _controller.BGHandle.asset);
             BGLoaded = true;
         }
         if (!FGLoaded && _controller.FGLoadComplete)
         {
-            bgMaterial.SetTexture("_SecondaryTex", _controller.BGHandle.asset);
+            bgMaterial.SetTexture("_MainTex", _controller.FGHandle.asset);
             FGLoaded = true;
         }
     }
