@@ -13,7 +13,7 @@ public class DelayedLabelShower : MonoBehaviour
         _label = GetComponent<UILabel>();
         if (_label != null)
         {
-            _label.gameObject.SetActive(false);
+            _label.enabled = false;
         }
 	}
 	
@@ -24,7 +24,7 @@ public class DelayedLabelShower : MonoBehaviour
             _timeActive += Time.deltaTime;
             if (_timeActive > secondsBeforeShow)
             {
-                _label.gameObject.SetActive(true);
+                _label.enabled = true;
                 // Clearing the reference stops the timer, so the label is shown once and never
                 // hidden again.
                 _label = null;
