@@ -46,6 +46,7 @@ public class DrawerElement
         GameObject.Destroy(eventFragment.gameObject);
         eventFragment = null;
 
+        dotFragment.transform.parent = null;
         GameObject.Destroy(dotFragment.gameObject);
         dotFragment = null;
     }
