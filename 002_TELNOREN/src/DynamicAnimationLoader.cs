@@ -143,11 +143,10 @@ public class DynamicAnimationLoader
             string state = _queue.Dequeue();
 
             DynamicAnimationManifestEntry entry = manifest.GetState(state);
-            // GetState returns null for an unknown state, and the entry is read below regardless
-            // of this assert.
+            // GetState returns null for an unknown state; such a state is skipped below.
             DebugUtils.Assert(entry != null, "Could not identify animation state ", state);
 
-            if (!_visitedStates.Contains(state))
+            if (entry != null && !_visitedStates.Contains(state))
             {
                 _visitedStates.Add(state);
 
