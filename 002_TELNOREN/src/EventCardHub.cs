@@ -241,8 +241,8 @@ public class EventCardHub : MonoBehaviour
 
 	private void UpdateImage()
 	{
-		// A changed image name forces a reload regardless of visibility.
-		if (!string.IsNullOrEmpty(_campaignMap.Map.Image) && _campaignMap.Map.Image != _lastImageLoaded)
+		// A changed image name forces a reload while visible, or always when no camera was found.
+		if (!string.IsNullOrEmpty(_campaignMap.Map.Image) && _campaignMap.Map.Image != _lastImageLoaded && (_uiCamera == null || Visible))
 		{
 			LoadEventImage();
 		}
