@@ -509,8 +509,8 @@ public static class EventSelectionHelpers
         
         long aTime = a.GetTimeRemainingForState(ServerTime.Now);
         long bTime = b.GetTimeRemainingForState(ServerTime.Now);
-        // Within the same state, a longer remaining time sorts first; campaign Order breaks ties.
-        int comparison = bTime.CompareTo(aTime);
+        // Within the same state, a shorter remaining time sorts first; campaign Order breaks ties.
+        int comparison = aTime.CompareTo(bTime);
         
         // use standard UI layout sorting if they are chronologically simultaneous
         return comparison == 0 ? a.campaign.Order.CompareTo(b.campaign.Order) : comparison;
