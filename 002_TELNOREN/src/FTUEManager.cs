@@ -315,7 +315,7 @@ public class FTUEManager : IEventListener
                 // this step has been seen, check the children
                 List<FTUEStep> children = step.GetChildSteps();
                 if (children != null)
-                    FilterStepsByTrigger(profileData, trigger, children, outFilteredSteps);
+                    FilterStepsByTrigger(profileData, trigger, children, outFilteredSteps, param);
             }
             else if (step.IsTriggered(trigger, param))
             {
