@@ -73,10 +73,10 @@ public class FadeToColorController : UIElement
 		FadeOverlay.gameObject.SetActive(true);
 		FadeOverlay.alpha = 0f;
 
-		// Already faded out: alpha was just reset to 0 and no tween starts, so the overlay stays
-		// transparent here.
+		// Already faded out: no tween starts, so the overlay is set back to opaque here.
 		if (IsFadedOut)
 		{
+			FadeOverlay.alpha = 1f;
 			if (!IsFading)
 			{
 				ExecuteCB();
