@@ -92,6 +92,7 @@ public class FloatingCombatTextController : MonoBehaviour
 		{
 			icon.gameObject.SetActive(icon.mainTexture != null && active);
 			label.gameObject.SetActive(active);
+			label.enabled = active;
 		}
 	}
 
