@@ -99,6 +99,10 @@ public class GachaDropInfoHub : UIElement, IEventListener
 
         // Populate _offer state.
         _offer = _storeManager.GetOffer(_data.productID);
+        if (_offer == null)
+        {
+            return;
+        }
 
         // The top bar starts with no currencies. populateRewards rebuilds it once the look-in data
         // says which currencies the rewards and cost use.
@@ -108,7 +112,7 @@ public class GachaDropInfoHub : UIElement, IEventListener
         if (buyButton != null && _offer != null)
         {
             // This call and the label code below it dereference _offer; a product ID that finds no
-            // offer throws further down, since only this call is guarded.
+            // offer returns early above.
             UpdateCurrencyButton();
         }
 
@@ -468,9 +472,8 @@ public class GachaDropInfoHub : UIElement, IEventListener
         if (lookInPanel != null) // Currently triggercrowns will use different panels.
         {
             lookInPanel.SetActive(true);
-            // FindNumTypes counts only non-empty tables, but grids are filled by position. If
-            // table 1 is empty and tables 2 and 3 are not, numTypes is 2 and grids 0 and 1 receive
-            // tables 0 and 1.
+            // FindNumTypes counts only non-empty tables, and grids are filled with the non-empty
+            // tables in order, skipping empty ones.
             int numTypes = FindNumTypes();
             DebugUtils.Assert(numTypes != 0, "Look-in information missing for catalogID: " + _offer.catalogId);
             if (numTypes > 0)
@@ -496,11 +499,12 @@ public class GachaDropInfoHub : UIElement, IEventListener
                     return;
                 }
 
-                for (int i = 0; i < grids.Count; ++i)
+                for (int i = 0, t = 0; i < grids.Count; ++i, ++t)
                 {
-                    if (grids[i] != null && subLootTables[i] != null)
+                    while (t < subLootTables.Length && subLootTables[t].Count == 0) ++t;
+                    if (grids[i] != null && t < subLootTables.Length)
                     {
-                        PopulateGridWithRewards(grids[i], subLootTables[i]);
+                        PopulateGridWithRewards(grids[i], subLootTables[t]);
                     }
                 }
                 resetScrollViews(scrollViews);
