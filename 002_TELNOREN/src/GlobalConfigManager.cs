@@ -627,9 +627,9 @@ public class GlobalConfigManager
 		_optionsManager = null;
 		strikerCounterChances.Clear();
 		dooberTypeToPrefabMap.Clear();
-		matchupBonuses.Clear();
-		hitReactStates.Clear();
-		hitSeverityTextBehavior.Clear();
+		if (matchupBonuses != null) matchupBonuses.Clear();
+		if (hitReactStates != null) hitReactStates.Clear();
+		if (hitSeverityTextBehavior != null) hitSeverityTextBehavior.Clear();
 		hitReactFrames.Clear();
 		showRateMeBools.Clear();
 	}
@@ -1058,7 +1058,7 @@ public class GlobalConfigManager
 		Json.Value hitReactStatesValue = v["hitReactStates"];
 		if (!hitReactStatesValue.IsEmpty)
 		{
-			missTextBehavior = (CombatTextPlayer.CombatTextBehavior)Enum.Parse(typeof(CombatTextPlayer.CombatTextBehavior), v["missTextBehavior"].AsString);
+			missTextBehavior = v["missTextBehavior"].AsEnum(missTextBehavior);
 			hitReactStates = new Dictionary<CombatUtils.AttackSeverity, AnimationAction>();
 			hitReactStatesValue.ForeachObject(
 					(key, value) =>
