@@ -221,8 +221,8 @@ public class GlowTextEffect : MonoBehaviour
         Vector3 scale = gameObject.transform.localScale;
         // Factor 10 matches a 10x10-unit plane mesh, so the plane ends up the size of the text
         // bounds.
-        scale.x = textBounds.size.x * 10.0f;
-        scale.y = textBounds.size.y * 10.0f;
+        scale.x = textBounds.size.x / 10.0f;
+        scale.y = textBounds.size.y / 10.0f;
         gameObject.transform.localScale = scale;
 
         // The text object and camera exist only for this rebuild and are removed once the textures
