@@ -397,13 +397,15 @@ public class HeroLevelUpUC : IEventListener
 					break;
 				}
 
-				long amountXpItemXP = xpItemProto.XPValue;
+				long amountXpItemXP = GetAmountXPFromItem(characterProto.damageType, xpItemProto);
 
 				// Only count the portion of the XP that will not be wasted
 				long usefulXP = Math.Min(amountXpItemXP, remainingXP);
+				// Charge the base XP share of the useful amount, so a full item costs its base XP.
+				long chargedXP = amountXpItemXP > 0 ? usefulXP * xpItemProto.XPValue / amountXpItemXP : 0;
 
 				// Compute the SC price of the XP amount of *that specific XP item*.
-				int itemSCCost = Helpers.RoundToInt(usefulXP * xpItemProto.XPSCRatio);
+				int itemSCCost = Helpers.RoundToInt(chargedXP * xpItemProto.XPSCRatio);
 				SCQuantity += itemSCCost;
 
 				remainingXP -= usefulXP;
