@@ -634,7 +634,7 @@ public class HeroPickerItemController : MonoBehaviour, IEventListener
     public void OnTapToUnlockClicked()
     {
         // Disables every tile's clicks until the unlock sequence finishes. They are re-enabled
-        // only in the cutscene callback in GoToHeroProfile.
+        // in GoToHeroProfile.
         RalveRen.Instance.GetEventManager().QueueEvent(new ObjectEvent(HeroPickerSetClickAbilityEventName, false));
 
         tapToUnlockButton.gameObject.SetActive(false);
@@ -747,8 +747,8 @@ public class HeroPickerItemController : MonoBehaviour, IEventListener
             CharacterPrototype proto = app.GetProtoDB().GetPrototype<CharacterPrototype>(_characterPrototypeID);
 
             // With a reveal cutscene, clicks are re-enabled, the completion event fires, and the
-            // click action runs only after the cutscene ends. Without one, clicks stay disabled
-            // and no completion event is sent.
+            // click action runs only after the cutscene ends. Without one, the same happens at
+            // once below.
             if(!string.IsNullOrEmpty(proto.characterRevealCutscene))
             {   
                 app.GetCutsceneManager().PlayCutscene(proto.characterRevealCutscene, () =>
@@ -764,6 +764,12 @@ public class HeroPickerItemController : MonoBehaviour, IEventListener
 
                 yield break;
             }
+        }
+
+        if (app != null)
+        {
+            app.GetEventManager().TriggerEvent(new ObjectEvent(HeroPickerSetClickAbilityEventName, true));
+            app.GetEventManager().TriggerEvent(new ObjectEvent(CharacterUnlockCompleteEvent, null));
         }
 
         if (onClickAction != null)
