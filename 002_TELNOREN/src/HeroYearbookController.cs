@@ -370,7 +370,7 @@ public class HeroYearbookController : BaseRoomUIController, IEventListener
         float end = Time.realtimeSinceStartup - start;
         LoggingManager.Log("SetupWithAllOwnableCharacters took " + end);
 
-        List<HeroPickerItemController> controllers = null;
+        List<HeroPickerItemController> controllers = new List<HeroPickerItemController>();
 
         TrackingManager tracker = RalveRen.Instance.GetTrackingManager();
         ProfileData profileData = RalveRen.Instance.GetProfile().ProfileData;
