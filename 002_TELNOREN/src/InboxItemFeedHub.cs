@@ -92,6 +92,12 @@ public class InboxItemFeedHub : MonoBehaviour
         LoadMessages(
             delegate(List<InboxMessage> messages)
             {
+                // A reply that arrives after Teardown is ignored.
+                if (_app == null)
+                {
+                    return;
+                }
+
                 // The detail scroll is captured before the reload changes the list.
                 float detailYPosition = ScrollPositionY;
 
@@ -107,6 +113,7 @@ public class InboxItemFeedHub : MonoBehaviour
                     // Look for the best message to switch to, in priority order.
                     // NOTE: We sort indexes instead of messages so we can find the message's ID in _items.
                     // First, try items after the current one.
+                    originalIndex = Mathf.Min(originalIndex, _messages.Count);
                     int[] selectionSortPreference = new int[_messages.Count];
                     int destinationIndex = 0;
                     // Candidates are ordered from the old index forward, then backward from just
