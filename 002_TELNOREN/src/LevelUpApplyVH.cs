@@ -88,8 +88,8 @@ public class LevelUpApplyVH : PopupBehaviour
 		int maxToMax = levelUpController.GetQuantityToMaxLevel(data.CharacterProtoId,_xpItemProtoId) - _shoppincartCountInitial;
 		
 		_maxXPItems = UnityEngine.Mathf.Min( _itemQuantity, maxToMax );
-		// The popup opens with the whole remaining stack selected.
-		_appliedXPItems = _itemQuantity;
+		// The popup opens with the maximum selected.
+		_appliedXPItems = _maxXPItems;
 		long  maxAmountForLeveUp = levelUpController.XPToMaxLevel( _characterProtoId);
 		long maxTotalApplied = levelUpController.GetAmountXPFromItem(_characterProtoId, _xpItemProtoId ) * _maxXPItems;
 		// Can be negative when the selection falls short of the cap; the label only shows when the
