@@ -40,8 +40,8 @@ public class LiveEventsWatchtowerRoom : WatchtowerRoom
 
 	private void ShowTimer()
 	{
-		// Unlike the legendary room, this timer is asked for with CampaignSubType.None.
-		_app.GetWatchtowerController().ShowEventTimer(TimerScreenNode, CampaignSubType.None);
+		// This timer is asked for with the room's own event subtype.
+		_app.GetWatchtowerController().ShowEventTimer(TimerScreenNode, EventSubType);
 	}
 	
 	public override void DoClick()
