@@ -102,13 +102,13 @@ public class LoadingScreenUC {
 		// OnUpdate never polls before the window exists.
 		_assetManager.StartDownloadProgressWindow();
 
+		_progress = 0f;
 		_isTrackingProgress = true;
 	}
 
     public void OnLoadingScreenOpen() {
         _eventManager.QueueEvent(new ObjectEvent(LoadingScreenUC.LoadingPopupOpenedEvent, null));
-        // Stops progress polling. _progress is not reset, so a later show only reports values
-        // above the last one reached.
+        // Stops progress polling. _progress is reset on the next show.
         _isTrackingProgress = false;
     }
 
