@@ -190,7 +190,7 @@ public static class LocalJson
 				jv = LocalJson.Factory.CreateFloat((float)o);
 			else if (tt == typeof(string))
 				jv = LocalJson.Factory.CreateString((string)o);
-			else if (tt == typeof(Value))
+			else if (typeof(Value).IsAssignableFrom(tt))
 				jv = v as Value;
 
 			return new Builder(jv);
@@ -292,6 +292,8 @@ public static class LocalJson
 		}
 		public Builder this[string key] {
 			get {
+				if (_value.IsNull)
+					_value = LocalJson.Factory.CreateObject();
 				LocalJson.Value v = _value[key];
 				if (v is Builder) return v as Builder;
 				Builder b = new Builder(v);
@@ -625,7 +627,7 @@ public static class LocalJson
 		int Value.AsInt { get { return (int)_value; } }
 		long Value.AsLong { get { return (long)_value; } }
 		float Value.AsFloat { get { return _value; } }
-		string Value.AsString { get { return _value.ToString (); } }
+		string Value.AsString { get { return _value.ToString (System.Globalization.CultureInfo.InvariantCulture); } }
 
 		LocalJson.Value Value.this[int index] {
 			get { return LocalJson.Factory.Null; }
@@ -1019,9 +1021,10 @@ public static class LocalJson
 				}
 				else if (tobj.IsEnum)
 				{
-					// Enums are written by name. WriteToObjectReflection accepts either the name
-					// or an int when reading back.
-					value = Factory.CreateString(Enum.GetName(tobj, obj));
+					// Enums are written by name, as a comma-separated list of names for flag
+					// combinations, or as a number when no name matches. WriteToObjectReflection
+					// accepts either the name or an int when reading back.
+					value = Factory.CreateString(obj.ToString());
 				}
 				else if (obj is string)
 				{
@@ -1042,6 +1045,23 @@ public static class LocalJson
 				else if (obj is bool)
 				{
 					value = Factory.CreateBoolean((bool)obj);
+				}
+				else if (obj is double || obj is decimal)
+				{
+					value = Factory.CreateFloat(Convert.ToSingle(obj));
+				}
+				else if (obj is short || obj is ushort || obj is byte || obj is sbyte)
+				{
+					value = Factory.CreateInt(Convert.ToInt32(obj));
+				}
+				else if (obj is uint)
+				{
+					value = Factory.CreateLong((uint)obj);
+				}
+				else if (obj is ulong)
+				{
+					ulong u = (ulong)obj;
+					value = u <= long.MaxValue ? Factory.CreateLong((long)u) : Factory.CreateFloat(u);
 				}
 				else
 				{
@@ -1292,7 +1312,7 @@ public static class LocalJson
 						{
 							string unicodeString = json.Substring(start, 4);
 							int unicodeIntVal = Int32.Parse(unicodeString, System.Globalization.NumberStyles.HexNumber); 
-							result.Append(Char.ConvertFromUtf32(unicodeIntVal));
+							result.Append((char)unicodeIntVal);
 							start += 4;
 						}
 						continue;
@@ -1324,8 +1344,8 @@ public static class LocalJson
 			if (real)
 			{
 				float realNumber;
-				// The float is parsed with the current culture's number format.
-				if(!float.TryParse(json.Substring(token.start,token.end - token.start), out realNumber)) {
+				// The float is parsed with the invariant culture's number format.
+				if(!float.TryParse(json.Substring(token.start,token.end - token.start), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out realNumber)) {
 					throw new ParseException("Failed to parse Float at " +  FormatLineColumnNumber(json, token.start));
 				}
 				return Factory.CreateFloat(realNumber);
@@ -1484,6 +1504,9 @@ public static class LocalJson
 					// backslashes added for quotes.
 					arg = arg.Replace("\\", "\\\\");
 					arg = arg.Replace("\"", "\\\"");
+					arg = arg.Replace("\n", "\\n").Replace("\r", "\\r").Replace("\t", "\\t").Replace("\b", "\\b").Replace("\f", "\\f");
+					for (char cc = '\0'; cc < ' '; cc++)
+						arg = arg.Replace(cc.ToString(), "\\u" + ((int)cc).ToString("x4"));
 					str.Append('"').Append(arg).Append('"');
 					break;
 				case ValueType.Array:
@@ -1558,6 +1581,21 @@ public static class LocalJson
 			return type == typeof(string) ? string.Copy(string.Empty) : null;
 		}
 		
+		private static Type TypeForElement(Value json, Type valueType)
+		{
+			if (valueType != typeof(object)) return valueType;
+			switch (json.Type) {
+			case ValueType.Boolean: return typeof(bool);
+			case ValueType.Int: return typeof(int);
+			case ValueType.Long: return typeof(long);
+			case ValueType.Float: return typeof(float);
+			case ValueType.String: return typeof(string);
+			case ValueType.Array: return typeof(ArrayList);
+			case ValueType.Object: return typeof(Hashtable);
+			}
+			return valueType;
+		}
+		
 		[System.Obsolete ("Don't use reflection.")]
 		public static void WriteToReflection<T>(Value json, ref T obj, ParseObjectFlag flags)
 		{
@@ -1628,7 +1666,7 @@ public static class LocalJson
 					Type valueType = t.GetGenericArguments ().Length > 0 ? t.GetGenericArguments ()[0] : typeof(object);
 					for (; i < min; i++) {
 						object o = ilist [i];
-						WriteToObjectReflection (json [i], ref o, flags, valueType);
+						WriteToObjectReflection (json [i], ref o, flags, TypeForElement (json [i], valueType));
 						ilist [i] = o;
 					}
 
@@ -1636,7 +1674,7 @@ public static class LocalJson
 					// entries are appended.
 					for (; i < json.Size; i++) {
 						object o = null;
-						WriteToObjectReflection (json [i], ref o, flags, valueType);
+						WriteToObjectReflection (json [i], ref o, flags, TypeForElement (json [i], valueType));
 						ilist.Add (o);
 					}
 				}
@@ -1645,7 +1683,7 @@ public static class LocalJson
 					ilist = Activator.CreateInstance (t) as IList;
 					for (int i = 0; i < json.Size; i++) {
 						object o = null;
-						WriteToObjectReflection(json[i], ref o, flags, valueType);
+						WriteToObjectReflection(json[i], ref o, flags, TypeForElement(json[i], valueType));
 						ilist.Add(o);
 					}
 					obj = ilist;
@@ -1788,7 +1826,7 @@ public static class LocalJson
 							break;
 						case MemberTypes.Property:
 							PropertyInfo pi = mi as PropertyInfo;
-							if (pi.GetIndexParameters().Length > 0) continue;
+							if (pi.GetIndexParameters().Length > 0 || !pi.CanWrite) continue;
 							val = null;
 							WriteToObjectReflection(v, ref val, flags, pi.PropertyType);
 							pi.SetValue(obj, val, null);
