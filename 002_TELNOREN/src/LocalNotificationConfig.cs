@@ -50,14 +50,12 @@ public class LocalNotificationConfig
 		this.maximumSimultaneous = data["MaximumSimultaneous"].AsInt;
 		this.initialPriority = data["InitialPriority"].AsInt;
 		this.repeatPriority = data["RepeatPriority"].AsInt;
-		// This is the Unix epoch. Adding ToUniversalTime shifts it by the local UTC offset, while
-		// the parsed times below are not converted.
-		TimeSpan timeSpan = new TimeSpan(new DateTime(1970, 1, 1).ToUniversalTime().Ticks);
+		// This is the Unix epoch. Like the parsed times below, it is not converted to another zone.
+		TimeSpan timeSpan = new TimeSpan(new DateTime(1970, 1, 1).Ticks);
 		if (data["StartTime"].IsString)
 		{
 			TimeSpan timeSpan2 = new TimeSpan(DateTime.Parse(data["StartTime"].AsString).Ticks);
-			// A string time becomes seconds since the epoch. For example, "1970-01-02" gives 86400
-			// before the offset shift.
+			// A string time becomes seconds since the epoch. For example, "1970-01-02" gives 86400.
 			this.startTimestamp = (long)(timeSpan2 - timeSpan).TotalSeconds;
 		}
 		else
