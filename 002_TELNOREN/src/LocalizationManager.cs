@@ -120,6 +120,7 @@ public class LocalizationManager {
     /// <param name="assetHandle">Mapping asset.</param>
     /// <param name="param">Loaded callback.</param>
     void OnLocalizedTextMappingJsonLoaded(AssetHandle<TextAsset> assetHandle, object param) {
+        _loadingMappingFile = false;
         var asset = assetHandle.asset as TextAsset;
         Json.Value v = Json.Parser.Parse(asset.text);
 
@@ -191,6 +192,7 @@ public class LocalizationManager {
         } catch (System.Exception e) {
             LoggingManager.LogError("Unable to load localization: " + e.Message);
         }
+        _loadingLocalizedTextFile = false;
         // The callback runs even when loading threw, and err stays empty in both cases, so callers
         // cannot tell failure from success by err.
         LocalizationManager.LocalizationDBLoadedCallback callback = param as LocalizationManager.LocalizationDBLoadedCallback;
