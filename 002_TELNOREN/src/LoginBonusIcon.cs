@@ -376,6 +376,7 @@ public class LoginBonusIcon : MonoBehaviour, IEventListener
                             }
                             else
                             {
+                                highlightBeingCreated = false;
                                 TeardownHighlight();
                             }
                         }
