@@ -10,6 +10,8 @@ public class LoginBonuses : UIElement
 
     [SerializeField] private LoginBonusesContentHub content = null;
 
+    private static Action pendingOnClose = null;
+
     protected override void OnEnter(int direction, object param)
     {
         content.Setup(RalveRen.Instance);
@@ -20,6 +22,13 @@ public class LoginBonuses : UIElement
     {
         content.OnBecameInactive();
         content.Teardown();
+
+        Action onClose = pendingOnClose;
+        pendingOnClose = null;
+        if (onClose != null)
+        {
+            onClose();
+        }
     }
 
     public override void OnBack()
@@ -45,6 +54,7 @@ public class LoginBonuses : UIElement
 
     public static void Show(Action onClose = null)
     {
+        pendingOnClose = onClose;
         RalveRen.Instance.GetURLHandler().HandleURL(string.Format(
             "ui://show?uikey={0}&uirollback=safe&uitransition={1}&uilayer={2}&uicommandmode={3}",
             UIKey,
