@@ -171,9 +171,8 @@ public class LoginBonusesContentHub : MonoBehaviour, IEventListener
         // Get the "days by day index" for this month and year
         List<LoginRewardManager.LoginRewardModel> bonuses = loginRewardManager.GetRewardsForMonth(year, month);
 
-        // Count is read before the null check on the next call, so this expects GetRewardsForMonth
-        // to return a list.
-        numActiveBonuses = bonuses.Count;
+        // A missing month, or data not yet loaded, counts as no bonuses.
+        numActiveBonuses = bonuses != null ? bonuses.Count : 0;
         SetCloseButtonState();
 
         // Calendar days start at index 0 (array) and 1 (calendar)
