@@ -51,6 +51,10 @@ public class LongTouchTooltipInitiator : MonoBehaviour
             {
                 currentTooltip = app.GetUIManager().AppendToLayer((int)layer, HealthTooltipHub.UIKey).GetComponent<HealthTooltipHub>();
             }
+            if (currentTooltip == null)
+            {
+                return;
+            }
             // The tooltip is placed at the last touch position in UI camera space.
             Vector3 point = UICamera.currentCamera.ScreenPointToRay(UICamera.lastEventPosition).origin;
             currentTooltip.Setup(point, tooltipData, OnCloseTooltip);
