@@ -169,7 +169,7 @@ public class MapManager : MonoBehaviour
             dir = Vector3.Scale(dir, scrollFactors);
 
             // check against the map's boundaries
-            Bounds bounds = new Bounds(_nodeRoot.position - _mapBounds.center,
+            Bounds bounds = new Bounds(_nodeRoot.position + _mapBounds.center,
                 _mapBounds.size);
 
             // Rubber-banding applies when the map root falls outside the node bounds, which move
@@ -414,9 +414,8 @@ public class MapManager : MonoBehaviour
             return;
         }
 
-        // The tap uses viewport coordinates here, but RayCastOnMap uses screen coordinates for the
-        // same value. Both calls are kept exactly as written.
-        Ray ray = MapCamera.ViewportPointToRay(e);
+        // The tap uses screen coordinates here, as RayCastOnMap does for the same value.
+        Ray ray = MapCamera.ScreenPointToRay(e);
         MapNodeItem newSelection = null;
         RaycastHit hit;
         if(Physics.Raycast(ray, out hit, 100, (1 << _mapNodeLayer)))
