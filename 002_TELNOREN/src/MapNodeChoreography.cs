@@ -218,7 +218,11 @@ public class MapNodeChoreography
         public override void Leave()
         {
             _assetManager = null;
-            _transform = null;
+            // Kept while an async load is still pending, so the instance can still be parented.
+            if (_handle != null)
+            {
+                _transform = null;
+            }
             // Released only when the step ends, after the instance was created from the handle's
             // asset.
             if (_handle != null)
