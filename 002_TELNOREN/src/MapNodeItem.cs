@@ -323,14 +323,17 @@ public class MapNodeItem : MonoBehaviour
 		}
 
         /// <summary>
-        /// Unlike SelectedState, there is no null check here, so an effect that arrives after Leave
-        /// would dereference a null _item.
+        /// As in SelectedState, an effect that arrives after Leave finds _item null and is not
+        /// attached.
         /// </summary>
         private void OnVFXLoaded(VFXBase v, object param)
         {
-            v.SetAttactmentPoints(_item.transform, null);
-            v.StartEffect(_item.transform.position);
-            _vfx = v;
+            if (_item != null)
+            {
+                v.SetAttactmentPoints(_item.transform, null);
+                v.StartEffect(_item.transform.position);
+                _vfx = v;
+            }
         }
 
 		protected override void OnLeave()
@@ -384,9 +387,12 @@ public class MapNodeItem : MonoBehaviour
 
         private void OnVFXLoaded(VFXBase v, object param)
         {
-            v.SetAttactmentPoints(_item.transform, null);
-            v.StartEffect(_item.transform.position);
-            _vfx = v;
+            if (_item != null)
+            {
+                v.SetAttactmentPoints(_item.transform, null);
+                v.StartEffect(_item.transform.position);
+                _vfx = v;
+            }
         }
 
 		protected override void OnLeave()
@@ -444,9 +450,12 @@ public class MapNodeItem : MonoBehaviour
 
         private void OnEnterVFXLoaded(VFXBase v, object param)
         {
-            v.SetAttactmentPoints(_item.transform, null);
-            v.StartEffect(_item.transform.position);
-            _vfx = v;
+            if (_item != null)
+            {
+                v.SetAttactmentPoints(_item.transform, null);
+                v.StartEffect(_item.transform.position);
+                _vfx = v;
+            }
         }
 
 		protected override void OnLeave()
@@ -490,6 +499,10 @@ public class MapNodeItem : MonoBehaviour
         /// </summary>
         private void OnHarvestVFXLoaded(VFXBase v, object param)
         {
+            if (_item == null)
+            {
+                return;
+            }
             v.SetAttactmentPoints(_item.transform, null);
             v.StartEffect(_item.transform.position);
             _item._app.GetUISoundManager().PlaySound("NodeHarvest");
