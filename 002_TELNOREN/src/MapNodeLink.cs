@@ -74,9 +74,9 @@ public class MapNodeLink : MonoBehaviour
         _position = 0.0f;
         _direction = endPosition - startPosition;
         _totalLength = _direction.magnitude;
-        // The direction is divided by the negated length, so it is a unit vector pointing from end
-        // back to start. For nodes 10 units apart along +x, _direction is (-1,0,0).
-        _direction = _direction / -_totalLength;
+        // The direction is divided by the length, so it is a unit vector pointing from start
+        // to end. For nodes 10 units apart along +x, _direction is (1,0,0).
+        _direction = _direction / _totalLength;
 
         // Two nodes at the same position give a zero length, which divides by zero here and later
         // when the beam fraction is computed in Update.
@@ -98,8 +98,8 @@ public class MapNodeLink : MonoBehaviour
         // and the texture is not stretched.
         _beamTiling = new Vector4(_totalLength / 10f, 1f, 0f, 0f);
 
-        // Because _direction points back toward the start, this puts the head at start + direction
-        // * length, which is the start mirrored away from the end node.
+        // Because _direction points toward the end, this puts the head at start + direction
+        // * length, which is the end node.
         linkHead.position = _linkStart.transform.position + (_direction * _totalLength);
         linkHead.forward = _direction;
         linkTail.forward = _direction;
