@@ -261,9 +261,9 @@ public class MapPanelPvEV2UIController : UIElement, IEventListener
         if (battle.DailyMaximum != 0 && _cooldownData != null)
         {
             // Each daily refresh adds another full allowance: DailyMaximum 5, one refresh, 7
-            // fought gives 5*2-7 = 3. A zero or negative remainder is not applied here.
+            // fought gives 5*2-7 = 3. A zero or negative remainder is applied too.
             int dailyRemaining = battle.DailyMaximum * (_cooldownData.DailyRefreshCount + 1) - _cooldownData.DailyBattleFought;
-            if (dailyRemaining > 0 && maxAutoResolve > dailyRemaining)
+            if (maxAutoResolve > dailyRemaining)
             {
                 maxAutoResolve = dailyRemaining;
             }
@@ -291,7 +291,7 @@ public class MapPanelPvEV2UIController : UIElement, IEventListener
 
         if (mapMaximum != 0 && _mapCooldownData != null)
         {
-            // Unlike the battle remainder this is applied even when zero or negative, so an
+            // Like the battle remainder this is applied even when zero or negative, so an
             // exhausted map yields 0 or less.
             int mapRemaining = mapMaximum - _mapCooldownData.DailyBattlesFought;
 
