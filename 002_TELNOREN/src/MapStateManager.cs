@@ -620,8 +620,8 @@ public class MapStateManager
   }
   
   /// <summary>
-  /// The dependency checks use previous state, but the battle count comes from current state
-  /// through GetTotalBattles.
+  /// The dependency checks use previous state, and the battle count comes from previous state
+  /// through GetPreviousTotalBattles.
   /// </summary>
   public bool WasNodeAvailable(MapPrototype map, string nodeId)
   {
@@ -631,7 +631,7 @@ public class MapStateManager
     bool isValid = map.Dependencies.TryGetValue(nodeId, out dependency);
     if (isValid)
     {
-      int totalNumBattlesComplete = GetTotalBattles();
+      int totalNumBattlesComplete = GetPreviousTotalBattles();
       
       string[] dependencies = dependency.Dependencies;
       if (dependencies.Length == 0)
@@ -736,12 +736,12 @@ public class MapStateManager
   }
   
   /// <summary>
-  /// The node's own lock check uses current state while its dependencies use previous state.
+  /// The node's own lock check and its dependencies both use previous state.
   /// </summary>
   public bool WasNodeVisible(MapPrototype map, string nodeId)
   {
     bool isVisible = true;
-    if (GetNodeState(map, nodeId) == MapNodeState.Locked)
+    if (GetPreviousNodeState(map, nodeId) == MapNodeState.Locked)
     {
         MapNodeDependency dependency;
         bool isValid = map.Dependencies.TryGetValue(nodeId, out dependency);
