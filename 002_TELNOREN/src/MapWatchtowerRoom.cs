@@ -25,6 +25,7 @@ public class MapWatchtowerRoomParams : BaseWatchtowerRoomParams
 		val["room_campaignProtoId"] = Json.Factory.CreateString(campaignProtoId);
 		val["room_mapProtoId"] = Json.Factory.CreateString(mapProtoId);
 		val["room_mapNodeId"] = Json.Factory.CreateString(mapNodeId);
+		val["room_selectNode"] = Json.Factory.CreateBoolean(selectNode);
 		val["room_difficulty"] = Json.Factory.CreateString(difficulty.ToString());
 		val["room_comingBackToMap"] = Json.Factory.CreateString(comingBackToMap.ToString());
 
@@ -38,8 +39,7 @@ public class MapWatchtowerRoomParams : BaseWatchtowerRoomParams
 		campaignProtoId = jsonObject["room_campaignProtoId"].AsString;
 		mapProtoId = jsonObject["room_mapProtoId"].AsString;
 		mapNodeId = jsonObject["room_mapNodeId"].AsString;
-		// selectNode is read but ToJsonObject does not write it, so a round trip reads whatever
-		// that key holds.
+		// selectNode is read back from the key that ToJsonObject writes.
 		selectNode = jsonObject["room_selectNode"].AsBoolean;
 		difficulty = Json.Converter.AsEnum<MapPanelPvEUIController.DifficultyLevel>(jsonObject["room_difficulty"]);
 		comingBackToMap = Json.Converter.AsEnum<ReturningToMapType>(jsonObject["room_comingBackToMap"]);
