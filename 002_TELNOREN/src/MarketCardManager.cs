@@ -89,10 +89,11 @@ public class MarketCardManager : MonoBehaviour
     void OnDestroy()
     {
         // Warns when cards were still active at teardown.
-        DebugUtils.Warn(_activeMarketCards.Count == 0, "Unrelased Market Cards: ", _marketCards.Count);
+        if (_activeMarketCards != null)
+            DebugUtils.Warn(_activeMarketCards.Count == 0, "Unrelased Market Cards: ", _marketCards.Count);
 
         // Empties the pool and clears each pooled card's model.
-        while (_marketCards.Count > 0)
+        while (_marketCards != null && _marketCards.Count > 0)
             _marketCards.GetObject().Destroy();
 
         // Clears the static only when it points at this object, so destroying a stray duplicate
