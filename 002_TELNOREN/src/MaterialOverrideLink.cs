@@ -110,6 +110,12 @@ public class MaterialOverrideLink : MonoBehaviour
             return;
         }
     
+        // A component destroyed while loading keeps no handle, as OnDestroy has already run.
+        if (this == null)
+        {
+            return;
+        }
+    
         _isSetup = true;
     
         // The handle is cloned and kept so the prefab stays loaded until OnDestroy releases it.
