@@ -122,11 +122,9 @@ public static class MeshCombiner
         // from the final progress yield.
         if (allFilters != null && allFilters.Length > 1)
         {
+            // A Rect cannot hold inverted bounds (its min and max getters reorder them), so the
+            // first part's pivot starts the rect below.
             Rect maxArea = default(Rect);
-            // Inverted bounds (min at MaxValue, max at MinValue) let the first Encapsulate call
-            // set the rect to exactly that object's footprint.
-            maxArea.yMin = maxArea.xMin = float.MaxValue;
-            maxArea.yMax = maxArea.xMax = float.MinValue;
 
             var     filtersToDelete = new List<MeshFilter>(allFilters.Length);
 
@@ -170,7 +168,12 @@ public static class MeshCombiner
 
                         // The rect uses world bounds projected onto X/Z, the same plane the
                         // quadtree keys positions on.
+                        if (totalMeshParts == 0)
+                        {
+                            maxArea = Rect.MinMaxRect(p.position.x, p.position.z, p.position.x, p.position.z);
+                        }
                         Encapsulate(ref maxArea, mr.bounds);
+                        Encapsulate(ref maxArea, new Vector2(p.position.x, p.position.z));
 
                         List<MeshPart>  parts;
                         if (!allParts.TryGetValue(matName, out parts))
@@ -192,11 +195,11 @@ public static class MeshCombiner
                         // (0.25,0) maps uv (1,1) to (0.75,0.5).
                         var scale   = new Vector2(p.lightMapScaleOffset.x, p.lightMapScaleOffset.y);
                         var offset  = new Vector2(p.lightMapScaleOffset.z, p.lightMapScaleOffset.w);
-                        // This runs once per material slot on the same mesh, so a mesh with two
-                        // materials has its uv2 transformed twice.
+                        // Only the first material slot rewrites uv2, so a mesh shared by several
+                        // slots is transformed once.
                         var uvs     = p.mesh.uv2;
 
-                        for (int u = 0, umax = uvs.Length; u < umax; u++)
+                        for (int u = 0, umax = (sm == 0) ? uvs.Length : 0; u < umax; u++)
                         {
                             var uv  = uvs[u];
                             uv.x    = uv.x * scale.x + offset.x;
@@ -237,9 +240,9 @@ public static class MeshCombiner
             // distant objects stop sharing one large mesh.
             if ((options & MeshCombinerOption.CombineNearObjects) == MeshCombinerOption.CombineNearObjects)
             {
-                // The tree spans the X/Z rect gathered above; a part whose pivot falls outside it,
-                // for example on the max edge, fails to insert and is dropped from the combine.
-                Quadtree<MeshPartQuadtreeValue> tree = new Quadtree<MeshPartQuadtreeValue>(maxArea);
+                // The tree spans the X/Z rect gathered above, widened by one unit so pivots on
+                // its max edge still fall inside.
+                Quadtree<MeshPartQuadtreeValue> tree = new Quadtree<MeshPartQuadtreeValue>(new Rect(maxArea.x, maxArea.y, maxArea.width + 1.0f, maxArea.height + 1.0f));
                 int     count   = 0;
 
                 foreach (var mparts in allParts.Values)
@@ -358,8 +361,8 @@ public static class MeshCombiner
                         // batch is flushed before it would go over.
                         if (newVertCount > 65535)
                         {
-                            // This call destroys the meshes it merged and clears the list, which
-                            // is why the list restarts from empty here.
+                            // This call destroys the single-submesh meshes it merged and clears the
+                            // list, which is why the list restarts from empty here.
                             CreateCombinedMeshObject(material, i, combines);
 
                             vertCount           = 0;
@@ -387,6 +390,18 @@ public static class MeshCombiner
                             // the lightmap range and resets for each material group.
                             yield return ((float)(i + 1) / (float)imax);
                         }
+                    }
+                }
+            }
+
+            foreach (var parts in allParts.Values)
+            {
+                for (int p = 0, pmax = parts.Count; p < pmax; p++)
+                {
+                    var mesh    = parts[p].mesh;
+                    if (parts[p].subMeshIndex == 0 && mesh != null && mesh.subMeshCount > 1)
+                    {
+                        UnityEngine.Object.Destroy(mesh);
                     }
                 }
             }
@@ -443,9 +458,12 @@ public static class MeshCombiner
 
         for (int i = 0, imax = combines.Count; i < imax; i++)
         {
-            // Source meshes are destroyed straight after merging; these are the per-renderer
-            // instances returned by mf.mesh.
-            UnityEngine.Object.Destroy(combines[i].mesh);
+            // Single-submesh source meshes are destroyed straight after merging; these are the
+            // per-renderer instances returned by mf.mesh.
+            if (combines[i].mesh.subMeshCount <= 1)
+            {
+                UnityEngine.Object.Destroy(combines[i].mesh);
+            }
         }
 
         combines.Clear();
