@@ -160,7 +160,7 @@ public class MoveData : IStaticData
         }
 
         // see if we have a directory already and read the file there
-        if(info != null)
+        if(info != null && info.Exists)
         {
 
             // get all configFiles in there
