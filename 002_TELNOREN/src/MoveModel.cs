@@ -350,9 +350,9 @@ public class MoveModel
         // empty name stays empty and Validate reports it.
         if (statusEffectsDetails != null)
         {
-            // This block is entered for any non-passive move, or when name or icon is empty. It
-            // reads the first ability, so a move with no abilities throws here.
-            if (string.IsNullOrEmpty(_name) || !IsPassive() || string.IsNullOrEmpty(Icon))
+            // This block is entered when the name is empty, or for a passive move with an empty
+            // icon. It reads the first ability, so such a move with no abilities throws here.
+            if (string.IsNullOrEmpty(_name) || (IsPassive() && string.IsNullOrEmpty(Icon)))
             {
                 string type = _abilities[0].Type;
                 string subType = _abilities[0].GetSubType();
