@@ -163,6 +163,22 @@ public class NetworkManager : IManagedLifespan, IAlvitiaEventHandler {
 	}
 
 	public void Update() {
+		while ( true ) {
+			Action action;
+			lock ( _mainThreadCallbacks ) {
+				if ( _mainThreadCallbacks.Count == 0 ) {
+					break;
+				}
+				action = _mainThreadCallbacks.Dequeue();
+			}
+			action();
+		}
+	}
+
+	private void QueueMainThreadCallback( Action action ) {
+		lock ( _mainThreadCallbacks ) {
+			_mainThreadCallbacks.Enqueue( action );
+		}
 	}
 
 	public void AddReachabilityChangedCallback( ReachabilityChangedCallback cb ) {
@@ -316,6 +332,7 @@ public class NetworkManager : IManagedLifespan, IAlvitiaEventHandler {
 		bool blocking = false
 	) {
 		bool txnCreated = false;
+		bool txnCompleted = false;
 		// Each call takes its own id so the wrappers can remove exactly their entry from
 		// _activeBlockingConnections when they finish.
 		long currentTransactionId = _nextTransactionUID;
@@ -330,6 +347,7 @@ public class NetworkManager : IManagedLifespan, IAlvitiaEventHandler {
 				_serverTimeDelta = serverUtc - phoneUtc;
 			}
 
+			txnCompleted = true;
 			// The Contains check keeps a purged or already-finished id from firing the change
 			// event a second time.
 			if ( blocking && _activeBlockingConnections.Contains( currentTransactionId ) ) {
@@ -340,6 +358,7 @@ public class NetworkManager : IManagedLifespan, IAlvitiaEventHandler {
 		};
 
 		Action<AlvitiaHTTPCode, string> wrappedFail = ( AlvitiaHTTPCode statusCode, string error ) => {
+			txnCompleted = true;
 			if ( blocking && _activeBlockingConnections.Contains( currentTransactionId ) ) {
 				_activeBlockingConnections.Remove( currentTransactionId );
 				_app.GetEventManager().TriggerEvent( new ObjectEvent( EventNetworkBlockingConnectionsChanged, BlockingConnectionCount ) );
@@ -391,9 +410,8 @@ public class NetworkManager : IManagedLifespan, IAlvitiaEventHandler {
 			} );
 		}
 
-		// The id is added after the send, so a callback that fires synchronously finds no entry,
-		// removes nothing, and the id then stays in the list until PurgeBlockingTransactions.
-		if ( txnCreated && blocking ) {
+		// The id is added after the send, and only if no callback has already completed the call.
+		if ( txnCreated && blocking && !txnCompleted ) {
 			_activeBlockingConnections.Add( currentTransactionId );
 			_app.GetEventManager().TriggerEvent( new ObjectEvent( EventNetworkBlockingConnectionsChanged, BlockingConnectionCount ) );
 		}
@@ -408,6 +426,7 @@ public class NetworkManager : IManagedLifespan, IAlvitiaEventHandler {
 		bool blocking = false
 	) {
 		bool txnCreated = false;
+		bool txnCompleted = false;
 		long currentTransactionId = _nextTransactionUID;
 		++_nextTransactionUID;
 
@@ -425,6 +444,7 @@ public class NetworkManager : IManagedLifespan, IAlvitiaEventHandler {
 				_serverTimeDelta = serverUtc - phoneUtc;
 			}
 
+			txnCompleted = true;
 			if ( blocking && _activeBlockingConnections.Contains( currentTransactionId ) ) {
 				_activeBlockingConnections.Remove( currentTransactionId );
 				_app.GetEventManager().TriggerEvent( new ObjectEvent( EventNetworkBlockingConnectionsChanged, BlockingConnectionCount ) );
@@ -433,6 +453,7 @@ public class NetworkManager : IManagedLifespan, IAlvitiaEventHandler {
 		};
 
 		Action<AlvitiaHTTPCode, string> wrappedFail = ( AlvitiaHTTPCode statusCode, string error ) => {
+			txnCompleted = true;
 			if ( blocking && _activeBlockingConnections.Contains( currentTransactionId ) ) {
 				_activeBlockingConnections.Remove( currentTransactionId );
 				_app.GetEventManager().TriggerEvent( new ObjectEvent( EventNetworkBlockingConnectionsChanged, BlockingConnectionCount ) );
@@ -481,7 +502,7 @@ public class NetworkManager : IManagedLifespan, IAlvitiaEventHandler {
 			} );
 		}
 
-		if ( txnCreated && blocking ) {
+		if ( txnCreated && blocking && !txnCompleted ) {
 			_activeBlockingConnections.Add( currentTransactionId );
 			_app.GetEventManager().TriggerEvent( new ObjectEvent( EventNetworkBlockingConnectionsChanged, BlockingConnectionCount ) );
 		}
@@ -763,14 +784,14 @@ public class NetworkManager : IManagedLifespan, IAlvitiaEventHandler {
 
 		if ( doSuccess ) {
 			if ( _slowConnectionMs > 0 ) {
-				// The Timer callback runs on a thread-pool thread, not Unity's main thread, so
-				// success handlers here run off the main thread. The Timer is not kept, so nothing
+				// The Timer callback runs on a thread-pool thread and queues the success handler
+				// for Update on the main thread. The Timer is not kept, so nothing
 				// here can cancel it once started.
 				new Timer((state) => {
 					string[] args = state as string[];
 
 					if(success != null)
-						success(AlvitiaHTTPCode.OK, args[ 0 ], Json.Parser.Parse( args[ 1 ] ));
+						QueueMainThreadCallback( () => success(AlvitiaHTTPCode.OK, args[ 0 ], Json.Parser.Parse( args[ 1 ] )) );
 				  }, new string[] { error, response }, _slowConnectionMs, -1 );
 			}
 			else {
@@ -785,7 +806,7 @@ public class NetworkManager : IManagedLifespan, IAlvitiaEventHandler {
 				// with no delay it reports INTERNAL_SERVER_ERROR at once.
 				new Timer((state) => {
 					if(failure != null)
-						failure( AlvitiaHTTPCode.CONNECTION_TIMEOUT, state as string );
+						QueueMainThreadCallback( () => failure( AlvitiaHTTPCode.CONNECTION_TIMEOUT, state as string ) );
 				}, error, _slowConnectionMs * 2, -1 );
 			}
 			else {
@@ -852,6 +873,7 @@ public class NetworkManager : IManagedLifespan, IAlvitiaEventHandler {
 
 	private long _nextTransactionUID = 0;
 	private List<long> _activeBlockingConnections = new List<long>();
+	private Queue<Action> _mainThreadCallbacks = new Queue<Action>();
 
 	private static readonly int _socialAuthTrackingInterval = 5; // seconds
 	private static readonly int _socialAuthPanicPopupTimeout = 30; // seconds
