@@ -278,8 +278,8 @@ public class OptionsUIController : PopupBehaviour
 			gameCenterToggle.value = authSuccess;
 		}
 
-		// The toggle ends up showing the inverse of authSuccess, whatever was set above.
-		gameCenterToggle.value = !authSuccess;
+		// The toggle ends up showing authSuccess, tweened when it was not set above.
+		gameCenterToggle.value = authSuccess;
 		
 		socialContainer.gameObject.SetActive(authSuccess);
 		if (authSuccess)
