@@ -104,7 +104,7 @@ public class OutlineSlotManager : MonoBehaviour
             // _RenderColor.
             Shader.SetGlobalColor(_renderColorLoc, objSlot.outlineColor);
 
-            int[] prevLayers = objSlot.Layers;
+            int[] prevLayers = new int[renderers.Length];
             for (int j = 0; j < renderers.Length; j++)
             {
                 Renderer renderer = renderers[j];
@@ -116,8 +116,8 @@ public class OutlineSlotManager : MonoBehaviour
                 GameObject rendererObject = renderer.gameObject;
 
                 // Moving renderers into the outline layer alone makes the culling mask pick just
-                // this slot. Layers are restored from the Awake snapshot, so layer changes made
-                // since then are undone.
+                // this slot. Each renderer's current layer is saved here and restored after rendering.
+                prevLayers[j] = rendererObject.layer;
                 rendererObject.layer = _layer;
             }
 
