@@ -113,7 +113,7 @@ public class OverdrawCalculator : MonoBehaviour
 		private Color _savedBgColor;
 		private CameraClearFlags _savedClearFlags;
 
-		private void OnPreRender ()
+		private void LateUpdate ()
 		{
 				// Clear every frame to black
 				_savedBgColor = Camera.main.backgroundColor;
@@ -149,7 +149,10 @@ public class OverdrawCalculator : MonoBehaviour
 				
 				// create a readable texture the size of the screen
 				// and read the render target into it
-				if (_screenPixels == null) {
+				if (_screenPixels == null || _screenPixels.width != Screen.width || _screenPixels.height != Screen.height) {
+						if (_screenPixels != null) {
+								Destroy (_screenPixels);
+						}
 						_screenPixels = new Texture2D (Screen.width, Screen.height);
 				}
 				Rect screenRect = new Rect (0.0f, 0.0f, Screen.width, Screen.height);
