@@ -109,7 +109,10 @@ public class PerformancePlayerView : UnityEngine.MonoBehaviour, IEventListener
 		DetermineNextPerformerPosition();
 		// Frame-zero nodes are started here because Update only fires OnStart when a boundary is
 		// crossed, and frame 0 is never crossed from below.
-		CallFrameZeroOnStarts();
+		if (_states.Count == 1)
+		{
+			CallFrameZeroOnStarts();
+		}
 
 		enabled = true;
 	}
@@ -231,7 +234,10 @@ public class PerformancePlayerView : UnityEngine.MonoBehaviour, IEventListener
 
 		// Applies the position computed by DetermineNextPerformerPosition, so that must run
 		// earlier in the same step.
-		source.RequestMoveToNext();
+		if (source != null)
+		{
+			source.RequestMoveToNext();
+		}
 	}
 
 
@@ -352,6 +358,7 @@ public class PerformancePlayerView : UnityEngine.MonoBehaviour, IEventListener
 		if(_states.Count != 0)
 		{
 			_ticker = 0;
+			CallFrameZeroOnStarts();
 		}
 
 		_battleModel.EventManager.TriggerEvent(new ObjectEvent(PerformanceCompletedEvent, currState.id));
