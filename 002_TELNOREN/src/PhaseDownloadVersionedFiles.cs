@@ -24,6 +24,7 @@ public class PhaseDownloadVersionedFiles : Phase
     private bool _started = false;
     private bool _generalErr = false;
     private string _lastErr = "";
+    private Dictionary<UnityEngine.Experimental.Networking.UnityWebRequest, string> _requestErrors = new Dictionary<UnityEngine.Experimental.Networking.UnityWebRequest, string>();
     /// <summary>
     /// Starts at -1 so the first Update always differs from the count, even with zero tasks done,
     /// and posts an initial percentage.
@@ -245,12 +246,12 @@ public class PhaseDownloadVersionedFiles : Phase
             versionReq.SetRequestHeader("Cache-Control", "no-cache");
             versionReq.SetRequestHeader("Pragma", "no-cache");
             yield return _app.CoroutineRunner.StartCoroutine(MonitorDownloadWithTimeout(versionReq, PhaseDownloadVersionedFiles.DownloadTimeout, PhaseDownloadVersionedFiles.DownloadRetires));
-            // _lastErr is one shared field. A concurrent task's monitor can reset or overwrite it
-            // between this task's await and this check.
-            if (!string.IsNullOrEmpty(_lastErr))
+            // The error is kept per request, so a concurrent task's monitor cannot change it.
+            string versionErr = TakeRequestError(versionReq);
+            if (!string.IsNullOrEmpty(versionErr))
             {
-                LoggingManager.Log("Failed: " + versionURL + cacheBuster + "\n" + dataFile + " " + _lastErr);
-                _app.HandleLoadingError(_lastErr);
+                LoggingManager.Log("Failed: " + versionURL + cacheBuster + "\n" + dataFile + " " + versionErr);
+                _app.HandleLoadingError(versionErr);
                 // Marked complete even on failure so the completion count still advances. The
                 // abort comes from _generalErr.
                 task.complete = true;
@@ -331,9 +332,10 @@ public class PhaseDownloadVersionedFiles : Phase
                 latestFileContents.SetRequestHeader("Cache-Control", "no-cache");
                 latestFileContents.SetRequestHeader("Pragma", "no-cache");
                 yield return _app.CoroutineRunner.StartCoroutine(MonitorDownloadWithTimeout(latestFileContents, PhaseDownloadVersionedFiles.DownloadTimeout, PhaseDownloadVersionedFiles.DownloadRetires));
-                if (!string.IsNullOrEmpty(_lastErr))
+                string dataErr = TakeRequestError(latestFileContents);
+                if (!string.IsNullOrEmpty(dataErr))
                 {
-                    Debug.LogWarning("WWW download had an error when fetching file: " + dataFile + " " + _lastErr);
+                    Debug.LogWarning("WWW download had an error when fetching file: " + dataFile + " " + dataErr);
                     _generalErr = true;
                     yield break;
                 }
@@ -396,7 +398,7 @@ public class PhaseDownloadVersionedFiles : Phase
         float timeSinceLastProgress = Time.time;
         float lastProgress = 0f;
         int numRetires = retires;
-        _lastErr = string.Empty;
+        string err = string.Empty;
         www.Send();
 
         bool valid = true;
@@ -430,7 +432,7 @@ public class PhaseDownloadVersionedFiles : Phase
                 if (numRetires == 0)
                 {                    
                     valid = false;
-                    _lastErr = "Request timeout";
+                    err = "Request timeout";
                 }
             }
             else
@@ -442,7 +444,20 @@ public class PhaseDownloadVersionedFiles : Phase
         }
 
         // If we exit early on timeout, keep the timeout error; otherwise take the request's own error
-        _lastErr = (valid && string.IsNullOrEmpty(_lastErr)) ? www.error : _lastErr;
+        err = (valid && string.IsNullOrEmpty(err)) ? www.error : err;
+        _lastErr = err;
+        _requestErrors[www] = err;
+    }
+
+    private string TakeRequestError(UnityEngine.Experimental.Networking.UnityWebRequest www)
+    {
+        string err;
+        if (!_requestErrors.TryGetValue(www, out err))
+        {
+            err = string.Empty;
+        }
+        _requestErrors.Remove(www);
+        return err;
     }
 
     /// <summary>
