@@ -92,6 +92,7 @@ public class PhaseGetManifestVersions : Phase
             catch (Exception ex)
             {
                 LoggingManager.LogException(ex);
+                _resp = Phase.PhaseResponse.Abort;
             }
         }
     }
