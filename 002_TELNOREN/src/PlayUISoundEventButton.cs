@@ -21,9 +21,10 @@ public class PlayUISoundEventButton : MonoBehaviour
 	public EventTrigger trigger;
 
 	/// <summary>
-	/// Shared by hover and press, so last state seen by either gates both.
+	/// Last hover state seen; press keeps its own state in _isPressed.
 	/// </summary>
 	bool _isOver = false;
+	bool _isPressed = false;
 
 	/// <summary>
 	/// True only when every bit of testAgainst is set in trigger.
@@ -58,10 +59,10 @@ public class PlayUISoundEventButton : MonoBehaviour
 	{
 		if( IsTrigger(EventTrigger.OnPress) )
 		{
-			if( _isOver == isPressed )
+			if( _isPressed == isPressed )
 				return;
 
-			_isOver = isPressed;
+			_isPressed = isPressed;
 		}
 		
 		if(enabled) 
