@@ -127,8 +127,6 @@ public class PlayerLevelUpAnimationUIController : PopupBehaviour
 
     void StartAnimation()
     {
-        RalveRen.Instance.GetUISoundManager().PlaySound("PlayerLevelUp");
-
         _startAnimation = true;
         // StartAnimation assumes the main effect is already loaded, which VfxLoaded ensures before
         // this is called.
