@@ -95,6 +95,14 @@ public class PreloadTask
 		_preloadedAssets.ForEach(x => x.Release());
 		_preloadedAssets.Clear();
 		_pending.Clear();
+		if (_taskId.HasValue
+			&& _app != null)
+		{
+			_app.CancelTask(_taskId.Value);
+		}
+		_taskId = null;
+		_complete = true;
+		_preloadCompleteCallback = null;
 		_app = null;
 	}
 
@@ -102,7 +110,11 @@ public class PreloadTask
 	{
 		// Remove takes out a single entry, so an asset listed twice needs two callbacks before the
 		// count reaches zero.
-		_pending.Remove(handle.assetName);
+		if (!_pending.Remove(handle.assetName))
+		{
+			handle.Release();
+			return;
+		}
 		_preloadedAssets.Add(handle);
 
 		if (_pending.Count == 0)
