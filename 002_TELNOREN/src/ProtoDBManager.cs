@@ -325,7 +325,7 @@ public class ProtoDBManager
         T proto = null;
         int index = -1;
         // Unknown categories give null rather than throwing.
-        if (this._categoryIndex.TryGetValue(category, out index))
+        if (this._categoryIndex.TryGetValue(category, out index) && this._database[index] != null)
         {
 			// Null for an unsupported category.
 			Dictionary<string, Prototype> dictionary = this._database[index];
