@@ -216,9 +216,11 @@ public class QueueMoveCombatAbility : CombatAbility
         switch (targetOverride)
         {
             case TargetOverrideType.Default:
-                // May add a null priority target, which the Count check below does not guard
-                // against.
-                targets.Add(priorityTarget);
+                // Adds the priority target only when there is one; otherwise the list stays empty.
+                if (priorityTarget != null)
+                {
+                    targets.Add(priorityTarget);
+                }
                 break;
             case TargetOverrideType.Caster:
                 CombatSimHelpers.GetTargetsFromExecInfo(execInfo, CombatAbility.AbilityTargetType.Caster, targets);
