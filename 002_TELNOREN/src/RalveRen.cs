@@ -1244,15 +1244,15 @@ public sealed class RalveRen : BaseApp, IEventListener
 	}
 
 	/// <summary>
-	/// On a UUID mismatch, CurrentUUID in the keychain is reset to the initial UUID, not to the
-	/// passed uuid, and the app relaunches. Nothing happens when the UUIDs match.
+	/// On a UUID mismatch, CurrentUUID in the keychain is set to the passed uuid, and the app
+	/// relaunches. Nothing happens when the UUIDs match.
 	/// </summary>
 	public void UpdateUUID(string uuid)
 	{
 		if (GetAlvitiaNet().TransactionEngine.Identity.UUID != uuid)
 		{
 			string initialUUID = Xenon.TELNORENUtilities.GetKeyChainValue(AppName, InitialUUID);
-			Xenon.TELNORENUtilities.SetKeyChainValue(AppName, CurrentUUID, initialUUID);
+			Xenon.TELNORENUtilities.SetKeyChainValue(AppName, CurrentUUID, uuid);
 			Relaunch();
 		}
 	}
