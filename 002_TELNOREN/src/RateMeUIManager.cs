@@ -191,6 +191,10 @@ public class RateMeUIManager
 
 		// Get next screen
 		int nextScreenIndex = GetNextScreenIndex(category);
+		if (json == null || nextScreenIndex < 0)
+		{
+			return res;
+		}
 
 		// Get screen name
 		nextScreenName = json[nextScreenIndex].AsString;
