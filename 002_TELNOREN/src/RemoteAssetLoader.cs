@@ -174,11 +174,20 @@ public class RemoteAssetLoader: IAssetLoader
 							"asset.version: " + asset.version;
 
 						LoggingManager.Log(log);
-					}
 
-					// Save the bundle to our cache and increment the refcount
-					_cache.Add(asset.assetPath, bundle);
-					_cache.IncRefCount(asset.assetPath);
+						string err = "No bundle was loaded for asset: " + asset.assetPath + " (" + asset.assetName + ")";
+						asset.loading = false;
+						if( cb != null )
+							cb(null,err);
+
+						errored = true;
+					}
+					else
+					{
+						// Save the bundle to our cache and increment the refcount
+						_cache.Add(asset.assetPath, bundle);
+						_cache.IncRefCount(asset.assetPath);
+					}
 				}
 
 				// need to do callback 
