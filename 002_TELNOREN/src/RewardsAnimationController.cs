@@ -186,7 +186,7 @@ public class RewardsAnimationController : MonoBehaviour, IUIStates
            
                 SecondTitle.alpha = 0f;
                 ThirdTitle.alpha = 0f;
-                TitleBackground.alpha = 0;
+                TitleBackground.alpha = 1;
                 foreach (var child in rewardsChild)
                 {
                     child.SetVisible(true, null, Immediate);
