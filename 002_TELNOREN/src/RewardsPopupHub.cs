@@ -134,10 +134,10 @@ public class RewardsPopupHub : PopupBehaviour
 
             ItemRewardIconHub item = Helpers.CreateItemUIElementForReward(app, reward, currencyGrid, CardPositionGrid, Helpers.ElementFragmentSize._95,styleAsNew: false, overrideDecorator: ItemRewardIconHub.DecoratorDisplayMask.ALL);
             
-            // The item is used below even when it is null, so GetComponent would throw for a null
-            // item.
-            if (item !=null)
-                cards.Add(item.GetComponentInChildren<UISprite>());
+            // A null item is skipped, since the steps below all use the item.
+            if (item == null)
+                continue;
+            cards.Add(item.GetComponentInChildren<UISprite>());
             var animancustom = item.GetComponent<CurrencyAnimationController>();
             // Two flags are set per item: NoVisibleAnimation only when a state controller exists,
             // LabelFade always.
