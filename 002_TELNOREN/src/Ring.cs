@@ -52,6 +52,10 @@ public class Ring : MonoBehaviour
 	{
 		color = ringColor;
 
+		// Start applies the color once the properties exist
+		if (_properties == null)
+			return;
+
 		// update properties
 		_properties.Clear();
 		_properties.SetColor(_Color, color);
