@@ -239,7 +239,10 @@ public class ShadowMapper : MonoBehaviour
             // rendering and the old map would otherwise stay visible.
             if(_shadowCasters.Count == 0)
             {
-                _rt.ClearBuffers(kInfiniteDepthColor);
+                if(_rt != null)
+                {
+                    _rt.ClearBuffers(kInfiniteDepthColor);
+                }
             }
             else if(_shadowCamera != null)
             {
