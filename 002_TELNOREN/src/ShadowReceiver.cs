@@ -19,6 +19,7 @@ public class ShadowReceiver : MonoBehaviour
     private bool _ownShadowMaterial = false;
     private bool _initialized = false;
     private Renderer[] _renderers = null;
+    private Material[] _shadowMaterials = null;
 
     private int _lightDepthTextureLoc = -1;
     private int _lightMVLoc = -1;
@@ -53,8 +54,14 @@ public class ShadowReceiver : MonoBehaviour
         // The shadow material is appended as an extra material on every renderer found.
         ShaderHelper.AddMaterialToRenderers(_renderers, shadowMaterial);
 
-        // Reads back the instance the renderer now holds, so the per-frame parameters go to the
-        // material actually drawn.
+        // Reads back the instances the renderers now hold, so the per-frame parameters go to the
+        // materials actually drawn.
+        _shadowMaterials = new Material[_renderers.Length];
+        for(int i = 0; i < _renderers.Length; ++i)
+        {
+            Material[] mats = _renderers[i].materials;
+            _shadowMaterials[i] = mats[mats.Length-1];
+        }
         shadowMaterial = _renderers[0].materials[_renderers[0].materials.Length-1];
 
         _lightDepthTextureLoc = Shader.PropertyToID("_LightDepthTexture");
@@ -107,10 +114,13 @@ public class ShadowReceiver : MonoBehaviour
                 Initialize();
             }
 
-            shadowMaterial.SetTexture(_lightDepthTextureLoc, mapper.LightDepthTexture);
-            shadowMaterial.SetMatrix(_lightMVLoc, mapper.LightMV);
-            shadowMaterial.SetMatrix(_lightMVPLoc, mapper.LightMVP);
-            shadowMaterial.SetFloat(_lightInverseFarPlaneLoc, mapper.LightInverseFarPlane);
+            foreach(Material mat in _shadowMaterials)
+            {
+                mat.SetTexture(_lightDepthTextureLoc, mapper.LightDepthTexture);
+                mat.SetMatrix(_lightMVLoc, mapper.LightMV);
+                mat.SetMatrix(_lightMVPLoc, mapper.LightMVP);
+                mat.SetFloat(_lightInverseFarPlaneLoc, mapper.LightInverseFarPlane);
+            }
         }
         else if(mapper != null && !mapper.isActiveAndEnabled && _initialized)
         {
