@@ -228,7 +228,7 @@ public class ShadowSlotManager : MonoBehaviour {
             Initialize();
         }
 
-        if (_slotData.Count == 0) return;
+        if (_slotData.Count == 0 && _slotQueue.Count == 0) return;
 
         // Activate any queued slots if we have slots available
         if ((_freeSlots.Count > 0) && (_slotQueue.Count > 0)) {
@@ -269,11 +269,16 @@ public class ShadowSlotManager : MonoBehaviour {
                 numActive += obj.activeSelf ? 1 : 0;
 
                 // Renderer layers must be restored after the render below, using the layers
-                // captured at acquisition; the loop skips an early continue only when nothing is
-                // active, in which case layers are already changed.
+                // captured at acquisition; when nothing is active they are restored before the
+                // render is skipped.
                 obj.layer = _layer;
             }
             if (numActive == 0) {
+                for (int j = 0, m = renderers.Length; j < m; j++) {
+                    if (renderers[j] != null) {
+                        renderers[j].gameObject.layer = layers[j];
+                    }
+                }
                 continue;
             }
 
