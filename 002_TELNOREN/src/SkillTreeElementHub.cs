@@ -108,6 +108,7 @@ public class SkillTreeElementHub : MonoBehaviour, IEventListener {
         }
         else
         {
+            LegendarySection.gameObject.SetActive(true);
             SkillLevel.text = _loc.T("tf_skilltree_leveltitle_format",
                                         "level", _controller.GetMoveCurrentLevelDisplay(_characterProtoId, skill, false, 1).ToString(),
                                         "maxlevel", _controller.GetMaxLevelDisplay(skill, false).ToString());
