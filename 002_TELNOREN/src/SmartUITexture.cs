@@ -114,11 +114,16 @@ public class SmartUITexture : UITexture
             _isLoading = true;
             this.alpha = 0;
             RalveRen app = RalveRen.Instance;
-            // When the asset manager is not set up, _isLoading stays true and this widget never
-            // tries to load again.
+            // When the asset manager is not set up, the load is skipped and retried on a later
+            // visible update.
             if (app != null && app.GetAssetManager() != null && app.GetAssetManager().IsSetup)
             {
                 app.GetAssetManager().LoadAssetAsync<UnityEngine.Texture2D>(textureName, OnTextureLoaded);
+            }
+            else
+            {
+                _isLoading = false;
+                _lastTextureName = null;
             }
         }
     }
@@ -129,6 +134,20 @@ public class SmartUITexture : UITexture
         // destroy is dropped.
         if (this == null)
         {
+            if (handle != null)
+            {
+                handle.Release();
+            }
+            return;
+        }
+
+        if (string.IsNullOrEmpty(textureName) || !textureName.Equals(_lastTextureName))
+        {
+            if (handle != null)
+            {
+                handle.Release();
+            }
+            _isLoading = false;
             return;
         }
 
