@@ -78,7 +78,7 @@ public class SmokeTool : MonoBehaviour  {
 	/// Static, so the directory set through SetDataOutputDirectory applies to every instance and
 	/// survives between runs.
 	/// </summary>
-	private static string _profilerDataDir = Application.persistentDataPath;
+	private static string _profilerDataDir;
 
 	void Start() {
 		CreateStates();
@@ -253,11 +253,14 @@ public class SmokeTool : MonoBehaviour  {
 	}
 
 	public static string DataOutputDirectory() {
+		if( _profilerDataDir == null ) {
+			_profilerDataDir = Application.persistentDataPath;
+		}
 		return _profilerDataDir;
 	}
 
 	public static string ProfilerDataFilePath() {
-		return _profilerDataDir + "/smokeprofile.csv";
+		return DataOutputDirectory() + "/smokeprofile.csv";
 	}
 
 	/// <summary>
