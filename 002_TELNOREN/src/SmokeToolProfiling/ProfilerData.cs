@@ -123,7 +123,7 @@ namespace SmokeToolProfiling {
 			StringBuilder builder = new StringBuilder();
 
 			builder.Append(_name).Append(",");
-			builder.Append(_overdraw).Append(",");
+			builder.Append(_overdraw.ToString(System.Globalization.CultureInfo.InvariantCulture)).Append(",");
 			builder.Append(_peakParticleSystems);
 			return builder.ToString();
 		}
