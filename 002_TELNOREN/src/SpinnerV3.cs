@@ -150,7 +150,7 @@ public class SpinnerV3 : MonoBehaviour
 
              //Set appropriate angle
              t.transform.localPosition = Vector3.up * pixelSpread;
-             t.transform.RotateAround(Vector3.zero, Vector3.back, i * angularOffset);
+             t.transform.RotateAround(gameObject.transform.position, Vector3.back, i * angularOffset);
          }
 
 
