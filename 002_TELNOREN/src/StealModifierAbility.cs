@@ -111,7 +111,7 @@ public class StealModifierAbility : CombatAbility
 
         // The effects are taken off their first owner before they are reapplied, so the original
         // objects are free to move across.
-        for (int i = 0; i < potentialTargets.Count; i++)
+        for (int i = potentialTargets.Count - 1; i >= 0; i--)
         {
             CombatantModifierPair modifierInfo = potentialTargets[i];
 
@@ -126,6 +126,10 @@ public class StealModifierAbility : CombatAbility
                 {
                     modifierInfo.combatantInstance.RemoveMove(modifierInfo.moveInstance);
                 }
+            }
+            else
+            {
+                potentialTargets.RemoveAt(i);
             }
         }
 
@@ -142,8 +146,7 @@ public class StealModifierAbility : CombatAbility
         List<CombatantInstance> targets = CombatUtils.GetCombatantList();
         CombatSimHelpers.GetTargetsFromExecInfo(execInfo, _applyTo, targets);
 
-        // Every candidate is passed on, including those from targets that missed, even though only
-        // effects from targets that were hit were removed above.
+        // Only the effects that were removed above, from targets that were hit, are passed on.
         ApplyStolenModifiers(targets, potentialTargets, historyList);
 
         CombatUtils.PutCombatantList(targets);
@@ -167,9 +170,9 @@ public class StealModifierAbility : CombatAbility
             }
         }
 
-        // In per-character mode each target gets a clone, and the source instance is torn down
-        // once all clones are made.
-        if ( _applyPerCharacter )
+        // In per-character mode, or when no target is left, each target gets a clone, and the source
+        // instance is torn down once all clones are made.
+        if ( _applyPerCharacter || targets.Count == 0 )
         {
             for ( int i = 0; i < stolenModifiers.Count; i++ )
             {
