@@ -189,6 +189,10 @@ public class StoreHub : UIElement, IEventListener
 
         _storeManager.RequestInAppProductData( false, () =>
         {
+            if( this == null || !IsEntered )
+            {
+                return;
+            }
             Init( _data );
         });
     }
