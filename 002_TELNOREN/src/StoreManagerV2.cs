@@ -437,8 +437,8 @@ public class StoreManagerV2
         {
             StoreOffer p = products[i];
             // Offers is never filled by Init or Duplicate. An offer whose Offers was never set
-            // would throw here instead of being skipped.
-            if (p.type == type && p.Offers.Length > 0 && !string.IsNullOrEmpty(p.badge))
+            // is skipped.
+            if (p.type == type && p.Offers != null && p.Offers.Length > 0 && !string.IsNullOrEmpty(p.badge))
             {
                 retVal = p.badge;
                 break;
@@ -552,9 +552,8 @@ public class StoreManagerV2
 
         parameters["offerId"] = offer.id;
 
-        // offer.cost is used without a null check, unlike the check above, so this path expects
-        // every non-IAP offer to carry costs.
-        var offerCosts = offer.cost.AsList();
+        // The costs gathered above are used, so a non-IAP offer without costs is sent as free.
+        var offerCosts = costs;
         for (int i = 0; i < offerCosts.Count; ++i)
         {
             Currency c = offerCosts[i];
@@ -772,9 +771,8 @@ public class StoreManagerV2
 
         if (hasHeroReward)
         {
-            // The hero is read from the first reward, even though the loop above accepts a hero
-            // anywhere in the list.
-            Reward heroReward = rewards[0];
+            // The hero is read from the first reward of type Hero, wherever it is in the list.
+            Reward heroReward = rewards.Find(r => r.Type == "Hero");
             string heroId = heroReward.ID;
             CharacterInstance character = _app.GetProfile().CharacterManager.GetCharacterById(heroId);
             // If the hero is unknown, the flow stops before the FTUE and StorePurchasedSuccessful
