@@ -32,17 +32,20 @@ public class StoreTabButton : UIButton
 		base.OnEnable();
 		
 		stateSprites.Clear();
-		if (normalSprite != null) {
+		if (normalSpriteRef != null) {
 			stateSprites.Add(normalSpriteRef);
 		}
-		if (hoverSprite != null) {
+		if (hoverSpriteRef != null) {
 			stateSprites.Add(hoverSpriteRef);
 		}
-		if (pressedSprite != null) {
+		if (pressedSpriteRef != null) {
 			stateSprites.Add(pressedSpriteRef);
 		}
 		if (activeSpriteRef != null) {
 			stateSprites.Add(activeSpriteRef);
+		}
+		if (disabledSpriteRef != null) {
+			stateSprites.Add(disabledSpriteRef);
 		}
 		
 		if (isEnabled) {
@@ -52,7 +55,11 @@ public class StoreTabButton : UIButton
 	
 	protected override void OnHover (bool isOver) {
 		if (isEnabled) {
-			SetState(StoreTabButtonState.Hover);
+			if (isOver) {
+				SetState(StoreTabButtonState.Hover);
+			} else if (_state == StoreTabButtonState.Hover) {
+				SetState(StoreTabButtonState.Normal);
+			}
 			base.OnHover(isOver);
 		}
 	}
@@ -104,11 +111,11 @@ public class StoreTabButton : UIButton
 			break;
 			
 		case StoreTabButtonState.Disabled:
-			if (disabledSprite != null) {
+			if (disabledSpriteRef != null) {
 				foreach (UISprite sprite in stateSprites) {
 					sprite.enabled = false;
 				}
-				hoverSpriteRef.enabled = true;
+				disabledSpriteRef.enabled = true;
 				_state = state;
 			}
 			break;
