@@ -172,6 +172,7 @@ public class SuperteamUI2Controller : BaseRoomUIController, IEventListener
 		if (_heroLibraryController.IsMyProfileInspecting())
 		{
 			PlayerInspect.gameObject.SetActive(false);
+			HeroScrollListContainer.gameObject.SetActive(true);
 
 			UIScrollView scrollView = HeroScrollListContainer.gameObject.GetComponentInChildren<UIScrollView>();
 			_isScrollingSuperheroesList = false;
