@@ -49,6 +49,10 @@ public class SuperteamWatchtowerRoom : WatchtowerRoom {
 
     protected override void OnRoomEntered()
     {
+        if (_activePositions == null)
+        {
+            SpawnDefault();
+        }
         TweenCamera();
     }
 
