@@ -356,11 +356,15 @@ public class SurvivalModeManager
 
           // The flag is cleared in both callbacks so a failed fetch doesn't block later refetches.
           _isFetchingData = false;
+					if (onComplete != null)
+						onComplete(userDataJson);
 				},
 				(result) =>
 				{
 					LoggingManager.LogError(result);
           _isFetchingData = false;
+					if (onComplete != null)
+						onComplete(false);
 				});
 	}
 
