@@ -7,6 +7,7 @@ public class SurvivalModeMapUIController : BaseRoomUIController, IEventListener
 {
     [Header("Active Threats")]
     private SurvivalModeMapMarkerUIController[] mapMarkers;
+    private List<GameObject> _spawnedMarkerObjects = new List<GameObject>();
     public UIWidget mapTexture;
     public UIWidget mapReferenceSprite;
     public UICenterOnChild centerOnChildScript;
@@ -202,6 +203,14 @@ public class SurvivalModeMapUIController : BaseRoomUIController, IEventListener
             return;
         }
 
+        for (int k = 0; k < _spawnedMarkerObjects.Count; k++)
+        {
+            if (_spawnedMarkerObjects[k] != null)
+            {
+                Destroy(_spawnedMarkerObjects[k]);
+            }
+        }
+        _spawnedMarkerObjects.Clear();
         List<SurvivalModeMapMarkerUIController> controllers = new List<SurvivalModeMapMarkerUIController>();
         for (int i = 0; i < mgr.TotalNodes; ++i)
         {
@@ -211,13 +220,15 @@ public class SurvivalModeMapUIController : BaseRoomUIController, IEventListener
             List<SurvivalModeMapMarkerUIController> fakeControllers = SpawnFakeMarkers(proto.xPosition, proto.yPosition);
             controller.Setup(_app, node);
             controllers.Add(controller);
+            _spawnedMarkerObjects.Add(controller.gameObject);
             for (int j = 0; j < fakeControllers.Count; j++)
             {
+                _spawnedMarkerObjects.Add(fakeControllers[j].gameObject);
                 fakeControllers[j].Setup(_app, node);
             }
         }
-        // mapMarkers is replaced on every refresh, and markers from earlier refreshes are not
-        // destroyed here.
+        // mapMarkers is replaced on every refresh, and markers from earlier refreshes are
+        // destroyed above.
         mapMarkers = controllers.ToArray();
     }
 
