@@ -522,6 +522,7 @@ public class SurvivalModeVersusUIHub : UIElement, IEventListener
 	public void PopulatePickerGrid(HeroPickerItemController.HeroPickerOnClickData data = null)
 	{
 		FrameworkHelpers.ClearChildrenUnderRootObject(heroScrollGrid.transform);
+		_heroPickerList.Clear();
 		UIScrollView scrollView = gameObject.GetComponentInChildren<UIScrollView>();
 
 		// The label starts visible. Creating a picker or showing one in UpdatePickerGrid hides it
