@@ -421,7 +421,7 @@ namespace TELNOREN
                             }
                             cb(code, null, response); //hack to convert from "err" to "success"
                         }
-                    }, (Http errCode, string errString) => { });
+                    }, (Http errCode, string errString) => { if (errBack != null) errBack(errCode, errString); });
                 }
                 else
                 {
