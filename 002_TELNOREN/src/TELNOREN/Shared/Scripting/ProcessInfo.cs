@@ -175,6 +175,9 @@ namespace TELNOREN.Shared.Scripting
         /// <param name="e">The event args</param>
         private void OnExited(object sender, EventArgs e)
         {
+            // Waiting here lets the asynchronous stdout/stderr readers deliver their last lines.
+            this.Process.WaitForExit();
+
             // The exit code is read before the handler runs, so the callback can rely on ExitCode.
             this.ExitCode = this.Process.ExitCode;
 
