@@ -294,6 +294,7 @@ namespace TELNOREN.Shared.Scripting
 		{
 			// Listeners run before the handlers are detached. Once this finishes, a later Run
 			// starts with a clean process.
+			((Process)sender).WaitForExit();
 			this.SafeRaise(Exited, EventArgs.Empty);
             CurrentProcess = null;
 		}
