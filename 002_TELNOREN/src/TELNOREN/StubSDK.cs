@@ -101,19 +101,22 @@ namespace TELNOREN
         /// of the order they were added.
         /// </summary>
         public void Update () {
-            // A callback that calls AddSuccess while this loop runs modifies the list during
-            // enumeration, which throws.
-            foreach (var item in _successes) {
+            // Bundles added by a callback while these loops run stay queued for the next Update.
+            int successCount = _successes.Count;
+            int errorCount = _errors.Count;
+            for (int i = 0; i < successCount; i++) {
+                var item = _successes[i];
                 item.cb (item.httpStatus, item.error, item.response);
             }
-            foreach (var item in _errors) {
+            for (int i = 0; i < errorCount; i++) {
+                var item = _errors[i];
                 item.cb (item.httpStatus, item.error);
             }
-            // Cleared only after both loops, so each queued bundle runs exactly once.
-            if (_successes.Count > 0)
-                _successes.Clear ();
-            if (_errors.Count > 0)
-                _errors.Clear ();
+            // Only the bundles present at the start are removed, after both loops, so each runs exactly once.
+            if (successCount > 0)
+                _successes.RemoveRange (0, successCount);
+            if (errorCount > 0)
+                _errors.RemoveRange (0, errorCount);
         }
 
         /// <summary>
