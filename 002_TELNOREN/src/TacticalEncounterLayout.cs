@@ -53,7 +53,7 @@ public class TacticalEncounterLayout : MonoBehaviour
     set
     {
       gameObject.SetActive(value);
-      // Hiding the layout re-enables only the exclusive props. The disabled props stay off.
+      // Hiding the layout hides the exclusive props and re-enables the disabled props.
       if (value)
       {
         SetListVisibility(ExclusiveProps, true);
@@ -62,6 +62,7 @@ public class TacticalEncounterLayout : MonoBehaviour
       else
       {
         SetListVisibility(ExclusiveProps, false);
+        SetListVisibility(DisabledProps, true);
       }
     }
   }
