@@ -117,7 +117,7 @@ public class TerribleYamlParser
                 // Stops at the next entry so dependencies of the following bundle are not
                 // attributed here; with indexEnd at -1 this check never breaks, so the last entry
                 // takes every later "Dependency_".
-                if (tempNameIndex > indexEnd)
+                if (indexEnd >= 0 && tempNameIndex > indexEnd)
                     break;
 
                 // Get dependency value
