@@ -57,7 +57,7 @@ public class TextureAnimator : MonoBehaviour
             var vIndex = index / uvAnimationTileX;
 
             // build offset
-            var offset = new Vector2(uIndex * size.x, size.y - vIndex * size.y);
+            var offset = new Vector2(uIndex * size.x, 1.0f - size.y - vIndex * size.y);
 
             if(_block == null)
             {
