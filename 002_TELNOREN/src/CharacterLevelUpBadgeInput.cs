@@ -15,7 +15,7 @@ public class CharacterLevelUpBadgeInput : BadgeInput, IEventListener
 	private void CalculateValue()
 	{
 		int value = 0;
-		CharacterInstance characterInstance = RalveRen.Instance.GetProfile().CharacterManager.GetCharacterById(context.characterId);
+		CharacterInstance characterInstance = context == null ? null : RalveRen.Instance.GetProfile().CharacterManager.GetCharacterById(context.characterId);
 
 		// OwnsCharacter comes first so characterInstance is known non-null before its ProtoID is
 		// read.
