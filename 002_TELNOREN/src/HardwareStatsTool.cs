@@ -33,7 +33,7 @@ public class TimeValuePair<T>: ICSVConvertible, IJsonConvertible
 	public string ToCSV()
 	{
 		System.Text.StringBuilder builder = new System.Text.StringBuilder ();
-		builder.Append (_time).Append (",").Append (_value);
+		builder.Append (_time.ToString(System.Globalization.CultureInfo.InvariantCulture)).Append (",").Append (System.Convert.ToString(_value, System.Globalization.CultureInfo.InvariantCulture));
 		return builder.ToString ();
 	}
 
