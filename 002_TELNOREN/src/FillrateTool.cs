@@ -123,9 +123,11 @@ public class FillrateTool : MonoBehaviour
 
 	private void CalculateCoverage()
 	{
-		if (_screenPixels == null) {
-			// The texture is made once at the first size and is not rebuilt if the screen size
-			// changes later.
+		if (_screenPixels == null || _screenPixels.width != Screen.width || _screenPixels.height != Screen.height) {
+			// The texture is remade whenever the screen size changes, so it always matches the
+			// screen; the old one is destroyed first.
+			if (_screenPixels != null)
+				Destroy (_screenPixels);
 			_screenPixels = new Texture2D (Screen.width, Screen.height);
 		}
 		Rect screenRect = new Rect (0.0f, 0.0f, Screen.width, Screen.height);
