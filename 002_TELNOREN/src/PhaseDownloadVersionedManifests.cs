@@ -28,6 +28,7 @@ public class PhaseDownloadVersionedManifests : Phase
     private GetVersionsState _state = GetVersionsState.None;
     private RalveRen _app = null;
     private string _lastErr = "";
+    private Dictionary<UnityEngine.Experimental.Networking.UnityWebRequest, string> _requestErrors = new Dictionary<UnityEngine.Experimental.Networking.UnityWebRequest, string>();
     /// <summary>
     /// Shared counter that each download coroutine increments and decrements. The phase finishes
     /// only when it returns to zero.
@@ -143,13 +144,13 @@ public class PhaseDownloadVersionedManifests : Phase
             dataReq.SetRequestHeader("Cache-Control", "no-cache");
             dataReq.SetRequestHeader("Pragma", "no-cache");
             yield return _app.CoroutineRunner.StartCoroutine(MonitorDownloadWithTimeout(dataReq, PhaseDownloadVersionedManifests.DownloadTimeout, PhaseDownloadVersionedManifests.DownloadRetires));
-            // _lastErr is shared by both manifest downloads. A failure in one can be reset by the
-            // other's monitor before this check reads it.
-            if (!string.IsNullOrEmpty(_lastErr))
+            // The error is kept per request, so the other manifest download's monitor cannot change it.
+            string dataErr = TakeRequestError(dataReq);
+            if (!string.IsNullOrEmpty(dataErr))
             {
                 _state = GetVersionsState.Failed;                
-                LoggingManager.Log("Failed to download: " + dataURL + cacheBuster + "\n--" + _lastErr);
-                _app.HandleLoadingError(_lastErr);
+                LoggingManager.Log("Failed to download: " + dataURL + cacheBuster + "\n--" + dataErr);
+                _app.HandleLoadingError(dataErr);
                 // Every exit path must decrement the counter, otherwise Update waits forever.
                 _numDownloadsInProgress = _numDownloadsInProgress - 1;
                 yield break;
@@ -205,7 +206,7 @@ public class PhaseDownloadVersionedManifests : Phase
         float timeSinceLastProgress = Time.time;
         float lastProgress = 0f;
         int numRetires = retires;
-        _lastErr = string.Empty;
+        string err = string.Empty;
         www.Send();
 
         bool valid = true;
@@ -235,7 +236,7 @@ public class PhaseDownloadVersionedManifests : Phase
                 if (numRetires == 0)
                 {
                     valid = false;
-                    _lastErr = "Request timeout";
+                    err = "Request timeout";
                 }
             }
             else
@@ -245,6 +246,19 @@ public class PhaseDownloadVersionedManifests : Phase
         }
 
         // If we exit early on timeout, keep the timeout error; otherwise take the request's own error
-        _lastErr = (valid && string.IsNullOrEmpty(_lastErr)) ? www.error : _lastErr;
+        err = (valid && string.IsNullOrEmpty(err)) ? www.error : err;
+        _lastErr = err;
+        _requestErrors[www] = err;
+    }
+
+    private string TakeRequestError(UnityEngine.Experimental.Networking.UnityWebRequest www)
+    {
+        string err;
+        if (!_requestErrors.TryGetValue(www, out err))
+        {
+            err = string.Empty;
+        }
+        _requestErrors.Remove(www);
+        return err;
     }
 }
