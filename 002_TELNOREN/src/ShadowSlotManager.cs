@@ -253,10 +253,10 @@ public class ShadowSlotManager : MonoBehaviour {
             }
 
             Renderer[] renderers = slot.Renderers;
-            int[] layers = slot.Layers;
             if (renderers == null) {
                 continue;
             }
+            int[] layers = new int[renderers.Length];
 
             int numActive = 0;
             for (int j = 0, m = renderers.Length; j < m; j++) {
@@ -268,9 +268,9 @@ public class ShadowSlotManager : MonoBehaviour {
                 GameObject obj = renderer.gameObject;
                 numActive += obj.activeSelf ? 1 : 0;
 
-                // Renderer layers must be restored after the render below, using the layers
-                // captured at acquisition; when nothing is active they are restored before the
-                // render is skipped.
+                // Each renderer's current layer is saved here and restored after the render
+                // below; when nothing is active they are restored before the render is skipped.
+                layers[j] = obj.layer;
                 obj.layer = _layer;
             }
             if (numActive == 0) {
