@@ -842,8 +842,8 @@ public class StoreManager
         var isHero = false;
         foreach (var reward in rewards)
         {
-            // A single Hero reward is enough to take the hero path, which then reads only
-            // rewards[0], and that may be a different reward.
+            // A single Hero reward is enough to take the hero path, which then reads the first
+            // reward of type Hero, wherever it is in the list.
             if (reward.Type == "Hero")
             {
                 isHero = true;
@@ -853,7 +853,7 @@ public class StoreManager
 
         if (isHero)
         {
-            Reward reward = rewards[0];
+            Reward reward = rewards.Find(r => r.Type == "Hero");
             var characterID = reward.ID;
             var character = _app.GetProfile().CharacterManager.GetCharacterById(characterID);
 
