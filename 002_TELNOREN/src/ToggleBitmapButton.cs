@@ -66,7 +66,11 @@ public class ToggleBitmapButton : UIButton
 	{
 		if (isEnabled)
 		{
-			SetState(StoreTabButtonState.Hover);
+			if (isOver) {
+				SetState(StoreTabButtonState.Hover);
+			} else if (_state == StoreTabButtonState.Hover) {
+				SetState(StoreTabButtonState.Normal);
+			}
 			base.OnHover(isOver);
 		}
 	}
