@@ -822,6 +822,7 @@ public class VersusUIHub : UIElement, IEventListener
 	public void PopulatePickerGrid(HeroPickerItemController.HeroPickerOnClickData data = null)
 	{
 		FrameworkHelpers.ClearChildrenUnderRootObject(heroScrollGrid.transform);
+		_heroPickerList.Clear();
 		UIScrollView scrollView = base.gameObject.GetComponentInChildren<UIScrollView>();
         this.noCharactersLabel.gameObject.SetActive(true);
         GlobalConfigManager config = _app.GetGlobalConfig();
@@ -847,9 +848,8 @@ public class VersusUIHub : UIElement, IEventListener
             {
                 createdPicker = CreateCharacterPicker(config, profileData, character, scrollView);
                 // Only regular pickers are tracked. Unlockable pickers are already filtered when
-                // they are created and are never revisited by UpdatePickerGrid. The list is not
-                // cleared here, so entries for destroyed pickers from earlier populates remain and
-                // are skipped by the null check.
+                // they are created and are never revisited by UpdatePickerGrid. The list is
+                // cleared above, so it holds only the pickers of this populate.
                 _heroPickerList.Add(createdPicker);
             }
 
