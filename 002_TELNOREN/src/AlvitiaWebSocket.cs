@@ -651,7 +651,11 @@ public sealed class AlvitiaWebSocket {
     
     try {
       sentBytes = socket.EndSend(ar, out errCode);
-    } catch(Exception ex) {}
+    } catch(Exception ex) { return; }
+    
+    if (errCode != SocketError.Success || sentBytes <= 0) {
+      return;
+    }
     
     state.sentBytes += sentBytes;
     Interlocked.Add(ref _bytesSent, sentBytes);
