@@ -285,8 +285,8 @@ public class CombatantInstance
 	{
 		CombatantInstance target = null;
 
-		// The list comes from a shared pool. The caller receives a target, never the list, and
-		// this method does not return the list to the pool.
+		// The list comes from a shared pool. The caller receives a target, never the list, so the
+		// list goes back to the pool before returning.
 		List<CombatantInstance> combatantList = CombatUtils.GetCombatantList();
 		TargetUtils.FindEnemySingleTargets(this, potentialTargets, combatantList);
 		TargetUtils.FilterTargetsByAliveStatus(CombatAbility.TargetStatusType.Alive, combatantList);
@@ -299,6 +299,7 @@ public class CombatantInstance
 			target = combatantList[selectIndex];
 		}
 
+		CombatUtils.PutCombatantList(combatantList);
 		return target;
 	}
 

@@ -130,7 +130,6 @@ public class PlayerCharacterController : AbstractCharacterController
         }
         else if (decision.Move.TargetType == CombatAbility.AbilityTargetType.EnemySingle)
         {
-            // This pooled list is never handed back here.
             List<CombatantInstance> potentialEnemyTargets = CombatUtils.GetCombatantList();
             TargetUtils.FindEnemySingleTargets(combatant, potentialTargets, potentialEnemyTargets);
             CombatAbility.TargetStatusType targetStatusType = (decision.Move.TargetsDead) 
@@ -139,6 +138,7 @@ public class PlayerCharacterController : AbstractCharacterController
             TargetUtils.FilterTargetsByAliveStatus(targetStatusType, potentialEnemyTargets);
 
             isValidSelection = potentialEnemyTargets.Contains(decision.PriorityTarget);
+            CombatUtils.PutCombatantList(potentialEnemyTargets);
         }
         else
         {
