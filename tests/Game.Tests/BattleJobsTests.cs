@@ -306,11 +306,15 @@ public class BattleJobsTests
 		EnsureHubRooms(_game);
 		long matter = Currency("Matter");
 		long xp = _game.App.GetProfile().ProfileData.XP + _game.App.GetProfile().ProfileData.Level * 100000L;
+		// The last mode the player used is hard, which this campaign's maps do not have: the room
+		// goes back to normal mode and its newest open map.
+		MapWatchtowerRoom.SetLastUsedCampaignMode(_game.App.GetOptionsManager(), 1);
 		string log = TapCampaignRoom(_game);
 		Assert.True(_game.RunUntil(() => _game.Find("mappanelpve_16_9(Clone)")?.activeInHierarchy == true && !_game.App.GetUIManager().QueueIsBusy, 20f), log + _game.Run("screen"));
 		Assert.NotNull(_game.Find("map.frame.pve_16_9(Clone)"));
 		MapNodeItem node = ((MapWatchtowerRoom)((WatchtowerState)_game.App.GetGameStateManager().GetCurrentState()).GetRoom(MapWatchtowerRoom.RoomName)).mapManager.SelectedNode;
 		Assert.Equal(MapNodeState.Available, _game.App.GetProfile().MapStateManager.GetNodeState(node.Map, node.NodeId));
+		Assert.Equal(0, MapWatchtowerRoom.GetLastUsedCampaignMode(_game.App.GetOptionsManager()));
 
 		_game.Run("call mappanelpve_16_9(Clone) OnBattleClicked");
 		Assert.True(_game.RunUntil(() => _game.Find("versus_16_9(Clone)")?.activeInHierarchy == true && !_game.App.GetUIManager().QueueIsBusy, 20f), _game.Run("screen"));

@@ -63,6 +63,26 @@ public class CombatRulesTests
 		Assert.False(move.CanExecute(TurnEvent(owner, new CombatantInstance(), MoveExecutionType.Selected)));
 	}
 
+	/// <summary>
+	/// The AI profile's roll picks only a move its mask allows: a masked-out special before an
+	/// allowed one never takes the roll, and with nothing allowed the pick is Basic.
+	/// </summary>
+	[Fact]
+	public void TheAIProfilePicksOnlyAMoveItsMaskAllows()
+	{
+		AIProfileData data = new AIProfileData();
+		data.Setup();
+		data.ReloadData(Json.Parser.Parse("{\"p\":[[0,0,0,0,5,5,0,0,0,0,0,0,0]]}"));
+		AIProfileMask mask = new AIProfileMask { special = new bool[AIProfileData.SpecialActionCount] };
+
+		Assert.Equal(CombatAbility.AbilityMoveType.Basic, data.EvaluateAIProfile("p", AISet.Basic, mask).moveType);
+		mask.special[1] = true;
+		for (int i = 0; i < 20; i++)
+		{
+			Assert.Equal(CombatAbility.AbilityMoveType.Special2, data.EvaluateAIProfile("p", AISet.Basic, mask).moveType);
+		}
+	}
+
 	[Fact]
 	public void StatModifierAddsChildValuesOnTheSameStat()
 	{

@@ -246,8 +246,10 @@ public class HeroAndPvPJobsTests
 			"call 004_pickerPrefab OnTapToUnlockClicked", "wait 2", "call 004_pickerPrefab GoToHeroProfile", "wait 2");
 		Assert.Equal(1L, (long)ServerHero("proto_hero_warden")["Rank"]);
 		Assert.Equal(0L, (long)User["InventoryData"]["Shards"]["proto_shard_warden"]);
-		// The tile's unlock effect and reveal are art: their end (which redraws the tile) gives the clicks back.
-		_game.App.GetEventManager().TriggerEvent(new ObjectEvent(HeroPickerItemController.HeroPickerSetClickAbilityEventName, true));
+		// The unlocked hero has no reveal cutscene, so the unlock's end gives the library its clicks back: another tile opens its profile.
+		Assert.DoesNotContain("[UIHeroProfileHub]", Play("call hero.profileV2_16_9(Clone) OnBackClicked", "wait 2", "screen"));
+		Assert.Contains("[UIHeroProfileHub]", Play("call " + Tile("hero_vanguard") + " OnIconClicked", "wait 2", "screen"));
+		Play("call hero.profileV2_16_9(Clone) OnBackClicked", "wait 2");
 		// The rank-up armed the rate-me popup (GlobalConfig showRateMeBools), which the hub shows once the player is past the tutorial's later parts (AfterTutorialJobsTests).
 		Play("call antfarm.yearbook_16_9(Clone) OnBack", "wait 2");
 		BattleJobsTests.CloseHubPopups(_game);
