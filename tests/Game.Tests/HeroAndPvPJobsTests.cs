@@ -152,6 +152,10 @@ public class HeroAndPvPJobsTests
 	public void HeroLibraryOpensAndProfileIsInspected()
 	{
 		AtHub();
+		// The player's own team is shown first, so the superteam room is entered again below.
+		HeroRooms();
+		Play("call watchtower.ui_16_9(Clone) OnSuperteamClick", "wait 3", "call antfarm.superteam_16_9(Clone) OnBackClicked", "wait 3");
+		AtHub();
 
 		string library = Play("call watchtower.ui_16_9(Clone) OnHeroesClick", "wait 2", "screen");
 		Assert.Contains("[HeroLibraryHub]", library);
@@ -167,12 +171,10 @@ public class HeroAndPvPJobsTests
 		string bio = Play("call hero.profileV2.stats_16_9(Clone) OnClose", "wait 2", "call hero.profileV2_16_9(Clone) OnBioClicked", "wait 2", "screen");
 		Assert.Contains("[HeroProfileBioHub]", bio);
 
-		// Another player's profile: the alliance join list's leader, inspected, shows that account's teams read-only.
-		// It starts on a hub just entered: entering the superteam room again after another room
-		// tweens the camera before the screen lays out its team (README).
+		// Another player's profile: the alliance join list's leader, inspected, shows that account's teams read-only, in
+		// the superteam room entered again after the heroes' profiles.
 		AtHub();
 		HeroRooms();
-		BattleJobsTests.ReenterHub(_game);
 		string inspected = Play("call watchtower.ui_16_9(Clone) OnAllianceClick", "wait 3", "call elementGrid/AllianceJoinEntryUI InspectPlayer", "wait 3", "screen");
 		string name = inspected.Split("PlayerName  label=\"")[1].Split('"')[0];
 		JsonObject other = _game.Server.Accounts.All.First(a => a.User != null && (string)a.User["ProfileData"]["Name"] == name).User;
