@@ -23,7 +23,6 @@ public class PhaseDownloadVersionedFiles : Phase
     private RalveRen _app = null;
     private bool _started = false;
     private bool _generalErr = false;
-    private string _lastErr = "";
     private Dictionary<UnityEngine.Experimental.Networking.UnityWebRequest, string> _requestErrors = new Dictionary<UnityEngine.Experimental.Networking.UnityWebRequest, string>();
     /// <summary>
     /// Starts at -1 so the first Update always differs from the count, even with zero tasks done,
@@ -445,7 +444,6 @@ public class PhaseDownloadVersionedFiles : Phase
 
         // If we exit early on timeout, keep the timeout error; otherwise take the request's own error
         err = (valid && string.IsNullOrEmpty(err)) ? www.error : err;
-        _lastErr = err;
         _requestErrors[www] = err;
     }
 
