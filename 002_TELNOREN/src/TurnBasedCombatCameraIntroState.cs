@@ -37,7 +37,7 @@ public class TurnBasedCombatCameraIntroState : RALTARIOGameState
 
         // move the camera to position for intro
         TacticalEncounterLayout encounterLayout = encounterNodes.SelectedLayout;
-        if (encounterLayout.introCameraPosition != null)
+        if (cameraController != null && encounterLayout.introCameraPosition != null)
         {
             cameraController.transform.position = encounterLayout.introCameraPosition.position;
             cameraController.transform.rotation = encounterLayout.introCameraPosition.rotation;
