@@ -147,6 +147,8 @@ public class TurnInstance
             // Retried each Update until a decision is made, so a controller may take several
             // frames to decide.
             _decisionMade = Combatant.TryMakeDecision(globalConfig, battleModel, _potentialTargets, ref _decision);
+            if (!_decisionMade)
+                return;
         }
 
         if (!_decision.Skip)
