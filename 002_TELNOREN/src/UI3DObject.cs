@@ -113,6 +113,12 @@ public class UI3DObject : UIWidget
         _isLoading = false;
         _isLoaded = false;
 
+        if (_objectHandle != null)
+        {
+            _objectHandle.Release();
+            _objectHandle = null;
+        }
+
         if (_card != null)
         {
             MarketCardManager.Instance.Release(_card);
