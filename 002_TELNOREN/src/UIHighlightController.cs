@@ -85,6 +85,10 @@ public class UIHighlightController : UIElement, IEventListener
 
     private void SetupPosition(UIHighlightControllerParams p)
     {
+        if (p.highlight == null)
+        {
+            return;
+        }
         UIWidget widget = p.highlight.GetComponent<UIWidget>();
         if (widget != null)
         {
@@ -127,7 +131,7 @@ public class UIHighlightController : UIElement, IEventListener
     {
         if (p.holdToDismiss)
         {
-            this._holdButton = p.highlight.GetComponentInChildren<HoldButtonElement>();
+            this._holdButton = p.highlight != null ? p.highlight.GetComponentInChildren<HoldButtonElement>() : null;
             // A plain tap on the overlay then does nothing, and only press-and-hold is forwarded
             // to the target's HoldButtonElement.
             highlight.highlightButton.onClick.Clear();
@@ -237,11 +241,13 @@ public class UIHighlightController : UIElement, IEventListener
             UICamera.currentTouch.current = _holdButton.gameObject;
         }
 
-        // This assumes an event manager was given on enter, because these calls are not
-        // null-checked.
-        this._eventManager.DetachListener(this, UIHighlightController.HighlightButtonClickEventName);
-        this._eventManager.DetachListener(this, PopupManager.FirstPopupShownMessage);
-        this._eventManager.DetachListener(this, PopupManager.LastPopupPoppedMessage);
+        // Listeners were only added if an event manager was given on enter.
+        if (this._eventManager != null)
+        {
+            this._eventManager.DetachListener(this, UIHighlightController.HighlightButtonClickEventName);
+            this._eventManager.DetachListener(this, PopupManager.FirstPopupShownMessage);
+            this._eventManager.DetachListener(this, PopupManager.LastPopupPoppedMessage);
+        }
         this._eventManager = null;
         this._holdButton = null;
         this._button = null;
@@ -313,7 +319,10 @@ public class UIHighlightController : UIElement, IEventListener
         }
         // Disabled so repeat taps cannot queue more click events before the fade-out finishes.
         UIButton.current.isClickEnabled = false;
-        this._eventManager.QueueEvent(new ObjectEvent(UIHighlightController.HighlightButtonClickEventName, null));
+        if (this._eventManager != null)
+        {
+            this._eventManager.QueueEvent(new ObjectEvent(UIHighlightController.HighlightButtonClickEventName, null));
+        }
     }
 
     protected void Update()
