@@ -137,10 +137,10 @@ public class UILayer
 		{
 			var obj = _objects[_objects.Count - 1];
 
-			var element = obj.GetComponent<UIElement>();
+			var element = obj != null ? obj.GetComponent<UIElement>() : null;
 			if (element != null) element.InvokeOnExit(direction, false);
 
-			UnityEngine.Object.Destroy(obj);
+			if (obj != null) UnityEngine.Object.Destroy(obj);
 			_objects.RemoveAt(_objects.Count - 1);
 		}
 	}
