@@ -164,7 +164,7 @@ public class UIManager : IManagedLifespan, IEventListener {
     // Listeners and URL handlers are detached before the layers are emptied, so no queued event or
     // link can add screens during shutdown.
     for (int i = 0; i < _layers.Count; ++i) {
-      DismissAllFromLayer(i, true);
+      DismissAllFromLayer(_layers[i].ID, true);
     }
 
     _app = null;
@@ -228,7 +228,7 @@ public class UIManager : IManagedLifespan, IEventListener {
     // With the overlay flag the screen joins the collection already on top; otherwise each panel
     // gets its own collection named after its panel ID, so showing a second panel pushes a new
     // collection above the current one.
-    string groupId = isOverlayFlag
+    string groupId = isOverlayFlag && TendrilManager.Current != null
       ? TendrilManager.Current.Id
       : panelId;
 
@@ -815,7 +815,7 @@ public class UIManager : IManagedLifespan, IEventListener {
   public int DismissEverything() {
     int response = 0;
     for (int i = 0; i < _layers.Count; ++i) {
-      response += DismissAllFromLayer(i);
+      response += DismissAllFromLayer(_layers[i].ID);
     }
     return response;
   }
@@ -1000,7 +1000,7 @@ public class UIManager : IManagedLifespan, IEventListener {
     // in the right range.
     if (parentTransform.GetComponent<UIWidget>() != null) {
       int depth = FrameworkUIHelpers.GetWidgetDepth(parentTransform);
-      UILayer.OffsetDepth(parentTransform.gameObject, depth + 1, depth + 1000);
+      UILayer.OffsetDepth(panel, depth + 1, depth + 1000);
     }
   }
 
