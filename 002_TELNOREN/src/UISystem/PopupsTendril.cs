@@ -304,10 +304,12 @@ namespace UISystem
             };
 
             // While blocked, the command queue is not drained, so a close is run immediately to
-            // keep it from waiting until unblock.
+            // keep it from waiting until unblock, and is also queued to catch a node whose queue
+            // command has not run yet.
             if (IsBlocked)
             {
                 command();
+                _commandQueue.Enqueue(command);
             }
             else
             {
