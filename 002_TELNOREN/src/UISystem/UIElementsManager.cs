@@ -224,6 +224,16 @@ namespace UISystem
 
             void OnInstantiatedUIElement(UIElement element)
             {
+                if (ShadowElement == null)
+                {
+                    // Torn down before its element arrived: the owner adds the element to its layer
+                    // once this returns, so its removal from that layer is queued.
+                    if (RalveRen.Instance != null)
+                    {
+                        RalveRen.Instance.GetUIManager().QueueRemoveFromLayer(LayerIndex, element.gameObject);
+                    }
+                    return;
+                }
                 _uiElement = element;
                 _uiElement.gameObject.SetActive(_activeState);
                 // Each creation passes the next resurrection count, starting from 0 for the first
