@@ -27,7 +27,9 @@ public class VFXCoordinator
     void OnVFXLoaded(VFXBase fx, object param)
     {        
         // The old effect plays until its replacement has loaded.
+        string loadingName = _currentEffectName;
         StopEffect();
+        _currentEffectName = loadingName;
 
         _currentEffect = fx;
         fx.SetAttactmentPoints(null, null);
@@ -47,6 +49,7 @@ public class VFXCoordinator
             _currentEffect.EndEffect();
             _currentEffect = null;
         }
+        _currentEffectName = null;
     }
 
 
