@@ -197,7 +197,7 @@ public class ValidateEnum : ValidateElement
     {
         bool valid = true;
 
-        string[] enumElements = GetElementValues(src);
+        string[] enumElements = GetElementValues(src) ?? new string[] { null };
         foreach (string enumElement in enumElements)
         {
             if (!ValidateForNull(enumElement, fileName, ref valid))
@@ -243,7 +243,7 @@ public class ValidateStringArrayElement : ValidateElement
 
     public override bool Validate(object instance, Json.Value src, string fileName, ProtoDBManager protoDB, DataValidationUtils.InternalData internalData)
     {
-        string[] arrayElements = GetElementValues(src);
+        string[] arrayElements = GetElementValues(src) ?? new string[] { null };
 
         bool valid = true;
         foreach(string arrayElement in arrayElements)
