@@ -130,9 +130,11 @@ public class VersusUIHub : UIElement, IEventListener
 		}
 		else if ( evt.GetName().Equals(StartBattleFailEventName))
 		{
-			// Only hides the scrim. _fightStarted and _willTransitionStates stay true, so Fight
-			// and Back remain locked until SetupBattleButton resets _fightStarted.
+			// Hides the scrim and clears _fightStarted and _willTransitionStates, so Fight and
+			// Back work again, as on the synchronous failure paths in OnFightClicked.
 			this.Scrim.gameObject.SetActive(false);
+			this._willTransitionStates = false;
+			this._fightStarted = false;
 		}
 		else if ( evt.GetName().Equals(HeroPickerItemController.CharacterUnlockCompleteEvent) )
 		{
@@ -389,8 +391,8 @@ public class VersusUIHub : UIElement, IEventListener
             if ( this.fightCostButton != null)
 				this.fightCostButton.UpdateCurrency ( currency, this._app.GetLocalizationManager ().T ( "tf_battle" ), st1, item);
 			
-			// The only place _fightStarted is cleared, apart from the synchronous failure paths in
-			// OnFightClicked. It is only reached when isBattle is set.
+			// Clears _fightStarted, as do the failure paths of OnFightClicked and the
+			// StartBattleFailEventName handler. It is only reached when isBattle is set.
 			this._fightStarted = false;
 		}
 	}
@@ -1058,7 +1060,8 @@ public class VersusUIHub : UIElement, IEventListener
 			if (this._params.pvpBattleInstanceID != string.Empty)
 			{
 				// Both flags are set before the start call so a second tap cannot start it again.
-				// They are cleared only when the start returns false right away.
+				// They are cleared when the start returns false right away, or when the server
+				// refuses it (StartBattleFailEventName).
 				this._willTransitionStates = true;
 				this._fightStarted = true;
 				
