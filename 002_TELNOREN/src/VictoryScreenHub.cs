@@ -76,11 +76,11 @@ public class VictoryScreenHub : RewardsV2UIController, IEventListener
             ItemRewardIconHub fragment = Helpers.CreateItemUIElementForReward(app, r, currencyGrid, CardPositionGrid,
                                                         Helpers.ElementFragmentSize._95, false, true, ItemRewardIconHub.DecoratorDisplayMask.ALL, true);
 
-            if(fragment != null)
-                cards.Add(fragment.GetComponentInChildren<UISprite>());
+            if(fragment == null)
+                continue;
+            cards.Add(fragment.GetComponentInChildren<UISprite>());
 
-            // fragment is dereferenced here even when the null check above skipped adding a card,
-            // so a null icon fails at this point.
+            // A reward without an icon has been skipped above, so fragment is set at this point.
             CurrencyAnimationController animationController = fragment.GetComponent<CurrencyAnimationController>();
             if (animationController != null && state != null)
             {
@@ -726,8 +726,9 @@ public class VictoryScreenHub : RewardsV2UIController, IEventListener
 
     public void replaceButtonsWithBackToMap()
     {
-        // playNextButton is used here without the null check applied elsewhere in this class.
-        playNextButton.gameObject.SetActive(false);
+        // playNextButton is optional, as elsewhere in this class.
+        if (playNextButton != null)
+            playNextButton.gameObject.SetActive(false);
         playAgainButton.gameObject.SetActive(false);
         HeroicButton.gameObject.SetActive(false);
         NextChapterButton.gameObject.SetActive(false);
