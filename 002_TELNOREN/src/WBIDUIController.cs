@@ -293,7 +293,7 @@ public class WBIDUIController : PopupBehaviour
 
     private void OnLoginSuccess()
     {
-        LocalizationManager loc = _app.GetLocalizationManager();
+        LocalizationManager loc = RalveRen.Instance.GetLocalizationManager();
 
         QueuePopup(loc.T("options_wbid"), loc.T("options_wbid_success_login"), OnCloseClicked);
     }
@@ -302,14 +302,14 @@ public class WBIDUIController : PopupBehaviour
     {
         SwitchToState(WBIDUIState.Login);
 
-        LocalizationManager loc = _app.GetLocalizationManager();
+        LocalizationManager loc = RalveRen.Instance.GetLocalizationManager();
 
         QueuePopup(loc.T("options_wbid_error"), loc.T("options_wbid_error_login"));
     }
 
     private void OnSignUpSuccess()
     {
-        LocalizationManager loc = _app.GetLocalizationManager();
+        LocalizationManager loc = RalveRen.Instance.GetLocalizationManager();
 
         QueuePopup(loc.T("options_wbid"), loc.T("options_wbid_success_signup"), OnCloseClicked);
     }
@@ -325,7 +325,7 @@ public class WBIDUIController : PopupBehaviour
     {
         SwitchToState(WBIDUIState.SignUp);
 
-        LocalizationManager loc = _app.GetLocalizationManager();
+        LocalizationManager loc = RalveRen.Instance.GetLocalizationManager();
 
         string errorString = loc.T("options_wbid_error_signup");
 
