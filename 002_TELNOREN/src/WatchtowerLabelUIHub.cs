@@ -79,6 +79,7 @@ public class WatchtowerLabelUIHub : UIElement, IEventListener
     private void TweenIn()
     {
         Tween(1f, TweenInDuration);
+        TweenOut(TweenInDuration);
     }
 
     private void TweenOut(float additionaDelay)
