@@ -102,7 +102,7 @@ abstract public class WatchtowerRoom : MonoBehaviour, IEventListener
         RequirementState state = RequirementState.ComingSoon;
 
         int playerLevelRequired = PlayerLevelRequirement();
-        List<Currency> costRequired = CostRequirement();
+        List<Currency> costRequired = (_app != null) ? CostRequirement() : null;
         if (_app != null)
         {
             Profile profile = _app.GetProfile();
@@ -350,7 +350,7 @@ abstract public class WatchtowerRoom : MonoBehaviour, IEventListener
             // attempt to unlock this room instead
             RequirementState requirementState = PlayerMeetsRoomRequirements();
 			// Read once here and passed to the unlock so the charged cost matches the one checked.
-			List<Currency> costRequired = CostRequirement();
+			List<Currency> costRequired = (_app != null) ? CostRequirement() : null;
 
 			if (requirementState == RequirementState.Unmet)
 			{
