@@ -330,6 +330,7 @@ public class WatchtowerState : RALTARIOGameState, IEventListener
             // case, including a non-room param, opens startingRoomUI.
             if (roomParams != null && string.IsNullOrEmpty(roomParams.roomName))
             {
+                _switchingOutToStartingRoom = false;
                 if (_camera != null)
                 {
                     _camera.SwitchMode(CombatCameraStrategyKey.Dolly);
