@@ -42,7 +42,7 @@ namespace Xenon
 				notificationId = Guid.NewGuid().ToString();
 			}
 
-            notificationId = _scheduleAndroidLocalNotification(secondsFromNow, title, messageBody, subtitle, notificationId, broadcastId);
+            notificationId = _scheduleAndroidLocalNotification(secondsFromNow, title, subtitle, messageBody, notificationId, broadcastId);
 
 			return notificationId;
 		}
