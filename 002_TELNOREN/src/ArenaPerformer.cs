@@ -517,7 +517,7 @@ public class ArenaPerformer : MonoBehaviour, IEventListener
 
             
             TacticalEncounterLayout layout = _layout;
-            if (layout.introCameraPosition != null)
+            if (camera != null && layout.introCameraPosition != null)
             {
                 TacticalCameraNode destCameraNode = layout.GetCameraNode();
                 camera.transform.position = layout.introCameraPosition.position;
@@ -536,6 +536,10 @@ public class ArenaPerformer : MonoBehaviour, IEventListener
                 var fovTween = TweenFOV.Begin(camera.gameObject, layout.introCameraDuration, destCameraNode.fov);
                 fovTween.method = UITweener.Method.Curve;
                 fovTween.animationCurve = layout.IntroFOVTweenCurve;
+            }
+            else
+            {
+                _isComplete = true;
             }
 
             while(!_isComplete) yield return null;
