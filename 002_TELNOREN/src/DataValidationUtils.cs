@@ -59,7 +59,7 @@ public class ValidateLocStringElement : ValidateElement
 	public override bool Validate(object instance, Json.Value src, string fileName, ProtoDBManager protoDB, DataValidationUtils.InternalData internalData)
 	{
 		bool isValid = true;
-		var elementValues = GetElementValues(src);
+		var elementValues = GetElementValues(src) ?? new string[] { null };
 		foreach (var element in elementValues)
 		{
 			if (!ValidateForNull(element, fileName, ref isValid))

@@ -25,7 +25,7 @@ public class ValidateAssetManifestElementAttribute : ValidateElement
 		}
 
 		bool valid = true;
-		foreach (string assetName in GetElementValues(src))
+		foreach (string assetName in GetElementValues(src) ?? new string[] { null })
 		{
 			if (!ValidateForNull(assetName, fileName, ref valid))
 			{
