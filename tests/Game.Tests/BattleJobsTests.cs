@@ -295,9 +295,10 @@ public class BattleJobsTests
 	/// <summary>
 	/// Jobs 6, 10 and 34: tapping the hub's campaign room opens the campaign's map on its next node's
 	/// panel; the panel's Fight opens the versus screen with the team, whose Fight costs the battle's
-	/// energy on the server; with the headless toggle on, the AI fights both sides without the arena,
-	/// its intro or its UI to a won end; the server grants the battle's rewards and XP and rates it by
-	/// the attackers who died, and the game records it on its map back in the hub.
+	/// energy on the server (refused there, it can be pressed again); with the headless toggle on,
+	/// the AI fights both sides without the arena, its intro or its UI to a won end; the server
+	/// grants the battle's rewards and XP and rates it by the attackers who died, and the game
+	/// records it on its map back in the hub.
 	/// </summary>
 	[Fact]
 	public void AHeadlessCampaignBattleFromTheHubIsChargedWonAndRewarded()
@@ -323,6 +324,19 @@ public class BattleJobsTests
 		_game.App.GetEventManager().AddListener(listener, OutpostManager.BattleFinishedEventName);
 		PlayerPrefs.SetInt(BattleModel.HeadlessBattleTogglePrefsKey, 1);
 		BattleSceneLayout();
+		// The server refuses the first start (it holds no energy): the versus screen's Fight works again.
+		JsonObject currencies = (JsonObject)User["ProfileData"]["Currencies"];
+		long serverEnergy = (long)currencies["Energy"];
+		currencies["Energy"] = 0;
+		_game.Run("call versus_16_9(Clone) OnFightClicked");
+		Assert.True(Shows("popup.ui.basic_16_9(Clone)"), _game.Run("screen"));
+		Assert.Contains("This battle could not be started.", _game.Run("screen"));
+		currencies["Energy"] = serverEnergy;
+		_game.Run("call popup.ui.basic_16_9(Clone) OnClickButton");
+		// The teams' update (as Fight sends it) brings the energy back to the client.
+		_game.App.GetProfile().SuperteamManager.UpdateSuperteams();
+		Assert.True(_game.RunUntil(() => Currency("Energy") == serverEnergy, 10f));
+		Idle();
 		long energy = Currency("Energy");
 		_game.Run("call versus_16_9(Clone) OnFightClicked");
 		Assert.True(_game.RunUntil(() => _game.App.GetGameStateManager().GetCurrentState() is TurnBasedCombatState, 20f), _game.Run("screen"));
@@ -472,7 +486,8 @@ public class BattleJobsTests
 	/// <summary>
 	/// Jobs 9 and 10, the retreat: the battle controls' pause opens the pause screen, whose retreat
 	/// resigns the player's heroes; the battle ends in defeat, and the server closes the started
-	/// battle without recording it on the map.
+	/// battle without recording it on the map; the defeat screen's Home leads back to the hub's own
+	/// view.
 	/// </summary>
 	[Fact]
 	public void ABattlePausedAndRetreatedEndsInDefeat()
@@ -489,6 +504,10 @@ public class BattleJobsTests
 		Assert.Equal(string.Empty, (string)User["ProfileData"]["PvEBattleID"]);
 		Assert.Empty((JsonArray)User["BattleInstances"]);
 		Assert.Equal(wins, (long?)User["MapStateData"]?["MapState"]?[battleId] ?? 0);
+		// Home goes back to the hub's own view, where the hub's popups (offers, login bonus) may show again.
+		_game.Run("call rewards.ui.defeat_16_9(Clone) OnGoHome");
+		var inHubProper = typeof(WatchtowerState).GetProperty("IsInWatchtowerProper", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+		Assert.True(_game.RunUntil(() => _game.InHub() && (bool)inHubProper.GetValue(_game.App.GetGameStateManager().GetCurrentState()), 60f), _game.Run("screen"));
 		BackToHub(_game);
 	}
 

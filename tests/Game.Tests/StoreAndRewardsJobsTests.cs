@@ -493,6 +493,9 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 	public void LaunchSchedulesLocalNotificationsAndRegistersForPush()
 	{
 		Assert.Contains(AndroidDevice.ScheduledNotifications, n => n.Contains("|comeback_2d|"));
+		// The message is the body, under no subtitle ("id|seconds|title|subtitle|body|tag|broadcastId").
+		string[] comeback = AndroidDevice.ScheduledNotifications.First(n => n.Contains("|comeback_2d|")).Split('|');
+		Assert.Equal(new[] { "", _game.App.GetLocalizationManager().T("tf_localnotif_comeback_body") }, comeback.Skip(3).Take(2));
 		Assert.Contains(AndroidDevice.ScheduledNotifications, n => n.Contains("|specialoffer_expire|"));
 		Assert.Equal("registered", AndroidDevice.PushRegistration);
 		Assert.True(_game.RunUntil(() => _game.Server.Accounts.Find(_game.App.GetAlvitiaNet().TransactionEngine.Identity.AccountId).Devices.Count > 0, 10f));
