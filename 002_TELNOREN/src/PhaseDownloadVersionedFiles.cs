@@ -23,7 +23,6 @@ public class PhaseDownloadVersionedFiles : Phase
     private RalveRen _app = null;
     private bool _started = false;
     private bool _generalErr = false;
-    private Dictionary<UnityEngine.Experimental.Networking.UnityWebRequest, string> _requestErrors = new Dictionary<UnityEngine.Experimental.Networking.UnityWebRequest, string>();
     /// <summary>
     /// Starts at -1 so the first Update always differs from the count, even with zero tasks done,
     /// and posts an initial percentage.
@@ -244,9 +243,10 @@ public class PhaseDownloadVersionedFiles : Phase
         {
             versionReq.SetRequestHeader("Cache-Control", "no-cache");
             versionReq.SetRequestHeader("Pragma", "no-cache");
-            yield return _app.CoroutineRunner.StartCoroutine(MonitorDownloadWithTimeout(versionReq, PhaseDownloadVersionedFiles.DownloadTimeout, PhaseDownloadVersionedFiles.DownloadRetires));
-            // The error is kept per request, so a concurrent task's monitor cannot change it.
-            string versionErr = TakeRequestError(versionReq);
+            // The monitor hands back this request's own error, so a concurrent task's monitor
+            // cannot change it.
+            string versionErr = string.Empty;
+            yield return _app.CoroutineRunner.StartCoroutine(MonitorDownloadWithTimeout(versionReq, PhaseDownloadVersionedFiles.DownloadTimeout, PhaseDownloadVersionedFiles.DownloadRetires, e => versionErr = e));
             if (!string.IsNullOrEmpty(versionErr))
             {
                 LoggingManager.Log("Failed: " + versionURL + cacheBuster + "\n" + dataFile + " " + versionErr);
@@ -330,8 +330,8 @@ public class PhaseDownloadVersionedFiles : Phase
             {
                 latestFileContents.SetRequestHeader("Cache-Control", "no-cache");
                 latestFileContents.SetRequestHeader("Pragma", "no-cache");
-                yield return _app.CoroutineRunner.StartCoroutine(MonitorDownloadWithTimeout(latestFileContents, PhaseDownloadVersionedFiles.DownloadTimeout, PhaseDownloadVersionedFiles.DownloadRetires));
-                string dataErr = TakeRequestError(latestFileContents);
+                string dataErr = string.Empty;
+                yield return _app.CoroutineRunner.StartCoroutine(MonitorDownloadWithTimeout(latestFileContents, PhaseDownloadVersionedFiles.DownloadTimeout, PhaseDownloadVersionedFiles.DownloadRetires, e => dataErr = e));
                 if (!string.IsNullOrEmpty(dataErr))
                 {
                     Debug.LogWarning("WWW download had an error when fetching file: " + dataFile + " " + dataErr);
@@ -391,7 +391,7 @@ public class PhaseDownloadVersionedFiles : Phase
     }
 
     // Now we also need to implement our own download monitor since the release version of Unity doesn't have one... :(
-    private IEnumerator MonitorDownloadWithTimeout(UnityEngine.Experimental.Networking.UnityWebRequest www, float timeout, int retires)
+    private IEnumerator MonitorDownloadWithTimeout(UnityEngine.Experimental.Networking.UnityWebRequest www, float timeout, int retires, Action<string> onDone)
     {
         // Holds the time of the last observed progress change, not an elapsed duration.
         float timeSinceLastProgress = Time.time;
@@ -444,18 +444,7 @@ public class PhaseDownloadVersionedFiles : Phase
 
         // If we exit early on timeout, keep the timeout error; otherwise take the request's own error
         err = (valid && string.IsNullOrEmpty(err)) ? www.error : err;
-        _requestErrors[www] = err;
-    }
-
-    private string TakeRequestError(UnityEngine.Experimental.Networking.UnityWebRequest www)
-    {
-        string err;
-        if (!_requestErrors.TryGetValue(www, out err))
-        {
-            err = string.Empty;
-        }
-        _requestErrors.Remove(www);
-        return err;
+        onDone(err);
     }
 
     /// <summary>

@@ -28,7 +28,6 @@ public class PhaseDownloadVersionedManifests : Phase
     private GetVersionsState _state = GetVersionsState.None;
     private RalveRen _app = null;
     private string _lastErr = "";
-    private Dictionary<UnityEngine.Experimental.Networking.UnityWebRequest, string> _requestErrors = new Dictionary<UnityEngine.Experimental.Networking.UnityWebRequest, string>();
     /// <summary>
     /// Shared counter that each download coroutine increments and decrements. The phase finishes
     /// only when it returns to zero.
@@ -143,9 +142,10 @@ public class PhaseDownloadVersionedManifests : Phase
         {
             dataReq.SetRequestHeader("Cache-Control", "no-cache");
             dataReq.SetRequestHeader("Pragma", "no-cache");
-            yield return _app.CoroutineRunner.StartCoroutine(MonitorDownloadWithTimeout(dataReq, PhaseDownloadVersionedManifests.DownloadTimeout, PhaseDownloadVersionedManifests.DownloadRetires));
-            // The error is kept per request, so the other manifest download's monitor cannot change it.
-            string dataErr = TakeRequestError(dataReq);
+            // The monitor hands back this request's own error, so the other manifest download's
+            // monitor cannot change it.
+            string dataErr = string.Empty;
+            yield return _app.CoroutineRunner.StartCoroutine(MonitorDownloadWithTimeout(dataReq, PhaseDownloadVersionedManifests.DownloadTimeout, PhaseDownloadVersionedManifests.DownloadRetires, e => dataErr = e));
             if (!string.IsNullOrEmpty(dataErr))
             {
                 _state = GetVersionsState.Failed;                
@@ -201,7 +201,7 @@ public class PhaseDownloadVersionedManifests : Phase
     }
     
     // Now we also need to implement our own download monitor since the release version of Unity doesn't have one... :(
-    private IEnumerator MonitorDownloadWithTimeout(UnityEngine.Experimental.Networking.UnityWebRequest www, float timeout, int retires)
+    private IEnumerator MonitorDownloadWithTimeout(UnityEngine.Experimental.Networking.UnityWebRequest www, float timeout, int retires, Action<string> onDone)
     {
         float timeSinceLastProgress = Time.time;
         float lastProgress = 0f;
@@ -248,17 +248,6 @@ public class PhaseDownloadVersionedManifests : Phase
         // If we exit early on timeout, keep the timeout error; otherwise take the request's own error
         err = (valid && string.IsNullOrEmpty(err)) ? www.error : err;
         _lastErr = err;
-        _requestErrors[www] = err;
-    }
-
-    private string TakeRequestError(UnityEngine.Experimental.Networking.UnityWebRequest www)
-    {
-        string err;
-        if (!_requestErrors.TryGetValue(www, out err))
-        {
-            err = string.Empty;
-        }
-        _requestErrors.Remove(www);
-        return err;
+        onDone(err);
     }
 }
