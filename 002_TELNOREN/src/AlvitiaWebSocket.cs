@@ -19,7 +19,7 @@ public sealed class AlvitiaWebSocket {
   private List<AlvitiaWebSocketFrame> _receiveBuffer;
   private Stack<AlvitiaWebSocketAsyncSendState> _sendStatePool;
   
-  private Stack<AlvitiaWebSocketEvent> _events;
+  private Queue<AlvitiaWebSocketEvent> _events;
   
   private Socket _localSocket;
   private NetworkStream _socketStream;
@@ -101,25 +101,15 @@ public sealed class AlvitiaWebSocket {
   }
   
   /// <summary>
-  /// Events come out oldest first. Check HasEvents first, because
-  /// popping an empty stack throws.
+  /// Events are kept in a queue, so they come out oldest first. Check HasEvents first, because
+  /// taking from an empty queue throws.
   /// </summary>
   public AlvitiaWebSocketEvent NextEvent {
     get {
       AlvitiaWebSocketEvent evt = null;
       
-      lock (_events) {
-        if (_events.Count <= 1) {
-          evt = _events.Pop();
-        } else {
-          AlvitiaWebSocketEvent[] pending = _events.ToArray();
-          evt = pending[pending.Length - 1];
-          _events.Clear();
-          for (int i = pending.Length - 2; i >= 0; i--) {
-            _events.Push(pending[i]);
-          }
-        }
-      }
+      lock (_events)
+        evt = _events.Dequeue();
       
       return evt;
     }
@@ -151,7 +141,7 @@ public sealed class AlvitiaWebSocket {
     
     _sendStatePool = new Stack<AlvitiaWebSocketAsyncSendState>();
     _receiveBuffer = new List<AlvitiaWebSocketFrame>();
-    _events = new Stack<AlvitiaWebSocketEvent>();
+    _events = new Queue<AlvitiaWebSocketEvent>();
     
     // The 16 random bytes, base64-encoded, form the handshake key that the server's accept value
     // is checked against.
@@ -479,21 +469,21 @@ public sealed class AlvitiaWebSocket {
     AlvitiaWebSocketEvent evt = new AlvitiaWebSocketEvent(_socketId, AlvitiaWebSocketEventType.Connected);
 
     lock (_events)
-      _events.Push(evt);
+      _events.Enqueue(evt);
   }
   
   private void SendOpenEvent() {
     AlvitiaWebSocketEvent evt = new AlvitiaWebSocketEvent(_socketId, AlvitiaWebSocketEventType.Open);
 
     lock (_events)
-      _events.Push(evt);
+      _events.Enqueue(evt);
   }
   
   private void SendClosedEvent() {
     AlvitiaWebSocketEvent evt = new AlvitiaWebSocketEvent(_socketId, AlvitiaWebSocketEventType.Closed);
 
     lock (_events)
-      _events.Push(evt);
+      _events.Enqueue(evt);
   }
   
   private void SendTextEvent(byte[] data, int offset, int length) {
@@ -502,7 +492,7 @@ public sealed class AlvitiaWebSocket {
     AlvitiaWebSocketEvent evt = new AlvitiaWebSocketEvent(_socketId, AlvitiaWebSocketEventType.Text, str);
 
     lock (_events)
-      _events.Push(evt);
+      _events.Enqueue(evt);
   }
   
   /// <summary>
@@ -520,7 +510,7 @@ public sealed class AlvitiaWebSocket {
     AlvitiaWebSocketEvent evt = new AlvitiaWebSocketEvent(_socketId, AlvitiaWebSocketEventType.Binary, temp);
 
     lock (_events)
-      _events.Push(evt);
+      _events.Enqueue(evt);
   }
   
   /// <summary>
