@@ -62,7 +62,7 @@ public class ShadowReceiver : MonoBehaviour
             Material[] mats = _renderers[i].materials;
             _shadowMaterials[i] = mats[mats.Length-1];
         }
-        shadowMaterial = _renderers[0].materials[_renderers[0].materials.Length-1];
+        shadowMaterial = _shadowMaterials[0];
 
         _lightDepthTextureLoc = Shader.PropertyToID("_LightDepthTexture");
         _lightMVLoc = Shader.PropertyToID("_LightMV");
