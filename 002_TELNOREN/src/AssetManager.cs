@@ -608,10 +608,10 @@ public class AssetManager
 			{
 				string key = step.Key;
 				//fix for mobi 43987514
-				string name2 = _manifest.GetBundlePath(key, true, out version, out crc, out size, out local);
-				if(!_previouslySeenAssets.Contains(name2))
+				string bundlePath = _manifest.GetBundlePath(key, true, out version, out crc, out size, out local);
+				if(!_previouslySeenAssets.Contains(bundlePath))
 				{
-					_previouslySeenAssets.Add(name2);
+					_previouslySeenAssets.Add(bundlePath);
 				}
 			}
 			
