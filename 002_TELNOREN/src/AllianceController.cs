@@ -723,11 +723,11 @@ public class AllianceController
 		
 		builder["id"] = allianceID;
 
-		var builder2 = new Json.Builder();
-		// builder2 holds the nested fields, but sanitization is called on the outer builder; the
-		// resulting value is stored in builder2.
-		builder2["description"] = builder.CreateStringSanitized(description);
-		builder["allianceInfo"] = builder2;
+		var allianceInfoBuilder = new Json.Builder();
+		// allianceInfoBuilder holds the nested fields, but sanitization is called on the outer builder; the
+		// resulting value is stored in allianceInfoBuilder.
+		allianceInfoBuilder["description"] = builder.CreateStringSanitized(description);
+		builder["allianceInfo"] = allianceInfoBuilder;
 		
 		builder["language"]		= Application.systemLanguage.ToString();
 		
@@ -810,9 +810,9 @@ public class AllianceController
 		
 		builder["id"] = allianceID;
 		
-		var builder2 = new Json.Builder();
-		builder2["notice"] = builder.CreateStringSanitized(notice);
-		builder["allianceInfo"] = builder2;
+		var allianceInfoBuilder = new Json.Builder();
+		allianceInfoBuilder["notice"] = builder.CreateStringSanitized(notice);
+		builder["allianceInfo"] = allianceInfoBuilder;
 
 		builder["language"]		= Application.systemLanguage.ToString();
 		
@@ -889,9 +889,9 @@ public class AllianceController
 		
 		builder["id"] = allianceID;
 		
-		var builder2 = new Json.Builder();
-		builder2["isPrivate"] = privacy;
-		builder["allianceInfo"] = builder2;
+		var allianceInfoBuilder = new Json.Builder();
+		allianceInfoBuilder["isPrivate"] = privacy;
+		builder["allianceInfo"] = allianceInfoBuilder;
 		
 		_profile.SendProfileTransaction(	
 			
@@ -948,9 +948,9 @@ public class AllianceController
 		
 		builder["id"] = allianceID;
 		
-		var builder2 = new Json.Builder();
-		builder2["emblem"] = new Json.Builder(emblem.ConvertToJson());
-		builder["allianceInfo"] = builder2;
+		var allianceInfoBuilder = new Json.Builder();
+		allianceInfoBuilder["emblem"] = new Json.Builder(emblem.ConvertToJson());
+		builder["allianceInfo"] = allianceInfoBuilder;
 		
 		_profile.SendProfileTransaction(	
 			
