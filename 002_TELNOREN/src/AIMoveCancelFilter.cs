@@ -146,13 +146,13 @@ public class AIMoveCancelFilter
 			}
 
 			// filter for no allies
-			AIMoveConditionAllyCount opts2 = tempPoolAIMoveConditionAllyCount.GetObject();
+			AIMoveConditionAllyCount allyCountOpts = tempPoolAIMoveConditionAllyCount.GetObject();
 			// Ally count bounds of 1 to 3 are shared with the invisibility filter below; the
 			// cancel chance comes from tuning data.
-			opts2.Setup(1, 3, manager.TauntFilterProfileID, manager.PercentChanceToCancelTauntWhenAlone);
-			bool shouldCancelTaunt2 = opts2.Test(combatant, currentCombatants);
-			tempPoolAIMoveConditionAllyCount.PutObject(opts2);
-			if (shouldCancelTaunt2)
+			allyCountOpts.Setup(1, 3, manager.TauntFilterProfileID, manager.PercentChanceToCancelTauntWhenAlone);
+			bool shouldCancelTauntWhenAlone = allyCountOpts.Test(combatant, currentCombatants);
+			tempPoolAIMoveConditionAllyCount.PutObject(allyCountOpts);
+			if (shouldCancelTauntWhenAlone)
 			{
 				AIDebug.Log("Ignoring taunt because we have no allies");
 				return true;
