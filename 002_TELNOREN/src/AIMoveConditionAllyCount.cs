@@ -32,7 +32,6 @@ public class AIMoveConditionAllyCount : AIMoveConditionBase, IAIMoveCondition
             }
         }
 
-        bool result = combatantCount < _minimum || combatantCount > _maximum;
-        return result;
+        return combatantCount < _minimum || combatantCount > _maximum;
     }
 }

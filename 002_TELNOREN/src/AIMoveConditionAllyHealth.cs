@@ -42,7 +42,6 @@ public class AIMoveConditionAllyHealth : AIMoveConditionBase, IAIMoveCondition
 
         // Thresholds are whole-number percents; e.g. lowest 0.4 and average 0.7 against 30 and 60
         // gives 40 > 30 and 70 > 60, so the result is true.
-        bool result = lowestTeamHealthPercent * 100.0f > _lowestTeammateHealth && averageTeamHealthPercent * 100.0f > _averageTeammateHealth;
-        return result;
+        return lowestTeamHealthPercent * 100.0f > _lowestTeammateHealth && averageTeamHealthPercent * 100.0f > _averageTeammateHealth;
     }
 }

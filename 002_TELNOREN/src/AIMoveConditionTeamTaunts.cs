@@ -38,7 +38,6 @@ public class AIMoveConditionTeamTaunts : AIMoveConditionBase, IAIMoveCondition
 
         // Passes when the taunt count lies outside the inclusive range, e.g. range 0 to 0 passes
         // only if some team member is taunting.
-        bool result = teamTauntCount < _minimum || teamTauntCount > _maximum;
-        return result;
+        return teamTauntCount < _minimum || teamTauntCount > _maximum;
     }
 }

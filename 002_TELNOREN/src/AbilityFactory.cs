@@ -120,9 +120,7 @@ public class AbilityFactory
         json["Modifier"]["Tag"] = Json.Factory.CreateString(modif.Tag.ToString());
 
         // Populate new ability from JSON
-        CombatAbility ability = LoadAbility(json, null);
-
-        return ability;
+        return LoadAbility(json, null);
     }
 
     /// <summary>
@@ -147,9 +145,7 @@ public class AbilityFactory
         json["MoveId"] = Json.Factory.CreateString(move.Id);
 
         // Populate new ability from JSON
-        CombatAbility ability = LoadAbility(json, null);
-
-        return ability;
+        return LoadAbility(json, null);
     }
     #endregion
 }

@@ -54,9 +54,7 @@ public sealed class AlvitiaTransactionRequest
         var timeLo = Interlocked.Increment(ref TransactionID);
         // The 8 counter bytes are encoded as Base64, which always yields a 12-character id ending
         // in "=". The byte order follows the platform endianness.
-        string base64Id = Convert.ToBase64String(BitConverter.GetBytes(timeLo));
-
-        return base64Id;
+        return Convert.ToBase64String(BitConverter.GetBytes(timeLo));
     }
 }
 

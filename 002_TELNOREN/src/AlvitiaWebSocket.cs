@@ -832,23 +832,19 @@ public sealed class AlvitiaWebSocket {
     
     public static AlvitiaWebSocketFrame CreateText(bool fin, bool mask, string str, Encoding utf8) {
       byte[] data = utf8.GetBytes(str);
-      AlvitiaWebSocketFrame frame = Create(fin, AlvitiaWebSocketFrameOpCode.Text, mask, data, 0, data.Length);
-      return frame;
+      return Create(fin, AlvitiaWebSocketFrameOpCode.Text, mask, data, 0, data.Length);
     }
     
     public static AlvitiaWebSocketFrame CreateBinary(bool fin, bool mask, byte[] data, int offset, int length) {
-      AlvitiaWebSocketFrame frame = Create(fin, AlvitiaWebSocketFrameOpCode.Binary, mask, data, offset, length);
-      return frame;
+      return Create(fin, AlvitiaWebSocketFrameOpCode.Binary, mask, data, offset, length);
     }
     
     public static AlvitiaWebSocketFrame CreatePing(bool fin, bool mask, byte[] data, int offset, int length) {
-      AlvitiaWebSocketFrame frame = Create(fin, AlvitiaWebSocketFrameOpCode.Ping, mask, data, offset, length);
-      return frame;
+      return Create(fin, AlvitiaWebSocketFrameOpCode.Ping, mask, data, offset, length);
     }
     
     public static AlvitiaWebSocketFrame CreatePong(bool fin, bool mask, byte[] data, int offset, int length) {
-      AlvitiaWebSocketFrame frame = Create(fin, AlvitiaWebSocketFrameOpCode.Pong, mask, data, offset, length);
-      return frame;
+      return Create(fin, AlvitiaWebSocketFrameOpCode.Pong, mask, data, offset, length);
     }
 
     private static AlvitiaWebSocketFrame Create(bool fin, AlvitiaWebSocketFrameOpCode opCode, bool mask, byte[] data, int offset, int length) {

@@ -58,9 +58,7 @@ public class AppProxy : MonoBehaviour
 	/// </summary>
 	public static string GetSceneName()
 	{
-		string sceneName = string.Empty;
-
-		return sceneName;
+		return string.Empty;
 	}
 
 	private static AppProxy _proxy = null;

@@ -27,8 +27,7 @@ public class ArenaManager : IEventListener, IBattleSim {
     /// </summary>
     public bool ArenaComplete {
         get {
-            bool complete = _battleModel.CurrentEncounter == _maxEncounters || _battleModel.Attackers.HasResigned;
-            return complete;
+            return _battleModel.CurrentEncounter == _maxEncounters || _battleModel.Attackers.HasResigned;
         }
     }
 
@@ -38,8 +37,7 @@ public class ArenaManager : IEventListener, IBattleSim {
     /// </summary>
     public bool ArenaInitialized {
         get {
-            bool initialized = _protoDB != null;
-            return initialized;
+            return _protoDB != null;
         }
     }
 

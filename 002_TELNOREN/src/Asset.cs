@@ -140,8 +140,7 @@ public class Asset
 		{
 			// Depends on url, which the AssetManager sets. Until then the cache lookup gets a null
 			// URL.
-			bool ack = UnityEngine.Caching.IsVersionCached(url, version);
-			return ack;
+			return UnityEngine.Caching.IsVersionCached(url, version);
 		} 
 	}
 

@@ -677,9 +677,7 @@ public class AssetManager
 			return string.Empty;
 		}
 		
-		string bundleName = _manifest.GetResourceLocation(assetName, _useBundles, out version, out crc, out forceLocal);
-		
-		return bundleName;
+		return _manifest.GetResourceLocation(assetName, _useBundles, out version, out crc, out forceLocal);
 	}
 
 	private List<string> _previouslySeenAssets = new List<string>();
