@@ -239,7 +239,7 @@ public class AIMoveCancelFilter
 		{
 			// Special action types are assumed to follow SpecialActionOne in order; for example,
 			// with i of 2 the type is SpecialActionOne + 2.
-			var type = (AbilityMoveType)(AbilityMoveType.Special1 + i);
+			var type = AbilityMoveType.Special1 + i;
 
 			combatants.Clear();
 
