@@ -137,7 +137,7 @@ public class SuperteamManager
 
 	public int GetValidSuperteamCount()
 	{
-		int num = 0;
+		int validCount = 0;
 		// The loop runs over the loaded count but reads the local copy, and
 		// GetSuperteamInstanceByIndex returns null when the copy is shorter.
 		for (int i = 0; i < TeamsTotal; i++)
@@ -145,24 +145,24 @@ public class SuperteamManager
 			SuperteamInstance superteamInstanceByIndex = GetSuperteamInstanceByIndex(i);
 			if (superteamInstanceByIndex != null && superteamInstanceByIndex.GetActiveCharacterCount() > 0)
 			{
-				num++;
+				validCount++;
 			}
 		}
-		return num;
+		return validCount;
 	}
 
 	public List<SuperteamInstance> GetValidSuperteamList()
 	{
-		List<SuperteamInstance> list = new List<SuperteamInstance>();
+		List<SuperteamInstance> validTeams = new List<SuperteamInstance>();
 		for (int i = 0; i < TeamsTotal; i++)
 		{
 			SuperteamInstance superteamInstanceByIndex = GetSuperteamInstanceByIndex(i);
 			if (superteamInstanceByIndex != null && superteamInstanceByIndex.GetActiveCharacterCount() > 0)
 			{
-				list.Add(superteamInstanceByIndex);
+				validTeams.Add(superteamInstanceByIndex);
 			}
 		}
-		return list;
+		return validTeams;
 	}
 
 	/// <summary>
@@ -184,20 +184,20 @@ public class SuperteamManager
 		// assignment is reported.
 		if (teamPosition >= 0 && teamPosition < _localCopySuperteams[teamIndex].Heroes.Count && !string.IsNullOrEmpty(_localCopySuperteams[teamIndex].Heroes[teamPosition]))
 		{
-			Json.Builder builder = new Json.Builder();
-			builder["characterId"] = _localCopySuperteams[teamIndex].Heroes[teamPosition];
-			builder["teamIndex"] = teamIndex;
-			_app.GetTrackingManager().RemoveSuperteam(builder);
+			Json.Builder removedEntry = new Json.Builder();
+			removedEntry["characterId"] = _localCopySuperteams[teamIndex].Heroes[teamPosition];
+			removedEntry["teamIndex"] = teamIndex;
+			_app.GetTrackingManager().RemoveSuperteam(removedEntry);
 		}
 		// This changes only the local copy. Nothing goes to the server until UpdateSuperteams is
 		// called.
 		_localCopySuperteams[teamIndex].AddCharacter(characterID, teamPosition);
-		Json.Builder builder2 = new Json.Builder();
-		builder2["characterId"] = characterID;
-		builder2["teamIndex"] = teamIndex;
-		builder2["teamPosition"] = teamPosition;
-		builder2["teamName"] = _localCopySuperteams[teamIndex].Name;
-		_app.GetTrackingManager().AssignSuperteam(builder2);
+		Json.Builder assignedEntry = new Json.Builder();
+		assignedEntry["characterId"] = characterID;
+		assignedEntry["teamIndex"] = teamIndex;
+		assignedEntry["teamPosition"] = teamPosition;
+		assignedEntry["teamName"] = _localCopySuperteams[teamIndex].Name;
+		_app.GetTrackingManager().AssignSuperteam(assignedEntry);
 		if (callback != null)
 		{
 			callback();
@@ -209,13 +209,13 @@ public class SuperteamManager
 		// A second call before the server answers overwrites this, so only the latest callback
 		// runs.
 		_updateCharacterCallback = callback;
-		Json.Value value = Json.Factory.CreateObject();
-		Json.Value value2 = Json.Factory.CreateArray();
+		Json.Value request = Json.Factory.CreateObject();
+		Json.Value teams = Json.Factory.CreateArray();
 		// This sends every team, slot by slot, so the server gets the whole set of teams and not a
 		// change list.
 		for (int i = 0; i < _localCopySuperteams.Count; i++)
 		{
-			Json.Value value3 = Json.Factory.CreateArray();
+			Json.Value slots = Json.Factory.CreateArray();
 			List<string> heroes = _localCopySuperteams[i].Heroes;
 			for (int j = 0; j < heroes.Count; j++)
 			{
@@ -224,12 +224,12 @@ public class SuperteamManager
 				builder["teamIndex"] = i;
 				builder["teamPosition"] = j;
 				builder["teamName"] = _localCopySuperteams[i].Name;
-				value3[j] = builder;
+				slots[j] = builder;
 			}
-			value2[i] = value3;
+			teams[i] = slots;
 		}
-		value["SuperTeam"] = value2;
-		_profile.SendProfileTransaction(ServerSuperteamsController, ServerUpdateSuperteams, value, AddCharacterCallback);
+		request["SuperTeam"] = teams;
+		_profile.SendProfileTransaction(ServerSuperteamsController, ServerUpdateSuperteams, request, AddCharacterCallback);
 	}
 
 	public void RemoveCharacterFromSuperteam(int teamIndex, string characterID, Action callback = null)
@@ -278,22 +278,22 @@ public class SuperteamManager
 
 	private bool HasOneEmptySuperteam()
 	{
-		bool flag = false;
+		bool anyEmpty = false;
 		IProfile currentProfileInspecting = _app.GetHeroLibraryUIController().CurrentProfileInspecting;
 		foreach (SuperteamInstance superteam in currentProfileInspecting.SuperteamManager.Superteams)
 		{
 			List<CharacterInstance> characters = superteam.GetCharacters(currentProfileInspecting.CharacterManager.OwnedCharacters);
-			bool flag2 = true;
+			bool isEmpty = true;
 			foreach (CharacterInstance item in characters)
 			{
 				if (item != null)
 				{
-					flag2 = false;
+					isEmpty = false;
 				}
 			}
-			flag |= flag2;
+			anyEmpty |= isEmpty;
 		}
-		return flag;
+		return anyEmpty;
 	}
 
 	public bool IsCharacterInAnySuperteam(string characterID)
@@ -331,27 +331,27 @@ public class SuperteamManager
 
 	private string GetUniqueSuperteamName()
 	{
-		string text = string.Empty;
-		bool flag = false;
+		string candidate = string.Empty;
+		bool found = false;
 		// Tries names numbered 1 through TeamsTotal+1, so at least one number is free unless the
 		// teams already use all of those names. If all are taken, the last name tried is returned.
-		for (int i = 0; i <= TeamsTotal && !flag; i++)
+		for (int i = 0; i <= TeamsTotal && !found; i++)
 		{
 			// The "1" argument seems to choose the placeholder that the number fills.
-			text = _app.GetLocalizationManager().T("tf_superteam_defaultName", "1", (i + 1).ToString());
-			bool flag2 = false;
+			candidate = _app.GetLocalizationManager().T("tf_superteam_defaultName", "1", (i + 1).ToString());
+			bool taken = false;
 			foreach (SuperteamInstance superteam in Superteams)
 			{
-				if (superteam.Name.Equals(text))
+				if (superteam.Name.Equals(candidate))
 				{
-					flag2 = true;
+					taken = true;
 				}
 			}
-			if (!flag2)
+			if (!taken)
 			{
-				flag = true;
+				found = true;
 			}
 		}
-		return text;
+		return candidate;
 	}
 }

@@ -81,7 +81,7 @@ public class VersusPveHub : MonoBehaviour
 	private void SetupBosses(BattlePreviewInstance preview)
 	{
 		ProtoDBManager protoDB = _app.GetProtoDB();
-		string text = string.Empty;
+		string bossProtoId = string.Empty;
 		if (preview.WaveBosses.Count <= 0)
 		{
 			LoggingManager.LogWarning("VersusPveHub: No boss in the WaveBosses.");
@@ -91,20 +91,20 @@ public class VersusPveHub : MonoBehaviour
 			// The last entry of WaveBosses is taken as the boss shown in the large slot.
 			CharacterInstance enemyById = preview.GetEnemyById(preview.WaveBosses[preview.WaveBosses.Count - 1]);
 			MiniBossName.text = _loc.T(enemyById.GetName());
-			GameObject gameObject = Helpers.AddCharacterUItoComponent(null, protoDB, MiniBossPosition, enemyById.ProtoID, enemyById.Rank, false, false, Helpers.ElementFragmentSize._95, false);
-			HeroPickerItemController component = gameObject.GetComponent<HeroPickerItemController>();
+			GameObject bossObject = Helpers.AddCharacterUItoComponent(null, protoDB, MiniBossPosition, enemyById.ProtoID, enemyById.Rank, false, false, Helpers.ElementFragmentSize._95, false);
+			HeroPickerItemController component = bossObject.GetComponent<HeroPickerItemController>();
 			if (component != null)
 			{
 				component.pwrLabel.gameObject.SetActive(false);
 			}
-			text = enemyById.ProtoID;
+			bossProtoId = enemyById.ProtoID;
 		}
 		// Passing the boss proto ID keeps the boss out of the small slots; with no boss it is
 		// empty and every enemy type is eligible.
-		List<string> differentNonBossEnemiesList = _controller.GetDifferentNonBossEnemiesList(preview.Enemies, text);
+		List<string> differentNonBossEnemiesList = _controller.GetDifferentNonBossEnemiesList(preview.Enemies, bossProtoId);
 		// Extra enemy types beyond the number of slots are not shown.
-		int num = Mathf.Min(differentNonBossEnemiesList.Count, EnemyPositions.Length);
-		for (int i = 0; i < num; i++)
+		int shownCount = Mathf.Min(differentNonBossEnemiesList.Count, EnemyPositions.Length);
+		for (int i = 0; i < shownCount; i++)
 		{
 			string protoID = differentNonBossEnemiesList[i];
 			Helpers.AddCharacterUItoComponent(preview.Enemies, protoDB, EnemyPositions[i], protoID, 0, false, false, Helpers.ElementFragmentSize._70);
@@ -153,7 +153,7 @@ public class VersusPveHub : MonoBehaviour
 	/// </summary>
 	public void UpdateConditions(CharacterInstance[] superteam, string scriptedBattleId)
 	{
-		bool flag = true;
+		bool conditionsMet = true;
 		if (hasConditions(scriptedBattleId))
 		{
 			List<GameCondition> battleRequirements = _controller.GetBattleRequirements(scriptedBattleId);
@@ -163,13 +163,13 @@ public class VersusPveHub : MonoBehaviour
 			SubTitle.text = _loc.T("tf_versus_requirements");
 			NodeDescription.gameObject.SetActive(false);
 			RequirementsContainer.gameObject.SetActive(true);
-			List<CharacterInstance> list = new List<CharacterInstance>();
+			List<CharacterInstance> placedHeroes = new List<CharacterInstance>();
 			// Empty team slots are null and are skipped, so conditions see only placed heroes.
 			for (int i = 0; i < superteam.Length; i++)
 			{
 				if (superteam[i] != null)
 				{
-					list.Add(superteam[i]);
+					placedHeroes.Add(superteam[i]);
 				}
 			}
 			// Rows are laid out as requirements, then restrictions, then attacker effects. With 2,
@@ -184,37 +184,37 @@ public class VersusPveHub : MonoBehaviour
 				else if (j < battleRequirements.Count)
 				{
 					Requirements[j].gameObject.SetActive(true);
-					GameCondition gameCondition = battleRequirements[j];
+					GameCondition requirement = battleRequirements[j];
 					// An empty team fails every requirement, so the button stays disabled until a
 					// hero is placed.
-					if (list.Count == 0 || !gameCondition.Evaluate(_app.GetProfile(), list, GameCondition.EvaluationSemanticType.Requirement))
+					if (placedHeroes.Count == 0 || !requirement.Evaluate(_app.GetProfile(), placedHeroes, GameCondition.EvaluationSemanticType.Requirement))
 					{
 						Requirements[j].spriteName = "icon_stop_versus";
-						Requirements[j].GetComponentInChildren<UILabel>().text = "[FF0000]" + _loc.T(gameCondition.Description);
-						flag = false;
+						Requirements[j].GetComponentInChildren<UILabel>().text = "[FF0000]" + _loc.T(requirement.Description);
+						conditionsMet = false;
 					}
 					else
 					{
 						Requirements[j].spriteName = "icon_req_versus";
-						Requirements[j].GetComponentInChildren<UILabel>().text = "[00FF00]" + _loc.T(gameCondition.Description);
+						Requirements[j].GetComponentInChildren<UILabel>().text = "[00FF00]" + _loc.T(requirement.Description);
 					}
 				}
 				else if (j - battleRequirements.Count < battleRestrictions.Count)
 				{
 					Requirements[j].gameObject.SetActive(true);
-					GameCondition gameCondition2 = battleRestrictions[j - battleRequirements.Count];
+					GameCondition restriction = battleRestrictions[j - battleRequirements.Count];
 					// A restriction blocks when it evaluates true, the inverse of a requirement;
 					// an empty team also counts as blocked.
-					if (list.Count == 0 || gameCondition2.Evaluate(_app.GetProfile(), list, GameCondition.EvaluationSemanticType.Restriction))
+					if (placedHeroes.Count == 0 || restriction.Evaluate(_app.GetProfile(), placedHeroes, GameCondition.EvaluationSemanticType.Restriction))
 					{
 						Requirements[j].spriteName = "icon_stop_versus";
-						Requirements[j].GetComponentInChildren<UILabel>().text = "[FF0000]" + _loc.T(gameCondition2.Description);
-						flag = false;
+						Requirements[j].GetComponentInChildren<UILabel>().text = "[FF0000]" + _loc.T(restriction.Description);
+						conditionsMet = false;
 					}
 					else
 					{
 						Requirements[j].spriteName = "icon_req_versus";
-						Requirements[j].GetComponentInChildren<UILabel>().text = "[00FF00]" + _loc.T(gameCondition2.Description);
+						Requirements[j].GetComponentInChildren<UILabel>().text = "[00FF00]" + _loc.T(restriction.Description);
 					}
 				}
 				else
@@ -228,7 +228,7 @@ public class VersusPveHub : MonoBehaviour
 				}
 			}
 		}
-		fightCostButton.SetEnableState(flag, false);
+		fightCostButton.SetEnableState(conditionsMet, false);
 	}
 
 	/// <summary>

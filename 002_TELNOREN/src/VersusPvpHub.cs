@@ -52,20 +52,20 @@ public class VersusPvpHub : MonoBehaviour
 		{
 			PlayerName.text = matchEntry.GetOpponentName();
 			List<CharacterInstance> defenderCharacterData = matchEntry.GetBattleInstance().DefenderCharacterData;
-			int num = Mathf.Min(defenderCharacterData.Count, EnemyPositions.Length);
+			int shownCount = Mathf.Min(defenderCharacterData.Count, EnemyPositions.Length);
 			ProtoDBManager protoDB = _app.GetProtoDB();
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < shownCount; i++)
 			{
 				string protoID = defenderCharacterData[i].ProtoID;
 				// The first defender is drawn at the larger size and is also passed as the leader
 				// below.
 				Helpers.AddCharacterUItoComponent(defenderCharacterData, protoDB, EnemyPositions[i], protoID, 0, false, false, (i != 0) ? Helpers.ElementFragmentSize._70 : Helpers.ElementFragmentSize._95);
 			}
-			int num2 = matchEntry.GetBattleInstance().DefenderSuperteamData.GetPower(matchEntry.GetBattleInstance().DefenderCharacterData);
-			EnemyTeamPower.text = _app.GetLocalizationManager().T("tf_versus_pvp_exp", "1", name, "2", num2.ToString(Files.StandardNumberFormat, LocalizationManager.currentCulture));
+			int enemyPower = matchEntry.GetBattleInstance().DefenderSuperteamData.GetPower(matchEntry.GetBattleInstance().DefenderCharacterData);
+			EnemyTeamPower.text = _app.GetLocalizationManager().T("tf_versus_pvp_exp", "1", name, "2", enemyPower.ToString(Files.StandardNumberFormat, LocalizationManager.currentCulture));
 			if (setRecommendedScore != null)
 			{
-				setRecommendedScore(num2);
+				setRecommendedScore(enemyPower);
 			}
 			EnemyTrophiesCount.text = matchEntry.GetOpponentTrophies().ToString(Files.StandardNumberFormat, LocalizationManager.currentCulture);
 			// Find returns null when nothing matches, so Exists is checked first and a missing

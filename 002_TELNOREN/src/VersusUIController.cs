@@ -29,22 +29,22 @@ public class VersusUIController
 
 	public int GetAffinityMatch(List<CharacterInstance> superTeam, BattlePreviewInstance preview)
 	{
-		List<CharacterInstance> list = new List<CharacterInstance>();
-		int num = 0;
+		List<CharacterInstance> enemies = new List<CharacterInstance>();
+		int total = 0;
 		for (int i = 0; i < preview.Encounters.Count; i++)
 		{
-			list.Clear();
+			enemies.Clear();
 			for (int j = 0; j < preview.Encounters[i].Length; j++)
 			{
 				CharacterInstance enemyById = preview.GetEnemyById(preview.Encounters[i][j]);
 				if (enemyById != null)
 				{
-					list.Add(enemyById);
+					enemies.Add(enemyById);
 				}
 			}
-			num += GetAffinityMatch(superTeam, list);
+			total += GetAffinityMatch(superTeam, enemies);
 		}
-		return num;
+		return total;
 	}
 
 	/// <summary>
@@ -53,53 +53,53 @@ public class VersusUIController
 	/// </summary>
 	public int GetAffinityMatch(List<CharacterInstance> superTeam, List<CharacterInstance> enemies)
 	{
-		List<BattleManager.DamageType> list = new List<BattleManager.DamageType>();
-		int num = 0;
+		List<BattleManager.DamageType> enemyTypes = new List<BattleManager.DamageType>();
+		int total = 0;
 		for (int i = 0; i < SuperteamManager.CharactersPerSuperteam; i++)
 		{
 			if (i < enemies.Count)
 			{
 				CharacterInstance characterInstance = enemies[i];
-				list.Add(characterInstance.GetDamageType());
+				enemyTypes.Add(characterInstance.GetDamageType());
 			}
 			else
 			{
-				list.Add(BattleManager.DamageType.Unset);
+				enemyTypes.Add(BattleManager.DamageType.Unset);
 			}
 		}
 		// Heroes are scored in team order and each consumes an entry, so the order can change the
 		// total when entries run short.
 		for (int j = 0; j < superTeam.Count; j++)
 		{
-			num += GetPoint(ref list, superTeam[j].GetDamageType());
+			total += GetPoint(ref enemyTypes, superTeam[j].GetDamageType());
 		}
-		return num;
+		return total;
 	}
 
 	public int GetAffinityCount(List<CharacterInstance> enemies, BattleManager.DamageType dmgType)
 	{
-		int num = 0;
+		int count = 0;
 		for (int i = 0; i < enemies.Count; i++)
 		{
 			if (dmgType == enemies[i].GetDamageType())
 			{
-				num++;
+				count++;
 			}
 		}
-		return num;
+		return count;
 	}
 
 	public List<string> GetDifferentNonBossEnemiesList(List<CharacterInstance> enemies, string bossProtoId)
 	{
-		List<string> list = new List<string>();
+		List<string> protoIds = new List<string>();
 		for (int i = 0; i < enemies.Count; i++)
 		{
-			if (!list.Contains(enemies[i].ProtoID) && !enemies[i].ProtoID.Equals(bossProtoId))
+			if (!protoIds.Contains(enemies[i].ProtoID) && !enemies[i].ProtoID.Equals(bossProtoId))
 			{
-				list.Add(enemies[i].ProtoID);
+				protoIds.Add(enemies[i].ProtoID);
 			}
 		}
-		return list;
+		return protoIds;
 	}
 
 	/// <summary>
@@ -340,59 +340,59 @@ public class VersusUIController
 	public bool HasOnlyBuff(CharacterInstance character, string battleProtoID)
 	{
 		List<IStatusEffect> modifiersAffectingCharacter = _app.GetProfile().OutpostManager.GetModifiersAffectingCharacter(character, battleProtoID);
-		bool flag = false;
-		bool flag2 = false;
+		bool hasBuff = false;
+		bool hasDebuff = false;
 		for (int i = 0; i < modifiersAffectingCharacter.Count; i++)
 		{
 			if (modifiersAffectingCharacter[i].GetTag() == CombatAbility.StatusEffectTagType.Buff)
 			{
-				flag = true;
+				hasBuff = true;
 			}
 			else if (modifiersAffectingCharacter[i].GetTag() == CombatAbility.StatusEffectTagType.Debuff)
 			{
-				flag2 = true;
+				hasDebuff = true;
 			}
 		}
-		return flag && !flag2;
+		return hasBuff && !hasDebuff;
 	}
 
 	public bool HasOnlyDeBuff(CharacterInstance character, string battleProtoID)
 	{
 		List<IStatusEffect> modifiersAffectingCharacter = _app.GetProfile().OutpostManager.GetModifiersAffectingCharacter(character, battleProtoID);
-		bool flag = false;
-		bool flag2 = false;
+		bool hasBuff = false;
+		bool hasDebuff = false;
 		for (int i = 0; i < modifiersAffectingCharacter.Count; i++)
 		{
 			if (modifiersAffectingCharacter[i].GetTag() == CombatAbility.StatusEffectTagType.Buff)
 			{
-				flag = true;
+				hasBuff = true;
 			}
 			else if (modifiersAffectingCharacter[i].GetTag() == CombatAbility.StatusEffectTagType.Debuff)
 			{
-				flag2 = true;
+				hasDebuff = true;
 			}
 		}
-		return flag2 && !flag;
+		return hasDebuff && !hasBuff;
 	}
 
 	public bool HasNeutralBuff(CharacterInstance character, string battleProtoID)
 	{
 		List<IStatusEffect> modifiersAffectingCharacter = _app.GetProfile().OutpostManager.GetModifiersAffectingCharacter(character, battleProtoID);
-		bool flag = false;
-		bool flag2 = false;
+		bool hasBuff = false;
+		bool hasDebuff = false;
 		for (int i = 0; i < modifiersAffectingCharacter.Count; i++)
 		{
 			if (modifiersAffectingCharacter[i].GetTag() == CombatAbility.StatusEffectTagType.Buff)
 			{
-				flag = true;
+				hasBuff = true;
 			}
 			else if (modifiersAffectingCharacter[i].GetTag() == CombatAbility.StatusEffectTagType.Debuff)
 			{
-				flag2 = true;
+				hasDebuff = true;
 			}
 		}
 		// True when there are no buffs or debuffs, or when there are both.
-		return (!flag2 && !flag) || (flag2 && flag);
+		return (!hasDebuff && !hasBuff) || (hasDebuff && hasBuff);
 	}
 
 	public List<string> GetAllowedCharactersIDForBattle(string battleProtoID)
