@@ -68,19 +68,19 @@ public class RALTARIOLocalNotificationDataManager
 	/// </summary>
 	public List<string> GetLocalNotifIDsForEventTrigger(string eventTrigger)
 	{
-		List<string> list = new List<string>();
+		List<string> notifIds = new List<string>();
 		for (int i = 0; i < this._notifs.Count; i++)
 		{
 			if (this._notifs[i].eventTrigger == eventTrigger)
 			{
-				list.Add(this._notifs[i].ID);
+				notifIds.Add(this._notifs[i].ID);
 			}
 		}
-		if (list.Count == 0)
+		if (notifIds.Count == 0)
 		{
 			LoggingManager.LogWarning("Local notification eventTrigger " + eventTrigger + " sent, but not local notifications are configured in data to use it");
 		}
-		return list;
+		return notifIds;
 	}
 
 	/// <summary>

@@ -92,20 +92,20 @@ public class SuggestionsManager
 	/// </summary>
 	public string GetRandomSuggestion(string screenName)
 	{
-		List<SuggestionData> value = null;
-		_suggestionData.TryGetValue(screenName, out value);
-		if (value == null || value.Count == 0)
+		List<SuggestionData> suggestions = null;
+		_suggestionData.TryGetValue(screenName, out suggestions);
+		if (suggestions == null || suggestions.Count == 0)
 		{
 			return string.Empty;
 		}
 		Profile profile = _app.GetProfile();
-		List<string> list = new List<string>();
-		foreach (SuggestionData item in value)
+		List<string> textKeys = new List<string>();
+		foreach (SuggestionData item in suggestions)
 		{
 			// Before the profile loads the player counts as having 0 Triumph, so only tips with
 			// score <= 0 can appear.
-			long num = (profile.IsLoaded ? profile.GetCurrency(Currency.Triumph) : 0);
-			if (num < item.score)
+			long triumph = (profile.IsLoaded ? profile.GetCurrency(Currency.Triumph) : 0);
+			if (triumph < item.score)
 			{
 				continue;
 			}
@@ -113,21 +113,21 @@ public class SuggestionsManager
 			// bound. Example: score 100, maxScore 500 matches 100 through 499.
 			if (item.maxScore != -1)
 			{
-				if (num >= item.maxScore)
+				if (triumph >= item.maxScore)
 				{
 					continue;
 				}
 			}
-			list.Add(item.text);
+			textKeys.Add(item.text);
 		}
-		if (list.Count == 0)
+		if (textKeys.Count == 0)
 		{
 			return string.Empty;
 		}
 		// Range with int arguments excludes the upper bound, so the index stays within the list.
-		int index = UnityEngine.Random.Range(0, list.Count);
-		string key = list[index];
-		return _app.GetLocalizationManager().T(key);
+		int index = UnityEngine.Random.Range(0, textKeys.Count);
+		string textKey = textKeys[index];
+		return _app.GetLocalizationManager().T(textKey);
 	}
 
 	internal class SuggestionData

@@ -33,17 +33,17 @@ public class SuperteamDragDropHero : UIDragDropItem
 		SuperteamUI2Controller superteamUI2Controller = Object.FindObjectOfType<SuperteamUI2Controller>();
 		if (superteamUI2Controller != null)
 		{
-			UIPanel componentInChildren = superteamUI2Controller.gameObject.GetComponentInChildren<UIPanel>();
+			UIPanel teamPanel = superteamUI2Controller.gameObject.GetComponentInChildren<UIPanel>();
 			// The large depth offset draws the dragged hero above everything in the team panel.
-			NGUITools.AdjustDepth(base.gameObject, componentInChildren.depth + 100000);
+			NGUITools.AdjustDepth(base.gameObject, teamPanel.depth + 100000);
 			// If the team screen exits mid-drag, this handler destroys the dragged copy; Cleanup
 			// removes it again.
 			superteamUI2Controller.exitTasks += DestroyBeforeRelease;
 			// Paging is stopped while dragging and turned back on after a drop.
 			superteamUI2Controller.paging = false;
 		}
-		HeroPickerItemController componentInChildren2 = base.gameObject.GetComponentInChildren<HeroPickerItemController>();
-		componentInChildren2.dragBorder.enabled = true;
+		HeroPickerItemController pickerItem = base.gameObject.GetComponentInChildren<HeroPickerItemController>();
+		pickerItem.dragBorder.enabled = true;
 		RalveRen.Instance.GetUISoundManager().PlaySound("Select", 0f, null);
 	}
 

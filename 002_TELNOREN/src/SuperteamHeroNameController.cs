@@ -114,8 +114,8 @@ public class SuperteamHeroNameController : MonoBehaviour
                 _floaterPoint.name = "Floater Target";
                 WatchtowerState watchtowerState = ralveRen.GetGameStateManager().GetCurrentState() as WatchtowerState;
                 SuperteamWatchtowerRoom superteamWatchtowerRoom = watchtowerState.GetRoom(SuperteamWatchtowerRoom.RoomName) as SuperteamWatchtowerRoom;
-                GameObject gameObject = superteamWatchtowerRoom.ActivePositions.GetPosition(slot).gameObject;
-                _floaterPoint.transform.parent = gameObject.transform;
+                GameObject slotObject = superteamWatchtowerRoom.ActivePositions.GetPosition(slot).gameObject;
+                _floaterPoint.transform.parent = slotObject.transform;
                 _floaterPoint.transform.localScale = Vector3.one;
                 // The floater target sits DragHeight above the slot position in the slot's local
                 // space, 1.15 units by default.

@@ -625,13 +625,13 @@ public class SuperteamUI2Controller : BaseRoomUIController, IEventListener
 	{
 		// Sorts by descending power, so x=500 and y=300 give -200 and x comes first. Equal power
 		// falls back to name order.
-		int num = y.GetPower() - x.GetPower();
+		int order = y.GetPower() - x.GetPower();
 		//if 2 characters have the same power, sort them alphabetically
-		if (num == 0)
+		if (order == 0)
 		{
-			num = x.GetName().CompareTo(y.GetName());
+			order = x.GetName().CompareTo(y.GetName());
 		}
-		return num;
+		return order;
 	}
 
 	public void PopulatePickerGrid()
@@ -647,23 +647,23 @@ public class SuperteamUI2Controller : BaseRoomUIController, IEventListener
 
 		_numAssignedCharacters = 0;
 		FrameworkHelpers.ClearChildrenUnderRootObject(heroScrollGrid.transform);
-		UIScrollView componentInChildren = this.gameObject.GetComponentInChildren<UIScrollView>();
+		UIScrollView heroScrollView = this.gameObject.GetComponentInChildren<UIScrollView>();
 		// The "no characters" label shows until at least one hero passes the filter.
 		noCharactersLabel.gameObject.SetActive(true);
 
-		List<CharacterInstance> list = new List<CharacterInstance>(profile.CharacterManager.OwnedCharacters);
-		list.Sort(SortCharacterByPower);
+		List<CharacterInstance> sortedCharacters = new List<CharacterInstance>(profile.CharacterManager.OwnedCharacters);
+		sortedCharacters.Sort(SortCharacterByPower);
 
-		for (int i = 0, last = list.Count; i < last; i++)
+		for (int i = 0, last = sortedCharacters.Count; i < last; i++)
 		{
-			CharacterInstance characterInstance = list[i];
+			CharacterInstance characterInstance = sortedCharacters[i];
 			// Only unlocked heroes not already in this team that match the active damage-type
 			// filter are listed. Every other hero counts toward _numAssignedCharacters.
 			if (characterInstance.IsUnlocked() && !_app.GetProfile().SuperteamManager.IsCharacterInSuperteam(characterInstance.GetID(), _params.superteamIndex) && (_damageType == BattleManager.DamageType.Unset || characterInstance.GetDamageType() == _damageType))
 			{
 				HeroPickerItemController heroPickerItemController = FrameworkUIHelpers.InstantiateUIPrefab<HeroPickerItemController>(_pickerItemPrefab, heroScrollGrid);
 				heroPickerItemController.Setup(this.gameObject, characterInstance, false, false, true);
-				heroPickerItemController.drag.scrollView = componentInChildren;
+				heroPickerItemController.drag.scrollView = heroScrollView;
 				heroPickerItemController.transform.parent = heroScrollGrid.transform;
                 heroPickerItemController.RemoveShardBar();
 
@@ -700,10 +700,10 @@ public class SuperteamUI2Controller : BaseRoomUIController, IEventListener
 
 		heroScrollGrid.repositionNow = true;
 		heroScrollGrid.Reposition();
-		componentInChildren.InvalidateBounds();
+		heroScrollView.InvalidateBounds();
 		// A tiny scroll after invalidating the bounds makes the view recompute its position
 		// against the rebuilt content.
-		componentInChildren.Scroll(-0.001f);
+		heroScrollView.Scroll(-0.001f);
 	}
 
 	public void OnStatsClick()

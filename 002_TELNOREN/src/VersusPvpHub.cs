@@ -83,8 +83,8 @@ public class VersusPvpHub : MonoBehaviour
 			}
 			if (matchEntry.GetRewards().Exists((Reward currency) => currency.ID == Currency.PvPProto))
 			{
-				Reward reward2 = matchEntry.GetRewards().Find((Reward currency) => currency.ID == Currency.PvPProto);
-				pvpCurrencyRewardCount.text = _pvpController.ToStringPlusMinus(reward2.Amount);
+				Reward pvpReward = matchEntry.GetRewards().Find((Reward currency) => currency.ID == Currency.PvPProto);
+				pvpCurrencyRewardCount.text = _pvpController.ToStringPlusMinus(pvpReward.Amount);
 			}
 			else
 			{

@@ -244,14 +244,14 @@ public class VersusUIController
 		StringBuilder stringBuilder = new StringBuilder();
 		for (int i = 0; i < unmetRequirements.Count; i++)
 		{
-			GameCondition gameCondition = unmetRequirements[i];
-			stringBuilder.Append(localizationManager.T(gameCondition.Description));
+			GameCondition requirement = unmetRequirements[i];
+			stringBuilder.Append(localizationManager.T(requirement.Description));
 			stringBuilder.Append("\n");
 		}
 		for (int j = 0; j < unmetRestrictions.Count; j++)
 		{
-			GameCondition gameCondition2 = unmetRestrictions[j];
-			stringBuilder.Append(localizationManager.T(gameCondition2.Description));
+			GameCondition restriction = unmetRestrictions[j];
+			stringBuilder.Append(localizationManager.T(restriction.Description));
 			stringBuilder.Append("\n");
 		}
 		return stringBuilder.ToString();

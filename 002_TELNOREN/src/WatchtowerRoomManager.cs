@@ -74,27 +74,27 @@ public class WatchtowerRoomManager
         bool keyFound = _roomData.TryGetValue(roomName, out protoIdList);
         if (keyFound)
         {
-            CharacterManager parser = _app.GetProfile().CharacterManager;
+            CharacterManager characterManager = _app.GetProfile().CharacterManager;
             // A copy, so removing matches does not change the profile's owned list.
-            List<CharacterInstance> list = new List<CharacterInstance>(parser.OwnedCharacters);
+            List<CharacterInstance> remaining = new List<CharacterInstance>(characterManager.OwnedCharacters);
 
             // Room list order sets priority; each owned instance is picked at most once, so a
             // repeated proto ID takes a second owned copy if one exists.
             for (int i = 0, iMax = protoIdList.Count; i < iMax; ++i)
             {
                 string protoId = protoIdList[i];
-                CharacterInstance foundCharacter = list.Find(x => x.ProtoID == protoId);
+                CharacterInstance foundCharacter = remaining.Find(x => x.ProtoID == protoId);
                 if (foundCharacter != null)
                 {
                     result.Add(foundCharacter);
-                    list.Remove(foundCharacter);
+                    remaining.Remove(foundCharacter);
                     // With maxCount 0 this never matches, so the cap does not apply and every
                     // match is added.
                     if (result.Count == maxCount)
                         break;
 
                     // Stop once we run out of characters to add
-                    if (list.Count == 0)
+                    if (remaining.Count == 0)
                         break;
                 }
             }
