@@ -247,7 +247,7 @@ public class RewardsPopupHub : PopupBehaviour
 
         if (SearchingForGob != null)
         {
-            GameObject go = GameObject.Instantiate(SearchingForGob) as GameObject;
+            GameObject go = GameObject.Instantiate(SearchingForGob);
             go.transform.SetParent(fragment.transform);
             go.transform.localPosition = new Vector3(0, 50, 0);
             go.transform.localScale = Vector3.one;

@@ -139,7 +139,7 @@ public class SkillTreeHub : BaseRoomUIController, IEventListener
 			// differ from moveList.
 			if (model.AbilityType != CombatAbility.AbilityMoveType.Other || model.IsPassive())
 			{
-				GameObject clone = GameObject.Instantiate(SkillElementTemplate.gameObject) as GameObject;
+				GameObject clone = GameObject.Instantiate(SkillElementTemplate.gameObject);
 
 				clone.SetActive(true);
 
@@ -471,7 +471,7 @@ public class SkillTreeHub : BaseRoomUIController, IEventListener
 
 		for (int i = 0; i < mats.Count; i++)
 		{
-			GameObject clone = GameObject.Instantiate(ExtraCostMaterialTemplate) as GameObject;
+			GameObject clone = GameObject.Instantiate(ExtraCostMaterialTemplate);
 			clone.SetActive(true);
 
 			clone.transform.parent = ExtraCostGrid.transform;
@@ -485,7 +485,7 @@ public class SkillTreeHub : BaseRoomUIController, IEventListener
 		// Ascension points show as one more cost tile only when more than zero are needed.
 		if (ascentionPoint > 0)
 		{
-			GameObject clone = GameObject.Instantiate(ExtraCostMaterialTemplate) as GameObject;
+			GameObject clone = GameObject.Instantiate(ExtraCostMaterialTemplate);
 			clone.SetActive(true);
 
 			clone.transform.parent = ExtraCostGrid.transform;

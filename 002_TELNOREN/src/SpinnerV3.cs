@@ -130,7 +130,7 @@ public class SpinnerV3 : MonoBehaviour
          // in all.
          for (int i = 0; i < numDots-1; ++i)
          {
-             GameObject go = (GameObject)GameObject.Instantiate(dotTemplate.gameObject);
+             GameObject go = GameObject.Instantiate(dotTemplate.gameObject);
              go.transform.parent = gameObject.transform;
              go.transform.localScale = Vector3.zero;
          }

@@ -54,7 +54,7 @@ public class TextScrollUIController : UIElement
 						DebugUtils.Assert( templateLable != null, "TextScrollUIController has null templateLable" );
 						if( key != null && templateLable != null )
 						{				
-							GameObject copy = GameObject.Instantiate( templateLable.gameObject ) as GameObject;
+							GameObject copy = GameObject.Instantiate( templateLable.gameObject );
 							DebugUtils.Assert( copy != null, "TextScrollUIController was unable to create templateCopy" );
 							if( copy != null )
 							{							

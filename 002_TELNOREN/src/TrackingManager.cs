@@ -1242,7 +1242,7 @@ public class TrackingManager
         Json.Value wbaData = Factory.CreateObject();
         wbaData["event_name"] = Factory.CreateString("sink");
         wbaData["purchase_target"] = Factory.CreateString(n);
-        wbaData["currency_change"] = Factory.CreateInt((int)v);
+        wbaData["currency_change"] = Factory.CreateInt(v);
         wbaData["currency_type"] = Factory.CreateString(string.Empty);
         wbaData["purchase_location"] = Factory.CreateString(string.Empty);
         wbaData["player_level"] = Factory.CreateInt((int)l);
@@ -1354,7 +1354,7 @@ public class TrackingManager
         Json.Value wbaData = Factory.CreateObject();
         wbaData["event_name"] = Factory.CreateString("sink");
         wbaData["purchase_target"] = Factory.CreateString(n);
-        wbaData["currency_change"] = Factory.CreateInt((int)v);
+        wbaData["currency_change"] = Factory.CreateInt(v);
         wbaData["currency_type"] = Factory.CreateString(string.Empty);
         wbaData["purchase_location"] = Factory.CreateString(sub3);
         wbaData["player_level"] = Factory.CreateInt((int)l);
@@ -2060,7 +2060,7 @@ public class TrackingManager
             Value wbaData = Factory.CreateObject();
             wbaData["event_name"] = Factory.CreateString("sink");
             wbaData["purchase_target"] = Factory.CreateString(n);
-            wbaData["currency_change"] = Factory.CreateInt((int)v);
+            wbaData["currency_change"] = Factory.CreateInt(v);
             wbaData["currency_type"] = Factory.CreateString(currencyType);
             wbaData["purchase_location"] = Factory.CreateString(string.Empty);
             wbaData["player_level"] = Factory.CreateInt((int)l);
@@ -2757,7 +2757,7 @@ public class TrackingManager
         wbaData["battle_result"] = Factory.CreateString(n);
         wbaData["battle_description"] = Factory.CreateString(st3);
         wbaData["player_level"] = Factory.CreateInt((int)level);
-        wbaData["nodes_cleared"] = Factory.CreateInt((int)nodesCleared);
+        wbaData["nodes_cleared"] = Factory.CreateInt(nodesCleared);
         wbaData["character_0"] = data["character_0"].IsEmpty ? Factory.CreateString(string.Empty) : data["character_0"];
         wbaData["character_1"] = data["character_1"].IsEmpty ? Factory.CreateString(string.Empty) : data["character_1"];
         wbaData["character_2"] = data["character_2"].IsEmpty ? Factory.CreateString(string.Empty) : data["character_2"];

@@ -928,7 +928,7 @@ public class UIManager : IManagedLifespan, IEventListener {
       GameObject go = null;
       if (handle.IsLoaded)
       {
-        go = (GameObject) GameObject.Instantiate(handle.asset);
+        go = GameObject.Instantiate(handle.asset);
         DebugUtils.Assert(go != null, "Cannot instantiate asset ", assetName, " from bundle.");
         SetupInstantiatedUIElement(go, parentTransform);
       }

@@ -178,7 +178,7 @@ public class UITopBarHub : UIElement
 			GameObject prefab = Resources.Load("Prefabs/UI/NativeShareButton") as GameObject;
 			
 			if(prefab != null){
-				GameObject button = GameObject.Instantiate(prefab) as GameObject;
+				GameObject button = GameObject.Instantiate(prefab);
 				if(button != null){
 					Transform t = button.transform;
 					t.SetParent(CurrencyTable.transform);

@@ -178,7 +178,7 @@ public class VFXManager : IEventListener
 
 		public T CloneEffectFromObject<T>(T asset) where T : VFXBase
 		{
-				GameObject go = GameObject.Instantiate(asset.gameObject, Vector3.zero, Quaternion.identity) as GameObject;
+				GameObject go = GameObject.Instantiate(asset.gameObject, Vector3.zero, Quaternion.identity);
 				DebugUtils.Assert(go != null, "Unable to instantiate effect ", asset.name);
 				if (go != null)
 				{
@@ -206,7 +206,7 @@ public class VFXManager : IEventListener
 		/// </summary>
 		private T CreateEffect<T>(AssetHandle<GameObject> handle) where T : VFXBase
 		{
-				GameObject go = GameObject.Instantiate(handle.asset, Vector3.zero, Quaternion.identity) as GameObject;
+				GameObject go = GameObject.Instantiate(handle.asset, Vector3.zero, Quaternion.identity);
 				DebugUtils.Assert(go != null, "Unable to instantiate effect ", handle.assetName);
 				T c = go.GetComponent<T>();
 				DebugUtils.Assert(c != null, "No ", typeof(T).Name, " on prefab ", handle.assetName);

@@ -48,7 +48,7 @@ public class VFXSocketSpawner : MonoBehaviour
 				continue;
 			}
 
-			GameObject vfx = Instantiate(entry.vfxPrefab) as GameObject;
+			GameObject vfx = Instantiate(entry.vfxPrefab);
 			vfx.transform.parent = socket;
 			vfx.transform.localPosition = Vector3.zero;
 			vfx.transform.localRotation = Quaternion.identity;

@@ -371,7 +371,7 @@ abstract public class WatchtowerRoom : MonoBehaviour, IEventListener
 								_app.GetGlobalConfig().watchtowerRoomUnlockVFX,
 								(o, p) => {
                                     if ( o != null && o.asset != null ) {
-                                        GameObject vfxObj = GameObject.Instantiate(o.asset) as GameObject;
+                                        GameObject vfxObj = GameObject.Instantiate(o.asset);
                                         if ( vfxObj != null ) {
 									        VFXBase vfxObjInfo = vfxObj.GetComponentInChildren<VFXBase>();
 									        if (vfxObjInfo != null)
