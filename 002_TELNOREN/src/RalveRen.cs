@@ -1744,8 +1744,7 @@ public sealed class RalveRen : BaseApp, IEventListener
 			formattedStackTrace += lines[i] + "\n";
 		}
 
-		string combined = logString + "\n" + formattedStackTrace;
-		return combined;
+		return logString + "\n" + formattedStackTrace;
 	}
 	
 	private float _lastCheckedDiskAt = -100f;

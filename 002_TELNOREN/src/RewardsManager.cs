@@ -64,8 +64,7 @@ public class RewardsManager
 		// check source prototype for reward
 		if (!string.IsNullOrEmpty(scriptedBattleProtoID))
 		{
-			ScriptedBattleRewardsPrototype scriptedBattleRewardsProto = _protoDB.GetPrototype<ScriptedBattleRewardsPrototype>(scriptedBattleProtoID);
-			return scriptedBattleRewardsProto;
+			return _protoDB.GetPrototype<ScriptedBattleRewardsPrototype>(scriptedBattleProtoID);
 		}
 
 		// A null or empty ID yields no summary without querying the prototype database.

@@ -10,8 +10,7 @@ public static class SocialPlatformManagerFactory
     /// </summary>
     public static ISocialPlatformManager CreateSocialPlatformManager()
     {
-        ISocialPlatformManager result = new AndroidSocialPlatformManager();
-        return result;
+        return new AndroidSocialPlatformManager();
     }
 }
 

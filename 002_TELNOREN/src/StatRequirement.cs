@@ -227,8 +227,7 @@ public class StatRequirement : Requirement
     }
 
     // perform conditional check
-    bool result = Helpers.CheckConditionalValue(statUsed, statReqValue, ConditionalType);
-    return result;
+    return Helpers.CheckConditionalValue(statUsed, statReqValue, ConditionalType);
   }
 
   /// <summary>

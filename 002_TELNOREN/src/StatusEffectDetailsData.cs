@@ -30,8 +30,7 @@ public class StatusEffectDetailsData : IStaticData
 		{
 			string icon = json["Icon"].AsString;
 			string description = json["Description"].AsString;
-			StatusEffectDetailsEntry entry = new StatusEffectDetailsEntry(icon, description);
-			return entry;
+			return new StatusEffectDetailsEntry(icon, description);
 		}
 	}
 

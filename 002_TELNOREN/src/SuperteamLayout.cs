@@ -63,7 +63,6 @@ public class SuperteamLayout : MonoBehaviour
         layoutHash += 16;
         layoutHash += 256;
         layoutHash += 4096;
-        SuperteamLayoutPositions positions = this.FindLayout(layoutHash);
-        return positions;
+        return this.FindLayout(layoutHash);
     }
 }

@@ -245,8 +245,7 @@ public class SurvivalModeMapUIController : BaseRoomUIController, IEventListener
         go.transform.localScale = Vector3.one;
         go.SetActive(true);
 
-        SurvivalModeMapMarkerUIController controller = go.GetComponent<SurvivalModeMapMarkerUIController>();
-        return controller;
+        return go.GetComponent<SurvivalModeMapMarkerUIController>();
     }
 
     private List<SurvivalModeMapMarkerUIController> SpawnFakeMarkers(float xPos, float yPos)
@@ -690,8 +689,7 @@ public class SurvivalModeMapUIController : BaseRoomUIController, IEventListener
         }
 
         // Then alphabetically sorted by proto id
-        int c = x.GetNode().BattleJson["ScriptedBattle"].AsString.CompareTo(y.GetNode().BattleJson["ScriptedBattle"].AsString);
-        return c;
+        return x.GetNode().BattleJson["ScriptedBattle"].AsString.CompareTo(y.GetNode().BattleJson["ScriptedBattle"].AsString);
     }
 
     public void UpdateThreatsInfo()

@@ -159,8 +159,7 @@ public class TacticalEncounterLayout : MonoBehaviour
 
   public Vector3 GetNodePosition(int index)
   {
-    Vector3 result = tacticalNodes[index].transform.position;
-    return result;
+    return tacticalNodes[index].transform.position;
   }
 
   public int GetNodeTeamIndex(int index)
@@ -256,8 +255,7 @@ public class TacticalEncounterLayout : MonoBehaviour
     }
 
     // Return the camera node for this aspect ratio
-    TacticalCameraNode retNode = tacticalCameraNodes[retIndex].cameraNode;
-    return retNode;
+    return tacticalCameraNodes[retIndex].cameraNode;
   }
 
   public TacticalPerformerUI GetNodeSpawnerUI(int index)

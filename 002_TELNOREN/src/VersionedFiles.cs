@@ -126,9 +126,7 @@ public static class VersionedFiles
 		
 		using (StreamWriter strings = new StreamWriter(versionFileName)) 
 		{
-			var dump = Json.Writer.Write(rootObj, pretty, pretty ? " " : string.Empty);
-			
-			strings.Write(dump);
+			strings.Write(Json.Writer.Write(rootObj, pretty, pretty ? " " : string.Empty));
 		}
 	}
 		
@@ -175,9 +173,7 @@ public static class VersionedFiles
 
 		using (StreamWriter strings = new StreamWriter(versionFileName)) 
 		{
-			var dump2 = Json.Writer.Write(rootObj, pretty, pretty ? " " : string.Empty);
-			
-			strings.Write(dump2);
+			strings.Write(Json.Writer.Write(rootObj, pretty, pretty ? " " : string.Empty));
 		}
 		
 		// Write compiled binary file

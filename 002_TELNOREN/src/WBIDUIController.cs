@@ -287,8 +287,7 @@ public class WBIDUIController : PopupBehaviour
     private bool IsValidAge(string age, out int ageValue)
     {
         ageValue = 0;
-        bool success = !string.IsNullOrEmpty(age) && int.TryParse(age, out ageValue) && ageValue > 0;
-        return success;
+        return !string.IsNullOrEmpty(age) && int.TryParse(age, out ageValue) && ageValue > 0;
     }
 
     private void OnLoginSuccess()

@@ -128,8 +128,7 @@ public abstract class Prototype
 
     public static T AsObject<T>(Value data, Converter<Value, T> converter)
     {
-        T result = converter(data);
-        return result;
+        return converter(data);
     }
 
     public static List<T> AsObjectList<T>(Value data, Converter<Value, T> converter)
@@ -203,8 +202,7 @@ public abstract class Prototype
 
     public static T AsEnum<T>(Value data)
     {
-        T result = (T)Enum.Parse(typeof(T), data.AsString);
-        return result;
+        return (T)Enum.Parse(typeof(T), data.AsString);
     }
 
     #endregion Protected helper functions to make conversion of data easier.
