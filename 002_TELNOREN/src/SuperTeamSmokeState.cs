@@ -114,7 +114,7 @@ public class SuperTeamSmokeState : ISmokeToolState
 		Profile profile = RalveRen.Instance.GetProfile ();
 		List<CharacterInstance> characters = profile.CharacterManager.OwnedCharacters;
 		//Loop through the characters and add them to the team based on their ids
-		for( int i = 0; i < characterProtoIDs.Length && i < 4; ++i )
+		for( int i = 0; i < characterProtoIDs.Length && i < SuperteamManager.CharactersPerSuperteam; ++i )
 		{
 			string id = GetCharacterID( characterProtoIDs[i], characters );
 			if(id != null)
