@@ -135,8 +135,7 @@ public abstract class Prototype
     {
         List<T> result = new List<T>(data.Size);
         data.ForeachArray((int index, Value value) => {
-            T item = converter(value);
-            result.Add(item);
+            result.Add(converter(value));
         });
 
         return result;
@@ -146,8 +145,7 @@ public abstract class Prototype
     {
         T[] result = new T[data.Size];
         data.ForeachArray((int index, Value value) => {
-            T item = converter(value);
-            result[index] = item;
+            result[index] = converter(value);
         });
 
         return result;
@@ -158,8 +156,7 @@ public abstract class Prototype
         Dictionary<string, string> dict = new Dictionary<string, string>(data.Size);
         // A repeated key makes Add throw, so the whole conversion fails.
         data.ForeachObject((string key, Value value) => {
-            string item = value.AsString;
-            dict.Add(key, item);
+            dict.Add(key, value.AsString);
         });
 
         return dict;
@@ -169,8 +166,7 @@ public abstract class Prototype
     {
         Dictionary<string, int> dict = new Dictionary<string, int>(data.Size);
         data.ForeachObject((string key, Value value) => {
-            int item = value.AsInt;
-            dict.Add(key, item);
+            dict.Add(key, value.AsInt);
         });
 
         return dict;
@@ -180,8 +176,7 @@ public abstract class Prototype
     {
         Dictionary<string, T> dict = new Dictionary<string, T>(data.Size);
         data.ForeachObject((string key, Value value) => {
-            T item = converter(value);
-            dict.Add(key, item);
+            dict.Add(key, converter(value));
         });
 
         return dict;
@@ -193,8 +188,7 @@ public abstract class Prototype
         data.ForeachArray((int index, Value value) => {
             // Enum.Parse throws on a name the enum does not contain, and the match is
             // case-sensitive.
-            T item = (T)Enum.Parse(typeof(T), value.AsString);
-            arr[index] = item;
+            arr[index] = (T)Enum.Parse(typeof(T), value.AsString);
         });
 
         return arr;
