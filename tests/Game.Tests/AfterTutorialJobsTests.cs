@@ -5,10 +5,10 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Job 27, the tutorial's later parts: the player who ended its first part plays on, through the
-/// screens the parts point at (with the art the other job tests lay out), and each part ends by play;
+/// The tutorial's later parts: the player who ended its first part plays on, through the
+/// screens the parts point at (with the art the other tests lay out), and each part ends by play;
 /// then the hub shows its return popups. The tests share one player, so this one comes after the other
-/// jobs' tests (some of its steps may have come in those already).
+/// tests (some of its steps may have come in those already).
 /// </summary>
 [Collection("Game")]
 public class AfterTutorialJobsTests
@@ -50,7 +50,7 @@ public class AfterTutorialJobsTests
 
 	/// <summary>
 	/// Taps the tutorial's newest highlight, which passes the tap to what it points at (the collect
-	/// highlight the job-23 test left on the missions screen stays behind it).
+	/// highlight the missions test left on the missions screen stays behind it).
 	/// </summary>
 	private void TapHighlight()
 	{
@@ -102,7 +102,7 @@ public class AfterTutorialJobsTests
 		_game.App.GetEventManager().TriggerEvent(new ObjectEvent(HeroPickerItemController.HeroPickerSetClickAbilityEventName, true));
 		Play("call antfarm.yearbook_16_9(Clone) OnBack", "wait 2");
 
-		// The day's login bonus was collected by the login bonus job's test (which comes first): the next day
+		// The day's login bonus was collected by the login bonus test (which comes first): the next day
 		// comes, and the battle's answer brings it.
 		JsonNode kept = User["ProfileData"]["LoginReward"];
 		if (kept != null && DateTimeOffset.FromUnixTimeSeconds((long)kept["LastTimeCollected"]).UtcDateTime.Date == DateTime.UtcNow.Date)
@@ -112,7 +112,7 @@ public class AfterTutorialJobsTests
 		}
 		long collected = (long?)kept?["TimesCollectedThisMonth"] ?? 0;
 		// The versus screen points at the new hero for the team's free place; the battle is won (one
-		// battle's XP short of the survival room's level 3, as in its job's test).
+		// battle's XP short of the survival room's level 3, as in that room's test).
 		long level = Flags.Level;
 		if (level < 3)
 		{
@@ -133,7 +133,7 @@ public class AfterTutorialJobsTests
 		Assert.True(Flags.Level >= 3);
 
 		// The hub's scene holds the survival room, which the hub points at once the player has its level (the
-		// survival job's test, which comes first, enters the red alerts screen at that level, which ends the part).
+		// survival test, which comes first, enters the red alerts screen at that level, which ends the part).
 		if (!Flags.HasSeen(FTUESeenFlags.FTUExtraRedAlerts))
 		{
 			UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> survivalRoom = (scene, mode) =>

@@ -7,7 +7,7 @@ using Xunit;
 using Xunit.Abstractions;
 
 /// <summary>
-/// Jobs 6-10, 12 and 34 (slice v1): campaign and event battles, the combat rules engine, its
+/// Campaign and event battles, the combat rules engine, its
 /// presentation, results and rewards, survival mode and the headless simulation, through the booted
 /// game.
 /// </summary>
@@ -293,7 +293,7 @@ public class BattleJobsTests
 	}
 
 	/// <summary>
-	/// Jobs 6, 10 and 34: tapping the hub's campaign room opens the campaign's map on its next node's
+	/// Tapping the hub's campaign room opens the campaign's map on its next node's
 	/// panel; the panel's Fight opens the versus screen with the team, whose Fight costs the battle's
 	/// energy on the server (refused there, it can be pressed again); with the headless toggle on,
 	/// the AI fights both sides without the arena, its intro or its UI to a won end; the server
@@ -437,7 +437,7 @@ public class BattleJobsTests
 	}
 
 	/// <summary>
-	/// Jobs 9 and 10: a campaign battle on the laid-out arena, from the map's first node: the HUD's
+	/// A campaign battle on the laid-out arena, from the map's first node: the HUD's
 	/// ability frames and the fighters' bars choose each hero's move and target until the enemies,
 	/// acting by their AI, are beaten; the victory screen shows, the server grants the rewards and
 	/// the player's new level (level-up popup), and the screen's back leads to the campaign map.
@@ -484,7 +484,7 @@ public class BattleJobsTests
 	}
 
 	/// <summary>
-	/// Jobs 9 and 10, the retreat: the battle controls' pause opens the pause screen, whose retreat
+	/// The retreat: the battle controls' pause opens the pause screen, whose retreat
 	/// resigns the player's heroes; the battle ends in defeat, and the server closes the started
 	/// battle without recording it on the map; the defeat screen's Home leads back to the hub's own
 	/// view.
@@ -512,7 +512,7 @@ public class BattleJobsTests
 	}
 
 	/// <summary>
-	/// Job 7: the hub's Events button lists the scheduled live event as a card; its Go button leads
+	/// The hub's Events button lists the scheduled live event as a card; its Go button leads
 	/// (through the in-app link) to the event's map, which shows the time left and today's plays
 	/// left; with the day's plays used up, the map's reset costs its price on the server.
 	/// </summary>
@@ -557,7 +557,7 @@ public class BattleJobsTests
 	}
 
 	/// <summary>
-	/// Job 12: the laid-out survival room, below the level it asks (3), answers its tap with the
+	/// The laid-out survival room, below the level it asks (3), answers its tap with the
 	/// locked popup and stays locked; at that level (a won campaign battle's XP) its tap unlocks it;
 	/// its next tap opens the map with the day's threats and reward tiers; the first threat opens the
 	/// versus screen, where the team change is saved on the server as the battle starts, and the

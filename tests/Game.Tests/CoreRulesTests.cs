@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Rules the jobs rest on, through the booted game: a project component on the frame loop, the
+/// Rules the other tests rest on, through the booted game: a project component on the frame loop, the
 /// session NetworkManager keeps with the server, currency refill and caps on the player's profile,
 /// rewards read from a server reply, and served prototypes.
 /// </summary>

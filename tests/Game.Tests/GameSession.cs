@@ -14,7 +14,7 @@ using Xunit;
 /// <summary>
 /// One booted game per test run, as the Player starts it: the server stand-in in this process on the
 /// ports the client's settings name (127.0.0.1), then the boot scene's AppProxy on the frame loop until
-/// the hub state is entered. Tests of the jobs use it with [Collection("Game")] and drive it with the
+/// the hub state is entered. Tests use it with [Collection("Game")] and drive it with the
 /// Player's own commands (tap, call, screen, frames, wait).
 /// </summary>
 public sealed class GameSession : IDisposable
@@ -155,7 +155,7 @@ public class GameCollection : ICollectionFixture<GameSession>
 {
 }
 
-/// <summary>Job 1: the start boots, logs in anonymously and reaches the hub.</summary>
+/// <summary>The start boots, logs in anonymously and reaches the hub.</summary>
 [Collection("Game")]
 public class BootJobTests
 {

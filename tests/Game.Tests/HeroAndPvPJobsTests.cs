@@ -4,8 +4,8 @@ using System.Text.Json.Nodes;
 using Xunit;
 
 /// <summary>
-/// Jobs 11 and 13-17 from the hub: the PvP arena, the hero library and profile, powering up,
-/// ranking up heroes, finding items and superteams. The hero jobs start at the hub screen's
+/// From the hub: the PvP arena, the hero library and profile, powering up,
+/// ranking up heroes, finding items and superteams. The hero tests start at the hub screen's
 /// handlers and go through each screen's own class (Player commands), then check the screen and
 /// the server's state.
 /// </summary>
@@ -35,14 +35,14 @@ public class HeroAndPvPJobsTests
 		return _game.Run("screen").Contains(uiKey) && !_game.App.GetUIManager().QueueIsBusy;
 	}
 
-	/// <summary>Waits until a screen change started by another job is over, as a player would.</summary>
+	/// <summary>Waits until a screen change started by another test is over, as a player would.</summary>
 	private void WaitForUI()
 	{
 		_game.RunUntil(() => !_game.App.GetUIManager().QueueIsBusy, 20f);
 	}
 
 	/// <summary>
-	/// Job 11: from the laid-out map terminal room, the arena shows the league rewards, the top
+	/// From the laid-out map terminal room, the arena shows the league rewards, the top
 	/// players and the matches the server lists; a match goes through the versus screen to the
 	/// battle and its reward screen, and back in the arena the new rank shows; a rival's attack is in
 	/// the log, and its revenge is fought from there.
@@ -147,7 +147,7 @@ public class HeroAndPvPJobsTests
 		return Play("wait 2", "screen");
 	}
 
-	/// <summary>Job 13: the Heroes button lists the heroes; a hero's profile shows its stats and bio.</summary>
+	/// <summary>The Heroes button lists the heroes; a hero's profile shows its stats and bio.</summary>
 	[Fact]
 	public void HeroLibraryOpensAndProfileIsInspected()
 	{
@@ -185,7 +185,7 @@ public class HeroAndPvPJobsTests
 	}
 
 	/// <summary>
-	/// Job 14: on a hero's profile, XP items level the hero and a gear piece is crafted; the server
+	/// On a hero's profile, XP items level the hero and a gear piece is crafted; the server
 	/// keeps both and takes the items, the hero points and the gear's material.
 	/// </summary>
 	[Fact]
@@ -219,7 +219,7 @@ public class HeroAndPvPJobsTests
 	}
 
 	/// <summary>
-	/// Job 15: a hero with enough shards ranks up from its profile; a locked hero one shard short
+	/// A hero with enough shards ranks up from its profile; a locked hero one shard short
 	/// stays locked and its tile says so; once the server holds its last shard, it unlocks from its tile.
 	/// </summary>
 	[Fact]
@@ -259,7 +259,7 @@ public class HeroAndPvPJobsTests
 		Assert.NotEqual(string.Empty, _game.Find(Tile("proto_hero_warden")).GetComponent<HeroPickerItemController>().levelLabel.text);
 	}
 
-	/// <summary>Job 16: a hero's "find shards" lists the battle that drops them, and goes to that battle's map.</summary>
+	/// <summary>A hero's "find shards" lists the battle that drops them, and goes to that battle's map.</summary>
 	[Fact]
 	public void FindShowsWhereToGetAShardAndGoesToItsMap()
 	{
@@ -279,7 +279,7 @@ public class HeroAndPvPJobsTests
 	}
 
 	/// <summary>
-	/// Job 17: on the superteam screen (in its hub room) the player picks the second team and taps a
+	/// On the superteam screen (in its hub room) the player picks the second team and taps a
 	/// hero into it; leaving the screen (from the first team again, which battles use) saves the teams,
 	/// and the server keeps the new one.
 	/// </summary>
@@ -346,12 +346,12 @@ public class HeroAndPvPJobsTests
 		return output;
 	}
 
-	/// <summary>Back at the hub screen with no screen change under way, as a player starts a job.</summary>
+	/// <summary>Back at the hub screen with no screen change under way, as a player starts from it.</summary>
 	private void AtHub()
 	{
 		Assert.True(_game.InHub());
 		WaitForUI();
-		// Back out of the screens an earlier job left open, with their own back handlers.
+		// Back out of the screens an earlier test left open, with their own back handlers.
 		string[] screens = { "hero.profileV2.levelUpApply", "hero.profileV2.gear", "hero.profileV2.stats", "hero.profileV2.bio", "hero.profileV2.skilltree",
 			"find.ui", "hero.profileV2", "antfarm.yearbook", "antfarm.superteam", "watchtower.notInAlliance", "room.ui" };
 		string open;

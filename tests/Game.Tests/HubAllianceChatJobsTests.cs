@@ -7,7 +7,7 @@ using System.Text.Json.Nodes;
 using Xunit;
 
 /// <summary>
-/// Jobs 5, 24-28, 31, 33 and 35 from the hub of the booted game: the alliance, chat and options jobs
+/// From the hub of the booted game: the alliance, chat and options tests
 /// start at the hub screen's handler (the Player's own commands) and go through each screen's class
 /// to what the screen shows and what the server keeps.
 /// </summary>
@@ -111,7 +111,7 @@ public class HubAllianceChatJobsTests : IDisposable
 	}
 
 	/// <summary>
-	/// Job 24: the hub's alliance button, for a player in none, opens the join tab with the alliances
+	/// The hub's alliance button, for a player in none, opens the join tab with the alliances
 	/// the server keeps; a search finds one, a request to it is made and cancelled; the create tab
 	/// refuses an empty and a taken name and creates the alliance with the emblem picked, whose hub
 	/// shows it; its leader edits the description, answers other players' requests, promotes,
@@ -183,7 +183,7 @@ public class HubAllianceChatJobsTests : IDisposable
 	}
 
 	/// <summary>
-	/// Job 25: the hub's alliance-missions button sends a player in no alliance to the join tab;
+	/// The hub's alliance-missions button sends a player in no alliance to the join tab;
 	/// once in one, with the personal goal reached by play, it shows the running mission with its
 	/// goals and contributors as the server counts them and collects the goal's reward; the
 	/// leaderboard tab ranks the alliances the server keeps; the ended mission pays its contributors and its leaderboard place.
@@ -201,7 +201,7 @@ public class HubAllianceChatJobsTests : IDisposable
 
 		// The player wins what the running mission counts (as the client sends it) until the personal
 		// goal is reached. Only the mission keeps count of them: the rest of what they changed in the
-		// player's state is put back (the client, with no frame run, never saw it) for the later jobs.
+		// player's state is put back (the client, with no frame run, never saw it) for the later tests.
 		JsonNode mission = Send(Me, "AllianceMissionController/GetMissionInfo")["currentMission"];
 		long target = (long)mission["IndividualGoals"][0]["target"];
 		JsonObject kept = (JsonObject)ServerUser.DeepClone();
@@ -256,7 +256,7 @@ public class HubAllianceChatJobsTests : IDisposable
 	private string MyName { get { return _game.App.GetProfile().ProfileData.Name; } }
 
 	/// <summary>
-	/// Job 26: in an alliance (whose hub opens its chat channel), the hub's chat button opens the
+	/// In an alliance (whose hub opens its chat channel), the hub's chat button opens the
 	/// chat; a line sent comes back through the chat service into the list, an empty one adds
 	/// nothing; with chat turned off in the options the button offers the options instead.
 	/// </summary>
@@ -288,7 +288,7 @@ public class HubAllianceChatJobsTests : IDisposable
 	}
 
 	/// <summary>
-	/// Job 27: the booted new player went from the start through the tutorial (the switch to the
+	/// The booted new player went from the start through the tutorial (the switch to the
 	/// hub, its welcome popup, its end); at the next visit it pointed at the hub's missions button,
 	/// whose tap started the first battle, won, and switched back to the hub. The server keeps each
 	/// step seen, so it never runs again.
@@ -317,7 +317,7 @@ public class HubAllianceChatJobsTests : IDisposable
 	}
 
 	/// <summary>
-	/// Job 28: the hub's options button opens the options; the sound toggle changes the setting the
+	/// The hub's options button opens the options; the sound toggle changes the setting the
 	/// game reads; a rename reaches the server and the hub shows it, an empty name is refused. A
 	/// support ticket without an e-mail is refused, with one the server keeps it; the credits list
 	/// the served names; the player signed in through Google Play at the start is offered the
@@ -393,7 +393,7 @@ public class HubAllianceChatJobsTests : IDisposable
 		Do(() => _game.Find("NativeShareButton(Clone)").GetComponent<NativeShare>().Shared.Count == 1, "call NativeShareButton(Clone) OnShareClicked");
 	}
 
-	/// <summary>Job 31: the options' quality button moves to the next supported quality, which QualitySettingsManager applies to the scene.</summary>
+	/// <summary>The options' quality button moves to the next supported quality, which QualitySettingsManager applies to the scene.</summary>
 	[Fact]
 	public void Job31_OptionsQualityIsAppliedToTheScene()
 	{

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Boot's login and UserInit (job 1) through the client's own network stack (AlvitiaNet and its
+/// Boot's login and UserInit through the client's own network stack (AlvitiaNet and its
 /// transaction engine, as NetworkManager.Login and Profile.SendProfileTransaction drive them),
 /// against the server stand-in on a free loopback port.
 /// </summary>

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 18-23, 29 and 30 from the hub of the booted game (GameSession): the store, the daily
+/// From the hub of the booted game (GameSession): the store, the daily
 /// wheel, the daily drip, the login bonuses, the inbox, missions, notifications and analytics. Each
 /// goes through the game's own screens and managers and checks what the server now keeps for the
 /// player, or what the device was given.
@@ -80,7 +80,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 	}
 
 	/// <summary>
-	/// Job 18: the hub's store button opens the store on its special offers (the starter offer); the
+	/// The hub's store button opens the store on its special offers (the starter offer); the
 	/// currency tab lists the served offers with their prices; a soft-currency offer is bought (the
 	/// top bar and the server show the new amounts); one the player cannot afford is refused with the
 	/// code's popup; a real-money one goes to the billing stand-in, which answers unpaid, and nothing
@@ -227,7 +227,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 	}
 
 	/// <summary>
-	/// Job 19: the wheel room's tap opens the wheel with its sectors; the free spin stops on the
+	/// The wheel room's tap opens the wheel with its sectors; the free spin stops on the
 	/// sector the server drew and gives its reward; then only the paid spin is offered, at its cost.
 	/// </summary>
 	[Fact]
@@ -284,7 +284,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 	}
 
 	/// <summary>
-	/// Job 20: the daily drip room's tap collects the full drip and its marker says it rests;
+	/// The daily drip room's tap collects the full drip and its marker says it rests;
 	/// tapped again while it rests, it explains the wait and gives nothing.
 	/// </summary>
 	[Fact]
@@ -324,7 +324,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 	}
 
 	/// <summary>
-	/// Job 21: the login bonuses, on the inbox's login-bonus tab from the hub's inbox button (the hub
+	/// The login bonuses, on the inbox's login-bonus tab from the hub's inbox button (the hub
 	/// shows them by itself once the tutorial is over), list the month's rewards; a tap on another
 	/// day gives nothing, today's is collected once, and a second tap on it is refused.
 	/// </summary>
@@ -354,7 +354,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 	}
 
 	/// <summary>
-	/// Job 22: the hub's inbox button opens the inbox on the mail tab, which lists the welcome mail;
+	/// The hub's inbox button opens the inbox on the mail tab, which lists the welcome mail;
 	/// it opens in the detail, its button claims it and the reward is given, and a second tap claims
 	/// nothing more. The login-bonus tab shows the month's bonuses.
 	/// </summary>
@@ -443,7 +443,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 	}
 
 	/// <summary>
-	/// Job 23: the hub's missions button opens the missions screen on the tab with a finished
+	/// The hub's missions button opens the missions screen on the tab with a finished
 	/// mission; its collect button collects it and the reward is given. An unfinished daily is
 	/// listed in progress; its button opens its info, and it stays in progress on the server.
 	/// </summary>
@@ -488,7 +488,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 		_game.Run("call " + MissionInfoHub.UIKey + "_16_9(Clone) OnBack");
 	}
 
-	/// <summary>Job 29: the launch scheduled the come-back and special-offer notifications and registered for push.</summary>
+	/// <summary>The launch scheduled the come-back and special-offer notifications and registered for push.</summary>
 	[Fact]
 	public void LaunchSchedulesLocalNotificationsAndRegistersForPush()
 	{
@@ -502,7 +502,7 @@ public class StoreAndRewardsJobsTests : System.IDisposable
 	}
 
 	/// <summary>
-	/// Job 30: the launch event and the social sign-in event of the boot reach the analytics
+	/// The launch event and the social sign-in event of the boot reach the analytics
 	/// collector, each under the fingerprint of its schema, and decode with that schema to the event.
 	/// </summary>
 	[Fact]

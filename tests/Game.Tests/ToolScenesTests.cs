@@ -6,7 +6,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// Job 35: the tool scenes (asset viewer, choreography tool), each started as the boot starts the scene's
+/// The tool scenes (asset viewer, choreography tool), each started as the boot starts the scene's
 /// default state (the Player's state argument), then back to the hub. Scenes are art: the test lays out what the tool's scene holds.
 /// </summary>
 [Collection("Game")]

@@ -6,7 +6,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// The UI framework (job: every screen): a screen shown through the game's UIManager, its button
+/// The UI framework (every screen): a screen shown through the game's UIManager, its button
 /// tapped as the touch screen would, and the screen closed again by its handler; a screen shown
 /// over the hub that queues popups through the PopupManager and is backed out of.
 /// </summary>
