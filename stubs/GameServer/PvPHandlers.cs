@@ -292,7 +292,7 @@ namespace GameServer
 				["playerRank"] = PlayerRank(account),
 				["playerLeague"] = League(account),
 				["rewardList"] = rewardList,
-				["completionReward"] = new JsonArray(LeagueRewards(League(account)).Select(r => (JsonNode)r.DeepClone()).ToArray())
+				["completionReward"] = new JsonArray(LeagueRewards(League(account)).Select(r => r.DeepClone()).ToArray())
 			});
 		}
 		#endregion
