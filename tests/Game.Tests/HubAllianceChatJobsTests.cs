@@ -48,7 +48,7 @@ public class HubAllianceChatJobsTests : IDisposable
 	}
 
 	[Fact]
-	public void Job05_HubIsShownAndUnlockingARoomReachesTheServer()
+	public void HubIsShownAndUnlockingARoomReachesTheServer()
 	{
 		Assert.True(_game.InHub());
 		Assert.Contains("watchtower.ui", _game.HubScreen);
@@ -118,7 +118,7 @@ public class HubAllianceChatJobsTests : IDisposable
 	/// demotes, removes, hands over the leadership and leaves.
 	/// </summary>
 	[Fact]
-	public void Job24_AllianceIsFoundJoinedCreatedLedAndLeft()
+	public void AllianceIsFoundJoinedCreatedLedAndLeft()
 	{
 		Do(() => OnScreen("Iron Wolves (3/30)") && OnScreen("Star Forge (1/30)"), "call watchtower.ui_16_9(Clone) OnAllianceClick");
 		Do(() => OnScreen("resultsLabel"), "call AllianceJoinUI/searchLabel set_text \"Silent\"", "call AllianceJoinUI OnSearch");
@@ -189,7 +189,7 @@ public class HubAllianceChatJobsTests : IDisposable
 	/// leaderboard tab ranks the alliances the server keeps; the ended mission pays its contributors and its leaderboard place.
 	/// </summary>
 	[Fact]
-	public void Job25_AllianceMissionsShowTheRunningMissionAndTheLeaderboard()
+	public void AllianceMissionsShowTheRunningMissionAndTheLeaderboard()
 	{
 		BattleJobsTests.CloseHubPopups(_game);
 		Do(() => OnScreen("Join an alliance"), "call watchtower.ui_16_9(Clone) OnAllianceMissionClick");
@@ -261,7 +261,7 @@ public class HubAllianceChatJobsTests : IDisposable
 	/// nothing; with chat turned off in the options the button offers the options instead.
 	/// </summary>
 	[Fact]
-	public void Job26_ChatLineComesBackIntoTheListAndChatOffOffersTheOptions()
+	public void ChatLineComesBackIntoTheListAndChatOffOffersTheOptions()
 	{
 		Do(() => OnScreen("Iron Wolves (3/30)"), "call watchtower.ui_16_9(Clone) OnAllianceClick");
 		Row<AllianceJoinEntryHub>("Iron Wolves (3/30)").OnButton();
@@ -294,7 +294,7 @@ public class HubAllianceChatJobsTests : IDisposable
 	/// step seen, so it never runs again.
 	/// </summary>
 	[Fact]
-	public void Job27_FtueSeenFlagIsMarkedOnTheServer()
+	public void FtueSeenFlagIsMarkedOnTheServer()
 	{
 		Assert.Contains("Welcome to the watchtower", _game.TutorialScreen);
 		Assert.Contains("highlight_16_9(Clone)  [UIHighlightController]", _game.TutorialHighlightScreen);
@@ -325,7 +325,7 @@ public class HubAllianceChatJobsTests : IDisposable
 	/// the game until it closes; the heroes' share button reaches the share sheet.
 	/// </summary>
 	[Fact]
-	public void Job28_OptionsChangeTheSoundAndTheNameThatTheServerKeeps()
+	public void OptionsChangeTheSoundAndTheNameThatTheServerKeeps()
 	{
 		string name = MyName;
 		Do(() => OnScreen("[OptionsUIController]"), "call watchtower.ui_16_9(Clone) OnOptionsClick");
@@ -395,7 +395,7 @@ public class HubAllianceChatJobsTests : IDisposable
 
 	/// <summary>The options' quality button moves to the next supported quality, which QualitySettingsManager applies to the scene.</summary>
 	[Fact]
-	public void Job31_OptionsQualityIsAppliedToTheScene()
+	public void OptionsQualityIsAppliedToTheScene()
 	{
 		QualitySettingsManager quality = _game.App.GetQualitySettingsManager();
 		string before = quality.QualitySettingsLevel;
@@ -407,7 +407,7 @@ public class HubAllianceChatJobsTests : IDisposable
 	}
 
 	[Fact]
-	public void Job33_FpsCounterOverlayIsShown()
+	public void FpsCounterOverlayIsShown()
 	{
 		Assert.Contains("fps.counter", _game.Run("screen"));
 	}
