@@ -87,35 +87,35 @@ public class BondManager
 		DebugUtils.Assert(a != b, "Characters cannot be the same");
 		DebugUtils.Assert(activeBonds != null, "The list of active bonds cannot be null");
 		Bond result = null;
-		int num = 0;
+		int bondIndex = 0;
 		// Returns the first pair bond that contains both characters, matched by ProtoID rather
 		// than by instance. Team bonds are skipped, so two characters who share only the team bond
 		// get null.
-		while (num < activeBonds.Count && result == null)
+		while (bondIndex < activeBonds.Count && result == null)
 		{
-			Bond bond = activeBonds[num];
+			Bond bond = activeBonds[bondIndex];
 			if (!bond.IsTeamBond)
 			{
-				bool flag = false;
-				bool flag2 = false;
-				for (int i = 0; i < bond.Characters.Count && (!flag || !flag2); i++)
+				bool hasA = false;
+				bool hasB = false;
+				for (int i = 0; i < bond.Characters.Count && (!hasA || !hasB); i++)
 				{
 					CharacterInstance characterInstance = bond.Characters[i];
 					if (characterInstance.ProtoID == a.ProtoID)
 					{
-						flag = true;
+						hasA = true;
 					}
 					if (characterInstance.ProtoID == b.ProtoID)
 					{
-						flag2 = true;
+						hasB = true;
 					}
 				}
-				if (flag && flag2)
+				if (hasA && hasB)
 				{
 					result = bond;
 				}
 			}
-			num++;
+			bondIndex++;
 		}
 		return result;
 	}
@@ -126,13 +126,13 @@ public class BondManager
 	/// </summary>
 	public List<Bond> GetBondsForSuperteam(List<CharacterInstance> team)
 	{
-		List<Bond> list = new List<Bond>();
+		List<Bond> bonds = new List<Bond>();
 		if (team.Count < 2)
 		{
-			return list;
+			return bonds;
 		}
 		Dictionary<string, List<BondCount>> characterBonds = new Dictionary<string, List<BondCount>>();
-		Dictionary<string, BondCount> dictionary = new Dictionary<string, BondCount>();
+		Dictionary<string, BondCount> bondCounts = new Dictionary<string, BondCount>();
 		// Every unordered pair is checked once. A team of 5 gives 10 pairs, each of which can add
 		// to several bond tallies.
 		for (int i = 0; i < team.Count - 1; i++)
@@ -141,76 +141,76 @@ public class BondManager
 			for (int j = i + 1; j < team.Count; j++)
 			{
 				CharacterInstance characterInstance2 = team[j];
-				List<string> list2 = FindActiveBonds(characterInstance, characterInstance2);
-				if (list2.Count <= 0)
+				List<string> pairBondIds = FindActiveBonds(characterInstance, characterInstance2);
+				if (pairBondIds.Count <= 0)
 				{
 					continue;
 				}
-				List<BondCount> list3 = new List<BondCount>();
+				List<BondCount> pairBondCounts = new List<BondCount>();
 				// The pair key is just the two indices run together, so pair (1,12) and pair
 				// (11,2) would both give "112". This only stays unique while the team has fewer
 				// than 11 members.
 				string key = i.ToString() + j;
-				characterBonds[key] = list3;
-				for (int k = 0; k < list2.Count; k++)
+				characterBonds[key] = pairBondCounts;
+				for (int k = 0; k < pairBondIds.Count; k++)
 				{
-					string text = list2[k];
-					BondCount value;
-					if (!dictionary.TryGetValue(text, out value))
+					string bondId = pairBondIds[k];
+					BondCount tally;
+					if (!bondCounts.TryGetValue(bondId, out tally))
 					{
-						value = new BondCount();
-						value.BondId = text;
-						dictionary[text] = value;
+						tally = new BondCount();
+						tally.BondId = bondId;
+						bondCounts[bondId] = tally;
 					}
-					int maxCountForBond = GetMaxCountForBond(text);
+					int maxCountForBond = GetMaxCountForBond(bondId);
 					// A bond's tally stops at the largest BondCount in its levels. Pairs past that
 					// cap do not add their characters to the team-wide set.
-					if (value.Count < maxCountForBond)
+					if (tally.Count < maxCountForBond)
 					{
-						value.Count++;
-						value.Characters.Add(characterInstance);
-						value.Characters.Add(characterInstance2);
+						tally.Count++;
+						tally.Characters.Add(characterInstance);
+						tally.Characters.Add(characterInstance2);
 					}
 					// Each pair also keeps its own copy of the bond, so the bond can still be
 					// shown as a pair bond once the team bond is picked.
 					BondCount bondCount = new BondCount();
-					bondCount.BondId = text;
+					bondCount.BondId = bondId;
 					bondCount.Characters.Add(characterInstance);
 					bondCount.Characters.Add(characterInstance2);
-					list3.Add(bondCount);
+					pairBondCounts.Add(bondCount);
 				}
 			}
 		}
-		Bond teamBond = FindTeamBond(dictionary);
+		Bond teamBond = FindTeamBond(bondCounts);
 		if (teamBond != null)
 		{
-			list.Add(teamBond);
+			bonds.Add(teamBond);
 		}
 		// This must run after the team bond is picked. It removes the team bond's id from every
 		// pair and cuts each pair down to its one highest-priority bond.
-		FilterUniqueBonds(teamBond, dictionary, characterBonds);
-		List<string> list4 = new List<string>(characterBonds.Keys);
-		for (int l = 0; l < list4.Count; l++)
+		FilterUniqueBonds(teamBond, bondCounts, characterBonds);
+		List<string> pairKeys = new List<string>(characterBonds.Keys);
+		for (int l = 0; l < pairKeys.Count; l++)
 		{
-			string key2 = list4[l];
-			List<BondCount> list5 = characterBonds[key2];
-			if (list5.Count <= 0)
+			string pairKey = pairKeys[l];
+			List<BondCount> pairBondCounts = characterBonds[pairKey];
+			if (pairBondCounts.Count <= 0)
 			{
 				continue;
 			}
-			BondCount bondCount2 = list5[0];
-			string bondId = bondCount2.BondId;
+			BondCount pairBondCount = pairBondCounts[0];
+			string bondId = pairBondCount.BondId;
 			Bond bond = new Bond();
 			// Pair bonds are always built at level count 1. GenerateBondInfo needs each such bond
 			// to have a level with BondCount 1, and FilterUniqueBonds already removed bonds that
 			// lack one.
 			bond.BondInfo = GenerateBondInfo(bondId, 1);
-			bond.Characters = new List<CharacterInstance>(bondCount2.Characters);
+			bond.Characters = new List<CharacterInstance>(pairBondCount.Characters);
 			bond.IsTeamBond = false;
 			bond.IsActive = bond.Characters.TrueForAll((CharacterInstance c) => c.Rank >= BONDS_MIN_RANK_REQ);
-			list.Add(bond);
+			bonds.Add(bond);
 		}
-		return list;
+		return bonds;
 	}
 
 	private List<string> FindActiveBonds(CharacterInstance a, CharacterInstance b)
@@ -233,13 +233,13 @@ public class BondManager
 	private bool CheckBond(string bondId, CharacterInstance a, CharacterInstance b)
 	{
 		BondData.BondEntry bondEntry = _bondData.GetBondEntry(bondId);
-		string item = bondEntry.SynergyList[0];
-		string item2 = bondEntry.SynergyList[1];
+		string firstSynergy = bondEntry.SynergyList[0];
+		string secondSynergy = bondEntry.SynergyList[1];
 		List<string> synergies = a.GetPrototype().Synergies;
 		List<string> synergies2 = b.GetPrototype().Synergies;
 		// A bond's first two synergies must be split across the pair, one per character, in either
 		// order. If one character has both synergies but the other has neither, there is no match.
-		bool flag = synergies.Contains(item) && synergies2.Contains(item2) || synergies.Contains(item2) && synergies2.Contains(item);
+		bool matches = synergies.Contains(firstSynergy) && synergies2.Contains(secondSynergy) || synergies.Contains(secondSynergy) && synergies2.Contains(firstSynergy);
 		// When FilterUniques is set, two characters that share any unique synergy cannot form this
 		// bond.
 		if (bondEntry.FilterUniques)
@@ -248,10 +248,10 @@ public class BondManager
 			HashSet<string> uniqueSynergies2 = GetUniqueSynergies(b);
 			if (uniqueSynergies.Overlaps(uniqueSynergies2))
 			{
-				flag = false;
+				matches = false;
 			}
 		}
-		return flag;
+		return matches;
 	}
 
 	private void FindCandidateBonds(CharacterInstance c, HashSet<string> result)
@@ -273,7 +273,7 @@ public class BondManager
 	private Bond FindTeamBond(Dictionary<string, BondCount> activeBonds)
 	{
 		Bond result = null;
-		BondCount bondCount = null;
+		BondCount bestBondCount = null;
 		foreach (KeyValuePair<string, BondCount> activeBond in activeBonds)
 		{
 			string key = activeBond.Key;
@@ -283,25 +283,25 @@ public class BondManager
 			{
 				continue;
 			}
-			if (bondCount == null || value.Count >= bondCount.Count)
+			if (bestBondCount == null || value.Count >= bestBondCount.Count)
 			{
-				if (bondCount == null || value.Count > bondCount.Count)
+				if (bestBondCount == null || value.Count > bestBondCount.Count)
 				{
-					bondCount = value;
+					bestBondCount = value;
 					continue;
 				}
-				BondData.BondLevel bondLevel2 = GetBondLevel(bondCount.BondId, bondCount.Count);
-				if (bondLevel.Priority >= bondLevel2.Priority)
+				BondData.BondLevel bestBondLevel = GetBondLevel(bestBondCount.BondId, bestBondCount.Count);
+				if (bondLevel.Priority >= bestBondLevel.Priority)
 				{
-					bondCount = value;
+					bestBondCount = value;
 				}
 			}
 		}
-		if (bondCount != null)
+		if (bestBondCount != null)
 		{
 			result = new Bond();
-			result.BondInfo = GenerateBondInfo(bondCount.BondId, bondCount.Count);
-			result.Characters = new List<CharacterInstance>(bondCount.Characters);
+			result.BondInfo = GenerateBondInfo(bestBondCount.BondId, bestBondCount.Count);
+			result.Characters = new List<CharacterInstance>(bestBondCount.Characters);
 			result.IsTeamBond = true;
 			result.IsActive = result.Characters.TrueForAll((CharacterInstance c) => c.Rank >= BONDS_MIN_RANK_REQ);
 		}
@@ -311,28 +311,28 @@ public class BondManager
 	private void FilterUniqueBonds(Bond teamBond, Dictionary<string, BondCount> bondsCount, Dictionary<string, List<BondCount>> characterBonds)
 	{
 		Dictionary<string, BondData.BondLevel> bondsLevelInfo = new Dictionary<string, BondData.BondLevel>();
-		List<string> list = new List<string>(bondsCount.Keys);
-		for (int i = 0; i < list.Count; i++)
+		List<string> bondIds = new List<string>(bondsCount.Keys);
+		for (int i = 0; i < bondIds.Count; i++)
 		{
-			string text = list[i];
-			bondsLevelInfo[text] = GetBondLevel(text, 1);
+			string bondId = bondIds[i];
+			bondsLevelInfo[bondId] = GetBondLevel(bondId, 1);
 		}
-		List<string> list2 = new List<string>(characterBonds.Keys);
-		for (int j = 0; j < list2.Count; j++)
+		List<string> pairKeys = new List<string>(characterBonds.Keys);
+		for (int j = 0; j < pairKeys.Count; j++)
 		{
-			string key = list2[j];
-			List<BondCount> list3 = characterBonds[key];
+			string key = pairKeys[j];
+			List<BondCount> pairBondCounts = characterBonds[key];
 			if (teamBond != null)
 			{
-				list3.RemoveAll((BondCount b) => b.BondId == teamBond.BondInfo.BondId);
+				pairBondCounts.RemoveAll((BondCount b) => b.BondId == teamBond.BondInfo.BondId);
 			}
-			list3.RemoveAll((BondCount b) => bondsLevelInfo[b.BondId] == null);
+			pairBondCounts.RemoveAll((BondCount b) => bondsLevelInfo[b.BondId] == null);
 			// Sorting ascends by priority, and everything but the last entry is then removed, so
 			// the highest priority remains. Ties keep whichever entry the unstable sort put last.
-			list3.Sort((BondCount a, BondCount b) => bondsLevelInfo[a.BondId].Priority.CompareTo(bondsLevelInfo[b.BondId].Priority));
-			while (list3.Count > 1)
+			pairBondCounts.Sort((BondCount a, BondCount b) => bondsLevelInfo[a.BondId].Priority.CompareTo(bondsLevelInfo[b.BondId].Priority));
+			while (pairBondCounts.Count > 1)
 			{
-				list3.RemoveAt(0);
+				pairBondCounts.RemoveAt(0);
 			}
 		}
 	}
