@@ -119,20 +119,20 @@ public class BondPopupHub : UIElement
 		{
 			for (int j = i + 1; j < globalConfig.superteamMaxHeroics; j++)
 			{
-				string text = null;
-				string text2 = null;
+				string char1ProtoId = null;
+				string char2ProtoId = null;
 				// A slot past the team's hero count leaves its proto ID null. The pair is still
 				// added, so the indices of later pairs do not shift.
 				if (superteamInstance.Heroes.Count > i)
 				{
-					text = CharacterManager.GetCharacterById(superteamInstance.Heroes[i], cis).ProtoID;
+					char1ProtoId = CharacterManager.GetCharacterById(superteamInstance.Heroes[i], cis).ProtoID;
 				}
 				if (superteamInstance.Heroes.Count > j)
 				{
-					text2 = CharacterManager.GetCharacterById(superteamInstance.Heroes[j], cis).ProtoID;
+					char2ProtoId = CharacterManager.GetCharacterById(superteamInstance.Heroes[j], cis).ProtoID;
 				}
-				CharacterInstance characterByProtoId = CharacterManager.GetCharacterByProtoId(text, cis);
-				CharacterInstance characterByProtoId2 = CharacterManager.GetCharacterByProtoId(text2, cis);
+				CharacterInstance characterByProtoId = CharacterManager.GetCharacterByProtoId(char1ProtoId, cis);
+				CharacterInstance characterByProtoId2 = CharacterManager.GetCharacterByProtoId(char2ProtoId, cis);
 				Bond bond;
 				// A pair with an empty slot never has a bond. It gets the block icon and the
 				// no-bond texts.
@@ -152,7 +152,7 @@ public class BondPopupHub : UIElement
 				{
 					_bondIconList.Add("battlehud_block");
 				}
-				_bondPairList.Add(new BondPair(text, text2, bond));
+				_bondPairList.Add(new BondPair(char1ProtoId, char2ProtoId, bond));
 			}
 		}
 	}
@@ -218,13 +218,13 @@ public class BondPopupHub : UIElement
 	/// </summary>
 	private void PopulateInfo(BondPair bondPair, UIWidget node1, UIWidget node2)
 	{
-		CharacterInstance item = bondPair.bond.Characters.Find((CharacterInstance x) => x.ProtoID == bondPair.char1ProtoID);
-		CharacterInstance item2 = bondPair.bond.Characters.Find((CharacterInstance x) => x.ProtoID == bondPair.char2ProtoID);
-		bool num = item.Rank >= 2;
-		bool flag = item2.Rank >= 2;
-		PopulateHeroNode(bondPair.char1ProtoID, node1, !num);
-		PopulateHeroNode(bondPair.char2ProtoID, node2, !flag);
-		rankRequirementWarning.SetActive(!num || !flag);
+		CharacterInstance character1 = bondPair.bond.Characters.Find((CharacterInstance x) => x.ProtoID == bondPair.char1ProtoID);
+		CharacterInstance character2 = bondPair.bond.Characters.Find((CharacterInstance x) => x.ProtoID == bondPair.char2ProtoID);
+		bool character1Ranked = character1.Rank >= 2;
+		bool character2Ranked = character2.Rank >= 2;
+		PopulateHeroNode(bondPair.char1ProtoID, node1, !character1Ranked);
+		PopulateHeroNode(bondPair.char2ProtoID, node2, !character2Ranked);
+		rankRequirementWarning.SetActive(!character1Ranked || !character2Ranked);
 		LocalizationManager localizationManager = _app.GetLocalizationManager();
 		bondTitle.text = localizationManager.T(bondPair.bond.BondInfo.Move.Name);
 		bondDescription.text = localizationManager.T(bondPair.bond.BondInfo.Move.Description);
