@@ -290,9 +290,9 @@ public class BattlePreviewInstance
 			_bucketRewards = new Dictionary<string, List<Reward>>();
 			data.ForeachObject(delegate(string bucket, Json.Value value)
 			{
-				Json.Value value2 = value["rewards"];
-				List<Reward> value3 = Json.Converter.AsObjectList(value2, RewardFactory.CreateFromJson);
-				_bucketRewards.Add(bucket, value3);
+				Json.Value rewardsJson = value["rewards"];
+				List<Reward> rewards = Json.Converter.AsObjectList(rewardsJson, RewardFactory.CreateFromJson);
+				_bucketRewards.Add(bucket, rewards);
 			});
 		}
 

@@ -71,8 +71,8 @@ public class CharacterAttributeIndex
 		Json.Value value = Json.Factory.Null;
 		if (!_cache.IsNull)
 		{
-			Json.Value value2 = _cache["AbilityChoreoJoin"];
-			value = value2[abilityID];
+			Json.Value abilityChoreoJoin = _cache["AbilityChoreoJoin"];
+			value = abilityChoreoJoin[abilityID];
 		}
 		return value.AsString;
 	}
