@@ -26,10 +26,10 @@ public class CampaignManager
 					string id = c.AsString;
 					if (!c.IsNull && !string.IsNullOrEmpty(id))
 					{
-						CampaignPrototype prototype2 = protoDB.GetPrototype<CampaignPrototype>(id);
-						if (prototype2 != null && prototype2.Visible)
+						CampaignPrototype campaign = protoDB.GetPrototype<CampaignPrototype>(id);
+						if (campaign != null && campaign.Visible)
 						{
-							_orderedCampaigns.Add(prototype2);
+							_orderedCampaigns.Add(campaign);
 						}
 					}
 				});
@@ -81,18 +81,18 @@ public class CampaignManager
 
 	public bool IsCampaignAvailable(CampaignPrototype campaign)
 	{
-		bool flag = true;
+		bool available = true;
 		// Availability also requires the prerequisite campaign to be available and complete,
 		// checked recursively. A prerequisite missing from the available list is ignored.
 		if (!string.IsNullOrEmpty(campaign.RequiredCampaign))
 		{
-			CampaignPrototype campaign2 = GetCampaign(campaign.RequiredCampaign);
-			if (campaign2 != null)
+			CampaignPrototype requiredCampaign = GetCampaign(campaign.RequiredCampaign);
+			if (requiredCampaign != null)
 			{
-				flag &= IsCampaignAvailable(campaign2) && IsCampaignComplete(campaign2);
+				available &= IsCampaignAvailable(requiredCampaign) && IsCampaignComplete(requiredCampaign);
 			}
 		}
-		return flag && ScheduleManager.IsCampaignActive(campaign, ServerTime.Now);
+		return available && ScheduleManager.IsCampaignActive(campaign, ServerTime.Now);
 	}
 
 	public bool IsCampaignVisible(CampaignPrototype campaign)
@@ -117,10 +117,10 @@ public class CampaignManager
 		bool result = false;
 		// A campaign counts as complete once its last normal map is done. A campaign with no maps
 		// is never complete.
-		int num = campaign.Maps.Length - 1;
-		if (num >= 0)
+		int lastMapIndex = campaign.Maps.Length - 1;
+		if (lastMapIndex >= 0)
 		{
-			MapPrototype prototype = _app.GetProtoDB().GetPrototype<MapPrototype>("Map", campaign.Maps[num].NormalMapID);
+			MapPrototype prototype = _app.GetProtoDB().GetPrototype<MapPrototype>("Map", campaign.Maps[lastMapIndex].NormalMapID);
 			result = _app.GetProfile().MapStateManager.IsMapComplete(prototype);
 		}
 		return result;
@@ -129,8 +129,8 @@ public class CampaignManager
 	public bool IsMapAvailableInCampaign(CampaignPrototype campaign, int mapIndex, string mapId)
 	{
 		bool result = false;
-		bool flag = IsCampaignAvailable(campaign);
-		if (flag)
+		bool campaignAvailable = IsCampaignAvailable(campaign);
+		if (campaignAvailable)
 		{
 			if (campaign.AllMapsUnlocked)
 			{
@@ -180,7 +180,7 @@ public class CampaignManager
 	public int GetCampaignMapIndex(CampaignPrototype campaignProto, string mapId)
 	{
 		int i = 0;
-		for (int num = campaignProto.Maps.Length; i < num; i++)
+		for (int mapCount = campaignProto.Maps.Length; i < mapCount; i++)
 		{
 			CampaignMap campaignMap = campaignProto.Maps[i];
 			if (campaignMap.NormalMapID == mapId || campaignMap.HardMapID == mapId)
@@ -193,26 +193,26 @@ public class CampaignManager
 
 	public int GetLastAvailableCampaignMapIndex(CampaignPrototype campaignProto, int mode)
 	{
-		int num = campaignProto.Maps.Length - 1;
-		for (; num >= 0; num--)
+		int mapIndex = campaignProto.Maps.Length - 1;
+		for (; mapIndex >= 0; mapIndex--)
 		{
-			CampaignMap campaignMap = campaignProto.Maps[num];
+			CampaignMap campaignMap = campaignProto.Maps[mapIndex];
 			string mapID = campaignMap.GetMapID(mode);
 			if (!string.IsNullOrEmpty(mapID))
 			{
 				// Walks back from the last map to the newest unlocked one. Mode 0 means normal.
 				// The walk stops early at a map with no id for this mode, and returns -1 if
 				// nothing qualifies.
-				if (IsCampaignMapUnlocked(campaignProto, num, mode == 0))
+				if (IsCampaignMapUnlocked(campaignProto, mapIndex, mode == 0))
 				{
 					break;
 				}
 				continue;
 			}
-			num = -1;
+			mapIndex = -1;
 			break;
 		}
-		return num;
+		return mapIndex;
 	}
 
 	public CampaignPrototype GetPrototypeForMap(string mapId)
@@ -289,24 +289,24 @@ public class CampaignManager
 
 	public CampaignPrototype GetCurrentlyActiveCampaign(CampaignType type)
 	{
-		List<CampaignPrototype> list = AvailableCampaigns.FindAll((CampaignPrototype x) => x.Type == type);
+		List<CampaignPrototype> campaignsOfType = AvailableCampaigns.FindAll((CampaignPrototype x) => x.Type == type);
 		CampaignPrototype campaignPrototype = null;
 		int i = 0;
-		for (int count = list.Count; i < count; i++)
+		for (int count = campaignsOfType.Count; i < count; i++)
 		{
-			CampaignPrototype campaignPrototype2 = list[i];
-			if (!IsCampaignComplete(campaignPrototype2))
+			CampaignPrototype candidate = campaignsOfType[i];
+			if (!IsCampaignComplete(candidate))
 			{
-				campaignPrototype = campaignPrototype2;
+				campaignPrototype = candidate;
 				break;
 			}
 		}
 		if (campaignPrototype == null)
 		{
-			int num = list.Count - 1;
-			if (num >= 0 && num < list.Count)
+			int lastIndex = campaignsOfType.Count - 1;
+			if (lastIndex >= 0 && lastIndex < campaignsOfType.Count)
 			{
-				campaignPrototype = list[list.Count - 1];
+				campaignPrototype = campaignsOfType[campaignsOfType.Count - 1];
 			}
 		}
 		return campaignPrototype;
