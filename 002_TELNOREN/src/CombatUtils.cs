@@ -1262,9 +1262,9 @@ public static class CombatUtils
     {
         // Execution succeeds when the roll is strictly below the chance, so a chance at or below
         // the range minimum never succeeds.
-        float num = BattleRandomNumberGenerator.Range( CombatAbility.MinHitChance, CombatAbility.MaxHitChance );
+        float roll = BattleRandomNumberGenerator.Range( CombatAbility.MinHitChance, CombatAbility.MaxHitChance );
 
-        bool isSuccess = num < executionChance;
+        bool isSuccess = roll < executionChance;
 
         return isSuccess;
     }
@@ -1279,7 +1279,7 @@ public static class CombatUtils
         // The roll is taken before the branch, so one random draw is consumed whether or not the
         // target is an enemy; reordering this changes the sequence seen by later rolls in the same
         // battle.
-        float num = BattleRandomNumberGenerator.Range( CombatAbility.MinHitChance, CombatAbility.MaxHitChance );
+        float roll = BattleRandomNumberGenerator.Range( CombatAbility.MinHitChance, CombatAbility.MaxHitChance );
 
         // Check to see if we are targeting the combatant or another ally on the same team.
         if( combatant != target && combatant.FactionID != target.FactionID )
@@ -1290,16 +1290,16 @@ public static class CombatUtils
             // Hit chance is on the 1-100 scale: HitChanceMod is centred on 100, so a mod of 115
             // adds 15 points. Example: mod 115, ability 90, evasion 10 gives 115 - 100 + 90 - 10 =
             // 95, and a roll below 95 hits.
-            var num2 = hitChanceMod - 100 + combatAbility.EffectiveHitChance;
-            var num3 = target.GetStat( HeroStat.Evasion );
-            var hitChance = num2 - num3;
+            var attackerHitChance = hitChanceMod - 100 + combatAbility.EffectiveHitChance;
+            var evasion = target.GetStat( HeroStat.Evasion );
+            var hitChance = attackerHitChance - evasion;
 
-            isSuccess = num < hitChance;
+            isSuccess = roll < hitChance;
         }
         else
         {   // No hit chance modifier because we are targeting ourselves or a teammate!
             // A roll equal to the threshold misses, because the comparison is strict.
-            isSuccess = num < combatAbility.EffectiveHitChance;
+            isSuccess = roll < combatAbility.EffectiveHitChance;
         }
 
         return isSuccess;
@@ -1314,9 +1314,9 @@ public static class CombatUtils
         // The skill modifier adds directly to CriticalChance on the same scale as the roll.
         float critChance = combatant.GetStat( HeroStat.CriticalChance ) + modifierValue;
 
-        var num = BattleRandomNumberGenerator.Range( CombatAbility.MinHitChance, CombatAbility.MaxHitChance );
+        var roll = BattleRandomNumberGenerator.Range( CombatAbility.MinHitChance, CombatAbility.MaxHitChance );
 
-        bool isSuccess = num < critChance;
+        bool isSuccess = roll < critChance;
 
         return isSuccess;
     }
@@ -1328,11 +1328,11 @@ public static class CombatUtils
     {
         // This assignment is overwritten by the roll below; the chance is compared against a fresh
         // draw on the 1-100 scale.
-        float num = effectChance;
+        float roll = effectChance;
 
-        num = BattleRandomNumberGenerator.Range( CombatAbility.MinHitChance, CombatAbility.MaxHitChance );
+        roll = BattleRandomNumberGenerator.Range( CombatAbility.MinHitChance, CombatAbility.MaxHitChance );
 
-        bool isSuccess = num < effectChance;
+        bool isSuccess = roll < effectChance;
 
         return isSuccess;
     }
