@@ -656,8 +656,8 @@ public class AllianceRequestHub : BaseAllianceHUB.AllianceViewElement, IEventLis
 		}
 		else if (name.Equals(IgnoreRequest))
 		{
-			string userId2 = (string)evt.GetData();
-			_app.GetAllianceJoinController().RejectRequest(userId2, _userData.allianceId);
+			string userId = (string)evt.GetData();
+			_app.GetAllianceJoinController().RejectRequest(userId, _userData.allianceId);
 		}
 		else if (name.Equals(AllianceJoinController.OnRequestListSuccessAction))
 		{
@@ -669,23 +669,23 @@ public class AllianceRequestHub : BaseAllianceHUB.AllianceViewElement, IEventLis
 		}
 		else if (name.Equals(AllianceJoinController.OnAcceptRequestSuccessAction))
 		{
-			string data = (string)evt.GetData();
-			OnAcceptRequest(data);
+			string acceptedUserId = (string)evt.GetData();
+			OnAcceptRequest(acceptedUserId);
 		}
 		else if (name.Equals(AllianceJoinController.OnAcceptRequestFailureAction))
 		{
-			string text = evt.GetData() as string;
-			Helpers.QueueBasicPopup(_loc.T("tf_request_failed"), text, null, null);
+			string errorMessage = evt.GetData() as string;
+			Helpers.QueueBasicPopup(_loc.T("tf_request_failed"), errorMessage, null, null);
 		}
 		else if (name.Equals(AllianceJoinController.OnRejectRequestSuccessAction))
 		{
-			string data2 = (string)evt.GetData();
-			OnRejectRequest(data2);
+			string rejectedUserId = (string)evt.GetData();
+			OnRejectRequest(rejectedUserId);
 		}
 		else if (name.Equals(AllianceJoinController.OnRejectRequestFailureAction))
 		{
-			string text2 = evt.GetData() as string;
-			Helpers.QueueBasicPopup(_loc.T("tf_request_failed"), text2, null, null);
+			string errorMessage = evt.GetData() as string;
+			Helpers.QueueBasicPopup(_loc.T("tf_request_failed"), errorMessage, null, null);
 		}
 		else if (name.Equals(AllianceController.OnAllianceInfoSuccessAction))
 		{
