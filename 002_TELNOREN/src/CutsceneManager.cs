@@ -355,20 +355,20 @@ public class CutsceneManager : IEventListener
 			});
 			if (preloadCharacters)
 			{
-				List<string> list = new List<string>(characterModels.Count);
+				List<string> modelPrefabAssets = new List<string>(characterModels.Count);
 				foreach (CharacterViewData.CharacterViewEntry current in characterModels)
 				{
 					string modelPrefabAsset = current.ModelPrefabAsset;
-					list.Add(modelPrefabAsset);
+					modelPrefabAssets.Add(modelPrefabAsset);
 				}
 				// The book is handed out only after the preload finishes, so the cutscene stays
 				// unloaded until then.
-				this._preloadTask = this._preloadManager.GetTask(this._app, list, delegate(List<AssetHandle<UnityEngine.Object>> handles)
+				this._preloadTask = this._preloadManager.GetTask(this._app, modelPrefabAssets, delegate(List<AssetHandle<UnityEngine.Object>> handles)
 				{
-					List<AssetHandle<UnityEngine.Object>> list2 = null;
+					List<AssetHandle<UnityEngine.Object>> keptHandles = null;
 					if (handles != null)
 					{
-						list2 = new List<AssetHandle<UnityEngine.Object>>(handles.Count);
+						keptHandles = new List<AssetHandle<UnityEngine.Object>>(handles.Count);
 						for (int j = 0; j < handles.Count; j++)
 						{
 							AssetHandle<UnityEngine.Object> assetHandle = handles[j];
@@ -376,7 +376,7 @@ public class CutsceneManager : IEventListener
 							{
 								// The clones are kept and owned by the book. Handles with no asset
 								// are released now, so Book.Teardown never touches them.
-								list2.Add(assetHandle.Clone());
+								keptHandles.Add(assetHandle.Clone());
 							}
 							else
 							{
@@ -384,7 +384,7 @@ public class CutsceneManager : IEventListener
 							}
 						}
 					}
-					book.Handles = list2;
+					book.Handles = keptHandles;
 					if (onSceneLoaded != null)
 					{
 						onSceneLoaded(book);
@@ -444,16 +444,16 @@ public class CutsceneManager : IEventListener
 				// If the current page is the last one, this dismisses the cutscene. Otherwise it
 				// moves to the next page and resets line to null, so that page starts from its
 				// first line.
-				int num = this._currentCutscene.book.Pages.IndexOf(this._currentCutscene.page);
+				int pageIndex = this._currentCutscene.book.Pages.IndexOf(this._currentCutscene.page);
 				int count = this._currentCutscene.book.Pages.Count;
-				int num2 = num + 1;
-				if (num2 >= count)
+				int nextPageIndex = pageIndex + 1;
+				if (nextPageIndex >= count)
 				{
 					this._eventManager.QueueEvent(new ObjectEvent(CutsceneManager.DismissCutsceneEventName, null));
 				}
-				else if (num2 >= 0 && num2 < this._currentCutscene.book.Pages.Count)
+				else if (nextPageIndex >= 0 && nextPageIndex < this._currentCutscene.book.Pages.Count)
 				{
-					this._currentCutscene.page = this._currentCutscene.book.Pages[num2];
+					this._currentCutscene.page = this._currentCutscene.book.Pages[nextPageIndex];
 					this._currentCutscene.line = null;
 					this._eventManager.QueueEvent(new ObjectEvent(CutsceneManager.HideCutsceneUIEventName, null));
 				}
@@ -531,17 +531,17 @@ public class CutsceneManager : IEventListener
 	{
 		// When line is null, IndexOf returns -1, so the next index is 0 and the page starts at its
 		// first line.
-		int num = cutscene.page.Lines.IndexOf(cutscene.line);
-		int count = cutscene.page.Lines.Count;
-		int num2 = cutscene.book.Pages.IndexOf(cutscene.page);
-		int count2 = cutscene.book.Pages.Count;
+		int lineIndex = cutscene.page.Lines.IndexOf(cutscene.line);
+		int lineCount = cutscene.page.Lines.Count;
+		int pageIndex = cutscene.book.Pages.IndexOf(cutscene.page);
+		int pageCount = cutscene.book.Pages.Count;
 		// This is set before any events fire. A line with no text clears it again, so the next
 		// update shows the following line straight away.
 		this.waitForTyping = true;
-		if (num + 1 >= 0 && num + 1 < count)
+		if (lineIndex + 1 >= 0 && lineIndex + 1 < lineCount)
 		{
-			cutscene.line = cutscene.page.Lines[num + 1];
-			int num3 = cutscene.line.PositionNode;
+			cutscene.line = cutscene.page.Lines[lineIndex + 1];
+			int positionNode = cutscene.line.PositionNode;
 			string localizedName = string.Empty;
 			string modelPrefabAsset = string.Empty;
 			CharacterPrototype prototype = null;
@@ -553,9 +553,9 @@ public class CutsceneManager : IEventListener
 				localizedName = this._localizationManager.T(prototype.name, new string[0]);
 				modelPrefabAsset = viewData.ModelPrefabAsset;
 			}
-			if (num3 != -1)
+			if (positionNode != -1)
 			{
-				if (cutscene.characterProtoId[num3] != cutscene.line.CharacterProtoId)
+				if (cutscene.characterProtoId[positionNode] != cutscene.line.CharacterProtoId)
 				{
 					CutsceneManager.SetCharacterEventData setCharacterEventData = new CutsceneManager.SetCharacterEventData(modelPrefabAsset, cutscene.line.Animation, cutscene.line.IdleFallback, viewData, cutscene.line.Rank, cutscene.line.Duration, cutscene.line.EnableMaterialOverride);
 					// If the same character already stands at another slot, it is moved rather
@@ -563,7 +563,7 @@ public class CutsceneManager : IEventListener
 					// the UI where it came from.
 					for (int i = 0; i < 3; i++)
 					{
-						if (i != num3 && cutscene.characterProtoId[i] == cutscene.line.CharacterProtoId)
+						if (i != positionNode && cutscene.characterProtoId[i] == cutscene.line.CharacterProtoId)
 						{
 							setCharacterEventData.stayOnScreen = true;
 							setCharacterEventData.oldScreenPos = i;
@@ -572,14 +572,14 @@ public class CutsceneManager : IEventListener
 							break;
 						}
 					}
-					cutscene.characterProtoId[num3] = cutscene.line.CharacterProtoId;
-					cutscene.characterAnims[num3] = cutscene.line.Animation;
-					this._eventManager.TriggerEvent(new ObjectEvent(CutsceneManager.SetCharacterUIEventName[num3], setCharacterEventData));
+					cutscene.characterProtoId[positionNode] = cutscene.line.CharacterProtoId;
+					cutscene.characterAnims[positionNode] = cutscene.line.Animation;
+					this._eventManager.TriggerEvent(new ObjectEvent(CutsceneManager.SetCharacterUIEventName[positionNode], setCharacterEventData));
 				}
-				else if (cutscene.characterAnims[num3] != cutscene.line.Animation)
+				else if (cutscene.characterAnims[positionNode] != cutscene.line.Animation)
 				{
-					cutscene.characterAnims[num3] = cutscene.line.Animation;
-					this._eventManager.TriggerEvent(new ObjectEvent(CutsceneManager.ChangeCutsceneAnimationEventName, new CutsceneManager.AnimationEventData(num3, cutscene.line.Animation, cutscene.line.IdleFallback, cutscene.line.Duration)));
+					cutscene.characterAnims[positionNode] = cutscene.line.Animation;
+					this._eventManager.TriggerEvent(new ObjectEvent(CutsceneManager.ChangeCutsceneAnimationEventName, new CutsceneManager.AnimationEventData(positionNode, cutscene.line.Animation, cutscene.line.IdleFallback, cutscene.line.Duration)));
 				}
 			}
 			if (!string.IsNullOrEmpty(cutscene.line.LocalizedText))
@@ -592,9 +592,9 @@ public class CutsceneManager : IEventListener
 				this.waitForTyping = false;
 			}
 		}
-		else if (num == count - 1)
+		else if (lineIndex == lineCount - 1)
 		{
-			string name = (num2 != count2 - 1) ? CutsceneManager.ShowNextButtonEventName : CutsceneManager.ShowFinishButtonEventName;
+			string name = (pageIndex != pageCount - 1) ? CutsceneManager.ShowNextButtonEventName : CutsceneManager.ShowFinishButtonEventName;
 			this._eventManager.TriggerEvent(new ObjectEvent(name, null));
 		}
 	}
