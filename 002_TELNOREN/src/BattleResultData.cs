@@ -211,15 +211,15 @@ public class BattleResultData : RewardContainer
 	/// </summary>
 	public int GetNumAliveCharacters(Dictionary<string, CharacterStatusData> healthDictionary)
 	{
-		int num = 0;
+		int aliveCount = 0;
 		foreach (CharacterStatusData value in healthDictionary.Values)
 		{
 			if (value.Health > 0)
 			{
-				num++;
+				aliveCount++;
 			}
 		}
-		return num;
+		return aliveCount;
 	}
 
 	/// <summary>
