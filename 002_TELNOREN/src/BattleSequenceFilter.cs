@@ -12,13 +12,13 @@ public static class BattleSequenceFilter
 		TacticalPerformer perf = battleModel.GetPerformerByIdInCurrentLayout(moveHistory.actorId, false);
 		bool useCinematicCameras = perf.Config.ViewEntry.UseCinematicCameras;
 		// The attacking faction always gets cinematic cameras, whatever its view entry says.
-		bool flag = useCinematicCameras || perf.Config.FactionID == BattleManager.AttackerFactionID;
+		bool stepsUseCinematicCameras = useCinematicCameras || perf.Config.FactionID == BattleManager.AttackerFactionID;
 		ChoreographySequenceStep seq = new ChoreographySequenceStep
 		{
 			sourcePerformerID = moveHistory.actorId,
 			targetPerformerIDs = targets,
 			choreographyID = moveHistory.choreographyId,
-			useCinematicCameras = flag,
+			useCinematicCameras = stepsUseCinematicCameras,
 			children = new List<ChoreographySequenceStep>()
 		};
 		// Targets of the main move count as already played, so they get no extra apply_damage
@@ -99,7 +99,7 @@ public static class BattleSequenceFilter
 							},
 							choreographyID = choreographyID,
 							animationEvent = animationEvent,
-							useCinematicCameras = flag,
+							useCinematicCameras = stepsUseCinematicCameras,
 							forceSequence = forceSequence
 						});
 					}
