@@ -280,11 +280,11 @@ internal class CardController : MonoBehaviour
 			}
 			if ((base.gameObject.transform.forward - _tiltLerpDest).magnitude > 0.01f)
 			{
-				float num = Time.deltaTime * cardTiltLerpSpeed;
-				base.gameObject.transform.forward = Vector3.Lerp(base.gameObject.transform.forward, _tiltLerpDest, num);
+				float lerpT = Time.deltaTime * cardTiltLerpSpeed;
+				base.gameObject.transform.forward = Vector3.Lerp(base.gameObject.transform.forward, _tiltLerpDest, lerpT);
 				// The target itself decays back toward the rest forward, so the card straightens
 				// once movement stops.
-				_tiltLerpDest = Vector3.Lerp(_tiltLerpDest, _defaultForward, num);
+				_tiltLerpDest = Vector3.Lerp(_tiltLerpDest, _defaultForward, lerpT);
 			}
 			else
 			{
