@@ -84,9 +84,9 @@ public class CharacterEventsRoom : WatchtowerRoom
 		}
 		for (int i = 0; i < rewardSummary.RewardTypes.Length; i++)
 		{
-			string text = rewardSummary.RewardTypes[i];
+			string rewardType = rewardSummary.RewardTypes[i];
 			// Only shard rewards give a portrait; the first that yields a character instance wins.
-			if (!string.IsNullOrEmpty(text) && text == "Shard" && Reward.IsValidRewardType(text))
+			if (!string.IsNullOrEmpty(rewardType) && rewardType == "Shard" && Reward.IsValidRewardType(rewardType))
 			{
 				CharacterAttributeIndex characterAttributeIndex = _app.GetCharacterAttributeIndex();
 				CharacterPrototype characterProtoByShardName = Helpers.GetCharacterProtoByShardName(characterAttributeIndex, _app.GetProtoDB(), rewardSummary.RewardIDs[i]);
