@@ -42,8 +42,8 @@ public struct ChatGroup
     /// </summary>
     public override int GetHashCode()
     {
-        int num = StringHashCode(this.groupId);
-        num ^= StringHashCode(this.locale);
-        return (num ^= this.roomNumber);
+        int hash = StringHashCode(this.groupId);
+        hash ^= StringHashCode(this.locale);
+        return (hash ^= this.roomNumber);
     }
 }
