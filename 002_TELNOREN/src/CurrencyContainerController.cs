@@ -162,55 +162,55 @@ public class CurrencyContainerController : UIElement
 	/// </summary>
 	private int calcWidth(string text)
 	{
-		int num = 0;
-		char[] array = text.ToCharArray();
-		for (int i = 0; i < array.Length; i++)
+		int width = 0;
+		char[] chars = text.ToCharArray();
+		for (int i = 0; i < chars.Length; i++)
 		{
-			char c = array[i];
+			char c = chars[i];
 			switch (c)
 			{
 			case '0':
-				num += 16;
+				width += 16;
 				break;
 			case '1':
-				num += 10;
+				width += 10;
 				break;
 			case '2':
-				num += 14;
+				width += 14;
 				break;
 			case '3':
-				num += 14;
+				width += 14;
 				break;
 			case '4':
-				num += 16;
+				width += 16;
 				break;
 			case '5':
-				num += 14;
+				width += 14;
 				break;
 			case '6':
-				num += 14;
+				width += 14;
 				break;
 			case '7':
-				num += 12;
+				width += 12;
 				break;
 			case '8':
-				num += 16;
+				width += 16;
 				break;
 			case '9':
-				num += 14;
+				width += 14;
 				break;
 			case ',':
-				num += 6;
+				width += 6;
 				break;
 			case '/':
-				num += 14;
+				width += 14;
 				break;
 			default:
-				num += 14;
+				width += 14;
 				break;
 			}
 		}
-		return num;
+		return width;
 	}
 
 	public void Update()
