@@ -550,7 +550,7 @@ public class BattleModel
         _random = RandomNumberGeneratorFactory.CreateRandomNumberGenerator(RandomNumberGeneratorType.Unity);
 
         // Check to see if we should use a fixed random seed
-        int fixedRandomSeed = (int)(app.GetGlobalConfig().battleRandomSeed);
+        int fixedRandomSeed = app.GetGlobalConfig().battleRandomSeed;
         // A battleRandomSeed of zero or below leaves the generator's default seed. A positive
         // value makes every battle roll the same sequence.
         if(fixedRandomSeed > 0)

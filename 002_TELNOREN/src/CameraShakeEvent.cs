@@ -38,7 +38,7 @@ public class CameraShakeEvent
             float instability;
             if (isPreset)
             {
-                rotationZ = UnityEngine.Random.Range(0, (float)(Mathf.PI * 2f)) * Mathf.Rad2Deg;
+                rotationZ = UnityEngine.Random.Range(0, Mathf.PI * 2f) * Mathf.Rad2Deg;
                 rotationX = UnityEngine.Random.Range(0,data.instability) * Mathf.PI* 0.5f * Mathf.Rad2Deg;
                 instability = UnityEngine.Random.Range(0,1 - data.smoothness);
             }

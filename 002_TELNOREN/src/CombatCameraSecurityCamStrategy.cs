@@ -36,7 +36,7 @@ public class CombatCameraSecurityCamStrategy : CombatCameraStrategy
         _restoreFrom = _originalForward;
         _panDist = Vector3.zero;
         _isSetup = true;
-        _halfDim = new Vector2((float) NGUITools.screenSize.x, (float) NGUITools.screenSize.y) * 0.5f;
+        _halfDim = new Vector2(NGUITools.screenSize.x, NGUITools.screenSize.y) * 0.5f;
     }
 
     public override void OnExitMode()
@@ -100,7 +100,7 @@ public class CombatCameraSecurityCamStrategy : CombatCameraStrategy
         // Deltas are scaled by half the screen size, so dragging half a screen width adds 1; the
         // total is clamped to [-1,1] and z is dropped.
         Vector3 panDist = _panDist + new Vector3(delta.x / _halfDim.x, delta.y / _halfDim.y, 0.0f);
-        _panDist = new Vector3((float)Mathf.Clamp(panDist.x, -1f, 1f), (float)Mathf.Clamp(panDist.y, -1f, 1f));
+        _panDist = new Vector3(Mathf.Clamp(panDist.x, -1f, 1f), Mathf.Clamp(panDist.y, -1f, 1f));
     }
 
     protected virtual void OnDragEnd()
