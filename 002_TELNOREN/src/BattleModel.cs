@@ -518,8 +518,7 @@ public class BattleModel
     public AIProfileResultData GetAIProfileSelection(string name, AISet aiSet, AIProfileMask mask)
     {
         var profileData = _progressionDataManager.AIProfileData;
-        var result = profileData.EvaluateAIProfile(name, aiSet, mask);
-        return result;
+        return profileData.EvaluateAIProfile(name, aiSet, mask);
     }
 
     /// <summary>

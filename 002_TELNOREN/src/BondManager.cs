@@ -221,8 +221,7 @@ public class BondManager
 		List<string> list = new List<string>();
 		foreach (string item in hashSet)
 		{
-			bool flag = CheckBond(item, a, b);
-			if (flag)
+			if (CheckBond(item, a, b))
 			{
 				list.Add(item);
 			}
@@ -260,8 +259,7 @@ public class BondManager
 		List<string> bondsForSynergies = _bondData.GetBondsForSynergies(synergies);
 		for (int i = 0; i < bondsForSynergies.Count; i++)
 		{
-			string item = bondsForSynergies[i];
-			result.Add(item);
+			result.Add(bondsForSynergies[i]);
 		}
 	}
 

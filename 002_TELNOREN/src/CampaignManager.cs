@@ -165,8 +165,7 @@ public class CampaignManager
 		for (int i = 0; i < AvailableCampaigns.Count; i++)
 		{
 			CampaignPrototype campaignPrototype = AvailableCampaigns[i];
-			CampaignMap[] array = campaignPrototype.Maps;
-			foreach (CampaignMap campaignMap in array)
+			foreach (CampaignMap campaignMap in campaignPrototype.Maps)
 			{
 				if (campaignMap.NormalMapID == mapId || campaignMap.HardMapID == mapId)
 				{

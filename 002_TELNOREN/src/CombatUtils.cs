@@ -1110,8 +1110,7 @@ public static class CombatUtils
 
         // Use the matchup severity list to evaluate the defender and return the severity.
         var defDamageType = defender.DamageType;
-        var severity = result.severity[ defDamageType ];
-        return severity;
+        return result.severity[ defDamageType ];
     }
 
     /// <summary>
@@ -1161,8 +1160,7 @@ public static class CombatUtils
         // Use the matchup severity list to evaluate the defender and return the modifier.
         var defDamageType = defender.DamageType;
         var severity = result.severity[ defDamageType ];
-        var bonus = matchupBonuses[ severity ];
-        return bonus;
+        return matchupBonuses[ severity ];
     }
 
     public static void RecallTarget(CombatantInstance combatant)
