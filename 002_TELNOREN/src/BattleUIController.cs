@@ -350,7 +350,7 @@ public class BattleUIController : IEventListener
         {
             TargetUtils.GetTargetsByTargetType(combatant, move.TargetType, targetPerformers, targetValidPerformers);
             // Maps the bool to the TargetStatusType enum, true to 1 and false to 0.
-            var targetDeadState = (CombatAbility.TargetStatusType)(move.TargetsDead ? 1 : 0);
+            var targetDeadState = move.TargetsDead ? CombatAbility.TargetStatusType.Dead : CombatAbility.TargetStatusType.Alive;
             TargetUtils.FilterTargetsByAliveStatus(targetDeadState, targetValidPerformers);
         }
     }
