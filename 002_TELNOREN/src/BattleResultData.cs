@@ -230,8 +230,7 @@ public class BattleResultData : RewardContainer
 	{
 		get
 		{
-			int result = Mathf.Max(MapStateManager.MaxBattleRating - NumberOfDeath, 1);
-			return result;
+			return Mathf.Max(MapStateManager.MaxBattleRating - NumberOfDeath, 1);
 		}
 	}
 

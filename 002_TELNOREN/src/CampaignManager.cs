@@ -108,8 +108,7 @@ public class CampaignManager
 	public bool IsCampaignComplete(int campaignIndex)
 	{
 		CampaignPrototype campaign = AvailableCampaigns[campaignIndex];
-		bool result = IsCampaignComplete(campaign);
-		return result;
+		return IsCampaignComplete(campaign);
 	}
 
 	public bool IsCampaignComplete(CampaignPrototype campaign)
@@ -156,8 +155,7 @@ public class CampaignManager
 
 	public int GetCampaignIndexForMap(string mapId)
 	{
-		int result = AvailableCampaigns.FindIndex((CampaignPrototype x) => Array.FindIndex(x.Maps, (CampaignMap m) => m.NormalMapID == mapId || m.HardMapID == mapId) >= 0);
-		return result;
+		return AvailableCampaigns.FindIndex((CampaignPrototype x) => Array.FindIndex(x.Maps, (CampaignMap m) => m.NormalMapID == mapId || m.HardMapID == mapId) >= 0);
 	}
 
 	public CampaignPrototype GetCampaignForMap(string mapId)
@@ -237,20 +235,17 @@ public class CampaignManager
 
 	public CampaignPrototype GetCampaign(string campaignProtoId)
 	{
-		CampaignPrototype result = AvailableCampaigns.Find((CampaignPrototype x) => x.ProtoID == campaignProtoId);
-		return result;
+		return AvailableCampaigns.Find((CampaignPrototype x) => x.ProtoID == campaignProtoId);
 	}
 
 	public int GetCampaignIndex(string campaignProtoId)
 	{
-		int result = AvailableCampaigns.FindIndex((CampaignPrototype x) => x.ProtoID == campaignProtoId);
-		return result;
+		return AvailableCampaigns.FindIndex((CampaignPrototype x) => x.ProtoID == campaignProtoId);
 	}
 
 	public int GetCampaignIndex(CampaignPrototype campaign)
 	{
-		int result = AvailableCampaigns.IndexOf(campaign);
-		return result;
+		return AvailableCampaigns.IndexOf(campaign);
 	}
 
 	private static int CampaignSort(CampaignPrototype a, CampaignPrototype b)

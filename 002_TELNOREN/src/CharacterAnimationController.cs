@@ -304,8 +304,7 @@ public class CharacterAnimationController : MonoBehaviour, ISkeletalAnimationCon
 				}
 			}
 		}
-		Transform value = boneTransform ?? base.transform;
-		return value;
+		return boneTransform ?? base.transform;
 	}
 
 	/// <summary>

@@ -909,8 +909,7 @@ public class CharacterInstance
     {
         // The cost used is the cost of passing the max level itself, not a sum over all levels.
         int rank = GetMaxLevel(progressionData, profile);
-        long value = GetXPToPassLevel(progressionData, rank);
-        return value;
+        return GetXPToPassLevel(progressionData, rank);
     }
 
     public int GetMaxLevel(ProgressionDataManager progressionData, Profile profile)
@@ -1152,8 +1151,7 @@ public class CharacterInstance
     {
         HeroStatsData.HeroStatsEntry heroStatsEntry = _heroStatsRankData.GetHeroStatsForRank(_rank);
         // The shard comes from the current rank's rank-up item.
-        ShardPrototype shardPrototype = _protoDB.GetPrototype<ShardPrototype>(heroStatsEntry.RankUpItem);
-        return shardPrototype;
+        return _protoDB.GetPrototype<ShardPrototype>(heroStatsEntry.RankUpItem);
     }
 
     public float GetBaseStat(HeroStat stat)

@@ -101,8 +101,7 @@ public class CharacterManager
 
 	public CharacterInstance GetCharacterById(string id)
 	{
-		CharacterInstance characterInstance = _ownedCharacters.Find((CharacterInstance x) => x.ID == id);
-		return characterInstance;
+		return _ownedCharacters.Find((CharacterInstance x) => x.ID == id);
 	}
 
 	public static CharacterInstance GetCharacterById(string id, ICollection<CharacterInstance> source)
@@ -121,8 +120,7 @@ public class CharacterManager
 
 	public static CharacterInstance GetCharacterByProtoId(string protoId, List<CharacterInstance> source)
 	{
-		CharacterInstance characterInstance = source.Find((CharacterInstance x) => x.ProtoID == protoId);
-		return characterInstance;
+		return source.Find((CharacterInstance x) => x.ProtoID == protoId);
 	}
 
 	public CharacterInstance GetCharacterByShardName(string shardName)

@@ -341,8 +341,7 @@ public abstract class CombatAbility
     /// <returns>The subtype of the ability.</returns>
     public string GetSubType()
     {
-        string ability = OnGetSubType();
-        return ability;
+        return OnGetSubType();
     }
 
 
@@ -361,8 +360,7 @@ public abstract class CombatAbility
     /// <returns>The value of the ability.</returns>
     public float GetValue()
     {
-        float value = OnGetValue();
-        return value;
+        return OnGetValue();
     }
 
     /// <summary>

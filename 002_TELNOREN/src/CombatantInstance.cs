@@ -543,8 +543,7 @@ public class CombatantInstance
 
 	public int GetStatAsInt(HeroStat stat)
 	{
-		int result = Helpers.RoundToInt(GetStat(stat));
-		return result;
+		return Helpers.RoundToInt(GetStat(stat));
 	}
 
 	public int GetMaxHPAsInt()
@@ -593,8 +592,7 @@ public class CombatantInstance
 	// for displaying total speed, not showing modifier change
 	public float GetBaseStat(HeroStat stat)
 	{
-		float result = _instanceData.GetBaseStat(stat);
-		return result;
+		return _instanceData.GetBaseStat(stat);
 	}
 
 	public float GetGearStat(HeroStat stat)
@@ -607,8 +605,7 @@ public class CombatantInstance
 		float cachedStat = _instanceData.GetBaseStat(stat);
 		float gearStat = _instanceData.GetGearStat(stat);
 		float baseValue = cachedStat + gearStat;
-		float result = GetModifierStat(stat, baseValue);
-		return result;
+		return GetModifierStat(stat, baseValue);
 	}
 
 	/// <summary>
