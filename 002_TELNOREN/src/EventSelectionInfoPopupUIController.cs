@@ -97,7 +97,7 @@ public class EventSelectionInfoPopupUIController : UIElement
 	{
 		// Clears earlier reward icons, so reopening never stacks duplicates.
 		FrameworkHelpers.ClearChildrenUnderRootObject(potentialRewardsGrid.transform);
-		int num = 0;
+		int rewardCount = 0;
 		if (!string.IsNullOrEmpty(_campaignMap.Map.ScriptedBattleID))
 		{
 			ScriptedBattleRewardsPrototype rewardSummary = _app.GetRewardsManager().GetRewardSummary(_campaignMap.Map.ScriptedBattleID);
@@ -125,14 +125,14 @@ public class EventSelectionInfoPopupUIController : UIElement
 						}
 						// Invalid types still count, so the grid and label stay visible when only
 						// bad data is present.
-						num++;
+						rewardCount++;
 					}
 				}
 			}
 		}
 		// With no scripted battle or no non-empty reward types, the rewards section is hidden.
-		potentialRewardsGrid.gameObject.SetActive(num > 0);
-		potentialRewardsLabel.gameObject.SetActive(num > 0);
+		potentialRewardsGrid.gameObject.SetActive(rewardCount > 0);
+		potentialRewardsLabel.gameObject.SetActive(rewardCount > 0);
 		potentialRewardsGrid.Reposition();
 	}
 
@@ -149,10 +149,10 @@ public class EventSelectionInfoPopupUIController : UIElement
 		UpdateTimer();
 		// Unlike the card, the popup also requires the event to belong to today before treating it
 		// as open.
-		bool flag = _campaignMap.IsOpen(ServerTime.Now) && _campaignMap.BelongsToDay(ServerTime.Now);
-		if (_lastOpenState != flag)
+		bool isOpen = _campaignMap.IsOpen(ServerTime.Now) && _campaignMap.BelongsToDay(ServerTime.Now);
+		if (_lastOpenState != isOpen)
 		{
-			SetState(flag);
+			SetState(isOpen);
 		}
 		// Escape closes this popup only when no other popup is on top of it.
 		if (Input.GetKeyDown(KeyCode.Escape) && !_app.GetPopupManager().IsDisplayingPopup)
