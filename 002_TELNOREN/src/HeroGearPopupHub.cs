@@ -108,8 +108,8 @@ public class HeroGearPopupHub : UIElement
 		this.uiController = this._app.GetHeroGearController();
 		// When the gear is at max level, the craft button is hidden and its click handler and cost
 		// are never set up.
-		bool flag = this.uiController.IsMaxLevel(this._characterProtoID, this._gearProtoID, this._app.GetProfile());
-		if (flag)
+		bool isMaxLevel = this.uiController.IsMaxLevel(this._characterProtoID, this._gearProtoID, this._app.GetProfile());
+		if (isMaxLevel)
 		{
 			this.CraftButton.gameObject.SetActive(false);
 			this.MaxLevel.gameObject.SetActive(true);
@@ -167,19 +167,19 @@ public class HeroGearPopupHub : UIElement
 						this.OnMatClicked(gearMat);
 					}));
 				}
-				UILabel component = this.MaterialsWidget[i].transform.FindChild("MatCount").GetComponent<UILabel>();
-				if (component != null)
+				UILabel matCountLabel = this.MaterialsWidget[i].transform.FindChild("MatCount").GetComponent<UILabel>();
+				if (matCountLabel != null)
 				{
 					// Enough material shows plain "owned/needed" and no sprite; a shortfall shows
 					// the owned count in red, e.g. "[FF0000]3[-]/5", and the find icon.
 					if (gearMat.GetOwnedCount(this._characterProtoID) >= gearMat.GetNeededCount())
 					{
-						component.text = string.Format("{0}/{1}", gearMat.GetOwnedCount(this._characterProtoID), gearMat.GetNeededCount());
+						matCountLabel.text = string.Format("{0}/{1}", gearMat.GetOwnedCount(this._characterProtoID), gearMat.GetNeededCount());
 						this.MaterialsWidget[i].GetComponent<UISprite>().spriteName = string.Empty;
 					}
 					else
 					{
-						component.text = string.Format("{0}{1}{2}/{3}", new object[]
+						matCountLabel.text = string.Format("{0}{1}{2}/{3}", new object[]
 						{
 							"[FF0000]",
 							gearMat.GetOwnedCount(this._characterProtoID),
@@ -193,10 +193,10 @@ public class HeroGearPopupHub : UIElement
 		}
 		// The next-rank hint shows only for a gear piece that is already crafted and not at max
 		// level.
-		this.NextGearRankNeeded.gameObject.SetActive(this.uiController.IsGearCrafted(this._characterProtoID, this._gearProtoID, this._app.GetProfile()) && !flag);
+		this.NextGearRankNeeded.gameObject.SetActive(this.uiController.IsGearCrafted(this._characterProtoID, this._gearProtoID, this._app.GetProfile()) && !isMaxLevel);
 		int currentGearSlotLevel = this.uiController.GetCurrentGearSlotLevel(this._characterProtoID, this._gearProtoID, this._app.GetProfile());
-		GearPrototype prototype2 = this._app.GetProtoDB().GetPrototype<GearPrototype>(this._gearProtoID);
-		Helpers.CreateGearItemUIElement(this._app, this.IconPlacement, prototype2, this._characterProtoID, 0L, currentGearSlotLevel, Helpers.ElementFragmentSize._200, false, null, ItemRewardIconHub.DecoratorDisplayMask.ALL);
+		GearPrototype gearPrototype = this._app.GetProtoDB().GetPrototype<GearPrototype>(this._gearProtoID);
+		Helpers.CreateGearItemUIElement(this._app, this.IconPlacement, gearPrototype, this._characterProtoID, 0L, currentGearSlotLevel, Helpers.ElementFragmentSize._200, false, null, ItemRewardIconHub.DecoratorDisplayMask.ALL);
 		List<HeroStat> gearStatsKey = this.uiController.GetGearStatsKey(this._characterProtoID, this._gearProtoID, this._app.GetProfile());
 		// Sorting keeps the stat rows in a fixed order regardless of how the controller returns
 		// them.
@@ -207,43 +207,43 @@ public class HeroGearPopupHub : UIElement
 			if (k < count)
 			{
 				this.Stats[k].alpha = 1f;
-				Transform transform = this.Stats[k].transform.FindChild("Stat0");
-				Transform transform2 = this.Stats[k].transform.FindChild("StatLevel0");
-				if (transform != null)
+				Transform statTransform = this.Stats[k].transform.FindChild("Stat0");
+				Transform statLevelTransform = this.Stats[k].transform.FindChild("StatLevel0");
+				if (statTransform != null)
 				{
-					UILabel component2 = transform.GetComponent<UILabel>();
-					if (component2 != null)
+					UILabel statLabel = statTransform.GetComponent<UILabel>();
+					if (statLabel != null)
 					{
 						StatPrototype prototypeFromHeroStat = CombatUtils.GetPrototypeFromHeroStat(gearStatsKey[k]);
-						component2.text = localizationManager.T(prototypeFromHeroStat.Abbreviation, new string[0]);
+						statLabel.text = localizationManager.T(prototypeFromHeroStat.Abbreviation, new string[0]);
 					}
 				}
-				if (transform2 != null)
+				if (statLevelTransform != null)
 				{
-					UILabel component3 = transform2.GetComponent<UILabel>();
-					if (component3 != null)
+					UILabel statLevelLabel = statLevelTransform.GetComponent<UILabel>();
+					if (statLevelLabel != null)
 					{
 						float nextGearStat = this.uiController.GetNextGearStat(this._characterProtoID, this._gearProtoID, gearStatsKey[k], this._app.GetProfile());
 						float currentGearStat = this.uiController.GetCurrentGearStat(this._characterProtoID, this._gearProtoID, gearStatsKey[k], this._app.GetProfile());
-						float num = nextGearStat - currentGearStat;
+						float statGain = nextGearStat - currentGearStat;
 						// Crafted gear, or gear with no gain, shows only the current value;
 						// otherwise the gain is appended, e.g. current 10 and next 12.5 shows "10
 						// [00FF00](+2.50)".
-						if (num == 0f || this.uiController.IsGearCrafted(this._characterProtoID, this._gearProtoID, this._app.GetProfile()))
+						if (statGain == 0f || this.uiController.IsGearCrafted(this._characterProtoID, this._gearProtoID, this._app.GetProfile()))
 						{
-							component3.text = currentGearStat.ToString(LocalizationManager.currentCulture);
+							statLevelLabel.text = currentGearStat.ToString(LocalizationManager.currentCulture);
 						}
 						else
 						{
 							// Two decimals are used when the next value is not a whole number, so
 							// fractional gains are not rounded away.
 							string format = (!Mathf.Approximately(Mathf.Floor(nextGearStat), nextGearStat)) ? Files.TwoDecimalNumberFormat : Files.StandardNumberFormat;
-							component3.text = string.Format("{0} {1}({2}{3})", new object[]
+							statLevelLabel.text = string.Format("{0} {1}({2}{3})", new object[]
 							{
 								currentGearStat.ToString(LocalizationManager.currentCulture),
-								(num <= 0f) ? "[FF0000]" : "[00FF00]",
-								(num <= 0f) ? string.Empty : "+",
-								num.ToString(format, LocalizationManager.currentCulture)
+								(statGain <= 0f) ? "[FF0000]" : "[00FF00]",
+								(statGain <= 0f) ? string.Empty : "+",
+								statGain.ToString(format, LocalizationManager.currentCulture)
 							});
 						}
 					}
