@@ -286,8 +286,8 @@ public class HeroLibraryHub : UIElement, IEventListener
 			CharacterPrototype prototype = protodb.GetPrototype<CharacterPrototype>(protoId);
 			// Owned heroes come from the owned list instead; this loop only collects not-yet-owned
 			// prototypes that pass the filter.
-			bool flag = ownedCharacterList.Exists((CharacterInstance character) => character.ProtoID == protoId);
-			if (!flag && !_controller.IsFilteredHero(prototype))
+			bool isOwned = ownedCharacterList.Exists((CharacterInstance character) => character.ProtoID == protoId);
+			if (!isOwned && !_controller.IsFilteredHero(prototype))
 			{
 				if (_controller.CanUnlockCharacter(protoId))
 				{
@@ -398,8 +398,8 @@ public class HeroLibraryHub : UIElement, IEventListener
 			int count = -1;
 			for (int k = 0; k < controllers.Count; k++)
 			{
-				HeroPickerItemController item2 = controllers[k];
-				if (item2.GetCharacterPrototypeID() == "proto_sinestro_s")
+				HeroPickerItemController item = controllers[k];
+				if (item.GetCharacterPrototypeID() == "proto_sinestro_s")
 				{
 					count = k;
 					break;
