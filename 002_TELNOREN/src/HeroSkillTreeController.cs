@@ -52,23 +52,23 @@ public class HeroSkillTreeController
 		CharacterInstance characterInstance = GetCharacterInstance(characterProtoID);
 		// A character with no record for this move reads as level 0 on both tracks.
 		CharacterInstance.MoveUpgradeInfo moveUpgradeInfo = characterInstance.MoveUpgrades.Find((CharacterInstance.MoveUpgradeInfo upgrade) => upgrade.MoveId == moveId);
-		int num = 0;
+		int level = 0;
 		if (moveUpgradeInfo != null)
 		{
-			num = ((!isAscension) ? moveUpgradeInfo.CommonLevel : moveUpgradeInfo.AscensionLevel);
+			level = ((!isAscension) ? moveUpgradeInfo.CommonLevel : moveUpgradeInfo.AscensionLevel);
 		}
-		return num;
+		return level;
 	}
 
 	public int GetCurrentSkillLevel(CharacterInstance character, string moveId, bool isAscension)
 	{
 		CharacterInstance.MoveUpgradeInfo moveUpgradeInfo = character.MoveUpgrades.Find((CharacterInstance.MoveUpgradeInfo upgrade) => upgrade.MoveId == moveId);
-		int num = 0;
+		int level = 0;
 		if (moveUpgradeInfo != null)
 		{
-			num = ((!isAscension) ? moveUpgradeInfo.CommonLevel : moveUpgradeInfo.AscensionLevel);
+			level = ((!isAscension) ? moveUpgradeInfo.CommonLevel : moveUpgradeInfo.AscensionLevel);
 		}
-		return num;
+		return level;
 	}
 
 	public int GetNextSkillLevel(string characterProtoID, string moveId, bool isAscension)
@@ -310,8 +310,8 @@ public class HeroSkillTreeController
 		{
 			return list;
 		}
-		List<MoveUpgrade> list2 = ((!isAscension) ? move.CommonUpgrades : move.AscensionUpgrades);
-		MoveUpgrade moveUpgrade = list2[nextSkillLevel - 1];
+		List<MoveUpgrade> upgrades = ((!isAscension) ? move.CommonUpgrades : move.AscensionUpgrades);
+		MoveUpgrade moveUpgrade = upgrades[nextSkillLevel - 1];
 		for (int i = 0; i < moveUpgrade.MaterialCosts.Count; i++)
 		{
 			int itemCountForRank = gearMaterials.GetItemCountForRank(moveUpgrade.MaterialCosts[i].Id, 0);
@@ -325,23 +325,23 @@ public class HeroSkillTreeController
 	{
 		CharacterInstance characterInstance = GetCharacterInstance(characterProtoID);
 		CharacterInstance.MoveUpgradeInfo moveUpgradeInfo = characterInstance.MoveUpgrades.Find((CharacterInstance.MoveUpgradeInfo upgrade) => upgrade.MoveId == move.Id);
-		int num = 0;
+		int level = 0;
 		if (moveUpgradeInfo != null)
 		{
-			num = ((!isAscension) ? moveUpgradeInfo.CommonLevel : moveUpgradeInfo.AscensionLevel);
+			level = ((!isAscension) ? moveUpgradeInfo.CommonLevel : moveUpgradeInfo.AscensionLevel);
 		}
-		return num;
+		return level;
 	}
 
 	public int GetMoveCurrentUpgradeLevel(CharacterInstance character, MoveModel move, bool isAscension)
 	{
 		CharacterInstance.MoveUpgradeInfo moveUpgradeInfo = character.MoveUpgrades.Find((CharacterInstance.MoveUpgradeInfo upgrade) => upgrade.MoveId == move.Id);
-		int num = 0;
+		int level = 0;
 		if (moveUpgradeInfo != null)
 		{
-			num = ((!isAscension) ? moveUpgradeInfo.CommonLevel : moveUpgradeInfo.AscensionLevel);
+			level = ((!isAscension) ? moveUpgradeInfo.CommonLevel : moveUpgradeInfo.AscensionLevel);
 		}
-		return num;
+		return level;
 	}
 
 	/// <summary>
@@ -351,12 +351,12 @@ public class HeroSkillTreeController
 	private int GetMoveCurrentUpgradeLevel(CombatantInstance combatant, MoveModel move, bool isAscension)
 	{
 		CharacterInstance.MoveUpgradeInfo moveUpgradeInfo = combatant.MoveUpgrades.Find((CharacterInstance.MoveUpgradeInfo upgrade) => upgrade.MoveId == move.Id);
-		int num = 0;
+		int level = 0;
 		if (moveUpgradeInfo != null)
 		{
-			num = ((!isAscension) ? moveUpgradeInfo.CommonLevel : moveUpgradeInfo.AscensionLevel);
+			level = ((!isAscension) ? moveUpgradeInfo.CommonLevel : moveUpgradeInfo.AscensionLevel);
 		}
-		return num;
+		return level;
 	}
 
 	/// <summary>
@@ -587,16 +587,16 @@ public class HeroSkillTreeController
 	/// </summary>
 	public MoveUpgrade GetMoveUpgrade(MoveModel skill, int level, bool isAscension)
 	{
-		MoveUpgrade result = null;
+		MoveUpgrade commonUpgrade = null;
 		if (skill.CommonUpgrades.Count > level)
 		{
-			result = skill.CommonUpgrades[level];
+			commonUpgrade = skill.CommonUpgrades[level];
 		}
-		MoveUpgrade result2 = null;
+		MoveUpgrade ascensionUpgrade = null;
 		if (skill.AscensionUpgrades.Count > level)
 		{
-			result2 = skill.AscensionUpgrades[level];
+			ascensionUpgrade = skill.AscensionUpgrades[level];
 		}
-		return (!isAscension) ? result : result2;
+		return (!isAscension) ? commonUpgrade : ascensionUpgrade;
 	}
 }
