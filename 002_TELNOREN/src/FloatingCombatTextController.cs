@@ -33,7 +33,7 @@ public class FloatingCombatTextController : MonoBehaviour
 
 		container.transform.localPosition = Vector3.zero;
 
-		int num = 0;
+		int parsedNumber = 0;
 		string output = RalveRen.Instance.GetLocalizationManager().T(text);
 		// A result that starts with "[" is taken as a missing translation, so the raw text is
 		// shown.
@@ -42,7 +42,7 @@ public class FloatingCombatTextController : MonoBehaviour
 			output = text;
 		}
 		// Numbers such as "1,250" are shown unchanged rather than translated.
-		label.text = int.TryParse(text, NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out num) ? text : output;
+		label.text = int.TryParse(text, NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsedNumber) ? text : output;
 		label.gradientTop = new Color(mainColor.r, mainColor.g, mainColor.b, 1f);
 		label.gradientBottom = new Color(subColor.r, subColor.g, subColor.b, 1f);
 		label.transform.localPosition = new Vector3(0.0f, offset, 0.0f);
