@@ -105,7 +105,7 @@ public class InventoryManager
 		List<RankedInventory.Item> newGearMaterials = new List<RankedInventory.Item>();
 
 		gearMaterialValue.ForeachArray((i, v) =>
-				newGearMaterials.Add(new RankedInventory.Item(v["ID"].AsString, (int)v["RK"].AsInt, (int)v["NUM"].AsInt)));
+				newGearMaterials.Add(new RankedInventory.Item(v["ID"].AsString, v["RK"].AsInt, v["NUM"].AsInt)));
 		// The gear list is built separately and assigned in one step, so readers never see it half
 		// filled.
 		_gearMaterials.Items = newGearMaterials;
