@@ -141,8 +141,7 @@ public class DailySpinUIController
     {
         // The result is in the units of the server time; it goes negative once the rollover has
         // passed.
-        long t = nextRolloverTime - _app.GetNetworkManager().CurrentServerTimeUtc;
-        return t;
+        return nextRolloverTime - _app.GetNetworkManager().CurrentServerTimeUtc;
     }
 
     public void CollectSpinReward()

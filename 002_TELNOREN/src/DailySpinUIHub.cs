@@ -632,8 +632,7 @@ public class DailySpinUIHub : UIElement, IEventListener
         lastDist = distance;
         // Polar to cartesian. For example, sector 3 at distance 150 gives an angle of 180 degrees,
         // placing the node at (-150, 0).
-        Vector3 pos = new Vector3(distance * Mathf.Cos(radAngle), distance * Mathf.Sin(radAngle));
-        return pos;
+        return new Vector3(distance * Mathf.Cos(radAngle), distance * Mathf.Sin(radAngle));
     }
 
     public float GetMaxNodeDistanceForSector(int sector)

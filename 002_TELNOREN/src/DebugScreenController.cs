@@ -186,13 +186,11 @@ public class DebugScreenController : UIElement
 	}
 	private List<string> GetUnownedChars()
 	{
-		List<string> unownedChars = new List<string>();
-		return unownedChars;
+		return new List<string>();
 	}
 	private List<string> GetAllCharacters()
 	{
-		List<string> unownedChars = new List<string>();
-		return unownedChars;
+		return new List<string>();
 	}
 
 	public void OnUnlockCharacters()

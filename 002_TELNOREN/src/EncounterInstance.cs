@@ -21,8 +21,7 @@ public class EncounterInstance : IEventListener
 	public bool EncounterComplete
 	{
 		get {
-			bool complete = (_battleModel.Attackers.HasResigned || _defenders.HasResigned);
-			return complete;
+			return _battleModel.Attackers.HasResigned || _defenders.HasResigned;
 		}
 	}
 

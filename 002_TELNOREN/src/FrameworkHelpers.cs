@@ -139,8 +139,7 @@ public static class FrameworkHelpers {
 
 	public static bool HasRunAtLeastOnce()
 	{
-		bool hasRun = true;
-		return hasRun;
+		return true;
 	}
 
 	//these routines are useful so we don't have to hardcode paths into the embedded plugin

@@ -42,8 +42,7 @@ public class GearRequirement : Requirement
         // Only the actor is checked, and CanApply is not consulted, so this runs for every
         // execution.
         int gearLevel = execInfo.actor.GetGearLevel(_gearId);
-        bool retVal = Helpers.CheckConditionalValue(gearLevel, _targetValue, _conditionalType);
-        return retVal;
+        return Helpers.CheckConditionalValue(gearLevel, _targetValue, _conditionalType);
     }
 
     #endregion

@@ -106,8 +106,7 @@ public class HeroGearController
     public int GetMaterialInventoryCount(string materialProtoId, int materialRank, IProfile profile)
     {
         RankedInventory gearMaterials = profile.InventoryManager.GearMaterials;
-        int ownedItemCount = gearMaterials.GetItemCountForRank(materialProtoId, materialRank);
-        return ownedItemCount;
+        return gearMaterials.GetItemCountForRank(materialProtoId, materialRank);
     }
 
     /// <summary>

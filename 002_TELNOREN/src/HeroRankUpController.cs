@@ -30,8 +30,7 @@ public class HeroRankUpController
 		var characterInstance = GetCharacterInstance(characterProtoID, profile);
 		// Stats row is keyed by the hero's current rank, so cost, shards and modifiers describe
 		// the next rank-up from where the hero stands.
-		var heroStatsEntry = _progressionDataManager.HeroStatsData.GetHeroStats(characterInstance.ProtoID, characterInstance.Rank);
-		return heroStatsEntry;
+		return _progressionDataManager.HeroStatsData.GetHeroStats(characterInstance.ProtoID, characterInstance.Rank);
 	}
 
 	public bool IsMaxRankedUp( string characterProtoID, IProfile profile )
@@ -121,8 +120,7 @@ public class HeroRankUpController
 		var heroStatsEntry = GetCharacterStatsEntry(characterProtoID, profile);
 		CurrencyPrototype currencyProto = RalveRen.Instance.GetProtoDB().GetPrototype<CurrencyPrototype>(heroStatsEntry.RankUpCurrency);
     // Falls back to hero points when the table's currency id names no prototype.
-    Currency cost = new Currency(currencyProto == null ? Currency.HeroPoints : currencyProto.TypeName, heroStatsEntry.RankUpCost);
-    return cost;
+    return new Currency(currencyProto == null ? Currency.HeroPoints : currencyProto.TypeName, heroStatsEntry.RankUpCost);
 	}
 
 	public enum DefaultCurrencySpriteName

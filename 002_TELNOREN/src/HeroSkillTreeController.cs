@@ -415,15 +415,13 @@ public class HeroSkillTreeController
 	{
 		MoveModel moveModel = GetMoveModel(characterProtoId, moveId);
 		CharacterInstance characterInstance = GetCharacterInstance(characterProtoId);
-		bool result = moveModel.IsLockedByRank(characterInstance.Rank);
-		return result;
+		return moveModel.IsLockedByRank(characterInstance.Rank);
 	}
 
 	public bool IsMoveLocked(CharacterInstance character, string moveId)
 	{
 		MoveModel moveModel = GetMoveModel(character.ProtoID, moveId);
-		bool result = moveModel.IsLockedByRank(character.Rank);
-		return result;
+		return moveModel.IsLockedByRank(character.Rank);
 	}
 
 	/// <summary>

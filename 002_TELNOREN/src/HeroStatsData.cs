@@ -427,8 +427,7 @@ public class HeroStatsData : IStaticData
 	{
 		DebugUtils.Assert(_heroStatsEntryDictionary.ContainsKey(protoId), "No Hero Stats found for ", protoId);
 
-		HeroStatsRankData rankData = _heroStatsEntryDictionary[protoId];
-		return rankData;
+		return _heroStatsEntryDictionary[protoId];
 	}
 
 	public int GetMaxLevelForRank(string protoId, int rank)
