@@ -92,7 +92,7 @@ public class DailyDripManager
 			return 0;
 		}
 
-		long amount = _staticData.FillRate * filling / 3600;
+		long amount = _staticData.FillRate * filling / DateTimeSpanUtils.SecondsInHour;
 		long max = _staticData.MaxAmount;
 		return amount > max ? max : amount;
 	}
@@ -143,7 +143,7 @@ public class DailyDripManager
 			return 0;
 		}
 		// Whole seconds needed to accrue the maximum, rounded up.
-		long fillSeconds = (_staticData.MaxAmount * 3600 + _staticData.FillRate - 1) / _staticData.FillRate;
+		long fillSeconds = (_staticData.MaxAmount * DateTimeSpanUtils.SecondsInHour + _staticData.FillRate - 1) / _staticData.FillRate;
 		long full = CooldownEnd() + fillSeconds;
 		long left = full - ServerTime.Now;
 		return left > 0 ? left : 0;

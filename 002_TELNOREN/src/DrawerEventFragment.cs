@@ -131,7 +131,7 @@ public class DrawerEventFragment : MonoBehaviour
 
             // Integer division is zero when under an hour is left, and then the timer turns red.
             // Negative values under an hour also count.
-            if (timeLeft / 3600 == 0)
+            if (timeLeft / DateTimeSpanUtils.SecondsInHour == 0)
             {
                 timerLabel.applyGradient = true;
                 timerLabel.gradientTop = new IntRGBColor(255, 111, 96, 255).Color;

@@ -727,7 +727,7 @@ public class InboxManager
 		{
 			// The notice window is a whole number of days, e.g. 3 days gives 259200 seconds. The
 			// upcoming notice appears only inside that window.
-			long delta = 86400L * settings.daysNoticeOfUpcomingLoginBonuses;
+			long delta = DateTimeSpanUtils.SecondsInDay * settings.daysNoticeOfUpcomingLoginBonuses;
 			if (resetTime <= delta)
 			{
 				var month = loc.T("tf_" + ((LoginRewardManager.Month)(currentMonth.AddMonths(1).Month - 1)).ToString());
