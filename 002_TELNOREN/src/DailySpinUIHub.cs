@@ -168,7 +168,7 @@ public class DailySpinUIHub : UIElement, IEventListener
         this._app.GetEventManager().AddListener(this, DailySpinUIController.DailySpinControllerInfoLoaded);
         this._app.GetEventManager().AddListener(this, DailySpinUIController.DailySpinCollectSuccess);
 
-        UITopBarHub.UITopBarParams param3 = new UITopBarHub.UITopBarParams()
+        UITopBarHub.UITopBarParams topBarParams = new UITopBarHub.UITopBarParams()
         {
             currencies = new List<String>() { Currency.Tempus, Currency.PowerCharge }
         };
@@ -182,7 +182,7 @@ public class DailySpinUIHub : UIElement, IEventListener
         // and back toward 1 otherwise.
         bgMaterial.SetFloat(_tweenPropertyId, 1);
 
-        _topbarHub = UITopBarHub.Show(param3);
+        _topbarHub = UITopBarHub.Show(topBarParams);
         _topbarHub.gameObject.name += " (The Void)";
         // The character is cleared before the top bar's home navigation runs, so the spawned model
         // is not left behind.

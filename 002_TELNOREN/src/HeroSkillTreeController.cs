@@ -513,18 +513,18 @@ public class HeroSkillTreeController
 		// This turns the count into the index of the last bought upgrade. Level 0 becomes -1,
 		// which makes GetDescription use the base description.
 		moveCurrentUpgradeLevel--;
-		int moveCurrentUpgradeLevel2 = GetMoveCurrentUpgradeLevel(characterProtoId, moveModel, true);
-		moveCurrentUpgradeLevel2--;
-		return GetDescription(loc, moveCurrentUpgradeLevel, moveCurrentUpgradeLevel2, moveModel);
+		int ascensionUpgradeLevel = GetMoveCurrentUpgradeLevel(characterProtoId, moveModel, true);
+		ascensionUpgradeLevel--;
+		return GetDescription(loc, moveCurrentUpgradeLevel, ascensionUpgradeLevel, moveModel);
 	}
 
 	public string GetPanelDescription(LocalizationManager loc, CombatantInstance combatant, MoveModel skill)
 	{
 		int moveCurrentUpgradeLevel = GetMoveCurrentUpgradeLevel(combatant, skill, false);
 		moveCurrentUpgradeLevel--;
-		int moveCurrentUpgradeLevel2 = GetMoveCurrentUpgradeLevel(combatant, skill, true);
-		moveCurrentUpgradeLevel2--;
-		return GetDescription(loc, moveCurrentUpgradeLevel, moveCurrentUpgradeLevel2, skill);
+		int ascensionUpgradeLevel = GetMoveCurrentUpgradeLevel(combatant, skill, true);
+		ascensionUpgradeLevel--;
+		return GetDescription(loc, moveCurrentUpgradeLevel, ascensionUpgradeLevel, skill);
 	}
 
 	public string GetSkillDescription(LocalizationManager loc, CharacterInstance character, MoveModel skill)
@@ -571,9 +571,9 @@ public class HeroSkillTreeController
 		}
 		if (ascensionLevelIndex >= 0 && ascensionLevelIndex < skill.AscensionUpgrades.Count)
 		{
-			MoveUpgrade moveUpgrade2 = skill.AscensionUpgrades[ascensionLevelIndex];
+			MoveUpgrade ascensionUpgrade = skill.AscensionUpgrades[ascensionLevelIndex];
 			stringBuilder.Append(loc.T("tf_period") + " ");
-			stringBuilder.Append(loc.T(moveUpgrade2.MoveDescription));
+			stringBuilder.Append(loc.T(ascensionUpgrade.MoveDescription));
 		}
 		return stringBuilder.ToString();
 	}
