@@ -156,11 +156,11 @@ public class DailyDripUIController : MonoBehaviour, IEventListener
         WatchtowerUIController wc = UnityEngine.Object.FindObjectOfType<WatchtowerUIController>();
         if(wc != null)
         {
-            Transform a = null;
-            wc.TopBarHub.TryGetCurrencyTransform("HeroPoints", out a);
-            if(a != null)
+            Transform currencyTransform = null;
+            wc.TopBarHub.TryGetCurrencyTransform("HeroPoints", out currencyTransform);
+            if(currencyTransform != null)
             {
-                output = a.position - icon.transform.position;
+                output = currencyTransform.position - icon.transform.position;
             }
         }
         return output;

@@ -27,19 +27,19 @@ public class DailyDripWatchtowerRoom : WatchtowerRoom
 	{
 		_combatTextManager.Setup();
 		// Each setup instantiates a new controller; teardown destroys it.
-		GameObject gameObject = Object.Instantiate(dailyDripPrefab);
-		_dailyDrip = gameObject.GetComponent<DailyDripUIController>();
+		GameObject dailyDripObject = Object.Instantiate(dailyDripPrefab);
+		_dailyDrip = dailyDripObject.GetComponent<DailyDripUIController>();
 		_dailyDrip.Setup();
 		_floatersUI = Object.FindObjectOfType<FloatersUIController>();
 		if (_floatersUI != null)
 		{
 			// Requires a child named PickNode when a floater UI exists; without one, the lookup
 			// result is dereferenced as is.
-			Transform transform = base.transform.FindChild("PickNode");
-			_dailyDrip.tempTrackObject = transform.gameObject;
+			Transform pickNode = base.transform.FindChild("PickNode");
+			_dailyDrip.tempTrackObject = pickNode.gameObject;
 			int floaterID;
 			// The floater ID is kept on the controller so teardown can unbind it.
-			_floatersUI.BindFloaterToObject(transform, _dailyDrip.gameObject, 4, out floaterID, false);
+			_floatersUI.BindFloaterToObject(pickNode, _dailyDrip.gameObject, 4, out floaterID, false);
 			_dailyDrip.floaterID = floaterID;
 		}
 		_app.GetEventManager().AddListener(this, CutsceneUIController.EVENT_CUTSCENE_STARTED);

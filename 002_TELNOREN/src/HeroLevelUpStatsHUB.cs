@@ -122,29 +122,29 @@ public class HeroLevelUpStatsHUB : PopupBehaviour
 	/// </summary>
 	private void SetupStatDesc(string statNameLocalized, float prevStat, float nextStat, bool useAlternativeLayout)
 	{
-		GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.statDescTemplate);
-		gameObject.transform.SetParent(this.statTable.transform, false);
-		this.SetText(gameObject, "StatName", statNameLocalized);
-		this.SetText(gameObject, "StatPrev", prevStat.ToString(Files.StandardNumberFormat, LocalizationManager.currentCulture));
-		this.SetText(gameObject, "StatNext", nextStat.ToString(Files.StandardNumberFormat, LocalizationManager.currentCulture));
+		GameObject statDescRow = UnityEngine.Object.Instantiate<GameObject>(this.statDescTemplate);
+		statDescRow.transform.SetParent(this.statTable.transform, false);
+		this.SetText(statDescRow, "StatName", statNameLocalized);
+		this.SetText(statDescRow, "StatPrev", prevStat.ToString(Files.StandardNumberFormat, LocalizationManager.currentCulture));
+		this.SetText(statDescRow, "StatNext", nextStat.ToString(Files.StandardNumberFormat, LocalizationManager.currentCulture));
 		if (useAlternativeLayout)
 		{
-			this.SetSprite(gameObject, "StatsValue", this.alternativeSprite);
+			this.SetSprite(statDescRow, "StatsValue", this.alternativeSprite);
 		}
-		gameObject.gameObject.SetActive(true);
+		statDescRow.gameObject.SetActive(true);
 	}
 
 	private void SetText(GameObject gob, string childName, string textLocalized)
 	{
 		if (gob != null)
 		{
-			Transform transform = gob.transform.FindChild(childName);
-			if (transform != null)
+			Transform child = gob.transform.FindChild(childName);
+			if (child != null)
 			{
-				UILabel component = transform.GetComponent<UILabel>();
-				if (component != null)
+				UILabel label = child.GetComponent<UILabel>();
+				if (label != null)
 				{
-					component.text = textLocalized;
+					label.text = textLocalized;
 				}
 				else
 				{
@@ -169,14 +169,14 @@ public class HeroLevelUpStatsHUB : PopupBehaviour
 	{
 		if (gob != null)
 		{
-			Transform transform = gob.transform.FindChild(childName);
-			if (transform != null)
+			Transform child = gob.transform.FindChild(childName);
+			if (child != null)
 			{
-				UILabel component = transform.GetComponent<UILabel>();
-				if (component != null)
+				UILabel label = child.GetComponent<UILabel>();
+				if (label != null)
 				{
-					component.text = "0";
-					TweenValue.Begin(component.gameObject, 0.5f, 0f, value, Files.StandardNumberFormat);
+					label.text = "0";
+					TweenValue.Begin(label.gameObject, 0.5f, 0f, value, Files.StandardNumberFormat);
 				}
 				else
 				{
@@ -198,13 +198,13 @@ public class HeroLevelUpStatsHUB : PopupBehaviour
 	{
 		if (gob != null)
 		{
-			Transform transform = gob.transform.FindChild(childName);
-			if (transform != null)
+			Transform child = gob.transform.FindChild(childName);
+			if (child != null)
 			{
-				UISprite component = transform.GetComponent<UISprite>();
-				if (component != null)
+				UISprite sprite = child.GetComponent<UISprite>();
+				if (sprite != null)
 				{
-					component.spriteName = spriteName;
+					sprite.spriteName = spriteName;
 				}
 				else
 				{
