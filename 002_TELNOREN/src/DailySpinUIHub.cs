@@ -405,10 +405,10 @@ public class DailySpinUIHub : UIElement, IEventListener
         this._characterLoaded = true;
         // If no animation controller is found, charAnimController stays null and
         // PlayCharacterAnimation does nothing.
-        CharacterAnimationController component = this.spawnNode.GetComponentInChildren<CharacterAnimationController>();
-        if (component)
+        CharacterAnimationController animController = this.spawnNode.GetComponentInChildren<CharacterAnimationController>();
+        if (animController)
         {
-            this.charAnimController = component;
+            this.charAnimController = animController;
             this.charAnimController.TriggerAction(new CrossFade(AnimationAction.Idle));
         }
     }

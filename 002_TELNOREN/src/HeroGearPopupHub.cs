@@ -154,15 +154,15 @@ public class HeroGearPopupHub : UIElement
 				this.MaterialsWidget[i].gameObject.SetActive(true);
 				HeroGearController.GearMaterial gearMat = gearRecipeMaterials[i];
 				MaterialPrototype prototype = this._app.GetProtoDB().GetPrototype<MaterialPrototype>(gearMat.GetMaterialProtoId());
-				UITexture componentInChildren = this.MaterialsWidget[i].GetComponentInChildren<UITexture>();
-				if (componentInChildren != null)
+				UITexture materialTexture = this.MaterialsWidget[i].GetComponentInChildren<UITexture>();
+				if (materialTexture != null)
 				{
-					ItemRewardIconHub itemRewardIconHub = Helpers.CreateMaterialItemUIElement(this._app, componentInChildren, prototype, 0L, gearMat.GetRank(this._characterProtoID), Helpers.ElementFragmentSize._95, false, null, ItemRewardIconHub.DecoratorDisplayMask.ALL);
+					ItemRewardIconHub itemRewardIconHub = Helpers.CreateMaterialItemUIElement(this._app, materialTexture, prototype, 0L, gearMat.GetRank(this._characterProtoID), Helpers.ElementFragmentSize._95, false, null, ItemRewardIconHub.DecoratorDisplayMask.ALL);
 					// AddMissingComponent can return a button reused from an earlier build, so its
 					// handlers are cleared before the new one is added.
-					UIButton uIButton = itemRewardIconHub.gameObject.AddMissingComponent<UIButton>();
-					uIButton.onClick.Clear();
-					uIButton.onClick.Add(new EventDelegate(delegate()
+					UIButton iconButton = itemRewardIconHub.gameObject.AddMissingComponent<UIButton>();
+					iconButton.onClick.Clear();
+					iconButton.onClick.Add(new EventDelegate(delegate()
 					{
 						this.OnMatClicked(gearMat);
 					}));
