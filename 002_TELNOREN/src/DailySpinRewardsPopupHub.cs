@@ -189,7 +189,7 @@ public class DailySpinRewardsPopupHub : PopupBehaviour
 
         if (SearchingForGob != null)
         {
-            GameObject rankMarkerGob = (GameObject)GameObject.Instantiate(SearchingForGob);
+            GameObject rankMarkerGob = GameObject.Instantiate(SearchingForGob);
             rankMarkerGob.transform.SetParent(fragment.transform);
             rankMarkerGob.transform.localPosition = new Vector3(0f, 50f, 0f);
             rankMarkerGob.transform.localScale = Vector3.one;

@@ -314,7 +314,7 @@ public class FindFrameHub : UIElement, IEventListener
 	/// </summary>
 	private FindElementHub CreateElementHub(Transform parent)
 	{
-		GameObject go = GameObject.Instantiate(_elementHubTemplate) as GameObject;
+		GameObject go = GameObject.Instantiate(_elementHubTemplate);
 		go.AddComponent<UIDragScrollView>();
 		Transform elementTransform = go.transform;
 		elementTransform.SetParent(parent);

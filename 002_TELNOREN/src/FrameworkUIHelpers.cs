@@ -23,7 +23,7 @@ public static class FrameworkUIHelpers
 			return null;
 		}
 
-		GameObject go = Object.Instantiate(source) as GameObject;
+		GameObject go = Object.Instantiate(source);
 		go.name = source.name;
 		if (parent != null)
 		{

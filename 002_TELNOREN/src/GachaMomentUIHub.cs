@@ -535,7 +535,7 @@ public class GachaMomentUIHub : BaseRoomUIController, IEventListener
 		//add a SearchingFor x/y to the bottom of this reward grid
 		if(SearchingForGob != null)
 		{
-			GameObject searchGob = GameObject.Instantiate(SearchingForGob) as GameObject;
+			GameObject searchGob = GameObject.Instantiate(SearchingForGob);
 			searchGob.transform.SetParent(fragment.transform);
 			searchGob.transform.localPosition = new Vector3(0f, 50f, 0f);
 			searchGob.transform.localScale = Vector3.one;

@@ -49,7 +49,7 @@ public class GenericPrefabLoader : MonoBehaviour
         if (_isAvailable && handle.asset != null)
         {
             _handle = handle;
-            GameObject gameObj = GameObject.Instantiate(_handle.asset) as GameObject;
+            GameObject gameObj = GameObject.Instantiate(_handle.asset);
             Transform gameObjTrans = gameObj.transform;
             // Parented before the local values are reset, so position, scale and rotation are
             // relative to this object.
