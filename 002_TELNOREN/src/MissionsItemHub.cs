@@ -87,26 +87,26 @@ public class MissionsItemHub : MonoBehaviour
 			Reward reward = rewardsForMission[i];
 			Helpers.CreateItemUIElementForReward(_app, reward, rewardPositions[i], rewardPositions[i], Helpers.ElementFragmentSize._95, false, true, displayMask);
 		}
-		System.Collections.Generic.List<MissionInstance.GoalProgress> list = new System.Collections.Generic.List<MissionInstance.GoalProgress>();
-		long num = 0L;
-		long num2 = 0L;
+		System.Collections.Generic.List<MissionInstance.GoalProgress> goalProgresses = new System.Collections.Generic.List<MissionInstance.GoalProgress>();
+		long currentTotal = 0L;
+		long targetTotal = 0L;
 		if (!IsComplete)
 		{
 			// Progress is the sum over all goals; for example goals 3/5 and 2/5 give 5/10 and a
 			// bar value of 0.5.
-			missionByProtoID.GetGoalProgress(protoDB, list);
-			for (int j = 0; j < list.Count; j++)
+			missionByProtoID.GetGoalProgress(protoDB, goalProgresses);
+			for (int j = 0; j < goalProgresses.Count; j++)
 			{
-				MissionInstance.GoalProgress goalProgress = list[j];
-				num += goalProgress.current;
-				num2 += goalProgress.target;
+				MissionInstance.GoalProgress goalProgress = goalProgresses[j];
+				currentTotal += goalProgress.current;
+				targetTotal += goalProgress.target;
 			}
 			// If all targets sum to zero, the float division yields NaN, or infinity for nonzero
 			// progress.
-			progressBar.value = (float)num / (float)num2;
+			progressBar.value = (float)currentTotal / (float)targetTotal;
 			// Caps the label so over-progress like 12 of 10 shows as 10/10.
-			progressLabel.text = Mathf.Min((float)num, (float)num2) + "/" + num2;
-			progressBarThumb.gameObject.SetActive(num > 0);
+			progressLabel.text = Mathf.Min((float)currentTotal, (float)targetTotal) + "/" + targetTotal;
+			progressBarThumb.gameObject.SetActive(currentTotal > 0);
 		}
 		if (IsComplete)
 		{
@@ -120,26 +120,26 @@ public class MissionsItemHub : MonoBehaviour
 			progressBarThumb.gameObject.SetActive(false);
 			actionButton.isClickEnabled = false;
 			infoButton.isClickEnabled = false;
-			UIWidget component = base.gameObject.GetComponent<UIWidget>();
-			if (component != null)
+			UIWidget widget = base.gameObject.GetComponent<UIWidget>();
+			if (widget != null)
 			{
-				component.alpha = 0.5f;
+				widget.alpha = 0.5f;
 			}
 			// Greys out every sprite and texture under the row so collected missions read as
 			// inactive.
-			UISprite[] componentsInChildren = GetComponentsInChildren<UISprite>();
-			for (int k = 0; k < componentsInChildren.Length; k++)
+			UISprite[] childSprites = GetComponentsInChildren<UISprite>();
+			for (int k = 0; k < childSprites.Length; k++)
 			{
-				componentsInChildren[k].Desaturated = true;
+				childSprites[k].Desaturated = true;
 			}
-			SmartUITexture[] componentsInChildren2 = GetComponentsInChildren<SmartUITexture>();
-			for (int l = 0; l < componentsInChildren2.Length; l++)
+			SmartUITexture[] childTextures = GetComponentsInChildren<SmartUITexture>();
+			for (int l = 0; l < childTextures.Length; l++)
 			{
-				componentsInChildren2[l].Desaturated = true;
+				childTextures[l].Desaturated = true;
 			}
 			flavorTexture.Desaturated = true;
 		}
-		else if (num >= num2)
+		else if (currentTotal >= targetTotal)
 		{
 			actionButtonLabel.text = localizationManager.T("tf_achievement_collect_label");
 			actionButtonSprite.spriteName = GoldButtonSpriteName;
