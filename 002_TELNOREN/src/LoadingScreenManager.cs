@@ -188,8 +188,7 @@ public class LoadingScreenManager
 		if (json == null || json.IsEmpty) { return -1; }
 		int curIndex = GetCurrentScreenIndex(category);
 		// Examples: with size 3, index 2 wraps to 0 and index -1 becomes 0.
-		int nextIndex = (curIndex + 1) % json.Size;
-		return nextIndex;
+		return (curIndex + 1) % json.Size;
 	}
 
 	public ScreenParams GetAssetInfoForCategory(string category)

@@ -1997,8 +1997,7 @@ public static class LocalJson
 			// After the header has been hashed, hash the root offset
 			hash = FnvHash32UInt (rootOffset, hash);
 			// After root offset has been hashed, hash the rest of the file
-			uint hashStep3 = FnvHash32Data (buff, (int)rootOffset, buff.Length - (int)rootOffset, hash);
-			return hashStep3;
+			return FnvHash32Data (buff, (int)rootOffset, buff.Length - (int)rootOffset, hash);
 		}
 		
 		// Generates a union of strings used by the json, and maps
@@ -2299,8 +2298,7 @@ public static class LocalJson
 			if (computedFileHash != fileHash) {
 				throw new CompilerException("File hashes do not match");
 			}
-			Value obj = new CompiledValue(data, (int)rootOffset);
-			return obj;
+			return new CompiledValue(data, (int)rootOffset);
 		}
 		
 		// Used internally to read from a data buffer
@@ -2715,8 +2713,7 @@ public static class LocalJson
 						// The offset table follows the count field, whose width is offsetSize.
 						// Element i's offset sits at offset + offsetSize + 4*i.
 						int start = (int)BitConverter.ToUInt32(data, offset + offsetSize + (index * 4));
-						CompiledValue cv = new CompiledValue(data, start);
-						return cv;
+						return new CompiledValue(data, start);
 					}
 				}
 				return LocalJson.Factory.Null;
@@ -2758,8 +2755,7 @@ public static class LocalJson
 								// The value offset is the slot right after the key slot in the
 								// pair. A miss after scanning every pair returns Factory.Null.
 								int value = (int)BitConverter.ToUInt32(data, offset + offsetSize + ((i+1) * 4));
-								CompiledValue cv = new CompiledValue(data, value);
-								return cv;
+								return new CompiledValue(data, value);
 							}
 						}
 					}

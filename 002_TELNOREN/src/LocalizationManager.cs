@@ -210,8 +210,7 @@ public class LocalizationManager {
     /// </summary>
     /// <returns>The list of available languages.</returns>
     public List<string> GetAvailableLanguages() {
-        List<string> list = new List<string>(_localizedTextToLanguageMapping.Keys);
-        return list;
+        return new List<string>(_localizedTextToLanguageMapping.Keys);
     }
 
     private string Concat(params string[] args) {

@@ -952,8 +952,7 @@ public class MapStateManager
   {
     int totalBattles = GetTotalBattlesOnMap(map, MapNodeType.PvE);
     int battlesComplete = GetTotalBattlesCompleteOnMap(map, MapNodeType.PvE);
-    float percentComplete = (float)battlesComplete / (float)totalBattles;
-    return percentComplete;
+    return (float)battlesComplete / (float)totalBattles;
   }
   
   public int GetTotalBattlesOnMap(MapPrototype map, MapNodeType nodeType)
@@ -1023,8 +1022,7 @@ public class MapStateManager
   {
     int totalBattles = GetTotalBattlesOnMap(map, MapNodeType.PvE);
     int battlesComplete = GetPreviousTotalBattlesCompleteOnMap(map, MapNodeType.PvE);
-    float percentComplete = (float)battlesComplete / (float)totalBattles;
-    return percentComplete;
+    return (float)battlesComplete / (float)totalBattles;
   }
   
   public static List<string> GetBattleIdsOnNode(MapPrototype map, string nodeId)

@@ -281,8 +281,7 @@ public class AvailableHeroClaimMessage : BaseMessage
     public override string ToBody(RalveRen app)
     {
         string name = app.GetProtoDB().GetPrototype<CharacterPrototype>(Hero).name;
-        string message = app.GetLocalizationManager().T("tf_hero_now_claimed", "heroName", name);
-        return message;
+        return app.GetLocalizationManager().T("tf_hero_now_claimed", "heroName", name);
     }
 
     public override void Init(Value v)

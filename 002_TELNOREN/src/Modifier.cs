@@ -199,8 +199,7 @@ public abstract class Modifier
 
 	public string GetSubType()
 	{
-		string subTypeValue = OnGetSubType();
-		return subTypeValue;
+		return OnGetSubType();
 	}
 
 	protected virtual string OnGetSubType()
@@ -214,8 +213,7 @@ public abstract class Modifier
 	/// <returns>The value.</returns>
 	public float GetValue()
 	{
-		float value = OnGetValue();
-		return value;
+		return OnGetValue();
 	}
 
 	/// <summary>

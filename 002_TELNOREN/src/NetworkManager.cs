@@ -27,8 +27,7 @@ public class NetworkManager : IManagedLifespan, IAlvitiaEventHandler {
 	public long ToUnixTime( DateTime time ) {
 		var s = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 		// Casting to long truncates toward zero, dropping any fractional second.
-		long secs = (long)(time - s).TotalSeconds;
-		return secs;
+		return (long)(time - s).TotalSeconds;
 	}
 
 	public DateTime FromUnixTime( long time ) {
@@ -95,8 +94,7 @@ public class NetworkManager : IManagedLifespan, IAlvitiaEventHandler {
 	public bool IsNetworkReachable {
 		get {
 			AlvitiaReachability reachability = _inet.NetworkReachability;
-			bool reachable = ((reachability != AlvitiaReachability.NotReachable) && (reachability != AlvitiaReachability.Unknown));
-			return reachable;
+			return ((reachability != AlvitiaReachability.NotReachable) && (reachability != AlvitiaReachability.Unknown));
 		}
 	}
 
@@ -541,8 +539,7 @@ public class NetworkManager : IManagedLifespan, IAlvitiaEventHandler {
 
 	public string SocialPlatformUsername {
 		get {
-			string username = (IsSocialPlatformAuthenticated) ? Social.localUser.userName : string.Empty;
-			return username;
+			return (IsSocialPlatformAuthenticated) ? Social.localUser.userName : string.Empty;
 		}
 	}
 

@@ -203,8 +203,7 @@ OutpostManager
 
   public BattleInstance GetBattleInstanceById(string battleID)
   {
-    BattleInstance battleInstance = _battleInstances.Find(x => x.ID == battleID);
-    return battleInstance;
+    return _battleInstances.Find(x => x.ID == battleID);
   }
 
   // search for targets
@@ -321,16 +320,14 @@ OutpostManager
     BattleSpecialConditionsData.BattleSpecialConditions conditions = data.GetBattleSpecialConditions(battleProtoId);
     // A copy is returned, so callers can change the list without altering the shared condition
     // data. No conditions gives an empty list, never null.
-    List<GameCondition> requirements = (conditions != null) ? new List<GameCondition>(conditions.Requirements) : new List<GameCondition>();
-    return requirements;
+    return (conditions != null) ? new List<GameCondition>(conditions.Requirements) : new List<GameCondition>();
   }
 
   public List<GameCondition> GetBattleRestrictions(string battleProtoId)
   {
     BattleSpecialConditionsData data = _app.GetProgressionDataManager().BattleSpecialConditionsData;
     BattleSpecialConditionsData.BattleSpecialConditions conditions = data.GetBattleSpecialConditions(battleProtoId);
-    List<GameCondition> restrictions = (conditions != null) ? new List<GameCondition>(conditions.Restrictions) : new List<GameCondition>();
-    return restrictions;
+    return (conditions != null) ? new List<GameCondition>(conditions.Restrictions) : new List<GameCondition>();
   }
 
   public List<IStatusEffect> GetBattleAttackerEffects(string battleProtoId)

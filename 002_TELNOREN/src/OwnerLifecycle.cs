@@ -35,7 +35,6 @@ public class OwnerLifecycle : Lifecycle
     {
         DebugUtils.Assert(instance.owner != null, "OwnerLifecycle: Owner property is not set");
 
-        bool result = !instance.owner.IsDead;
-        return result;
+        return !instance.owner.IsDead;
     }
 }

@@ -104,8 +104,7 @@ public class PhaseDownloadVersionedFiles : Phase
             return x.taskName == name;
         });        
         
-        VersionedFileTask retVal = (index < 0 ? null : taskList[index]);
-        return retVal;
+        return (index < 0 ? null : taskList[index]);
     }
 
     /// <summary>

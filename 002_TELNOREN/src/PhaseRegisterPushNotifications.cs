@@ -63,8 +63,7 @@ public class PhaseRegisterPushNotifications : Phase, IEventListener
     {
         // Finishes at once without waiting for the token, so the server call can finish after this
         // phase is gone.
-        Phase.PhaseResponse result = Phase.PhaseResponse.Finished;
-        return result;
+        return Phase.PhaseResponse.Finished;
     }
 
     //----------------------------------------------------

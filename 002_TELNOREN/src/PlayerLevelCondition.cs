@@ -42,8 +42,7 @@ public class PlayerLevelCondition : GameCondition
 
 	public override bool Evaluate(Profile profile, List<CharacterInstance> team, EvaluationSemanticType evaluationSemantic)
 	{
-		bool result = Helpers.CheckConditionalValue(profile.ProfileData.Level, _level, _condition);
-		return result;
+		return Helpers.CheckConditionalValue(profile.ProfileData.Level, _level, _condition);
 	}
 
 	/// <summary>

@@ -105,8 +105,7 @@ public class PriorityQueue<T> where T : System.IComparable<T>
     /// </summary>
     public T Peek()
     {
-        T queued = data[0];
-        return queued;
+        return data[0];
     }
 
     public int Count()

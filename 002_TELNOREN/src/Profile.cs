@@ -1112,8 +1112,7 @@ public class Profile : IProfile, IProfileController
 	{
 		long serverNow = ServerTime.Now;
 		long resultTime = GetUpgradeEndTime(upgradeName);
-		long timeRemaining = System.Math.Max(0, resultTime - serverNow);
-		return timeRemaining;
+		return System.Math.Max(0, resultTime - serverNow);
 	}
 
 	//used for upgrade structures
@@ -1132,8 +1131,7 @@ public class Profile : IProfile, IProfileController
 		long hours = timeRemaining / 3600;
 		long minutes = (timeRemaining % 3600) / 60;
 		long seconds = (timeRemaining % 3600) % 60;
-		string timeString = string.Format("{0:00}:{1:00}:{2:00}", hours, minutes, seconds);
-		return timeString;
+		return string.Format("{0:00}:{1:00}:{2:00}", hours, minutes, seconds);
 	}
 
 	#endregion

@@ -101,14 +101,12 @@ public class PvPNodeManager
 	/// </summary>
 	public PvPNodeInstance FindNode(SuperteamInstance superteam)
 	{
-		PvPNodeInstance pvpNodeWithNoteam = _nodes.Find(x => x.SuperteamId == superteam.Index && x.Abandoned == false);
-		return pvpNodeWithNoteam;
+		return _nodes.Find(x => x.SuperteamId == superteam.Index && x.Abandoned == false);
 	}
 
 	public PvPNodeInstance FindNode(string campaignId, string mapId, string nodeId)
 	{
-		PvPNodeInstance pvpNode = _nodes.Find(x => x.CampaignId == campaignId && x.MapId == mapId && x.NodeId == nodeId);
-		return pvpNode;
+		return _nodes.Find(x => x.CampaignId == campaignId && x.MapId == mapId && x.NodeId == nodeId);
 	}
 
 	public BattleInstance GetBattleForNode(PvPNodeInstance pvpNodeData)
@@ -118,8 +116,7 @@ public class PvPNodeManager
 		string mapId = pvpNodeData.MapId;
 
 		List<BattleInstance> battleInstances = _profile.OutpostManager.BattleInstances;
-		BattleInstance battleInstance = battleInstances.Find( x => x.CampaignID == campaignId && x.MapID == mapId && x.NodeID == nodeId );
-		return battleInstance;
+		return battleInstances.Find( x => x.CampaignID == campaignId && x.MapID == mapId && x.NodeID == nodeId );
 	}
 
 	/// <summary>
