@@ -34,8 +34,8 @@ public class ParentAbilityHitResultRequirement : Requirement
     {
       // The list comes from a shared pool and must go back through PutCombatantList on every path,
       // or the pool leaks.
-      List<CombatantInstance> str = CombatUtils.GetCombatantList();
-      CombatSimHelpers.GetTargetsFromExecInfo(execInfo, CombatAbility.AbilityTargetType.ParentAbilityHit, str);
+      List<CombatantInstance> targets = CombatUtils.GetCombatantList();
+      CombatSimHelpers.GetTargetsFromExecInfo(execInfo, CombatAbility.AbilityTargetType.ParentAbilityHit, targets);
 
       // The assert only checks in debug builds; an empty stack still throws when Peek is called
       // below.
@@ -45,15 +45,15 @@ public class ParentAbilityHitResultRequirement : Requirement
       {
         case AbilityExecutionResultType.CriticalHit:
           // Only the most recent hit list on the stack is searched for a critical.
-          int num = execInfo.targetHitList.Peek().FindIndex((TargetHitInfo x) => {return x.Result == AbilityExecutionResultType.CriticalHit;});
-          result = (num >= 0) && (str.Count > 0);
+          int critIndex = execInfo.targetHitList.Peek().FindIndex((TargetHitInfo x) => {return x.Result == AbilityExecutionResultType.CriticalHit;});
+          result = (critIndex >= 0) && (targets.Count > 0);
           break;
         case AbilityExecutionResultType.Hit:
-          result = (str.Count > 0);
+          result = (targets.Count > 0);
           break;
         case AbilityExecutionResultType.Miss:
           // A miss passes only when the parent ability reached no targets at all.
-          result = (str.Count == 0);
+          result = (targets.Count == 0);
           break;
         default:
           // Any other result type, such as one added to the enum later, always fails the
@@ -62,7 +62,7 @@ public class ParentAbilityHitResultRequirement : Requirement
           break;
       }
 
-      CombatUtils.PutCombatantList(str);
+      CombatUtils.PutCombatantList(targets);
     }
 
     return result;
