@@ -114,8 +114,7 @@ public class MissionsItemHub : MonoBehaviour
 			actionButton.SetSpriteName(UIAnimationUtils.SpriteName_ButtonNormal);
 			// Complete border is chosen only when BorderImageOverride is set, yet
 			// BorderCompleteImageOverride is the value used.
-			string text = ((!string.IsNullOrEmpty(prototype.BorderImageOverride)) ? prototype.BorderCompleteImageOverride : "cell_mission_complete");
-			cellBGLeft.spriteName = text;
+			cellBGLeft.spriteName = ((!string.IsNullOrEmpty(prototype.BorderImageOverride)) ? prototype.BorderCompleteImageOverride : "cell_mission_complete");
 			progressLabel.text = string.Empty;
 			progressBarThumb.gameObject.SetActive(false);
 			actionButton.isClickEnabled = false;
@@ -145,8 +144,7 @@ public class MissionsItemHub : MonoBehaviour
 			actionButtonSprite.spriteName = GoldButtonSpriteName;
 			actionButton.normalSprite = GoldButtonSpriteName;
 			actionButton.hoverSprite = GoldButtonSpriteName;
-			string text2 = ((!string.IsNullOrEmpty(prototype.BorderImageOverride)) ? prototype.BorderCompleteImageOverride : "cell_mission_complete");
-			cellBGLeft.spriteName = text2;
+			cellBGLeft.spriteName = ((!string.IsNullOrEmpty(prototype.BorderImageOverride)) ? prototype.BorderCompleteImageOverride : "cell_mission_complete");
 			// Collecting is only queued as an event; the row itself does not change state until
 			// the list is redrawn.
 			EventDelegate.Add(actionButton.onClick, delegate
@@ -161,8 +159,7 @@ public class MissionsItemHub : MonoBehaviour
 		{
 			actionButtonLabel.text = localizationManager.T("tf_achievement_in_progress_label");
 			actionButton.SetSpriteName(UIAnimationUtils.SpriteName_ButtonNormal);
-			string text3 = ((!string.IsNullOrEmpty(prototype.BorderImageOverride)) ? prototype.BorderImageOverride : "cell_mission");
-			cellBGLeft.spriteName = text3;
+			cellBGLeft.spriteName = ((!string.IsNullOrEmpty(prototype.BorderImageOverride)) ? prototype.BorderImageOverride : "cell_mission");
 			if (!string.IsNullOrEmpty(prototype.FillBarProgressOverride))
 			{
 				progressForeground.spriteName = prototype.FillBarProgressOverride;
