@@ -151,8 +151,8 @@ public class LevelUpWidgetVH : MonoBehaviour, IEventListener
 	public void UpdateLegendaryBackGround()
 	{
 		HeroRankUpController heroRankUpUc = RalveRen.Instance.GetHeroRankUpController();
-		bool a = heroRankUpUc.IsALegend(_characterProtoId, _profile);
-		int index = (a) ? _indexLegendBackGroundSprite : _indexHeroBackGroundSprite;
+		bool isLegend = heroRankUpUc.IsALegend(_characterProtoId, _profile);
+		int index = (isLegend) ? _indexLegendBackGroundSprite : _indexHeroBackGroundSprite;
 
 		// Index 1 is used for legends and index 0 (the default int) otherwise, so spriteName needs
 		// at least two entries.

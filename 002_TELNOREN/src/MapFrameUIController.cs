@@ -191,8 +191,8 @@ public class MapFrameUIController : UIElement, IEventListener
 		{
 			// Event data true means snap instantly (-1); missing or false animates over 0.5
 			// seconds.
-			bool w = (e.GetData() != null) ? (bool)e.GetData() : false;
-			SlideIn(w ? -1 : 0.5f);
+			bool snapInstantly = (e.GetData() != null) ? (bool)e.GetData() : false;
+			SlideIn(snapInstantly ? -1 : 0.5f);
 		}
 		else if (name == MapManager.MapNodeUnfocusEventName)
 		{
