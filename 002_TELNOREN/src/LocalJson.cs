@@ -2738,7 +2738,7 @@ public static class LocalJson
 					// The salt is read from the file header, so the lookup hash matches the one
 					// stored in the string table.
 					uint hash = BitConverter.ToUInt32(data, Compiler.StringHashSaltPosition);
-					uint stringHash = Compiler.FnvHash32String(key, (uint)hash);
+					uint stringHash = Compiler.FnvHash32String(key, hash);
 					int count = Size * 2;
 					for (int i = 0;i < count; i += 2) {
 						int start = (int)BitConverter.ToUInt32(data, offset + offsetSize + (i * 4));

@@ -121,7 +121,7 @@ public class LocalizationManager {
     /// <param name="param">Loaded callback.</param>
     void OnLocalizedTextMappingJsonLoaded(AssetHandle<TextAsset> assetHandle, object param) {
         _loadingMappingFile = false;
-        var asset = assetHandle.asset as TextAsset;
+        var asset = assetHandle.asset;
         Json.Value v = Json.Parser.Parse(asset.text);
 
         // Clear before adding because Dictionary.Add throws on a duplicate key, which a reload

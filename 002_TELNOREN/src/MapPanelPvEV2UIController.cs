@@ -308,7 +308,7 @@ public class MapPanelPvEV2UIController : UIElement, IEventListener
             long cAmount = profile.GetCurrency(c.Type);
             // cAmount / c.Value is integer division before flooring: 250 owned at 100 each gives
             // 2. A zero Value would throw.
-            int maxCAutoResolve = (int)Mathf.FloorToInt(cAmount / c.Value);
+            int maxCAutoResolve = Mathf.FloorToInt(cAmount / c.Value);
             if (maxAutoResolve > maxCAutoResolve)
             {
                 maxAutoResolve = maxCAutoResolve;
@@ -319,7 +319,7 @@ public class MapPanelPvEV2UIController : UIElement, IEventListener
         foreach (Currency c in autoCost)
         {
             long cAmount = profile.GetCurrency(c.Type);
-            int maxCAutoResolve = (int)Mathf.FloorToInt(cAmount / c.Value);
+            int maxCAutoResolve = Mathf.FloorToInt(cAmount / c.Value);
             if (maxAutoResolve > maxCAutoResolve)
             {
                 maxAutoResolve = maxCAutoResolve;
@@ -487,7 +487,7 @@ public class MapPanelPvEV2UIController : UIElement, IEventListener
         if (firstTimeReward)
         {
             // First-time rewards get a copy of the firstDrop template placed on top of their icon.
-            GameObject newHighlight = GameObject.Instantiate(firstDrop) as GameObject;
+            GameObject newHighlight = GameObject.Instantiate(firstDrop);
             newHighlight.transform.SetParent(helper.gameObject.transform);
             newHighlight.transform.localPosition = Vector3.zero;
             newHighlight.transform.localScale = Vector3.one;

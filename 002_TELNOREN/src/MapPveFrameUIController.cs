@@ -271,7 +271,7 @@ public class MapPveFrameUIController : MapFrameUIController
 
         if (t == null)
         {
-            GameObject go = GameObject.Instantiate(ChapterIcon) as GameObject;
+            GameObject go = GameObject.Instantiate(ChapterIcon);
             go.name = name;
             go.transform.SetParent(ChapterGrid.gameObject.transform);
             go.transform.localScale = Vector3.one;

@@ -174,7 +174,7 @@ public class MarketCardManager : MonoBehaviour
                 targetTransform.localScale = Vector3.one;
                 // The animation controller is added at runtime because the source object may not
                 // carry one; it is loaded before the idle action is forced.
-                CharacterAnimationController control = targetObject.AddComponent<CharacterAnimationController>() as CharacterAnimationController;
+                CharacterAnimationController control = targetObject.AddComponent<CharacterAnimationController>();
                 control.Load();
                 control.ForceAction(AnimationAction.IdleHeroic);
 

@@ -16,7 +16,7 @@ public static class PerformerFactory
                                                               typeof(GameObject)) as GameObject;
             GameObject performerObj = Object.Instantiate(baseTacticalPerformer,
                                                          Vector3.zero,
-                                                         Quaternion.identity) as GameObject;
+                                                         Quaternion.identity);
 
             TacticalPerformer tacticalPerformer = performerObj.GetComponent<TacticalPerformer>();
             performerObj.name = name + "_" + performerObj.name;

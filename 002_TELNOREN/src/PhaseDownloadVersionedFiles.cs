@@ -226,7 +226,7 @@ public class PhaseDownloadVersionedFiles : Phase
         {
             // A random query value makes every request URL unique, so caches between the client
             // and the server cannot serve an old copy.
-            cacheBuster = "?t=" + UnityEngine.Random.Range((int)0, int.MaxValue);
+            cacheBuster = "?t=" + UnityEngine.Random.Range(0, int.MaxValue);
         }
         
         // -1 means "not read". The server check below relies on this exact value.

@@ -130,7 +130,7 @@ public class PhaseDownloadVersionedManifests : Phase
         string cacheBuster = string.Empty;
         if (dataURL.StartsWith("http"))
         {
-            cacheBuster = "?t=" + UnityEngine.Random.Range((int)0, int.MaxValue);
+            cacheBuster = "?t=" + UnityEngine.Random.Range(0, int.MaxValue);
         }
 
         string currentVersion = _app.GetVersion(versionName);

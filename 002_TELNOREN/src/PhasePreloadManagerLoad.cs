@@ -57,7 +57,7 @@ public class PhasePreloadManagerLoad : Phase, IEventListener
         _app.GetPreloadManager().Setup();
         // A stored value of -1 (PreloadLevelTerminated) means an earlier preload ran to the end,
         // so the collection list is not parsed again.
-        int preloadStatus = (int)_app.GetOptionsManager().GetIntSlow(PreloadPhaseOptionsKey, 0);
+        int preloadStatus = _app.GetOptionsManager().GetIntSlow(PreloadPhaseOptionsKey, 0);
 
 
         _preloadBundles = new List<string>();
@@ -162,7 +162,7 @@ public class PhasePreloadManagerLoad : Phase, IEventListener
                 // it has not yet finished.
                 if (options.GetBoolSlow(HAS_SEEN_MAP_2, false))
                 {
-                    int preloadStatus = (int)options.GetIntSlow(PreloadPhaseOptionsKey, 0);
+                    int preloadStatus = options.GetIntSlow(PreloadPhaseOptionsKey, 0);
                     if (preloadStatus > PreloadLevelTerminated)
                     {
                         _app.CoroutineRunner.StartCoroutine(Preload());   

@@ -225,7 +225,7 @@ public class PlayerLevelUpPopupHub : UIElement
 
 	public void SetupCard(PlayerLevelUpCard.LevelUpCardType cardType, Action onClickAction = null, UnlockableObjectsData.UnlockableObjectEntry unlockData = null)
 	{
-		GameObject card = Instantiate(cardTemplate) as GameObject;
+		GameObject card = Instantiate(cardTemplate);
 		card.SetActive(true);
 		card.transform.SetParent(cardGrid.transform);
 		card.transform.localPosition = Vector3.zero;
