@@ -82,7 +82,7 @@ public class MissionInstance {
 		long now = ServerTime.Now;
 		// Duration is in hours. Duration 2 with a change timestamp T ends at T + 7200 seconds. The
 		// result can be negative once expired.
-		long endTime = this._stateChangeTimestamp + prototype.Duration * 3600;
+		long endTime = this._stateChangeTimestamp + prototype.Duration * DateTimeSpanUtils.SecondsInHour;
 		return endTime - now;
 	}
 

@@ -1128,9 +1128,9 @@ public class Profile : IProfile, IProfileController
 	/// </summary>
 	public static string GetTimeRemainingString(long timeRemaining)
 	{
-		long hours = timeRemaining / 3600;
-		long minutes = (timeRemaining % 3600) / 60;
-		long seconds = (timeRemaining % 3600) % 60;
+		long hours = timeRemaining / DateTimeSpanUtils.SecondsInHour;
+		long minutes = (timeRemaining % DateTimeSpanUtils.SecondsInHour) / DateTimeSpanUtils.SecondsInMinute;
+		long seconds = (timeRemaining % DateTimeSpanUtils.SecondsInHour) % DateTimeSpanUtils.SecondsInMinute;
 		return string.Format("{0:00}:{1:00}:{2:00}", hours, minutes, seconds);
 	}
 
