@@ -168,9 +168,9 @@ public class MissionsHub : UIElement, IEventListener
 		}
 		else if (_app.GetGlobalConfig().enableFTUE)
 		{
-			string value;
-			_typesToCategory.TryGetValue(MissionTabType.StoryMissions, out value);
-			if (_app.GetMissionsController().IsFTUEMissionCompleted(value))
+			string storyCategory;
+			_typesToCategory.TryGetValue(MissionTabType.StoryMissions, out storyCategory);
+			if (_app.GetMissionsController().IsFTUEMissionCompleted(storyCategory))
 			{
 				TriggerBaneFTUE();
 			}
@@ -310,9 +310,9 @@ public class MissionsHub : UIElement, IEventListener
 	private void DrawItems()
 	{
 		ClearItems();
-		string value = null;
-		_typesToCategory.TryGetValue(_currentTab.tabType, out value);
-		List<MissionInstance> missions = _app.GetMissionsController().GetMissions(value);
+		string category = null;
+		_typesToCategory.TryGetValue(_currentTab.tabType, out category);
+		List<MissionInstance> missions = _app.GetMissionsController().GetMissions(category);
 		MissionManager missionManager = RalveRen.Instance.GetProfile().MissionManager;
 		ProtoDBManager protoDB = _app.GetProtoDB();
 		if (missions.Count > 0)
@@ -353,33 +353,33 @@ public class MissionsHub : UIElement, IEventListener
 			{
 				continue;
 			}
-			GameObject gameObject = UnityEngine.Object.Instantiate(templateHub.gameObject);
-			gameObject.SetActive(true);
-			gameObject.transform.parent = missionItems.transform;
-			gameObject.transform.localPosition = Vector3.zero;
-			gameObject.transform.localScale = Vector3.one;
-			MissionsItemHub component = gameObject.GetComponent<MissionsItemHub>();
-			component.Setup(_app, missionInstance.ProtoID, false);
-			_hubs.Add(component);
+			GameObject hubObject = UnityEngine.Object.Instantiate(templateHub.gameObject);
+			hubObject.SetActive(true);
+			hubObject.transform.parent = missionItems.transform;
+			hubObject.transform.localPosition = Vector3.zero;
+			hubObject.transform.localScale = Vector3.one;
+			MissionsItemHub itemHub = hubObject.GetComponent<MissionsItemHub>();
+			itemHub.Setup(_app, missionInstance.ProtoID, false);
+			_hubs.Add(itemHub);
 		}
 		HashSet<string> completedMissions = missionManager.CompletedMissions;
 		if (_currentTab.tabType == MissionTabType.DailyMissions)
 		{
 			// Dailies also list already-collected missions of the same category and enabled, drawn
 			// in the completed state.
-			foreach (string item in completedMissions)
+			foreach (string completedProtoID in completedMissions)
 			{
-				MissionPrototype prototype = protoDB.GetPrototype<MissionPrototype>(item);
-				if (!(prototype.Category != value) && prototype.IsEnabled >= 1)
+				MissionPrototype prototype = protoDB.GetPrototype<MissionPrototype>(completedProtoID);
+				if (!(prototype.Category != category) && prototype.IsEnabled >= 1)
 				{
-					GameObject gameObject2 = UnityEngine.Object.Instantiate(templateHub.gameObject);
-					gameObject2.SetActive(true);
-					gameObject2.transform.parent = missionItems.transform;
-					gameObject2.transform.localPosition = Vector3.zero;
-					gameObject2.transform.localScale = Vector3.one;
-					MissionsItemHub component2 = gameObject2.GetComponent<MissionsItemHub>();
-					component2.Setup(_app, item, true);
-					_hubs.Add(component2);
+					GameObject completedHubObject = UnityEngine.Object.Instantiate(templateHub.gameObject);
+					completedHubObject.SetActive(true);
+					completedHubObject.transform.parent = missionItems.transform;
+					completedHubObject.transform.localPosition = Vector3.zero;
+					completedHubObject.transform.localScale = Vector3.one;
+					MissionsItemHub completedItemHub = completedHubObject.GetComponent<MissionsItemHub>();
+					completedItemHub.Setup(_app, completedProtoID, true);
+					_hubs.Add(completedItemHub);
 				}
 			}
 		}
@@ -396,30 +396,30 @@ public class MissionsHub : UIElement, IEventListener
 	/// </summary>
 	public static int MissionItemSort(Transform x, Transform y)
 	{
-		MissionsItemHub component = x.gameObject.GetComponent<MissionsItemHub>();
-		MissionsItemHub component2 = y.gameObject.GetComponent<MissionsItemHub>();
-		if (component != null && component2 != null)
+		MissionsItemHub xHub = x.gameObject.GetComponent<MissionsItemHub>();
+		MissionsItemHub yHub = y.gameObject.GetComponent<MissionsItemHub>();
+		if (xHub != null && yHub != null)
 		{
-			if (component.IsComplete == component2.IsComplete)
+			if (xHub.IsComplete == yHub.IsComplete)
 			{
-				if (component.Tier == component2.Tier)
+				if (xHub.Tier == yHub.Tier)
 				{
-					UIProgressBar componentInChildren = x.gameObject.GetComponentInChildren<UIProgressBar>();
-					UIProgressBar componentInChildren2 = y.gameObject.GetComponentInChildren<UIProgressBar>();
-					if (componentInChildren != null && componentInChildren2 != null)
+					UIProgressBar xProgressBar = x.gameObject.GetComponentInChildren<UIProgressBar>();
+					UIProgressBar yProgressBar = y.gameObject.GetComponentInChildren<UIProgressBar>();
+					if (xProgressBar != null && yProgressBar != null)
 					{
-						if (componentInChildren.value == componentInChildren2.value)
+						if (xProgressBar.value == yProgressBar.value)
 						{
-							return component.SortOrder - component2.SortOrder;
+							return xHub.SortOrder - yHub.SortOrder;
 						}
-						return (!(componentInChildren.value > componentInChildren2.value)) ? 1 : (-1);
+						return (!(xProgressBar.value > yProgressBar.value)) ? 1 : (-1);
 					}
 					// Items without a progress bar are treated as equal here.
 					return 0;
 				}
-				return component2.Tier - component.Tier;
+				return yHub.Tier - xHub.Tier;
 			}
-			return (!component.IsComplete) ? (-1) : 1;
+			return (!xHub.IsComplete) ? (-1) : 1;
 		}
 		return 0;
 	}
@@ -491,13 +491,13 @@ public class MissionsHub : UIElement, IEventListener
 	private void TryDisplayDailyMissionTierPopup(MissionPrototype proto)
 	{
 		MissionManager missionManager = _app.GetProfile().MissionManager;
-		string value = null;
-		_typesToCategory.TryGetValue(MissionTabType.DailyMissions, out value);
+		string dailyCategory = null;
+		_typesToCategory.TryGetValue(MissionTabType.DailyMissions, out dailyCategory);
 		// The rollover popup appears only when a daily of a completed tier is collected and more
 		// dailies remain to show.
-		if (!(proto.Category != value) && missionManager.IsMissionTierCompleted(proto.Tier))
+		if (!(proto.Category != dailyCategory) && missionManager.IsMissionTierCompleted(proto.Tier))
 		{
-			List<MissionInstance> missions = _app.GetMissionsController().GetMissions(value);
+			List<MissionInstance> missions = _app.GetMissionsController().GetMissions(dailyCategory);
 			if (missions.Count > 0)
 			{
 				LocalizationManager localizationManager = _app.GetLocalizationManager();
