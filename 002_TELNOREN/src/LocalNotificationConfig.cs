@@ -51,12 +51,12 @@ public class LocalNotificationConfig
 		this.initialPriority = data["InitialPriority"].AsInt;
 		this.repeatPriority = data["RepeatPriority"].AsInt;
 		// This is the Unix epoch. Like the parsed times below, it is not converted to another zone.
-		TimeSpan timeSpan = new TimeSpan(new DateTime(1970, 1, 1).Ticks);
+		TimeSpan epoch = new TimeSpan(new DateTime(1970, 1, 1).Ticks);
 		if (data["StartTime"].IsString)
 		{
-			TimeSpan timeSpan2 = new TimeSpan(DateTime.Parse(data["StartTime"].AsString).Ticks);
+			TimeSpan startTime = new TimeSpan(DateTime.Parse(data["StartTime"].AsString).Ticks);
 			// A string time becomes seconds since the epoch. For example, "1970-01-02" gives 86400.
-			this.startTimestamp = (long)(timeSpan2 - timeSpan).TotalSeconds;
+			this.startTimestamp = (long)(startTime - epoch).TotalSeconds;
 		}
 		else
 		{
@@ -65,8 +65,8 @@ public class LocalNotificationConfig
 		}
 		if (data["EndTime"].IsString)
 		{
-			TimeSpan timeSpan3 = new TimeSpan(DateTime.Parse(data["EndTime"].AsString).Ticks);
-			this.endTimestamp = (long)(timeSpan3 - timeSpan).TotalSeconds;
+			TimeSpan endTime = new TimeSpan(DateTime.Parse(data["EndTime"].AsString).Ticks);
+			this.endTimestamp = (long)(endTime - epoch).TotalSeconds;
 		}
 		else
 		{
