@@ -102,10 +102,10 @@ public class MapPrototype : Prototype
   /// </summary>
   public static List<string> GetAllBattleIds(MapPrototype map)
   {
-    List<string> list = new List<string>();
+    List<string> battleIds = new List<string>();
     foreach (KeyValuePair<string, MapNode> node in map.Nodes)
-      list.AddRange((IEnumerable<string>) node.Value.Battles);
-    return list;
+      battleIds.AddRange((IEnumerable<string>) node.Value.Battles);
+    return battleIds;
   }
 
   private Dictionary<string, MapNode> _nodes;

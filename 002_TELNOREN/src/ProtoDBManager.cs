@@ -328,8 +328,8 @@ public class ProtoDBManager
         if (this._categoryIndex.TryGetValue(category, out index) && this._database[index] != null)
         {
 			// Null for an unsupported category.
-			Dictionary<string, Prototype> dictionary = this._database[index];
-            proto = this.GetPrototype<T>(index, dictionary, protoLower);
+			Dictionary<string, Prototype> categoryDatabase = this._database[index];
+            proto = this.GetPrototype<T>(index, categoryDatabase, protoLower);
         }
 
         return proto;
@@ -405,15 +405,15 @@ public class ProtoDBManager
 			int index = -1;
 			if (this._categoryIndex.TryGetValue(category, out index))
 			{
-				Dictionary<string, Prototype> dictionary = this._database[index];
-				allProtos = new List<T>(dictionary.Count); // this gets in memory all the prototype category
+				Dictionary<string, Prototype> categoryDatabase = this._database[index];
+				allProtos = new List<T>(categoryDatabase.Count); // this gets in memory all the prototype category
 
 				string[] protoIds = this._categoryProtoIds[index];
 				// Ids here are the raw JSON keys, passed straight to the lowercase-keyed lookup
 				// without lowercasing.
 				for (int i = 0, iMax = protoIds.Length; i < iMax; i++)
 				{
-					allProtos.Add(this.GetPrototype<T>(index, dictionary, protoIds[i]));
+					allProtos.Add(this.GetPrototype<T>(index, categoryDatabase, protoIds[i]));
 				}
 				
 				this._categoryListCache.Add(new AllProtosInCategoryCacheItem
