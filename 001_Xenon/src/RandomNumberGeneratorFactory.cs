@@ -95,9 +95,7 @@ public sealed class RandomNumberGeneratorFactory
 				float x = UnityEngine.Mathf.Sin(theta)*UnityEngine.Mathf.Cos(phi);
 				float y = UnityEngine.Mathf.Sin(theta)*UnityEngine.Mathf.Sin(phi);
 				float z = UnityEngine.Mathf.Cos(theta);
-				UnityEngine.Vector3 v = new UnityEngine.Vector3(x,y,z) * UnityEngine.Mathf.Pow(Range(0f, 1f), 1f/3f);
-
-				return v;
+				return new UnityEngine.Vector3(x,y,z) * UnityEngine.Mathf.Pow(Range(0f, 1f), 1f/3f);
 			}
 		}
 
@@ -127,9 +125,7 @@ public sealed class RandomNumberGeneratorFactory
 
 				float x = UnityEngine.Mathf.Cos(angle);
 				float y = UnityEngine.Mathf.Sin(angle);
-				UnityEngine.Vector2 v = new UnityEngine.Vector2(x,y) * UnityEngine.Mathf.Sqrt(Range(0f, 1f));
-
-				return v;
+				return new UnityEngine.Vector2(x,y) * UnityEngine.Mathf.Sqrt(Range(0f, 1f));
 			}
 		}
 
@@ -152,10 +148,9 @@ public sealed class RandomNumberGeneratorFactory
 				// for matching the other rand generators, we need to duplicate their behaviour 
 				// unity random both produce float values between [0,1)
 				// NET and Mersenne produce values up to 2,147,483,647
-				int num = (int)(UnityEngine.Random.value * int.MaxValue); 
 				// Scaling by int.MaxValue puts Rand in the same non-negative int span as the other
 				// generators.
-				return num;
+				return (int)(UnityEngine.Random.value * int.MaxValue);
 			}
 		}
 
@@ -163,8 +158,7 @@ public sealed class RandomNumberGeneratorFactory
 		{
 			get
 			{
-				float num = UnityEngine.Random.value;
-				return num;
+				return UnityEngine.Random.value;
 			}
 		}
 
@@ -172,14 +166,12 @@ public sealed class RandomNumberGeneratorFactory
 		{
 			// The engine's int Range excludes max, as the base Range does; its float Range can
 			// return max.
-			int num = UnityEngine.Random.Range(min,max);
-			return num;
+			return UnityEngine.Random.Range(min,max);
 		}
 
 		public float Range(float min, float max)
 		{
-			float num = UnityEngine.Random.Range(min,max);
-			return num;
+			return UnityEngine.Random.Range(min,max);
 		}
 
 		/// The sphere is centered in local space. Max radius is 1.
@@ -188,8 +180,7 @@ public sealed class RandomNumberGeneratorFactory
 		{
 			get
 			{
-				UnityEngine.Vector3 v = UnityEngine.Random.insideUnitSphere;
-				return v;
+				return UnityEngine.Random.insideUnitSphere;
 			}
 		}
 
@@ -199,8 +190,7 @@ public sealed class RandomNumberGeneratorFactory
 		{
 			get
 			{
-				UnityEngine.Vector3 v = UnityEngine.Random.onUnitSphere;
-				return v;
+				return UnityEngine.Random.onUnitSphere;
 			}
 		}
 
@@ -210,8 +200,7 @@ public sealed class RandomNumberGeneratorFactory
 		{
 			get
 			{
-				UnityEngine.Vector2 v = UnityEngine.Random.insideUnitCircle;
-				return v;
+				return UnityEngine.Random.insideUnitCircle;
 			}
 		}
 
@@ -247,8 +236,7 @@ public sealed class RandomNumberGeneratorFactory
 		{
 			get
 			{
-				int num = _rand.Next();
-				return num;
+				return _rand.Next();
 			}
 		}
 
@@ -256,8 +244,7 @@ public sealed class RandomNumberGeneratorFactory
 		{
 			get
 			{
-				float num =(float)_rand.NextDouble();
-				return num;
+				return (float)_rand.NextDouble();
 			}
 		}
 
@@ -312,16 +299,12 @@ public sealed class RandomNumberGeneratorFactory
 
 			int range = max-min;
 			// Example: seed 7 in [0, 5) gives 7 % 5 + 0 = 2.
-			int num = (Rand % range)+min;
-
-			return num;
+			return (Rand % range)+min;
 		}
 
 		public override float Range(float min, float max)
 		{
-			float num = (max-min)*RandFloat + min;
-
-			return num;
+			return (max-min)*RandFloat + min;
 		}
 	}
 
@@ -344,20 +327,17 @@ public sealed class RandomNumberGeneratorFactory
 
 		public MersenneTwisterNumberGenerator()
 		{
-			int seed = System.Environment.TickCount;
-			Seed = seed;
+			Seed = System.Environment.TickCount;
 		}
 
 		static ulong MIXBITS(ulong u, ulong v)
 		{
-			ulong num = (((ulong) (u) & UMASK) | ((ulong) (v) & LMASK));
-			return num;
+			return (((ulong) (u) & UMASK) | ((ulong) (v) & LMASK));
 		}
 
 		static ulong TWIST(ulong u, ulong v)
 		{
-			ulong num = ((MIXBITS(u,v) >> 1) ^ ((v&1)==1 ? MATRIX_A : 0 ));
-			return num;
+			return ((MIXBITS(u,v) >> 1) ^ ((v&1)==1 ? MATRIX_A : 0 ));
 		}
 
 		void InitGenRand(ulong s)
@@ -471,16 +451,14 @@ public sealed class RandomNumberGeneratorFactory
 
 		int GenRandInt32()
 		{
-			ulong num = GenRand();
-			return (int)(0xffffffff & num);
+			return (int)(0xffffffff & GenRand());
 		}
 
 		int GenRandAbsInt32()
 		{
-			ulong num = GenRand();
 			// Dropping the top bit keeps Rand non-negative, which the base Range needs so the
 			// modulo lands in [0, max - min).
-			return (int)(0x7fffffff & num);
+			return (int)(0x7fffffff & GenRand());
 		}
 
 		public override int Seed
@@ -499,8 +477,7 @@ public sealed class RandomNumberGeneratorFactory
 		{
 			get
 			{
-				int num = GenRandAbsInt32();
-				return num;
+				return GenRandAbsInt32();
 			}
 		}
 
@@ -509,10 +486,9 @@ public sealed class RandomNumberGeneratorFactory
 			get
 			{
 				// convert to float 0. to 1.
-				int num = GenRandAbsInt32();
 				// Dividing a 31-bit value by 2^31 gives [0, 1); the largest value, 2147483647,
 				// maps just under 1.
-				return num/2147483648f;
+				return GenRandAbsInt32()/2147483648f;
 			}
 		}
 
