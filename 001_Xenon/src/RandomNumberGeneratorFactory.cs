@@ -332,7 +332,7 @@ public sealed class RandomNumberGeneratorFactory
 
 		static ulong MIXBITS(ulong u, ulong v)
 		{
-			return (((ulong) (u) & UMASK) | ((ulong) (v) & LMASK));
+			return ((u & UMASK) | (v & LMASK));
 		}
 
 		static ulong TWIST(ulong u, ulong v)
