@@ -62,12 +62,12 @@ public sealed class RandomNumberGeneratorFactory
 			if( min >= max )
 				return min;
 
-			int num = Rand;
+			int result = Rand;
 			// Example: min 5, max 8, Rand 10 gives 10 % 3 + 5 = 6; max itself is never returned
 			// while Rand is non-negative.
-			num = (num % (max-min)) + min;
+			result = (result % (max-min)) + min;
 
-			return num;
+			return result;
 		}
 
 		public virtual float Range(float min, float max)
@@ -75,11 +75,11 @@ public sealed class RandomNumberGeneratorFactory
 			if( min >= max )
 				return min;
 
-			float num = RandFloat;
+			float result = RandFloat;
 			// Example: min 2, max 6, RandFloat 0.25 gives 4 * 0.25 + 2 = 3.
-			num = (max-min)*num + min;
+			result = (max-min)*result + min;
 
-			return num;
+			return result;
 		}
 
 		/// The sphere is centered in local space. Max radius is 1.
@@ -285,10 +285,10 @@ public sealed class RandomNumberGeneratorFactory
 			{
 				// Example: seed 25 gives 0.25; seed 150 clamps to 1, and a negative seed clamps to
 				// 0.
-				float num = 0.01f*_rand;
-				num = UnityEngine.Mathf.Min(1f,num);
-				num = UnityEngine.Mathf.Max(0f,num);
-				return num;
+				float result = 0.01f*_rand;
+				result = UnityEngine.Mathf.Min(1f,result);
+				result = UnityEngine.Mathf.Max(0f,result);
+				return result;
 			}
 		}
 
@@ -437,16 +437,16 @@ public sealed class RandomNumberGeneratorFactory
 				NextState();
 			}
 
-			ulong num = state[next++];
+			ulong result = state[next++];
 
 			// Tempering spreads the state bits in the returned value; the stored state is left
 			// unchanged.
-			num ^= num>>11;
-			num ^= num<<7 & 0x9d2c5680;
-			num ^= num<<15 & 0xefc60000;
-			num ^= num>>18;
+			result ^= result>>11;
+			result ^= result<<7 & 0x9d2c5680;
+			result ^= result<<15 & 0xefc60000;
+			result ^= result>>18;
 
-			return num;
+			return result;
 		}
 
 		int GenRandInt32()
