@@ -78,9 +78,7 @@ namespace Xenon
         /// </summary>
         public static void CacheQualitySettingFromDataBundle(Value root)
         {
-            QualityDefines.QualitySetting SelectedQuality = DetermineQualitySetting(root);
-            
-            PlayerPrefs.SetString(QualityDefines.PlayerPrefKey, SelectedQuality.ToString());
+            PlayerPrefs.SetString(QualityDefines.PlayerPrefKey, DetermineQualitySetting(root).ToString());
         }
         
         /// <summary>
@@ -214,9 +212,7 @@ namespace Xenon
 
                     // Throws KeyNotFoundException if the profile's "Quality" string is not a known
                     // tier name, and throws if "Quality" is absent.
-                    QualityDefines.QualitySetting retVal = QualityDefines.QualityStringToEnumDictionary[profile["Quality"].AsString];
-
-                    return retVal;
+                    return QualityDefines.QualityStringToEnumDictionary[profile["Quality"].AsString];
                 }
             }            
 

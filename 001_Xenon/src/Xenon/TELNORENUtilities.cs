@@ -83,9 +83,7 @@ namespace Xenon
 				// cached.
 				using( AndroidJavaObject jActivity = UnityJavaClass.GetStatic<AndroidJavaObject>("currentActivity") )
 				{
-					string keyChainValue = UtilClass(JavaClasses.StorageSpaceUtil).CallStatic<string>("GetKeyChainValue", jActivity, GenerateGameKey(gameName, key));
-					
-					return keyChainValue;
+					return UtilClass(JavaClasses.StorageSpaceUtil).CallStatic<string>("GetKeyChainValue", jActivity, GenerateGameKey(gameName, key));
 				}
 			}
 			else
@@ -122,8 +120,7 @@ namespace Xenon
 		{
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				long freeSpace = UtilClass(JavaClasses.StorageSpaceUtil).CallStatic<long>("GetFreeSpace", external);
-				return freeSpace;
+				return UtilClass(JavaClasses.StorageSpaceUtil).CallStatic<long>("GetFreeSpace", external);
 			}
 			else
 			{
@@ -136,8 +133,7 @@ namespace Xenon
 		{
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				bool hasExternal = UtilClass(JavaClasses.StorageSpaceUtil).CallStatic<bool>("HasExternalStorage");
-				return hasExternal;
+				return UtilClass(JavaClasses.StorageSpaceUtil).CallStatic<bool>("HasExternalStorage");
 			}
 			else
 			{
@@ -190,12 +186,10 @@ namespace Xenon
 					// internal path is returned.
 					if (external)
 					{
-						string ext = UtilClass(JavaClasses.DataPathUtil).CallStatic<string>("GetExternalStoragePath", jActivity);
-						return ext;
+						return UtilClass(JavaClasses.DataPathUtil).CallStatic<string>("GetExternalStoragePath", jActivity);
 					}
 					
-					string internalPath = UtilClass(JavaClasses.DataPathUtil).CallStatic<string>("GetInternalStoragePath", jActivity);
-					return internalPath;
+					return UtilClass(JavaClasses.DataPathUtil).CallStatic<string>("GetInternalStoragePath", jActivity);
 				}
 			}
 			else
