@@ -34,8 +34,8 @@ namespace Xenon
             }
 
             // Then call it again later if something changed
-            GameObject AppManager = new GameObject("DownloadHandler");
-            DownloadHelper request = AppManager.AddComponent<DownloadHelper>();
+            GameObject downloadObject = new GameObject("DownloadHandler");
+            DownloadHelper request = downloadObject.AddComponent<DownloadHelper>();
             request.DownloadFile(QualityDefines.JsonFileLocation, FileDownloaded);
         }
 
