@@ -28,9 +28,8 @@ namespace TELNOREN {
             // An unparsable file is only asserted on; the loop then adds nothing.
             DebugUtils.Assert (config.IsEmpty == false, "EnvConfig failed to parse ", envConfigFilePath);
             config.ForeachObject (delegate (string name, Json.Value env) {
-                var serviceBag = GetEnvDetails (env);
                 // Dictionary.Add throws if the config repeats an environment name.
-                _endPointBag.Add (name, serviceBag);
+                _endPointBag.Add (name, GetEnvDetails (env));
             });
         }
 
@@ -92,8 +91,7 @@ namespace TELNOREN {
 
         private Json.Value GetEnvConfig (string envConfigFilePath) {
             // Reads the whole file synchronously; a missing file throws.
-            var materialsJsonStringContent = File.ReadAllText (envConfigFilePath);
-            return Json.Parser.Parse (materialsJsonStringContent);
+            return Json.Parser.Parse (File.ReadAllText (envConfigFilePath));
         }
         #endregion
     }

@@ -273,8 +273,7 @@ public class TendrilManager : IInputReceiver
 		// element.
 		while (--i >= 0 && foundElement == false)
 		{
-			bool found = _tcStack[i].ForLastUIElementDo(prefabId, (UIElementsManager.ElementController e) => { e.ReplaceData(newParam);});
-			foundElement = found;
+			foundElement = _tcStack[i].ForLastUIElementDo(prefabId, (UIElementsManager.ElementController e) => { e.ReplaceData(newParam);});
 		}
 
 		return foundElement;

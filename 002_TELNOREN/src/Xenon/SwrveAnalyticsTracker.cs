@@ -104,7 +104,6 @@ namespace Xenon
                             break;
                     };
 
-                    string counterCopy = counter;
                     Dictionary<string, string> properties = new Dictionary<string, string>();
                     // Adds all categories if isn't empty
                     if (!string.IsNullOrEmpty(kingdom))
@@ -132,7 +131,7 @@ namespace Xenon
                     properties.Add("v", value.ToString());
                     properties.Add("l", level.ToString());
                     properties.Add("data", data);
-                    SwrveComponent.Instance.SDK.NamedEvent(counterCopy, properties);
+                    SwrveComponent.Instance.SDK.NamedEvent(counter, properties);
                 }
             }
             catch (Exception e)

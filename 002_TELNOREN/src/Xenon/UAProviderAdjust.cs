@@ -119,10 +119,7 @@ namespace Xenon
         /// </summary>
         public static bool IsEnabled()
         {
-            bool isEnabled = false;
-            isEnabled = Adjust.isEnabled();
-
-            return isEnabled;
+            return Adjust.isEnabled();
         }
     }
 }
