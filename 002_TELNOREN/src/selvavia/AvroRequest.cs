@@ -220,8 +220,7 @@ namespace selvavia
                     //error condtion - were going to destroy the batch and report in console
                     Debug.LogWarning("Error in sending the batch requests!");
 
-                    var errorMsgs = avroJSON.SelectToken("Errors").ToString();
-                    Debug.LogWarning(errorMsgs);
+                    Debug.LogWarning(avroJSON.SelectToken("Errors").ToString());
                     m_failedSend = true;
                 }
 
@@ -258,16 +257,14 @@ namespace selvavia
                 errorMsg += m_responsePayload.httpCode.ToString();
                 Debug.LogWarning(errorMsg);                
 
-                string errorInReplyMsg = m_responsePayload.responseMsg;
-                Debug.LogWarning("Failure Msg: " + errorInReplyMsg);
+                Debug.LogWarning("Failure Msg: " + m_responsePayload.responseMsg);
 
                 m_failedSend = true;
             }
             else
             {
                 Debug.LogWarning("Unknown error!  Response Code: " + m_responsePayload.httpCode.ToString());
-                string errorInReplyMsg = m_responsePayload.responseMsg;
-                Debug.LogWarning("Failure Msg: " + errorInReplyMsg);
+                Debug.LogWarning("Failure Msg: " + m_responsePayload.responseMsg);
                 m_failedSend = true;
             }
         }

@@ -324,8 +324,7 @@ namespace selvavia
                 }
                 catch(Exception ex)
                 {
-                    string exMsg = ex.Message;
-                    Debug.LogWarning("Exception occurred: " + exMsg);
+                    Debug.LogWarning("Exception occurred: " + ex.Message);
                 }
             }
         }
@@ -352,8 +351,7 @@ namespace selvavia
             }
             catch (Exception ex)
             {
-                string exMsg = ex.Message;
-                Debug.LogWarning("Exception occurred: " + exMsg);
+                Debug.LogWarning("Exception occurred: " + ex.Message);
             }
 
             if (m_networkFailure) {
@@ -453,8 +451,7 @@ namespace selvavia
             }
             catch (Exception ex)
             {
-                string errMsg = ex.Message;
-                Debug.Log(errMsg);
+                Debug.Log(ex.Message);
                 yield break;
             }
             //adding some meta data for everyone...
