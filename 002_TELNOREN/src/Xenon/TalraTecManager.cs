@@ -59,7 +59,7 @@ namespace Xenon
             }
 
             //Turn const blob into Dictionary<string, object> for the wba
-            Dictionary<string, object> testData = new Dictionary<string, object>();
+            Dictionary<string, object> eventData = new Dictionary<string, object>();
             try
             {
                 // Field types are tested in order, so a value matching several checks is stored as
@@ -68,23 +68,23 @@ namespace Xenon
                 {
                     if (v.IsString)
                     {
-                        testData.Add(key, v.AsString);
+                        eventData.Add(key, v.AsString);
                     }
                     else if (v.IsFloat)
                     {
-                        testData.Add(key, v.AsFloat);
+                        eventData.Add(key, v.AsFloat);
                     }
                     else if (v.IsBoolean)
                     {
-                        testData.Add(key, v.AsBoolean);
+                        eventData.Add(key, v.AsBoolean);
                     }
                     else if (v.IsInt)
                     {
-                        testData.Add(key, v.AsInt);
+                        eventData.Add(key, v.AsInt);
                     }
                     else if (v.IsLong)
                     {
-                        testData.Add(key, v.AsLong);
+                        eventData.Add(key, v.AsLong);
                     }
                     else
                     {
@@ -108,7 +108,7 @@ namespace Xenon
             AvroWrapper.instance.SocialID = dataBlob["social_id"].AsString;
             AvroWrapper.instance.PlatformType = dataBlob["platform_type"].AsString;
             AvroWrapper.instance.InitializeBoilerplate = true;
-            AvroWrapper.instance.QueueAnalyticsEvent(testData);
+            AvroWrapper.instance.QueueAnalyticsEvent(eventData);
         }
 
         public void TrackCustomEvent(string counter, int value = 0,

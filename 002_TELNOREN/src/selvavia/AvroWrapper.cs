@@ -441,13 +441,13 @@ namespace selvavia
 
             //frame time to allow initialization to happen.  Keeping the values from coming in prematurely
 
-            RecordSchema avroRecord = null;
-            GenericRecord testRecord = null;
+            RecordSchema recordSchema = null;
+            GenericRecord eventRecord = null;
 
             try
             {
-                avroRecord = Schema.Parse(schemaDefinition) as RecordSchema;
-                testRecord = new GenericRecord(avroRecord);
+                recordSchema = Schema.Parse(schemaDefinition) as RecordSchema;
+                eventRecord = new GenericRecord(recordSchema);
             }
             catch (Exception ex)
             {
@@ -461,7 +461,7 @@ namespace selvavia
 
             // The fingerprint is computed from the parsed schema and must match the one supplied.
             // This catches a schema text that does not belong to its fingerprint.
-            long fingerprintTest = SchemaNormalization.ParsingFingerprint64(testRecord.Schema);
+            long fingerprintTest = SchemaNormalization.ParsingFingerprint64(eventRecord.Schema);
             //couple of things to check... that schema definition is correct and fingerprint is correct
             if (schemaFingerPrint != fingerprintTest)
             {
@@ -470,7 +470,7 @@ namespace selvavia
             }
 
             //get all of the fields in the schema
-            IList<Field> fieldList = testRecord.Schema.Fields;
+            IList<Field> fieldList = eventRecord.Schema.Fields;
 
             //see if it matches incoming event data
             foreach (Field singleField in fieldList)
@@ -481,7 +481,7 @@ namespace selvavia
                 if(eventData.TryGetValue(fieldName, out eventValue))
                 {
                     //everything checks out, going ahead and adding it to avro payload
-                    testRecord.Add(fieldName, eventValue);
+                    eventRecord.Add(fieldName, eventValue);
                 }
                 else
                 {
@@ -493,10 +493,10 @@ namespace selvavia
             ByteBufferOutputStream avroBuffer = new ByteBufferOutputStream();
             Avro.IO.Encoder avroEncoder = new BinaryEncoder(avroBuffer);
 
-            DefaultWriter avroWriter = new DefaultWriter(avroRecord);
+            DefaultWriter avroWriter = new DefaultWriter(recordSchema);
             
             try {
-                avroWriter.Write(testRecord, avroEncoder);
+                avroWriter.Write(eventRecord, avroEncoder);
             } catch (AvroException ex) {
                 Debug.LogWarning(ex.Message);
                 yield break;
@@ -507,10 +507,10 @@ namespace selvavia
             List<MemoryStream> bufferList = avroBuffer.GetBufferList();
             // Only the first buffer is read. An encoded record larger than that buffer would be
             // truncated here.
-            MemoryStream testStream = bufferList[0];
-            byte[] arrayByte = testStream.ToArray();
+            MemoryStream firstBuffer = bufferList[0];
+            byte[] recordBytes = firstBuffer.ToArray();
 
-            EncodeAvroPayload(schemaFingerPrint, arrayByte);
+            EncodeAvroPayload(schemaFingerPrint, recordBytes);
 
             yield break;
         }
