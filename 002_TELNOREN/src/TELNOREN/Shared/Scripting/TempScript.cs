@@ -212,7 +212,7 @@ namespace TELNOREN.Shared.Scripting
 			string filename = string.Format("temp-{0}.{1}", _random.Next(), IsNix ? "sh" : "bat");
 
 			TempFilePath = Path.Combine(Directory, filename);
-			string fileName = IsNix ? "bash" : "cmd.exe";
+			string interpreter = IsNix ? "bash" : "cmd.exe";
 
 			File.WriteAllText(TempFilePath, GenerateScript(Contents));
 
@@ -220,7 +220,7 @@ namespace TELNOREN.Shared.Scripting
 			//for helping me undersand how to properly do this!
 			Process process = new Process();
 			process.StartInfo.WorkingDirectory = Directory;
-			process.StartInfo.FileName = fileName;
+			process.StartInfo.FileName = interpreter;
 			// On Unix this gives a leading space and then the quoted path, for example `
 			// "dir/temp-1.sh"`. On Windows it gives `/c "dir\temp-1.bat"`, and cmd.exe exits once
 			// the script finishes.
