@@ -1,105 +1,129 @@
 using System;
-using System.IO;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
 using Json;
 
-#region Boolean related attribute handlers
-
-public class ValidateBoolean : ValidateElement
+/// <summary>
+/// Helpers shared by the data validation attributes: reading the values an element path names,
+/// finding a data source by name, and reporting problems.
+/// </summary>
+public static class DataValidationUtils
 {
-	public ValidateBoolean (string elementPath, bool nullable = false) : base(elementPath, nullable)
+	/// <summary>
+	/// What a validation run has loaded besides the record being checked: the loot tables that
+	/// internal references point at, and the asset manifest that asset names are checked against.
+	/// </summary>
+	public class InternalData
 	{
+		public List<Prototype> lootTables = new List<Prototype>();
+		public AssetManifest assetManifest;
 	}
 
-	public override bool Validate(object instance, Json.Value src, string fileName, ProtoDBManager protoDB, DataValidationUtils.InternalData internalData)
+	private static List<string> _errors = new List<string>();
+	private static Dictionary<string, DataSource> _sources;
+
+	/// <summary>
+	/// Every problem logged since the last ClearErrors, as "file: [type] message".
+	/// </summary>
+	public static List<string> Errors { get { return _errors; } }
+
+	public static void ClearErrors()
 	{
-		var values = DataValidationUtils.GetJsonElements(src, ElementPath);
-
-		bool isValid = true;
-
-		foreach (var jVal in values)
-		{
-			// A null value that is allowed is skipped; ValidateForNull sets isValid when a null is
-			// not allowed.
-			if (!ValidateForNull(jVal.AsString, fileName, ref isValid))
-				continue;
-
-			// Every value found at the path is checked, so one bad entry fails the whole file but
-			// checking continues.
-			if (!jVal.IsBoolean)
-			{
-				isValid = false;
-				DataValidationUtils.Log(fileName, "Invalid boolean value \"" + jVal.AsString + "\" at path \"" + ElementPath + "\"",
-				                        ValidationErrorType.InvalidBoolean);
-			}
-		}
-
-		return isValid;
-	}
-}
-
-#endregion
-
-#region Localization/String related attribute handlers
-
-public class ValidateLocStringElement : ValidateElement
-{
-	string _locCategory = string.Empty;
-	
-	public ValidateLocStringElement (string locCategory, string elementPath, bool nullable = false) : base(elementPath, nullable)
-	{
-		_locCategory = locCategory;
+		_errors.Clear();
 	}
 
 	/// <summary>
-	/// Loaded once and shared by every instance for the rest of the process; edits to the strings
-	/// file are not seen until a reload.
+	/// Records a problem found in a data file and writes it to the error log.
 	/// </summary>
-	static Json.Value _stringsFile = null;
-
-	public override bool Validate(object instance, Json.Value src, string fileName, ProtoDBManager protoDB, DataValidationUtils.InternalData internalData)
+	public static void Log(string fileName, string message, ValidationErrorType type)
 	{
-		bool isValid = true;
-		var elementValues = GetElementValues(src) ?? new string[] { null };
-		foreach (var element in elementValues)
-		{
-			if (!ValidateForNull(element, fileName, ref isValid))
-				continue;
-		
-			if (!ContainsLocString(element, _locCategory, fileName))
-				isValid = false;
-		}
-
-		return isValid;
+		string line = fileName + ": [" + type + "] " + message;
+		_errors.Add(line);
+		Debug.LogError(line);
 	}
 
-	static bool ContainsLocString(string elementName, string locCategory, string fileName)
+	/// <summary>
+	/// The values an element path names in a record. "/" steps into an object member
+	/// ("category/key"), "=>" steps into every element of an array and then into the member after
+	/// it ("Encounters=>IntroCameraPrefab"; "=>id" takes "id" of every element of the record itself).
+	/// An array found at the end of the path gives its elements. A member that is missing gives one
+	/// null value, so the result is never empty for a path without "=>".
+	/// </summary>
+	public static Json.Value[] GetJsonElements(Json.Value src, string path)
 	{
-		if (_stringsFile == null)
-		{	
-			var stringsPath = FileUtils.MakeFilePath(UnityEngine.Application.dataPath, "Data", "Strings_EN.txt");
-			using (StreamReader reader = new StreamReader (stringsPath)) 
+		List<Json.Value> current = new List<Json.Value>();
+		current.Add(src);
+
+		string[] steps = path.Split(new string[] { "=>" }, StringSplitOptions.None);
+		for (int s = 0; s < steps.Length; ++s)
+		{
+			if (s > 0)
 			{
-				_stringsFile = Parser.Parse (reader.ReadToEnd ());
+				current = ExpandArrays(current);
+			}
+
+			string step = steps[s];
+			if (step.Length == 0)
+			{
+				continue;
+			}
+
+			string[] members = step.Split('/');
+			List<Json.Value> next = new List<Json.Value>(current.Count);
+			for (int i = 0; i < current.Count; ++i)
+			{
+				Json.Value value = current[i];
+				for (int m = 0; m < members.Length; ++m)
+				{
+					value = value[members[m]];
+				}
+				next.Add(value);
+			}
+			current = next;
+		}
+
+		return ExpandArrays(current).ToArray();
+	}
+
+	/// <summary>
+	/// The data source declared under that name by a [DataSource] attribute on any class of the
+	/// game; null when none is.
+	/// </summary>
+	public static DataSource GetSourceByName(string name)
+	{
+		if (_sources == null)
+		{
+			_sources = new Dictionary<string, DataSource>();
+			foreach (Type type in typeof(DataValidationUtils).Assembly.GetTypes())
+			{
+				foreach (DataSource source in type.GetCustomAttributes(typeof(DataSource), false))
+				{
+					_sources[source.SourceName] = source;
+				}
 			}
 		}
 
-		// An empty strings file fails every key, and the error is logged again for each key.
-		if (_stringsFile.IsEmpty)
-		{
-			DataValidationUtils.Log("Strings_EN.txt", "Failed to load localization file", ValidationErrorType.Uncategorized);
-			return false;
-		}
+		DataSource found;
+		_sources.TryGetValue(name, out found);
+		return found;
+	}
 
-		// Keys are looked up as "<category>/<key>" in the English strings file.
-		var locElements = DataValidationUtils.GetJsonElements(_stringsFile, locCategory + "/" + elementName);
-		// Only the first match counts, and it must be a string value.
-		if (!locElements[0].IsString)
+	private static List<Json.Value> ExpandArrays(List<Json.Value> values)
+	{
+		List<Json.Value> result = new List<Json.Value>(values.Count);
+		for (int i = 0; i < values.Count; ++i)
 		{
-			DataValidationUtils.Log(fileName, "Loc element \"" + elementName + "\" not found in section \"" + locCategory + "\"", ValidationErrorType.Localization);
-			return false;
+			Json.Value value = values[i];
+			if (value.IsArray)
+			{
+				value.ForeachArray((int index, Json.Value element) => result.Add(element));
+			}
+			else
+			{
+				result.Add(value);
+			}
 		}
-		return true;
+		return result;
 	}
 }
-
-#endregion
