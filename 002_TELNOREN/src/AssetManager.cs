@@ -607,7 +607,6 @@ public class AssetManager
 			foreach(KeyValuePair<string, float> step in _progressScratchList)
 			{
 				string key = step.Key;
-				//fix for mobi 43987514
 				string bundlePath = _manifest.GetBundlePath(key, true, out version, out crc, out size, out local);
 				if(!_previouslySeenAssets.Contains(bundlePath))
 				{
