@@ -12,8 +12,8 @@ public class FindShardHub : MonoBehaviour
 	public UIWidget promo;
 
 	/// <summary>
-	/// Returns true only for find type "Shard", and in that case leaves the active state of the
-	/// object as it was.
+	/// Returns true and shows itself only when the find type is "Shard"; otherwise it hides and
+	/// returns false.
 	/// </summary>
 	public bool Setup(RalveRen app, FindFrameHubParam param)
 	{
@@ -55,6 +55,7 @@ public class FindShardHub : MonoBehaviour
 			{
 				controller.tapToUnlockButton.isEnabled = false;
 			}
+			gameObject.SetActive(true);
 			return true;
 		}
 		gameObject.SetActive(false);

@@ -271,6 +271,10 @@ public class HeroAndPvPJobsTests
 		string find = Play("call " + Tile("hero_vanguard") + " OnIconClicked", "wait 2", "call rankUpHub OnFindShards", "wait 2", "screen");
 		Assert.Contains("[FindFrameHub]", find);
 		Assert.Contains("title  label=\"First Contact\"", find);
+		// The shard header, hidden by a material's setup, shows again for a shard.
+		FindFrameHub frame = _game.Find("find.ui_16_9(Clone)").GetComponent<FindFrameHub>();
+		Assert.False(frame.shardHub.Setup(_game.App, new FindFrameHubParam { findType = "Material" }));
+		Assert.True(frame.shardHub.Setup(_game.App, frame.Param) && frame.shardHub.gameObject.activeSelf);
 		string map = Play("call FindElementFragment(Clone) OnClick", "wait 3", "screen");
 		Assert.Contains("[MapPveFrameUIController]", map);
 		Assert.Contains("[MapPanelPvEV2UIController]", map);
