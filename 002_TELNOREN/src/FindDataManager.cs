@@ -294,8 +294,7 @@ public class FindDataManager
       // Store
       StoreManagerV2 storeManager = _app.GetStoreManagerV2();
       // The loop runs backwards so that RemoveAt does not shift entries that have not been visited
-      // yet. Removing an entry changes the table's own list, and the removal lasts for later
-      // searches.
+      // yet. The entry is a copy (GetFindDataEntry), so a removal lasts only for this search.
       for (int i = entry.StoreOfferIDs.Count - 1; i >= 0; i--)
       {
         StoreManagerV2.StoreOffer product = storeManager.GetProduct(entry.StoreOfferIDs[i].LoottableID);
