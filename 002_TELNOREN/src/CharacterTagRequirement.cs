@@ -2,7 +2,7 @@ using System.Text;
 using System.Collections.Generic;
 
 /// <summary>
-/// Passes only when every target carries the configured tag string.
+/// Passes only when every target of the configured status carries the configured tag string.
 /// </summary>
 public class CharacterTagRequirement : Requirement
 {
@@ -36,9 +36,8 @@ public class CharacterTagRequirement : Requirement
         if (CanApply(execInfo))
         {
             List<CombatantInstance> combatants = CombatUtils.GetCombatantList();
-            // No alive-status filter is applied, so the stored TargetStatus has no effect on the
-            // result.
             CombatSimHelpers.GetTargetsFromExecInfo(execInfo, _targetType, combatants);
+            TargetUtils.FilterTargetsByAliveStatus(_targetStatus, combatants);
             
             // The loop ends early once one target fails; with no targets the result stays true.
             for(int i = 0; i < combatants.Count && retVal; ++i)
@@ -59,6 +58,7 @@ public class CharacterTagRequirement : Requirement
     protected override void OnLoad(Json.Value json)
     {
         _targetType = Json.Converter.AsEnum<CombatAbility.AbilityTargetType>(json["TargetType"]);
+        _targetStatus = Json.Converter.AsEnum<CombatAbility.TargetStatusType>(json["TargetStatus"]);
         _tag = json["Tag"].AsString;
     }
 

@@ -450,5 +450,26 @@ public class CombatRulesTests
 			EndTurn(striker, mystic, striker);
 			Assert.False(striker.IsStunned);
 		}
+
+		/// <summary>
+		/// A CharacterTagRequirement checks only the targets of its TargetStatus: a living enemy
+		/// without the tag fails one on living targets, not one on dead targets.
+		/// </summary>
+		[Fact]
+		public void ACharacterTagRequirementChecksOnlyTheTargetsOfItsStatus()
+		{
+			CombatantInstance striker = Combatant("proto_hero_striker", BattleManager.AttackerFactionID);
+			CombatantInstance vanguard = Combatant("proto_hero_vanguard", BattleManager.DefenderFactionID);
+			MoveExecutionInfo execInfo = new MoveExecutionInfo();
+			execInfo.Setup(striker, Both(striker, vanguard), vanguard, new List<MoveHistory>(), striker, striker, MoveExecutionType.Selected, false);
+			foreach (string status in new[] { "Alive", "Dead" })
+			{
+				Requirement villains = RequirementFactory.LoadRequirement(Json.Parser.Parse(
+					"{\"Type\":\"CharacterTagRequirement\",\"TargetType\":\"EnemyAOE\",\"TargetStatus\":\"" + status + "\",\"Tag\":\"villain\"}"));
+				Assert.Equal(status == "Dead", villains.MeetsRequirement(execInfo));
+			}
+		}
+
+}
 }
 }
