@@ -50,8 +50,6 @@ public class CharacterRank : MonoBehaviour
 
     public void SetupRank(int rank)
     {
-        // The incoming rank is overwritten, so "_1" is always the suffix searched for.
-        rank = 1;
         string rankNum = "_" + rank.ToString();
         Renderer[] renderers = base.transform.GetComponentsInChildren<Renderer>();
         for (int i = 0; i < renderers.Length; i++)

@@ -470,6 +470,31 @@ public class CombatRulesTests
 			}
 		}
 
+		/// <summary>A model's CharacterRank puts on its meshes the material of the rank it is given.</summary>
+		[Fact]
+		public void AModelWearsTheMaterialOfItsRank()
+		{
+			UnityEngine.GameObject model = new UnityEngine.GameObject("rank_model");
+			model.SetActive(false);
+			UnityEngine.GameObject body = new UnityEngine.GameObject("body");
+			body.transform.parent = model.transform;
+			UnityEngine.MeshRenderer renderer = body.AddComponent<UnityEngine.MeshRenderer>();
+			UnityEngine.Material[] materials = { new UnityEngine.Material((UnityEngine.Shader)null) { name = "body_rankMask_1" },
+				new UnityEngine.Material((UnityEngine.Shader)null) { name = "body_rankMask_2" } };
+			CharacterRank rank = model.AddComponent<CharacterRank>();
+			rank.rankMaterials = new[] { new CharacterRank.RankMaterial { mesh = "body", rankMaterials = materials } };
+			model.SetActive(true);
+			try
+			{
+				rank.SetupRank(2);
+				Assert.Same(materials[1], renderer.material);
+			}
+			finally
+			{
+				UnityEngine.Object.Destroy(model);
+			}
+		}
+
 }
 }
 }
