@@ -125,9 +125,8 @@ public class PerformancePlayerView : UnityEngine.MonoBehaviour, IEventListener
 		}
 		else
 		{
-			// Without force the head is not removed here; the negative ticker only shifts the
-			// frames Update compares.
-			_ticker = -1;
+			// Without force the head is kept where it is and only its playback stops.
+			enabled = false;
 		}
 	}
 

@@ -495,6 +495,36 @@ public class CombatRulesTests
 			}
 		}
 
-}
+		/// <summary>
+		/// A performance stopped without force stays where it stopped: it does not rewind and start
+		/// its nodes again (a frame-zero event node sets the forced-input flag).
+		/// </summary>
+		[Fact]
+		public void APerformanceStoppedWithoutForceDoesNotReplay()
+		{
+			BattleModel model = new BattleModel();
+			model.Setup(_game.App);
+			UnityEngine.GameObject performer = new UnityEngine.GameObject("performer");
+			PerformancePlayerView player = performer.AddComponent<PerformancePlayerView>();
+			player.Setup(model);
+			try
+			{
+				ChoreographyTimeline timeline = UnityEngine.ScriptableObject.CreateInstance<ChoreographyTimeline>();
+				timeline.Nodes.Add(ChoreographyNodeEvent.Create(0, ChoreographyNodeEvent.EventType.ForceInputDesired));
+				timeline.Nodes.Add(ChoreographyNodeEvent.Create(300, ChoreographyNodeEvent.EventType.UndoForceInputDesired));
+				player.Play(1, timeline, null, "performer", new List<string>(), false);
+				Assert.True(model.ChoreographyForceInputDesired);
+				model.ChoreographyForceInputDesired = false;
+				player.Stop();
+				Assert.False(_game.RunUntil(() => model.ChoreographyForceInputDesired, 2f));
+				Assert.True(player.IsPlaying);
+			}
+			finally
+			{
+				player.Teardown();
+				UnityEngine.Object.Destroy(performer);
+				model.Teardown();
+			}
+		}
 }
 }
