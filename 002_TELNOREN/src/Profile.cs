@@ -884,8 +884,7 @@ public class Profile : IProfile, IProfileController
 
 		int level = _profileData.Level + levelOffset;
 
-		// The level is compared against this currency's hard max, not a level count.
-		if(level <= 0 || level > GetCurrencyHardMax(type))
+		if(level <= 0 || level > _app.GetProgressionDataManager().HeroLevelCostData.PlayerMaxLevel)
 		{
 			return -1;
 		}

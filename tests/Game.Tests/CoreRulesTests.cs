@@ -95,6 +95,37 @@ public class CoreRulesTests
 		}
 	}
 
+	[Fact]
+	public void StaminaRefillsAtALevelAboveItsHardMax()
+	{
+		Profile profile = _game.App.GetProfile();
+		var account = _game.Server.Accounts.Find(profile.GetID());
+		HeroLevelCostData levels = _game.App.GetProgressionDataManager().HeroLevelCostData;
+		JsonNode served = _game.Server.Content.GameData("HeroLevelCost");
+		JsonObject table = (JsonObject)served.DeepClone();
+		JsonArray rows = (JsonArray)table["PlayerLevel"];
+		while (rows.Count < 40)
+		{
+			rows.Add(rows[rows.Count - 1].DeepClone()); // a 40-level table; Stamina's hard max stays 30
+		}
+		JsonObject user = (JsonObject)account.User.DeepClone();
+		user["ProfileData"]["Level"] = 35;
+		user["ProfileData"]["Currencies"]["Stamina"] = 5;
+		user["ProfileData"]["CurrenciesLastUpdate"]["Stamina"] = ServerTime.Now - 3 * 1800;
+		levels.ReloadData(Json.Parser.Parse(table.ToJsonString()));
+		profile.Load(Json.Parser.Parse(user.ToJsonString()));
+		try
+		{
+			Assert.Equal(10, profile.GetCurrencySoftMax(Currency.Stamina));
+			Assert.Equal(8, profile.GetCurrency(Currency.Stamina));
+		}
+		finally
+		{
+			levels.ReloadData(Json.Parser.Parse(served.ToJsonString()));
+			profile.Load(Json.Parser.Parse(account.User.ToJsonString()));
+		}
+	}
+
 	/// <summary>
 	/// The update gate: once the server's latest client version is above this build, the answers
 	/// to the store opened from the hub say so, and the game shows its update popup over the store.
