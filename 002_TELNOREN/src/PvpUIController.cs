@@ -114,13 +114,12 @@ public class PvpUIController {
 	}
 
 	/// <summary>
-	/// Sets the first reward's Amount to zero on the profile's own list object and then returns it.
+	/// A copy of the first reward with its Amount set to zero; the profile's reward keeps its amount.
 	/// </summary>
 	public Reward GetFirstCompletionReward() {
 		List<Reward> rewards = _profile.PvPMatchManager.CompletionRewards;
 		if(rewards.Count > 0) {
-			rewards[0].Amount = 0;
-			return rewards[0];
+			return new Reward { ID = rewards[0].ID, Type = rewards[0].Type, Rank = rewards[0].Rank, Amount = 0 };
 		}
 		return null;
 	}

@@ -64,6 +64,8 @@ public class HeroAndPvPJobsTests
 		Assert.Contains("playerName  label=\"Rival\"", Play("call watchtower.pvp_16_9(Clone) SelectTab Top", "wait 3", "screen"));
 		string versus = Play("call watchtower.pvp_16_9(Clone) SelectTab Matches", "wait 3", "call matchesTemplate(Clone) PlayBattle", "wait 3", "screen");
 		Assert.Contains("PlayerName  label=\"" + (string)User["PvPMatchData"]["matches"][0]["battleInstance"]["DefenderUserName"] + "\"", versus);
+		// The matches tab drew its streak reward; the profile's reward keeps its amount.
+		Assert.True(_game.App.GetProfile().PvPMatchManager.CompletionRewards[0].Amount > 0);
 		string result = Fight();
 		bool won = (bool)User["PvPMatchData"]["matches"][0]["cleared"];
 		Assert.Contains("titleLabel  label=\"" + (won ? "Victory!" : "Defeat") + "\"", result);
