@@ -48,8 +48,8 @@ public abstract class AbstractSocialPlatformManager : ISocialPlatformManager
 
 
 /// <summary>
-/// Every call is silently dropped while Play Games is not authenticated, and most callbacks are
-/// then never invoked.
+/// Every call but Authenticate is silently dropped while Play Games is not authenticated, and most
+/// callbacks are then never invoked.
 /// </summary>
 public class AndroidSocialPlatformManager : AbstractSocialPlatformManager
 {
@@ -76,12 +76,8 @@ public class AndroidSocialPlatformManager : AbstractSocialPlatformManager
 
     public override void Authenticate(ILocalUser user, Action<bool> callback)
     {
-        // Authenticate only forwards when the user is already signed in, so it cannot start a
-        // first sign-in and the callback is never run otherwise.
-        if (PlayGamesPlatform.Instance.IsAuthenticated())
-        {
-            PlayGamesPlatform.Instance.Authenticate(user, callback);
-        }
+        // Starts the sign-in when the user is not signed in yet; the callback gets its answer.
+        PlayGamesPlatform.Instance.Authenticate(user, callback);
     }
 
     public override IAchievement CreateAchievement()

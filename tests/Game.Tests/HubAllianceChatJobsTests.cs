@@ -384,6 +384,11 @@ public class HubAllianceChatJobsTests : IDisposable
 		Assert.True(_game.RunUntil(() => _game.InHub() && _game.Find("watchtower.ui_16_9(Clone)") != hub, 60f));
 		Assert.True(GooglePlayGames.PlayGamesPlatform.Instance.IsAuthenticated());
 		Assert.Equal(account, AccountId);
+		// Signed out, the achievements' social platform starts Play Games' sign-in and reports its answer.
+		GooglePlayGames.PlayGamesPlatform.Instance.SignOut();
+		bool signedIn = false;
+		SocialPlatformManagerFactory.CreateSocialPlatformManager().Authenticate(null, ok => signedIn = ok);
+		Do(() => signedIn, "call PlayGamesSignIn OnSignIn");
 
 		sound = _game.App.GetSoundManager().SoundEnabled;
 		Do(() => KTPlay.IsShowing && !_game.App.GetSoundManager().SoundEnabled, "call watchtower.ui_16_9(Clone) OnPressKTPlay");
