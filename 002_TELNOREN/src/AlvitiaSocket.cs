@@ -189,7 +189,7 @@ public sealed class AlvitiaSocket
 
 		state.onConnect = onConnect;
 
-		// Connection is async; State stays Connecting because OnConnect never changes it.
+		// Connection is async; OnConnect sets State to Connected or, on failure, Closed.
 		this._localSocket.BeginConnect(this._host.GetBaseURI(), host.port, new AsyncCallback(this.OnConnect), state);
 	}
 
@@ -347,12 +347,14 @@ public sealed class AlvitiaSocket
 		try
 		{
 			workSocket.EndConnect(ar);
+			this._state = AlvitiaSocketState.Connected;
 		}
 		catch (Exception)
 		{
+			this._state = AlvitiaSocketState.Closed;
 		}
 
-		// Runs even when EndConnect failed, so callers must check IsConnected.
+		// Runs even when EndConnect failed, so callers must check State or IsConnected.
 		if (state.onConnect != null)
 		{
 			state.onConnect();

@@ -56,6 +56,25 @@ public class NetworkLoginTests
 		}
 	}
 
+	/// <summary>A refused connect leaves the socket closed, not connecting, when its callback runs.</summary>
+	[Fact]
+	public void RefusedSocketConnectEndsClosed()
+	{
+		var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		listener.Start();
+		int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+		listener.Stop();
+
+		var engine = new AlvitiaSocketEngine();
+		engine.Setup();
+		AlvitiaSocketHandle handle = null;
+		var called = new System.Threading.ManualResetEventSlim();
+		engine.AcquireSocket(AlvitiaSocketAddressType.IPv4, AlvitiaSocketProtocolType.TCP, new AlvitiaHost { url = "127.0.0.1", port = port }, called.Set, ref handle);
+		Assert.True(called.Wait(TimeSpan.FromSeconds(20)), "the connect callback did not run");
+		Assert.Equal(AlvitiaSocketState.Closed, handle.Socket.State);
+		engine.Teardown();
+	}
+
 	private static AlvitiaNet StartNet(int gamePort)
 	{
 		string envConfig = Path.Combine(Path.GetTempPath(), "envConfig-" + Guid.NewGuid().ToString("N") + ".json");
