@@ -95,9 +95,8 @@ namespace TELNOREN
                         wrapper.CoroutineRunner = _coroutineRunner;
                         wrapper.SuccessCallBack = successCallBack;
                         wrapper.ErrorCallBack = errorCallBack;
-                        // Only configures the wrapper; nothing here registers or starts it, so
-                        // callers that ignore the return value do not see it sent from this
-                        // method.
+                        // Queued on the SDK, whose Update sends it in turn.
+                        _sdk.AddRequestsToQueue(wrapper);
                         return wrapper;
                 }
 
