@@ -146,8 +146,8 @@ namespace TELNOREN
             // returns.
             _endpointManager.PrepareEndpointDictionary(envConfigPath);
             _isServerRequestCompleted = true;
-            // The OS type is set to Android on every platform by this line.
-            _identity.OsType = "Android";
+            // The platform's name, as BaseApp.GetPlatformName gives it ("Android", "iOS", ...).
+            _identity.OsType = Application.platform == RuntimePlatform.IPhonePlayer ? "iOS" : Application.platform.ToString();
             _identity.DeviceModel = SystemInfo.deviceModel;
             // Falls back to the device model when the platform reports no device name.
             _identity.DeviceName = String.IsNullOrEmpty(SystemInfo.deviceName) ? SystemInfo.deviceModel : SystemInfo.deviceName;
