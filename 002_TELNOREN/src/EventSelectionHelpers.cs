@@ -526,7 +526,9 @@ public static class EventSelectionHelpers
     {
         public int Compare(CampaignMapPair a, CampaignMapPair b)
         {
-            return CampaignMapsTimeSortComparer(a, b);
+            // StableInsertionSort puts the greater item first, so the arguments are swapped to list
+            // upcoming entries first and the sooner change first.
+            return CampaignMapsTimeSortComparer(b, a);
         }
     }
 

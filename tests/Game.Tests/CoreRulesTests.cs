@@ -175,4 +175,20 @@ public class CoreRulesTests
 		Assert.True(count > 0);
 		Assert.Null(protoDB.GetPrototype<CurrencyPrototype>("Currency", "proto_currency_none"));
 	}
+
+	/// <summary>
+	/// The cached live-event list is sorted as the events' comparer orders them: upcoming before open,
+	/// the sooner change first, so its first entry is the one whose state changes next.
+	/// </summary>
+	[Fact]
+	public void CampaignMapsListUpcomingEventsFirstSoonestFirst()
+	{
+		long now = ServerTime.Now;
+		var open = new EventSelectionHelpers.CampaignMapPair { openTime = now - 100, closeTime = now + 1000 };
+		var soon = new EventSelectionHelpers.CampaignMapPair { openTime = now + 50, closeTime = now + 500 };
+		var later = new EventSelectionHelpers.CampaignMapPair { openTime = now + 300, closeTime = now + 900 };
+		var maps = new List<EventSelectionHelpers.CampaignMapPair> { open, later, soon };
+		FrameworkHelpers.StableInsertionSort(maps, new EventSelectionHelpers.CampaignMapPairComparer());
+		Assert.Equal(new[] { soon, later, open }, maps);
+	}
 }
