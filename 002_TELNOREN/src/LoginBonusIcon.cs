@@ -256,7 +256,7 @@ public class LoginBonusIcon : MonoBehaviour, IEventListener
         collectedOverlay.gameObject.SetActive(true);
         // From 1 to 0: the alpha tween arguments here are duration, then end value, then start
         // value.
-        TweenAlpha.Begin(collectedOverlay.gameObject, overlayFadeDuration, 1f, 0f).method = overlayFadeMethod;
+        TweenAlpha.Begin(collectedOverlay.gameObject, overlayFadeDuration, 0f, 1f).method = overlayFadeMethod;
 
         // Change the back of the icon from white to red (change the white border to red)
         normalIconBackground.gameObject.SetActive(true);
