@@ -80,6 +80,8 @@ public class PhasePreloadManagerLoad : Phase, IEventListener
                             bundlesList.Add(bundle.AsString);
                         });
                         _preloadBundleCollections.Add(preloadCollection["name"].AsString, bundlesList);
+                        // The full preload downloads the bundles of every collection.
+                        _preloadBundles.AddRange(bundlesList);
                     }
                 });
             }
