@@ -4,8 +4,8 @@ using UnityEngine;
 namespace UISystem
 {
 /// <summary>
-/// Keeps back-key listeners ordered by ascending InputReceiverPriority; only the first one (lowest
-/// value) gets the back key each frame.
+/// Keeps back-key listeners ordered by descending InputReceiverPriority (StableInsertionSort puts
+/// the greater item first); only the first one (highest value) gets the back key each frame.
 /// </summary>
 public class InputProcessor
 {
