@@ -884,12 +884,12 @@ public class Profile : IProfile, IProfileController
 
 		int level = _profileData.Level + levelOffset;
 
-		if(level <= 0 || level > _app.GetProgressionDataManager().HeroLevelCostData.PlayerMaxLevel)
+		ProgressionDataManager pdm = _app.GetProgressionDataManager();
+
+		if(level <= 0 || level > pdm.HeroLevelCostData.PlayerMaxLevel)
 		{
 			return -1;
 		}
-
-		ProgressionDataManager pdm = _app.GetProgressionDataManager();
 
 		HeroLevelCostData.PlayerLevel curPLevel = pdm.HeroLevelCostData.GetPlayerLevelData(level);
 
